@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using Mice.Types;
+using Mice.UserControls;
+using Mice.Utility;
+using Mice.Utility.MHD;
+using Rennovia.Licensing;
+using Mice.Settings;
+using Glib.Base;
+
+namespace Mice.Nodes
+{
+    /// <summary>
+    /// Writes each connected complex image through MHDParser, with optional compression and
+    /// metadata.
+    /// </summary>
+    internal class NodeExportMHDComplex : AbstractNodeExport
+    {
+        private string imagePrefix;
+        private bool compress;
+        private bool metadata;
+
+        [Category("Export")]
+        [DisplayName("Image Prefix")]
+        [Description("Set the image prefix. This string will be added to beginning of the image name.")]
+        [Browsable(true)]
+        public string ImagePrefix
+        {
+            get
+            {
+                return imagePrefix;
+            }
+            set
+            {
+                imagePrefix = value.Trim();
+                Invalidate();
+            }
+        }
+
+        [Category("Export")]
+        [DisplayName("Compress Image")]
+        [Description("Compress the output image without loss of data.")]
+        [Browsable(true)]
+        public bool Compress
+        {
+            get
+            {
+                return compress;
+            }
+            set
+            {
+                compress = value;
+                Invalidate();
+            }
+        }
+
+        [Category("Export")]
+        [DisplayName("Export Metadata")]
+        [Description("If TRUE, an XML file containing image metadata will be exported.")]
+        [Browsable(true)]
+        public bool Metadata
+        {
+            get
+            {
+                return metadata;
+            }
+            set
+            {
+                metadata = value;
+                Invalidate();
+            }
+        }
+
+        public NodeExportMHDComplex()
+        {
+            Name = "MHD";
+            ToolTip = "Converts and exports all connected images to MHD files. Voxel values will be written as they are with no quantization, this might lead to very large files in some cases." +
+                      "<br><br><b>Note:</b> <i>No DICOM metadata will be written to the MHD file.</i>";
+            AddInputMulti<Image4DComplex>("In");
+            imagePrefix = "Complex";
+            NodeVersion = "0.1";
+            AddLicenseFeature(LicenseManager.LicenseFeature.ImageExtras);
+            // Compression is on by default, while metadata export stays off because the field is
+            // left at false.
+            compress = true;
+        }
+
+        public override void Evaluate()
+        {
+            if (!Directory.Exists(OutPath))
+            {
+                Directory.CreateDirectory(OutPath);
+            }
+            string fpref = imagePrefix.Trim();
+            // An empty prefix is allowed here. The space is added only after a non-empty prefix,
+            // so "Complex" gives "Complex <name>" and an empty prefix gives just the image name.
+            if (fpref != string.Empty)
+            {
+                fpref += " ";
+            }
+            List<Image4DComplex> images = Inputs["In"].GetValues<Image4DComplex>();
+            SetMaxProgressSteps(images.Count);
+            foreach (Image4DComplex image in images)
+            {
+                // The image name goes into the path unchanged. Two images with equal names map to
+                // the same base path.
+                MHDParser.Write(image, Path.Combine(OutPath, fpref + image.Name), compress, metadata);
+                ProgressStep();
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+#pragma warning disable CS1591
+
+namespace Mice.Nodes
+{
+    /// <summary>
+    /// Wraps the bundled plugin resource, gated by the research license feature.
+    /// </summary>
+    class NodeSortMDD : NodePluginWrapper
+    {
+        public NodeSortMDD() : base()
+        {
+            AddLicenseFeature(Rennovia.Licensing.LicenseManager.LicenseFeature.ResearchFeature);
+            Setup(Properties.Resources.Sort_MDD);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace Mice.Types
+{
+    internal enum ROIInterpretedType
+    {
+        EXTERNAL,
+        PTV,
+        CTV,
+        GTV,
+        TREATED_VOLUME,
+        IRRAD_VOLUME,
+        BOLUS,
+        AVOIDANCE,
+        ORGAN,
+        MARKER,
+        REGISTRATION,
+        ISOCENTER,
+        CONTRAST_AGENT,
+        CAVITY,
+        BRACHY_CHANNEL,
+        BRACHY_ACCESSORY,
+        BRACHY_SRC_APP,
+        BRACHY_CHNL_SHLD,
+        SUPPORT,
+        FIXATION,
+        DOSE_REGION,
+        CONTROL,
+        NONE
+    }
+}

@@ -1,0 +1,8 @@
+namespace Mice.Utility.Application
+{
+    internal enum KetyModel
+    {
+        Normal,
+        Extended
+    }
+}

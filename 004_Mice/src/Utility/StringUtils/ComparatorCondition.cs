@@ -1,0 +1,13 @@
+using System.Text.RegularExpressions;
+
+namespace Mice.Utility.StringUtils
+{
+    internal enum ComparatorCondition
+    {
+        Equals,
+        Contains,
+        NotEqual,
+        DoesNotContain,
+        Regex
+    }
+}
