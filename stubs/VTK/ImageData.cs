@@ -94,10 +94,12 @@ namespace Kitware.VTK
             return (((long)(z - extent[4]) * Dim(1) + (y - extent[2])) * Dim(0) + (x - extent[0])) * Components + c;
         }
 
+        /// <summary>Value i of the scalars; an index outside them throws rather than touching other memory.</summary>
         internal double this[long i]
         {
             get
             {
+                Check(i);
                 switch (ScalarType)
                 {
                     case 2: return ((sbyte*)scalars)[i];
@@ -112,6 +114,7 @@ namespace Kitware.VTK
             }
             set
             {
+                Check(i);
                 switch (ScalarType)
                 {
                     case 2: ((sbyte*)scalars)[i] = (sbyte)value; break;
@@ -124,6 +127,11 @@ namespace Kitware.VTK
                     default: ((double*)scalars)[i] = value; break;
                 }
             }
+        }
+
+        void Check(long i)
+        {
+            if (i < 0 || i >= bytes / Size(ScalarType)) throw new IndexOutOfRangeException("No scalar " + i + " in this vtkImageData");
         }
 
         public double GetScalarComponentAsDouble(int x, int y, int z, int c) { return this[Index(x, y, z, c)]; }
