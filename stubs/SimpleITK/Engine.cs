@@ -149,7 +149,7 @@ namespace itk.simple
         internal static double[] Convolve1D(Grid g, double[] a, int axis, double[] k)
         {
             int n = g.N[axis], r = k.Length / 2;
-            if (n == 1 || k.Length == 1) return (double[])a.Clone();
+            if (n == 1 || k.Length == 1) { double t = k.Sum(); return a.Select(v => v * t).ToArray(); }
             int stride = axis == 0 ? 1 : axis == 1 ? g.nx : g.nx * g.ny;
             var res = new double[a.Length];
             for (int i = 0; i < a.Length; i++)
