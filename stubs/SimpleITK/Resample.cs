@@ -111,15 +111,14 @@ namespace itk.simple
             if (n < 2) return;
             int stride = ax == 0 ? 1 : ax == 1 ? g.nx : g.nx * g.ny;
             double z = Math.Sqrt(3) - 2;
-            int horizon = Math.Min(n, 30);
             var c = new double[n];
             for (int b = 0; b < a.Length; b++)
             {
                 if (b / stride % n != 0) continue;
                 for (int i = 0; i < n; i++) c[i] = 6 * a[b + i * stride];
-                double s = 0, zk = 1;
-                for (int k = 0; k < horizon; k++, zk *= z) s += zk * c[k];
-                c[0] = s;
+                double zn = Math.Pow(z, n - 1), s = c[0] + zn * c[n - 1];
+                for (int k = 1; k < n - 1; k++) s += (Math.Pow(z, k) + zn * zn / Math.Pow(z, k)) * c[k];
+                c[0] = s / (1 - zn * zn);
                 for (int k = 1; k < n; k++) c[k] += z * c[k - 1];
                 c[n - 1] = z / (z * z - 1) * (c[n - 1] + z * c[n - 2]);
                 for (int k = n - 2; k >= 0; k--) c[k] = z * (c[k + 1] - c[k]);
