@@ -85,7 +85,6 @@ namespace itk.simple
         }
 
         internal int Bytes => Elem == Kind.U8 || Elem == Kind.I8 ? 1 : Elem == Kind.U16 || Elem == Kind.I16 ? 2 : Elem == Kind.F64 ? 8 : 4;
-        internal bool IsVector => Components == 0;
     }
 
     internal enum Kind { U8, I8, U16, I16, U32, I32, F32, F64 }

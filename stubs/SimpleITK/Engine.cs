@@ -54,14 +54,14 @@ namespace itk.simple
     /// <summary>One 3-D frame: 2-D images have nz = 1, 4-D images have nt frames.</summary>
     internal sealed class Grid
     {
-        public readonly int nx, ny, nz, nt, dim;
+        public readonly int nx, ny, nz, nt;
         public readonly double[] sp = { 1, 1, 1 };
         public int Vol => nx * ny * nz;
         public int[] N => new[] { nx, ny, nz };
 
         public Grid(int[] s, double[] spacing)
         {
-            dim = s.Length;
+            int dim = s.Length;
             nx = s[0]; ny = s[1]; nz = dim > 2 ? s[2] : 1; nt = dim > 3 ? s[3] : 1;
             for (int i = 0; i < Math.Min(3, dim); i++) sp[i] = spacing[i];
         }

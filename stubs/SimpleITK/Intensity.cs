@@ -184,7 +184,7 @@ namespace itk.simple
         });
     }
 
-    /// <summary>Weights exp(−d²/2σd²)·exp(−Δ²/2σr²) over a neighbourhood of 2.5 domain sigmas.</summary>
+    /// <summary>Weights exp(−d²/2σd²)·exp(−Δ²/2σr²) over an ellipsoid of 2.5 domain sigmas (at most 10 voxels).</summary>
     public class BilateralImageFilter : ImageFilter
     {
         double domainSigma = 4, rangeSigma = 50;
@@ -195,7 +195,7 @@ namespace itk.simple
         public Image Execute(Image img) => PerFrame(img, null, (g, a) =>
         {
             var r = Enumerable.Range(0, 3).Select(ax => g.N[ax] == 1 ? 0 : Math.Min(10, (int)Math.Ceiling(2.5 * domainSigma / g.sp[ax]))).ToArray();
-            var offs = Grid.Shape(KernelEnum.sitkBox, r);
+            var offs = Grid.Shape(KernelEnum.sitkBall, r);
             var dw = offs.Select(o => Math.Exp(-Enumerable.Range(0, 3).Sum(ax => Math.Pow(o[ax] * g.sp[ax], 2)) / (2 * domainSigma * domainSigma))).ToArray();
             double rr = 2 * rangeSigma * rangeSigma;
             return Gather(g, a, offs, (v, w, n, i) =>
@@ -320,7 +320,7 @@ namespace itk.simple
             return Iterate(g, a, x =>
             {
                 var k = CurvatureSpeed(g, x);
-                var mean = Gather(g, x, ball, (v, w, n, i) => v.Take(n).Average());
+                var mean = Gather(g, x, ball, (v, w, n, i) => { double t = 0; for (int q = 0; q < n; q++) t += v[q]; return t / n; });
                 for (int i = 0; i < k.Length; i++) k[i] = x[i] < mean[i] ? Math.Max(k[i], 0) : Math.Min(k[i], 0);
                 return k;
             });

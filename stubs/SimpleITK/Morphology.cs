@@ -50,7 +50,18 @@ namespace itk.simple
     {
         bool safeBorder = true;
         public void SetSafeBorder(bool b) => safeBorder = b;
-        public Image Execute(Image img) => Binary(img, (g, a) => Erode(g, Dilate(g, a, 0, 0.5), 0.5, 1));
+
+        /// <summary>Dilation then erosion; without a safe border the outside counts as background in the erosion.</summary>
+        public Image Execute(Image img) => Binary(img, (g, a) =>
+        {
+            var k = Kernel;
+            return Gather(g, Dilate(g, a, 0, 0.5), k, (v, w, n, i) =>
+            {
+                double m = !safeBorder && n < k.Length ? 0 : 1;
+                for (int q = 0; q < n; q++) m = Math.Min(m, v[q]);
+                return m;
+            }, 0.5, 1);
+        });
     }
 
     /// <summary>Erosion, then the original components that keep an eroded voxel.</summary>

@@ -76,16 +76,9 @@ namespace itk.simple
             if (swap && bpe > 1) for (long i = 0; i < data.Length; i += bpe) Array.Reverse(data, (int)i, bpe);
             System.Runtime.InteropServices.Marshal.Copy(data, 0, img.Raw, data.Length);
 
-            // Orientation (RAS) from the qform, else the sform, else the spacing alone.
+            // Orientation (RAS) from the sform, else the qform, else the spacing alone.
             double[] dir = { 1, 0, 0, 0, 1, 0, 0, 0, 1 }, org = new double[3], sp = { Sp(pix[1]), Sp(pix[2]), Sp(pix[3]) };
-            if (i16(252) > 0)
-            {
-                dir = Transform.Rotation(f32(256), f32(260), f32(264));
-                double qfac = pix[0] < 0 ? -1 : 1;
-                for (int r = 0; r < 3; r++) dir[r * 3 + 2] *= qfac;
-                org = new double[] { f32(268), f32(272), f32(276) };
-            }
-            else if (i16(254) > 0)
+            if (i16(254) > 0)
             {
                 var m = Enumerable.Range(0, 12).Select(i => (double)f32(280 + 4 * i)).ToArray();
                 for (int c = 0; c < 3; c++)
@@ -95,6 +88,13 @@ namespace itk.simple
                     if (sp[c] == 0) sp[c] = 1;
                 }
                 org = new double[] { m[3], m[7], m[11] };
+            }
+            else if (i16(252) > 0)
+            {
+                dir = Transform.Rotation(f32(256), f32(260), f32(264));
+                double qfac = pix[0] < 0 ? -1 : 1;
+                for (int r = 0; r < 3; r++) dir[r * 3 + 2] *= qfac;
+                org = new double[] { f32(268), f32(272), f32(276) };
             }
             // RAS -> LPS: negate the x and y rows.
             for (int c = 0; c < 3; c++) { dir[c] = -dir[c]; dir[3 + c] = -dir[3 + c]; }

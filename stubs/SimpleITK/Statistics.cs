@@ -63,7 +63,7 @@ namespace itk.simple
 
     /// <summary>Shape measures per non-zero label (physical units). The perimeter (surface area in 3-D) is a Crofton
     /// estimate from the boundary crossings along 13 (2-D: 4) directions; the Feret diameter is the largest distance
-    /// between contour voxels.</summary>
+    /// between contour voxels. A single-slice image is measured as 2-D.</summary>
     public class LabelShapeStatisticsImageFilter : ImageFilter
     {
         class Shape
@@ -106,11 +106,12 @@ namespace itk.simple
             var a = img.Read();
             double vox = g.sp[0] * g.sp[1] * (d == 3 ? g.sp[2] : 1);
             var dirs = Grid.Neighbours(true).Where(o => (o[2] > 0 || (o[2] == 0 && (o[1] > 0 || (o[1] == 0 && o[0] > 0)))) && (d == 3 || o[2] == 0)).ToArray();
-            var labels = a.Where(v => v != 0).Distinct().ToArray();
+            var groups = Enumerable.Range(0, a.Length).Where(i => a[i] != 0).GroupBy(i => a[i]).ToArray();
             int done = 0;
-            foreach (double label in labels)
+            foreach (var group in groups)
             {
-                var idx = Enumerable.Range(0, a.Length).Where(i => a[i] == label).ToArray();
+                double label = group.Key;
+                var idx = group.ToArray();
                 var s = new Shape { n = (ulong)idx.Length, size = idx.Length * vox };
                 var pts = idx.Select(i => img.IndexToPoint(Index(g, i, img.Dim))).ToArray();
                 var c = Enumerable.Range(0, d).Select(k => pts.Average(p => p[k])).ToArray();
@@ -171,7 +172,7 @@ namespace itk.simple
                     s.feret = Math.Sqrt(best);
                 }
                 shapes[(long)label] = s;
-                Progress(++done / (double)labels.Length);
+                Progress(++done / (double)groups.Length);
             }
             Progress(1);
         }
