@@ -1,6 +1,4 @@
-using Rennovia.Geometry;
-using Rennovia.Numerics;
-using Rennovia.Numerics.LinearAlgebra;
+using Mice.LinearAlgebra;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,6 +1,5 @@
 using Rennovia.Images;
-using Rennovia.IO;
-using Rennovia.Numerics.LinearAlgebra;
+using Mice.LinearAlgebra;
 using System;
 using System.Linq;
 using System.Text;

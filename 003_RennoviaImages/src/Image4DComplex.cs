@@ -4,9 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Rennovia;
-using Rennovia.IO;
-using Rennovia.Processing;
-using Rennovia.Numerics.LinearAlgebra;
+using Mice.LinearAlgebra;
+using Vector3 = Mice.LinearAlgebra.Vector3;
 using Rennovia.Images;
 
 namespace Rennovia.Images

@@ -1,4 +1,4 @@
-using Rennovia.Numerics.LinearAlgebra;
+using Mice.LinearAlgebra;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using Rennovia.Numerics.LinearAlgebra;
+using Mice.LinearAlgebra;
 using System;
 using System.Linq;
 
@@ -499,6 +499,19 @@ namespace Rennovia.Images
             {
                 throw new Exception("Frame image voxel count is not the same as CountVolume");
             }
+        }
+
+        /// <summary>
+        /// All x values, then all y values, then all z values, 8 bytes per double, in machine byte
+        /// order (the layout of Mice.Types.Image4DVector3.GetByteArray).
+        /// </summary>
+        public override byte[] GetByteArray()
+        {
+            byte[] bytes = new byte[VoxelsX.Length * 8 * 3];
+            System.Buffer.BlockCopy(VoxelsX, 0, bytes, 0, VoxelsX.Length * 8);
+            System.Buffer.BlockCopy(VoxelsY, 0, bytes, VoxelsX.Length * 8, VoxelsY.Length * 8);
+            System.Buffer.BlockCopy(VoxelsZ, 0, bytes, (VoxelsX.Length + VoxelsY.Length) * 8, VoxelsZ.Length * 8);
+            return bytes;
         }
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using Rennovia.Numerics.LinearAlgebra;
+using Mice.LinearAlgebra;
 using OpenSlideNET;
 using System.Globalization;
 

@@ -27,6 +27,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Mice.Controls.Visualization;
 using Mice.Visualization;
+using ColorMap = Mice.Visualization.ColorMap;
 using Mice.Utility.UI;
 using Mice.Utility.VTK;
 using Mice.Utility.Painting;

@@ -1,6 +1,7 @@
 using Mice.Types;
 using Mice.Utility.Painting;
 using Mice.Visualization;
+using ColorMap = Mice.Visualization.ColorMap;
 using System;
 using System.ComponentModel;
 using System.Drawing;

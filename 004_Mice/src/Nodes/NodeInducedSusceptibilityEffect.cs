@@ -2,6 +2,7 @@ using System;
 using Mice.CoreElements;
 using Mice.Canvas;
 using Mice.LinearAlgebra;
+using Vector3 = Mice.LinearAlgebra.Vector3;
 using Mice.Types;
 using itk.simple;
 using System.Numerics;

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using itk.simple;
 using Kitware.VTK;
 using Mice.LinearAlgebra;
+using Vector3 = Mice.LinearAlgebra.Vector3;
 using Mice.Utility;
 using Mice.Utility.ITK;
 

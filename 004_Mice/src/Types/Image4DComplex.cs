@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Numerics;
 using Mice.LinearAlgebra;
+using Vector3 = Mice.LinearAlgebra.Vector3;
 using System.Linq;
 
 namespace Mice.Types

@@ -8,6 +8,7 @@ using System.Numerics;
 using System.Text;
 using System.Text.RegularExpressions;
 using Mice.LinearAlgebra;
+using Vector3 = Mice.LinearAlgebra.Vector3;
 using Mice.Types;
 using Mice.Utility.IO.MetaData;
 

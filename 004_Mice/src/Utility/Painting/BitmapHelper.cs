@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Kitware.VTK;
 using Mice.Types;
 using Mice.Visualization;
+using ColorMap = Mice.Visualization.ColorMap;
 
 namespace Mice.Utility.Painting
 {
