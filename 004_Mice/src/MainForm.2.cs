@@ -7,7 +7,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraTreeList.Nodes;
 using Mice.Controls;
 using Mice.Nodes;
-using Mice.Tools;
 using Mice.Types;
 using Mice.Utility;
 using Mice.Utility.IO;
@@ -678,7 +677,7 @@ namespace Mice
 
         private void ProcessNodeEvent(Node sender, NodeEventArgs e)
         {
-            if (e.Command == NodeEventCommand.ChangeValue)
+            if (e.Command == NodeEventArgs.NodeEventCommand.Visualizer)
             {
                 this.visualizationControl.ProcessNodeEvent(sender, e);
             }

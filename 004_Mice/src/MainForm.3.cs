@@ -11,12 +11,9 @@ using DevExpress.XtraGrid.Views.Grid;
 using Mice.Controls;
 using Mice.Forms;
 using Mice.Nodes;
-using Mice.Nodes.Filters.Registration;
 using Mice.Utility;
-using Mice.Utility.Development.NodeBuilder;
 using Mice.Utility.IO;
 using Mice.Utility.Plugin;
-using Mice.Utility.Update;
 using Rennovia.Licensing;
 using System;
 using System.Collections.Generic;
@@ -29,13 +26,9 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Windows.Forms;
-using rennovia = LinAlgLib;
-using Mice.Services;
 using DevExpress.XtraBars.ToolTips;
 using DevExpress.XtraEditors.Controls;
 using Mice.Nodes.MachineLearning;
-using Mice.Nodes.Filters.MachineLearning.Inference;
-using Mice.Nodes.Filters.MachineLearning.Training;
 using Mice.Utility.UI;
 
 namespace Mice

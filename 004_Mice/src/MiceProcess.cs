@@ -10,7 +10,6 @@ using System.IO;
 using System.Reflection;
 using Mice.Types;
 using Mice.Nodes;
-using BaseEssentials;
 using System.ComponentModel;
 
 namespace Mice
@@ -185,7 +184,7 @@ namespace Mice
 
             foreach (Node n in _nodes)
             {
-                if (n.Status == Node.NodeStatus.Pending && n.IsInputsReady() && !n.RunSingle)
+                if (n.Status == Node.NodeStatus.Idle && n.IsInputsReady() && !n.RunSingle)
                 {
                     n.RunError = false;
                     threads.Add(RunNode(n), true);
@@ -198,7 +197,7 @@ namespace Mice
             {
                 foreach (Node n in _nodes)
                 {
-                    if (n.Status == Node.NodeStatus.Pending && n.IsInputsReady() && n.RunSingle)
+                    if (n.Status == Node.NodeStatus.Idle && n.IsInputsReady() && n.RunSingle)
                     {
                         n.RunError = false;
                         threads.Add(RunNode(n), true);
@@ -224,9 +223,9 @@ namespace Mice
                             threads[thread.Key] = false;
                             foreach (Node n in _nodes)
                             {
-                                // Nodes that are already running are not Pending, so they are not
+                                // Nodes that are already running are not Idle, so they are not
                                 // started again here.
-                                if (n.Status == Node.NodeStatus.Pending && n.IsInputsReady() && !n.RunError && !n.RunSingle)
+                                if (n.Status == Node.NodeStatus.Idle && n.IsInputsReady() && !n.RunError && !n.RunSingle)
                                 {
                                     threads.Add(RunNode(n), true);
                                 }
@@ -255,7 +254,7 @@ namespace Mice
                 {
                     foreach (Node n in _nodes)
                     {
-                        if (n.Status == Node.NodeStatus.Pending && n.IsInputsReady() && !n.RunError && n.RunSingle)
+                        if (n.Status == Node.NodeStatus.Idle && n.IsInputsReady() && !n.RunError && n.RunSingle)
                         {
                             threads.Add(RunNode(n), true);
                             multiThreadWhile = true;

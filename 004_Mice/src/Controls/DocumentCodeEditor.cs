@@ -14,6 +14,7 @@ namespace Mice.Controls
 	using System.Collections.Generic;
 
 	using Utility;
+	using UI = Mice.Utility.UI;
 	using System.IO;
 	using DevExpress.XtraBars.Docking;
 	using DevExpress.XtraBars;

@@ -15,7 +15,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Mask;
 using System.ComponentModel;
 using System.Drawing;
-using Mice.Extensions;
 using System.Linq;
 using DevExpress.XtraBars.Docking;
 

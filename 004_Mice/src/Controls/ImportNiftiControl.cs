@@ -8,17 +8,11 @@ using Kitware.VTK;
 using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.Dicom;
-using Mice.Utility.PACSServer;
 using Mice.Utility.IO;
 using Mice.Utility.IO.MetaData;
 using Mice.Utility.IO.Dicom;
-using Mice.Utility.Drawing;
-using Mice.Types.Plots.TwoD;
 using DevExpress.XtraCharts;
-using Mice.Types.Enums;
 using Mice.Utility;
-using Mice.Utility.IO.VTK;
-using Mice.Types.Plots.TwoD.Pre;
 using Extreme.Mathematics.Curves;
 
 namespace Mice.Controls

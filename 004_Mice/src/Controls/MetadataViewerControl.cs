@@ -6,6 +6,7 @@ using Dicom;
 using Mice.Utility;
 using Mice.Types;
 using Mice.Utility.Dicom;
+using UI = Mice.Utility.UI;
 using DevExpress.XtraBars.Docking;
 using DevExpress.XtraTab;
 using DevExpress.XtraTab.ViewInfo;

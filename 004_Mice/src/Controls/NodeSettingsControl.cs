@@ -335,7 +335,7 @@ namespace Mice.Controls
                     var tempNode = selectedObject as Mice.Nodes.Node;
 
                     //GUI
-                    setAsInputButton.Enabled = tempNode.AllowParameterInputs && (tempNode.NodeType == Mice.Nodes.Node.NodeTypes.Standard || tempNode.NodeType == Mice.Nodes.Node.NodeTypes.Import || tempNode.NodeType == Mice.Nodes.Node.NodeTypes.Export);
+                    setAsInputButton.Enabled = tempNode.AllowParameterInputs && (tempNode.NodeType == Mice.Nodes.Node.NodeTypes.Normal || tempNode.NodeType == Mice.Nodes.Node.NodeTypes.Import || tempNode.NodeType == Mice.Nodes.Node.NodeTypes.Export);
 
                     this.settingsNodeTitleLabel.Text = tempNode.Name;
                     if (!tempNode.HasCustomTooltip)

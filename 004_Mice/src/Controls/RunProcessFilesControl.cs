@@ -352,11 +352,11 @@ namespace Mice.Controls
                                 bool isAssert = false;
                                 foreach (Node node in process.Nodes)
                                 {
-                                    // This is an exact type match, so subclasses of NodeAssert are
+                                    // This is an exact type match, so subclasses of NodeAssertImage4DFloat are
                                     // not switched to learn mode.
-                                    if (node.GetType() == typeof(NodeAssert))
+                                    if (node.GetType() == typeof(NodeAssertImage4DFloat))
                                     {
-                                        (node as NodeAssert).Learn = true;
+                                        (node as NodeAssertImage4DFloat).Learn = true;
                                         isAssert = true;
                                     }
                                 }

@@ -31,8 +31,6 @@ using ColorMap = Mice.Visualization.ColorMap;
 using Mice.Utility.UI;
 using Mice.Utility.VTK;
 using Mice.Utility.Painting;
-using Mice.Utility.Database;
-using Mice.Utility.Database.Services;
 using Mice.Utility.DataManagement;
 using Mice.Utility.Dicom;
 using Mice.Utility.Settings;
@@ -1167,7 +1165,7 @@ namespace Mice.Controls
         // Handle process command event
         internal void ProcessNodeEvent(Node sender, NodeEventArgs e)
         {
-            if (e.Command == MiceCommand.VISUALIZEIMAGE)
+            if (e.Command == NodeEventArgs.NodeEventCommand.Visualizer)
             {
                 if (sender.GetType() == typeof(NodeImageVisualize))
                 {

@@ -584,7 +584,7 @@ namespace Mice.Forms
 
                 if (errorText.Trim().Length > 0)
                 {
-                    TextViewerForm f = new Mice.Forms.TextViewerForm();
+                    TextViewerForm f = new TextViewerForm();
                     f.SetText("Import Error Log", errorText);
                     f.ShowDialog();
                 }
@@ -844,7 +844,7 @@ namespace Mice.Forms
 
                 if (errorText.Trim().Length > 0)
                 {
-                    TextViewerForm f = new Mice.Forms.TextViewerForm();
+                    TextViewerForm f = new TextViewerForm();
                     f.SetText("Import Error Log", errorText);
                     f.ShowDialog();
                 }

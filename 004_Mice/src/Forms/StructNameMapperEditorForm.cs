@@ -12,7 +12,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
 using Mice.Utility.StringUtils;
-using Mice.Utility.Store;
 using Mice.Utility.UI;
 using Mice.Nodes;
 using Mice.Types;

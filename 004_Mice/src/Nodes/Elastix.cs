@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Mice.Types.DataSources;
 
 namespace Mice.Nodes
 {

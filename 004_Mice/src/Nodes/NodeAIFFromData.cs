@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using Mice.Dialogs;
 using Mice.Types;
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using MathNet.Numerics.Statistics;
 using MathNet.Numerics.Interpolation;
 using Mice.LinearAlgebra;
-using Mice.Helpers;
 
 namespace Mice.Nodes
 {

@@ -9,7 +9,6 @@ using Mice.LinearAlgebra;
 using Mice.Types;
 using Mice.Utility;
 using Mice.Utility.MHD;
-using Mice.Utility.Nifti;
 
 namespace Mice.Nodes
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Mice.Types;
 using Mice.Utility.Dicom;
-using Mice.Utility.Settings.ConnectionSettings;
+using static Mice.Utility.Settings.ConnectionSettings;
 
 namespace Mice.Nodes
 {

@@ -8,7 +8,6 @@ using Dicom.IO.Buffer;
 using Dicom.IO.Writer;
 using Dicom.Imaging;
 using Mice.Types;
-using Mice.CUDA;
 using Mice.Utility;
 using Mice.LinearAlgebra;
 using Mice.Utility.Dicom;
@@ -16,13 +15,12 @@ using System.IO;
 using System.Data;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using ComputationalPhysics.Classes;
 using Dicom.Network;
 using System.Globalization;
 
 namespace Mice.Nodes
 {
-    internal class NodeExportDICOM : Mice.AbstractNodeExport
+    internal class NodeExportDICOM : AbstractNodeExport
     {
         string protocol = "New Protocol";
         string newName = "New Image";

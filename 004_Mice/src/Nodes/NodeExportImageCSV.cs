@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using Glib.Base;
 using Mice.Types;
-using Mice.UserControls;
 using Mice.Utility;
-using Mice.Settings;
 using Rennovia.Licensing;
 using Mice.LinearAlgebra;
 

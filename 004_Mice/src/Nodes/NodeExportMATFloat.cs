@@ -4,13 +4,10 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using Mice.Types;
-using Mice.UserControls;
 using Mice.Utility;
 using Mice.Utility.MHD;
 using Mice.Utility.MAT;
 using Rennovia.Licensing;
-using Mice.Settings;
-using Glib.Base;
 
 namespace Mice.Nodes
 {

@@ -4,12 +4,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using Mice.Types;
-using Mice.UserControls;
 using Mice.Utility;
 using Mice.Utility.MHD;
 using Rennovia.Licensing;
-using Mice.Settings;
-using Glib.Base;
 
 namespace Mice.Nodes
 {

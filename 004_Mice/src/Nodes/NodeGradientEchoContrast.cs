@@ -4,7 +4,6 @@ using System.Numerics;
 using System.Threading.Tasks;
 
 using Mice.Types;
-using Mice.Utilities;
 using Newtonsoft.Json;
 
 namespace Mice.Nodes

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Collections.Generic;
 
 using Mice.Types;
-using Mice.Utilities;
-using MICE.ToolLayout;
 
 using Mice;
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using DC = System.ComponentModel;
-using Mice.Helpers;
 using itk.simple;
 
 namespace Mice.Nodes {

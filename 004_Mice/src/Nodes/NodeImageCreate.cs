@@ -2,7 +2,6 @@ using Mice.Types;
 using System;
 using System.Linq;
 using DC = System.ComponentModel;
-using Mice.Helpers;
 using Mice.LinearAlgebra;
 
 namespace Mice.Nodes {

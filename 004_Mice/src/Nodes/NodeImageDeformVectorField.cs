@@ -1,5 +1,4 @@
 using itk.simple;
-using Mice.CoreElements;
 using Mice.Types;
 using Mice.Utility.ITK;
 using System;

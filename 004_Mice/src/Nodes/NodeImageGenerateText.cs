@@ -6,9 +6,7 @@ using System.Drawing.Text;
 
 using Mice.Types;
 using Mice.LinearAlgebra;
-using Mice.Nodes.CustomTypeEditors;
 using Mice.Utility.ITK;
-using Mice.XML;
 
 namespace Mice.Nodes {
 	/// <summary>

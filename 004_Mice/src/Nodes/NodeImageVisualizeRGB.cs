@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using Mice.Controls.Visualization.RenderItem;
+using static Mice.Controls.Visualization.RenderItem;
 using Mice.Types;
 using Mice.Visualization;
 

@@ -1,6 +1,4 @@
 using System;
-using Mice.CoreElements;
-using Mice.Canvas;
 using Mice.LinearAlgebra;
 using Vector3 = Mice.LinearAlgebra.Vector3;
 using Mice.Types;

@@ -2,10 +2,8 @@ using Mice.Types;
 using System;
 using DevExpress.XtraEditors.Repository;
 using Mice.Utility.UI;
-using Mice.Utility.Commwin;
 using System.Windows.Forms;
 using Mice.Utility;
-using Mice.Utility.UI.Forms;
 
 
 namespace Mice.Nodes

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Mice.Models;
 using Mice.Types;
 using Mice.Utility;
-using MICE.Common.Utility;
 using System.ComponentModel;
 
 namespace Mice.Nodes

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
-using Mice.Models;
 using Mice.Types;
 using Mice.Utility;
-using MICE.Common.Utility;
 
 namespace Mice.Nodes
 {

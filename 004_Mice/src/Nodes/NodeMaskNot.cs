@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Mice.Exceptions;
-using Mice.Models;
 using Mice.Types;
 
 namespace Mice.Nodes

@@ -1,5 +1,4 @@
 using Mice.LinearAlgebra;
-using Mice.Processing;
 using Mice.Types;
 using System;
 using System.Collections.Generic;

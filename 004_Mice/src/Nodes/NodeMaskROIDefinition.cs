@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using Mice.Types;
 using Mice.Visualization;
-using Mice.Types.Miscellaneous;
 
 namespace Mice.Nodes
 {

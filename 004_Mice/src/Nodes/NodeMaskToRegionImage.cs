@@ -1,5 +1,3 @@
-using Mice.CoreElements;
-using Mice.Canvas;
 using Mice.LinearAlgebra;
 using Mice.Types;
 using System.Collections.Generic;

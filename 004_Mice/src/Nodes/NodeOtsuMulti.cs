@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Threading;
 using DC = System.ComponentModel;
-using Mice.Helpers;
 using itk.simple;
 
 namespace Mice.Nodes {

@@ -3,8 +3,6 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 using DC = System.ComponentModel;
-using Mice.Helpers;
-using Mice.Extensions;
 using itk.simple;
 
 namespace Mice.Nodes {

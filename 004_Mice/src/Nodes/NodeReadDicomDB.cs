@@ -1015,7 +1015,7 @@ namespace Mice.Nodes
 
             // The default action is the opposite of the match action. With Keep, only structures
             // that match are kept; with Remove, only matches are dropped.
-            filter.DefaultAction = action == Mice.Utility.StringUtils.StringFilter.StringFilterAction.Keep ? Mice.Utility.StringUtils.StringFilter.StringFilterAction.Remove : Mice.Utility.StringUtils.StringFilter.StringFilterAction.Keep;
+            filter.DefaultAction = action == Mice.Utility.StringUtils.StringFilter.StringFilterAction.Keep ? Mice.Utility.StringUtils.StringFilter.StringFilterAction.Discard : Mice.Utility.StringUtils.StringFilter.StringFilterAction.Keep;
             filter.MatchAction = action;
 
             // Names are split on commas and trimmed, so "GTV, PTV" gives two entries, "GTV" and

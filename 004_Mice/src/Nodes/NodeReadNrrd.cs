@@ -1,7 +1,5 @@
-using Mice.Node;
 using Mice.Types;
 using Mice.Utility.Nrrd;
-using MICE.Node.Types;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

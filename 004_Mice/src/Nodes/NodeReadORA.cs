@@ -1,10 +1,8 @@
-using Mice.Node;
 using Mice.Utility;
 using System;
 using System.ComponentModel;
 using Mice.Types;
 using System.Drawing;
-using MICE.Node.Types;
 using Mice.Utility.Ora;
 
 namespace Mice.Nodes

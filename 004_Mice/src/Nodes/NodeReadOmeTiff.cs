@@ -1,7 +1,5 @@
-using Mice.Node;
 using Mice.Types;
 using Mice.Utility.Nrrd;
-using MICE.Node.Types;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;

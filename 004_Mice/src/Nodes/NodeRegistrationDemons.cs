@@ -1,5 +1,4 @@
 using Mice.Types;
-using MICE_EditorObjects;
 using System;
 using System.Collections.Generic;
 using System.Management;
@@ -7,7 +6,6 @@ using Sys = System.Math;
 using itk.simple;
 using Mice;
 using Kitware.VTK;
-using Mice.Libraries;
 using System.Threading;
 using MathNet.Numerics;
 

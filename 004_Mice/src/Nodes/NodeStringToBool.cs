@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 
-using Mice.CoreElements;
-using Mice.Canvas;
 using Mice.LinearAlgebra;
 
 namespace Mice.Nodes

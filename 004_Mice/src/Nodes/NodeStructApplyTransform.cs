@@ -1,6 +1,4 @@
-using Mice.Libraries;
 using Mice.Types;
-using MICE_EditorObjects;
 using MathNet.Numerics;
 using MathNet.Numerics.Providers.LinearAlgebra;
 using Mice;

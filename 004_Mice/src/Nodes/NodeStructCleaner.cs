@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MICE_EditorObjects;
 using Mice.Types;
 
 namespace Mice.Nodes

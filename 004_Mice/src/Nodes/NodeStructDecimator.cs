@@ -1,10 +1,8 @@
 using System;
 using Mice.Utility;
+using StringUtils = Mice.Utility.StringUtils;
 using System.Collections.Generic;
-using Mice.CustomSliders;
 using DevExpress.XtraEditors.Controls;
-using Mice.Dialogs;
-using ImageSlicer;
 using Mice.Types;
 using System.ComponentModel;
 using System.Xml.Serialization;

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using itk.simple;
 using Mice.Types;
 using Mice.Utility;
+using StringUtils = Mice.Utility.StringUtils;
 using DevExpress.XtraEditors.Repository;
 using Mice.Utility.UI;
 using Rennovia.Licensing;
 using Mice.Utility.Dicom;
-using Mice.Utility.UI.Forms;
 
 namespace Mice.Nodes
 {

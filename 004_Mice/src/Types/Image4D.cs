@@ -1099,17 +1099,17 @@ namespace Mice.Types
         {
             // The voxel checksum uses GetByteArray(5), so it depends on values only up to that
             // precision.
-            return Settings.CryptoHelper.ComputeSha256Hash(GetByteArray(5));
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(GetByteArray(5));
         }
 
         public string GetGeometryChecksum()
         {
-            return Settings.CryptoHelper.ComputeSha256Hash(GetGeometryByteArray());
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(GetGeometryByteArray());
         }
 
         public string GetMetadataChecksum()
         {
-            return Settings.CryptoHelper.ComputeSha256Hash(Encoding.ASCII.GetBytes(Name + Metadata.ToString()));
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(Encoding.ASCII.GetBytes(Name + Metadata.ToString()));
 
         }
 
@@ -1121,7 +1121,7 @@ namespace Mice.Types
         {
             List<byte> data = GetByteArray().ToList();
             data.AddRange(GetGeometryByteArray());
-            return Settings.CryptoHelper.ComputeSha256Hash(data.ToArray());
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(data.ToArray());
         }
 
         public bool IsotropicVoxels { get { return VoxelSizeX == VoxelSizeY && VoxelSizeY == VoxelSizeZ; } }

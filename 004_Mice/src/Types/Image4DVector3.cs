@@ -4,7 +4,6 @@ namespace Mice.Types
     using System.Linq;
     using System.Collections.Generic;
     using LinearAlgebra;
-    using Mice.Extensions;
     using System.Runtime.CompilerServices;
 
     /// <summary>An image consisting of vectors.</summary>

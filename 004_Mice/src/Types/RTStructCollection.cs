@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Mice.LinearAlgebra;
 using Mice.Nodes;
 using Mice.Utility;
+using StringUtils = Mice.Utility.StringUtils;
 using Mice.Utility.Settings;
 
 namespace Mice.Types

@@ -1,4 +1,5 @@
 using Mice.Utility;
+using StringUtils = Mice.Utility.StringUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;

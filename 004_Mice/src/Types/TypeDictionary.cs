@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Xml;
 using DevExpress.Utils;
 using System.Windows.Forms;
-using Mice.Common;
 using Mice.Nodes;
 using Mice.Notes;
 using Mice.Utility.UI;

@@ -1,9 +1,9 @@
 using Kitware.VTK;
 using Mice.Controls.Visualization;
-using Mice.Controls.VisualizationWindow;
+using static Mice.Controls.VisualizationWindow;
 using Mice.LinearAlgebra;
 using Mice.Types;
-using Mice.Types.Image4D;
+using static Mice.Types.Image4D;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

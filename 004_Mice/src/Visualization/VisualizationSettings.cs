@@ -7,7 +7,7 @@ using Kitware.VTK;
 using System.Drawing;
 using Mice.Utility;
 using Mice.Controls.Visualization;
-using MiceRenderer;
+using static Mice.Visualization.MiceRenderer;
 
 namespace Mice.Visualization
 {

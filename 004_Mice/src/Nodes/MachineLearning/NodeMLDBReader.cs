@@ -1,4 +1,3 @@
-using Mice.Gui.FlowCanvas;
 using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.MachineLearning;

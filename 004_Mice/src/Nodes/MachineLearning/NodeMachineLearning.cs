@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Mice.Nodes.MachineLearning.DeepLearning.Layers;
-using Mice.Gui.FlowCanvas;
 using Mice.Nodes.MachineLearning.DeepLearning.Losses;
 using Mice.Nodes.MachineLearning.DeepLearning.Trainers;
 using Mice.Nodes.MachineLearning.DeepLearning.Layers.Pooling;
 using Mice.Utility.MachineLearning;
 using Mice.Nodes.MachineLearning.DeepLearning.Layers.Normalization;
-using Mice.Nodes.MachineLearning.DeepLearning.Activations;
 
 namespace Mice.Nodes.MachineLearning
 {
@@ -76,7 +74,7 @@ namespace Mice.Nodes.MachineLearning
             {
                 foreach (Node node in process.Nodes)
                 {
-                    if (node.GetType() == typeof(Types.NodeIORepeater))
+                    if (node.GetType() == typeof(NodeIORepeater))
                     {
                         if (node.Inputs["In"].HasConnectedNodes() == false &&
                             node.Outputs["Out"].HasConnectedNodes() == true)
@@ -105,7 +103,7 @@ namespace Mice.Nodes.MachineLearning
             {
                 foreach (Node node in process.Nodes)
                 {
-                    if (node.GetType() == typeof(Types.NodeIORepeater))
+                    if (node.GetType() == typeof(NodeIORepeater))
                     {
                         if (node.Inputs["In"].HasConnectedNodes() == true &&
                             node.Outputs["Out"].HasConnectedNodes() == false)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 using Mice.Types;
-using Mice.Gui.FlowCanvas;
 using Mice.Utility.MachineLearning;
 using Mice.Utility.Nodes;
 using System.Linq;

@@ -73,7 +73,7 @@ namespace Mice.Utility.Application
             Vector<double> IC = Integral(t, Ct);
 
             // Two columns give Ct = Ktrans*∫Cp - kep*∫Ct, so ve = Ktrans/kep.
-            if (Model == KetyModel.ExtendedTofts)
+            if (Model == KetyModel.Normal)
             {
                 A = Matrix.Create<double>(Ct.Length, 2);
                 for (int i = 0; i < A.RowCount; i++)

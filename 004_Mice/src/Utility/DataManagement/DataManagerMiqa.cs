@@ -3,7 +3,6 @@ using Dicom.Imaging.Codec;
 using Mice.Nodes;
 using Mice.Types;
 using Mice.Utility.Dicom;
-using Mice.Utility.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

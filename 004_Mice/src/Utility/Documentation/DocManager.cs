@@ -14,7 +14,6 @@ using Mice.Nodes;
 using Mice.Types;
 using Mice.Utility.Painting;
 using Mice.Utility.UI;
-using Mice.Utility.UI.Forms;
 using Rennovia.Licensing;
 
 namespace Mice.Utility.Documentation

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Mice.Extensions;
 using Mice.Nodes;
 using Mice.Properties;
 using Mice.Types;

@@ -209,7 +209,7 @@ namespace Mice.Utility.Python
         /// node.
         /// </summary>
         public static void CreateSetting(StringBuilder sb, string prefix, string postfix,
-            Utility.Plugin.PluginParameterSetting setting, Nodes.Node node)
+            Utility.Plugin.PluginParameterSetting setting, Mice.Nodes.Node node)
         {
             string line = "";
             switch (setting.VarType)

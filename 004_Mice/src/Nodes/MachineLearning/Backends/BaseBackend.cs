@@ -110,7 +110,7 @@ namespace Mice.Nodes.MachineLearning.Backends
             foreach (NodeML node in graph.GetVertices())
             {
                 // Data move / load
-                if (node.MLNodeType == NodeML.MachineLearningType.Data)
+                if (node.MLNodeType == NodeML.MachineLearningType.Input)
                 {
                     retInputs.Add((NodeMLData)node);
                 }
@@ -128,7 +128,7 @@ namespace Mice.Nodes.MachineLearning.Backends
 
                             foreach (NodeML input2 in graph.GetIncomingVertices(input1))
                             {
-                                if (input2.MLNodeType != NodeML.MachineLearningType.Data)
+                                if (input2.MLNodeType != NodeML.MachineLearningType.Input)
                                 {
                                     retOutputs.Add(input2);
                                 }
@@ -164,7 +164,7 @@ namespace Mice.Nodes.MachineLearning.Backends
             foreach (NodeML node in graph.GetVertices())
             {
                 // Check all nodes if they're of the type "Data"
-                if (node.MLNodeType == NodeML.MachineLearningType.Data)
+                if (node.MLNodeType == NodeML.MachineLearningType.Input)
                 {
                     checkData = true;
                 }

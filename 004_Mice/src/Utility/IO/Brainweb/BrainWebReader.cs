@@ -69,7 +69,7 @@ namespace Mice.Utility.IO.Brainweb
             template.SetPosition(-90.25, -126.25, -72.25);
             template.Metadata.Add("PatientID", phantomName);
             template.Metadata.Add("PatientName", "Brainweb Phantom");
-            template.Metadata.Add("FrameOfReferenceUID", Dicom.DicomHelper.GetUID());
+            template.Metadata.Add("FrameOfReferenceUID", Utility.Dicom.DicomHelper.GetUID());
             template.Metadata.Add("PatientPosition", "HFS");
 
             string dateTime = DateTime.Now.ToString("yyyyMMdd");

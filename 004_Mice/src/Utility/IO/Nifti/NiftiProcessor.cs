@@ -3,7 +3,6 @@ using Extreme.Mathematics.Curves;
 using Kitware.VTK;
 using Mice.LinearAlgebra;
 using Mice.Types;
-using Mice.Types.Curves;
 using System;
 
 namespace Mice.Utility.IO.Nifti

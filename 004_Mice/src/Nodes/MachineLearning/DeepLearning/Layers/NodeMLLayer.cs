@@ -1,4 +1,3 @@
-using Mice.Gui.FlowCanvas;
 using Mice.Types;
 
 namespace Mice.Nodes.MachineLearning.DeepLearning.Layers

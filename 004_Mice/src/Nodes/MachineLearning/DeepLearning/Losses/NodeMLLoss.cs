@@ -1,4 +1,3 @@
-using Mice.Gui.FlowCanvas;
 using Mice.Types;
 using Mice.Utility.MachineLearning;
 
