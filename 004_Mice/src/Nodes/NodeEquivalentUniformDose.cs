@@ -155,7 +155,7 @@ namespace Mice.Nodes
             columns.Add("EUD");
             columns.Add("NTCP");
             columns.Add("TCP");
-            var table = data.NewDataTable("EUD", columns);
+            data.NewDataTable("EUD", columns);
 
             //Compute for each input volume
             foreach (var volume in volumes)

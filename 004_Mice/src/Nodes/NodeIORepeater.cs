@@ -92,7 +92,7 @@ namespace Mice.Nodes
                 // Setting the type adds the inputs and outputs; the input takes one to
                 // int.MaxValue connections and the output exactly one.
                 this.AddInput(new NodeIO("In", value, this, 1, int.MaxValue, true));
-                this.AddOutput(new NodeIO("Out", value, this, 1, 1));
+                this.AddOutput(new NodeIO("Out", value, this, 1, 1, false));
                 this.ioType = value;
                 this.Redraw();
             }

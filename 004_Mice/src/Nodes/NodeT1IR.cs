@@ -188,7 +188,7 @@ namespace Mice.Nodes
 
                     // A fit result is kept only if the fit reports success and T1 is strictly
                     // between 0 and 10000. Otherwise both T1 and S0 keep their default value.
-                    if (FitObject.status == VoxelWorkerT1IR.Status.Success && FitObject.T1 < 10000 && FitObject.T1 > 0)
+                    if (FitObject.status == AlgorithmStatus.Converged && FitObject.T1 < 10000 && FitObject.T1 > 0)
                     {
                         resultT1[i] = (float)FitObject.T1;
                         // The S0 output is written from the worker's S1 member.

@@ -519,7 +519,7 @@ namespace Mice.Nodes
                     // Each frame of each moving image gets its own folder, named m{image}t{frame};
                     // the output goes to the matching folder with "out" appended.
                     string imageFolder = Path.Combine(workDirectory, "m" + i.ToString() + "t" + j.ToString(), "image.mhd");
-                    MHDParser.Write(movingImage.Clone3D(j), imageFolder, false);
+                    MHDParser.Write(movingImage.Clone3D(j), imageFolder, false, false);
                     imageFolder = Path.Combine(workDirectory, "m" + i.ToString() + "t" + j.ToString() + "out", "image.mhd");
                     // This creates a folder named image.mhd inside the out folder, which in turn
                     // creates the out folder that transformix writes result.mhd into.

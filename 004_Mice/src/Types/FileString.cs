@@ -37,6 +37,9 @@ namespace Mice.Types
         {
             return new FileString(this.stringValue);
         }
+        public FileString()
+        {
+        }
         public FileString(string str)
         {
             stringValue = str;

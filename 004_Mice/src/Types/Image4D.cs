@@ -1412,7 +1412,7 @@ namespace Mice.Types
         private static Image ToItkImage(Image4DBool image)
         {
             // Get array of data
-            byte[] array = image.GetArray();
+            byte[] array = image.GetByteArray();
 
             // Create handle to pin array in memory (this prevents garbage collector from moving array in memory)
             GCHandle dataHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
@@ -1661,7 +1661,7 @@ namespace Mice.Types
         private static Image ToItkImage(Image4DBool image, int frame)
         {
             // Get array of data
-            byte[] array = image.GetArray();
+            byte[] array = image.GetByteArray();
 
             // Create handle to pin array in memory (this prevents garbage collector from moving array in memory)
             GCHandle dataHandle = GCHandle.Alloc(array, GCHandleType.Pinned);

@@ -747,7 +747,7 @@ namespace Mice.Visualization
                 // Two extra line breaks leave a visible gap between the patient block and the list
                 // of names.
                 if (s.Length > 0) s += "\n\n";
-                foreach (var ri in RenderItems.Reverse())
+                foreach (var ri in Enumerable.Reverse(RenderItems))
                 {
                     if (ri.Item != null && !ri.IsRoi)
                     {

@@ -48,7 +48,7 @@ namespace Mice.Utility.Dicom
                         }
                         continue;
                     }
-                    RTStructPolygon item = new RTStructPolygon(values, convert: false);
+                    RTStructPolygon item = new RTStructPolygon(values, calculateProjection: false);
                     list.Add(item);
                     // Every polygon of this sequence goes under the same ContourCounter value.
                     Struct.AddContour(item, ContourCounter);

@@ -36,7 +36,7 @@ namespace Mice.Utility.Dicom
             int gridDivisionsX,
             int gridDivisionsY,
             int gridDivisionsZ,
-            int numberOfPoints)
+            int numberOfPoints = 1)
         {
             this.Method = method;
 
@@ -102,7 +102,7 @@ namespace Mice.Utility.Dicom
 
                         foreach (var point in voxelOffsetPoints)
                         {
-                            if (rtstruct.IsPointInStruct(referenceImage.GetCenterOfVoxel(x, y, z, 0) + point))
+                            if (rtstruct.IsPointInStruct(referenceImage.GetCenterOfVoxel(x, y, z) + point))
                             {
                                 value = value + pointValue;
                             }
@@ -147,7 +147,7 @@ namespace Mice.Utility.Dicom
                             {
                                 value = 0;
 
-                                Vector3 voxelCenter = referenceImage.GetCenterOfVoxel(x, y, z, 0);
+                                Vector3 voxelCenter = referenceImage.GetCenterOfVoxel(x, y, z);
 
                                 foreach (var point in voxelOffsetPoints)
                                 {

@@ -131,7 +131,7 @@ namespace Mice.Utility.MHD
                     {
                         // The gzip stream must be closed before ToArray, because the footer is
                         // written only on close.
-                        using (var gzip = new GZipStream(atomStream, System.IO.
+                        using (var gzip = new GZipStream(atomStream, System.IO.Compression.
                             CompressionLevel.Optimal))
                         {
                             ms.CopyTo(gzip);
@@ -186,7 +186,7 @@ namespace Mice.Utility.MHD
             // to, and the data goes straight to the file stream.
             using (var fs =
                 new FileStream(dataFilename, FileMode.Create))
-            using (var gzip = new GZipStream(fs, System.IO.
+            using (var gzip = new GZipStream(fs, System.IO.Compression.
                 CompressionLevel.Optimal))
             {
                 // BinaryWriter writes little-endian, which matches BinaryDataByteOrderMSB = False
