@@ -113,6 +113,7 @@ namespace Mice
 
             consoleControl = new ConsoleControl();
             this.consoleControl.Dock = DockStyle.Fill;
+            this.consoleControl.NodeAddRequested += n => AddNodeToPanel(n);
             consoleOutputDockPanel.ControlContainer.Controls.Add(consoleControl);
 
             if (!System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl) || !System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl))

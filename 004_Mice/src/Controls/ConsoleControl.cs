@@ -164,6 +164,27 @@ namespace Mice.Controls
             }
         }
 
+        /// <summary>
+        /// Raised by "node add NAME" with a new node of that class; the main window puts it into
+        /// the open process.
+        /// </summary>
+        public event Action<Node> NodeAddRequested;
+
+        private void AddNode(string[] command)
+        {
+            // The command line was lower-cased, so class names are matched without regard to case,
+            // e.g. "node add nodeimagecreate".
+            string name = string.Join(" ", command.Skip(2)).Trim();
+            string key = Mice.Types.TypeDictionary.NodeDictionary.Keys.FirstOrDefault(k => k.ToLower() == name);
+            if (key == null)
+            {
+                WriteLine("MICE", "Unknown node: " + name);
+                return;
+            }
+            NodeAddRequested?.Invoke((Node)Activator.CreateInstance(Mice.Types.TypeDictionary.NodeDictionary[key]));
+            WriteLine("MICE", "Adding node: " + key);
+        }
+
         private void CheckLicense()
         {
             // Licensing

@@ -2429,6 +2429,14 @@ namespace Mice.Types
             }
         }
 
+        /// <summary>
+        /// One vtkImageData per frame, as ToVTKImageData(Image4D).
+        /// </summary>
+        public vtkImageData[] ToVTKImageData()
+        {
+            return ToVTKImageData(this);
+        }
+
         public static vtkImageData[] ToVTKImageData(Image4DFloat image)
         {
             vtkImageData[] vtkImages = new vtkImageData[image.SizeT];
