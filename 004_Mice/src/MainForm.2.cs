@@ -7,7 +7,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraTreeList.Nodes;
 using Mice.Controls;
 using Mice.Nodes;
-using Mice.Tools;
 using Mice.Types;
 using Mice.Utility;
 using Mice.Utility.IO;
@@ -114,6 +113,7 @@ namespace Mice
 
             consoleControl = new ConsoleControl();
             this.consoleControl.Dock = DockStyle.Fill;
+            this.consoleControl.NodeAddRequested += n => AddNodeToPanel(n);
             consoleOutputDockPanel.ControlContainer.Controls.Add(consoleControl);
 
             if (!System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl) || !System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl))
@@ -678,7 +678,7 @@ namespace Mice
 
         private void ProcessNodeEvent(Node sender, NodeEventArgs e)
         {
-            if (e.Command == NodeEventCommand.ChangeValue)
+            if (e.Command == NodeEventArgs.NodeEventCommand.Visualizer)
             {
                 this.visualizationControl.ProcessNodeEvent(sender, e);
             }

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using itk.simple;
 using Kitware.VTK;
 using Mice.LinearAlgebra;
+using Vector3 = Mice.LinearAlgebra.Vector3;
 using Mice.Utility;
 using Mice.Utility.ITK;
 
@@ -1098,17 +1099,17 @@ namespace Mice.Types
         {
             // The voxel checksum uses GetByteArray(5), so it depends on values only up to that
             // precision.
-            return Settings.CryptoHelper.ComputeSha256Hash(GetByteArray(5));
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(GetByteArray(5));
         }
 
         public string GetGeometryChecksum()
         {
-            return Settings.CryptoHelper.ComputeSha256Hash(GetGeometryByteArray());
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(GetGeometryByteArray());
         }
 
         public string GetMetadataChecksum()
         {
-            return Settings.CryptoHelper.ComputeSha256Hash(Encoding.ASCII.GetBytes(Name + Metadata.ToString()));
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(Encoding.ASCII.GetBytes(Name + Metadata.ToString()));
 
         }
 
@@ -1120,7 +1121,7 @@ namespace Mice.Types
         {
             List<byte> data = GetByteArray().ToList();
             data.AddRange(GetGeometryByteArray());
-            return Settings.CryptoHelper.ComputeSha256Hash(data.ToArray());
+            return Utility.Settings.CryptoHelper.ComputeSha256Hash(data.ToArray());
         }
 
         public bool IsotropicVoxels { get { return VoxelSizeX == VoxelSizeY && VoxelSizeY == VoxelSizeZ; } }
@@ -1411,7 +1412,7 @@ namespace Mice.Types
         private static Image ToItkImage(Image4DBool image)
         {
             // Get array of data
-            byte[] array = image.GetArray();
+            byte[] array = image.GetByteArray();
 
             // Create handle to pin array in memory (this prevents garbage collector from moving array in memory)
             GCHandle dataHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
@@ -1660,7 +1661,7 @@ namespace Mice.Types
         private static Image ToItkImage(Image4DBool image, int frame)
         {
             // Get array of data
-            byte[] array = image.GetArray();
+            byte[] array = image.GetByteArray();
 
             // Create handle to pin array in memory (this prevents garbage collector from moving array in memory)
             GCHandle dataHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
@@ -2426,6 +2427,14 @@ namespace Mice.Types
                     // Types other than float and bool return null instead of throwing.
                     return null;
             }
+        }
+
+        /// <summary>
+        /// One vtkImageData per frame, as ToVTKImageData(Image4D).
+        /// </summary>
+        public vtkImageData[] ToVTKImageData()
+        {
+            return ToVTKImageData(this);
         }
 
         public static vtkImageData[] ToVTKImageData(Image4DFloat image)

@@ -1,9 +1,9 @@
 using Kitware.VTK;
 using Mice.Controls.Visualization;
-using Mice.Controls.VisualizationWindow;
+using static Mice.Controls.VisualizationWindow;
 using Mice.LinearAlgebra;
 using Mice.Types;
-using Mice.Types.Image4D;
+using static Mice.Types.Image4D;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -747,7 +747,7 @@ namespace Mice.Visualization
                 // Two extra line breaks leave a visible gap between the patient block and the list
                 // of names.
                 if (s.Length > 0) s += "\n\n";
-                foreach (var ri in RenderItems.Reverse())
+                foreach (var ri in Enumerable.Reverse(RenderItems))
                 {
                     if (ri.Item != null && !ri.IsRoi)
                     {
