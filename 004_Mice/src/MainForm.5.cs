@@ -7,6 +7,7 @@ using Extreme.DataAnalysis;
 using Rennovia;
 using Rennovia.Graphing;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 using Rennovia.Threading;
 using Rennovia.Types;
 using Mice.Forms;

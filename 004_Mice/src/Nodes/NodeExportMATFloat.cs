@@ -9,6 +9,7 @@ using Mice.Utility;
 using Mice.Utility.MHD;
 using Mice.Utility.MAT;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 using Mice.Settings;
 using Glib.Base;
 

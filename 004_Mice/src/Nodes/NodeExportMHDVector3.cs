@@ -8,6 +8,7 @@ using Mice.UserControls;
 using Mice.Utility;
 using Mice.Utility.MHD;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 using Mice.Settings;
 using Glib.Base;
 

@@ -16,6 +16,7 @@ using Mice.Utility.Painting;
 using Mice.Utility.UI;
 using Mice.Utility.UI.Forms;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 
 namespace Mice.Utility.Documentation
 {
