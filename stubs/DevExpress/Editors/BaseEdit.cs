@@ -126,6 +126,7 @@ namespace DevExpress.XtraEditors
             get
             {
                 if (viewInfo == null || viewInfo.Item != properties) viewInfo = properties.CreateViewInfo();
+                if (viewInfo is ButtonEditViewInfo bv) bv.NativeButtons = inner == null ? null : NativeButtons;
                 viewInfo.Calc(ClientRectangle, editValue);
                 return viewInfo;
             }
@@ -136,6 +137,9 @@ namespace DevExpress.XtraEditors
 
         /// <summary>Type of native control the current settings need (null: painted).</summary>
         protected virtual Type InnerType => null;
+
+        /// <summary>Button kinds the native control shows itself.</summary>
+        protected virtual ButtonPredefines[] NativeButtons => null;
 
         /// <summary>Creates the native control; subclasses wire its events to SetValueFromInner.</summary>
         protected virtual Control CreateInner() { return null; }

@@ -123,6 +123,9 @@ namespace DevExpress.XtraEditors.ViewInfo
         public ButtonEditViewInfo(RepositoryItem item) : base(item) { }
 
         public EditorButtonObjectCollection RightButtons { get; } = new EditorButtonObjectCollection();
+
+        /// <summary>Button kinds that the editor's native control already shows (not drawn again).</summary>
+        internal ButtonPredefines[] NativeButtons { get; set; }
         public EditorButtonObjectCollection LeftButtons { get; } = new EditorButtonObjectCollection();
 
         /// <summary>Rectangles of the buttons as last drawn.</summary>
@@ -131,18 +134,21 @@ namespace DevExpress.XtraEditors.ViewInfo
         public override void Calc(Rectangle bounds, object value)
         {
             base.Calc(bounds, value);
+            content = ContentRect;
             RightButtons.Clear(); LeftButtons.Clear();
             if (Item is RepositoryItemButtonEdit be)
-                foreach (EditorButton b in be.Buttons.Where(b => b.Visible))
+                foreach (EditorButton b in be.Buttons.Where(b => b.Visible && (NativeButtons == null || !NativeButtons.Contains(b.Kind))))
                     (b.IsLeft ? LeftButtons : RightButtons).Add(b);
             LayoutButtons();
         }
+
+        Rectangle content;
 
         /// <summary>Places the buttons at the edges and shrinks the content rectangle to what is left.</summary>
         public void LayoutButtons()
         {
             ButtonBounds.Clear();
-            Rectangle c = ContentRect;
+            Rectangle c = content;
             int h = c.Height;
             int right = c.Right;
             foreach (EditorButton b in RightButtons.Reverse())

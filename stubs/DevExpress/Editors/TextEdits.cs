@@ -110,6 +110,9 @@ namespace DevExpress.XtraEditors
 
     public class PopupBaseEdit : ButtonEdit
     {
+        static readonly ButtonPredefines[] dropDown = { ButtonPredefines.Combo, ButtonPredefines.DropDown };
+        protected override ButtonPredefines[] NativeButtons => Inner is ComboBox || Inner is DateTimePicker ? dropDown : null;
+
         public new RepositoryItemPopupBase Properties => (RepositoryItemPopupBase)base.Properties;
     }
 
@@ -222,6 +225,9 @@ namespace DevExpress.XtraEditors
     /// <summary>Time editor over a DateTimePicker with up-down buttons.</summary>
     public class TimeEdit : ButtonEdit
     {
+        static readonly ButtonPredefines[] spin = { ButtonPredefines.SpinUp, ButtonPredefines.SpinDown };
+        protected override ButtonPredefines[] NativeButtons => spin;
+
         public override string EditorTypeName => "TimeEdit";
         public new RepositoryItemTimeEdit Properties => (RepositoryItemTimeEdit)base.Properties;
 
@@ -251,6 +257,9 @@ namespace DevExpress.XtraEditors
     /// <summary>Number editor over a NumericUpDown; the value is a decimal.</summary>
     public class SpinEdit : ButtonEdit
     {
+        static readonly ButtonPredefines[] spin = { ButtonPredefines.SpinUp, ButtonPredefines.SpinDown };
+        protected override ButtonPredefines[] NativeButtons => spin;
+
         public override string EditorTypeName => "SpinEdit";
         public new RepositoryItemSpinEdit Properties => (RepositoryItemSpinEdit)base.Properties;
 
