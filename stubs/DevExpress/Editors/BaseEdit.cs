@@ -45,7 +45,7 @@ namespace DevExpress.XtraEditors
     /// An editor: a value (EditValue) shown and edited under the settings of a repository item (Properties).
     /// Subclasses host a native WinForms control for the content; without one the registered painter draws it.
     /// </summary>
-    public class BaseEdit : BaseControl
+    public class BaseEdit : BaseControl, ISupportInitialize
     {
         RepositoryItem properties;
         object editValue;
@@ -249,6 +249,9 @@ namespace DevExpress.XtraEditors
         {
             (properties as RepositoryItemButtonEdit)?.RaiseButtonClick(this, new ButtonPressedEventArgs(button));
         }
+
+        public void BeginInit() { }
+        public void EndInit() { }
 
         protected override void Dispose(bool disposing)
         {

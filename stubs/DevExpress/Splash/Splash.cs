@@ -122,20 +122,6 @@ namespace DevExpress.XtraSplashScreen
     }
 }
 
-namespace DevExpress.Data
-{
-    public enum UnboundColumnType { Bound, Integer, Decimal, DateTime, String, Boolean, Object }
-
-    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
-
-    public class SelectionChangedEventArgs : EventArgs
-    {
-        public SelectionChangedEventArgs(CollectionChangeAction action, int controllerRow) { Action = action; ControllerRow = controllerRow; }
-        public CollectionChangeAction Action { get; }
-        public int ControllerRow { get; }
-    }
-}
-
 namespace DevExpress.XtraEditors.Popup { public static class NamespaceMarker { } }
 namespace DevExpress.XtraEditors.DXErrorProvider { public static class NamespaceMarker { } }
 namespace DevExpress.XtraEditors.ButtonPanel { public static class NamespaceMarker { } }

@@ -35,7 +35,7 @@ namespace DevExpress.Utils
     /// <summary>Serialized image strip from a .resx file; the resources are not shipped, so it carries nothing.</summary>
     public class ImageCollectionStreamer { }
 
-    public class ImageCollection : Component
+    public class ImageCollection : Component, ISupportInitialize
     {
         public ImageCollection() { Images = new ImageCollectionImages(this); }
         public ImageCollection(IContainer container) : this() { container?.Add(this); }
@@ -45,6 +45,9 @@ namespace DevExpress.Utils
         public ImageCollectionStreamer ImageStream { get; set; }
 
         public void AddImage(Image image) { Images.Add(image); }
+
+        public void BeginInit() { }
+        public void EndInit() { }
 
         public void InsertGalleryImage(string name, string resourceName, Image image, int index)
         {
