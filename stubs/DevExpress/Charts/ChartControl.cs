@@ -44,7 +44,6 @@ namespace DevExpress.XtraCharts
         public string Name { get; set; }
         public ViewType ViewType { get; }
         public SeriesPointCollection Points { get; } = new SeriesPointCollection();
-        public bool Visible { get; set; } = true;
     }
 
     public class SeriesCollection : DXCollection<Series> { }
@@ -54,7 +53,6 @@ namespace DevExpress.XtraCharts
         public string Text { get; set; } = "";
         public Font Font { get; set; }
         public Color TextColor { get; set; }
-        public bool Visible { get; set; } = true;
     }
 
     public class ChartTitleCollection : DXCollection<ChartTitle> { }
@@ -92,7 +90,6 @@ namespace DevExpress.XtraCharts
     public class Legend
     {
         public string Name { get; set; }
-        public DefaultBoolean Visibility { get; set; }
     }
 
     /// <summary>Chart drawing its series as lines over numbered axes, with titles and a legend.</summary>
@@ -174,7 +171,7 @@ namespace DevExpress.XtraCharts
             var diagram = (XYDiagram)Diagram;
             Rectangle area = Rectangle.Inflate(bounds, -8, -8);
 
-            foreach (ChartTitle t in Titles.Where(t => t.Visible && !string.IsNullOrEmpty(t.Text)))
+            foreach (ChartTitle t in Titles.Where(t => !string.IsNullOrEmpty(t.Text)))
             {
                 Font f = t.Font ?? new Font(Font.FontFamily, 12f);
                 int h = (int)Math.Ceiling(g.MeasureString(t.Text, f, area.Width).Height);
@@ -184,11 +181,11 @@ namespace DevExpress.XtraCharts
                 area = Rectangle.FromLTRB(area.X, area.Y + h + 4, area.Right, area.Bottom);
             }
 
-            List<Series> shown = Series.Where(s => s.Visible && s.Points.Count > 0).ToList();
+            List<Series> shown = Series.Where(s => s.Points.Count > 0).ToList();
             if (shown.Count == 0) return;
 
             // Legend at the right.
-            if (Legend.Visibility != DefaultBoolean.False && shown.Any(s => !string.IsNullOrEmpty(s.Name)))
+            if (shown.Any(s => !string.IsNullOrEmpty(s.Name)))
             {
                 int lw = (int)shown.Max(s => g.MeasureString(s.Name ?? "", Font).Width) + 28;
                 int lh = shown.Count * (Font.Height + 4) + 6;

@@ -20,7 +20,6 @@ namespace DevExpress.XtraEditors
         internal FormIconOptions(Form form) { this.form = form; }
         public Icon Icon { get => form.Icon; set { if (value != null) form.Icon = value; } }
         public bool ShowIcon { get => form.ShowIcon; set => form.ShowIcon = value; }
-        public Image Image { get; set; }
     }
 
     /// <summary>Form in the one palette; Appearance sets its colours and font.</summary>
@@ -37,7 +36,6 @@ namespace DevExpress.XtraEditors
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public FormIconOptions IconOptions { get; }
         public FormBorderEffect FormBorderEffect { get; set; }
-        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
     }
 
     public class XtraUserControl : UserControl
@@ -50,7 +48,6 @@ namespace DevExpress.XtraEditors
         }
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
     }
 
     /// <summary>Panel with an appearance and a DevExpress border style (drawn as a one-pixel frame).</summary>
@@ -65,7 +62,6 @@ namespace DevExpress.XtraEditors
         }
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
         public new BorderStyles BorderStyle { get => borderStyle; set { borderStyle = value; Invalidate(); } }
 
         protected virtual bool DrawsBorder => borderStyle != BorderStyles.NoBorder;
@@ -151,7 +147,6 @@ namespace DevExpress.XtraEditors
         public DefaultBoolean AllowGlyphSkinning { get; set; }
         public Image Image { get => image; set { image = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public ImageLocation Location { get; set; }
-        public ImageAlignToText ImageToTextAlignment { get; set; }
     }
 
     /// <summary>Flat button in the palette; ImageOptions.Image shows beside the text.</summary>
@@ -179,10 +174,7 @@ namespace DevExpress.XtraEditors
 
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public AppearanceObject AppearanceDisabled { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
-        public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
         public BaseButtonImageOptions ImageOptions { get; } = new BaseButtonImageOptions();
-        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
         public DefaultBoolean ShowFocusRectangle { get; set; }
         public IDXMenuManager MenuManager { get; set; }
 
@@ -225,9 +217,6 @@ namespace DevExpress.XtraEditors
                 CheckedChanged?.Invoke(this, EventArgs.Empty);
             }
         }
-
-        public string GroupIndex { get; set; }
-        public bool AllowAllUnchecked { get; set; }
 
         protected override void OnClick(EventArgs e)
         {
@@ -333,11 +322,8 @@ namespace DevExpress.XtraEditors
         public int FilterIndex { get => dialog.FilterIndex; set => dialog.FilterIndex = value; }
         public bool Multiselect { get => dialog.Multiselect; set => dialog.Multiselect = value; }
         public string Title { get => dialog.Title; set => dialog.Title = value; }
-        public string InitialDirectory { get => dialog.InitialDirectory; set => dialog.InitialDirectory = value; }
-        public bool RestoreDirectory { get => dialog.RestoreDirectory; set => dialog.RestoreDirectory = value; }
 
         public DialogResult ShowDialog() { return dialog.ShowDialog(); }
-        public DialogResult ShowDialog(IWin32Window owner) { return dialog.ShowDialog(owner); }
 
         protected override void Dispose(bool disposing) { if (disposing) dialog.Dispose(); base.Dispose(disposing); }
     }
@@ -350,13 +336,10 @@ namespace DevExpress.XtraEditors
         public string FileName { get => dialog.FileName; set => dialog.FileName = value; }
         public string Filter { get => dialog.Filter; set => dialog.Filter = value; }
         public int FilterIndex { get => dialog.FilterIndex; set => dialog.FilterIndex = value; }
-        public string Title { get => dialog.Title; set => dialog.Title = value; }
         public string InitialDirectory { get => dialog.InitialDirectory; set => dialog.InitialDirectory = value; }
         public bool RestoreDirectory { get => dialog.RestoreDirectory; set => dialog.RestoreDirectory = value; }
-        public string DefaultExt { get => dialog.DefaultExt; set => dialog.DefaultExt = value; }
 
         public DialogResult ShowDialog() { return dialog.ShowDialog(); }
-        public DialogResult ShowDialog(IWin32Window owner) { return dialog.ShowDialog(owner); }
 
         protected override void Dispose(bool disposing) { if (disposing) dialog.Dispose(); base.Dispose(disposing); }
     }
@@ -369,11 +352,8 @@ namespace DevExpress.XtraEditors
         public FolderBrowserDialogStyle DialogStyle { get; set; }
         public string SelectedPath { get => dialog.SelectedPath; set => dialog.SelectedPath = value; }
         public string Title { get => dialog.Description; set => dialog.Description = value; }
-        public string Description { get => dialog.Description; set => dialog.Description = value; }
-        public bool ShowNewFolderButton { get => dialog.ShowNewFolderButton; set => dialog.ShowNewFolderButton = value; }
 
         public DialogResult ShowDialog() { return dialog.ShowDialog(); }
-        public DialogResult ShowDialog(IWin32Window owner) { return dialog.ShowDialog(owner); }
 
         protected override void Dispose(bool disposing) { if (disposing) dialog.Dispose(); base.Dispose(disposing); }
     }
@@ -416,10 +396,7 @@ namespace DevExpress.XtraEditors.TableLayout
     public class TableDefinitionLength
     {
         public double Value { get; set; }
-        public TableDefinitionLengthType Type { get; set; }
     }
-
-    public enum TableDefinitionLengthType { Pixel, Star }
 
     public class TableColumnDefinition
     {

@@ -136,13 +136,10 @@ namespace DevExpress.XtraEditors.Controls
 
     public class CheckedListBoxItem
     {
-        public CheckedListBoxItem() { }
-        public CheckedListBoxItem(object value) { Value = value; }
         public object Value { get; set; }
         public CheckState CheckState { get; set; }
         public object Tag { get; set; }
-        public string Description { get; set; }
-        public override string ToString() { return Description ?? Value?.ToString() ?? ""; }
+        public override string ToString() { return Value?.ToString() ?? ""; }
     }
 
     public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);

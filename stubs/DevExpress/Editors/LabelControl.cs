@@ -226,7 +226,7 @@ namespace DevExpress.XtraEditors
             foreach (var l in links)
                 if (l.Key.Contains(e.Location))
                 {
-                    var args = new HyperlinkClickEventArgs { Link = l.Value, Text = l.Value };
+                    var args = new HyperlinkClickEventArgs { Link = l.Value };
                     HyperlinkClick?.Invoke(this, args);
                     toolTipController?.RaiseHyperlinkClick(this, args);
                     return;

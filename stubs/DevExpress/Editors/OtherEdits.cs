@@ -48,12 +48,6 @@ namespace DevExpress.XtraEditors
             get => EditValue is bool b ? b : string.Equals(EditValue?.ToString(), "true", StringComparison.OrdinalIgnoreCase);
             set => EditValue = value;
         }
-
-        public CheckState CheckState
-        {
-            get => Checked ? CheckState.Checked : CheckState.Unchecked;
-            set => Checked = value != CheckState.Unchecked;
-        }
     }
 
     /// <summary>Shows an image (painted, scaled to fit).</summary>
@@ -74,15 +68,11 @@ namespace DevExpress.XtraEditors
             if (!(EditValue is Image img)) return;
             e.Graphics.InterpolationMode = Properties.PictureInterpolationMode == InterpolationMode.Invalid ? InterpolationMode.Default : Properties.PictureInterpolationMode;
             Rectangle c = ClientRectangle;
-            float scale = Properties.SizeMode == PictureSizeMode.Stretch ? 1 : Math.Min(1f, Math.Min((float)c.Width / img.Width, (float)c.Height / img.Height));
-            if (Properties.SizeMode == PictureSizeMode.Stretch) { e.Graphics.DrawImage(img, c); return; }
-            if (Properties.SizeMode == PictureSizeMode.Zoom) scale = Math.Min((float)c.Width / img.Width, (float)c.Height / img.Height);
+            float scale = Math.Min(1f, Math.Min((float)c.Width / img.Width, (float)c.Height / img.Height));
             int w = (int)(img.Width * scale), h = (int)(img.Height * scale);
             e.Graphics.DrawImage(img, c.X + (c.Width - w) / 2, c.Y + (c.Height - h) / 2, w, h);
         }
     }
-
-    public enum PictureSizeMode { Clip, Stretch, Zoom, StretchHorizontal, StretchVertical, Squeeze }
 
     public class ProgressBarBaseControl : BaseEdit
     {
@@ -121,7 +111,6 @@ namespace DevExpress.XtraEditors
         public new RepositoryItemProgressBar Properties => (RepositoryItemProgressBar)base.Properties;
 
         public void PerformStep() { Position = Math.Min(Properties.Maximum, Position + Properties.Step); }
-        public void Increment(int value) { Position = Math.Min(Properties.Maximum, Position + value); }
     }
 
     public class MarqueeProgressBarControl : ProgressBarBaseControl
@@ -133,7 +122,6 @@ namespace DevExpress.XtraEditors
         {
             var p = (ProgressBar)Inner;
             p.Style = ProgressBarStyle.Marquee;
-            p.MarqueeAnimationSpeed = Properties.MarqueeAnimationSpeed;
         }
 
         protected override void WriteInner() { }
@@ -166,7 +154,6 @@ namespace DevExpress.XtraEditors
             t.TickFrequency = Math.Max(1, Properties.TickFrequency);
             t.TickStyle = Properties.TickStyle;
             t.LargeChange = Properties.LargeChange;
-            t.SmallChange = Properties.SmallChange;
             t.Enabled = !Properties.ReadOnly;
         }
 

@@ -56,7 +56,6 @@ namespace DevExpress.XtraEditors.Repository
         public string Name { get; set; }
         public string NullText { get; set; } = "";
         public string NullValuePrompt { get; set; }
-        public object Tag { get; set; }
 
         bool readOnly;
         public bool ReadOnly { get => readOnly; set { readOnly = value; OnPropertiesChanged(); } }
@@ -129,7 +128,6 @@ namespace DevExpress.XtraEditors.Repository
         public FormatInfo EditFormat { get; } = new FormatInfo();
         public MaskProperties Mask { get; } = new MaskProperties();
         public int MaxLength { get; set; }
-        public CharacterCasing CharacterCasing { get; set; }
 
         public override string GetDisplayText(object value)
         {
@@ -145,9 +143,6 @@ namespace DevExpress.XtraEditors.Repository
     {
         public override string EditorTypeName => "MemoEdit";
         public bool AcceptsReturn { get; set; } = true;
-        public bool AcceptsTab { get; set; }
-        public bool WordWrap { get; set; } = true;
-        public ScrollBars ScrollBars { get; set; } = ScrollBars.Vertical;
     }
 
     public class RepositoryItemButtonEdit : RepositoryItemTextEdit
@@ -194,8 +189,6 @@ namespace DevExpress.XtraEditors.Repository
         public override string EditorTypeName => "SpinEdit";
         public decimal MinValue { get; set; }
         public decimal MaxValue { get; set; }
-        public decimal Increment { get; set; } = 1;
-        public bool IsFloatValue { get; set; } = true;
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
     }
 
@@ -213,7 +206,6 @@ namespace DevExpress.XtraEditors.Repository
         public override string EditorTypeName => "ComboBoxEdit";
         public ComboBoxItemCollection Items { get; } = new ComboBoxItemCollection();
         public HighlightStyle HighlightedItemStyle { get; set; }
-        public int DropDownRows { get; set; } = 7;
 
         bool sorted;
         public bool Sorted { get => sorted; set { sorted = value; OnPropertiesChanged(); } }
@@ -325,7 +317,6 @@ namespace DevExpress.XtraEditors.Repository
         public InterpolationMode PictureInterpolationMode { get; set; } = InterpolationMode.Default;
         public CameraMenuItemVisibility ShowCameraMenuItem { get; set; }
         public bool ShowMenu { get; set; } = true;
-        public PictureSizeMode SizeMode { get; set; }
     }
 
     public class RepositoryItemBaseProgressBar : RepositoryItem
@@ -347,7 +338,6 @@ namespace DevExpress.XtraEditors.Repository
     {
         public override string EditorTypeName => "MarqueeProgressBarControl";
         public ProgressAnimationMode ProgressAnimationMode { get; set; }
-        public int MarqueeAnimationSpeed { get; set; } = 100;
     }
 
     public class RepositoryItemTrackBar : RepositoryItem
@@ -361,7 +351,6 @@ namespace DevExpress.XtraEditors.Repository
         public AppearanceObject LabelAppearance { get; } = new AppearanceObject();
         public TrackBarLabelCollection Labels { get; } = new TrackBarLabelCollection();
         public int LargeChange { get; set; } = 5;
-        public int SmallChange { get; set; } = 1;
         public int Maximum { get => maximum; set { maximum = value; OnPropertiesChanged(); } }
         public int Minimum { get => minimum; set { minimum = value; OnPropertiesChanged(); } }
         public bool ShowLabels { get; set; }
@@ -380,7 +369,6 @@ namespace DevExpress.XtraEditors.Repository
         public TrackBarLabel(string label, int value) { Label = label; Value = value; }
         public string Label { get; set; } = "";
         public int Value { get; set; }
-        public bool Visible { get; set; } = true;
     }
 
     public class TrackBarLabelCollection : DXCollection<TrackBarLabel> { }

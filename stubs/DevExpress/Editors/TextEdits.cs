@@ -44,7 +44,6 @@ namespace DevExpress.XtraEditors
             var tb = (TextBox)Inner;
             tb.ReadOnly = Properties.ReadOnly;
             tb.MaxLength = Properties.MaxLength > 0 ? Properties.MaxLength : 32767;
-            tb.CharacterCasing = Properties.CharacterCasing;
             tb.TextAlign = Properties.Appearance.TextOptions.HAlignment == Utils.HorzAlignment.Center ? HorizontalAlignment.Center
                 : Properties.Appearance.TextOptions.HAlignment == Utils.HorzAlignment.Far ? HorizontalAlignment.Right : HorizontalAlignment.Left;
         }
@@ -61,13 +60,6 @@ namespace DevExpress.XtraEditors
             set { if (Inner is TextBoxBase tb) tb.SelectionStart = value; }
         }
 
-        public int SelectionLength
-        {
-            get => (Inner as TextBoxBase)?.SelectionLength ?? 0;
-            set { if (Inner is TextBoxBase tb) tb.SelectionLength = value; }
-        }
-
-        public void SelectAll() { (Inner as TextBoxBase)?.SelectAll(); }
         public void ScrollToCaret() { (Inner as TextBoxBase)?.ScrollToCaret(); }
     }
 
@@ -81,6 +73,7 @@ namespace DevExpress.XtraEditors
         {
             var tb = (TextBox)base.CreateInner();
             tb.Multiline = true;
+            tb.ScrollBars = ScrollBars.Vertical;
             return tb;
         }
 
@@ -89,9 +82,6 @@ namespace DevExpress.XtraEditors
             base.ApplyProperties();
             var tb = (TextBox)Inner;
             tb.AcceptsReturn = Properties.AcceptsReturn;
-            tb.AcceptsTab = Properties.AcceptsTab;
-            tb.WordWrap = Properties.WordWrap;
-            tb.ScrollBars = Properties.ScrollBars;
         }
 
         public string[] Lines
@@ -139,7 +129,6 @@ namespace DevExpress.XtraEditors
             var cb = (ComboBox)Inner;
             cb.DropDownStyle = Properties.TextEditStyle == TextEditStyles.Standard && !Properties.ReadOnly ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
             cb.Enabled = !Properties.ReadOnly;
-            cb.MaxDropDownItems = Math.Max(1, Properties.DropDownRows);
             if (Properties.Sorted)
             {
                 List<object> sorted = Properties.Items.OrderBy(o => o?.ToString(), StringComparer.CurrentCulture).ToList();
@@ -181,8 +170,6 @@ namespace DevExpress.XtraEditors
             set => EditValue = value;
         }
 
-        public void ShowPopup() { if (Inner is ComboBox cb) cb.DroppedDown = true; }
-        public void ClosePopup() { if (Inner is ComboBox cb) cb.DroppedDown = false; }
     }
 
     /// <summary>Date editor over a DateTimePicker.</summary>
@@ -280,7 +267,6 @@ namespace DevExpress.XtraEditors
             bool limited = Properties.MinValue != 0 || Properties.MaxValue != 0;
             n.Minimum = limited ? Properties.MinValue : decimal.MinValue;
             n.Maximum = limited ? Properties.MaxValue : decimal.MaxValue;
-            n.Increment = Properties.Increment;
             n.ReadOnly = Properties.ReadOnly;
         }
 

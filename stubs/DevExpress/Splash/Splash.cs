@@ -38,7 +38,6 @@ namespace DevExpress.XtraWaitForm
         public int LineAnimationElementHeight { get; set; }
         public int RingAnimationDiameter { get; set; }
 
-        public string Caption { get => caption.Text; set => caption.Text = value; }
         public string Description { get => description.Text; set => description.Text = value; }
     }
 
@@ -57,7 +56,6 @@ namespace DevExpress.XtraWaitForm
             Controls.Add(panel);
         }
 
-        public virtual void SetCaption(string caption) { panel.Caption = caption; }
         public virtual void SetDescription(string description) { panel.Description = description; }
     }
 }
@@ -113,11 +111,6 @@ namespace DevExpress.XtraSplashScreen
         public void SetWaitFormDescription(string description)
         {
             if (form is WaitForm w && w.IsHandleCreated) w.BeginInvoke((Action)(() => w.SetDescription(description)));
-        }
-
-        public void SetWaitFormCaption(string caption)
-        {
-            if (form is WaitForm w && w.IsHandleCreated) w.BeginInvoke((Action)(() => w.SetCaption(caption)));
         }
     }
 }

@@ -14,11 +14,8 @@ namespace DevExpress.XtraTab
 
     public class PageAppearance
     {
-        public AppearanceObject Header { get; } = new AppearanceObject();
         public AppearanceObject HeaderActive { get; } = new AppearanceObject();
         public AppearanceObject HeaderSelected { get; } = new AppearanceObject();
-        public AppearanceObject HeaderHotTracked { get; } = new AppearanceObject();
-        public AppearanceObject PageClient { get; } = new AppearanceObject();
     }
 
     public class XtraTabPage : TabPage
@@ -70,9 +67,9 @@ namespace DevExpress.XtraTab
         {
             Rectangle r = GetTabRect(e.Index);
             bool selected = e.Index == SelectedIndex;
-            AppearanceObject a = selected ? AppearancePage.HeaderActive : AppearancePage.Header;
+            AppearanceObject a = AppearancePage.HeaderActive;
             using (var b = new SolidBrush(selected ? SkinPalette.Highlight : SkinPalette.Button)) e.Graphics.FillRectangle(b, r);
-            Font f = a.Options.UseFont ? a.Font : Font;
+            Font f = selected && a.Options.UseFont ? a.Font : Font;
             Rectangle text = HasClose(e.Index) ? Rectangle.FromLTRB(r.X, r.Y, r.Right - CloseSize - 4, r.Bottom) : r;
             TextRenderer.DrawText(e.Graphics, TabPages[e.Index].Text, f, text, SkinPalette.Fore, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
             if (HasClose(e.Index))

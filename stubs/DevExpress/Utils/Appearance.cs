@@ -135,6 +135,5 @@ namespace DevExpress.Utils
     public class HyperlinkClickEventArgs : EventArgs
     {
         public string Link { get; set; }
-        public string Text { get; set; }
     }
 }
