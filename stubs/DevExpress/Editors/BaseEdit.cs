@@ -180,8 +180,8 @@ namespace DevExpress.XtraEditors
                     inner.KeyDown += (s, e) => OnKeyDown(e);
                     inner.KeyUp += (s, e) => OnKeyUp(e);
                     inner.KeyPress += (s, e) => OnKeyPress(e);
-                    inner.MouseDown += (s, e) => OnMouseDown(e);
-                    inner.MouseUp += (s, e) => OnMouseUp(e);
+                    inner.MouseDown += (s, e) => OnMouseDown(Translate(e));
+                    inner.MouseUp += (s, e) => OnMouseUp(Translate(e));
                     inner.MouseWheel += (s, e) => OnMouseWheel(e);
                     inner.DoubleClick += (s, e) => OnDoubleClick(e);
                     inner.Enter += (s, e) => OnEnter(e);
@@ -201,6 +201,11 @@ namespace DevExpress.XtraEditors
                 LayoutInner();
             }
             Invalidate();
+        }
+
+        MouseEventArgs Translate(MouseEventArgs e)
+        {
+            return new MouseEventArgs(e.Button, e.Clicks, e.X + inner.Left, e.Y + inner.Top, e.Delta);
         }
 
         void LayoutInner()

@@ -368,6 +368,12 @@ namespace DevExpress.XtraEditors
             var cb = new ComboBox { FlatStyle = FlatStyle.Flat, IntegralHeight = false };
             cb.SelectionChangeCommitted += (s, e) => { if (cb.SelectedItem is Row r) SetValueFromInner(r.Value); };
             cb.TextUpdate += (s, e) => Suggest(cb);
+            cb.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode != Keys.Enter) return;
+                Row r = cb.SelectedItem as Row ?? (cb.Text.Length > 0 ? cb.Items.OfType<Row>().FirstOrDefault() : null);
+                if (r != null) { cb.DroppedDown = false; SetValueFromInner(r.Value); e.Handled = true; }
+            };
             return cb;
         }
 
@@ -426,13 +432,15 @@ namespace DevExpress.XtraEditors
             try { found = await args.QuerySuggestions; }
             catch (OperationCanceledException) { return; }
             if (token.IsCancellationRequested || cb.IsDisposed) return;
+            string typed = cb.Text;
+            int caret = cb.SelectionStart;
             cb.BeginUpdate();
             cb.Items.Clear();
             foreach (object item in found) cb.Items.Add(MakeRow(item));
             cb.EndUpdate();
-            cb.Text = text;
-            cb.SelectionStart = text.Length;
             cb.DroppedDown = cb.Items.Count > 0;
+            cb.Text = typed;
+            cb.Select(Math.Min(caret, typed.Length), 0);
             Cursor.Current = Cursors.Default;
         }
     }
