@@ -1,0 +1,12 @@
+// Stand-in for DevExpress WinForms controls: namespaces of the PDF viewer, which the program only imports.
+namespace DevExpress.XtraPdfViewer
+{
+    /// <summary>Only imported by the program.</summary>
+    public static class StandInNamespaceMarker { }
+}
+
+namespace DevExpress.XtraPdfViewer.Dialogs.Print
+{
+    /// <summary>Only imported by the program.</summary>
+    public static class StandInNamespaceMarker { }
+}
