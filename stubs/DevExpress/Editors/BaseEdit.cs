@@ -45,7 +45,7 @@ namespace DevExpress.XtraEditors
     /// An editor: a value (EditValue) shown and edited under the settings of a repository item (Properties).
     /// Subclasses host a native WinForms control for the content; without one the registered painter draws it.
     /// </summary>
-    public class BaseEdit : BaseControl
+    public class BaseEdit : BaseControl, ISupportInitialize
     {
         RepositoryItem properties;
         object editValue;
@@ -126,6 +126,7 @@ namespace DevExpress.XtraEditors
             get
             {
                 if (viewInfo == null || viewInfo.Item != properties) viewInfo = properties.CreateViewInfo();
+                if (viewInfo is ButtonEditViewInfo bv) bv.NativeButtons = inner == null ? null : NativeButtons;
                 viewInfo.Calc(ClientRectangle, editValue);
                 return viewInfo;
             }
@@ -136,6 +137,9 @@ namespace DevExpress.XtraEditors
 
         /// <summary>Type of native control the current settings need (null: painted).</summary>
         protected virtual Type InnerType => null;
+
+        /// <summary>Button kinds the native control shows itself.</summary>
+        protected virtual ButtonPredefines[] NativeButtons => null;
 
         /// <summary>Creates the native control; subclasses wire its events to SetValueFromInner.</summary>
         protected virtual Control CreateInner() { return null; }
@@ -245,6 +249,9 @@ namespace DevExpress.XtraEditors
         {
             (properties as RepositoryItemButtonEdit)?.RaiseButtonClick(this, new ButtonPressedEventArgs(button));
         }
+
+        public void BeginInit() { }
+        public void EndInit() { }
 
         protected override void Dispose(bool disposing)
         {

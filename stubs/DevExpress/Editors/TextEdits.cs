@@ -44,7 +44,6 @@ namespace DevExpress.XtraEditors
             var tb = (TextBox)Inner;
             tb.ReadOnly = Properties.ReadOnly;
             tb.MaxLength = Properties.MaxLength > 0 ? Properties.MaxLength : 32767;
-            tb.CharacterCasing = Properties.CharacterCasing;
             tb.TextAlign = Properties.Appearance.TextOptions.HAlignment == Utils.HorzAlignment.Center ? HorizontalAlignment.Center
                 : Properties.Appearance.TextOptions.HAlignment == Utils.HorzAlignment.Far ? HorizontalAlignment.Right : HorizontalAlignment.Left;
         }
@@ -61,13 +60,6 @@ namespace DevExpress.XtraEditors
             set { if (Inner is TextBoxBase tb) tb.SelectionStart = value; }
         }
 
-        public int SelectionLength
-        {
-            get => (Inner as TextBoxBase)?.SelectionLength ?? 0;
-            set { if (Inner is TextBoxBase tb) tb.SelectionLength = value; }
-        }
-
-        public void SelectAll() { (Inner as TextBoxBase)?.SelectAll(); }
         public void ScrollToCaret() { (Inner as TextBoxBase)?.ScrollToCaret(); }
     }
 
@@ -81,6 +73,7 @@ namespace DevExpress.XtraEditors
         {
             var tb = (TextBox)base.CreateInner();
             tb.Multiline = true;
+            tb.ScrollBars = ScrollBars.Vertical;
             return tb;
         }
 
@@ -89,9 +82,6 @@ namespace DevExpress.XtraEditors
             base.ApplyProperties();
             var tb = (TextBox)Inner;
             tb.AcceptsReturn = Properties.AcceptsReturn;
-            tb.AcceptsTab = Properties.AcceptsTab;
-            tb.WordWrap = Properties.WordWrap;
-            tb.ScrollBars = Properties.ScrollBars;
         }
 
         public string[] Lines
@@ -110,6 +100,9 @@ namespace DevExpress.XtraEditors
 
     public class PopupBaseEdit : ButtonEdit
     {
+        static readonly ButtonPredefines[] dropDown = { ButtonPredefines.Combo, ButtonPredefines.DropDown };
+        protected override ButtonPredefines[] NativeButtons => Inner is ComboBox || Inner is DateTimePicker ? dropDown : null;
+
         public new RepositoryItemPopupBase Properties => (RepositoryItemPopupBase)base.Properties;
     }
 
@@ -136,7 +129,6 @@ namespace DevExpress.XtraEditors
             var cb = (ComboBox)Inner;
             cb.DropDownStyle = Properties.TextEditStyle == TextEditStyles.Standard && !Properties.ReadOnly ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
             cb.Enabled = !Properties.ReadOnly;
-            cb.MaxDropDownItems = Math.Max(1, Properties.DropDownRows);
             if (Properties.Sorted)
             {
                 List<object> sorted = Properties.Items.OrderBy(o => o?.ToString(), StringComparer.CurrentCulture).ToList();
@@ -178,8 +170,6 @@ namespace DevExpress.XtraEditors
             set => EditValue = value;
         }
 
-        public void ShowPopup() { if (Inner is ComboBox cb) cb.DroppedDown = true; }
-        public void ClosePopup() { if (Inner is ComboBox cb) cb.DroppedDown = false; }
     }
 
     /// <summary>Date editor over a DateTimePicker.</summary>
@@ -222,6 +212,9 @@ namespace DevExpress.XtraEditors
     /// <summary>Time editor over a DateTimePicker with up-down buttons.</summary>
     public class TimeEdit : ButtonEdit
     {
+        static readonly ButtonPredefines[] spin = { ButtonPredefines.SpinUp, ButtonPredefines.SpinDown };
+        protected override ButtonPredefines[] NativeButtons => spin;
+
         public override string EditorTypeName => "TimeEdit";
         public new RepositoryItemTimeEdit Properties => (RepositoryItemTimeEdit)base.Properties;
 
@@ -251,6 +244,9 @@ namespace DevExpress.XtraEditors
     /// <summary>Number editor over a NumericUpDown; the value is a decimal.</summary>
     public class SpinEdit : ButtonEdit
     {
+        static readonly ButtonPredefines[] spin = { ButtonPredefines.SpinUp, ButtonPredefines.SpinDown };
+        protected override ButtonPredefines[] NativeButtons => spin;
+
         public override string EditorTypeName => "SpinEdit";
         public new RepositoryItemSpinEdit Properties => (RepositoryItemSpinEdit)base.Properties;
 
@@ -271,7 +267,6 @@ namespace DevExpress.XtraEditors
             bool limited = Properties.MinValue != 0 || Properties.MaxValue != 0;
             n.Minimum = limited ? Properties.MinValue : decimal.MinValue;
             n.Maximum = limited ? Properties.MaxValue : decimal.MaxValue;
-            n.Increment = Properties.Increment;
             n.ReadOnly = Properties.ReadOnly;
         }
 
