@@ -10,6 +10,7 @@ namespace DevExpress.Data
 
     public class SelectionChangedEventArgs : EventArgs
     {
+        public SelectionChangedEventArgs() : this(CollectionChangeAction.Refresh, -1) { }
         public SelectionChangedEventArgs(CollectionChangeAction action, int controllerRow) { Action = action; ControllerRow = controllerRow; }
         public CollectionChangeAction Action { get; }
         public int ControllerRow { get; }
