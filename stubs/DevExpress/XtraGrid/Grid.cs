@@ -391,7 +391,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                     focusedRow = row;
                     FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(old, row));
                 };
-                g.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, new Data.SelectionChangedEventArgs());
+                g.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, new Data.SelectionChangedEventArgs(CollectionChangeAction.Refresh, -1));
                 g.CurrentCellDirtyStateChanged += (s, e) => { if (g.CurrentCell is DataGridViewCheckBoxCell) g.CommitEdit(DataGridViewDataErrorContexts.Commit); };
                 if (value.MainView == null) value.MainView = this;
             }
