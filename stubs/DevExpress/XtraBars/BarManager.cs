@@ -192,7 +192,7 @@ namespace DevExpress.XtraBars
     }
 
     /// <summary>Owns the bars and items of a form; places each bar in the dock control of its edge.</summary>
-    public class BarManager : Component, ISupportInitialize
+    public class BarManager : Component, ISupportInitialize, DevExpress.Utils.Menu.IDXMenuManager
     {
         Control form;
         internal readonly HashSet<BarItem> Known = new HashSet<BarItem>();
@@ -279,7 +279,7 @@ namespace DevExpress.XtraBars
     }
 
     /// <summary>A context menu of links, shown where asked.</summary>
-    public class PopupMenu : Component, ILinkOwner, ISupportInitialize
+    public class PopupMenu : Component, ILinkOwner, ISupportInitialize, DevExpress.Utils.Menu.IDXDropDownControl
     {
         ContextMenuStrip menu;
 
@@ -313,6 +313,8 @@ namespace DevExpress.XtraBars
         }
 
         public void HidePopup() { menu?.Close(); }
+
+        void DevExpress.Utils.Menu.IDXDropDownControl.Show(DevExpress.Utils.Menu.IDXMenuManager manager, Control control, Point pos) { ShowPopup(control.PointToScreen(pos)); }
 
         public void BeginInit() { }
         public void EndInit() { }
