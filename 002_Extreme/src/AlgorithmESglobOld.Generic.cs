@@ -6,7 +6,7 @@ using LINF = Extreme.Mathematics.LinearAlgebra.Implementation.ManagedLapack;
 
 namespace Extreme
 {
-    internal partial class ORB<T>
+    internal partial class ORB<A>
     {
         /// <summary>
         ///  Balances a pair of general matrices (A,B).  This
@@ -21,8 +21,8 @@ namespace Extreme
         ///  generalized eigenvalue problem A*x = lambda*B*x.
         /// </summary>
         public static void AB(char job, int n,
-                            Array2D<T> a, Array2D<T> b, out int ilo, out int ihi,
-                            Array1D<T> lscale, Array1D<T> rscale, Array1D<T> work, out int info)
+                            Array2D<A> a, Array2D<A> b, out int ilo, out int ihi,
+                            Array1D<A> lscale, Array1D<A> rscale, Array1D<A> work, out int info)
         {
             // Every out value is set before validation so that the early returns on bad arguments
             // still leave them defined; callers must check info before using ilo and ihi.
@@ -30,19 +30,19 @@ namespace Extreme
             ihi = 0;
             info = 0;
 
-            LinearAlgebraOperations<T> ops = CoreImplementations<T>.LinearAlgebra;
+            LinearAlgebraOperations<A> ops = CoreImplementations<A>.LinearAlgebra;
 
-            T Zero = Operations<T>.Zero;
-            T Half = Operations<T>.FromDouble(0.5);
-            T One = Operations<T>.One;
-            T Three = Operations<T>.FromInt32(3);
-            T Ten = Operations<T>.FromInt32(10);
+            A Zero = Operations<A>.Zero;
+            A Half = Operations<A>.FromDouble(0.5);
+            A One = Operations<A>.One;
+            A Three = Operations<A>.FromInt32(3);
+            A Ten = Operations<A>.FromInt32(10);
 
             int i = 0, icab = 0, iter = 0, ir = 0, irab = 0, j = 0,
                 jc = 0, k = 0, kount = 0, l = 0, lcab = 0, lm1 = 0,
                 lrab = 0, lsfmax = 0, lsfmin = 0, m = 0, nr = 0, nrp2 = 0;
 
-            T alpha = Zero, basl = Zero, beta = Zero, cab = Zero, cmax = Zero,
+            A alpha = Zero, basl = Zero, beta = Zero, cab = Zero, cmax = Zero,
                 coef = Zero, coef2 = Zero, coef5 = Zero, cor = Zero, ew = Zero,
                 ewc = Zero, gamma = Zero, pgamma = Zero, rab = Zero, sfmax = Zero,
                 sfmin = Zero, sum = Zero, tn = Zero, ta = Zero, tb = Zero, tc = Zero;
@@ -133,12 +133,12 @@ namespace Extreme
                             searchRows = false;
                             continue;
                         }
-                        ArraySlice<T> rowA = a.Row(i);
-                        ArraySlice<T> rowB = b.Row(i);
+                        ArraySlice<A> rowA = a.Row(i);
+                        ArraySlice<A> rowB = b.Row(i);
                         bool found = false;
                         for (j = 0; j < lm1; j++)
                         {
-                            if (Operations<T>.NotEqualTo(rowA[j], Zero) || Operations<T>.NotEqualTo(rowB[j], Zero))
+                            if (Operations<A>.NotEqualTo(rowA[j], Zero) || Operations<A>.NotEqualTo(rowB[j], Zero))
                             {
                                 found = true;
                                 break;
@@ -163,12 +163,12 @@ namespace Extreme
                         {
                             break;
                         }
-                        Array1D<T> columnA = a.Column(j);
-                        Array1D<T> columnB = b.Column(j);
+                        Array1D<A> columnA = a.Column(j);
+                        Array1D<A> columnB = b.Column(j);
                         bool found = false;
                         for (i = k; i < lm1; i++)
                         {
-                            if (Operations<T>.NotEqualTo(columnA[i], Zero) || Operations<T>.NotEqualTo(columnB[i], Zero))
+                            if (Operations<A>.NotEqualTo(columnA[i], Zero) || Operations<A>.NotEqualTo(columnB[i], Zero))
                             {
                                 found = true;
                                 break;
@@ -183,7 +183,7 @@ namespace Extreme
 
                     // Permute rows And columns
 
-                    lscale[m] = Operations<T>.FromInt32(i + 1);
+                    lscale[m] = Operations<A>.FromInt32(i + 1);
                     if (i != m)
                     {
                         // Row swaps start at column k because columns before k are already final
@@ -191,7 +191,7 @@ namespace Extreme
                         ops.Swap(n - k, a.RowFrom(i, k), a.RowFrom(m, k));
                         ops.Swap(n - k, b.RowFrom(i, k), b.RowFrom(m, k));
                     }
-                    rscale[m] = Operations<T>.FromInt32(j + 1);
+                    rscale[m] = Operations<A>.FromInt32(j + 1);
                     if (j != m)
                     {
                         // Column swaps touch only the first l rows; rows l and below are already
@@ -263,35 +263,35 @@ namespace Extreme
 
             // Compute right side vector in resulting linear equations
 
-            basl = Math<T>.Log10(Ten);
+            basl = Math<A>.Log10(Ten);
 
             for (i = ilo - 1; i < ihi; i++)
             {
-                ArraySlice<T> rowB = b.Row(i);
-                ArraySlice<T> rowA = a.Row(i);
+                ArraySlice<A> rowB = b.Row(i);
+                ArraySlice<A> rowA = a.Row(i);
                 for (j = ilo - 1; j < ihi; j++)
                 {
                     tb = rowB[j];
                     ta = rowA[j];
-                    if (!Operations<T>.EqualTo(ta, Zero))
+                    if (!Operations<A>.EqualTo(ta, Zero))
                     {
-                        ta = Operations<T>.Divide(Math<T>.Log10(Operations<T>.Abs(ta)), basl);
+                        ta = Operations<A>.Divide(Math<A>.Log10(Operations<A>.Abs(ta)), basl);
                     }
-                    if (!Operations<T>.EqualTo(tb, Zero))
+                    if (!Operations<A>.EqualTo(tb, Zero))
                     {
-                        tb = Operations<T>.Divide(Math<T>.Log10(Operations<T>.Abs(tb)), basl);
+                        tb = Operations<A>.Divide(Math<A>.Log10(Operations<A>.Abs(tb)), basl);
                     }
-                    work[i + 4 * n] = Operations<T>.Subtract(Operations<T>.Subtract(work[i + 4 * n], ta), tb);
-                    work[j + 5 * n] = Operations<T>.Subtract(Operations<T>.Subtract(work[j + 5 * n], ta), tb);
+                    work[i + 4 * n] = Operations<A>.Subtract(Operations<A>.Subtract(work[i + 4 * n], ta), tb);
+                    work[j + 5 * n] = Operations<A>.Subtract(Operations<A>.Subtract(work[j + 5 * n], ta), tb);
                 }
             }
 
             // The scaling exponents solve a least-squares system whose matrix is known in closed
             // form; coef = 1/(2*nr). For nr = 4 that gives coef = 0.125, coef2 = 0.015625 and
             // coef5 = 0.0078125.
-            coef = Operations<T>.Divide(One, Operations<T>.FromInt32(2 * nr));
-            coef2 = Operations<T>.Multiply(coef, coef);
-            coef5 = Operations<T>.Multiply(Half, coef2);
+            coef = Operations<A>.Divide(One, Operations<A>.FromInt32(2 * nr));
+            coef2 = Operations<A>.Multiply(coef, coef);
+            coef5 = Operations<A>.Multiply(Half, coef2);
             nrp2 = nr + 2;
             beta = Zero;
             // A conjugate gradient needs at most about nr steps in exact arithmetic, so nr + 2
@@ -301,35 +301,35 @@ namespace Extreme
             {
                 // Start generalized conjugate gradient iteration
 
-                gamma = Operations<T>.Add(ops.DotProduct(nr, work.From(ilo + 4 * n - 1), work.From(ilo + 4 * n - 1)),
+                gamma = Operations<A>.Add(ops.DotProduct(nr, work.From(ilo + 4 * n - 1), work.From(ilo + 4 * n - 1)),
                     ops.DotProduct(nr, work.From(ilo + 5 * n - 1), work.From(ilo + 5 * n - 1)));
                 ew = Zero;
                 ewc = Zero;
 
                 for (i = ilo - 1; i < ihi; i++)
                 {
-                    ew = Operations<T>.Add(ew, work[i + 4 * n]);
-                    ewc = Operations<T>.Add(ewc, work[i + 5 * n]);
+                    ew = Operations<A>.Add(ew, work[i + 4 * n]);
+                    ewc = Operations<A>.Add(ewc, work[i + 5 * n]);
                 }
 
                 // gamma is the preconditioned residual norm. The ew and ewc terms account for the
                 // rank-deficient part of the system, since adding a constant to every exponent
                 // does not change the balance.
-                gamma = Operations<T>.Subtract(Operations<T>.Subtract(Operations<T>.Multiply(coef, gamma), Operations<T>.Multiply(coef2, Operations<T>.Add(Math<T>.Pow(ew, 2), Math<T>.Pow(ewc, 2)))),
-                    Operations<T>.Multiply(coef5, Math<T>.Pow(Operations<T>.Subtract(ew, ewc), 2)));
+                gamma = Operations<A>.Subtract(Operations<A>.Subtract(Operations<A>.Multiply(coef, gamma), Operations<A>.Multiply(coef2, Operations<A>.Add(Math<A>.Pow(ew, 2), Math<A>.Pow(ewc, 2)))),
+                    Operations<A>.Multiply(coef5, Math<A>.Pow(Operations<A>.Subtract(ew, ewc), 2)));
 
                 // A zero residual means the current exponents already solve the system, and it
                 // also prevents a division by zero in beta.
-                if (Operations<T>.EqualTo(gamma, Zero))
+                if (Operations<A>.EqualTo(gamma, Zero))
                 {
                     break;
                 }
                 if (iter != 1)
                 {
-                    beta = Operations<T>.Divide(gamma, pgamma);
+                    beta = Operations<A>.Divide(gamma, pgamma);
                 }
-                tn = Operations<T>.Multiply(coef5, Operations<T>.Subtract(ewc, Operations<T>.Multiply(Three, ew)));
-                tc = Operations<T>.Multiply(coef5, Operations<T>.Subtract(ew, Operations<T>.Multiply(Three, ewc)));
+                tn = Operations<A>.Multiply(coef5, Operations<A>.Subtract(ewc, Operations<A>.Multiply(Three, ew)));
+                tc = Operations<A>.Multiply(coef5, Operations<A>.Subtract(ew, Operations<A>.Multiply(Three, ewc)));
 
                 // On the first pass beta is zero, so the search directions at offsets 0 and n
                 // start from the preconditioned residual alone.
@@ -340,104 +340,104 @@ namespace Extreme
 
                 for (i = ilo - 1; i < ihi; i++)
                 {
-                    work[i] = Operations<T>.Add(work[i], tc);
-                    work[i + n] = Operations<T>.Add(work[i + n], tn);
+                    work[i] = Operations<A>.Add(work[i], tc);
+                    work[i + n] = Operations<A>.Add(work[i + n], tn);
                 }
 
                 // Apply matrix to vector
 
                 for (i = ilo - 1; i < ihi; i++)
                 {
-                    ArraySlice<T> rowA = a.Row(i);
-                    ArraySlice<T> rowB = b.Row(i);
+                    ArraySlice<A> rowA = a.Row(i);
+                    ArraySlice<A> rowB = b.Row(i);
                     // kount counts the nonzeros of row i in A and B together, which is the
                     // diagonal of the normal-equation matrix used in the product.
                     kount = 0;
                     sum = Zero;
                     for (j = ilo - 1; j < ihi; j++)
                     {
-                        if (!Operations<T>.EqualTo(rowA[j], Zero))
+                        if (!Operations<A>.EqualTo(rowA[j], Zero))
                         {
                             kount++;
-                            sum = Operations<T>.Add(sum, work[j]);
+                            sum = Operations<A>.Add(sum, work[j]);
                         }
-                        if (!Operations<T>.EqualTo(rowB[j], Zero))
+                        if (!Operations<A>.EqualTo(rowB[j], Zero))
                         {
                             kount++;
-                            sum = Operations<T>.Add(sum, work[j]);
+                            sum = Operations<A>.Add(sum, work[j]);
                         }
                     }
-                    work[i + 2 * n] = Operations<T>.Add(Operations<T>.Multiply(Operations<T>.FromInt32(kount), work[i + n]), sum);
+                    work[i + 2 * n] = Operations<A>.Add(Operations<A>.Multiply(Operations<A>.FromInt32(kount), work[i + n]), sum);
                 }
 
                 for (j = ilo - 1; j < ihi; j++)
                 {
-                    Array1D<T> columnA = a.Column(j);
-                    Array1D<T> columnB = b.Column(j);
+                    Array1D<A> columnA = a.Column(j);
+                    Array1D<A> columnB = b.Column(j);
                     kount = 0;
                     sum = Zero;
                     for (i = ilo - 1; i < ihi; i++)
                     {
-                        if (!Operations<T>.EqualTo(columnA[i], Zero))
+                        if (!Operations<A>.EqualTo(columnA[i], Zero))
                         {
                             kount++;
-                            sum = Operations<T>.Add(sum, work[i + n]);
+                            sum = Operations<A>.Add(sum, work[i + n]);
                         }
-                        if (!Operations<T>.EqualTo(columnB[i], Zero))
+                        if (!Operations<A>.EqualTo(columnB[i], Zero))
                         {
                             kount++;
-                            sum = Operations<T>.Add(sum, work[i + n]);
+                            sum = Operations<A>.Add(sum, work[i + n]);
                         }
                     }
-                    work[j + 3 * n] = Operations<T>.Add(Operations<T>.Multiply(Operations<T>.FromInt32(kount), work[j]), sum);
+                    work[j + 3 * n] = Operations<A>.Add(Operations<A>.Multiply(Operations<A>.FromInt32(kount), work[j]), sum);
                 }
 
-                sum = Operations<T>.Add(ops.DotProduct(nr, work.From(ilo + n - 1), work.From(ilo + 2 * n - 1)),
+                sum = Operations<A>.Add(ops.DotProduct(nr, work.From(ilo + n - 1), work.From(ilo + 2 * n - 1)),
                            ops.DotProduct(nr, work.From(ilo - 1), work.From(ilo + 3 * n - 1)));
                 // sum is the curvature along the search direction; gamma over sum is the exact
                 // step length of the conjugate gradient method.
-                alpha = Operations<T>.Divide(gamma, sum);
+                alpha = Operations<A>.Divide(gamma, sum);
 
                 // Determine correction to current iteration
 
                 cmax = Zero;
                 for (i = ilo - 1; i < ihi; i++)
                 {
-                    cor = Operations<T>.Multiply(alpha, work[i + n]);
-                    if (Operations<T>.GreaterThan(Operations<T>.Abs(cor), cmax))
+                    cor = Operations<A>.Multiply(alpha, work[i + n]);
+                    if (Operations<A>.GreaterThan(Operations<A>.Abs(cor), cmax))
                     {
-                        cmax = Operations<T>.Abs(cor);
+                        cmax = Operations<A>.Abs(cor);
                     }
-                    lscale[i] = Operations<T>.Add(lscale[i], cor);
-                    cor = Operations<T>.Multiply(alpha, work[i]);
-                    if (Operations<T>.GreaterThan(Operations<T>.Abs(cor), cmax))
+                    lscale[i] = Operations<A>.Add(lscale[i], cor);
+                    cor = Operations<A>.Multiply(alpha, work[i]);
+                    if (Operations<A>.GreaterThan(Operations<A>.Abs(cor), cmax))
                     {
-                        cmax = Operations<T>.Abs(cor);
+                        cmax = Operations<A>.Abs(cor);
                     }
-                    rscale[i] = Operations<T>.Add(rscale[i], cor);
+                    rscale[i] = Operations<A>.Add(rscale[i], cor);
                 }
 
                 // The exponents are later rounded to whole powers of ten, so once every correction
                 // is below one half, more iterations cannot change the result.
-                if (Operations<T>.LessThan(cmax, Half))
+                if (Operations<A>.LessThan(cmax, Half))
                 {
                     break;
                 }
 
-                ops.MultiplyAndAddInPlace(nr, Operations<T>.Negate(alpha), work.From(ilo + 2 * n - 1), work.From(ilo + 4 * n - 1));
-                ops.MultiplyAndAddInPlace(nr, Operations<T>.Negate(alpha), work.From(ilo + 3 * n - 1), work.From(ilo + 5 * n - 1));
+                ops.MultiplyAndAddInPlace(nr, Operations<A>.Negate(alpha), work.From(ilo + 2 * n - 1), work.From(ilo + 4 * n - 1));
+                ops.MultiplyAndAddInPlace(nr, Operations<A>.Negate(alpha), work.From(ilo + 3 * n - 1), work.From(ilo + 5 * n - 1));
                 pgamma = gamma;
                 iter++;
             } while (iter <= nrp2);
 
             // End generalized conjugate gradient iteration
 
-            sfmin = ORB<T>.bv('S');
-            sfmax = Operations<T>.Divide(One, sfmin);
+            sfmin = ORB<A>.bv('S');
+            sfmax = Operations<A>.Divide(One, sfmin);
             // lsfmin and lsfmax are the smallest and largest decimal exponents that can be
             // represented, taken from the safe minimum reported by bv('S').
-            lsfmin = Operations<T>.ToInt32(Operations<T>.Add(Operations<T>.Divide(Math<T>.Log10(sfmin), basl), One));
-            lsfmax = Operations<T>.ToInt32(Operations<T>.Divide(Math<T>.Log10(sfmax), basl));
+            lsfmin = Operations<A>.ToInt32(Operations<A>.Add(Operations<A>.Divide(Math<A>.Log10(sfmin), basl), One));
+            lsfmax = Operations<A>.ToInt32(Operations<A>.Divide(Math<A>.Log10(sfmax), basl));
 
             // Compute left and right scaling factors
 
@@ -446,28 +446,28 @@ namespace Extreme
                 // AbsoluteMaxIndex returns a 0-based offset within the slice starting at column
                 // ilo-1. The +1 and the -2 turn it back into a 0-based column of a.
                 irab = ops.AbsoluteMaxIndex(n - ilo + 1, a.RowFrom(i, ilo - 1)) + 1;
-                rab = Operations<T>.Abs(a[i, irab + ilo - 2]);
+                rab = Operations<A>.Abs(a[i, irab + ilo - 2]);
                 irab = ops.AbsoluteMaxIndex(n - ilo + 1, b.RowFrom(i, ilo - 1)) + 1;
-                rab = Math<T>.Max(rab, Operations<T>.Abs(b[i, irab + ilo - 2]));
+                rab = Math<A>.Max(rab, Operations<A>.Abs(b[i, irab + ilo - 2]));
                 // Adding sfmin keeps the logarithm finite for a row that is entirely zero.
-                lrab = Operations<T>.ToInt32(Operations<T>.Add(Operations<T>.Divide(Math<T>.Log10(Operations<T>.Add(rab, sfmin)), basl), One));
+                lrab = Operations<A>.ToInt32(Operations<A>.Add(Operations<A>.Divide(Math<A>.Log10(Operations<A>.Add(rab, sfmin)), basl), One));
                 // Adding Half with the sign of the value rounds the exponent half away from zero
                 // before truncation. For example, 2.6 becomes 3 and -2.6 becomes -3.
-                ir = Operations<T>.ToInt32(Operations<T>.Add(lscale[i], Fortran.Sign<T>(Half, lscale[i])));
+                ir = Operations<A>.ToInt32(Operations<A>.Add(lscale[i], Fortran.Sign<A>(Half, lscale[i])));
                 // The exponent is clamped so that scaling the largest entry of the row cannot
                 // overflow, and the scale factor itself cannot underflow.
                 ir = Math.Min(Math.Max(ir, lsfmin), Math.Min(lsfmax, lsfmax - lrab));
-                lscale[i] = Math<T>.Pow(Ten, ir);
+                lscale[i] = Math<A>.Pow(Ten, ir);
                 // Column maxima are taken over rows 0..ihi-1 only, because rows below ihi are
                 // already isolated.
                 icab = ops.AbsoluteMaxIndex(ihi, a.Column(i));
-                cab = Operations<T>.Abs(a[icab, i]);
+                cab = Operations<A>.Abs(a[icab, i]);
                 icab = ops.AbsoluteMaxIndex(ihi, b.Column(i));
-                cab = Math<T>.Max(cab, Operations<T>.Abs(b[icab, i]));
-                lcab = Operations<T>.ToInt32(Operations<T>.Add(Operations<T>.Divide(Math<T>.Log10(Operations<T>.Add(cab, sfmin)), basl), One));
-                jc = Operations<T>.ToInt32(Operations<T>.Add(rscale[i], Fortran.Sign<T>(Half, rscale[i])));
+                cab = Math<A>.Max(cab, Operations<A>.Abs(b[icab, i]));
+                lcab = Operations<A>.ToInt32(Operations<A>.Add(Operations<A>.Divide(Math<A>.Log10(Operations<A>.Add(cab, sfmin)), basl), One));
+                jc = Operations<A>.ToInt32(Operations<A>.Add(rscale[i], Fortran.Sign<A>(Half, rscale[i])));
                 jc = Math.Min(Math.Max(jc, lsfmin), Math.Min(lsfmax, lsfmax - lcab));
-                rscale[i] = Math<T>.Pow(Ten, jc);
+                rscale[i] = Math<A>.Pow(Ten, jc);
             }
 
             // Row scaling of matrices A and B
@@ -505,18 +505,18 @@ namespace Extreme
         /// on entry; its subdiagonal part is set to zero.
         /// </summary>
         public static void CB(char compq, char compz, int n, int ilo, int ihi,
-                            Array2D<T> a, Array2D<T> b, Array2D<T> q, Array2D<T> z, out int info)
+                            Array2D<A> a, Array2D<A> b, Array2D<A> q, Array2D<A> z, out int info)
         {
             info = 0;
 
-            LinearAlgebraOperations<T> ops = CoreImplementations<T>.LinearAlgebra;
+            LinearAlgebraOperations<A> ops = CoreImplementations<A>.LinearAlgebra;
 
-            T One = Operations<T>.One;
-            T Zero = Operations<T>.Zero;
+            A One = Operations<A>.One;
+            A Zero = Operations<A>.Zero;
 
             bool ilq = false, ilz = false;
             int icompq = 0, icompz = 0, jcol = 0, jrow = 0;
-            T c = Zero, s = Zero;
+            A c = Zero, s = Zero;
 
             int lda = a.LeadingDimension;
             int ldb = b.LeadingDimension;
@@ -613,12 +613,12 @@ namespace Extreme
             {
                 // Option 'I' sets Q and Z to the identity before rotations are applied; option 'V'
                 // multiplies the rotations onto the matrix passed in.
-                ORB<T>.O(MatrixTriangle.Lower, n, n, Zero, One, q);
+                ORB<A>.O(MatrixTriangle.Lower, n, n, Zero, One, q);
             }
 
             if (icompz == 3)
             {
-                ORB<T>.O(MatrixTriangle.Lower, n, n, Zero, One, z);
+                ORB<A>.O(MatrixTriangle.Lower, n, n, Zero, One, z);
             }
 
             // Quick return if possible.
@@ -630,21 +630,21 @@ namespace Extreme
             // Zero out the lower triangle of B.
             for (jcol = 0; jcol <= n - 2; jcol++)
             {
-                Array1D<T> columnB = b.Column(jcol);
-                VectorOperations.SetValue<T>(n - jcol - 1, Zero, columnB.From(jcol + 1));
+                Array1D<A> columnB = b.Column(jcol);
+                VectorOperations.SetValue<A>(n - jcol - 1, Zero, columnB.From(jcol + 1));
             }
 
             // Reduce A And B
 
             for (jcol = ilo - 1; jcol <= ihi - 3; jcol++)
             {
-                Array1D<T> columnA = a.Column(jcol);
+                Array1D<A> columnA = a.Column(jcol);
                 // Eliminating from the bottom upward means each left rotation creates only one
                 // subdiagonal fill-in in B, at (jrow, jrow-1), which step 2 then removes at once.
                 for (jrow = ihi - 1; jrow >= jcol + 2; jrow--)
                 {
                     // Step 1: rotate rows Jrow-1, Jrow To kill A(Jrow,Jcol)
-                    ORB<T>.Z(columnA[jrow - 1], columnA[jrow], out c, out s, out columnA.Values[columnA.GetIndex(jrow - 1)]);
+                    ORB<A>.Z(columnA[jrow - 1], columnA[jrow], out c, out s, out columnA.Values[columnA.GetIndex(jrow - 1)]);
                     columnA[jrow] = Zero;
                     ops.Rotate(n - jcol - 1, a.RowFrom(jrow - 1, jcol + 1), a.RowFrom(jrow, jcol + 1), c, s);
                     // B is upper triangular in rows jrow-1 and jrow only from column jrow-1
@@ -658,7 +658,7 @@ namespace Extreme
                     }
 
                     // Step 2: rotate columns Jrow, Jrow-1 To kill B(Jrow,Jrow-1)
-                    ORB<T>.Z(b[jrow, jrow], b[jrow, jrow - 1], out c, out s, out b.Values[b.GetIndex(jrow, jrow)]);
+                    ORB<A>.Z(b[jrow, jrow], b[jrow, jrow - 1], out c, out s, out b.Values[b.GetIndex(jrow, jrow)]);
 
                     b[jrow, jrow - 1] = Zero;
                     // Right rotations use only the first ihi rows of A, because rows below ihi are

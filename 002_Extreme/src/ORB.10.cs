@@ -618,7 +618,7 @@ namespace Extreme
                     ix = linearAlgebra.AbsoluteMaxIndex(b, q);
                     // When the triangular solve had to scale heavily enough to risk overflow, p is
                     // left at zero, which reports the matrix as singular to working precision.
-                    if (Operations<A>.LessThan(scale, Operations<A>.Multiply(Operations<Complex<A>>.Norm1(q[ix]), smlnum)) || Operations<A>.EqualTo(scale, zero)) {
+                    if (Operations<A>.LessThan(scale, Operations<A>.Multiply(linearAlgebra.RealOneNorm(q[ix]), smlnum)) || Operations<A>.EqualTo(scale, zero)) {
                         return;
                     }
                     O(b, scale, q);

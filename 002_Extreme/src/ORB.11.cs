@@ -39,7 +39,7 @@ namespace Extreme
             int _szVSL0 = VSL.LeadingDimension;
             int _szVSR0 = VSR.LeadingDimension;
 
-            Func<Complex<A>, A> c1 = (Complex<A> a) => Operations<A>.Sqr(a.Re) + Operations<A>.Sqr(a.Im);
+            Func<Complex<A>, A> c1 = (Complex<A> a) => Operations<A>.Add(Operations<A>.Sqr(a.Re), Operations<A>.Sqr(a.Im));
 
 
             //

@@ -42,7 +42,7 @@ namespace Extreme
             Extreme.Mathematics.Complex<A> wkp1 = Extreme.Mathematics.Complex<A>.Zero; // wkp1 
 
             int lda = matrix.LeadingDimension; // A, lda 
-            System.Func<Extreme.Mathematics.Complex<A>, A> abs1 = d.ag.TB; //zhetf2: abs1
+            System.Func<Extreme.Mathematics.Complex<A>, A> abs1 = z => Extreme.Mathematics.Operations<A>.Add(Extreme.Mathematics.Operations<A>.Abs(z.Re), Extreme.Mathematics.Operations<A>.Abs(z.Im)); //zhetf2: abs1
 
             info = 0;
             upper = (uplo == Extreme.Mathematics.MatrixTriangle.Upper);

@@ -9,7 +9,7 @@ namespace Extreme
     /// <summary>
     /// Provides pure managed implementations of LAPACK routines.
     /// </summary>
-    /// <typeparam name="T">The data type of the operations.</typeparam>
+    /// <typeparam name="A">The data type of the operations.</typeparam>
     /// <remarks>
     /// <para>
     /// LAPACK (Linear Algebra Package) is a standard linear algebra
@@ -20,19 +20,19 @@ namespace Extreme
     /// <para>
     /// The &lt;see cref="LinearAlgebraProvider"/&gt; class provides
     /// the best-performing native implementations available, but they
-    /// may not be available on your system. The <see cref="ORB{T}"/> class
+    /// may not be available on your system. The <see cref="ORB{A}"/> class
     /// provides an alternative (although usually slower) managed
     /// implementation of the routines that are used in the wrappers of
     /// the &lt;see cref="Matrix{T}"/&gt; and &lt;see cref="Vector{T}"/&gt;
     /// classes.
     /// </para>
     /// </remarks>
-    internal partial class ORB<T>
+    internal partial class ORB<A>
     {
         //
         // HEGS2
         //
-        public static void O(int itype, MatrixTriangle uplo, int n, Array2D<Complex<T>> A, Array2D<Complex<T>> B, out int info)
+        public static void O(int itype, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, out int info)
         {
             // Reduces the Hermitian-definite generalized eigenproblem to standard form in place,
             // one column at a time, using the Cholesky factor already held in B. With itype 1 the
@@ -41,15 +41,15 @@ namespace Extreme
             // read-only by the arithmetic, though its off-diagonal rows are conjugated and
             // restored around some calls. info is 0 or minus the index of the bad argument, and
             // there is no n == 0 return because the loops simply run zero times.
-            LinearAlgebraOperations<T> linearOps = CoreImplementations<T>.LinearAlgebra;
-            T one = Operations<T>.One;
-            T half = Operations<T>.FromDouble(0.5);
-            Complex<T> c_none = Complex<T>.One;
+            LinearAlgebraOperations<A> linearOps = CoreImplementations<A>.LinearAlgebra;
+            A one = Operations<A>.One;
+            A half = Operations<A>.FromDouble(0.5);
+            Complex<A> c_none = Complex<A>.One;
             bool upper = false;
             int k = 0;
-            T akk = Operations<T>.Zero;
-            T bkk = Operations<T>.Zero;
-            Complex<T> ct;
+            A akk = Operations<A>.Zero;
+            A bkk = Operations<A>.Zero;
+            Complex<A> ct;
             int lda = A.LeadingDimension;
             int ldb = B.LeadingDimension;
             info = 0;
@@ -96,34 +96,34 @@ namespace Extreme
                         // divisions below are by zero.
                         bkk = B[k, k].Re;
                         // compute s(k,k) = a(k,k)/u(k,k)^2
-                        akk = Operations<T>.Divide(akk, Math<T>.Pow(bkk, 2));
+                        akk = Operations<A>.Divide(akk, Math<A>.Pow(bkk, 2));
                         // The new diagonal is a(k,k)/b(k,k)^2. For example, akk = 8 and bkk = 2
                         // give 8/4 = 2.
-                        A[k, k] = new Complex<T>(akk);
+                        A[k, k] = new Complex<A>(akk);
                         // The last column has no trailing block, so only its diagonal is scaled.
                         if (k + 1 < n)
                         {
-                            linearOps.MultiplyInPlace(n - k - 1, Operations<T>.Divide(one, bkk), A.RowFrom(k, k + 1));
+                            linearOps.MultiplyInPlace(n - k - 1, Operations<A>.Divide(one, bkk), A.RowFrom(k, k + 1));
                             // The value -akk/2 is used twice, on either side of the rank-2 update.
                             // Half of the correction is applied before the update and half after,
                             // so together they apply -akk once to the row.
-                            ct = new Complex<T>(Operations<T>.Negate(Operations<T>.Multiply(half, akk)));
+                            ct = new Complex<A>(Operations<A>.Negate(Operations<A>.Multiply(half, akk)));
                             // In the upper case the rows are stored, so they are conjugated in
                             // place to act as the column vectors the level-2 calls expect. Every
                             // conjugation of B's row is undone later, so B ends up unchanged.
-                            ORB<T>.O(n - k - 1, A.RowFrom(k, k + 1));
-                            ORB<T>.O(n - k - 1, B.RowFrom(k, k + 1));
+                            ORB<A>.O(n - k - 1, A.RowFrom(k, k + 1));
+                            ORB<A>.O(n - k - 1, B.RowFrom(k, k + 1));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.RowFrom(k, k + 1), A.RowFrom(k, k + 1));
                             // This is a rank-2 update of the trailing triangle with alpha = -1. It
                             // must come between the two half-corrections, because it reads the row
                             // as it stands after the first one.
-                            linearOps.HermitianRankUpdate(uplo, n - k - 1, Operations<Complex<T>>.Negate(c_none), A.RowFrom(k, k + 1), B.RowFrom(k, k + 1), A.From(k + 1, k + 1));
+                            linearOps.HermitianRankUpdate(uplo, n - k - 1, Operations<Complex<A>>.Negate(c_none), A.RowFrom(k, k + 1), B.RowFrom(k, k + 1), A.From(k + 1, k + 1));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.RowFrom(k, k + 1), A.RowFrom(k, k + 1));
                             // This restores B's row to its stored values before the solve reads B.
-                            ORB<T>.O(n - k - 1, B.RowFrom(k, k + 1));
+                            ORB<A>.O(n - k - 1, B.RowFrom(k, k + 1));
                             linearOps.TriangularSolveInPlace(uplo, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, n - k - 1, B.From(k + 1, k + 1), A.RowFrom(k, k + 1));
                             // This conjugates A's row back so it is stored as a row again.
-                            ORB<T>.O(n - k - 1, A.RowFrom(k, k + 1));
+                            ORB<A>.O(n - k - 1, A.RowFrom(k, k + 1));
                         }
                     }
 
@@ -137,16 +137,16 @@ namespace Extreme
                         akk = A[k, k].Re;
                         bkk = B[k, k].Re;
                         // compute s(k,k) = a(k,k)/l(k,k)^2
-                        akk = Operations<T>.Divide(akk, Math<T>.Pow(bkk, 2));
-                        A[k, k] = new Complex<T>(akk);
+                        akk = Operations<A>.Divide(akk, Math<A>.Pow(bkk, 2));
+                        A[k, k] = new Complex<A>(akk);
                         if (k + 1 < n)
                         {
                             // In the lower case the data are columns, so no conjugation is needed,
                             // unlike the upper branch.
-                            linearOps.MultiplyInPlace(n - k - 1, Operations<T>.Divide(one, bkk), A.ColumnFrom(k + 1, k));
-                            ct = new Complex<T>(Operations<T>.Negate(Operations<T>.Multiply(half, akk)));
+                            linearOps.MultiplyInPlace(n - k - 1, Operations<A>.Divide(one, bkk), A.ColumnFrom(k + 1, k));
+                            ct = new Complex<A>(Operations<A>.Negate(Operations<A>.Multiply(half, akk)));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.ColumnFrom(k + 1, k), A.ColumnFrom(k + 1, k));
-                            linearOps.HermitianRankUpdate(uplo, n - k - 1, Operations<Complex<T>>.Negate(c_none), A.ColumnFrom(k + 1, k), B.ColumnFrom(k + 1, k), A.From(k + 1, k + 1));
+                            linearOps.HermitianRankUpdate(uplo, n - k - 1, Operations<Complex<A>>.Negate(c_none), A.ColumnFrom(k + 1, k), B.ColumnFrom(k + 1, k), A.From(k + 1, k + 1));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.ColumnFrom(k + 1, k), A.ColumnFrom(k + 1, k));
                             linearOps.TriangularSolveInPlace(uplo, TransposeOperation.None, MatrixDiagonal.NonUnitDiagonal, n - k - 1, B.From(k + 1, k + 1), A.ColumnFrom(k + 1, k));
                         }
@@ -171,7 +171,7 @@ namespace Extreme
                             MatrixDiagonal.NonUnitDiagonal, k, B, A.Column(k));
                         // This uses +akk/2, because here the correction is added rather than
                         // removed.
-                        ct = new Complex<T>(Operations<T>.Multiply(half, akk));
+                        ct = new Complex<A>(Operations<A>.Multiply(half, akk));
                         // update a(1:k-1,1:k-1)
                         linearOps.MultiplyAndAddInPlace(k, ct, B.Column(k), A.Column(k));
                         linearOps.HermitianRankUpdate(uplo, k, c_none, A.Column(k), B.Column(k), A);
@@ -181,7 +181,7 @@ namespace Extreme
                         linearOps.MultiplyInPlace(k, bkk, A.Column(k));
                         // The new diagonal is a(k,k)*b(k,k)^2. For example, akk = 2 and bkk = 3
                         // give 18.
-                        A[k, k] = new Complex<T>(Operations<T>.Multiply(akk, Math<T>.Pow(bkk, 2)));
+                        A[k, k] = new Complex<A>(Operations<A>.Multiply(akk, Math<A>.Pow(bkk, 2)));
                     }
                 }
                 else
@@ -193,19 +193,19 @@ namespace Extreme
                         akk = A[k, k].Re;
                         bkk = B[k, k].Re;
                         // compute a(k,1:k-1) = a(k,1:k-1)*L(1:k-1,1:k-1)
-                        ORB<T>.O(k, A.Row(k));
+                        ORB<A>.O(k, A.Row(k));
                         linearOps.TriangularMultiplyInPlace(uplo, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, k, B, A.Row(k));
-                        ct = new Complex<T>(Operations<T>.Multiply(half, akk));
+                        ct = new Complex<A>(Operations<A>.Multiply(half, akk));
                         // B's row k is conjugated only for the updates and restored before the
                         // scaling.
-                        ORB<T>.O(k, B.Row(k));
+                        ORB<A>.O(k, B.Row(k));
                         linearOps.MultiplyAndAddInPlace(k, ct, B.Row(k), A.Row(k));
                         linearOps.HermitianRankUpdate(uplo, k, c_none, A.Row(k), B.Row(k), A);
                         linearOps.MultiplyAndAddInPlace(k, ct, B.Row(k), A.Row(k));
-                        ORB<T>.O(k, B.Row(k));
+                        ORB<A>.O(k, B.Row(k));
                         linearOps.MultiplyInPlace(k, bkk, A.Row(k));
-                        ORB<T>.O(k, A.Row(k));
-                        A[k, k] = new Complex<T>(Operations<T>.Multiply(akk, Math<T>.Pow(bkk, 2)));
+                        ORB<A>.O(k, A.Row(k));
+                        A[k, k] = new Complex<A>(Operations<A>.Multiply(akk, Math<A>.Pow(bkk, 2)));
                     }
                 }
             }
@@ -214,15 +214,15 @@ namespace Extreme
         //
         // HEGST
         //
-        public static void Z(int itype, MatrixTriangle uplo, int n, Array2D<Complex<T>> A, Array2D<Complex<T>> B, out int info)
+        public static void Z(int itype, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, out int info)
         {
             // This is the blocked version of the reduction above. It has the same itype and uplo
             // rules and the same info codes, and it works on blocks of size nb taken from the
             // tuning query.
-            LinearAlgebraOperations<T> linearOps = CoreImplementations<T>.LinearAlgebra;
-            T one = Operations<T>.One;
-            Complex<T> none = Complex<T>.One;
-            Complex<T> half = new Complex<T>(Operations<T>.FromDouble(0.5), Operations<T>.Zero);
+            LinearAlgebraOperations<A> linearOps = CoreImplementations<A>.LinearAlgebra;
+            A one = Operations<A>.One;
+            Complex<A> none = Complex<A>.One;
+            Complex<A> half = new Complex<A>(Operations<A>.FromDouble(0.5), Operations<A>.Zero);
             bool upper = false;
             int k = 0;
             int kb;
@@ -264,10 +264,10 @@ namespace Extreme
             // The returned block size decides the path. A block size of 1 or less, or one covering
             // the whole matrix, gains nothing from blocking, so the unblocked routine handles all
             // of it.
-            nb = ORB<T>.AB(1, "ZHEGST", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+            nb = ORB<A>.AB(1, "ZHEGST", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
             if (nb <= 1 || nb >= n)
             {
-                ORB<T>.O(itype, uplo, n, A, B, out info);
+                ORB<A>.O(itype, uplo, n, A, B, out info);
                 return;
             }
             if (itype == 1)
@@ -279,7 +279,7 @@ namespace Extreme
                     {
                         kb = Math.Min(n - k, nb);
                         // update the upper triangle of A(k:k+kb-1,k:k+kb-1)
-                        ORB<T>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                         if (k + kb < n)
                         {
                             // update a(k:k+kb-1,k+kb:n)
@@ -289,11 +289,11 @@ namespace Extreme
                             // code, applied to a panel. Both halves use -1/2 times the reduced
                             // diagonal block.
                             linearOps.HermitianMultiplyAndAddInPlace(MatrixOperationSide.Left, uplo, kb, n - k - kb,
-                                Operations<Complex<T>>.Negate(half), A.From(k, k), B.From(k, k + kb), none, A.From(k, k + kb));
+                                Operations<Complex<A>>.Negate(half), A.From(k, k), B.From(k, k + kb), none, A.From(k, k + kb));
                             linearOps.HermitianRankUpdate(uplo, TransposeOperation.ConjugateTranspose, n - k - kb, kb,
-                                Operations<Complex<T>>.Negate(none), A.From(k, k + kb), B.From(k, k + kb), one, A.From(k + kb, k + kb));
+                                Operations<Complex<A>>.Negate(none), A.From(k, k + kb), B.From(k, k + kb), one, A.From(k + kb, k + kb));
                             linearOps.HermitianMultiplyAndAddInPlace(MatrixOperationSide.Left, uplo, kb, n - k - kb,
-                                Operations<Complex<T>>.Negate(half), A.From(k, k), B.From(k, k + kb), none, A.From(k, k + kb));
+                                Operations<Complex<A>>.Negate(half), A.From(k, k), B.From(k, k + kb), none, A.From(k, k + kb));
                             linearOps.TriangularSolveInPlace(MatrixOperationSide.Right, uplo, TransposeOperation.None,
                                 MatrixDiagonal.NonUnitDiagonal, kb, n - k - kb, none, B.From(k + kb, k + kb), A.From(k, k + kb));
                         }
@@ -306,18 +306,18 @@ namespace Extreme
                     {
                         kb = Math.Min(n - k, nb);
                         // update the lower triangle of A(k:k+kb-1,k:k+kb-1)
-                        ORB<T>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                         if (k + kb < n)
                         {
                             // update a(k+kb:n,k:k+kb-1)
                             linearOps.TriangularSolveInPlace(MatrixOperationSide.Right, uplo, TransposeOperation.ConjugateTranspose,
                                 MatrixDiagonal.NonUnitDiagonal, n - k - kb, kb, none, B.From(k, k), A.From(k + kb, k));
                             linearOps.HermitianMultiplyAndAddInPlace(MatrixOperationSide.Right, uplo, n - k - kb, kb,
-                                Operations<Complex<T>>.Negate(half), A.From(k, k), B.From(k + kb, k), none, A.From(k + kb, k));
+                                Operations<Complex<A>>.Negate(half), A.From(k, k), B.From(k + kb, k), none, A.From(k + kb, k));
                             linearOps.HermitianRankUpdate(uplo, TransposeOperation.None, n - k - kb, kb,
-                                Operations<Complex<T>>.Negate(none), A.From(k + kb, k), B.From(k + kb, k), one, A.From(k + kb, k + kb));
+                                Operations<Complex<A>>.Negate(none), A.From(k + kb, k), B.From(k + kb, k), one, A.From(k + kb, k + kb));
                             linearOps.HermitianMultiplyAndAddInPlace(MatrixOperationSide.Right, uplo, n - k - kb, kb,
-                                Operations<Complex<T>>.Negate(half), A.From(k, k), B.From(k + kb, k), none, A.From(k + kb, k));
+                                Operations<Complex<A>>.Negate(half), A.From(k, k), B.From(k + kb, k), none, A.From(k + kb, k));
                             linearOps.TriangularSolveInPlace(MatrixOperationSide.Left, uplo, TransposeOperation.None,
                                 MatrixDiagonal.NonUnitDiagonal, n - k - kb, kb, none, B.From(k + kb, k + kb), A.From(k + kb, k));
                         }
@@ -345,7 +345,7 @@ namespace Extreme
                             half, A.From(k, k), B.From(0, k), none, A.From(0, k));
                         linearOps.TriangularMultiplyInPlace(MatrixOperationSide.Right, uplo, TransposeOperation.ConjugateTranspose,
                             MatrixDiagonal.NonUnitDiagonal, k, kb, none, B.From(k, k), A.From(0, k));
-                        ORB<T>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                     }
                 }
                 else
@@ -365,7 +365,7 @@ namespace Extreme
                             B.From(k, 0), none, A.From(k, 0));
                         linearOps.TriangularMultiplyInPlace(MatrixOperationSide.Left, uplo, TransposeOperation.ConjugateTranspose,
                             MatrixDiagonal.NonUnitDiagonal, kb, k, none, B.From(k, k), A.From(k, 0));
-                        ORB<T>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                     }
                 }
             }
@@ -374,14 +374,14 @@ namespace Extreme
         //
         // HEGVD
         //
-        public static void O(int itype, char jobz, MatrixTriangle uplo, int n, Array2D<Complex<T>> A, Array2D<Complex<T>> B, Array1D<T> W, Array1D<Complex<T>> WORK, int lwork, Array1D<T> RWORK, int lrwork, Array1D<int> iWORK, int liwork, out int info)
+        public static void O(int itype, char jobz, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, Array1D<A> W, Array1D<Complex<A>> WORK, int lwork, Array1D<A> RWORK, int lrwork, Array1D<int> iWORK, int liwork, out int info)
         {
             // Solves the Hermitian-definite generalized eigenproblem. It factors B, reduces the
             // problem to standard form, runs the divide-and-conquer eigensolver, and then
             // back-transforms the eigenvectors. A value of -1 in any of the three work lengths
             // makes the call a size query only.
-            LinearAlgebraOperations<T> linearOps = CoreImplementations<T>.LinearAlgebra;
-            Complex<T> one = Complex<T>.One;
+            LinearAlgebraOperations<A> linearOps = CoreImplementations<A>.LinearAlgebra;
+            Complex<A> one = Complex<A>.One;
             bool lquery = false;
             bool wantz = false;
             bool upper = false;
@@ -449,8 +449,8 @@ namespace Extreme
             {
                 // The minimum sizes are written back before the work-length checks, so that a
                 // query, or a caller with too little space, can read them.
-                WORK[0] = Operations<Complex<T>>.FromInt32(lwopt);
-                RWORK[0] = Operations<T>.FromInt32(lrwopt);
+                WORK[0] = Operations<Complex<A>>.FromInt32(lwopt);
+                RWORK[0] = Operations<A>.FromInt32(lrwopt);
                 iWORK[0] = liwopt;
                 // A short array is not an error during a query.
                 if (lwork < lwmin && !lquery)
@@ -483,21 +483,21 @@ namespace Extreme
             // Cholesky factorization of B. If it fails at position i, B is not positive definite
             // and the call reports n+i, which keeps this apart from eigensolver failures numbered
             // 1..n.
-            ORB<T>.CB(uplo, n, B, out info);
+            ORB<A>.CB(uplo, n, B, out info);
             if (info != 0)
             {
                 info = n + info;
                 return;
             }
-            ORB<T>.Z(itype, uplo, n, A, B, out info);
+            ORB<A>.Z(itype, uplo, n, A, B, out info);
             // The info value from the reduction is replaced here, so only the eigensolver's status
             // is returned.
-            ORB<T>.O(jobz, uplo, n, A, W, WORK, lwork, RWORK, lrwork, iWORK, liwork, out info);
+            ORB<A>.O(jobz, uplo, n, A, W, WORK, lwork, RWORK, lrwork, iWORK, liwork, out info);
             // The optimal sizes are the larger of the minimum and what the eigensolver reported in
             // the first element of each work array.
-            lwopt = Operations<T>.ToInt32.Invoke(Math<T>.Max(Operations<T>.FromInt32(lwopt), WORK[0].Re));
-            lrwopt = Operations<T>.ToInt32.Invoke(Math<T>.Max(Operations<T>.FromInt32(lrwopt), RWORK[0]));
-            liwopt = Operations<T>.ToInt32.Invoke(Math<T>.Max(Operations<T>.FromInt32(liwopt), Operations<T>.FromInt32(iWORK[0])));
+            lwopt = Operations<A>.ToInt32.Invoke(Math<A>.Max(Operations<A>.FromInt32(lwopt), WORK[0].Re));
+            lrwopt = Operations<A>.ToInt32.Invoke(Math<A>.Max(Operations<A>.FromInt32(lrwopt), RWORK[0]));
+            liwopt = Operations<A>.ToInt32.Invoke(Math<A>.Max(Operations<A>.FromInt32(liwopt), Operations<A>.FromInt32(iWORK[0])));
             // Eigenvectors are back-transformed only when the eigensolver succeeded. itype 1 and 2
             // solve with the factor, and itype 3 multiplies by it.
             if (wantz && info == 0)
@@ -537,37 +537,37 @@ namespace Extreme
                         break;
                 }
             }
-            WORK[0] = Operations<Complex<T>>.FromInt32(lwopt);
-            RWORK[0] = Operations<T>.FromInt32(lrwopt);
+            WORK[0] = Operations<Complex<A>>.FromInt32(lwopt);
+            RWORK[0] = Operations<A>.FromInt32(lrwopt);
             iWORK[0] = liwopt;
         }
 
         //
         // PBCON
         //
-        public static void O(MatrixTriangle uplo, int n, int kd, Array2D<Complex<T>> AB, T anorm, out T rcond, Array1D<Complex<T>> WORK, Array1D<T> RWORK, out int info)
+        public static void O(MatrixTriangle uplo, int n, int kd, Array2D<Complex<A>> AB, A anorm, out A rcond, Array1D<Complex<A>> WORK, Array1D<A> RWORK, out int info)
         {
             // Estimates the reciprocal 1-norm condition number of a Hermitian positive definite
             // band matrix from its band Cholesky factor, given anorm, the 1-norm of the original
             // matrix. rcond stays 0 on every early exit except n == 0.
-            rcond = Operations<T>.Zero;
+            rcond = Operations<A>.Zero;
             info = 0;
 
-            T one = Operations<T>.One;
-            T zero = Operations<T>.Zero;
+            A one = Operations<A>.One;
+            A zero = Operations<A>.Zero;
             bool upper = false;
             MatrixNorm normin = MatrixNorm.OneNorm;
             int ix = 0;
             int kase = 0;
-            T ainvnm = Operations<T>.Zero;
-            T scale = Operations<T>.Zero;
-            T scalel = Operations<T>.Zero;
-            T scaleu = Operations<T>.Zero;
-            T safmin = Operations<T>.Zero;
+            A ainvnm = Operations<A>.Zero;
+            A scale = Operations<A>.Zero;
+            A scalel = Operations<A>.Zero;
+            A scaleu = Operations<A>.Zero;
+            A safmin = Operations<A>.Zero;
             Array1D<int> isave = new Array1D<int>(3);
             int ldab = AB.LeadingDimension;
             // This cheap magnitude |re|+|im| is used only for the overflow test.
-            Func<Complex<T>, T> ABS1 = c => Math<T>.Abs(c.Re) + Math<T>.Abs(c.Im);
+            Func<Complex<A>, A> ABS1 = c => Operations<A>.Add(Math<A>.Abs(c.Re), Math<A>.Abs(c.Im));
             //
             // Test the input parameters.
             //
@@ -589,7 +589,7 @@ namespace Extreme
             {
                 info = -5;
             }
-            else if (Operations<T>.LessThan(anorm, zero))
+            else if (Operations<A>.LessThan(anorm, zero))
             {
                 info = -6;
             }
@@ -609,14 +609,14 @@ namespace Extreme
                 rcond = one;
                 return;
             }
-            else if (Operations<T>.EqualTo(anorm, zero))
+            else if (Operations<A>.EqualTo(anorm, zero))
             {
                 return;
             }
             //
             // Estimate the 1-norm of the inverse.
             //
-            safmin = ORB<T>.O("Safe minimum");
+            safmin = ORB<A>.O("Safe minimum");
             kase = 0;
             normin = MatrixNorm.OneNorm;
             while (true)
@@ -625,7 +625,7 @@ namespace Extreme
                 // WORK. Each pass applies inv(A) = inv(U)*inv(U') or inv(L')*inv(L), and kase == 0
                 // signals that ainvnm holds the estimate. The first n elements of WORK hold the
                 // vector and the rest hold scratch space.
-                ORB<T>.O(n, WORK.From(n), WORK, ref ainvnm, ref kase, isave);
+                ORB<A>.O(n, WORK.From(n), WORK, ref ainvnm, ref kase, isave);
                 if (kase == 0)
                 {
                     break;
@@ -633,7 +633,7 @@ namespace Extreme
                 if (upper)
                 {
                     // Multiply by inv(U').
-                    ORB<T>.O(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose,
+                    ORB<A>.O(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scalel, RWORK, out info);
                     // Only the second solve receives OneNorm. The value is constant here, so both
                     // solves get the same flag.
@@ -641,7 +641,7 @@ namespace Extreme
                     //
                     // Multiply by inv(U).
                     //
-                    ORB<T>.O(MatrixTriangle.Upper, TransposeOperation.None,
+                    ORB<A>.O(MatrixTriangle.Upper, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scaleu, RWORK, out info);
                 }
                 else
@@ -649,37 +649,37 @@ namespace Extreme
                     //
                     // Multiply by inv(L).
                     //
-                    ORB<T>.O(MatrixTriangle.Lower, TransposeOperation.None,
+                    ORB<A>.O(MatrixTriangle.Lower, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scalel, RWORK, out info);
                     normin = MatrixNorm.OneNorm;
                     //
                     // Multiply by inv(L').
                     //
-                    ORB<T>.O(MatrixTriangle.Lower, TransposeOperation.ConjugateTranspose,
+                    ORB<A>.O(MatrixTriangle.Lower, TransposeOperation.ConjugateTranspose,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scaleu, RWORK, out info);
                 }
                 //
                 // Multiply by 1/SCALE if doing so will not cause overflow.
                 //
-                scale = Operations<T>.Multiply(scalel, scaleu);
-                if (Operations<T>.NotEqualTo(scale, one))
+                scale = Operations<A>.Multiply(scalel, scaleu);
+                if (Operations<A>.NotEqualTo(scale, one))
                 {
-                    ix = CoreImplementations<T>.LinearAlgebra.AbsoluteMaxIndex(n, WORK);
-                    if (Operations<T>.LessThan(scale, Operations<T>.Multiply(ABS1(WORK[ix]), safmin)) || Operations<T>.EqualTo(scale, zero))
+                    ix = CoreImplementations<A>.LinearAlgebra.AbsoluteMaxIndex(n, WORK);
+                    if (Operations<A>.LessThan(scale, Operations<A>.Multiply(ABS1(WORK[ix]), safmin)) || Operations<A>.EqualTo(scale, zero))
                     {
                         return;
                     }
-                    ORB<T>.O(n, scale, WORK);
+                    ORB<A>.O(n, scale, WORK);
                 }
             }
 
             //
             // Compute the estimate of the reciprocal condition number.
             //
-            if (Operations<T>.NotEqualTo(ainvnm, zero))
+            if (Operations<A>.NotEqualTo(ainvnm, zero))
             {
                 // rcond = (1/ainvnm)/anorm. For example, ainvnm = 50 and anorm = 4 give 0.005.
-                rcond = Operations<T>.Divide(Operations<T>.Divide(one, ainvnm), anorm);
+                rcond = Operations<A>.Divide(Operations<A>.Divide(one, ainvnm), anorm);
             }
             //
             // End of PBCON
@@ -689,20 +689,20 @@ namespace Extreme
         //
         // PBTF2
         //
-        public static void Z(MatrixTriangle uplo, int n, int kd, Array2D<Complex<T>> AB, out int info)
+        public static void Z(MatrixTriangle uplo, int n, int kd, Array2D<Complex<A>> AB, out int info)
         {
             // Unblocked band Cholesky factorization in place. For the upper case, AB row kd holds
             // the diagonal; for the lower case, row 0 does. info = j+1 means the leading minor of
             // order j+1 is not positive, and then the factorization stops with that non-positive
             // diagonal value stored.
-            LinearAlgebraOperations<T> linearOps = CoreImplementations<T>.LinearAlgebra;
-            T one = Operations<T>.One;
-            T zero = Operations<T>.Zero;
+            LinearAlgebraOperations<A> linearOps = CoreImplementations<A>.LinearAlgebra;
+            A one = Operations<A>.One;
+            A zero = Operations<A>.Zero;
             bool upper = false;
             int j = 0;
             int kld;
             int kn;
-            T ajj = Operations<T>.Zero;
+            A ajj = Operations<A>.Zero;
             int ldab = AB.LeadingDimension;
             //
             // Test the input parameters.
@@ -752,14 +752,14 @@ namespace Extreme
                 for (j = 0; j < n; j++)
                 {
                     ajj = AB[kd, j].Re;
-                    if (Operations<T>.LessThanOrEqual(ajj, zero))
+                    if (Operations<A>.LessThanOrEqual(ajj, zero))
                     {
-                        AB[kd, j] = new Complex<T>(ajj);
+                        AB[kd, j] = new Complex<A>(ajj);
                         info = j + 1;
                         return;
                     }
-                    ajj = Operations<T>.Sqrt(ajj);
-                    AB[kd, j] = new Complex<T>(ajj);
+                    ajj = Operations<A>.Sqrt(ajj);
+                    AB[kd, j] = new Complex<A>(ajj);
                     //
                     // Compute elements J+1:J+KN of row J and update the
                     // trailing submatrix within the band.
@@ -767,14 +767,14 @@ namespace Extreme
                     kn = Math.Min(kd, n - j - 1);
                     if (kn > 0)
                     {
-                        linearOps.MultiplyInPlace(kn, Operations<T>.Divide(one, ajj), AB.VectorFrom(kd - 1, j + 1, kld));
+                        linearOps.MultiplyInPlace(kn, Operations<A>.Divide(one, ajj), AB.VectorFrom(kd - 1, j + 1, kld));
                         // The row inside the band is conjugated so that the Hermitian rank-1
                         // update sees it as a column. It is conjugated back afterwards, so the
                         // stored row keeps its row form.
-                        ORB<T>.O(kn, AB.VectorFrom(kd - 1, j + 1, kld));
-                        linearOps.HermitianRankUpdate(MatrixTriangle.Upper, kn, Operations<T>.Negate(one), AB.VectorFrom(kd - 1, j + 1, kld),
+                        ORB<A>.O(kn, AB.VectorFrom(kd - 1, j + 1, kld));
+                        linearOps.HermitianRankUpdate(MatrixTriangle.Upper, kn, Operations<A>.Negate(one), AB.VectorFrom(kd - 1, j + 1, kld),
                             AB.From(kd, j + 1, kld));
-                        ORB<T>.O(kn, AB.VectorFrom(kd - 1, j + 1, kld));
+                        ORB<A>.O(kn, AB.VectorFrom(kd - 1, j + 1, kld));
                     }
                 }
             }
@@ -786,14 +786,14 @@ namespace Extreme
                 for (j = 0; j < n; j++)
                 {
                     ajj = AB[0, j].Re;
-                    if (Operations<T>.LessThanOrEqual(ajj, zero))
+                    if (Operations<A>.LessThanOrEqual(ajj, zero))
                     {
-                        AB[0, j] = new Complex<T>(ajj);
+                        AB[0, j] = new Complex<A>(ajj);
                         info = j + 1;
                         return;
                     }
-                    ajj = Operations<T>.Sqrt(ajj);
-                    AB[0, j] = new Complex<T>(ajj);
+                    ajj = Operations<A>.Sqrt(ajj);
+                    AB[0, j] = new Complex<A>(ajj);
                     //
                     // Compute elements J+1:J+KN of column J and update the
                     // trailing submatrix within the band.
@@ -801,8 +801,8 @@ namespace Extreme
                     kn = Math.Min(kd, n - j - 1);
                     if (kn > 0)
                     {
-                        linearOps.MultiplyInPlace(kn, Operations<T>.Divide(one, ajj), AB.ColumnFrom(1, j));
-                        linearOps.HermitianRankUpdate(MatrixTriangle.Lower, kn, Operations<T>.Negate(one), AB.ColumnFrom(1, j),
+                        linearOps.MultiplyInPlace(kn, Operations<A>.Divide(one, ajj), AB.ColumnFrom(1, j));
+                        linearOps.HermitianRankUpdate(MatrixTriangle.Lower, kn, Operations<A>.Negate(one), AB.ColumnFrom(1, j),
                             AB.From(0, j + 1, kld));
                     }
                 }

@@ -6,36 +6,36 @@ using System;
 
 namespace Extreme
 {
-    internal partial class ORB<T>
+    internal partial class ORB<A>
     {
-        public static void Z(T a, T b, out T c, out T k, out T l)
+        public static void Z(A a, A b, out A c, out A k, out A l)
         {
-            c = Operations<T>.Zero;
-            k = Operations<T>.Zero;
-            l = Operations<T>.Zero;
-            T zero = Operations<T>.Zero;
-            var one = Operations<T>.One;
-            var two = Operations<T>.FromInt32(2);
+            c = Operations<A>.Zero;
+            k = Operations<A>.Zero;
+            l = Operations<A>.Zero;
+            A zero = Operations<A>.Zero;
+            var one = Operations<A>.One;
+            var two = Operations<A>.FromInt32(2);
             int count = 0;
             int i = 0;
-            var eps = Operations<T>.Zero;
-            var f1 = Operations<T>.Zero;
-            var g1 = Operations<T>.Zero;
-            var safeMin = Operations<T>.Zero;
-            var safeMin2 = Operations<T>.Zero;
-            var safeMax2 = Operations<T>.Zero;
-            var scale = Operations<T>.Zero;
-            safeMin = ORB<T>.bv('S');
-            eps = ORB<T>.bv('E');
+            var eps = Operations<A>.Zero;
+            var f1 = Operations<A>.Zero;
+            var g1 = Operations<A>.Zero;
+            var safeMin = Operations<A>.Zero;
+            var safeMin2 = Operations<A>.Zero;
+            var safeMax2 = Operations<A>.Zero;
+            var scale = Operations<A>.Zero;
+            safeMin = ORB<A>.bv('S');
+            eps = ORB<A>.bv('E');
             // safeMin2 is a power of the base, so scaling by it or by its reciprocal changes only
             // the exponent and adds no rounding error. The exponent is half of log(safeMin/eps) in
             // that base. With base 2 and safeMin/eps equal to 2^-100, safeMin2 would be 2^-50.
-            safeMin2 = Math<T>.Pow(ORB<T>.bv('B'), Operations<T>.ToInt32((Operations<T>.Divide(Operations<T>.Divide(
-                Operations<T>.Log(Operations<T>.Divide(safeMin, eps)), Operations<T>.Log(ORB<T>.bv('B'))), two))));
-            safeMax2 = Operations<T>.Divide(one, safeMin2);
+            safeMin2 = Math<A>.Pow(ORB<A>.bv('B'), Operations<A>.ToInt32((Operations<A>.Divide(Operations<A>.Divide(
+                Operations<A>.Log(Operations<A>.Divide(safeMin, eps)), Operations<A>.Log(ORB<A>.bv('B'))), two))));
+            safeMax2 = Operations<A>.Divide(one, safeMin2);
             // A zero second part needs no rotation: the identity (c=1, k=0) already gives l=a,
             // even when a is zero too.
-            if (Operations<T>.EqualTo(b, zero))
+            if (Operations<A>.EqualTo(b, zero))
             {
                 c = one;
                 k = zero;
@@ -44,7 +44,7 @@ namespace Extreme
             }
             bool more;
             // With a nonzero b and a zero a, a quarter turn (c=0, k=1) moves b into l.
-            if (Operations<T>.EqualTo(a, zero))
+            if (Operations<A>.EqualTo(a, zero))
             {
                 c = zero;
                 k = one;
@@ -53,10 +53,10 @@ namespace Extreme
             }
             f1 = a;
             g1 = b;
-            scale = Math<T>.Max(Operations<T>.Abs(f1), Operations<T>.Abs(g1));
+            scale = Math<A>.Max(Operations<A>.Abs(f1), Operations<A>.Abs(g1));
             // Inputs are rescaled only when the larger magnitude reaches safeMax2 or falls to
             // safeMin2. Inside that range, squaring f1 and g1 can neither overflow nor underflow.
-            if (Operations<T>.GreaterThanOrEqual(scale, safeMax2))
+            if (Operations<A>.GreaterThanOrEqual(scale, safeMax2))
             {
                 count = 0;
                 // Scale down repeatedly until the larger magnitude is below safeMax2. count
@@ -64,60 +64,60 @@ namespace Extreme
                 do
                 {
                     count++;
-                    f1 = Operations<T>.Multiply(f1, safeMin2);
-                    g1 = Operations<T>.Multiply(g1, safeMin2);
-                    scale = Math<T>.Max(Operations<T>.Abs(f1), Operations<T>.Abs(g1));
-                    more = Operations<T>.GreaterThanOrEqual(scale, safeMax2);
+                    f1 = Operations<A>.Multiply(f1, safeMin2);
+                    g1 = Operations<A>.Multiply(g1, safeMin2);
+                    scale = Math<A>.Max(Operations<A>.Abs(f1), Operations<A>.Abs(g1));
+                    more = Operations<A>.GreaterThanOrEqual(scale, safeMax2);
                 } while (more);
                 // c and k are ratios of the scaled values, so they need no undoing. Only l is
                 // scaled back below.
-                l = Operations<T>.Sqrt(Operations<T>.Add(Math<T>.Pow(f1, 2), Math<T>.Pow(g1, 2)));
-                c = Operations<T>.Divide(f1, l);
-                k = Operations<T>.Divide(g1, l);
+                l = Operations<A>.Sqrt(Operations<A>.Add(Math<A>.Pow(f1, 2), Math<A>.Pow(g1, 2)));
+                c = Operations<A>.Divide(f1, l);
+                k = Operations<A>.Divide(g1, l);
                 i = 0;
                 // Undo the scaling on l only, one factor per loop pass. This multiplies by
                 // safeMax2 exactly count times.
                 while (i < count)
                 {
-                    l = Operations<T>.Multiply(l, safeMax2);
+                    l = Operations<A>.Multiply(l, safeMax2);
                     i++;
                 }
             }
-            else if (Operations<T>.LessThanOrEqual(scale, safeMin2))
+            else if (Operations<A>.LessThanOrEqual(scale, safeMin2))
             {
                 count = 0;
                 do
                 {
                     count++;
-                    f1 = Operations<T>.Multiply(f1, safeMax2);
-                    g1 = Operations<T>.Multiply(g1, safeMax2);
-                    scale = Math<T>.Max(Operations<T>.Abs(f1), Operations<T>.Abs(g1));
-                    more = Operations<T>.LessThanOrEqual(scale, safeMin2);
+                    f1 = Operations<A>.Multiply(f1, safeMax2);
+                    g1 = Operations<A>.Multiply(g1, safeMax2);
+                    scale = Math<A>.Max(Operations<A>.Abs(f1), Operations<A>.Abs(g1));
+                    more = Operations<A>.LessThanOrEqual(scale, safeMin2);
                 } while (more);
-                l = Operations<T>.Sqrt(Operations<T>.Add(Math<T>.Pow(f1, 2), Math<T>.Pow(g1, 2)));
-                c = Operations<T>.Divide(f1, l);
-                k = Operations<T>.Divide(g1, l);
+                l = Operations<A>.Sqrt(Operations<A>.Add(Math<A>.Pow(f1, 2), Math<A>.Pow(g1, 2)));
+                c = Operations<A>.Divide(f1, l);
+                k = Operations<A>.Divide(g1, l);
                 i = 0;
                 while (i < count)
                 {
-                    l = Operations<T>.Multiply(l, safeMin2);
+                    l = Operations<A>.Multiply(l, safeMin2);
                     i++;
                 }
             }
             else
             {
-                l = Operations<T>.Sqrt(Operations<T>.Add(Math<T>.Pow(f1, 2), Math<T>.Pow(g1, 2)));
-                c = Operations<T>.Divide(f1, l);
-                k = Operations<T>.Divide(g1, l);
+                l = Operations<A>.Sqrt(Operations<A>.Add(Math<A>.Pow(f1, 2), Math<A>.Pow(g1, 2)));
+                c = Operations<A>.Divide(f1, l);
+                k = Operations<A>.Divide(g1, l);
             }
             // When |a| > |b|, the signs are flipped together so that c is non-negative. The flip
             // keeps c*a + k*b = l true. When |a| <= |b|, c keeps whatever sign the division gave.
-            if (Operations<T>.GreaterThan(Operations<T>.Abs(a), Operations<T>.Abs(b)))
-                if (Operations<T>.LessThan(c, zero))
+            if (Operations<A>.GreaterThan(Operations<A>.Abs(a), Operations<A>.Abs(b)))
+                if (Operations<A>.LessThan(c, zero))
                 {
-                    c = Operations<T>.Negate(c);
-                    k = Operations<T>.Negate(k);
-                    l = Operations<T>.Negate(l);
+                    c = Operations<A>.Negate(c);
+                    k = Operations<A>.Negate(k);
+                    l = Operations<A>.Negate(l);
                 }
         }
 
@@ -127,18 +127,18 @@ namespace Extreme
         /// becomes 1 when a pivot had to be replaced by a small value, which marks a near-singular
         /// system.
         /// </summary>
-        public static void AB(bool a, bool b, int c, int k, int l, Array2D<T> m, Array2D<T> n,
-            Array2D<T> p, out T q, Array2D<T> s, out T u, out int v)
+        public static void AB(bool a, bool b, int c, int k, int l, Array2D<A> m, Array2D<A> n,
+            Array2D<A> p, out A q, Array2D<A> s, out A u, out int v)
         {
-            q = Operations<T>.Zero;
-            u = Operations<T>.Zero;
+            q = Operations<A>.Zero;
+            u = Operations<A>.Zero;
             v = 0;
-            LinearAlgebraOperations<T> w = CoreImplementations<T>.LinearAlgebra;
-            var zero = Operations<T>.Zero;
-            var one = Operations<T>.One;
-            var two = Operations<T>.FromInt32(2);
-            var half = Operations<T>.FromDouble(0.5);
-            var eight = Operations<T>.FromInt32(8);
+            LinearAlgebraOperations<A> w = CoreImplementations<A>.LinearAlgebra;
+            var zero = Operations<A>.Zero;
+            var one = Operations<A>.One;
+            var two = Operations<A>.FromInt32(2);
+            var half = Operations<A>.FromDouble(0.5);
+            var eight = Operations<A>.FromInt32(8);
             int i = 0;
             int ip = 0;
             int pivot = 0;
@@ -147,29 +147,29 @@ namespace Extreme
             int jp = 0;
             int columnPivot = 0;
             int kind = 0;
-            var beta = Operations<T>.Zero;
-            var eps = Operations<T>.Zero;
-            var absRhs = Operations<T>.Zero;
-            var lower21 = Operations<T>.Zero;
-            var sign = Operations<T>.Zero;
-            var minimum = Operations<T>.Zero;
-            var smallNumber = Operations<T>.Zero;
-            var tau = Operations<T>.Zero;
-            var temp = Operations<T>.Zero;
-            var upper11 = Operations<T>.Zero;
-            var upper12 = Operations<T>.Zero;
-            var upper22 = Operations<T>.Zero;
-            var maxAbs = Operations<T>.Zero;
+            var beta = Operations<A>.Zero;
+            var eps = Operations<A>.Zero;
+            var absRhs = Operations<A>.Zero;
+            var lower21 = Operations<A>.Zero;
+            var sign = Operations<A>.Zero;
+            var minimum = Operations<A>.Zero;
+            var smallNumber = Operations<A>.Zero;
+            var tau = Operations<A>.Zero;
+            var temp = Operations<A>.Zero;
+            var upper11 = Operations<A>.Zero;
+            var upper12 = Operations<A>.Zero;
+            var upper22 = Operations<A>.Zero;
+            var maxAbs = Operations<A>.Zero;
             Array1D<bool> swapRhs = new Array1D<bool>(4);
             Array1D<bool> swapSolution = new Array1D<bool>(4);
             Array1D<int> columnPivots = new Array1D<int>(4);
             Array1D<int> lower21Location = new Array1D<int>(4);
             Array1D<int> upper12Location = new Array1D<int>(4);
             Array1D<int> upper22Location = new Array1D<int>(4);
-            Array1D<T> rhs = new Array1D<T>(4);
-            Array2D<T> system = new Array2D<T>(4, 4);
-            Array1D<T> work = new Array1D<T>(4);
-            Array1D<T> pair = new Array1D<T>(2);
+            Array1D<A> rhs = new Array1D<A>(4);
+            Array2D<A> system = new Array2D<A>(4, 4);
+            Array1D<A> work = new Array1D<A>(4);
+            Array1D<A> pair = new Array1D<A>(2);
             // Lookup tables for the 2x2 path. work holds a 2x2 matrix column by column:
             // work[0]=(0,0), work[1]=(1,0), work[2]=(0,1), work[3]=(1,1). For each pivot position,
             // they give the 1-based position of the entry beside it in its row (upper12), below or
@@ -186,32 +186,32 @@ namespace Extreme
             // An empty size returns at once, with q, u and v all zero and s untouched.
             if (k == 0 || l == 0)
                 return;
-            eps = ORB<T>.bv('P');
-            smallNumber = Operations<T>.Divide(ORB<T>.bv('S'), eps);
-            sign = Operations<T>.FromInt32(c);
+            eps = ORB<A>.bv('P');
+            smallNumber = Operations<A>.Divide(ORB<A>.bv('S'), eps);
+            sign = Operations<A>.FromInt32(c);
             // kind = 2k + l - 3 gives 0 for (1,1), 1 for (1,2), 2 for (2,1) and 3 for (2,2). Any
             // other value takes the scalar path.
             kind = k + k + l - 3;
             if (kind != 1 && kind != 2 && kind != 3)
             {
-                tau = Operations<T>.Add(m[0, 0], Operations<T>.Multiply(sign, n[0, 0]));
-                beta = Operations<T>.Abs(tau);
+                tau = Operations<A>.Add(m[0, 0], Operations<A>.Multiply(sign, n[0, 0]));
+                beta = Operations<A>.Abs(tau);
                 // A tiny divisor is replaced by smallNumber and flagged with v=1, so the division
                 // below stays finite.
-                if (Operations<T>.LessThanOrEqual(beta, smallNumber))
+                if (Operations<A>.LessThanOrEqual(beta, smallNumber))
                 {
                     tau = smallNumber;
                     beta = smallNumber;
                     v = 1;
                 }
                 q = one;
-                absRhs = Operations<T>.Abs(p[0, 0]);
+                absRhs = Operations<A>.Abs(p[0, 0]);
                 // If p/tau could overflow, the right-hand side is scaled down by q=1/|p|. The
                 // result is then s*q.
-                if (Operations<T>.GreaterThan(Operations<T>.Multiply(smallNumber, absRhs), beta))
-                    q = Operations<T>.Divide(one, absRhs);
-                s[0, 0] = Operations<T>.Divide(Operations<T>.Multiply(p[0, 0], q), tau);
-                u = Operations<T>.Abs(s[0, 0]);
+                if (Operations<A>.GreaterThan(Operations<A>.Multiply(smallNumber, absRhs), beta))
+                    q = Operations<A>.Divide(one, absRhs);
+                s[0, 0] = Operations<A>.Divide(Operations<A>.Multiply(p[0, 0], q), tau);
+                u = Operations<A>.Abs(s[0, 0]);
                 return;
             }
             if (kind == 1 || kind == 2)
@@ -220,31 +220,31 @@ namespace Extreme
                 {
                     // Pivots below eps times the largest entry, but never below smallNumber, are
                     // counted as singular.
-                    minimum = Math<T>.Max(Operations<T>.Multiply(eps, Math<T>.Max(Operations<T>.Abs(m[0, 0]), Math<T>.Max(Operations<T>.Abs(n[0, 0]),
-                        Math<T>.Max(Operations<T>.Abs(n[0, 1]), Math<T>.Max(Operations<T>.Abs(n[1, 0]), Operations<T>.Abs(n[1, 1])))))),
+                    minimum = Math<A>.Max(Operations<A>.Multiply(eps, Math<A>.Max(Operations<A>.Abs(m[0, 0]), Math<A>.Max(Operations<A>.Abs(n[0, 0]),
+                        Math<A>.Max(Operations<A>.Abs(n[0, 1]), Math<A>.Max(Operations<A>.Abs(n[1, 0]), Operations<A>.Abs(n[1, 1])))))),
                         smallNumber);
-                    work[0] = Operations<T>.Add(m[0, 0], Operations<T>.Multiply(sign, n[0, 0]));
-                    work[3] = Operations<T>.Add(m[0, 0], Operations<T>.Multiply(sign, n[1, 1]));
+                    work[0] = Operations<A>.Add(m[0, 0], Operations<A>.Multiply(sign, n[0, 0]));
+                    work[3] = Operations<A>.Add(m[0, 0], Operations<A>.Multiply(sign, n[1, 1]));
                     if (b)
                     {
-                        work[1] = Operations<T>.Multiply(sign, n[1, 0]);
-                        work[2] = Operations<T>.Multiply(sign, n[0, 1]);
+                        work[1] = Operations<A>.Multiply(sign, n[1, 0]);
+                        work[2] = Operations<A>.Multiply(sign, n[0, 1]);
                     }
                     else
                     {
-                        work[1] = Operations<T>.Multiply(sign, n[0, 1]);
-                        work[2] = Operations<T>.Multiply(sign, n[1, 0]);
+                        work[1] = Operations<A>.Multiply(sign, n[0, 1]);
+                        work[2] = Operations<A>.Multiply(sign, n[1, 0]);
                     }
                     rhs[0] = p[0, 0];
                     rhs[1] = p[0, 1];
                 }
                 else
                 {
-                    minimum = Math<T>.Max(Operations<T>.Multiply(eps, Math<T>.Max(Operations<T>.Abs(n[0, 0]), Math<T>.Max(Operations<T>.Abs(m[0, 0]),
-                        Math<T>.Max(Operations<T>.Abs(m[0, 1]), Math<T>.Max(Operations<T>.Abs(m[1, 0]), Operations<T>.Abs(m[1, 1])))))),
+                    minimum = Math<A>.Max(Operations<A>.Multiply(eps, Math<A>.Max(Operations<A>.Abs(n[0, 0]), Math<A>.Max(Operations<A>.Abs(m[0, 0]),
+                        Math<A>.Max(Operations<A>.Abs(m[0, 1]), Math<A>.Max(Operations<A>.Abs(m[1, 0]), Operations<A>.Abs(m[1, 1])))))),
                         smallNumber);
-                    work[0] = Operations<T>.Add(m[0, 0], Operations<T>.Multiply(sign, n[0, 0]));
-                    work[3] = Operations<T>.Add(m[1, 1], Operations<T>.Multiply(sign, n[0, 0]));
+                    work[0] = Operations<A>.Add(m[0, 0], Operations<A>.Multiply(sign, n[0, 0]));
+                    work[3] = Operations<A>.Add(m[1, 1], Operations<A>.Multiply(sign, n[0, 0]));
                     if (a)
                     {
                         work[1] = m[0, 1];
@@ -262,17 +262,17 @@ namespace Extreme
                 // tables then pick the rest of the LU factors.
                 pivot = w.AbsoluteMaxIndex(4, work);
                 upper11 = work[pivot];
-                if (Operations<T>.LessThanOrEqual(Operations<T>.Abs(upper11), minimum))
+                if (Operations<A>.LessThanOrEqual(Operations<A>.Abs(upper11), minimum))
                 {
                     v = 1;
                     upper11 = minimum;
                 }
                 upper12 = work[upper12Location[pivot] - 1];
-                lower21 = Operations<T>.Divide(work[lower21Location[pivot] - 1], upper11);
-                upper22 = Operations<T>.Subtract(work[upper22Location[pivot] - 1], Operations<T>.Multiply(upper12, lower21));
+                lower21 = Operations<A>.Divide(work[lower21Location[pivot] - 1], upper11);
+                upper22 = Operations<A>.Subtract(work[upper22Location[pivot] - 1], Operations<A>.Multiply(upper12, lower21));
                 bool swapResult = swapSolution[pivot];
                 bool swapInput = swapRhs[pivot];
-                if (Operations<T>.LessThanOrEqual(Operations<T>.Abs(upper22), minimum))
+                if (Operations<A>.LessThanOrEqual(Operations<A>.Abs(upper22), minimum))
                 {
                     v = 1;
                     upper22 = minimum;
@@ -280,26 +280,26 @@ namespace Extreme
                 if (swapInput)
                 {
                     temp = rhs[1];
-                    rhs[1] = Operations<T>.Subtract(rhs[0], Operations<T>.Multiply(lower21, temp));
+                    rhs[1] = Operations<A>.Subtract(rhs[0], Operations<A>.Multiply(lower21, temp));
                     rhs[0] = temp;
                 }
                 else
-                    rhs[1] = Operations<T>.Subtract(rhs[1], Operations<T>.Multiply(lower21, rhs[0]));
+                    rhs[1] = Operations<A>.Subtract(rhs[1], Operations<A>.Multiply(lower21, rhs[0]));
                 q = one;
                 // Scale the right-hand side when a division by a pivot could overflow. The factor
                 // 2 leaves room for the back-substitution step to add two terms.
-                if (Operations<T>.GreaterThan(Operations<T>.Multiply(Operations<T>.Multiply(two, smallNumber), Operations<T>.Abs(rhs[1])),
-                        Operations<T>.Abs(upper22))
-                    || Operations<T>.GreaterThan(Operations<T>.Multiply(Operations<T>.Multiply(two, smallNumber), Operations<T>.Abs(rhs[0])),
-                        Operations<T>.Abs(upper11)))
+                if (Operations<A>.GreaterThan(Operations<A>.Multiply(Operations<A>.Multiply(two, smallNumber), Operations<A>.Abs(rhs[1])),
+                        Operations<A>.Abs(upper22))
+                    || Operations<A>.GreaterThan(Operations<A>.Multiply(Operations<A>.Multiply(two, smallNumber), Operations<A>.Abs(rhs[0])),
+                        Operations<A>.Abs(upper11)))
                 {
                     // After scaling, the larger right-hand-side value has magnitude 0.5.
-                    q = Operations<T>.Divide(half, Math<T>.Max(Operations<T>.Abs(rhs[0]), Operations<T>.Abs(rhs[1])));
-                    rhs[0] = Operations<T>.Multiply(rhs[0], q);
-                    rhs[1] = Operations<T>.Multiply(rhs[1], q);
+                    q = Operations<A>.Divide(half, Math<A>.Max(Operations<A>.Abs(rhs[0]), Operations<A>.Abs(rhs[1])));
+                    rhs[0] = Operations<A>.Multiply(rhs[0], q);
+                    rhs[1] = Operations<A>.Multiply(rhs[1], q);
                 }
-                pair[1] = Operations<T>.Divide(rhs[1], upper22);
-                pair[0] = Operations<T>.Subtract(Operations<T>.Divide(rhs[0], upper11), Operations<T>.Multiply(Operations<T>.Divide(upper12, upper11), pair[1]));
+                pair[1] = Operations<A>.Divide(rhs[1], upper22);
+                pair[0] = Operations<A>.Subtract(Operations<A>.Divide(rhs[0], upper11), Operations<A>.Multiply(Operations<A>.Divide(upper12, upper11), pair[1]));
                 if (swapResult)
                 {
                     temp = pair[1];
@@ -312,28 +312,28 @@ namespace Extreme
                 if (k != 1)
                 {
                     s[1, 0] = pair[1];
-                    u = Math<T>.Max(Operations<T>.Abs(s[0, 0]), Operations<T>.Abs(s[1, 0]));
+                    u = Math<A>.Max(Operations<A>.Abs(s[0, 0]), Operations<A>.Abs(s[1, 0]));
                     return;
                 }
                 s[0, 1] = pair[1];
-                u = Operations<T>.Add(Operations<T>.Abs(s[0, 0]), Operations<T>.Abs(s[0, 1]));
+                u = Operations<A>.Add(Operations<A>.Abs(s[0, 0]), Operations<A>.Abs(s[0, 1]));
                 return;
             }
             // For the 2x2 case, the singularity threshold scales with the largest entry of both m
             // and n.
-            minimum = Math<T>.Max(Operations<T>.Abs(n[0, 0]), Math<T>.Max(Operations<T>.Abs(n[0, 1]),
-                Math<T>.Max(Operations<T>.Abs(n[1, 0]), Operations<T>.Abs(n[1, 1]))));
-            minimum = Math<T>.Max(minimum, Math<T>.Max(Operations<T>.Abs(m[0, 0]), Math<T>.Max(Operations<T>.Abs(m[0, 1]),
-                Math<T>.Max(Operations<T>.Abs(m[1, 0]), Operations<T>.Abs(m[1, 1])))));
-            minimum = Math<T>.Max(Operations<T>.Multiply(eps, minimum), smallNumber);
+            minimum = Math<A>.Max(Operations<A>.Abs(n[0, 0]), Math<A>.Max(Operations<A>.Abs(n[0, 1]),
+                Math<A>.Max(Operations<A>.Abs(n[1, 0]), Operations<A>.Abs(n[1, 1]))));
+            minimum = Math<A>.Max(minimum, Math<A>.Max(Operations<A>.Abs(m[0, 0]), Math<A>.Max(Operations<A>.Abs(m[0, 1]),
+                Math<A>.Max(Operations<A>.Abs(m[1, 0]), Operations<A>.Abs(m[1, 1])))));
+            minimum = Math<A>.Max(Operations<A>.Multiply(eps, minimum), smallNumber);
             rhs[0] = zero;
             // rhs[0] was just set to zero. All 16 entries of system are filled from it before the
             // nonzero entries are placed.
             w.Copy(16, rhs.From(0, 0), system.VectorFrom(0, 0, 1));
-            system[0, 0] = Operations<T>.Add(m[0, 0], Operations<T>.Multiply(sign, n[0, 0]));
-            system[1, 1] = Operations<T>.Add(m[1, 1], Operations<T>.Multiply(sign, n[0, 0]));
-            system[2, 2] = Operations<T>.Add(m[0, 0], Operations<T>.Multiply(sign, n[1, 1]));
-            system[3, 3] = Operations<T>.Add(m[1, 1], Operations<T>.Multiply(sign, n[1, 1]));
+            system[0, 0] = Operations<A>.Add(m[0, 0], Operations<A>.Multiply(sign, n[0, 0]));
+            system[1, 1] = Operations<A>.Add(m[1, 1], Operations<A>.Multiply(sign, n[0, 0]));
+            system[2, 2] = Operations<A>.Add(m[0, 0], Operations<A>.Multiply(sign, n[1, 1]));
+            system[3, 3] = Operations<A>.Add(m[1, 1], Operations<A>.Multiply(sign, n[1, 1]));
             if (a)
             {
                 system[0, 1] = m[1, 0];
@@ -350,17 +350,17 @@ namespace Extreme
             }
             if (b)
             {
-                system[0, 2] = Operations<T>.Multiply(sign, n[0, 1]);
-                system[1, 3] = Operations<T>.Multiply(sign, n[0, 1]);
-                system[2, 0] = Operations<T>.Multiply(sign, n[1, 0]);
-                system[3, 1] = Operations<T>.Multiply(sign, n[1, 0]);
+                system[0, 2] = Operations<A>.Multiply(sign, n[0, 1]);
+                system[1, 3] = Operations<A>.Multiply(sign, n[0, 1]);
+                system[2, 0] = Operations<A>.Multiply(sign, n[1, 0]);
+                system[3, 1] = Operations<A>.Multiply(sign, n[1, 0]);
             }
             else
             {
-                system[0, 2] = Operations<T>.Multiply(sign, n[1, 0]);
-                system[1, 3] = Operations<T>.Multiply(sign, n[1, 0]);
-                system[2, 0] = Operations<T>.Multiply(sign, n[0, 1]);
-                system[3, 1] = Operations<T>.Multiply(sign, n[0, 1]);
+                system[0, 2] = Operations<A>.Multiply(sign, n[1, 0]);
+                system[1, 3] = Operations<A>.Multiply(sign, n[1, 0]);
+                system[2, 0] = Operations<A>.Multiply(sign, n[0, 1]);
+                system[3, 1] = Operations<A>.Multiply(sign, n[0, 1]);
             }
             // Unknowns and right-hand side are ordered column by column: (0,0), (1,0), (0,1),
             // (1,1).
@@ -372,17 +372,17 @@ namespace Extreme
             // pivot is checked after the loop.
             for (i = 0; i <= 2; i++)
             {
-                Array1D<T> columnI = system.Column(i);
-                ArraySlice<T> rowI = system.Row(i);
+                Array1D<A> columnI = system.Column(i);
+                ArraySlice<A> rowI = system.Row(i);
                 maxAbs = zero;
                 for (ip = i; ip <= 3; ip++)
                 {
-                    ArraySlice<T> rowIp = system.Row(ip);
+                    ArraySlice<A> rowIp = system.Row(ip);
                     for (jp = i; jp <= 3; jp++)
                     {
-                        if (Operations<T>.GreaterThanOrEqual(Operations<T>.Abs(rowIp[jp]), maxAbs))
+                        if (Operations<A>.GreaterThanOrEqual(Operations<A>.Abs(rowIp[jp]), maxAbs))
                         {
-                            maxAbs = Operations<T>.Abs(rowIp[jp]);
+                            maxAbs = Operations<A>.Abs(rowIp[jp]);
                             rowPivot = ip;
                             columnPivot = jp;
                         }
@@ -399,20 +399,20 @@ namespace Extreme
                     w.Swap(4, system.Column(columnPivot), system.Column(i));
                 // Column swaps are stored 1-based so they can be undone on the solution afterward.
                 columnPivots[i] = columnPivot + 1;
-                if (Operations<T>.LessThan(Operations<T>.Abs(system[i, i]), minimum))
+                if (Operations<A>.LessThan(Operations<A>.Abs(system[i, i]), minimum))
                 {
                     v = 1;
                     system[i, i] = minimum;
                 }
                 for (j = i + 1; j <= 3; j++)
                 {
-                    ArraySlice<T> rowJ = system.Row(j);
-                    columnI[j] = Operations<T>.Divide(columnI[j], columnI[i]);
-                    rhs[j] = Operations<T>.Subtract(rhs[j], Operations<T>.Multiply(columnI[j], rhs[i]));
-                    KRB<T>.Z(3 - i, rowJ.From(i + 1), Operations<T>.Negate(columnI[j]), rowI.From(i + 1));
+                    ArraySlice<A> rowJ = system.Row(j);
+                    columnI[j] = Operations<A>.Divide(columnI[j], columnI[i]);
+                    rhs[j] = Operations<A>.Subtract(rhs[j], Operations<A>.Multiply(columnI[j], rhs[i]));
+                    KRB<A>.Z(3 - i, rowJ.From(i + 1), Operations<A>.Negate(columnI[j]), rowI.From(i + 1));
                 }
             }
-            if (Operations<T>.LessThan(Operations<T>.Abs(system[3, 3]), minimum))
+            if (Operations<A>.LessThan(Operations<A>.Abs(system[3, 3]), minimum))
             {
                 v = 1;
                 system[3, 3] = minimum;
@@ -420,26 +420,26 @@ namespace Extreme
             q = one;
             // The factor 8 bounds growth over four back-substitution steps, so the scaled solution
             // stays finite.
-            if (Operations<T>.GreaterThan(Operations<T>.Multiply(Operations<T>.Multiply(eight, smallNumber), Operations<T>.Abs(rhs[0])), Operations<T>.Abs(system[0, 0]))
-                || Operations<T>.GreaterThan(Operations<T>.Multiply(Operations<T>.Multiply(eight, smallNumber), Operations<T>.Abs(rhs[1])), Operations<T>.Abs(system[1, 1]))
-                || Operations<T>.GreaterThan(Operations<T>.Multiply(Operations<T>.Multiply(eight, smallNumber), Operations<T>.Abs(rhs[2])), Operations<T>.Abs(system[2, 2]))
-                || Operations<T>.GreaterThan(Operations<T>.Multiply(Operations<T>.Multiply(eight, smallNumber), Operations<T>.Abs(rhs[3])), Operations<T>.Abs(system[3, 3])))
+            if (Operations<A>.GreaterThan(Operations<A>.Multiply(Operations<A>.Multiply(eight, smallNumber), Operations<A>.Abs(rhs[0])), Operations<A>.Abs(system[0, 0]))
+                || Operations<A>.GreaterThan(Operations<A>.Multiply(Operations<A>.Multiply(eight, smallNumber), Operations<A>.Abs(rhs[1])), Operations<A>.Abs(system[1, 1]))
+                || Operations<A>.GreaterThan(Operations<A>.Multiply(Operations<A>.Multiply(eight, smallNumber), Operations<A>.Abs(rhs[2])), Operations<A>.Abs(system[2, 2]))
+                || Operations<A>.GreaterThan(Operations<A>.Multiply(Operations<A>.Multiply(eight, smallNumber), Operations<A>.Abs(rhs[3])), Operations<A>.Abs(system[3, 3])))
             {
-                q = Operations<T>.Divide(Operations<T>.Divide(one, eight), Math<T>.Max(Operations<T>.Abs(rhs[0]), Math<T>.Max(Operations<T>.Abs(rhs[1]), Math<T>.Max(Operations<T>.Abs(rhs[2]), Operations<T>.Abs(rhs[3])))));
-                rhs[0] = Operations<T>.Multiply(rhs[0], q);
-                rhs[1] = Operations<T>.Multiply(rhs[1], q);
-                rhs[2] = Operations<T>.Multiply(rhs[2], q);
-                rhs[3] = Operations<T>.Multiply(rhs[3], q);
+                q = Operations<A>.Divide(Operations<A>.Divide(one, eight), Math<A>.Max(Operations<A>.Abs(rhs[0]), Math<A>.Max(Operations<A>.Abs(rhs[1]), Math<A>.Max(Operations<A>.Abs(rhs[2]), Operations<A>.Abs(rhs[3])))));
+                rhs[0] = Operations<A>.Multiply(rhs[0], q);
+                rhs[1] = Operations<A>.Multiply(rhs[1], q);
+                rhs[2] = Operations<A>.Multiply(rhs[2], q);
+                rhs[3] = Operations<A>.Multiply(rhs[3], q);
             }
             for (i = 0; i <= 3; i++)
             {
                 // kind runs 3, 2, 1, 0, so back substitution starts from the last row.
                 kind = 5 - i - 2;
-                temp = Operations<T>.Divide(one, system[kind, kind]);
-                work[kind] = Operations<T>.Multiply(rhs[kind], temp);
+                temp = Operations<A>.Divide(one, system[kind, kind]);
+                work[kind] = Operations<A>.Multiply(rhs[kind], temp);
                 for (j = kind + 1; j <= 3; j++)
                 {
-                    work[kind] = Operations<T>.Subtract(work[kind], Operations<T>.Multiply(Operations<T>.Multiply(temp, system[kind, j]), work[j]));
+                    work[kind] = Operations<A>.Subtract(work[kind], Operations<A>.Multiply(Operations<A>.Multiply(temp, system[kind, j]), work[j]));
                 }
             }
             // Column swaps are undone in reverse order (positions 2, 1, 0), because later swaps
@@ -458,7 +458,7 @@ namespace Extreme
             s[0, 1] = work[2];
             s[1, 1] = work[3];
             // u is the largest row sum of |s|, its infinity norm.
-            u = Math<T>.Max(Operations<T>.Add(Operations<T>.Abs(work[0]), Operations<T>.Abs(work[2])), Operations<T>.Add(Operations<T>.Abs(work[1]), Operations<T>.Abs(work[3])));
+            u = Math<A>.Max(Operations<A>.Add(Operations<A>.Abs(work[0]), Operations<A>.Abs(work[2])), Operations<A>.Add(Operations<A>.Abs(work[1]), Operations<A>.Abs(work[3])));
         }
     }
 }

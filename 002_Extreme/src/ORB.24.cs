@@ -8,8 +8,8 @@ namespace Extreme
     /// <summary>
     /// Provides LAPACK functionality.
     /// </summary>
-    /// <typeparam name="T">The numerical type.</typeparam>
-    internal partial class ORB<T>
+    /// <typeparam name="A">The numerical type.</typeparam>
+    internal partial class ORB<A>
     {
         #region xBLAS operations
         /// <summary>
@@ -18,13 +18,13 @@ namespace Extreme
         /// <param name="length">The length of the vector.</param>
         /// <param name="data">An array of data representing the vector.</param>
         /// <returns>The index of the element with maximum absolute value.</returns>
-        public static Int32 bo(Int32 length, ArraySlice<Complex<T>> data)
+        public static Int32 bo(Int32 length, ArraySlice<Complex<A>> data)
         {
             // Returns zero for an empty vector or a non-positive stride, matching the BLAS
             // convention.
             int iamax = 0;
-            T max;
-            Array1D<Complex<T>> values = data.AsArray1D();
+            A max;
+            Array1D<Complex<A>> values = data.AsArray1D();
             int stride = data.Stride;
 
             iamax = 0;
@@ -41,29 +41,29 @@ namespace Extreme
 
             if (stride == 1)
             {
-                max = Complex<T>.Abs(values[0]);
+                max = Complex<A>.Abs(values[0]);
                 for (int i = 1; i < length; i++)
                 {
                     // A strict comparison keeps the first index when several elements share the
                     // largest magnitude.
-                    if (Operations<T>.GreaterThan(Complex<T>.Abs(values[i]), max))
+                    if (Operations<A>.GreaterThan(Complex<A>.Abs(values[i]), max))
                     {
                         iamax = i + 1;
-                        max = Complex<T>.Abs(values[i]);
+                        max = Complex<A>.Abs(values[i]);
                     }
                 }
             }
             else
             {
                 int ix = 0;
-                max = Complex<T>.Abs(values[0]);
+                max = Complex<A>.Abs(values[0]);
                 ix += stride;
                 for (int i = 1; i < length; i++)
                 {
-                    if (Operations<T>.GreaterThan(Complex<T>.Abs(values[ix]), max))
+                    if (Operations<A>.GreaterThan(Complex<A>.Abs(values[ix]), max))
                     {
                         iamax = i + 1;
-                        max = Complex<T>.Abs(values[ix]);
+                        max = Complex<A>.Abs(values[ix]);
                     }
 
                     ix += stride;
@@ -79,17 +79,17 @@ namespace Extreme
         /// <param name="length">The length of the vector.</param>
         /// <param name="data">The data array.</param>
         /// <returns>The result of the operation.</returns>
-        public static T bp(Int32 length, ArraySlice<Complex<T>> data)
+        public static A bp(Int32 length, ArraySlice<Complex<A>> data)
         {
-            T result = Operations<T>.Zero;
+            A result = Operations<A>.Zero;
             int ix;
             int endIndex;
-            T sum = Operations<T>.Zero;
-            Array1D<Complex<T>> values = data.AsArray1D();
+            A sum = Operations<A>.Zero;
+            Array1D<Complex<A>> values = data.AsArray1D();
             int stride = data.Stride;
 
-            result = Operations<T>.Zero;
-            sum = Operations<T>.Zero;
+            result = Operations<A>.Zero;
+            sum = Operations<A>.Zero;
             if (length <= 0)
             {
                 return result;                
@@ -105,7 +105,7 @@ namespace Extreme
                 {
                     // Complex<T>.Abs is the true modulus, so this sums moduli rather than the sum
                     // of absolute real and imaginary parts.
-                    sum = Operations<T>.Add(sum, Complex<T>.Abs(values[ix]));
+                    sum = Operations<A>.Add(sum, Complex<A>.Abs(values[ix]));
                     ix += stride;
                 }
 
@@ -115,7 +115,7 @@ namespace Extreme
 
             for (ix = 0; ix < length; ix++)
             {
-                sum = Operations<T>.Add(sum, Complex<T>.Abs(values[ix]));
+                sum = Operations<A>.Add(sum, Complex<A>.Abs(values[ix]));
             }
 
             result = sum;
@@ -136,18 +136,18 @@ namespace Extreme
         /// <param name="pivots">On exit, the pivot indices. Negative values mark 2-by-2 pivot blocks.</param>
         /// <param name="work">Work array.</param>
         /// <param name="info">On exit, zero, or the one-based index of the first exactly zero diagonal block.</param>
-        public static void Z(MatrixTriangle triangle, Int32 order, Int32 blockSize, out Int32 columnsFactored, Array2D<T> a,
-            Array1D<Int32> pivots, Array2D<T> work, out Int32 info)
+        public static void Z(MatrixTriangle triangle, Int32 order, Int32 blockSize, out Int32 columnsFactored, Array2D<A> a,
+            Array1D<Int32> pivots, Array2D<A> work, out Int32 info)
         {
             columnsFactored = 0;
             info = 0;
 
-            LinearAlgebraOperations<T> bl = CoreImplementations<T>.LinearAlgebra;
+            LinearAlgebraOperations<A> bl = CoreImplementations<A>.LinearAlgebra;
             
-            T zero = Operations<T>.Zero;
-            T one = Operations<T>.One;
-            T eight = Operations<T>.FromInt32(8);
-            T seventeen = Operations<T>.FromInt32(17);
+            A zero = Operations<A>.Zero;
+            A one = Operations<A>.One;
+            A eight = Operations<A>.FromInt32(8);
+            A seventeen = Operations<A>.FromInt32(17);
 
             Int32 imax = 0;
             Int32 j = 0;
@@ -161,20 +161,20 @@ namespace Extreme
             Int32 kp = 0;
             Int32 kstep = 0;
             Int32 kw = 0;
-            T absAkk = Operations<T>.Zero;
-            T alpha = Operations<T>.Zero;
-            T colMax = Operations<T>.Zero;
-            T d11 = Operations<T>.Zero;
-            T d21 = Operations<T>.Zero;
-            T d22 = Operations<T>.Zero;
-            T r1 = Operations<T>.Zero;
-            T rowMax = Operations<T>.Zero;
+            A absAkk = Operations<A>.Zero;
+            A alpha = Operations<A>.Zero;
+            A colMax = Operations<A>.Zero;
+            A d11 = Operations<A>.Zero;
+            A d21 = Operations<A>.Zero;
+            A d22 = Operations<A>.Zero;
+            A r1 = Operations<A>.Zero;
+            A rowMax = Operations<A>.Zero;
 
             info = 0;
 
             // alpha = (1 + sqrt(17)) / 8, about 0.6404, is the Bunch-Kaufman threshold that bounds
             // element growth when choosing between 1-by-1 and 2-by-2 pivots.
-            alpha = Operations<T>.Divide(Operations<T>.Add(one, Operations<T>.Sqrt.Invoke(seventeen)), eight);
+            alpha = Operations<A>.Divide(Operations<A>.Add(one, Operations<A>.Sqrt.Invoke(seventeen)), eight);
             if (triangle == MatrixTriangle.Upper)
             {
                 col = order - 1;
@@ -202,18 +202,18 @@ namespace Extreme
                         bl.MultiplyAndAddInPlace(
                             TransposeOperation.NoTranspose,
                             col + 1, order - col - 1,
-                            Operations<T>.Negate(one),
+                            Operations<A>.Negate(one),
                             a.From(0, col + 1), work.RowFrom(col, kw + 1), one, work.Column(kw));
                     }
 
                     kstep = 1;
                     // Pivot choice compares the diagonal entry with the largest off-diagonal entry
                     // of the updated column.
-                    absAkk = Operations<T>.Abs.Invoke(work[col, kw]);
+                    absAkk = Operations<A>.Abs.Invoke(work[col, kw]);
                     if (col + 1 > 1)
                     {
                         imax = bl.AbsoluteMaxIndex(col, work.Column(kw));
-                        colMax = Operations<T>.Abs.Invoke(work[imax, kw]);
+                        colMax = Operations<A>.Abs.Invoke(work[imax, kw]);
                     }
                     else
                     {
@@ -222,7 +222,7 @@ namespace Extreme
 
                     // A column whose updated entries are all zero is left unpivoted; info keeps
                     // the first such one-based column, and factoring goes on.
-                    if (Operations<T>.EqualTo(Math<T>.Max(absAkk, colMax), zero))
+                    if (Operations<A>.EqualTo(Math<A>.Max(absAkk, colMax), zero))
                     {
                         if (info == 0)
                         {
@@ -235,7 +235,7 @@ namespace Extreme
                     {
                         // The diagonal is large enough relative to its column, so a 1-by-1 pivot
                         // at col needs no interchange.
-                        if (Operations<T>.GreaterThanOrEqual(absAkk, Operations<T>.Multiply(alpha, colMax)))
+                        if (Operations<A>.GreaterThanOrEqual(absAkk, Operations<A>.Multiply(alpha, colMax)))
                         {
                             kp = col;
                         }
@@ -252,31 +252,31 @@ namespace Extreme
                                 bl.MultiplyAndAddInPlace(
                                     TransposeOperation.NoTranspose,
                                     col + 1, order - col - 1,
-                                    Operations<T>.Negate(one),
+                                    Operations<A>.Negate(one),
                                     a.From(0, col + 1), work.RowFrom(imax, kw + 1), one, work.Column(kw - 1));
                             }
 
                             // rowMax is the largest off-diagonal magnitude in row or column imax,
                             // excluding the diagonal entry at imax.
                             jmax = imax + bl.AbsoluteMaxIndex(col - imax, work.ColumnFrom(imax + 1, kw - 1)) + 1;
-                            rowMax = Operations<T>.Abs.Invoke(work[jmax, kw - 1]);
+                            rowMax = Operations<A>.Abs.Invoke(work[jmax, kw - 1]);
                             if (imax + 1 > 1)
                             {
                                 jmax = bl.AbsoluteMaxIndex(imax, work.Column(kw - 1));
 
-                                rowMax = Math<T>.Max(rowMax, Operations<T>.Abs.Invoke(work[jmax, kw - 1]));
+                                rowMax = Math<A>.Max(rowMax, Operations<A>.Abs.Invoke(work[jmax, kw - 1]));
                             }
 
                             // The test absAkk >= alpha * colMax * (colMax / rowMax) still accepts
                             // col as a 1-by-1 pivot without interchange.
-                            if (Operations<T>.GreaterThanOrEqual(absAkk,
-                                Operations<T>.Multiply(Operations<T>.Multiply(alpha, colMax),
-                                Operations<T>.Divide(colMax, rowMax))))
+                            if (Operations<A>.GreaterThanOrEqual(absAkk,
+                                Operations<A>.Multiply(Operations<A>.Multiply(alpha, colMax),
+                                Operations<A>.Divide(colMax, rowMax))))
                             {
                                 kp = col;
                             }
-                            else if (Operations<T>.GreaterThanOrEqual(Operations<T>.Abs.Invoke(work[imax, kw - 1]),
-                                Operations<T>.Multiply(alpha, rowMax)))
+                            else if (Operations<A>.GreaterThanOrEqual(Operations<A>.Abs.Invoke(work[imax, kw - 1]),
+                                Operations<A>.Multiply(alpha, rowMax)))
                             {
                                 kp = imax;
                                 bl.Copy(col + 1, work.Column(kw - 1), work.Column(kw));
@@ -322,7 +322,7 @@ namespace Extreme
                             bl.Copy(col + 1, work.Column(kw), a.Column(col));
                             // Store the column of L as the updated column divided by the pivot;
                             // the diagonal keeps the pivot itself.
-                            r1 = Operations<T>.Divide(one, a[col, col]);
+                            r1 = Operations<A>.Divide(one, a[col, col]);
                             bl.MultiplyInPlace(col, r1, a.Column(col));
                         }
                         else
@@ -333,23 +333,23 @@ namespace Extreme
                                 // The 2-by-2 block D is scaled by d21 so its inverse reduces to 1
                                 // / (d11*d22 - 1) over d21, avoiding a direct determinant that
                                 // could overflow.
-                                d11 = Operations<T>.Divide(work[col, kw], d21);
-                                d22 = Operations<T>.Divide(work[col - 1, kw - 1], d21);
+                                d11 = Operations<A>.Divide(work[col, kw], d21);
+                                d22 = Operations<A>.Divide(work[col - 1, kw - 1], d21);
 
-                                d21 = Operations<T>.Divide(
-                                    Operations<T>.Divide(one,
-                                    Operations<T>.Subtract(Operations<T>.Multiply(d11, d22), one)),
+                                d21 = Operations<A>.Divide(
+                                    Operations<A>.Divide(one,
+                                    Operations<A>.Subtract(Operations<A>.Multiply(d11, d22), one)),
                                     d21);
 
                                 // Each row above the block gets both columns of W times the
                                 // inverse of D.
                                 for (j = 0; j <= col + -2; j++)
                                 {
-                                    a[j, col - 1] = Operations<T>.Multiply(d21,
-                                        Operations<T>.Subtract(Operations<T>.Multiply(d11, work[j, kw - 1]), work[j, kw]));
+                                    a[j, col - 1] = Operations<A>.Multiply(d21,
+                                        Operations<A>.Subtract(Operations<A>.Multiply(d11, work[j, kw - 1]), work[j, kw]));
 
-                                    a[j, col] = Operations<T>.Multiply(d21,
-                                        Operations<T>.Subtract(Operations<T>.Multiply(d22, work[j, kw]), work[j, kw - 1]));
+                                    a[j, col] = Operations<A>.Multiply(d21,
+                                        Operations<A>.Subtract(Operations<A>.Multiply(d22, work[j, kw]), work[j, kw - 1]));
                                 }
                             }
 
@@ -385,7 +385,7 @@ namespace Extreme
                 {
                     // Columns col+1 onward are final, so only the leading block of the remaining
                     // matrix receives the rank update A := A - U*W'.
-                    ArraySlice<T> row = a.Row(j);
+                    ArraySlice<A> row = a.Row(j);
                     jb = Math.Min(blockSize, col - j + 1);
 
                     // Inside the diagonal block only the upper-triangular part is updated, one
@@ -395,7 +395,7 @@ namespace Extreme
                         bl.MultiplyAndAddInPlace(
                             TransposeOperation.NoTranspose,
                             jj - j + 1, order - col - 1,
-                            Operations<T>.Negate(one),
+                            Operations<A>.Negate(one),
                             a.From(j, col + 1), work.RowFrom(jj, kw + 1), one, row.From(jj, 1));
                     }
 
@@ -403,7 +403,7 @@ namespace Extreme
                         TransposeOperation.NoTranspose,
                         TransposeOperation.Transpose,
                         j, jb, order - col - 1,
-                        Operations<T>.Negate(one),
+                        Operations<A>.Negate(one),
                         a.From(0, col + 1), work.From(j, kw + 1), one, a.From(0, j));
 
                     j = j - blockSize;
@@ -455,24 +455,24 @@ namespace Extreme
                 bl.MultiplyAndAddInPlace(
                         TransposeOperation.NoTranspose,
                         order - col, col,
-                        Operations<T>.Negate(one),
+                        Operations<A>.Negate(one),
                         a.From(col, 0), work.Row(col), one, work.ColumnFrom(col, col));
 
                 kstep = 1;
-                absAkk = Operations<T>.Abs.Invoke(work[col, col]);
+                absAkk = Operations<A>.Abs.Invoke(work[col, col]);
                 if (col + 1 < order)
                 {
                     // AbsoluteMaxIndex returns a zero-based offset into the slice starting at
                     // col+1, hence the added col + 1.
                     imax = col + bl.AbsoluteMaxIndex(order - col - 1, work.ColumnFrom(col + 1, col)) + 1;
-                    colMax = Operations<T>.Abs.Invoke(work[imax, col]);
+                    colMax = Operations<A>.Abs.Invoke(work[imax, col]);
                 }
                 else
                 {
                     colMax = zero;
                 }
 
-                if (Operations<T>.EqualTo(Math<T>.Max(absAkk, colMax), zero))
+                if (Operations<A>.EqualTo(Math<A>.Max(absAkk, colMax), zero))
                 {
                     if (info == 0)
                     {
@@ -483,7 +483,7 @@ namespace Extreme
                 }
                 else
                 {
-                    if (Operations<T>.GreaterThanOrEqual(absAkk, Operations<T>.Multiply(alpha, colMax)))
+                    if (Operations<A>.GreaterThanOrEqual(absAkk, Operations<A>.Multiply(alpha, colMax)))
                     {
                         kp = col;
                     }
@@ -496,25 +496,25 @@ namespace Extreme
                         bl.MultiplyAndAddInPlace(
                             TransposeOperation.NoTranspose,
                             order - col, col,
-                            Operations<T>.Negate(one),
+                            Operations<A>.Negate(one),
                             a.From(col, 0), work.Row(imax), one, work.ColumnFrom(col, col + 1));
 
                         jmax = col + bl.AbsoluteMaxIndex(imax - col, work.ColumnFrom(col, col + 1));
-                        rowMax = Operations<T>.Abs.Invoke(work[jmax, col + 1]);
+                        rowMax = Operations<A>.Abs.Invoke(work[jmax, col + 1]);
                         if (imax + 1 < order)
                         {
                             jmax = imax + bl.AbsoluteMaxIndex(order - imax - 1, work.ColumnFrom(imax + 1, col + 1)) + 1;
-                            rowMax = Math<T>.Max(rowMax, Operations<T>.Abs.Invoke(work[jmax, col + 1]));
+                            rowMax = Math<A>.Max(rowMax, Operations<A>.Abs.Invoke(work[jmax, col + 1]));
                         }
 
-                        if (Operations<T>.GreaterThanOrEqual(absAkk,
-                            Operations<T>.Multiply(Operations<T>.Multiply(alpha, colMax),
-                            Operations<T>.Divide(colMax, rowMax))))
+                        if (Operations<A>.GreaterThanOrEqual(absAkk,
+                            Operations<A>.Multiply(Operations<A>.Multiply(alpha, colMax),
+                            Operations<A>.Divide(colMax, rowMax))))
                         {
                             kp = col;
                         }
-                        else if (Operations<T>.GreaterThanOrEqual(Operations<T>.Abs.Invoke(work[imax, col + 1]),
-                            Operations<T>.Multiply(alpha, rowMax)))
+                        else if (Operations<A>.GreaterThanOrEqual(Operations<A>.Abs.Invoke(work[imax, col + 1]),
+                            Operations<A>.Multiply(alpha, rowMax)))
                         {
                             kp = imax;
                             bl.Copy(order - col, work.ColumnFrom(col, col + 1), work.ColumnFrom(col, col));
@@ -550,7 +550,7 @@ namespace Extreme
                         bl.Copy(order - col, work.ColumnFrom(col, col), a.ColumnFrom(col, col));
                         if (col + 1 < order)
                         {
-                            r1 = Operations<T>.Divide(one, a[col, col]);
+                            r1 = Operations<A>.Divide(one, a[col, col]);
                             bl.MultiplyInPlace(order - col - 1, r1, a.ColumnFrom(col + 1, col));
                         }
                     }
@@ -560,21 +560,21 @@ namespace Extreme
                         if (col + 1 < order - 1)
                         {
                             d21 = work[col + 1, col];
-                            d11 = Operations<T>.Divide(work[col + 1, col + 1], d21);
-                            d22 = Operations<T>.Divide(work[col, col], d21);
+                            d11 = Operations<A>.Divide(work[col + 1, col + 1], d21);
+                            d22 = Operations<A>.Divide(work[col, col], d21);
 
-                            d21 = Operations<T>.Divide(
-                                    Operations<T>.Divide(one,
-                                    Operations<T>.Subtract(Operations<T>.Multiply(d11, d22), one)),
+                            d21 = Operations<A>.Divide(
+                                    Operations<A>.Divide(one,
+                                    Operations<A>.Subtract(Operations<A>.Multiply(d11, d22), one)),
                                     d21);
 
                             for (j = col + 2; j < order; j++)
                             {
-                                a[j, col] = Operations<T>.Multiply(d21,
-                                    Operations<T>.Subtract(Operations<T>.Multiply(d11, work[j, col]), work[j, col + 1]));
+                                a[j, col] = Operations<A>.Multiply(d21,
+                                    Operations<A>.Subtract(Operations<A>.Multiply(d11, work[j, col]), work[j, col + 1]));
 
-                                a[j, col + 1] = Operations<T>.Multiply(d21,
-                                    Operations<T>.Subtract(Operations<T>.Multiply(d22, work[j, col + 1]), work[j, col]));
+                                a[j, col + 1] = Operations<A>.Multiply(d21,
+                                    Operations<A>.Subtract(Operations<A>.Multiply(d22, work[j, col + 1]), work[j, col]));
                             }
                         }
 
@@ -611,7 +611,7 @@ namespace Extreme
                     bl.MultiplyAndAddInPlace(
                             TransposeOperation.NoTranspose,
                             j + jb - jj, col,
-                            Operations<T>.Negate(one),
+                            Operations<A>.Negate(one),
                             a.From(jj, 0), work.Row(jj), one, a.ColumnFrom(jj, jj));
                 }
 
@@ -621,7 +621,7 @@ namespace Extreme
                             TransposeOperation.NoTranspose,
                             TransposeOperation.Transpose,
                             order - j - jb, jb, col,
-                            Operations<T>.Negate(one),
+                            Operations<A>.Negate(one),
                             a.From(j + jb, 0), work.From(j, 0), one, a.From(j + jb, j));
                 }
 
@@ -667,19 +667,19 @@ namespace Extreme
         /// <param name="work">Working space. It is only accessed when the
         /// infinity norm is required.</param>
         /// <returns>The result of the operation.</returns>
-        public static T Z(MatrixNorm norm, MatrixTriangle triangle,
+        public static A Z(MatrixNorm norm, MatrixTriangle triangle,
             MatrixDiagonal diagonal,
-            Int32 order, Int32 bandwidth, Array2D<T> band, Array1D<T> work)
+            Int32 order, Int32 bandwidth, Array2D<A> band, Array1D<A> work)
         {
-            T one = Operations<T>.One;
-            T zero = Operations<T>.Zero;
+            A one = Operations<A>.One;
+            A zero = Operations<A>.Zero;
             bool unitDiag = false;
             Int32 i = 0;
             Int32 j = 0;
             Int32 offset = 0;
-            T scale = Operations<T>.Zero;
-            T value = Operations<T>.Zero;
-            T result = Operations<T>.Zero;
+            A scale = Operations<A>.Zero;
+            A value = Operations<A>.Zero;
+            A result = Operations<A>.Zero;
 
             // An empty matrix has norm zero for every norm kind.
             if (order == 0)
@@ -697,16 +697,16 @@ namespace Extreme
                     {
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             // In upper band storage row bandwidth holds the diagonal and row
                             // bandwidth - k the k-th superdiagonal; early columns have fewer
                             // stored entries.
                             for (i = Math.Max(bandwidth - j + 1, 1) - 1; i < bandwidth; i++)
                             {
-                                value = Operations<T>.Abs.Invoke(columnJ[i]);
+                                value = Operations<A>.Abs.Invoke(columnJ[i]);
                                 // O(value) makes a not-a-number entry become the result so it is
                                 // not lost by the comparison.
-                                if (Operations<T>.LessThan(result, value) || O(value))
+                                if (Operations<A>.LessThan(result, value) || O(value))
                                 {
                                     result = value;
                                 }
@@ -717,13 +717,13 @@ namespace Extreme
                     {
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             // In lower band storage row 0 holds the diagonal and row k the k-th
                             // subdiagonal; the last columns have fewer entries.
                             for (i = 1; i < Math.Min(order - j, bandwidth + 1); i++)
                             {
-                                value = Operations<T>.Abs.Invoke(columnJ[i]);
-                                if (Operations<T>.LessThan(result, value) || O(value))
+                                value = Operations<A>.Abs.Invoke(columnJ[i]);
+                                if (Operations<A>.LessThan(result, value) || O(value))
                                 {
                                     result = value;
                                 }
@@ -738,11 +738,11 @@ namespace Extreme
                     {
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             for (i = Math.Max(bandwidth - j + 1, 1) - 1; i <= bandwidth; i++)
                             {
-                                value = Operations<T>.Abs.Invoke(columnJ[i]);
-                                if (Operations<T>.LessThan(result, value) || O(value))
+                                value = Operations<A>.Abs.Invoke(columnJ[i]);
+                                if (Operations<A>.LessThan(result, value) || O(value))
                                 {
                                     result = value;
                                 }
@@ -753,11 +753,11 @@ namespace Extreme
                     {
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             for (i = 0; i < Math.Min(order - j, bandwidth + 1); i++)
                             {
-                                value = Operations<T>.Abs.Invoke(columnJ[i]);
-                                if (Operations<T>.LessThan(result, value) || O(value))
+                                value = Operations<A>.Abs.Invoke(columnJ[i]);
+                                if (Operations<A>.LessThan(result, value) || O(value))
                                 {
                                     result = value;
                                 }
@@ -774,13 +774,13 @@ namespace Extreme
                 {
                     for (j = 0; j < order; j++)
                     {
-                        Array1D<T> columnJ = band.Column(j);
+                        Array1D<A> columnJ = band.Column(j);
                         if (unitDiag)
                         {
                             value = one;
                             for (i = Math.Max(bandwidth - j + 1, 1) - 1; i < bandwidth; i++)
                             {
-                                value = Operations<T>.Add(value, Operations<T>.Abs.Invoke(columnJ[i]));
+                                value = Operations<A>.Add(value, Operations<A>.Abs.Invoke(columnJ[i]));
                             }
                         }
                         else
@@ -788,11 +788,11 @@ namespace Extreme
                             value = zero;
                             for (i = Math.Max(bandwidth - j + 1, 1) - 1; i <= bandwidth; i++)
                             {
-                                value = Operations<T>.Add(value, Operations<T>.Abs.Invoke(columnJ[i]));
+                                value = Operations<A>.Add(value, Operations<A>.Abs.Invoke(columnJ[i]));
                             }
                         }
 
-                        if (Operations<T>.LessThan(result, value) || O(value))
+                        if (Operations<A>.LessThan(result, value) || O(value))
                         {
                             result = value;
                         }
@@ -802,13 +802,13 @@ namespace Extreme
                 {
                     for (j = 0; j < order; j++)
                     {
-                        Array1D<T> columnJ = band.Column(j);
+                        Array1D<A> columnJ = band.Column(j);
                         if (unitDiag)
                         {
                             value = one;
                             for (i = 1; i < Math.Min(order - j, bandwidth + 1); i++)
                             {
-                                value = Operations<T>.Add(value, Operations<T>.Abs.Invoke(columnJ[i]));
+                                value = Operations<A>.Add(value, Operations<A>.Abs.Invoke(columnJ[i]));
                             }
                         }
                         else
@@ -816,11 +816,11 @@ namespace Extreme
                             value = zero;
                             for (i = 0; i < Math.Min(order - j, bandwidth + 1); i++)
                             {
-                                value = Operations<T>.Add(value, Operations<T>.Abs.Invoke(columnJ[i]));
+                                value = Operations<A>.Add(value, Operations<A>.Abs.Invoke(columnJ[i]));
                             }
                         }
 
-                        if (Operations<T>.LessThan(result, value) || O(value))
+                        if (Operations<A>.LessThan(result, value) || O(value))
                         {
                             result = value;
                         }
@@ -838,13 +838,13 @@ namespace Extreme
                         VectorOperations.SetValue(order, one, work);
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             // offset maps matrix row i of column j to its band row: bandwidth - j
                             // + i for upper and i - j for lower storage.
                             offset = bandwidth - j;
                             for (i = Math.Max(1, j - bandwidth + 1) - 1; i < j; i++)
                             {
-                                work[i] = Operations<T>.Add(work[i], Operations<T>.Abs.Invoke(columnJ[offset + i]));
+                                work[i] = Operations<A>.Add(work[i], Operations<A>.Abs.Invoke(columnJ[offset + i]));
                             }
                         }
                     }
@@ -853,11 +853,11 @@ namespace Extreme
                         VectorOperations.SetValue(order, zero, work);
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             offset = bandwidth - j;
                             for (i = Math.Max(1, j - bandwidth + 1) - 1; i <= j; i++)
                             {
-                                work[i] = Operations<T>.Add(work[i], Operations<T>.Abs.Invoke(columnJ[offset + i]));
+                                work[i] = Operations<A>.Add(work[i], Operations<A>.Abs.Invoke(columnJ[offset + i]));
                             }
                         }
                     }
@@ -869,11 +869,11 @@ namespace Extreme
                         VectorOperations.SetValue(order, one, work);
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             offset = 1 - j - 1;
                             for (i = j + 1; i < Math.Min(order, j + bandwidth + 1); i++)
                             {
-                                work[i] = Operations<T>.Add(work[i], Operations<T>.Abs.Invoke(columnJ[offset + i]));
+                                work[i] = Operations<A>.Add(work[i], Operations<A>.Abs.Invoke(columnJ[offset + i]));
                             }
                         }
                     }
@@ -882,11 +882,11 @@ namespace Extreme
                         VectorOperations.SetValue(order, zero, work);
                         for (j = 0; j < order; j++)
                         {
-                            Array1D<T> columnJ = band.Column(j);
+                            Array1D<A> columnJ = band.Column(j);
                             offset = 1 - j - 1;
                             for (i = j; i < Math.Min(order, j + bandwidth + 1); i++)
                             {
-                                work[i] = Operations<T>.Add(work[i], Operations<T>.Abs.Invoke(columnJ[offset + i]));
+                                work[i] = Operations<A>.Add(work[i], Operations<A>.Abs.Invoke(columnJ[offset + i]));
                             }
                         }
                     }
@@ -895,7 +895,7 @@ namespace Extreme
                 for (i = 0; i < order; i++)
                 {
                     value = work[i];
-                    if (Operations<T>.LessThan(result, value) || O(value))
+                    if (Operations<A>.LessThan(result, value) || O(value))
                     {
                         result = value;
                     }
@@ -910,7 +910,7 @@ namespace Extreme
                         scale = one;
                         // With a unit diagonal the sum of squares starts at order, counting each
                         // implied one, and scale starts at one.
-                        value = Operations<T>.FromInt32(order);
+                        value = Operations<A>.FromInt32(order);
                         if (bandwidth > 0)
                         {
                             for (j = 1; j < order; j++)
@@ -940,7 +940,7 @@ namespace Extreme
                     if (diagonal == MatrixDiagonal.Unit)
                     {
                         scale = one;
-                        value = Operations<T>.FromInt32(order);
+                        value = Operations<A>.FromInt32(order);
                         if (bandwidth > 0)
                         {
                             for (j = 0; j <= order - 2; j++)
@@ -964,7 +964,7 @@ namespace Extreme
                     }
                 }
 
-                result = Operations<T>.Multiply(scale, Operations<T>.Sqrt.Invoke(value));
+                result = Operations<A>.Multiply(scale, Operations<A>.Sqrt.Invoke(value));
             }
 
             return result;
@@ -977,10 +977,10 @@ namespace Extreme
         /// <param name="columns">The number of columns of the matrix.</param>
         /// <param name="matrix">The matrix.</param>
         /// <returns>The index of the last nonzero row, or zero if the matrix is zero.</returns>
-        public static Int32 O(Int32 rows, Int32 columns, Array2D<Complex<T>> matrix)
+        public static Int32 O(Int32 rows, Int32 columns, Array2D<Complex<A>> matrix)
         {
             int result = 0;
-            Complex<T> zero = Complex<T>.Zero;
+            Complex<A> zero = Complex<A>.Zero;
             Int32 i = 0;
             Int32 j = 0;
 
@@ -1021,10 +1021,10 @@ namespace Extreme
         /// <param name="columns">The number of columns of the matrix.</param>
         /// <param name="matrix">The matrix.</param>
         /// <returns>The index of the last nonzero column, or zero if the matrix is zero.</returns>
-        public static Int32 Z(Int32 rows, Int32 columns, Array2D<Complex<T>> matrix)
+        public static Int32 Z(Int32 rows, Int32 columns, Array2D<Complex<A>> matrix)
         {
             int answer = 0;
-            Complex<T> zero = Complex<T>.Zero;
+            Complex<A> zero = Complex<A>.Zero;
             Int32 i = 0;
 
             // Quick test for the common case where one corner is non-zero.
@@ -1044,7 +1044,7 @@ namespace Extreme
                 // its one-based column; an all-zero matrix ends at -1 and returns zero.
                 for (answer = columns - 1; answer >= 0; answer--)
                 {
-                    Array1D<Complex<T>> column = matrix.Column(answer);
+                    Array1D<Complex<A>> column = matrix.Column(answer);
 
                     for (i = 0; i < rows; i++)
                     {

@@ -620,7 +620,10 @@ namespace Extreme
                         }
                         else
                         {
-                            VectorOperations.SetValue(m - 1, Extreme.Mathematics.Operations<A>.Divide(a[1, 0], a[0, 0]), a.Row(1));
+                            for (int r = 1; r < m; r++)
+                            {
+                                a[r, 0] = Extreme.Mathematics.Operations<A>.Divide(a[r, 0], a[0, 0]);
+                            }
                         }
                         return;
                     }

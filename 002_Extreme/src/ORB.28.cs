@@ -7,17 +7,17 @@ using Extreme.Mathematics.LinearAlgebra;
 
 namespace Extreme
 {
-    internal partial class ORB<T>
+    internal partial class ORB<A>
     {
         #region QR
         /// <summary>
         /// ORB.DGEQP3
         /// </summary>
-        public static void O(int numRows, int numCols, Array2D<T> matrix, Array1D<int> pivots,
-            Array1D<T> tau, Array1D<T> work, int maxWorkSpace, out int info) {
+        public static void O(int numRows, int numCols, Array2D<A> matrix, Array1D<int> pivots,
+            Array1D<A> tau, Array1D<A> work, int maxWorkSpace, out int info) {
 
             info = 0;
-            LinearAlgebraOperations<T> o = CoreImplementations<T>.LinearAlgebra;
+            LinearAlgebraOperations<A> o = CoreImplementations<A>.LinearAlgebra;
             bool workQuery = false;
             int blockStep = 0;
             int j = 0;
@@ -60,7 +60,7 @@ namespace Extreme
                     // Minimum unblocked workspace: two norm vectors of length numCols plus one
                     // extra column. Example: numCols = 10 gives 31.
                     workSize = (3 * numCols) + 1;
-                    blockSize = ORB<T>.AB(1, "DGEQRF", " ", numRows, numCols, -1, -1);
+                    blockSize = ORB<A>.AB(1, "DGEQRF", " ", numRows, numCols, -1, -1);
                     // Optimal size adds room for a (numCols + 1) by blockSize panel. Example:
                     // numCols = 10, blockSize = 32 gives 20 + 11*32 = 372.
                     optimalWork = (2 * numCols) + ((numCols + 1) * blockSize);
@@ -68,7 +68,7 @@ namespace Extreme
 
                 // The optimal size is stored even when the call fails the size check below, so a
                 // workspace query always gets an answer.
-                work[0] = Operations<T>.FromInt32(optimalWork);
+                work[0] = Operations<A>.FromInt32(optimalWork);
                 if (maxWorkSpace < workSize && !workQuery) {
                     info = -8;
                 }
@@ -88,8 +88,8 @@ namespace Extreme
             while (j < numCols) {
                 if (pivots[j] != 0) {
                     if (j != fixedColumns) {
-                        o.Swap(numRows, (ArraySlice<T>)matrix.Column(j),
-                            (ArraySlice<T>)matrix.Column(fixedColumns));
+                        o.Swap(numRows, (ArraySlice<A>)matrix.Column(j),
+                            (ArraySlice<A>)matrix.Column(fixedColumns));
                         pivots[j] = pivots[fixedColumns];
                         // Records a swap, so pivots[k] = j + 1 means original column j now sits at
                         // position k.
@@ -112,26 +112,26 @@ namespace Extreme
             fixedColumns--;
             if ((fixedColumns + 1) > 0) {
                 fixedCount = Math.Min(numRows, fixedColumns + 1);
-                ORB<T>.AB(numRows, fixedCount, matrix, tau, work, maxWorkSpace, out info);
-                workSize = Math.Max(workSize, Operations<T>.ToInt32.Invoke(work[0]));
+                ORB<A>.AB(numRows, fixedCount, matrix, tau, work, maxWorkSpace, out info);
+                workSize = Math.Max(workSize, Operations<A>.ToInt32.Invoke(work[0]));
                 if (fixedCount < numCols) {
                     // Applies Q transposed from the fixed-column factorization to the trailing
                     // free columns before they are pivoted.
-                    ORB<T>.CB(MatrixOperationSide.Left, TransposeOperation.Transpose, numRows, numCols - fixedCount, fixedCount, matrix, tau, matrix.From(0, fixedCount), work, maxWorkSpace, out info);
-                    workSize = Math.Max(workSize, Operations<T>.ToInt32.Invoke(work[0]));
+                    ORB<A>.CB(MatrixOperationSide.Left, TransposeOperation.Transpose, numRows, numCols - fixedCount, fixedCount, matrix, tau, matrix.From(0, fixedCount), work, maxWorkSpace, out info);
+                    workSize = Math.Max(workSize, Operations<A>.ToInt32.Invoke(work[0]));
                 }
             }
             if ((fixedColumns + 1) < minDim) {
                 subRows = numRows - fixedColumns - 1;
                 subColumns = numCols - fixedColumns - 1;
                 subMinDim = minDim - fixedColumns - 1;
-                blockSize = ORB<T>.AB(1, "DGEQRF", " ", subRows, subColumns, -1, -1);
+                blockSize = ORB<A>.AB(1, "DGEQRF", " ", subRows, subColumns, -1, -1);
                 minBlockSize = 2;
                 crossover = 0;
                 // Blocking is used only when the block size lies strictly between 1 and the free
                 // part's smaller dimension, and the crossover point leaves some columns to block.
                 if (blockSize > 1 && blockSize < subMinDim) {
-                    crossover = Math.Max(0, ORB<T>.AB(3, "DGEQRF", " ", subRows, subColumns, -1, -1));
+                    crossover = Math.Max(0, ORB<A>.AB(3, "DGEQRF", " ", subRows, subColumns, -1, -1));
                     if (crossover < subMinDim) {
                         minWork = (2 * subColumns) + ((subColumns + 1) * blockSize);
                         workSize = Math.Max(workSize, minWork);
@@ -139,7 +139,7 @@ namespace Extreme
                             // Not enough workspace: the block size shrinks to what fits, and
                             // blocking is dropped below if it falls under minBlockSize.
                             blockSize = (maxWorkSpace - (2 * subColumns)) / (subColumns + 1);
-                            minBlockSize = Math.Max(2, ORB<T>.AB(2, "DGEQRF", " ", subRows, subColumns, -1, -1));
+                            minBlockSize = Math.Max(2, ORB<A>.AB(2, "DGEQRF", " ", subRows, subColumns, -1, -1));
                         }
                     }
                 }
@@ -148,7 +148,7 @@ namespace Extreme
                     // Both partial and original column norms of the free part are kept; the
                     // partial norms are downdated as the factorization proceeds, and the originals
                     // are reference values for that.
-                    work[j] = o.TwoNorm(subRows, (ArraySlice<T>)matrix.ColumnFrom(fixedColumns + 1, j));
+                    work[j] = o.TwoNorm(subRows, (ArraySlice<A>)matrix.ColumnFrom(fixedColumns + 1, j));
                     work[numCols + j] = work[j];
                     ++j;
                 }
@@ -160,7 +160,7 @@ namespace Extreme
                     top = minDim - crossover;
                     while (j < top) {
                         currentBlock = Math.Min(blockSize, top - j);
-                        ORB<T>.Z(numRows, numCols - j, j, currentBlock, out blockStep,
+                        ORB<A>.Z(numRows, numCols - j, j, currentBlock, out blockStep,
                             matrix.From(0, j), pivots.From(j), tau.From(j),
                             work.From(j), work.From(numCols + j), work.From(2 * numCols),
                             work.AsArray2DFrom(2 * numCols + currentBlock, numCols - j));
@@ -176,14 +176,14 @@ namespace Extreme
                 // Finishes any columns the blocked loop left, or all free columns when blocking
                 // was skipped.
                 if (j < minDim) {
-                    ORB<T>.O(numRows, numCols - j, j, matrix.From(0, j),
+                    ORB<A>.O(numRows, numCols - j, j, matrix.From(0, j),
                         pivots.From(j), tau.From(j), work.From(j),
                         work.From(numCols + j), work.From(2 * numCols));
                 }
             }
 
             // Reports the largest workspace actually used, not the size estimated up front.
-            work[0] = Operations<T>.FromInt32(workSize);
+            work[0] = Operations<A>.FromInt32(workSize);
         }
         #endregion
 
@@ -191,13 +191,13 @@ namespace Extreme
         /// <summary>
         /// ORB.DGERQ2
         /// </summary>
-        public static void BB(int rows, int columns, Array2D<T> matrix,
-            Array1D<T> tau, Array1D<T> work, out int info) {
+        public static void BB(int rows, int columns, Array2D<A> matrix,
+            Array1D<A> tau, Array1D<A> work, out int info) {
             info = 0;
-            T one = Operations<T>.One;
+            A one = Operations<A>.One;
             int i = 0;
             int k = 0;
-            T diagonal = Operations<T>.Zero;
+            A diagonal = Operations<A>.Zero;
             int leadingDimension = matrix.LeadingDimension;
             info = 0;
             if (rows < 0) {
@@ -221,15 +221,15 @@ namespace Extreme
                 // Reflector length covers columns 0 through the diagonal column of this row.
                 int length = columns - k + i + 1;
 
-                ref T alpha = ref matrix.Values[matrix.GetIndex(rows - k + i, columns - k + i)];
-                ORB<T>.O(length, ref alpha, matrix.Row(rows - k + i), out tau.Values[tau.GetIndex(i)]);
+                ref A alpha = ref matrix.Values[matrix.GetIndex(rows - k + i, columns - k + i)];
+                ORB<A>.O(length, ref alpha, matrix.Row(rows - k + i), out tau.Values[tau.GetIndex(i)]);
                 // The diagonal is saved and replaced by one so that the row can serve as the full
                 // reflector vector; it is restored after the update.
                 diagonal = matrix[rows - k + i, columns - k + i];
                 matrix[rows - k + i, columns - k + i] = one;
                 // Applies the reflector from the right to the rows above only; rows below were
                 // already reduced.
-                ORB<T>.O(MatrixOperationSide.Right, rows - k + i,
+                ORB<A>.O(MatrixOperationSide.Right, rows - k + i,
                     columns - k + i + 1, matrix.Row(rows - k + i),
                     tau[i], matrix, work);
                 matrix[rows - k + i, columns - k + i] = diagonal;
@@ -240,8 +240,8 @@ namespace Extreme
         /// <summary>
         /// ORB.DGERQF
         /// </summary>
-        public static void BB(int rows, int columns, Array2D<T> matrix, Array1D<T> tau,
-            Array1D<T> work, int workLength, out int info) {
+        public static void BB(int rows, int columns, Array2D<A> matrix, Array1D<A> tau,
+            Array1D<A> work, int workLength, out int info) {
             info = 0;
             bool workQuery = false;
             int i = 0;
@@ -276,10 +276,10 @@ namespace Extreme
                     optimalWork = 1;
                 }
                 else {
-                    blockSize = ORB<T>.AB(1, "DGERQF", " ", rows, columns, -1, -1);
+                    blockSize = ORB<A>.AB(1, "DGERQF", " ", rows, columns, -1, -1);
                     optimalWork = rows * blockSize;
                 }
-                work[0] = Operations<T>.FromInt32(optimalWork);
+                work[0] = Operations<A>.FromInt32(optimalWork);
                 // At least max(1, rows) workspace is required even though only the query reports
                 // the optimal rows * blockSize.
                 if (workLength < Math.Max(1, rows) && !workQuery) {
@@ -305,14 +305,14 @@ namespace Extreme
             workSize = rows;
             if (blockSize > 1 && blockSize < minDim) {
 
-                crossover = Math.Max(0, ORB<T>.AB(3, "DGERQF", " ", rows, columns, -1, -1));
+                crossover = Math.Max(0, ORB<A>.AB(3, "DGERQF", " ", rows, columns, -1, -1));
                 if (crossover < minDim) {
 
                     workLeadingDimension = rows;
                     workSize = workLeadingDimension * blockSize;
                     if (workLength < workSize) {
                         blockSize = workLength / workLeadingDimension;
-                        minBlockSize = Math.Max(2, ORB<T>.AB(2, "DGERQF", " ", rows, columns, -1, -1));
+                        minBlockSize = Math.Max(2, ORB<A>.AB(2, "DGERQF", " ", rows, columns, -1, -1));
                     }
                 }
             }
@@ -331,17 +331,17 @@ namespace Extreme
                 // steps i down by blockSize.
                 while (-blockSize > 0 ? i <= minDim - blockedCount : i >= minDim - blockedCount) {
                     currentBlock = Math.Min(minDim - i, blockSize);
-                    ORB<T>.BB(currentBlock, columns - minDim + i + currentBlock,
+                    ORB<A>.BB(currentBlock, columns - minDim + i + currentBlock,
                         matrix.From(rows - minDim + i, 0), tau.From(i), work, out stepInfo);
 
                     // The triangular block factor is formed and applied only when rows remain
                     // above the current block.
                     if (rows - minDim + i + 1 > 1) {
-                        ORB<T>.O('B', 'R', columns - minDim + i + currentBlock, currentBlock,
+                        ORB<A>.O('B', 'R', columns - minDim + i + currentBlock, currentBlock,
                             matrix.From(rows - minDim + i, 0), tau.From(i),
                             work.AsArray2DFrom(0, workLeadingDimension));
 
-                        ORB<T>.Z(MatrixOperationSide.Right, TransposeOperation.None, 'B', 'R',
+                        ORB<A>.Z(MatrixOperationSide.Right, TransposeOperation.None, 'B', 'R',
                             rows - minDim + i, columns - minDim + i + currentBlock, currentBlock,
                             matrix.From(rows - minDim + i, 0), work.AsArray2DFrom(0, workLeadingDimension),
                             matrix, work.AsArray2DFrom(currentBlock, workLeadingDimension));
@@ -362,10 +362,10 @@ namespace Extreme
             if (remainingRows > 0 && remainingColumns > 0) {
                 // Factors the remaining leading part, or the whole matrix when blocking was
                 // skipped.
-                ORB<T>.BB(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
+                ORB<A>.BB(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
             }
 
-            work[0] = Operations<T>.FromInt32(workSize);
+            work[0] = Operations<A>.FromInt32(workSize);
         }
         #endregion
 
@@ -373,13 +373,13 @@ namespace Extreme
         /// <summary>
         /// ORB.DGEQL2
         /// </summary>
-        public static void CB(int rows, int columns, Array2D<T> matrix, Array1D<T> tau,
-            Array1D<T> work, out int info) {
+        public static void CB(int rows, int columns, Array2D<A> matrix, Array1D<A> tau,
+            Array1D<A> work, out int info) {
             info = 0;
-            T one = Operations<T>.One;
+            A one = Operations<A>.One;
             int i = 0;
             int k = 0;
-            T diagonal = Operations<T>.Zero;
+            A diagonal = Operations<A>.Zero;
             int leadingDimension = matrix.LeadingDimension;
             info = 0;
             if (rows < 0) {
@@ -402,15 +402,15 @@ namespace Extreme
             while (i >= 0) {
                 int length = rows - k + i + 1;
 
-                ref T alpha = ref matrix.Values[matrix.GetIndex(rows - k + i, columns - k + i)];
-                ORB<T>.O(length, ref alpha, (ArraySlice<T>)matrix.Column(columns - k + i), out tau.Values[tau.GetIndex(i)]);
+                ref A alpha = ref matrix.Values[matrix.GetIndex(rows - k + i, columns - k + i)];
+                ORB<A>.O(length, ref alpha, (ArraySlice<A>)matrix.Column(columns - k + i), out tau.Values[tau.GetIndex(i)]);
 
                 // Diagonal is temporarily set to one so the column holds the whole reflector;
                 // restored after applying it to the columns on its left.
                 diagonal = matrix[rows - k + i, columns - k + i];
                 matrix[rows - k + i, columns - k + i] = one;
-                ORB<T>.O(MatrixOperationSide.Left, rows - k + i + 1,
-                    columns - k + i, (ArraySlice<T>)matrix.Column(columns - k + i),
+                ORB<A>.O(MatrixOperationSide.Left, rows - k + i + 1,
+                    columns - k + i, (ArraySlice<A>)matrix.Column(columns - k + i),
                     tau[i], matrix, work);
 
                 matrix[rows - k + i, columns - k + i] = diagonal;
@@ -421,8 +421,8 @@ namespace Extreme
         /// <summary>
         /// ORB.DGEQLF
         /// </summary>
-        public static void CB(int rows, int columns, Array2D<T> matrix, Array1D<T> tau,
-            Array1D<T> work, int workLength, out int info) {
+        public static void CB(int rows, int columns, Array2D<A> matrix, Array1D<A> tau,
+            Array1D<A> work, int workLength, out int info) {
             info = 0;
             bool workQuery = false;
             int i = 0;
@@ -458,11 +458,11 @@ namespace Extreme
                     optimalWork = 1;
                 }
                 else {
-                    blockSize = ORB<T>.AB(1, "DGEQLF", " ", rows, columns, -1, -1);
+                    blockSize = ORB<A>.AB(1, "DGEQLF", " ", rows, columns, -1, -1);
                     optimalWork = columns * blockSize;
                 }
 
-                work[0] = Operations<T>.FromInt32(optimalWork);
+                work[0] = Operations<A>.FromInt32(optimalWork);
                 // QL requires at least max(1, columns) workspace, matching the workspace row
                 // length used below.
                 if (workLength < Math.Max(1, columns) && !workQuery) {
@@ -486,13 +486,13 @@ namespace Extreme
             crossover = 1;
             workSize = columns;
             if (blockSize > 1 && blockSize < minDim) {
-                crossover = Math.Max(0, ORB<T>.AB(3, "DGEQLF", " ", rows, columns, -1, -1));
+                crossover = Math.Max(0, ORB<A>.AB(3, "DGEQLF", " ", rows, columns, -1, -1));
                 if (crossover < minDim) {
                     workLeadingDimension = columns;
                     workSize = workLeadingDimension * blockSize;
                     if (workLength < workSize) {
                         blockSize = workLength / workLeadingDimension;
-                        minBlockSize = Math.Max(2, ORB<T>.AB(2, "DGEQLF", " ", rows, columns, -1, -1));
+                        minBlockSize = Math.Max(2, ORB<A>.AB(2, "DGEQLF", " ", rows, columns, -1, -1));
                     }
                 }
             }
@@ -504,17 +504,17 @@ namespace Extreme
                 i = minDim - blockedCount + lastBlockStart;
                 while (-blockSize > 0 ? i <= minDim - blockedCount : i >= minDim - blockedCount) {
                     currentBlock = Math.Min(minDim - i, blockSize);
-                    ORB<T>.CB(rows - minDim + i + currentBlock, currentBlock,
+                    ORB<A>.CB(rows - minDim + i + currentBlock, currentBlock,
                         matrix.From(0, columns - minDim + i), tau.From(i),
                         work, out stepInfo);
                     // The block factor is built and applied only when columns remain to the left
                     // of the current block.
                     if (columns - minDim + i + 1 > 1) {
 
-                        ORB<T>.O('B', 'C', rows - minDim + i + currentBlock, currentBlock,
+                        ORB<A>.O('B', 'C', rows - minDim + i + currentBlock, currentBlock,
                             matrix.From(0, columns - minDim + i), tau.From(i),
                             work.AsArray2DFrom(0, workLeadingDimension));
-                        ORB<T>.Z(MatrixOperationSide.Left, TransposeOperation.Transpose, 'B', 'C',
+                        ORB<A>.Z(MatrixOperationSide.Left, TransposeOperation.Transpose, 'B', 'C',
                             rows - minDim + i + currentBlock, columns - minDim + i,
                             currentBlock, matrix.From(0, columns - minDim + i), work.AsArray2DFrom(0, workLeadingDimension),
                             matrix, work.AsArray2DFrom(currentBlock, workLeadingDimension));
@@ -531,10 +531,10 @@ namespace Extreme
             }
 
             if (remainingRows > 0 && remainingColumns > 0) {
-                ORB<T>.CB(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
+                ORB<A>.CB(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
             }
 
-            work[0] = Operations<T>.FromInt32(workSize);
+            work[0] = Operations<A>.FromInt32(workSize);
         }
         #endregion
 
@@ -542,14 +542,14 @@ namespace Extreme
         /// <summary>
         /// ORB.DGBCON
         /// </summary>
-        public static void O(MatrixNorm norm, int order, int lower, int upper, Array2D<T> matrix, Array1D<int> pivots,
-            T anorm, out T rcond, Array1D<T> work, Array1D<int> iwork, out int info) {
+        public static void O(MatrixNorm norm, int order, int lower, int upper, Array2D<A> matrix, Array1D<int> pivots,
+            A anorm, out A rcond, Array1D<A> work, Array1D<int> iwork, out int info) {
 
-            rcond = Operations<T>.Zero;
+            rcond = Operations<A>.Zero;
             info = 0;
-            LinearAlgebraOperations<T> o = CoreImplementations<T>.LinearAlgebra;
-            T one = Operations<T>.One;
-            T zero = Operations<T>.Zero;
+            LinearAlgebraOperations<A> o = CoreImplementations<A>.LinearAlgebra;
+            A one = Operations<A>.One;
+            A zero = Operations<A>.Zero;
             bool hasLower = false;
             bool isOneNorm = false;
             MatrixNorm scaleNorm = MatrixNorm.OneNorm;
@@ -560,10 +560,10 @@ namespace Extreme
             int kase1 = 0;
             int diagonalRow = 0;
             int length = 0;
-            T inverseNorm = Operations<T>.Zero;
-            T scale = Operations<T>.Zero;
-            T safeMinimum = Operations<T>.Zero;
-            T temp = Operations<T>.Zero;
+            A inverseNorm = Operations<A>.Zero;
+            A scale = Operations<A>.Zero;
+            A safeMinimum = Operations<A>.Zero;
+            A temp = Operations<A>.Zero;
             Array1D<int> isave = new Array1D<int>(3);
             int leadingDimension = matrix.LeadingDimension;
             info = 0;
@@ -583,7 +583,7 @@ namespace Extreme
             else if (leadingDimension < 2 * lower + upper + 1) {
                 info = -6;
             }
-            else if (Operations<T>.LessThan(anorm, zero)) {
+            else if (Operations<A>.LessThan(anorm, zero)) {
                 info = -8;
             }
 
@@ -599,11 +599,11 @@ namespace Extreme
             }
 
             // A zero norm leaves rcond at zero, without running the estimator.
-            if (Operations<T>.EqualTo(anorm, zero)) {
+            if (Operations<A>.EqualTo(anorm, zero)) {
                 return;
             }
 
-            safeMinimum = ORB<T>.O("Safe minimum");
+            safeMinimum = ORB<A>.O("Safe minimum");
             inverseNorm = zero;
             scaleNorm = MatrixNorm.OneNorm;
             if (isOneNorm) {
@@ -623,7 +623,7 @@ namespace Extreme
             while (true) {
                 // Reverse-communication loop: the estimator returns a vector in work and a kase
                 // telling which product to form, and stops when kase is 0.
-                ORB<T>.O(order, work.From(order), work, iwork, ref inverseNorm, ref kase, isave);
+                ORB<A>.O(order, work.From(order), work, iwork, ref inverseNorm, ref kase, isave);
                 if (kase == 0) {
                     break;
                 }
@@ -640,19 +640,19 @@ namespace Extreme
                                 work[pivot] = work[j];
                                 work[j] = temp;
                             }
-                            o.MultiplyAndAddInPlace(length, Operations<T>.Negate(temp),
-                                (ArraySlice<T>)matrix.ColumnFrom(diagonalRow, j), (ArraySlice<T>)work.From(j + 1));
+                            o.MultiplyAndAddInPlace(length, Operations<A>.Negate(temp),
+                                (ArraySlice<A>)matrix.ColumnFrom(diagonalRow, j), (ArraySlice<A>)work.From(j + 1));
 
                             ++j;
                         }
                     }
                     // U has lower + upper superdiagonals because pivoting widened its band.
-                    ORB<T>.O(MatrixTriangle.Upper, TransposeOperation.None,
+                    ORB<A>.O(MatrixTriangle.Upper, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, scaleNorm, order, lower + upper, matrix,
                         work, out scale, work.From(2 * order), out info);
                 }
                 else {
-                    ORB<T>.O(MatrixTriangle.Upper, TransposeOperation.Transpose,
+                    ORB<A>.O(MatrixTriangle.Upper, TransposeOperation.Transpose,
                         MatrixDiagonal.NonUnitDiagonal, scaleNorm, order, lower + upper, matrix,
                         work, out scale, work.From(2 * order), out info);
                     if (hasLower) {
@@ -661,9 +661,9 @@ namespace Extreme
                         // interchanges in reverse order.
                         while (j >= 0) {
                             length = Math.Min(lower, order - j - 1);
-                            work[j] = Operations<T>.Subtract(work[j],
-                                o.DotProduct(length, (ArraySlice<T>)matrix.ColumnFrom(diagonalRow, j),
-                                (ArraySlice<T>)work.From(j + 1)));
+                            work[j] = Operations<A>.Subtract(work[j],
+                                o.DotProduct(length, (ArraySlice<A>)matrix.ColumnFrom(diagonalRow, j),
+                                (ArraySlice<A>)work.From(j + 1)));
                             pivot = pivots[j] - 1;
                             if (pivot != j) {
                                 temp = work[pivot];
@@ -677,33 +677,33 @@ namespace Extreme
                 // Only the first triangular solve in a step may reuse the stored column norms;
                 // later ones use the one-norm setting again.
                 scaleNorm = MatrixNorm.OneNorm;
-                if (Operations<T>.NotEqualTo(scale, one)) {
-                    maxIndex = o.AbsoluteMaxIndex(order, (ArraySlice<T>)work);
+                if (Operations<A>.NotEqualTo(scale, one)) {
+                    maxIndex = o.AbsoluteMaxIndex(order, (ArraySlice<A>)work);
 
                     // If rescaling would overflow or the scale is zero, the estimate is abandoned
                     // and rcond stays zero.
-                    if (Operations<T>.LessThan(scale, Operations<T>.Multiply(Operations<T>.Abs.Invoke(work[maxIndex]), safeMinimum)) ||
-                        Operations<T>.EqualTo(scale, zero)) {
+                    if (Operations<A>.LessThan(scale, Operations<A>.Multiply(Operations<A>.Abs.Invoke(work[maxIndex]), safeMinimum)) ||
+                        Operations<A>.EqualTo(scale, zero)) {
                         return;
                     }
-                    ORB<T>.O(order, scale, (ArraySlice<T>)work);
+                    ORB<A>.O(order, scale, (ArraySlice<A>)work);
                 }
             }
-            if (Operations<T>.NotEqualTo(inverseNorm, zero)) {
+            if (Operations<A>.NotEqualTo(inverseNorm, zero)) {
                 // rcond = 1 / (norm(A) * norm of inverse), computed as two divisions.
-                rcond = Operations<T>.Divide(Operations<T>.Divide(one, inverseNorm), anorm);
+                rcond = Operations<A>.Divide(Operations<A>.Divide(one, inverseNorm), anorm);
             }
         }
 
         /// <summary>
         /// DGBTF2
         /// </summary>
-        public static void AB(int rows, int columns, int lower, int upper, Array2D<T> matrix,
+        public static void AB(int rows, int columns, int lower, int upper, Array2D<A> matrix,
             Array1D<int> pivots, out int info) {
             info = 0;
-            LinearAlgebraOperations<T> o = CoreImplementations<T>.LinearAlgebra;
-            T one = Operations<T>.One;
-            T zero = Operations<T>.Zero;
+            LinearAlgebraOperations<A> o = CoreImplementations<A>.LinearAlgebra;
+            A one = Operations<A>.One;
+            A zero = Operations<A>.Zero;
             int j = 0;
             int pivotOffset = 0;
             int lastColumn = 0;
@@ -741,7 +741,7 @@ namespace Extreme
             // as data during elimination.
             while (j < Math.Min(bandOffset + 1, columns)) {
 
-                Array1D<T> column = matrix.Column(j);
+                Array1D<A> column = matrix.Column(j);
                 VectorOperations.SetValue(lower - (bandOffset - j) - 1, zero, column.From(bandOffset - j + 1));
                 ++j;
             }
@@ -757,9 +757,9 @@ namespace Extreme
                 count = Math.Min(lower, rows - j - 1);
                 // Pivot is searched only in the diagonal and the count subdiagonals inside the
                 // band; pivotOffset is one-based relative to the diagonal.
-                pivotOffset = o.AbsoluteMaxIndex(count + 1, (ArraySlice<T>)matrix.ColumnFrom(bandOffset + 1, j)) + 1;
+                pivotOffset = o.AbsoluteMaxIndex(count + 1, (ArraySlice<A>)matrix.ColumnFrom(bandOffset + 1, j)) + 1;
                 pivots[j] = pivotOffset + j;
-                if (Operations<T>.NotEqualTo(matrix[bandOffset + pivotOffset, j], zero)) {
+                if (Operations<A>.NotEqualTo(matrix[bandOffset + pivotOffset, j], zero)) {
                     // Tracks the rightmost column touched so far, since a row swap can widen the
                     // upper band by up to lower columns.
                     lastColumn = Math.Max(lastColumn, Math.Min(j + upper + pivotOffset, columns));
@@ -772,12 +772,12 @@ namespace Extreme
                     }
 
                     if (count > 0) {
-                        o.MultiplyInPlace(count, Operations<T>.Divide(one, matrix[bandOffset + 1, j]),
-                            (ArraySlice<T>)matrix.ColumnFrom(bandOffset + 2, j));
+                        o.MultiplyInPlace(count, Operations<A>.Divide(one, matrix[bandOffset + 1, j]),
+                            (ArraySlice<A>)matrix.ColumnFrom(bandOffset + 2, j));
 
                         if (lastColumn > j + 1) {
-                            o.RankUpdate(count, lastColumn - j - 1, Operations<T>.Negate(one),
-                                (ArraySlice<T>)matrix.ColumnFrom(bandOffset + 2, j), matrix.VectorFrom(bandOffset, j + 1,
+                            o.RankUpdate(count, lastColumn - j - 1, Operations<A>.Negate(one),
+                                (ArraySlice<A>)matrix.ColumnFrom(bandOffset + 2, j), matrix.VectorFrom(bandOffset, j + 1,
                                 matrix.LeadingDimension - 1), matrix.From(bandOffset + 1, j + 1,
                                 matrix.LeadingDimension - 1));
                         }

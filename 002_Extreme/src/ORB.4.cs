@@ -65,8 +65,7 @@ namespace Extreme {
             var ldh = h.LeadingDimension;
             var ldz = z.LeadingDimension;
             var abs1 = default(Func<Complex<A>, A>);
-            // abs1 is cached on first use so later calls reuse the same delegate.
-            abs1 = d.at ?? (d.at = d.ag.IB);
+            abs1 = z => Operations<A>.Add(Operations<A>.Abs(z.Re), Operations<A>.Abs(z.Im));
             info = 0;
             // With an empty matrix there is nothing to do, but the workspace query must still
             // report a size of one.
@@ -339,7 +338,7 @@ namespace Extreme {
             int ldt = t.LeadingDimension;
             int ldwv = wv.LeadingDimension;
             var abs1 = default(Func<Complex<A>, A>);
-            abs1 = d.au ?? (d.au = d.ag.JB);
+            abs1 = z => Operations<A>.Add(Operations<A>.Abs(z.Re), Operations<A>.Abs(z.Im));
             jw = Math.Min(nw, kBot - kTop + 1);
             // A window of 2 or less needs no workspace beyond one element.
             if (jw <= 2) {

@@ -11,8 +11,8 @@ namespace Extreme
     /// <summary>
     /// Encapsulates the methods of managed LAPACK for generic eigenvalue problems for dense matrices.
     /// </summary>
-    /// <typeparam name="T">The type of the matrix elements.</typeparam>
-    internal partial class ORB<T>
+    /// <typeparam name="A">The type of the matrix elements.</typeparam>
+    internal partial class ORB<A>
     {
         /// <summary>
         /// Returns the value of the one norm, or the Frobenius norm, or the infinity norm, or the element with
@@ -26,17 +26,17 @@ namespace Extreme
         /// <returns>
         /// The selected norm of the matrix.
         /// </returns>
-        public static T O(MatrixNorm norm, MatrixTriangle triangle, int n, Array2D<Complex<T>> a, Array1D<T> work)
+        public static A O(MatrixNorm norm, MatrixTriangle triangle, int n, Array2D<Complex<A>> a, Array1D<A> work)
         {
             // Adapted from LAPACK routine ZLANHE
 
-            T value;
+            A value;
 
-            T absa, sum, scale, ssq;
+            A absa, sum, scale, ssq;
             int i, j;
 
-            T one = Operations<T>.One;
-            T zero = Operations<T>.Zero;
+            A one = Operations<A>.One;
+            A zero = Operations<A>.Zero;
 
             if (n == 0)
             {
@@ -52,23 +52,23 @@ namespace Extreme
                 {
                     for (j = 0; j < n; j++)
                     {
-                        Array1D<Complex<T>> column = a.Column(j);
+                        Array1D<Complex<A>> column = a.Column(j);
                         for (i = 0; i < j; i++)
                         {
-                            absa = Complex<T>.Abs(column[i]);
+                            absa = Complex<A>.Abs(column[i]);
 
                             // The second test is true for the value that the one-argument O treats
                             // as special, so it is passed on to the result and not lost in the
                             // comparison.
-                            if (Operations<T>.LessThan(value, absa) || ORB<T>.O(absa))
+                            if (Operations<A>.LessThan(value, absa) || ORB<A>.O(absa))
                             {
                                 value = absa;
                             }
                         }
 
-                        absa = Operations<T>.Abs.Invoke(a[j, j].Re);
+                        absa = Operations<A>.Abs.Invoke(a[j, j].Re);
 
-                        if (Operations<T>.LessThan(value, absa) || ORB<T>.O(absa))
+                        if (Operations<A>.LessThan(value, absa) || ORB<A>.O(absa))
                         {
                             value = absa;
                         }
@@ -78,20 +78,20 @@ namespace Extreme
                 {
                     for (j = 0; j < n; j++)
                     {
-                        Array1D<Complex<T>> column = a.Column(j);
+                        Array1D<Complex<A>> column = a.Column(j);
 
-                        absa = Operations<T>.Abs.Invoke(a[j, j].Re);
+                        absa = Operations<A>.Abs.Invoke(a[j, j].Re);
 
-                        if (Operations<T>.LessThan(value, absa) || ORB<T>.O(absa))
+                        if (Operations<A>.LessThan(value, absa) || ORB<A>.O(absa))
                         {
                             value = absa;
                         }
 
                         for (i = j + 1; i < n; i++)
                         {
-                            absa = Complex<T>.Abs(column[i]);
+                            absa = Complex<A>.Abs(column[i]);
 
-                            if (Operations<T>.LessThan(value, absa) || ORB<T>.O(absa))
+                            if (Operations<A>.LessThan(value, absa) || ORB<A>.O(absa))
                             {
                                 value = absa;
                             }
@@ -111,26 +111,26 @@ namespace Extreme
                 {
                     for (j = 0; j < n; j++)
                     {
-                        Array1D<Complex<T>> column = a.Column(j);
+                        Array1D<Complex<A>> column = a.Column(j);
                         sum = zero;
 
                         for (i = 0; i < j; i++)
                         {
-                            absa = Complex<T>.Abs(column[i]);
-                            sum = Operations<T>.Add(sum, absa);
+                            absa = Complex<A>.Abs(column[i]);
+                            sum = Operations<A>.Add(sum, absa);
                             // In the upper case work(i) gathers the lower part of row i from later
                             // columns; each work[j] is first written when column j ends and only
                             // added to by later columns, so no clearing is needed.
-                            work[i] = Operations<T>.Add(work[i], absa);
+                            work[i] = Operations<A>.Add(work[i], absa);
                         }
 
-                        work[j] = Operations<T>.Add(sum, Operations<T>.Abs.Invoke(a[j, j].Re));
+                        work[j] = Operations<A>.Add(sum, Operations<A>.Abs.Invoke(a[j, j].Re));
                     }
 
                     for (i = 0; i < n; i++)
                     {
                         sum = work[i];
-                        if (Operations<T>.LessThan(value, sum) || ORB<T>.O(sum))
+                        if (Operations<A>.LessThan(value, sum) || ORB<A>.O(sum))
                         {
                             value = sum;
                         }
@@ -140,21 +140,21 @@ namespace Extreme
                 {
                     // In the lower case work collects the upper part of row j from earlier
                     // columns, so it must start at zero.
-                    VectorOperations.SetValue<T>(n, zero, work);
+                    VectorOperations.SetValue<A>(n, zero, work);
 
                     for (j = 0; j < n; j++)
                     {
-                        Array1D<Complex<T>> column = a.Column(j);
-                        sum = Operations<T>.Add(work[j], Operations<T>.Abs.Invoke(a[j, j].Re));
+                        Array1D<Complex<A>> column = a.Column(j);
+                        sum = Operations<A>.Add(work[j], Operations<A>.Abs.Invoke(a[j, j].Re));
 
                         for (i = j + 1; i < n; i++)
                         {
-                            absa = Complex<T>.Abs(column[i]);
-                            sum = Operations<T>.Add(sum, absa);
-                            work[i] = Operations<T>.Add(work[i], absa);
+                            absa = Complex<A>.Abs(column[i]);
+                            sum = Operations<A>.Add(sum, absa);
+                            work[i] = Operations<A>.Add(work[i], absa);
                         }
 
-                        if (Operations<T>.LessThan(value, sum) || ORB<T>.O(sum))
+                        if (Operations<A>.LessThan(value, sum) || ORB<A>.O(sum))
                         {
                             value = sum;
                         }
@@ -175,46 +175,46 @@ namespace Extreme
                         // diagonal is added.
                         for (j = 1; j < n; j++)
                         {
-                            ORB<T>.AB(j, a.Column(j), ref scale, ref ssq);
+                            ORB<A>.AB(j, a.Column(j), ref scale, ref ssq);
                         }
                     }
                     else
                     {
                         for (j = 0; j < n - 1; j++)
                         {
-                            ORB<T>.AB(n - j - 1, a.ColumnFrom(j + 1, j), ref scale, ref ssq);
+                            ORB<A>.AB(n - j - 1, a.ColumnFrom(j + 1, j), ref scale, ref ssq);
                         }
                     }
 
                     // Doubling ssq while scale stays fixed doubles the sum of squares, which
                     // counts the mirrored lower triangle.
-                    ssq = Operations<T>.Multiply(Operations<T>.FromInt32(2), ssq);
+                    ssq = Operations<A>.Multiply(Operations<A>.FromInt32(2), ssq);
                     
                     for (i = 0; i < n; i++)
                     {
                         // Zero diagonal entries are skipped, which also keeps scale = 0 from being
                         // a divisor in the else branch.
-                        if (Operations<T>.NotEqualTo(a[i, i].Re, zero))
+                        if (Operations<A>.NotEqualTo(a[i, i].Re, zero))
                         {
-                            absa = Operations<T>.Abs.Invoke(a[i, i].Re);
+                            absa = Operations<A>.Abs.Invoke(a[i, i].Re);
 
-                            if (Operations<T>.LessThan(scale, absa))
+                            if (Operations<A>.LessThan(scale, absa))
                             {
                                 // When a larger entry appears, the old sum is rescaled to the new
                                 // scale: ssq' = 1 + ssq * (old/new)^2. For example scale 2, ssq 1
                                 // and a new entry 4 give ssq 1.25 and scale 4, and 4 * sqrt(1.25)
                                 // = sqrt(20).
-                                ssq = Operations<T>.Add(one, Operations<T>.Multiply(ssq, Math<T>.Pow(Operations<T>.Divide(scale, absa), 2)));
+                                ssq = Operations<A>.Add(one, Operations<A>.Multiply(ssq, Math<A>.Pow(Operations<A>.Divide(scale, absa), 2)));
                                 scale = absa;
                             }
                             else
                             {
-                                ssq = Operations<T>.Add(ssq, Math<T>.Pow(Operations<T>.Divide(absa, scale), 2));
+                                ssq = Operations<A>.Add(ssq, Math<A>.Pow(Operations<A>.Divide(absa, scale), 2));
                             }  
                         }
                     }
                     
-                    value = Operations<T>.Multiply(scale, Operations<T>.Sqrt.Invoke(ssq));
+                    value = Operations<A>.Multiply(scale, Operations<A>.Sqrt.Invoke(ssq));
                    
             }
             else
@@ -236,16 +236,16 @@ namespace Extreme
         /// <param name="e">The off-diagonal elements of the tridiagonal matrix.</param>
         /// <param name="tau">The scalar factors of the elementary reflectors.</param>
         /// <param name="w">The matrix needed to update the unreduced part of <c>a</c>.</param>
-        public static void O(MatrixTriangle triangle, int n, int nb, Array2D<Complex<T>> a, Array1D<T> e, Array1D<Complex<T>> tau, Array2D<Complex<T>> w)
+        public static void O(MatrixTriangle triangle, int n, int nb, Array2D<Complex<A>> a, Array1D<A> e, Array1D<Complex<A>> tau, Array2D<Complex<A>> w)
         {
             // Adapted from LAPACK routine ZLATRD
 
-            LinearAlgebraOperations<T> blas = CoreImplementations<T>.LinearAlgebra;
-            Complex<T> zero = Complex<T>.Zero;
-            Complex<T> one = Complex<T>.One;
-            Complex<T> half = new Complex<T>(Operations<T>.FromDouble.Invoke(0.5), Operations<T>.Zero);
+            LinearAlgebraOperations<A> blas = CoreImplementations<A>.LinearAlgebra;
+            Complex<A> zero = Complex<A>.Zero;
+            Complex<A> one = Complex<A>.One;
+            Complex<A> half = new Complex<A>(Operations<A>.FromDouble.Invoke(0.5), Operations<A>.Zero);
             int i, iw;
-            Complex<T> aval = Complex<T>.Zero;
+            Complex<A> aval = Complex<A>.Zero;
 
             if (n <= 0)
             {
@@ -263,19 +263,19 @@ namespace Extreme
                     {
                         // The diagonal of a Hermitian matrix is real, so any imaginary part left
                         // by rounding is dropped before and after the rank-2 update.
-                        a[i, i] = new Complex<T>(a[i, i].Re);
+                        a[i, i] = new Complex<A>(a[i, i].Re);
                         // The conjugate of the w row is taken in place so the product uses
                         // conj(W), then taken again to restore w; the same pair of calls wraps the
                         // row of a below.
-                        ORB<T>.O(n - i - 1, w.RowFrom(i, iw + 1));
+                        ORB<A>.O(n - i - 1, w.RowFrom(i, iw + 1));
                         // Applies the updates of the columns already reduced to column i: A(:,i)
                         // -= A * conj(W(i,:))' and then A(:,i) -= W * conj(A(i,:))'.
-                        blas.MultiplyAndAddInPlace(TransposeOperation.None, i + 1, n - i - 1, Operations<Complex<T>>.Negate(one), a.From(0, i + 1), w.RowFrom(i, iw + 1), one, a.Column(i));
-                        ORB<T>.O(n - i - 1, w.RowFrom(i, iw + 1));
-                        ORB<T>.O(n - i - 1, a.RowFrom(i, i + 1));
-                        blas.MultiplyAndAddInPlace(TransposeOperation.None, i + 1, n - i - 1, Operations<Complex<T>>.Negate(one), w.From(0, iw + 1), a.RowFrom(i, i + 1), one, a.Column(i));
-                        ORB<T>.O(n - i - 1, a.RowFrom(i, i + 1));
-                        a[i, i] = new Complex<T>(a[i, i].Re);
+                        blas.MultiplyAndAddInPlace(TransposeOperation.None, i + 1, n - i - 1, Operations<Complex<A>>.Negate(one), a.From(0, i + 1), w.RowFrom(i, iw + 1), one, a.Column(i));
+                        ORB<A>.O(n - i - 1, w.RowFrom(i, iw + 1));
+                        ORB<A>.O(n - i - 1, a.RowFrom(i, i + 1));
+                        blas.MultiplyAndAddInPlace(TransposeOperation.None, i + 1, n - i - 1, Operations<Complex<A>>.Negate(one), w.From(0, iw + 1), a.RowFrom(i, i + 1), one, a.Column(i));
+                        ORB<A>.O(n - i - 1, a.RowFrom(i, i + 1));
+                        a[i, i] = new Complex<A>(a[i, i].Re);
                     }
 
                     if (i + 1 > 1)
@@ -283,7 +283,7 @@ namespace Extreme
                         aval = a[i - 1, i];
                         // Builds the reflector H(i-1) that zeroes A(0:i-2, i); aval receives beta,
                         // which is real, so e keeps only its real part.
-                        ORB<T>.Z(i, ref aval, a.Column(i), out tau.Values[tau.GetIndex(i - 1)]);
+                        ORB<A>.Z(i, ref aval, a.Column(i), out tau.Values[tau.GetIndex(i - 1)]);
 
                         e[i - 1] = aval.Re;
 
@@ -299,18 +299,18 @@ namespace Extreme
                         {
                             blas.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, i, n - i - 1, one, w.From(0, iw + 1), a.Column(i), zero, w.ColumnFrom(i + 1, iw));
 
-                            blas.MultiplyAndAddInPlace(TransposeOperation.None, i, n - i - 1, Operations<Complex<T>>.Negate(one), a.From(0, i + 1), w.ColumnFrom(i + 1, iw), one, w.Column(iw));
+                            blas.MultiplyAndAddInPlace(TransposeOperation.None, i, n - i - 1, Operations<Complex<A>>.Negate(one), a.From(0, i + 1), w.ColumnFrom(i + 1, iw), one, w.Column(iw));
 
                             blas.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, i, n - i - 1, one, a.From(0, i + 1), a.Column(i), zero, w.ColumnFrom(i + 1, iw));
 
-                            blas.MultiplyAndAddInPlace(TransposeOperation.None, i, n - i - 1, Operations<Complex<T>>.Negate(one), w.From(0, iw + 1), w.ColumnFrom(i + 1, iw), one, w.Column(iw));
+                            blas.MultiplyAndAddInPlace(TransposeOperation.None, i, n - i - 1, Operations<Complex<A>>.Negate(one), w.From(0, iw + 1), w.ColumnFrom(i + 1, iw), one, w.Column(iw));
                         }
 
                         // Scaling by tau and adding alpha * v, with alpha = -tau/2 * (w^H v),
                         // gives the w used in the rank-2 update A - v w^H - w v^H.
                         blas.MultiplyInPlace(i, tau[i - 1], w.Column(iw));
 
-                        aval = Operations<Complex<T>>.Negate(Operations<Complex<T>>.Multiply(Operations<Complex<T>>.Multiply(half, tau[(i - 1)]), blas.ConjugateDotProduct(i, w.Column(iw), a.Column(i))));
+                        aval = Operations<Complex<A>>.Negate(Operations<Complex<A>>.Multiply(Operations<Complex<A>>.Multiply(half, tau[(i - 1)]), blas.ConjugateDotProduct(i, w.Column(iw), a.Column(i))));
 
                         blas.MultiplyAndAddInPlace(i, aval, a.Column(i), w.Column(iw));
                     }
@@ -322,16 +322,16 @@ namespace Extreme
                 // entries produced by earlier steps.
                 for (i = 0; i <= nb - 1; i++)
                 {
-                    a[i, i] = new Complex<T>(a[i, i].Re);
-                    ORB<T>.O(i, w.Row(i));
-                    blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i, i, Operations<Complex<T>>.Negate(one), a.From(i, 0), w.Row(i), one, a.ColumnFrom(i, i));
-                    ORB<T>.O(i, w.Row(i));
+                    a[i, i] = new Complex<A>(a[i, i].Re);
+                    ORB<A>.O(i, w.Row(i));
+                    blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i, i, Operations<Complex<A>>.Negate(one), a.From(i, 0), w.Row(i), one, a.ColumnFrom(i, i));
+                    ORB<A>.O(i, w.Row(i));
 
-                    ORB<T>.O(i, a.Row(i));
-                    blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i, i, Operations<Complex<T>>.Negate(one), w.From(i, 0), a.Row(i), one, a.ColumnFrom(i, i));
-                    ORB<T>.O(i, a.Row(i));
+                    ORB<A>.O(i, a.Row(i));
+                    blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i, i, Operations<Complex<A>>.Negate(one), w.From(i, 0), a.Row(i), one, a.ColumnFrom(i, i));
+                    ORB<A>.O(i, a.Row(i));
 
-                    a[i, i] = new Complex<T>(a[i, i].Re);
+                    a[i, i] = new Complex<A>(a[i, i].Re);
 
                     if ((i + 1) < n)
                     {
@@ -339,7 +339,7 @@ namespace Extreme
                         // The slice starts at row min(i + 3, n) - 1, which is i + 2 unless that
                         // passes the end, so the call never gets a start row beyond the last row
                         // when n - i - 1 is 1.
-                        ORB<T>.Z(n - i - 1, ref aval, a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
+                        ORB<A>.Z(n - i - 1, ref aval, a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
                         e[i] = aval.Re;
 
                         // As in the upper case, v(1) is stored as one in place of beta until the
@@ -348,15 +348,15 @@ namespace Extreme
 
                         blas.HermitianMultiplyAndAddInPlace(MatrixTriangle.Lower, n - i - 1, one, a.From(i + 1, i + 1), a.ColumnFrom(i + 1, i), zero, w.ColumnFrom(i + 1, i));
                         blas.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, n - i - 1, i, one, w.From(i + 1, 0), a.ColumnFrom(i + 1, i), zero, w.Column(i));
-                        blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i - 1, i, Operations<Complex<T>>.Negate(one), a.From(i + 1, 0), w.Column(i), one, w.ColumnFrom(i + 1, i));
+                        blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i - 1, i, Operations<Complex<A>>.Negate(one), a.From(i + 1, 0), w.Column(i), one, w.ColumnFrom(i + 1, i));
 
                         blas.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, n - i - 1, i, one, a.From(i + 1, 0), a.ColumnFrom(i + 1, i), zero, w.Column(i));
 
-                        blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i - 1, i, Operations<Complex<T>>.Negate(one), w.From(i + 1, 0), w.Column(i), one, w.ColumnFrom(i + 1, i));
+                        blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i - 1, i, Operations<Complex<A>>.Negate(one), w.From(i + 1, 0), w.Column(i), one, w.ColumnFrom(i + 1, i));
 
                         blas.MultiplyInPlace(n - i - 1, tau[i], w.ColumnFrom(i + 1, i));
 
-                        aval = Operations<Complex<T>>.Negate(Operations<Complex<T>>.Multiply(Operations<Complex<T>>.Multiply(half, tau[i]), blas.ConjugateDotProduct(n - i - 1, w.ColumnFrom(i + 1, i), a.ColumnFrom(i + 1, i))));
+                        aval = Operations<Complex<A>>.Negate(Operations<Complex<A>>.Multiply(Operations<Complex<A>>.Multiply(half, tau[i]), blas.ConjugateDotProduct(n - i - 1, w.ColumnFrom(i + 1, i), a.ColumnFrom(i + 1, i))));
                         blas.MultiplyAndAddInPlace(n - i - 1, aval, a.ColumnFrom(i + 1, i), w.ColumnFrom(i + 1, i));
                     }
                 }
@@ -374,13 +374,13 @@ namespace Extreme
         /// <param name="b">A real square matrix.</param>
         /// <param name="c">The complex result matrix.</param>
         /// <param name="rwork">A real work array of length at least 2 * <c>m</c> * <c>n</c>.</param>
-        public static void O(int m, int n, Array2D<Complex<T>> a, Array2D<T> b, Array2D<Complex<T>> c, Array1D<T> rwork)
+        public static void O(int m, int n, Array2D<Complex<A>> a, Array2D<A> b, Array2D<Complex<A>> c, Array1D<A> rwork)
 		{
 			// Adapted from LAPACK routine ZLACRM
 
-			LinearAlgebraOperations<T> blas = CoreImplementations<T>.LinearAlgebra;
-			T one = Operations<T>.One;
-			T zero = Operations<T>.Zero;
+			LinearAlgebraOperations<A> blas = CoreImplementations<A>.LinearAlgebra;
+			A one = Operations<A>.One;
+			A zero = Operations<A>.Zero;
 			int j, i, ird; 
 
 			if (m==0 || n==0)
@@ -390,7 +390,7 @@ namespace Extreme
 
 			for (j = 0; j < n; j++)
 			{
-				Array1D<Complex<T>> b22 = a.Column(j);
+				Array1D<Complex<A>> b22 = a.Column(j);
 				for (i = 0; i < m; i++) 
 				{
 					// The real and imaginary parts are multiplied by b one after the other with a
@@ -406,16 +406,16 @@ namespace Extreme
 
 			for (j = 0; j < n; j++) 
 			{
-				Array1D<Complex<T>> c22 = c.Column(j);
+				Array1D<Complex<A>> c22 = c.Column(j);
 				for (i = 0; i < m; i++) 
 				{
-					c22[i] = new Complex<T>(rwork[ird+j* m + i]);
+					c22[i] = new Complex<A>(rwork[ird+j* m + i]);
 				}
 			}
 
 			for (j = 0; j < n; j++)
 			{
-				Array1D<Complex<T>> b22 = a.Column(j);
+				Array1D<Complex<A>> b22 = a.Column(j);
 				for (i = 0; i < m; i++) 
 				{
 					rwork[(j * m + i)] = b22[i].Im;
@@ -428,10 +428,10 @@ namespace Extreme
 
 			for (j = 0; j < n; j++) 
 			{
-				Array1D<Complex<T>> c22 = c.Column(j);
+				Array1D<Complex<A>> c22 = c.Column(j);
 				for (i = 0; i < m; i++) 
 				{
-					c22[i] = new Complex<T>(c22[i].Re, rwork[ird+j* m + i]);
+					c22[i] = new Complex<A>(c22[i].Re, rwork[ird+j* m + i]);
 				}
 			}
 		}
@@ -441,20 +441,20 @@ namespace Extreme
         /// and deflates the size of the problem wherever possible.
         /// </summary>
         public static void O(out int k, int n, int qsiz, 
-            Array2D<Complex<T>> q, Array1D<T> d, ref T rho, int cutpnt, Array1D<T> z, Array1D<T> dlamda, 
-            Array2D<Complex<T>> q2, Array1D<T> w, Array1D<int> indxp, Array1D<int> indx, Array1D<int> indxq, Array1D<int> perm, out int givptr, Array2D<int> givcol, Array2D<T> givnum, out int info)
+            Array2D<Complex<A>> q, Array1D<A> d, ref A rho, int cutpnt, Array1D<A> z, Array1D<A> dlamda, 
+            Array2D<Complex<A>> q2, Array1D<A> w, Array1D<int> indxp, Array1D<int> indx, Array1D<int> indxq, Array1D<int> perm, out int givptr, Array2D<int> givcol, Array2D<A> givnum, out int info)
         {
             // Adapted from LAPACK routine ZLAED8
 
             k = 0;
             givptr = 0;
             info = 0;
-            LinearAlgebraOperations<T> blas = CoreImplementations<T>.LinearAlgebra;
-            T negativeone = Operations<T>.Negate(Operations<T>.One);
-            T zero = Operations<T>.Zero;
-            T one = Operations<T>.One;
-            T two = Operations<T>.FromInt32(2);
-            T eight = Operations<T>.FromInt32(8);
+            LinearAlgebraOperations<A> blas = CoreImplementations<A>.LinearAlgebra;
+            A negativeone = Operations<A>.Negate(Operations<A>.One);
+            A zero = Operations<A>.Zero;
+            A one = Operations<A>.One;
+            A two = Operations<A>.FromInt32(2);
+            A eight = Operations<A>.FromInt32(8);
             int i, j;
             int jlam;
             int imax;
@@ -463,12 +463,12 @@ namespace Extreme
             int k2;
             int n1;
             int n2;
-            T c;
-            T s;
-            T eps;
-            T tol;
-            T t;
-            T tau;
+            A c;
+            A s;
+            A eps;
+            A tol;
+            A t;
+            A tau;
             int ldq = q.LeadingDimension;
             int ldq2 = q2.LeadingDimension;
             //
@@ -517,14 +517,14 @@ namespace Extreme
             n2 = n - n1;
             // When rho is negative the second half of z is negated and rho is made positive below,
             // so that the rest of the routine sees rho >= 0.
-            if (Operations<T>.LessThan(rho, zero))
+            if (Operations<A>.LessThan(rho, zero))
             {
                 blas.MultiplyInPlace(n2, negativeone, z.From(n1));
             }
             //
             //     Normalize z so that norm(z) = 1
             //
-            t = Operations<T>.Divide(one, Operations<T>.Sqrt.Invoke(two));
+            t = Operations<A>.Divide(one, Operations<A>.Sqrt.Invoke(two));
 
             for (j = 0; j < n; j++)
             {
@@ -532,7 +532,7 @@ namespace Extreme
             }
 
             blas.MultiplyInPlace(n, t, z);
-            rho = Operations<T>.Abs.Invoke(Operations<T>.Multiply(two, rho));
+            rho = Operations<A>.Abs.Invoke(Operations<A>.Multiply(two, rho));
             //
             //     Sort the eigenvalues into increasing order
             //
@@ -548,7 +548,7 @@ namespace Extreme
             }
 
             // Merges the two sorted halves of dlamda into one ascending order, kept in indx.
-            ORB<T>.O(n1, n2, dlamda, 1, 1, indx);
+            ORB<A>.O(n1, n2, dlamda, 1, 1, indx);
 
             for (i = 0; i < n; i++)
             {
@@ -561,18 +561,18 @@ namespace Extreme
             imax = blas.AbsoluteMaxIndex(n, z);
             jmax = blas.AbsoluteMaxIndex(n, d);
 
-            eps = ORB<T>.O("Epsilon");
+            eps = ORB<A>.O("Epsilon");
             
             // The tolerance is 8 * eps * max|d|; any z component with rho * |z| below it is taken
             // as zero.
-            tol = Operations<T>.Multiply(Operations<T>.Multiply(eight, eps), Operations<T>.Abs.Invoke(d[jmax]));
+            tol = Operations<A>.Multiply(Operations<A>.Multiply(eight, eps), Operations<A>.Abs.Invoke(d[jmax]));
 
             //
             //     If the rank-1 modifier is small enough, no more needs to be
             //     done except to reorganize Q so that its columns correspond
             //     with the elements in D.
             //
-            if (Operations<T>.LessThanOrEqual(Operations<T>.Multiply(rho, Operations<T>.Abs.Invoke(z[imax])), tol))
+            if (Operations<A>.LessThanOrEqual(Operations<A>.Multiply(rho, Operations<A>.Abs.Invoke(z[imax])), tol))
             {
                 k = 0;
                 for (j = 0; j < n; j++)
@@ -581,7 +581,7 @@ namespace Extreme
                     blas.Copy(qsiz, q.Column(perm[j] - 1), q2.Column(j));
                 }
                 // Every eigenvalue deflates here: k = 0 and q is only reordered to match d.
-                ORB<T>.O(MatrixTriangle.Both, qsiz, n, q2.From(0, 0), q.From(0, 0));
+                ORB<A>.O(MatrixTriangle.Both, qsiz, n, q2.From(0, 0), q.From(0, 0));
                 return;
             }
             //
@@ -599,7 +599,7 @@ namespace Extreme
             // starts the pairwise scan in jlam.
             for (j = 0; j < n; j++)
             {
-                if (Operations<T>.LessThanOrEqual(Operations<T>.Multiply(rho, Operations<T>.Abs.Invoke(z[j])), tol))
+                if (Operations<A>.LessThanOrEqual(Operations<A>.Multiply(rho, Operations<A>.Abs.Invoke(z[j])), tol))
                 {
                     //
                     //     Deflate due to small z component.
@@ -618,7 +618,7 @@ namespace Extreme
             {
                 for (j = jlam + 1; j < n; j++)
                 {
-                    if (Operations<T>.LessThanOrEqual(Operations<T>.Multiply(rho, Operations<T>.Abs.Invoke(z[j])), tol))
+                    if (Operations<A>.LessThanOrEqual(Operations<A>.Multiply(rho, Operations<A>.Abs.Invoke(z[j])), tol))
                     {
                         //
                         //     Deflate due to small z component.
@@ -637,14 +637,14 @@ namespace Extreme
                         //     Find sqrt(a**2+b**2) without overflow or
                         //     destructive underflow.
                         //
-                        tau = ORB<T>.bq(c, s);
+                        tau = ORB<A>.bq(c, s);
                         // For two neighbouring eigenvalues, the Givens rotation that zeroes
                         // z[jlam] changes the off-diagonal term to t*c*s; when that is within tol
                         // the pair deflates.
-                        t = Operations<T>.Subtract(d[j], d[jlam]);
-                        c = Operations<T>.Divide(c, tau);
-                        s = Operations<T>.Negate(Operations<T>.Divide(s, tau));
-                        if (Operations<T>.LessThanOrEqual(Operations<T>.Abs.Invoke(Operations<T>.Multiply(Operations<T>.Multiply(t, c), s)), tol))
+                        t = Operations<A>.Subtract(d[j], d[jlam]);
+                        c = Operations<A>.Divide(c, tau);
+                        s = Operations<A>.Negate(Operations<A>.Divide(s, tau));
+                        if (Operations<A>.LessThanOrEqual(Operations<A>.Abs.Invoke(Operations<A>.Multiply(Operations<A>.Multiply(t, c), s)), tol))
                         {
                             //
                             //     Deflation is possible.
@@ -664,15 +664,15 @@ namespace Extreme
                             // in givcol/givnum so it can be applied again to other vectors.
                             blas.Rotate(qsiz, q.Column(indxq[indx[jlam] - 1] - 1), q.Column(indxq[indx[j] - 1] - 1), c, s);
 
-                            t = Operations<T>.Add(Operations<T>.Multiply(Operations<T>.Multiply(d[jlam], c), c), Operations<T>.Multiply(Operations<T>.Multiply(d[j], s), s));
-                            d[j] = Operations<T>.Add(Operations<T>.Multiply(Operations<T>.Multiply(d[jlam], s), s), Operations<T>.Multiply(Operations<T>.Multiply(d[j], c), c));
+                            t = Operations<A>.Add(Operations<A>.Multiply(Operations<A>.Multiply(d[jlam], c), c), Operations<A>.Multiply(Operations<A>.Multiply(d[j], s), s));
+                            d[j] = Operations<A>.Add(Operations<A>.Multiply(Operations<A>.Multiply(d[jlam], s), s), Operations<A>.Multiply(Operations<A>.Multiply(d[j], c), c));
                             d[jlam] = t;
 
                             k2--;
                             i = 0;
                             // The deflated value d[jlam] is moved up through the tail of indxp so
                             // that this part stays sorted in ascending order.
-                            while (k2 + i + 2 <= n && Operations<T>.LessThan(d[jlam], d[indxp[k2 + i + 1] - 1]))
+                            while (k2 + i + 2 <= n && Operations<A>.LessThan(d[jlam], d[indxp[k2 + i + 1] - 1]))
                             {
                                 indxp[k2 + i] = indxp[k2 + i + 1];
                                 indxp[k2 + i + 1] = jlam + 1;
@@ -724,7 +724,7 @@ namespace Extreme
                 // The last n - k eigenpairs are final and are written back; the first k are left
                 // in dlamda and q2 for the secular equation solver.
                 blas.Copy(n - k, dlamda.From(k), d.From(k));
-                ORB<T>.O(MatrixTriangle.Both, qsiz, n - k, q2.From(0, k), q.From(0, k));
+                ORB<A>.O(MatrixTriangle.Both, qsiz, n - k, q2.From(0, k), q.From(0, k));
             }
         }
     }

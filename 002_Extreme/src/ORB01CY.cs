@@ -18,19 +18,19 @@ namespace Extreme
     // w        Work matrix.
     // info     On exit, zero, or the (one-based) index of the first zero pivot.
     //
-    internal partial class ORB<T>
+    internal partial class ORB<A>
     {
-        public static void O(MatrixTriangle storage, int n, int nb, out int kb, Array2D<Complex<T>> a, Array1D<int> ipiv, Array2D<Complex<T>> w, out int info)
+        public static void O(MatrixTriangle storage, int n, int nb, out int kb, Array2D<Complex<A>> a, Array1D<int> ipiv, Array2D<Complex<A>> w, out int info)
         {
             kb = 0;
             info = 0;
 
-            LinearAlgebraOperations<T> blas = CoreImplementations<T>.LinearAlgebra;
-            T zero = Operations<T>.Zero;
-            T one = Operations<T>.One;
-            Complex<T> cone = Complex<T>.One;
-            T eight = Operations<T>.FromInt32(8);
-            T seventeen = Operations<T>.FromInt32(17);
+            LinearAlgebraOperations<A> blas = CoreImplementations<A>.LinearAlgebra;
+            A zero = Operations<A>.Zero;
+            A one = Operations<A>.One;
+            Complex<A> cone = Complex<A>.One;
+            A eight = Operations<A>.FromInt32(8);
+            A seventeen = Operations<A>.FromInt32(17);
             int imax = 0;
             int j = 0;
             int jb = 0;
@@ -43,22 +43,22 @@ namespace Extreme
             int kp = 0;
             int kstep = 0;
             int kw = 0;
-            T absakk = Operations<T>.Zero;
-            T alpha = Operations<T>.Zero;
-            T colmax = Operations<T>.Zero;
-            T r1 = Operations<T>.Zero;
-            T rowmax = Operations<T>.Zero;
-            Complex<T> d11 = Complex<T>.Zero;
-            Complex<T> d21 = Complex<T>.Zero;
-            Complex<T> d22 = Complex<T>.Zero;
-            Complex<T> temp;
-            Func<Complex<T>, T> cabs1 = c => Operations<T>.Add(Operations<T>.Abs(c.Re), Operations<T>.Abs(c.Im));
+            A absakk = Operations<A>.Zero;
+            A alpha = Operations<A>.Zero;
+            A colmax = Operations<A>.Zero;
+            A r1 = Operations<A>.Zero;
+            A rowmax = Operations<A>.Zero;
+            Complex<A> d11 = Complex<A>.Zero;
+            Complex<A> d21 = Complex<A>.Zero;
+            Complex<A> d22 = Complex<A>.Zero;
+            Complex<A> temp;
+            Func<Complex<A>, A> cabs1 = c => Operations<A>.Add(Operations<A>.Abs(c.Re), Operations<A>.Abs(c.Im));
 
             info = 0;
 
             // alpha = (1 + sqrt(17)) / 8, about 0.6404, is the Bunch-Kaufman threshold that bounds
             // element growth for both 1-by-1 and 2-by-2 pivots.
-            alpha = Operations<T>.Divide(Operations<T>.Add(one, Operations<T>.Sqrt.Invoke(seventeen)), eight);
+            alpha = Operations<A>.Divide(Operations<A>.Add(one, Operations<A>.Sqrt.Invoke(seventeen)), eight);
 
             if (storage == MatrixTriangle.Upper)
             {
@@ -84,16 +84,16 @@ namespace Extreme
                     blas.Copy(k, a.Column(k), w.Column(kw));
                     // The diagonal is written as real and the strictly upper part of the column is
                     // copied, so W holds the Hermitian column before the update.
-                    w[k, kw] = new Complex<T>(a[k, k].Re);
+                    w[k, kw] = new Complex<A>(a[k, k].Re);
                     if (k + 1 < n)
                     {
-                        blas.MultiplyAndAddInPlace(TransposeOperation.None, k + 1, n - k - 1, Operations<Complex<T>>.Negate(cone), a.From(0, k + 1), w.RowFrom(k, kw + 1), cone, w.Column(kw));
+                        blas.MultiplyAndAddInPlace(TransposeOperation.None, k + 1, n - k - 1, Operations<Complex<A>>.Negate(cone), a.From(0, k + 1), w.RowFrom(k, kw + 1), cone, w.Column(kw));
                         // Only the real part of the diagonal is kept, because rounding in the
                         // update can leave a small imaginary part on a Hermitian diagonal.
-                        w[k, kw] = new Complex<T>(w[k, kw].Re);
+                        w[k, kw] = new Complex<A>(w[k, kw].Re);
                     }
 
-                    absakk = Operations<T>.Abs(w[k, kw].Re);
+                    absakk = Operations<A>.Abs(w[k, kw].Re);
 
                     if (k + 1 > 1)
                     {
@@ -107,7 +107,7 @@ namespace Extreme
 
                     // A zero column is recorded in info with a one-based index, but the
                     // factorization keeps going so that kb and ipiv stay consistent.
-                    if (Operations<T>.EqualTo(Math<T>.Max(absakk, colmax), zero))
+                    if (Operations<A>.EqualTo(Math<A>.Max(absakk, colmax), zero))
                     {
                         // Column k is zero: record the singularity and continue
                         if (info == 0)
@@ -115,11 +115,11 @@ namespace Extreme
                             info = k + 1;
                         }
                         kp = k;
-                        a[k, k] = new Complex<T>(a[k, k].Re);
+                        a[k, k] = new Complex<A>(a[k, k].Re);
                     }
                     else
                     {
-                        if (Operations<T>.GreaterThanOrEqual(absakk, Operations<T>.Multiply(alpha, colmax)))
+                        if (Operations<A>.GreaterThanOrEqual(absakk, Operations<A>.Multiply(alpha, colmax)))
                         {
                             kp = k;
                         }
@@ -127,15 +127,15 @@ namespace Extreme
                         {
                             // Copy column imax to column kw-1 of W and update it
                             blas.Copy(imax, a.Column(imax), w.Column(kw - 1));
-                            w[imax, kw - 1] = new Complex<T>(a[imax, imax].Re);
+                            w[imax, kw - 1] = new Complex<A>(a[imax, imax].Re);
                             // Row imax of the upper triangle lies to the right of the diagonal, so
                             // it is copied as a row and conjugated to form the Hermitian column.
                             blas.Copy(k - imax, a.RowFrom(imax, imax + 1), w.ColumnFrom(imax + 1, kw - 1));
-                            ORB<T>.O(k - imax, w.ColumnFrom(imax + 1, kw - 1));
+                            ORB<A>.O(k - imax, w.ColumnFrom(imax + 1, kw - 1));
                             if (k + 1 < n)
                             {
-                                blas.MultiplyAndAddInPlace(TransposeOperation.None, k + 1, n - k - 1, Operations<Complex<T>>.Negate(cone), a.From(0, k + 1), w.RowFrom(imax, kw + 1), cone, w.Column(kw - 1));
-                                w[imax, kw - 1] = new Complex<T>(w[imax, kw - 1].Re);
+                                blas.MultiplyAndAddInPlace(TransposeOperation.None, k + 1, n - k - 1, Operations<Complex<A>>.Negate(cone), a.From(0, k + 1), w.RowFrom(imax, kw + 1), cone, w.Column(kw - 1));
+                                w[imax, kw - 1] = new Complex<A>(w[imax, kw - 1].Re);
                             }
 
                             // Largest off-diagonal element in row imax
@@ -144,16 +144,16 @@ namespace Extreme
                             if (imax + 1 > 1)
                             {
                                 jmax = blas.AbsoluteMaxIndex(imax, w.Column(kw - 1));
-                                rowmax = Math<T>.Max(rowmax, cabs1(w[jmax, kw - 1]));
+                                rowmax = Math<A>.Max(rowmax, cabs1(w[jmax, kw - 1]));
                             }
 
                             // Compares absakk * rowmax with alpha * colmax^2; rowmax is at least
                             // colmax here, so it is nonzero and the division is defined.
-                            if (Operations<T>.GreaterThanOrEqual(absakk, Operations<T>.Multiply(Operations<T>.Multiply(alpha, colmax), Operations<T>.Divide(colmax, rowmax))))
+                            if (Operations<A>.GreaterThanOrEqual(absakk, Operations<A>.Multiply(Operations<A>.Multiply(alpha, colmax), Operations<A>.Divide(colmax, rowmax))))
                             {
                                 kp = k;
                             }
-                            else if (Operations<T>.GreaterThanOrEqual(Operations<T>.Abs(w[imax, kw - 1].Re), Operations<T>.Multiply(alpha, rowmax)))
+                            else if (Operations<A>.GreaterThanOrEqual(Operations<A>.Abs(w[imax, kw - 1].Re), Operations<A>.Multiply(alpha, rowmax)))
                             {
                                 kp = imax;
                                 blas.Copy(k + 1, w.Column(kw - 1), w.Column(kw));
@@ -176,9 +176,9 @@ namespace Extreme
                             // The symmetric interchange moves the diagonal, the conjugated segment
                             // between kp and kk, and the part above kp; columns right of k move as
                             // rows, and the finished W rows are swapped to match.
-                            a[kp, kp] = new Complex<T>(a[kk, kk].Re);
+                            a[kp, kp] = new Complex<A>(a[kk, kk].Re);
                             blas.Copy(kk - kp - 1, a.ColumnFrom(kp + 1, kk), a.RowFrom(kp, kp + 1));
-                            ORB<T>.O(kk - kp - 1, a.RowFrom(kp, kp + 1));
+                            ORB<A>.O(kk - kp - 1, a.RowFrom(kp, kp + 1));
                             if (kp + 1 > 1)
                             {
                                 blas.Copy(kp, a.Column(kk), a.Column(kp));
@@ -198,11 +198,11 @@ namespace Extreme
                             {
                                 // The diagonal is divided once as a real value, since a Hermitian
                                 // pivot has a real diagonal.
-                                r1 = Operations<T>.Divide(one, a[k, k].Re);
+                                r1 = Operations<A>.Divide(one, a[k, k].Re);
                                 blas.MultiplyInPlace(k, r1, a.Column(k));
                                 // W keeps the conjugated column so that the later trailing update
                                 // uses the rows of W directly.
-                                ORB<T>.O(k, w.Column(kw));
+                                ORB<A>.O(k, w.Column(kw));
                             }
                         }
                         else
@@ -211,24 +211,24 @@ namespace Extreme
                             if (k + 1 > 2)
                             {
                                 d21 = w[k - 1, kw];
-                                d11 = Operations<Complex<T>>.Divide(w[k, kw], Complex<T>.Conjugate(d21));
-                                d22 = Operations<Complex<T>>.Divide(w[k - 1, kw - 1], d21);
-                                temp = Operations<Complex<T>>.Multiply(d11, d22);
+                                d11 = Operations<Complex<A>>.Divide(w[k, kw], Complex<A>.Conjugate(d21));
+                                d22 = Operations<Complex<A>>.Divide(w[k - 1, kw - 1], d21);
+                                temp = Operations<Complex<A>>.Multiply(d11, d22);
                                 // With d11 and d22 scaled by d21, the inverse of the 2-by-2 block
                                 // reduces to these forms; the real part of d11*d22 minus one is
                                 // the scaled determinant, so this step divides by it.
-                                d21 = Operations<Complex<T>>.Divide(new Complex<T>(Operations<T>.Divide(one, Operations<T>.Subtract(temp.Re, one))), d21);
+                                d21 = Operations<Complex<A>>.Divide(new Complex<A>(Operations<A>.Divide(one, Operations<A>.Subtract(temp.Re, one))), d21);
                                 for (j = 0; j <= k - 2; j++)
                                 {
-                                    a[j, k - 1] = Operations<Complex<T>>.Multiply(d21, Operations<Complex<T>>.Subtract(Operations<Complex<T>>.Multiply(d11, w[j, kw - 1]), w[j, kw]));
-                                    a[j, k] = Complex<T>.ConjugateMultiply(d21, Operations<Complex<T>>.Subtract(Operations<Complex<T>>.Multiply(d22, w[j, kw]), w[j, kw - 1]));
+                                    a[j, k - 1] = Operations<Complex<A>>.Multiply(d21, Operations<Complex<A>>.Subtract(Operations<Complex<A>>.Multiply(d11, w[j, kw - 1]), w[j, kw]));
+                                    a[j, k] = Complex<A>.ConjugateMultiply(d21, Operations<Complex<A>>.Subtract(Operations<Complex<A>>.Multiply(d22, w[j, kw]), w[j, kw - 1]));
                                 }
                             }
                             a[k - 1, k - 1] = w[k - 1, kw - 1];
                             a[k - 1, k] = w[k - 1, kw];
                             a[k, k] = w[k, kw];
-                            ORB<T>.O(k, w.Column(kw));
-                            ORB<T>.O(k - 1, w.Column(kw - 1));
+                            ORB<A>.O(k, w.Column(kw));
+                            ORB<A>.O(k - 1, w.Column(kw - 1));
                         }
                     }
 
@@ -253,19 +253,19 @@ namespace Extreme
                 j = k / nb * nb;
                 while (-nb > 0 ? j <= 0 : j >= 0)
                 {
-                    ArraySlice<Complex<T>> rowJ = a.Row(j);
+                    ArraySlice<Complex<A>> rowJ = a.Row(j);
                     jb = System.Math.Min(nb, k - j + 1);
                     // Diagonal blocks are updated one column at a time so that only the upper
                     // triangle is written, and the diagonal is forced to be real before and after
                     // the update.
                     for (jj = j; jj < j + jb; jj++)
                     {
-                        a[jj, jj] = new Complex<T>(a[jj, jj].Re);
-                        blas.MultiplyAndAddInPlace(TransposeOperation.None, jj - j + 1, n - k - 1, Operations<Complex<T>>.Negate(cone), a.From(j, k + 1), w.RowFrom(jj, kw + 1), cone, rowJ.From(jj, 1));
-                        a[jj, jj] = new Complex<T>(a[jj, jj].Re);
+                        a[jj, jj] = new Complex<A>(a[jj, jj].Re);
+                        blas.MultiplyAndAddInPlace(TransposeOperation.None, jj - j + 1, n - k - 1, Operations<Complex<A>>.Negate(cone), a.From(j, k + 1), w.RowFrom(jj, kw + 1), cone, rowJ.From(jj, 1));
+                        a[jj, jj] = new Complex<A>(a[jj, jj].Re);
                     }
                     // The part above the diagonal block is updated as a single matrix product.
-                    blas.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.Transpose, j, jb, n - k - 1, Operations<Complex<T>>.Negate(cone), a.From(0, k + 1), w.From(j, kw + 1), cone, a.From(0, j));
+                    blas.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.Transpose, j, jb, n - k - 1, Operations<Complex<A>>.Negate(cone), a.From(0, k + 1), w.From(j, kw + 1), cone, a.From(0, j));
                     j -= nb;
                 }
 
@@ -312,17 +312,17 @@ namespace Extreme
                 kstep = 1;
 
                 // Copy column k of A to column k of W and update it
-                w[k, k] = new Complex<T>(a[k, k].Re);
+                w[k, k] = new Complex<A>(a[k, k].Re);
                 if (k + 1 < n)
                 {
                     blas.Copy(n - k - 1, a.ColumnFrom(k + 1, k), w.ColumnFrom(k + 1, k));
                 }
                 // Subtracts the effect of the columns already factored, whose products with D are
                 // stored in the first k columns of W.
-                blas.MultiplyAndAddInPlace(TransposeOperation.None, n - k, k, Operations<Complex<T>>.Negate(cone), a.From(k, 0), w.Row(k), cone, w.ColumnFrom(k, k));
-                w[k, k] = new Complex<T>(w[k, k].Re);
+                blas.MultiplyAndAddInPlace(TransposeOperation.None, n - k, k, Operations<Complex<A>>.Negate(cone), a.From(k, 0), w.Row(k), cone, w.ColumnFrom(k, k));
+                w[k, k] = new Complex<A>(w[k, k].Re);
 
-                absakk = Operations<T>.Abs(w[k, k].Re);
+                absakk = Operations<A>.Abs(w[k, k].Re);
 
                 if (k + 1 < n)
                 {
@@ -336,7 +336,7 @@ namespace Extreme
                     colmax = zero;
                 }
 
-                if (Operations<T>.EqualTo(Math<T>.Max(absakk, colmax), zero))
+                if (Operations<A>.EqualTo(Math<A>.Max(absakk, colmax), zero))
                 {
                     // Column k is zero: record the singularity and continue
                     if (info == 0)
@@ -344,11 +344,11 @@ namespace Extreme
                         info = k + 1;
                     }
                     kp = k;
-                    a[k, k] = new Complex<T>(a[k, k].Re);
+                    a[k, k] = new Complex<A>(a[k, k].Re);
                 }
                 else
                 {
-                    if (Operations<T>.GreaterThanOrEqual(absakk, Operations<T>.Multiply(alpha, colmax)))
+                    if (Operations<A>.GreaterThanOrEqual(absakk, Operations<A>.Multiply(alpha, colmax)))
                     {
                         kp = k;
                     }
@@ -356,14 +356,14 @@ namespace Extreme
                     {
                         // Copy column imax to column k+1 of W and update it
                         blas.Copy(imax - k, a.RowFrom(imax, k), w.ColumnFrom(k, k + 1));
-                        ORB<T>.O(imax - k, w.ColumnFrom(k, k + 1));
-                        w[imax, k + 1] = new Complex<T>(a[imax, imax].Re);
+                        ORB<A>.O(imax - k, w.ColumnFrom(k, k + 1));
+                        w[imax, k + 1] = new Complex<A>(a[imax, imax].Re);
                         if (imax + 1 < n)
                         {
                             blas.Copy(n - imax - 1, a.ColumnFrom(imax + 1, imax), w.ColumnFrom(imax + 1, k + 1));
                         }
-                        blas.MultiplyAndAddInPlace(TransposeOperation.None, n - k, k, Operations<Complex<T>>.Negate(cone), a.From(k, 0), w.Row(imax), cone, w.ColumnFrom(k, k + 1));
-                        w[imax, k + 1] = new Complex<T>(w[imax, k + 1].Re);
+                        blas.MultiplyAndAddInPlace(TransposeOperation.None, n - k, k, Operations<Complex<A>>.Negate(cone), a.From(k, 0), w.Row(imax), cone, w.ColumnFrom(k, k + 1));
+                        w[imax, k + 1] = new Complex<A>(w[imax, k + 1].Re);
 
                         // Largest off-diagonal element in row imax
                         jmax = k + blas.AbsoluteMaxIndex(imax - k, w.ColumnFrom(k, k + 1));
@@ -371,14 +371,14 @@ namespace Extreme
                         if (imax + 1 < n)
                         {
                             jmax = imax + blas.AbsoluteMaxIndex(n - imax - 1, w.ColumnFrom(imax + 1, k + 1)) + 1;
-                            rowmax = Math<T>.Max(rowmax, cabs1(w[jmax, k + 1]));
+                            rowmax = Math<A>.Max(rowmax, cabs1(w[jmax, k + 1]));
                         }
 
-                        if (Operations<T>.GreaterThanOrEqual(absakk, Operations<T>.Multiply(Operations<T>.Multiply(alpha, colmax), Operations<T>.Divide(colmax, rowmax))))
+                        if (Operations<A>.GreaterThanOrEqual(absakk, Operations<A>.Multiply(Operations<A>.Multiply(alpha, colmax), Operations<A>.Divide(colmax, rowmax))))
                         {
                             kp = k;
                         }
-                        else if (Operations<T>.GreaterThanOrEqual(Operations<T>.Abs(w[imax, k + 1].Re), Operations<T>.Multiply(alpha, rowmax)))
+                        else if (Operations<A>.GreaterThanOrEqual(Operations<A>.Abs(w[imax, k + 1].Re), Operations<A>.Multiply(alpha, rowmax)))
                         {
                             kp = imax;
                             blas.Copy(n - k, w.ColumnFrom(k, k + 1), w.ColumnFrom(k, k));
@@ -397,9 +397,9 @@ namespace Extreme
                     // Interchange rows and columns kp and kk
                     if (kp != kk)
                     {
-                        a[kp, kp] = new Complex<T>(a[kk, kk].Re);
+                        a[kp, kp] = new Complex<A>(a[kk, kk].Re);
                         blas.Copy(kp - kk - 1, a.ColumnFrom(kk + 1, kk), a.RowFrom(kp, kk + 1));
-                        ORB<T>.O(kp - kk - 1, a.RowFrom(kp, kk + 1));
+                        ORB<A>.O(kp - kk - 1, a.RowFrom(kp, kk + 1));
                         if (kp + 1 < n)
                         {
                             blas.Copy(n - kp - 1, a.ColumnFrom(kp + 1, kk), a.ColumnFrom(kp + 1, kp));
@@ -419,9 +419,9 @@ namespace Extreme
                         blas.Copy(n - k, w.ColumnFrom(k, k), a.ColumnFrom(k, k));
                         if (k + 1 < n)
                         {
-                            r1 = Operations<T>.Divide(one, a[k, k].Re);
+                            r1 = Operations<A>.Divide(one, a[k, k].Re);
                             blas.MultiplyInPlace(n - k - 1, r1, a.ColumnFrom(k + 1, k));
-                            ORB<T>.O(n - k - 1, w.ColumnFrom(k + 1, k));
+                            ORB<A>.O(n - k - 1, w.ColumnFrom(k + 1, k));
                         }
                     }
                     else
@@ -430,14 +430,14 @@ namespace Extreme
                         if (k + 1 < n - 1)
                         {
                             d21 = w[k + 1, k];
-                            d11 = Operations<Complex<T>>.Divide(w[k + 1, k + 1], d21);
-                            d22 = Operations<Complex<T>>.Divide(w[k, k], Complex<T>.Conjugate(d21));
-                            temp = Operations<Complex<T>>.Multiply(d11, d22);
-                            d21 = Operations<Complex<T>>.Divide(new Complex<T>(Operations<T>.Divide(one, Operations<T>.Subtract(temp.Re, one))), d21);
+                            d11 = Operations<Complex<A>>.Divide(w[k + 1, k + 1], d21);
+                            d22 = Operations<Complex<A>>.Divide(w[k, k], Complex<A>.Conjugate(d21));
+                            temp = Operations<Complex<A>>.Multiply(d11, d22);
+                            d21 = Operations<Complex<A>>.Divide(new Complex<A>(Operations<A>.Divide(one, Operations<A>.Subtract(temp.Re, one))), d21);
                             for (j = k + 2; j < n; j++)
                             {
-                                a[j, k] = Complex<T>.ConjugateMultiply(d21, Operations<Complex<T>>.Subtract(Operations<Complex<T>>.Multiply(d11, w[j, k]), w[j, k + 1]));
-                                a[j, k + 1] = Operations<Complex<T>>.Multiply(d21, Operations<Complex<T>>.Subtract(Operations<Complex<T>>.Multiply(d22, w[j, k + 1]), w[j, k]));
+                                a[j, k] = Complex<A>.ConjugateMultiply(d21, Operations<Complex<A>>.Subtract(Operations<Complex<A>>.Multiply(d11, w[j, k]), w[j, k + 1]));
+                                a[j, k + 1] = Operations<Complex<A>>.Multiply(d21, Operations<Complex<A>>.Subtract(Operations<Complex<A>>.Multiply(d22, w[j, k + 1]), w[j, k]));
                             }
                         }
                         a[k, k] = w[k, k];
@@ -445,8 +445,8 @@ namespace Extreme
                         a[k + 1, k + 1] = w[k + 1, k + 1];
                         // The W columns are conjugated after A is written, so the trailing update
                         // uses the conjugated multipliers.
-                        ORB<T>.O(n - k - 1, w.ColumnFrom(k + 1, k));
-                        ORB<T>.O(n - k - 2, w.ColumnFrom(k + 2, k + 1));
+                        ORB<A>.O(n - k - 1, w.ColumnFrom(k + 1, k));
+                        ORB<A>.O(n - k - 2, w.ColumnFrom(k + 2, k + 1));
                     }
                 }
 
@@ -474,13 +474,13 @@ namespace Extreme
                 jb = System.Math.Min(nb, n - j);
                 for (jj = j; jj < j + jb; jj++)
                 {
-                    a[jj, jj] = new Complex<T>(a[jj, jj].Re);
-                    blas.MultiplyAndAddInPlace(TransposeOperation.None, j + jb - jj, k, Operations<Complex<T>>.Negate(cone), a.From(jj, 0), w.Row(jj), cone, a.ColumnFrom(jj, jj));
-                    a[jj, jj] = new Complex<T>(a[jj, jj].Re);
+                    a[jj, jj] = new Complex<A>(a[jj, jj].Re);
+                    blas.MultiplyAndAddInPlace(TransposeOperation.None, j + jb - jj, k, Operations<Complex<A>>.Negate(cone), a.From(jj, 0), w.Row(jj), cone, a.ColumnFrom(jj, jj));
+                    a[jj, jj] = new Complex<A>(a[jj, jj].Re);
                 }
                 if (j + jb < n)
                 {
-                    blas.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.Transpose, n - j - jb, jb, k, Operations<Complex<T>>.Negate(cone), a.From(j + jb, 0), w.From(j, 0), cone, a.From(j + jb, j));
+                    blas.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.Transpose, n - j - jb, jb, k, Operations<Complex<A>>.Negate(cone), a.From(j + jb, 0), w.From(j, 0), cone, a.From(j + jb, j));
                 }
                 j += nb;
             }

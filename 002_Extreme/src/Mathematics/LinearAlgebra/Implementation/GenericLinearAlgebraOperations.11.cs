@@ -6,7 +6,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
     /// <summary>
     /// Generic (and fully managed) definitions of the linear algebra operations.
     /// </summary>
-    public class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
+    public partial class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
     {
         /// <summary>
         /// Solves a triangular system of equations in place.

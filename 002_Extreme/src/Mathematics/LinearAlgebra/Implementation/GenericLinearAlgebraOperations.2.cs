@@ -10,7 +10,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 	/// Complex-valued dense kernels (GEMM, GEMV, GERC, GERU) built on a generic element type T,
 	/// with arithmetic done through Operations&lt;Complex&lt;T&gt;&gt;.
 	/// </summary>
-	public class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
+	public partial class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
 	{
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
   /// Implements linear algebraic matrix operations with generic BLAS and LAPACK routines.
   /// </summary>
   /// <typeparam name="T">Type of the scalars stored in the vectors and matrices.</typeparam>
-  public class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
+  public partial class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
   {
     #region Public methods
 

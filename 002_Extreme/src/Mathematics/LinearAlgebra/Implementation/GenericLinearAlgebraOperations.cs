@@ -9,7 +9,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 	/// <summary>
 	/// Implements the BLAS level 1 and 2 operations.
 	/// </summary>
-	public class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
+	public partial class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
 	{
 		#region Constructor
 		/// <summary>

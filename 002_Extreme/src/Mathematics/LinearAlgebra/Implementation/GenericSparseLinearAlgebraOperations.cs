@@ -9,7 +9,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 	/// Provides managed implementations of sparse linear algebra operations.
 	/// </summary>
 	/// <typeparam name="T">The element type of the operands.</typeparam>
-	public class GenericSparseLinearAlgebraOperations<T> : SparseLinearAlgebraOperations<T>
+	public partial class GenericSparseLinearAlgebraOperations<T> : SparseLinearAlgebraOperations<T>
 	{
 		/// <summary>
 		/// When set, this provider takes over every public operation of this class; otherwise the

@@ -9,7 +9,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
     /// real vector sums and scaled additions, for any element type T supported by
     /// Operations&lt;T&gt;.
     /// </summary>
-    public class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
+    public partial class GenericLinearAlgebraOperations<T> : LinearAlgebraOperations<T>
     {
         /// <summary>
         /// Overwrites B (m by n) with alpha*op(inv(A))*B when side is Left, or alpha*B*op(inv(A))
