@@ -82,7 +82,6 @@ namespace Extreme.Mathematics
         public static bool operator !=(Complex<T> a, Complex<T> b) => !(a == b);
         public override bool Equals(object obj) => obj is Complex<T> z && this == z;
         public override int GetHashCode() => Re.GetHashCode() ^ (Im.GetHashCode() * 31);
-        public override string ToString() => "(" + Re + ", " + Im + ")";
     }
 
     public static class Complex

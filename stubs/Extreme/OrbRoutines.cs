@@ -30,7 +30,7 @@ namespace Extreme
         /// <summary>DLAMCH by name, e.g. "Safe minimum", "Epsilon", "Precision".</summary>
         public static A O(string cmach) => bv(cmach[0]);
 
-        /// <summary>ILAENV: block size (1), minimum block size (2), crossover point (3) and the other tuning values.</summary>
+        /// <summary>ILAENV: block size (1), minimum block size (2), crossover point (3), divide-and-conquer leaf size (9); -1 for the others, which only routines this build does not run ask for.</summary>
         public static int AB(int ispec, string name, string opts, int n1, int n2, int n3, int n4)
         {
             switch (ispec)
@@ -38,13 +38,7 @@ namespace Extreme
                 case 1: return 32;
                 case 2: return 2;
                 case 3: return 128;
-                case 4: return 6;
-                case 5: return 2;
-                case 6: return (int)(Math.Min(n1, n2) * 1.6);
-                case 7: return 1;
-                case 8: return 50;
                 case 9: return 25;
-                case 10: case 11: return 1;
                 default: return -1;
             }
         }
