@@ -65,7 +65,7 @@ namespace Extreme {
             var ldh = h.LeadingDimension;
             var ldz = z.LeadingDimension;
             var abs1 = default(Func<Complex<A>, A>);
-            abs1 = z => Operations<A>.Add(Operations<A>.Abs(z.Re), Operations<A>.Abs(z.Im));
+            abs1 = c => Operations<A>.Add(Operations<A>.Abs(c.Re), Operations<A>.Abs(c.Im));
             info = 0;
             // With an empty matrix there is nothing to do, but the workspace query must still
             // report a size of one.
@@ -338,7 +338,7 @@ namespace Extreme {
             int ldt = t.LeadingDimension;
             int ldwv = wv.LeadingDimension;
             var abs1 = default(Func<Complex<A>, A>);
-            abs1 = z => Operations<A>.Add(Operations<A>.Abs(z.Re), Operations<A>.Abs(z.Im));
+            abs1 = c => Operations<A>.Add(Operations<A>.Abs(c.Re), Operations<A>.Abs(c.Im));
             jw = Math.Min(nw, kBot - kTop + 1);
             // A window of 2 or less needs no workspace beyond one element.
             if (jw <= 2) {
