@@ -295,7 +295,7 @@ namespace Dicom.IO.Writer
     /// <summary>Writes datasets in one transfer syntax; sequences and items get undefined lengths.</summary>
     internal class DicomWriter
     {
-        internal static readonly string ImplementationClassUID = "1.2.826.0.1.3680043.10.1341.4";
+        internal static readonly string ImplementationClassUID = "2.25.278591686279448684618480916581344886527";
         private readonly BinaryWriter w;
         private readonly DicomTransferSyntax syntax;
 

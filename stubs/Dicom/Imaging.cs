@@ -236,6 +236,14 @@ namespace Dicom.Imaging.Render
             {
                 var raw = new ushort[n];
                 Buffer.BlockCopy(bytes, 0, raw, 0, Math.Min(bytes.Length, 2 * n));
+                if (stored == 16 && low == 0)
+                {
+                    if (!signed)
+                        return new GrayscalePixelDataU16(w, h, raw);
+                    var s16 = new short[n];
+                    Buffer.BlockCopy(raw, 0, s16, 0, 2 * n);
+                    return new GrayscalePixelDataS16(w, h, s16);
+                }
                 if (signed)
                     return new GrayscalePixelDataS16(w, h, raw.Select(r => (short)value(r)).ToArray());
                 return new GrayscalePixelDataU16(w, h, raw.Select(r => (ushort)value(r)).ToArray());
@@ -268,13 +276,18 @@ namespace Dicom.Imaging.Codec
             var result = new DicomFile(file.Dataset.Clone());
             file.FileMetaInfo.CopyTo(result.FileMetaInfo);
             if (file.Dataset.GetItem(DicomTag.PixelData) is DicomFragmentSequence)
+#if GDCM
                 GdcmDecoder.Decode(file, result.Dataset);
+#else
+                throw new NotSupportedException("Decoding " + file.Dataset.Syntax + " needs GDCM (Debian package libgdcm-cil)");
+#endif
             result.Dataset.Syntax = syntax;
             result.FileMetaInfo.TransferSyntax = syntax;
             return result;
         }
     }
 
+#if GDCM
     /// <summary>Decodes encapsulated pixel data with Debian's GDCM C# binding (package libgdcm-cil).</summary>
     internal static class GdcmDecoder
     {
@@ -284,6 +297,8 @@ namespace Dicom.Imaging.Codec
             try
             {
                 file.Save(tmp);
+                gdcm.Trace.WarningOff();
+                gdcm.Trace.ErrorOff();
                 using (var reader = new gdcm.ImageReader())
                 {
                     reader.SetFileName(tmp);
@@ -305,4 +320,5 @@ namespace Dicom.Imaging.Codec
             }
         }
     }
+#endif
 }
