@@ -12,8 +12,7 @@ namespace Dicom
 {
     public enum FileReadOption
     {
-        Default,
-        ReadAll
+        Default
     }
 
     public class DicomFile
