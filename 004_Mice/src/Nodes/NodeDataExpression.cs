@@ -1,4 +1,4 @@
-using Ciloci.Flee;
+using Flee.PublicTypes;
 using Mice.Types;
 using System;
 using System.ComponentModel;

@@ -209,7 +209,7 @@ namespace Mice.Nodes
             }
             // Execute expression
 
-            var context = new Ciloci.Flee.ExpressionContext();
+            var context = new Flee.PublicTypes.ExpressionContext();
             // Importing Math and Mathematics lets the expression call their static members, such
             // as sqrt and pi, without a prefix.
             context.Imports.AddType(typeof(System.Math));

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using Ciloci.Flee;
+using Flee.PublicTypes;
 using Mice.Types;
 
 // The Mice.Nodes namespace contains all nodes and their dependencies.

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Mice;
 using System.ComponentModel;
-using System.Windows.Media.Media3D;
 using Mice.Types;
 
 namespace Mice.Nodes

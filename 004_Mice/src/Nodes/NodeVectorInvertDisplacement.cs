@@ -3,8 +3,6 @@ using Mice.Utility.ITK;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Media3D;
 
 namespace Mice.Nodes
 {

@@ -4,6 +4,7 @@ using Mice.Visualization;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
 using PdfSharp.Pdf;
+using XFontStyle = PdfSharp.Drawing.XFontStyleEx;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -60,6 +61,7 @@ namespace Mice.Utility.PDF
 
         public PdfLayoutHelper()
         {
+            PdfSharp.Fonts.GlobalFontSettings.FontResolver ??= new SansFontResolver();
             XPdfFontOptions options = new XPdfFontOptions(PdfFontEncoding.WinAnsi);
 
             fontHeader = new XFont("Arial", headerFontSize, XFontStyle.Bold, options);

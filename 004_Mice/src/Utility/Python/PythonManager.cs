@@ -1,7 +1,6 @@
 using Razorvine.Pickle;
 using System;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
