@@ -9,7 +9,7 @@ namespace Microsoft.ML.Transforms
         TensorFlowModel() { }
 
         internal static NotSupportedException NotSupported(string what) =>
-            new NotSupportedException(what + ": TensorFlow models are not supported in this build (use an ONNX model).");
+            new NotSupportedException(what + " is not supported: TensorFlow models and their image pipelines cannot run here (use an ONNX model).");
 
         public DataViewSchema GetModelSchema() => throw NotSupported("Model schema");
 
