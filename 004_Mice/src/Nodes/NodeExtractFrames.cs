@@ -168,7 +168,7 @@ namespace Mice.Nodes
 		/// <param name="firstFrame">The first 1-based index to be included</param>
 		/// <param name="lastFrame">The last 1-based index to be included</param>
 		/// <returns>The extracted frames.</returns>
-		public static Image4D ExtractFrames(Image4D image, int firstFrame, int lastFrame)
+		public static T ExtractFrames<T>(T image, int firstFrame, int lastFrame) where T : Image4D
 		{
 			// check that we can create the output
 			if (firstFrame > lastFrame)
@@ -214,7 +214,7 @@ namespace Mice.Nodes
 				{
 					outputImage[i] = img[ifirst + i];
 				}
-				return outputImage;
+				return outputImage as T;
 			}
 			else if (type == typeof(Image4DBool)) // bool image
 			{
@@ -225,7 +225,7 @@ namespace Mice.Nodes
 				{
 					outputImage[i] = img[ifirst + i];
 				}
-				return outputImage;
+				return outputImage as T;
 			}
 			else if (type == typeof(Image4DComplex)) // complex image
 			{
@@ -236,7 +236,7 @@ namespace Mice.Nodes
 				{
 					outputImage[i] = img[ifirst + i];
 				}
-				return outputImage;
+				return outputImage as T;
 			}
 			else if (type == typeof(Image4DVector3)) // vector3 image
 			{
@@ -247,7 +247,7 @@ namespace Mice.Nodes
 				{
 					outputImage[i] = img[ifirst + i];
 				}
-				return outputImage;
+				return outputImage as T;
 			}
 			// no suitable output image was created so throw an exception
 			throw new Exception("unknown image type: " + type.Name);

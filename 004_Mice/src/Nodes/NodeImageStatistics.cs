@@ -428,7 +428,7 @@ namespace Mice.Nodes
                         else
                         {
                             takenVoxelsFrom.Add(new string[] { "Not Used", (i + 1).ToString(), "-" },
-                                    ((Image4DFloat)NodeExtractFrames.ExtractFrames(sourceImage, i + 1, i + 1)).GetArray());
+                                    NodeExtractFrames.ExtractFrames(sourceImage, i + 1, i + 1).GetArray());
                         }
                     }
                 }

@@ -208,7 +208,7 @@ namespace Mice.Nodes
             Filter.SetPatchRadius((uint)PR);
             Filter.SetSampleVariance(SV);
 
-            List<Image> l = input.ToItkImageList();
+            List<itk.simple.Image> l = input.ToItkImageList();
             var resultImageITK = new List<itk.simple.Image>();
 
             bool abortted = false;

@@ -104,9 +104,9 @@ namespace Mice.Nodes
                 // OR true.
                 case ImageType.Mask:
                     // Get images from the inputs and set the values of the output. 
-                    Image4DBool minMask = NodeProjectionParallel.Projection<Image4DBool>(this.Inputs["Time Series"].GetValue<Image4DBool>(),
+                    Image4DBool minMask = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DBool>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Min);
-                    Image4DBool maxMask = NodeProjectionParallel.Projection<Image4DBool>(this.Inputs["Time Series"].GetValue<Image4DBool>(),
+                    Image4DBool maxMask = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DBool>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Max);
 
                     // Output names must match those added in UpdateIO for the same image type, or
@@ -116,13 +116,13 @@ namespace Mice.Nodes
                     break;
                 case ImageType.Image:
                     // Get images from the inputs and set the values of the output. 
-                    Image4DFloat meanImage = NodeProjectionParallel.Projection<Image4DFloat>(this.Inputs["Time Series"].GetValue<Image4DFloat>(),
+                    Image4DFloat meanImage = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DFloat>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Average);
                     // Each projection reads the input again; all three work on the same time
                     // series along the T dimension.
-                    Image4DFloat maxImage = NodeProjectionParallel.Projection<Image4DFloat>(this.Inputs["Time Series"].GetValue<Image4DFloat>(),
+                    Image4DFloat maxImage = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DFloat>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Max);
-                    Image4DFloat minImage = NodeProjectionParallel.Projection<Image4DFloat>(this.Inputs["Time Series"].GetValue<Image4DFloat>(),
+                    Image4DFloat minImage = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DFloat>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Min);
 
                     this.Outputs["Mean"].SetValue(meanImage);

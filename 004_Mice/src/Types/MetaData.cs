@@ -370,7 +370,7 @@ namespace Mice.Types
 		/// <param name="tags">       The tags.</param>
 		/// <param name="frame">      The frame.</param>
 		/// <param name="addBValue">  True to add b value.</param>
-		public void AddDicomInfo(DicomDataset dataset, DicomTagsSet tags, int frame, bool addBValue = false)
+		public void AddDicomInfo(DicomDataset dataset, DicomTagsSet tags, int frame = 0, bool addBValue = false)
 		{
 			// frame must be a valid index into MetaNodes.
 			MetaNode metaNode = MetaNodes[frame];

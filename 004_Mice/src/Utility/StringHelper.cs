@@ -12,7 +12,7 @@ internal static class StringHelper
 	/// </summary>
 	/// <param name="plainText"></param>
 	/// <returns></returns>
-	public static string Base64Encode(string plainText)
+	public static string Base64Encode(this string plainText)
 	{
 		// Text is encoded as UTF-8 before Base64, so "é" becomes two bytes and then four Base64
 		// characters.
@@ -24,7 +24,7 @@ internal static class StringHelper
 	/// </summary>
 	/// <param name="base64EncodedData"></param>
 	/// <returns></returns>
-	public static string Base64Decode(string base64EncodedData)
+	public static string Base64Decode(this string base64EncodedData)
 	{
 		// Throws FormatException on input that is not valid Base64; the bytes are read back as
 		// UTF-8 to mirror Base64Encode.

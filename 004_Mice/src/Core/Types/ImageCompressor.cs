@@ -4,7 +4,6 @@ using System.ComponentModel.Design;
 using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
-using SimpleITK;
 using Mice.Types;
 using System.Linq;
 

@@ -1,5 +1,6 @@
 using Serilog.Core;
 using Serilog.Events;
+using System.Diagnostics;
 using System.Reflection;
 
 namespace Mice.Logging.Enrichers
