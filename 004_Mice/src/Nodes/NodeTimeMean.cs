@@ -131,11 +131,11 @@ namespace Mice.Nodes
                     break;
                 case ImageType.Complex:
                     // Get images from the inputs and set the values of the output. 
-                    Image4DComplex meanCImage = NodeProjectionParallel.Projection<Image4DComplex>(this.Inputs["Time Series"].GetValue<Image4DComplex>(),
+                    Image4DComplex meanCImage = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DComplex>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Average);
-                    Image4DComplex maxCImage = NodeProjectionParallel.Projection<Image4DComplex>(this.Inputs["Time Series"].GetValue<Image4DComplex>(),
+                    Image4DComplex maxCImage = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DComplex>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Max);
-                    Image4DComplex minCImage = NodeProjectionParallel.Projection<Image4DComplex>(this.Inputs["Time Series"].GetValue<Image4DComplex>(),
+                    Image4DComplex minCImage = NodeProjectionParallel.Projection(this.Inputs["Time Series"].GetValue<Image4DComplex>(),
                         Image4D.ImageDimension.T, NodeProjectionParallel.ProjectionType.Min);
 
                     this.Outputs["Mean"].SetValue(meanCImage);
