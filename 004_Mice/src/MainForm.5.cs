@@ -6,6 +6,7 @@ using DevExpress.XtraSplashScreen;
 using Extreme.DataAnalysis;
 using Rennovia;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 using Mice.Forms;
 using Mice.Nodes;
 using Mice.Properties;

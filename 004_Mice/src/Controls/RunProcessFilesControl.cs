@@ -15,6 +15,7 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using Mice.Nodes;
 using Mice.Utility.UI;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 
 namespace Mice.Controls
 {

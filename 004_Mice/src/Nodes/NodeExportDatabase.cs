@@ -1,5 +1,6 @@
 using Mice.Types;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

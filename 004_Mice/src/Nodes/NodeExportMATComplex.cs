@@ -8,6 +8,7 @@ using Mice.Utility;
 using Mice.Utility.MHD;
 using Mice.Utility.MAT;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 
 namespace Mice.Nodes
 {

@@ -7,6 +7,7 @@ using Mice.Types;
 using Mice.Utility;
 using Mice.Utility.MHD;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 
 namespace Mice.Nodes
 {

@@ -1,5 +1,6 @@
 using Mice.Utility.Plugin;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 using System;
 using System.ComponentModel;
 using System.Xml;

@@ -5,6 +5,7 @@ using System.Text;
 using Mice.Types;
 using Mice.Utility.Python;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 
 namespace Mice.Nodes {
 	/// <summary>

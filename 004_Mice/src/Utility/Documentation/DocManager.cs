@@ -15,6 +15,7 @@ using Mice.Types;
 using Mice.Utility.Painting;
 using Mice.Utility.UI;
 using Rennovia.Licensing;
+using LicenseManager = Rennovia.Licensing.LicenseManager;
 
 namespace Mice.Utility.Documentation
 {
