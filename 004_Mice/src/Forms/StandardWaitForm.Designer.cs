@@ -1,0 +1,30 @@
+namespace Mice.Forms
+{
+    partial class StandardWaitForm
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // StandardWaitForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Name = "StandardWaitForm";
+            this.Text = "Please Wait";
+            this.ResumeLayout(false);
+
+        }
+    }
+}
