@@ -35,7 +35,7 @@ namespace Mice.Forms
             }
 
             // The label wraps at its fixed width and grows downwards; the form follows it.
-            ClientSize = new Size(ClientSize.Width, messageLabel.Bottom + buttonPanel.Height + 12);
+            ClientSize = new Size(ClientSize.Width, messageLabel.Bottom + buttonPanel.Height + 16);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Mice.Forms
 
             Text = title;
             messageLabel.Text = message;
-            ClientSize = new Size(ClientSize.Width, messageLabel.Bottom + 52);
+            ClientSize = new Size(ClientSize.Width, messageLabel.Bottom + 56);
         }
 
         private void premiumButton_Click(object sender, EventArgs e)
