@@ -1213,5 +1213,151 @@ namespace Mice.Utility.DataManagement
         {
             return null;
         }
+
+        public override DataTable GetSeries()
+        {
+            return this.Query("SELECT * FROM dbo.Series;");
+        }
+
+        public override bool IsEmpty()
+        {
+            DataTable dt = this.Query("SELECT COUNT(*) FROM dbo.Series;");
+            return dt.Rows[0][0].ToString() == "0";
+        }
+
+        /// <summary>
+        /// MIQA stores only DICOM files, so any other file type gives an empty list.
+        /// </summary>
+        public override List<int> GetFileIDs(int seriesID, string fileType = null)
+        {
+            if (fileType != null && fileType != FileType.DICOM.ToString())
+            {
+                return new List<int>();
+            }
+            return this.GetSeriesFileIDs(seriesID.ToString()).Select(int.Parse).ToList();
+        }
+
+        public override bool AddPatientTag(int patientId, string title, string softwareUID, string softwareName, string softwareDesc, string softwareVersion, object value, bool update = false)
+        {
+            title = title.Trim();
+            ValidateTag(title, value, softwareUID, softwareName, softwareDesc, out int tagId, out string valueType, out int softwareId);
+
+            string valueColumn;
+            switch (valueType)
+            {
+                case "Numeric": valueColumn = "NumericValue"; break;
+                case "Text": valueColumn = "TextValue"; break;
+                case "Boolean": valueColumn = "BoolValue"; value = ((bool)value) ? "1" : "0"; break;
+                default: return false;
+            }
+
+            using (SqlCommand cmd = new SqlCommand())
+            {
+                cmd.CommandText = @"INSERT INTO TagValue (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, " + valueColumn + @", Timestamp) VALUES (@tagId, @patientId, @softwareId, @softwareVersion, @value, CURRENT_TIMESTAMP)";
+                cmd.Parameters.AddWithValue(@"tagId", tagId);
+                cmd.Parameters.AddWithValue(@"patientId", patientId);
+                cmd.Parameters.AddWithValue(@"softwareId", softwareId);
+                cmd.Parameters.AddWithValue(@"softwareVersion", softwareVersion);
+                cmd.Parameters.AddWithValue(@"value", value.ToString());
+
+                NonQuery(cmd);
+            }
+            return true;
+        }
+
+        // The MIQA database is read through this interface only (every Can* flag stays false):
+        // writes and maintenance do nothing and report failure, as Update does.
+
+        private const string ReadOnlyMessage = "MIQA database can't be changed with this interface.";
+
+        public override bool CreateDB()
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return false;
+        }
+
+        public override ProcessResult ImportDicomFile(DicomFile file, byte[] bytes, string seriesName)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return ProcessResult.FAILED;
+        }
+
+        public override ProcessResult ImportDicomFile(DicomFile file, string seriesName)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return ProcessResult.FAILED;
+        }
+
+        public override ProcessResult ImportNiftiFile(string seriesName, byte[] bytes, MetaData metaData, out int seriesId)
+        {
+            seriesId = -1;
+            this.ErrorMessage = ReadOnlyMessage;
+            return ProcessResult.FAILED;
+        }
+
+        public override ProcessResult ImportImage4D(Image4D image, out int seriesId)
+        {
+            seriesId = -1;
+            this.ErrorMessage = ReadOnlyMessage;
+            return ProcessResult.FAILED;
+        }
+
+        public override ProcessResult ImportData(DataCollection data, int seriesId)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return ProcessResult.FAILED;
+        }
+
+        public override ProcessResult ImportFileFast(DicomFile file, byte[] bytes, string seriesName)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return ProcessResult.FAILED;
+        }
+
+        public override void AddLink(string seriesId, string linkedSeriesId)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+        }
+
+        public override void BeginFastImport()
+        {
+        }
+
+        public override void EndFastImport()
+        {
+        }
+
+        public override bool DeletePatient(string seriesID)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return false;
+        }
+
+        public override bool DeleteSeries(string seriesID)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return false;
+        }
+
+        public override bool RenameSeries(string seriesID, string name)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return false;
+        }
+
+        public override bool RenameSeriesByUID(string seriesInstanceUID, string name)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return false;
+        }
+
+        public override void ExportSeries(string seriesID, string path)
+        {
+            this.ErrorMessage = "MIQA database can't export series with this interface.";
+        }
+
+        public override void Vacuum()
+        {
+        }
     }
 }
