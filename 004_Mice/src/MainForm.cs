@@ -485,11 +485,11 @@ namespace Mice
             // it, so those states look like the plain bar, and a later skin change does not update
             // them.
             this.statusBarSkinElement = BarSkins.GetSkin(DevExpress.LookAndFeel.UserLookAndFeel.Default)[BarSkins.SkinStatusBar];
-            this.statusColorDict.Add(Controls.MiceProcessControl.StatusMessageType.Running, Color.FromArgb(255, 104, 33, 122));
-            this.statusColorDict.Add(Controls.MiceProcessControl.StatusMessageType.Error, Color.FromArgb(226, 54, 66));
-            this.statusColorDict.Add(Controls.MiceProcessControl.StatusMessageType.Warning, Color.FromArgb(255, 181, 73, 0));
-            this.statusColorDict.Add(Controls.MiceProcessControl.StatusMessageType.Message, this.statusBarSkinElement.Color.BackColor);
-            this.statusColorDict.Add(Controls.MiceProcessControl.StatusMessageType.Idle, this.statusBarSkinElement.Color.BackColor);
+            this.statusColorDict.Add(Mice.Controls.MiceProcessControl.StatusMessageType.Running, Color.FromArgb(255, 104, 33, 122));
+            this.statusColorDict.Add(Mice.Controls.MiceProcessControl.StatusMessageType.Error, Color.FromArgb(226, 54, 66));
+            this.statusColorDict.Add(Mice.Controls.MiceProcessControl.StatusMessageType.Warning, Color.FromArgb(255, 181, 73, 0));
+            this.statusColorDict.Add(Mice.Controls.MiceProcessControl.StatusMessageType.Message, this.statusBarSkinElement.Color.BackColor);
+            this.statusColorDict.Add(Mice.Controls.MiceProcessControl.StatusMessageType.Idle, this.statusBarSkinElement.Color.BackColor);
             // This changes the caption margin on the shared default skin, so every form using the
             // default look and feel is affected.
             DevExpress.Skins.FormSkins.GetSkin(DevExpress.LookAndFeel.UserLookAndFeel.Default)[DevExpress.Skins.FormSkins.SkinFormCaption].ContentMargins.All = 4;
