@@ -61,8 +61,8 @@ namespace OpenSlideNET
         }
 
         /// <summary>
-        /// Reads a region of a level, its origin given in level-0 pixels. Four bytes per pixel as openslide
-        /// gives them: premultiplied ARGB words, on little-endian machines the bytes B, G, R, A.
+        /// Reads a region of a level, its origin given in level-0 pixels. Four bytes per pixel, R, G, B, A, from
+        /// openslide's premultiplied ARGB words, as the caller reads them.
         /// </summary>
         public byte[] ReadRegion(int level, long x, long y, long width, long height)
         {
@@ -70,7 +70,14 @@ namespace OpenSlideNET
             openslide_read_region(Handle, pixels, x, y, level, width, height);
             CheckError();
             var bytes = new byte[pixels.Length * 4];
-            Buffer.BlockCopy(pixels, 0, bytes, 0, bytes.Length);
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                uint p = pixels[i];
+                bytes[4 * i] = (byte)(p >> 16);
+                bytes[4 * i + 1] = (byte)(p >> 8);
+                bytes[4 * i + 2] = (byte)p;
+                bytes[4 * i + 3] = (byte)(p >> 24);
+            }
             return bytes;
         }
 
