@@ -333,14 +333,14 @@ namespace DevExpress.XtraBars.Docking
             if (!ShowsCaption) return;
             var shown = CaptionPanel;
             var g = e.Graphics;
-            using (var back = new SolidBrush(ControlPaint.Dark(BackColor.IsEmpty ? SystemColors.Control : BackColor, 0.05f)))
+            using (var back = new SolidBrush(DevExpress.Skins.SkinPalette.Button))
                 g.FillRectangle(back, 0, 0, Width, CaptionHeight);
             int x = 4;
             var image = shown.PanelImage;
             if (image != null) { g.DrawImage(image, x, (CaptionHeight - 16) / 2, 16, 16); x += 20; }
-            TextRenderer.DrawText(g, shown.Text, Font, new Rectangle(x, 0, Width - x - CaptionHeight, CaptionHeight), ForeColor,
+            TextRenderer.DrawText(g, shown.Text, Font, new Rectangle(x, 0, Width - x - CaptionHeight, CaptionHeight), DevExpress.Skins.SkinPalette.Fore,
                 TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.Left);
-            TextRenderer.DrawText(g, "×", Font, CloseBox, ForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(g, "×", Font, CloseBox, DevExpress.Skins.SkinPalette.Fore, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
         }
 
         protected override void OnMouseClick(MouseEventArgs e)

@@ -118,7 +118,7 @@ namespace DevExpress.XtraVerticalGrid
     {
         readonly System.Windows.Forms.VScrollBar scroll = new System.Windows.Forms.VScrollBar { Dock = DockStyle.Right, Visible = false };
         readonly RepositoryItemTextEdit textItem = new RepositoryItemTextEdit { BorderStyle = BorderStyles.NoBorder };
-        readonly RepositoryItemCheckEdit checkItem = new RepositoryItemCheckEdit { BorderStyle = BorderStyles.NoBorder };
+        readonly RepositoryItemCheckEdit checkItem = new RepositoryItemCheckEdit { BorderStyle = BorderStyles.NoBorder, Caption = "" };
         List<BaseRow> shown = new List<BaseRow>();
         object selectedObject;
         int updating;
