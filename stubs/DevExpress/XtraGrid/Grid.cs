@@ -289,8 +289,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class GridOptionsBehavior
     {
-        public DefaultBoolean AllowAddRows { get; set; }
-        public DefaultBoolean AllowDeleteRows { get; set; }
+        public DefaultBoolean AllowAddRows { get; set; } = DefaultBoolean.Default;
+        public DefaultBoolean AllowDeleteRows { get; set; } = DefaultBoolean.Default;
         public bool Editable { get; set; } = true;
     }
 
@@ -451,8 +451,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         void CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
-            if (grid.MainView != this || e.RowIndex < 0 || e.ColumnIndex < 0) return;
+            if (grid.MainView != this || !IsRow(e.RowIndex) || e.ColumnIndex < 0) return;
             var column = ColumnOf(e.ColumnIndex);
+            object raw = e.Value;
             if (CustomColumnDisplayText != null)
             {
                 var args = new CustomColumnDisplayTextEventArgs(column, e.Value, e.Value?.ToString() ?? "", GetDataSourceRowIndex(e.RowIndex));
@@ -463,7 +464,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 var appearance = new AppearanceObject();
                 appearance.Assign(column.AppearanceCell);
-                RowCellStyle(this, new RowCellStyleEventArgs(e.RowIndex, column, Grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value, appearance));
+                RowCellStyle(this, new RowCellStyleEventArgs(e.RowIndex, column, raw, appearance));
                 if (appearance.Options.UseForeColor && !appearance.ForeColor.IsEmpty) e.CellStyle.ForeColor = appearance.ForeColor;
                 if (appearance.Options.UseBackColor && !appearance.BackColor.IsEmpty) e.CellStyle.BackColor = appearance.BackColor;
                 if (appearance.Options.UseFont) e.CellStyle.Font = appearance.Font;
