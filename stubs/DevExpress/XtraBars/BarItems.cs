@@ -268,7 +268,7 @@ namespace DevExpress.XtraBars
             view.Text = caption;
             view.Enabled = enabled;
             view.Visible = visibility != BarItemVisibility.Never;
-            view.ToolTipText = hint ?? "";
+            view.ToolTipText = hint ?? superTip?.ToString() ?? "";
             view.Alignment = alignment == BarItemLinkAlignment.Right ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left;
             var image = ShownImage;
             view.Image = image;
