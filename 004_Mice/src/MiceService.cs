@@ -86,7 +86,8 @@ namespace Mice
 				{
 					var service = new MiceService();
 
-					if (Environment.UserInteractive)
+					// Mono always reports a non-interactive session, so a start under it counts as interactive.
+					if (Environment.UserInteractive || Type.GetType("Mono.Runtime") != null)
 					{
 						Mice.Utility.UI.Dialog.Quiet = true;
 
