@@ -98,6 +98,9 @@ namespace Mice.Forms
             // 
             // passwordEdit
             // 
+            this.passwordEdit.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(37)))), ((int)(((byte)(37)))), ((int)(((byte)(38)))));
+            this.passwordEdit.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.passwordEdit.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(241)))), ((int)(((byte)(241)))), ((int)(((byte)(241)))));
             this.passwordEdit.Location = new System.Drawing.Point(110, 82);
             this.passwordEdit.Name = "passwordEdit";
             this.passwordEdit.Size = new System.Drawing.Size(334, 20);

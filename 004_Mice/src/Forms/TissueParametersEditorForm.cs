@@ -42,8 +42,6 @@ namespace Mice.Forms
 
         private void saveButton_Click(object sender, EventArgs e)
         {
-            // Validating ends the grid's cell edit, so a value still being typed is kept.
-            Validate();
             if (editor != null)
             {
                 editor.EditValue = new DataTableString(ToText());
