@@ -81,7 +81,8 @@ namespace ScintillaNET
         internal LineCollection(Scintilla owner) { this.owner = owner; }
         internal string LineText(int i) => owner.TextLines[i];
         public int Count => owner.TextLines.Length;
-        public Line this[int index] => new Line(owner, index);
+        // An index past either end is taken as the first or last line, as the editor control reads one past the last.
+        public Line this[int index] => new Line(owner, Math.Max(0, Math.Min(index, Count - 1)));
         public IEnumerator<Line> GetEnumerator() => Enumerable.Range(0, Count).Select(i => this[i]).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
