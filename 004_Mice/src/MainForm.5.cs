@@ -280,11 +280,10 @@ namespace Mice
         {
             if (SelectedMicePanel != null)
             {
-                // The clipboard keeps its own copy once SetImage returns, so the bitmap can be
-                // disposed right away.
+                // The bitmap is not disposed: Mono's clipboard keeps the image itself and reads it
+                // only when the clipboard is asked for its content.
                 var image = SelectedMicePanel.GetProcessScreenshot();
                 Clipboard.SetImage(image);
-                image.Dispose();
             }
         }
 
