@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraBars;
+using Mice.Controls;
+using Mice.Nodes;
+using Mice.Utility.Settings;
+
+namespace Mice.Tests.Processes
+{
+	/// <summary>
+	/// The program's main window for one test. Its modal windows are answered in turn, as a user
+	/// would: a button caption presses that button, a path is typed into a file dialog.
+	/// </summary>
+	sealed class MainWindow : IDisposable
+	{
+		public readonly MainForm Form;
+		public readonly List<string> Dialogs = new List<string>();
+		public readonly Queue<string> Answers = new Queue<string>();
+		readonly Timer timer = new Timer { Interval = 50 };
+
+		public MainWindow()
+		{
+			// The program's "Quick Process" folder is not shipped yet; the database panel lists it.
+			Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Quick Process"));
+			ApplicationLayoutSettings.CurrentLayout = "Advanced";
+			timer.Tick += (s, e) => Modals.Answer(Answers, Dialogs);
+			timer.Start();
+			Form = new MainForm(new List<string>(), new StringCollection());
+			Form.Show();
+			Application.DoEvents();
+		}
+
+		public T Field<T>(string name)
+		{
+			return (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
+		}
+
+		public void Click(string item)
+		{
+			Field<BarItem>(item).PerformClick();
+			Application.DoEvents();
+		}
+
+		public MiceProcessControl Selected { get { return Field<MiceProcessControl>("SelectedMicePanel"); } }
+
+		public List<MiceProcessControl> Panels { get { return Field<List<MiceProcessControl>>("MicePanels"); } }
+
+		public void Dispose()
+		{
+			Answers.Clear();
+			Answers.Enqueue("Don't Save");
+			Form.Close();
+			timer.Stop();
+			Form.Dispose();
+		}
+	}
+
+	static class Modals
+	{
+		/// <summary>Answers every open modal window with the next answer; none left cancels it.</summary>
+		public static void Answer(Queue<string> answers, List<string> seen)
+		{
+			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+			{
+				if (!f.Modal || !f.Visible) continue;
+				var controls = All(f).ToList();
+				seen.Add(f.Text + ": " + string.Join(" ", controls.OfType<Label>().Select(l => l.Text)));
+				string answer = answers.Count > 0 ? answers.Dequeue() : null;
+				var fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+				if (answer != null && fileName != null)
+				{
+					fileName.Text = answer;
+					controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+				}
+				else if (answer != null)
+					controls.OfType<Button>().First(b => b.Visible && b.Text == answer).PerformClick();
+				else
+					f.DialogResult = DialogResult.Cancel;
+			}
+		}
+
+		static IEnumerable<Control> All(Control c)
+		{
+			foreach (Control x in c.Controls)
+			{
+				yield return x;
+				foreach (var y in All(x)) yield return y;
+			}
+		}
+
+		/// <summary>Runs an action that opens modal windows, answering them in turn.</summary>
+		public static List<string> While(Action action, params string[] answers)
+		{
+			var queue = new Queue<string>(answers);
+			var seen = new List<string>();
+			using (var timer = new Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) => Answer(queue, seen);
+				timer.Start();
+				action();
+			}
+			return seen;
+		}
+	}
+
+	/// <summary>
+	/// A process canvas in a window of its own, driven through its mouse and key handlers.
+	/// </summary>
+	sealed class Canvas : IDisposable
+	{
+		// Mono's X11 driver keeps the held mouse buttons here; the canvas reads them while dragging.
+		static readonly FieldInfo held = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("MouseState", BindingFlags.Static | BindingFlags.NonPublic);
+
+		readonly Form host = new Form { ClientSize = new Size(800, 600) };
+		public readonly MiceProcessControl Control = new MiceProcessControl { Dock = DockStyle.Fill };
+
+		public Canvas()
+		{
+			host.Controls.Add(Control);
+			host.Show();
+			Application.DoEvents();
+		}
+
+		public MiceProcess Process { get { return Control.CurrentProcess; } }
+
+		void Raise(string handler, EventArgs e)
+		{
+			typeof(MiceProcessControl).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Control, new object[] { e });
+		}
+
+		/// <summary>Paints the canvas once, which lays out the ports and the links under the pointer.</summary>
+		public void Paint()
+		{
+			using (var b = new Bitmap(Control.Width, Control.Height))
+			using (var g = Graphics.FromImage(b))
+				Raise("OnPaint", new PaintEventArgs(g, Control.ClientRectangle));
+		}
+
+		public void Move(Point p) { Raise("OnMouseMove", new MouseEventArgs(System.Windows.Forms.Control.MouseButtons, 0, p.X, p.Y, 0)); }
+
+		public void Press(Point p, MouseButtons button = MouseButtons.Left)
+		{
+			held.SetValue(null, button);
+			Raise("OnMouseDown", new MouseEventArgs(button, 1, p.X, p.Y, 0));
+		}
+
+		public void Release(Point p, MouseButtons button = MouseButtons.Left)
+		{
+			Raise("OnMouseUp", new MouseEventArgs(button, 1, p.X, p.Y, 0));
+			held.SetValue(null, MouseButtons.None);
+		}
+
+		public void Click(Point p) { Paint(); Move(p); Press(p); Release(p); }
+
+		public void Drag(Point from, Point to)
+		{
+			Paint();
+			Move(from);
+			Press(from);
+			Move(new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
+			Move(to);
+			Release(to);
+		}
+
+		public void KeyDown(Keys keys) { Raise("OnKeyDown", new KeyEventArgs(keys)); }
+
+		public void KeyUp(Keys keys) { Raise("OnKeyUp", new KeyEventArgs(keys)); }
+
+		public void Key(Keys keys) { KeyDown(keys); KeyUp(keys); }
+
+		public static Point Middle(Node n) { return new Point(n.BoundingBox.X + n.BoundingBox.Width / 2, n.BoundingBox.Y + n.BoundingBox.Height / 2); }
+
+		/// <summary>Places a node with its top left corner at a point.</summary>
+		public T Place<T>(T node, int x, int y) where T : Node
+		{
+			Control.Add(node);
+			node.SetLocation(x, y);
+			Paint();
+			return node;
+		}
+
+		public void Dispose()
+		{
+			held.SetValue(null, MouseButtons.None);
+			host.Dispose();
+		}
+	}
+}
