@@ -99,5 +99,85 @@ namespace Mice.Tests.Processes
 				Assert.Equal(new Node[] { number, add }, c.Control.SelectedNodes);
 			}
 		}
+
+		[Fact]
+		public void AlignmentBarLinesUpTheSelectionOnItsFirstNode()
+		{
+			using (var c = new Canvas())
+			{
+				var first = c.Place(new NodeGenerateDouble(), 100, 50);
+				var second = c.Place(new NodeSimpleGaussian(), 300, 220);
+				var third = c.Place(new NodeDoubleDisplay(), 40, 400);
+				c.Key(Keys.Control | Keys.A);
+				var all = c.Control.SelectedNodes;
+				Rectangle anchor = first.BoundingBox;
+
+				c.Control.AlignLeft(all);
+				Assert.All(all, n => Assert.Equal(anchor.Left, n.BoundingBox.Left));
+				c.Control.AlignRight(all);
+				Assert.All(all, n => Assert.Equal(anchor.Right, n.BoundingBox.Right));
+				c.Control.AlignVCenter(all);
+				// Centres are met to the pixel, rounded down for an odd width.
+				Assert.All(all, n => Assert.InRange(anchor.Left + anchor.Width / 2 - (n.BoundingBox.Left + n.BoundingBox.Width / 2), 0, 1));
+				c.Control.AlignTop(all);
+				Assert.All(all, n => Assert.Equal(anchor.Top, n.BoundingBox.Top));
+				c.Control.AlignBottom(all);
+				Assert.All(all, n => Assert.Equal(anchor.Bottom, n.BoundingBox.Bottom));
+				c.Control.AlignHCenter(all);
+				Assert.All(all, n => Assert.InRange(anchor.Top + anchor.Height / 2 - (n.BoundingBox.Top + n.BoundingBox.Height / 2), 0, 1));
+				c.Control.StackVertically(all);
+				Assert.Equal(first.BoundingBox.Bottom + 4, second.BoundingBox.Top);
+				Assert.Equal(second.BoundingBox.Bottom + 4, third.BoundingBox.Top);
+				Assert.Equal(first.BoundingBox.Location, anchor.Location);
+
+				// Align Inputs moves a node so its linked input sits level with the middle of its sources.
+				c.Drag(first.Outputs["Value"].Center, third.Inputs["In"].Center);
+				var other = c.Place(new NodeGenerateDouble(), 100, 300);
+				var add = c.Place(new NodeDoubleAdd(), 400, 500);
+				c.Drag(first.Outputs["Value"].Center, add.Inputs["In"].Center);
+				c.Drag(other.Outputs["Value"].Center, add.Inputs["In"].Center);
+				c.Click(Canvas.Middle(third));
+				c.Control.AlignInputs();
+				Assert.Equal(first.Outputs["Value"].Center.Y, third.Inputs["In"].Center.Y);
+				c.Click(Canvas.Middle(add));
+				c.Control.AlignInputs();
+				Assert.Equal((first.Outputs["Value"].Center.Y + other.Outputs["Value"].Center.Y) / 2, add.Inputs["In"].Center.Y);
+				Assert.True(c.Control.Changed);
+			}
+		}
+
+		[Fact]
+		public void NotesAreAddedMovedOrderedAndSavedWithTheProcess()
+		{
+			using (var c = new Canvas())
+			{
+				var back = new Mice.Notes.Note { Title = "Back", Text = "first line\nsecond line", NoteColor = Color.FromArgb(200, 40, 10) };
+				var front = new Mice.Notes.Note { Title = "Front" };
+				c.Control.Add(back);
+				c.Control.Add(front);
+				c.Paint();
+
+				// The note on top is picked and dragged by its title; Send To Back reorders it.
+				c.Drag(new Point(50, 5), new Point(350, 105));
+				Assert.Same(front, c.Control.SelectedNote);
+				Assert.Equal(new Point(300, 100), front.BoundingBox.Location);
+				c.Control.SendSelectedNoteToBack();
+				Assert.Equal(new[] { front, back }, c.Process.Notes);
+				c.Control.BringSelectedNoteToFront();
+				c.Control.SendSelectedNoteToBack();
+
+				string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "notes-" + System.Guid.NewGuid().ToString("N") + ".ice");
+				try
+				{
+					c.Control.Save(file);
+					var notes = MiceProcess.Load(file).Notes;
+					Assert.Equal(new[] { "Front", "Back" }, notes.Select(n => n.Title));
+					Assert.Equal("first line\nsecond line", (string)notes[1].Text);
+					Assert.Equal(Color.FromArgb(200, 40, 10).ToArgb(), notes[1].NoteColor.ToArgb());
+					Assert.Equal(front.BoundingBox, notes[0].BoundingBox);
+				}
+				finally { System.IO.File.Delete(file); }
+			}
+		}
 	}
 }
