@@ -21,9 +21,11 @@ namespace Mice.Tests.Processes
 			}
 		}
 
-		static string TempFile(string ending)
+		// Files for the file dialogs go to a folder of their own: Mono's dialog can hang when it is
+		// closed while it still makes thumbnails of the pictures in the folder it shows.
+		static string TempFolder()
 		{
-			return Path.Combine(Path.GetTempPath(), "process-" + Guid.NewGuid().ToString("N") + ending);
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "process-" + Guid.NewGuid().ToString("N"))).FullName;
 		}
 
 		[Fact]
@@ -68,7 +70,7 @@ namespace Mice.Tests.Processes
 		[Fact]
 		public void SaveAsWritesAnIceFileThatReopensAsTheSameProcess()
 		{
-			string file = TempFile(".ice");
+			string folder = TempFolder(), file = Path.Combine(folder, "saved.ice");
 			try
 			{
 				using (var w = new MainWindow())
@@ -104,7 +106,7 @@ namespace Mice.Tests.Processes
 					Assert.Equal(3, MiceProcess.Load(file).Nodes.Count);
 				}
 			}
-			finally { File.Delete(file); }
+			finally { Directory.Delete(folder, true); }
 		}
 
 		[Fact]
@@ -136,6 +138,139 @@ namespace Mice.Tests.Processes
 				w.Click("barButtonItem4");
 				Assert.Equal(2, w.Dialogs.Count(d => d.StartsWith("Group Edit")));
 				Assert.Equal("", groupTab.FullFileName);
+			}
+		}
+
+		[Fact]
+		public void ProcessScreenshotIsPutOnTheClipboard()
+		{
+			using (var w = new MainWindow())
+			{
+				var node = new NodeSimpleGaussian();
+				w.Selected.Add(node);
+				Clipboard.Clear();
+				w.Click("screenShotButtonItem");
+				Assert.True(Clipboard.ContainsImage());
+
+				using (var shot = w.Selected.GetProcessScreenshot())
+				{
+					Assert.Equal(w.Selected.Size, shot.Size);
+					var inside = shot.GetPixel(node.BoundingBox.X + node.BoundingBox.Width / 2, node.BoundingBox.Y + 3);
+					Assert.NotEqual(shot.GetPixel(shot.Width - 2, shot.Height - 2), inside);
+				}
+			}
+		}
+
+		[Fact]
+		public void LayoutsHideAndShowThePanelsAndAreRemembered()
+		{
+			using (var w = new MainWindow())
+			{
+				try
+				{
+					var layouts = w.Field<DevExpress.XtraBars.BarSubItem>("layoutsSubMenuItem").ItemLinks.Cast<DevExpress.XtraBars.BarItemLink>().ToDictionary(l => l.Caption, l => l.Item);
+					var nodes = w.Field<DevExpress.XtraBars.Bar>("nodesBar");
+					var sidebar = w.Field<DockPanel>("sidebarPanelContainer");
+					var console = w.Field<DockPanel>("consoleOutputDockPanel");
+
+					layouts["Simplified"].PerformClick();
+					Assert.False(nodes.Visible);
+					Assert.Equal(DockVisibility.Hidden, sidebar.Visibility);
+					Mice.Utility.Settings.ApplicationLayoutSettings.CurrentLayout = "";
+					Mice.Utility.Settings.ApplicationLayoutSettings.Load();
+					Assert.Equal("Simplified", Mice.Utility.Settings.ApplicationLayoutSettings.CurrentLayout);
+
+					// VIEW › Console Output shows its panel in any layout.
+					Assert.Equal(DockVisibility.Hidden, console.Visibility);
+					w.Click("consoleOutputMenuItem");
+					Assert.Equal(DockVisibility.Visible, console.Visibility);
+
+					layouts["Advanced"].PerformClick();
+					Assert.True(nodes.Visible);
+					Assert.Equal(DockVisibility.Visible, sidebar.Visibility);
+				}
+				finally
+				{
+					Mice.Utility.Settings.ApplicationLayoutSettings.CurrentLayout = "Advanced";
+					Mice.Utility.Settings.ApplicationLayoutSettings.Save();
+				}
+			}
+		}
+
+		[Fact]
+		public void NodeMenuAndSearchOfferTheRegisteredNodesBehindTheLicence()
+		{
+			using (var w = new MainWindow())
+			{
+				var buttons = new List<DevExpress.XtraBars.BarButtonItem>();
+				var menus = new Stack<DevExpress.XtraBars.BarItemLinkCollection>();
+				menus.Push(w.Field<DevExpress.XtraBars.Bar>("nodesBar").ItemLinks);
+				while (menus.Count > 0)
+					foreach (DevExpress.XtraBars.BarItemLink link in menus.Pop())
+						if (link.Item is DevExpress.XtraBars.BarSubItem sub) menus.Push(sub.ItemLinks);
+						else buttons.Add((DevExpress.XtraBars.BarButtonItem)link.Item);
+
+				int listed = System.Xml.Linq.XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MenuDefinition.xml")).Descendants("Node").Count();
+				Assert.Equal(listed, buttons.Count);
+				Assert.All(buttons, b => Assert.True(b.Enabled && ((Type)b.Tag).IsSubclassOf(typeof(Node)), b.Caption));
+
+				var found = Mice.Utility.UI.Search.SearchHelper.QueryAsync("gauss", System.Threading.CancellationToken.None).Result.Cast<Mice.Utility.UI.Search.SearchRecord>().ToList();
+				var blur = found.Single(r => r.ClassName == "NodeSimpleGaussian");
+				Assert.Equal("Filters » Smoothing", blur.MenuPath);
+
+				// Choosing a node adds nothing: the licence refuses every node.
+				w.Answers.Enqueue("Close");
+				w.Field<DevExpress.XtraBars.BarEditItem>("searchEditItem").EditValue = blur;
+				Application.DoEvents();
+				Assert.StartsWith("License", w.Dialogs.Single());
+				Assert.Empty(w.Selected.CurrentProcess.Nodes);
+			}
+		}
+
+		[Fact]
+		public void ImportMenuAddsAReaderForTheChosenFile()
+		{
+			string folder = TempFolder(), mhd = Path.Combine(folder, "mask.mhd"), nrrd = Path.Combine(folder, "image.nrrd"), csv = Path.Combine(folder, "table.csv");
+			try
+			{
+				File.WriteAllText(mhd, "ObjectType = Image\nNDims = 3\nDimSize = 2 2 1\nElementNumberOfChannels = 1\nElementType = MET_UCHAR\nElementDataFile = mask.raw\n");
+				File.WriteAllBytes(Path.Combine(folder, "mask.raw"), new byte[] { 0, 1, 1, 0 });
+				var header = System.Text.Encoding.ASCII.GetBytes("NRRD0004\ntype: float\ndimension: 3\nsizes: 3 2 1\nencoding: raw\nendian: little\nspace: left-posterior-superior\nspace directions: (1,0,0) (0,1,0) (0,0,1)\nspace origin: (0,0,0)\n\n");
+				File.WriteAllBytes(nrrd, header.Concat(new float[] { 0, 1, 2, 3, 4, 5 }.SelectMany(BitConverter.GetBytes)).ToArray());
+				File.WriteAllText(csv, "a;b\n1;2\n3;4\n");
+
+				using (var w = new MainWindow())
+				{
+					var tab = w.Selected;
+					w.Answers.Enqueue(mhd);
+					w.Click("importMHDButton");
+					w.Answers.Enqueue(nrrd);
+					w.Click("importNrrdButton");
+					w.Answers.Enqueue(csv);
+					w.Click("importCSVButton");
+
+					var readers = tab.CurrentProcess.Nodes;
+					Assert.Equal(new[] { typeof(NodeReadMHD), typeof(NodeReadNrrd), typeof(NodeReadCSV) }, readers.Select(n => n.GetType()));
+					Assert.Equal("image.nrrd", readers[1].Description);
+					Assert.Equal(typeof(Mice.Types.Image4DBool), readers[0].Outputs.Values.Single().ValueType);
+
+					foreach (var reader in readers) reader.Evaluate();
+					var mask = readers[0].Outputs.Values.Single().GetValue<Mice.Types.Image4DBool>();
+					Assert.Equal(new[] { false, true, true, false }, Enumerable.Range(0, 4).Select(i => mask[i]));
+					Assert.Equal(new[] { "C1" }, readers[1].Outputs.Keys);
+					Assert.Equal(5f, readers[1].Outputs["C1"].GetValue<Mice.Types.Image4DFloat>()[2, 1, 0]);
+					var table = readers[2].Outputs["Data"].GetValue<Mice.Types.DataCollection>().Data;
+					Assert.Equal("4", table.Rows[2][1].ToString());
+
+					// The chosen type stays with the reader when the process is reopened.
+					var reopened = MiceProcess.Load(tab.CurrentProcess.GenerateXML());
+					Assert.False(reopened.LoadError);
+					Assert.Equal(typeof(Mice.Types.Image4DBool), reopened.Nodes[0].Outputs.Values.Single().ValueType);
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
 			}
 		}
 	}

@@ -63,6 +63,10 @@ namespace Mice.Tests.Processes
 
 	static class Modals
 	{
+		// Mono's file dialog makes thumbnails of the pictures in the folder it opens on and hangs
+		// if it is closed meanwhile. The first one, which may open on any folder, gets time for that.
+		static DateTime firstFileDialog = DateTime.MaxValue;
+
 		/// <summary>Answers every open modal window with the next answer; none left cancels it.</summary>
 		public static void Answer(Queue<string> answers, List<string> seen)
 		{
@@ -70,9 +74,11 @@ namespace Mice.Tests.Processes
 			{
 				if (!f.Modal || !f.Visible) continue;
 				var controls = All(f).ToList();
+				var fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+				if (fileName != null && firstFileDialog == DateTime.MaxValue) firstFileDialog = DateTime.Now;
+				if (fileName != null && DateTime.Now - firstFileDialog < TimeSpan.FromSeconds(0.5)) continue;
 				seen.Add(f.Text + ": " + string.Join(" ", controls.OfType<Label>().Select(l => l.Text)));
 				string answer = answers.Count > 0 ? answers.Dequeue() : null;
-				var fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
 				if (answer != null && fileName != null)
 				{
 					fileName.Text = answer;
