@@ -223,9 +223,8 @@ namespace Mice.Nodes
 		public override void FillPartialDerivatives(double x, DenseVector<double> f)
 		{
 			double e = Math.Exp(-x / Parameters[0]);
-			// d/dT2 of S0*exp(-x/T2) = S0*x*exp(-x/T2)/T2^2, so the sign here is the opposite of
-			// that.
-			f[0] = -x * Parameters[1] * e / Math.Pow(Parameters[0], 2);
+			// d/dT2 of S0*exp(-x/T2) = S0*x*exp(-x/T2)/T2^2.
+			f[0] = x * Parameters[1] * e / Math.Pow(Parameters[0], 2);
 			f[1] = e;
 		}
 	}
