@@ -369,9 +369,9 @@ namespace Mice.Utility.VTK
                 m.SetElement(2, 1, matrix[1, 2]);
                 m.SetElement(2, 2, matrix[2, 2]);
 
-                // Maps the layer span of the filter output back to the real slice span zMax -
-                // zMin.
-                double factor = (zMax - zMin) / (bounds[4] - bounds[5]);
+                // Maps the layer spacing back to the real slice spacing. Layers run in descending
+                // Normalpos, so the factor is negative; the caps reach past the end layers.
+                double factor = (zMin - zMax) / Math.Max(1, polygonDict.Count - 1);
                 // This undoes the in-plane scaling and the layer spacing before the frame rotation
                 // is reversed.
                 transformBack.Scale(1 / xFactor, 1 / yFactor, factor);

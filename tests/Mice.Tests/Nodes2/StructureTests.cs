@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Mice.LinearAlgebra;
+using Mice.Nodes;
+using Mice.Types;
+using Mice.Utility.StringUtils;
+using Xunit;
+using static Mice.Tests.Nodes2.Net;
+
+namespace Mice.Tests.Nodes2
+{
+	// K14: structures made from masks and images, rendered back, written as RTSTRUCT and STL, and re-sliced.
+	public class StructureTests
+	{
+		// A CT as the program holds it after reading DICOM: exported by the DICOM node and read back from its folder.
+		static Image4DFloat ReadBackCT(string dir)
+		{
+			Image4DFloat image = Image4DFloat.CreateEmpty("CT", 16, 16, 6, 1, 1, 1, 2, new Vector3(-8, -8, 10), Matrix3.Identity);
+			for (int i = 0; i < image.Count; i++)
+				image[i] = Math.Abs(image.GetVoxelIndex(i)[0] - 7.5) < 4 && Math.Abs(image.GetVoxelIndex(i)[1] - 7.5) < 5 ? 100 : 0;
+			NodeExportDICOM export = new NodeExportDICOM() { OutPath = dir, OR = true, ORPatientID = "P1", ORPatientName = "Phantom" };
+			Feed(export, "In", image);
+			export.Evaluate();
+			NodeReadDicomFolder read = new NodeReadDicomFolder() { Folder = Path.Combine(dir, "CT") };
+			read.Evaluate();
+			return Out<Image4DFloat>(read, "File");
+		}
+
+		static RTStructCollection BoxStructure(Image4DFloat ct, out Image4DBool box, out NodeMaskToStruct node)
+		{
+			box = Mask(ct, (x, y, z) => x >= 4 && x < 12 && y >= 5 && y < 11 && z >= 1 && z < 5);
+			node = new NodeMaskToStruct() { SName = "Box" };
+			Feed(node, "Mask", box);
+			node.Evaluate();
+			return Out<RTStructCollection>(node, "Out");
+		}
+
+		static double[] SliceZ(RTStruct s) => s.ContourSeqs.Values.SelectMany(c => c.Polygons).Select(p => Math.Round(p.Vertecies[0][2], 3)).OrderBy(z => z).ToArray();
+
+		[Fact]
+		public void MaskBecomesAStructureThatRendersBackAndTravelsThroughRtstructAndStl()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "k2-struct-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				Image4DFloat ct = ReadBackCT(dir);
+				Assert.Equal(new Vector3(-8, -8, 10), ct.Position);
+				Assert.NotEqual("", ct.Metadata.FrameOfReferenceUID);
+
+				RTStructCollection structs = BoxStructure(ct, out Image4DBool box, out NodeMaskToStruct toStruct);
+				RTStruct made = structs.RTStructs.Single();
+				Assert.Equal(new double[] { 12, 14, 16, 18 }, SliceZ(made));
+
+				// Rendered on the CT, the structure gives the mask it came from.
+				NodeStructProcessor render = new NodeStructProcessor() { StructName = "box" };
+				Link(toStruct, "Out", render, "Structures");
+				Feed(render, "Image", ct);
+				render.Evaluate();
+				Image4DBool back = Out<Image4DBool>(render, "Mask");
+				Assert.True(Enumerable.Range(0, box.Count).All(i => back[i] == box[i]));
+				Assert.Equal("0.384", Out<DataCollection>(render, "Statistics").Data.Rows[0]["Mask Volume cm³"].ToString());
+
+				// RTSTRUCT written against the CT and read back.
+				NodeExportRTSTRUCT rtstruct = new NodeExportRTSTRUCT() { OutPath = Path.Combine(dir, "RS") };
+				Feed(rtstruct, "Reference Image", ct);
+				Link(toStruct, "Out", rtstruct, "Structures");
+				rtstruct.Evaluate();
+				NodeReadDicomFile reader = new NodeReadDicomFile() { File = Directory.GetFiles(Path.Combine(dir, "RS")).Single(), FileType = typeof(RTStructCollection) };
+				reader.Evaluate();
+				RTStruct read = Out<RTStructCollection>(reader, "File").RTStructs.Single();
+				Assert.Equal("Box", read.ROIName);
+				Assert.Equal(ROIInterpretedType.AVOIDANCE, read.InterpretedType);
+				Assert.Equal(made.Volume, read.Volume, 6);
+				Assert.Equal(made.GetAllPoints().Count, read.GetAllPoints().Count);
+
+				// Re-sliced on the CT grid (through its surface mesh) the read structure keeps every slice and area.
+				NodeStructReslice reslice = new NodeStructReslice();
+				Link(reader, "File", reslice, "Structure");
+				Feed(reslice, "Reference", ct);
+				reslice.Evaluate();
+				RTStruct resliced = Out<RTStructCollection>(reslice, "Out").RTStructs.Single();
+				Assert.Equal(new double[] { 12, 14, 16, 18 }, SliceZ(resliced));
+				Assert.InRange(resliced.Volume / read.Volume, 0.98, 1.02);
+
+				// STL of the structure spans its slices.
+				NodeExportStructSTL stl = new NodeExportStructSTL() { OutPath = dir };
+				Link(reader, "File", stl, "Structures");
+				stl.Evaluate();
+				double[] z = File.ReadAllLines(Path.Combine(dir, "Struct Box.stl")).Where(l => l.Trim().StartsWith("vertex"))
+					.Select(l => double.Parse(l.Trim().Split(' ').Last(), CultureInfo.InvariantCulture)).ToArray();
+				Assert.InRange(z.Min(), 11, 12);
+				Assert.InRange(z.Max(), 18, 19);
+
+				// An iso surface of the CT (100 inside 8 x 10 voxels on every slice) becomes a structure on all six slices (corners cut by half a voxel).
+				NodeImageIsoToStruct iso = new NodeImageIsoToStruct() { ISO = 50, SName = "Iso" };
+				Feed(iso, "Image", ct);
+				iso.Evaluate();
+				RTStruct isoStruct = Out<RTStructCollection>(iso, "Structure").RTStructs.Single();
+				Assert.Subset(new HashSet<double>(SliceZ(isoStruct)), new HashSet<double> { 10, 12, 14, 16, 18, 20 });
+				Assert.All(isoStruct.ContourSeqs.Values.SelectMany(c => c.Polygons), p => Assert.Equal(79.5, p.Area, 1));
+
+				// Both structures rendered at once: one frame each.
+				NodeStructMerge merge = new NodeStructMerge();
+				Link(reader, "File", merge, "In");
+				Link(iso, "Structure", merge, "In");
+				merge.Evaluate();
+				NodeStructToMask all = new NodeStructToMask() { SType = NodeStructToMask.SelectionType.Any, MIter = 1 };
+				Link(merge, "Out", all, "Structures");
+				Feed(all, "Image", ct);
+				all.Evaluate();
+				Image4DBool masks = Out<Image4DBool>(all, "Mask");
+				Assert.Equal(2, masks.SizeT);
+				Assert.True(masks[5, 7, 2, 0] && !masks[5, 3, 2, 0] && masks[5, 3, 2, 1] && !masks[5, 2, 2, 1]);
+				Assert.Equal(2, Out<DataCollection>(all, "Statistics").Data.Rows.Count);
+			}
+			finally
+			{
+				if (Directory.Exists(dir))
+					Directory.Delete(dir, true);
+			}
+		}
+	}
+}
