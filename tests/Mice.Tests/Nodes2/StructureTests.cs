@@ -123,5 +123,96 @@ namespace Mice.Tests.Nodes2
 					Directory.Delete(dir, true);
 			}
 		}
+
+		[Fact]
+		public void StructureToolsSelectRenameCleanAndRefuseWhatTheyCannotPlace()
+		{
+			Image4DFloat grid = Image4DFloat.CreateEmpty("CT", 16, 16, 6, 1, 1, 1, 2, new Vector3(-8, -8, 10), Matrix3.Identity);
+			RTStructCollection box = BoxStructure(grid, out _, out NodeMaskToStruct toStruct);
+			NodeMaskToStruct small = new NodeMaskToStruct() { SName = "Seed" };
+			Feed(small, "Mask", Mask(grid, (x, y, z) => x >= 1 && x < 3 && y >= 1 && y < 3 && z == 2));
+			NodeStructMerge merge = new NodeStructMerge();
+			Link(toStruct, "Out", merge, "In");
+			Link(small, "Out", merge, "In");
+			small.Evaluate();
+			merge.Evaluate();
+			Assert.Equal(new[] { 1, 2 }, Out<RTStructCollection>(merge, "Out").RTStructs.Select(s => s.ROINumber));
+
+			// Filter keeps or discards by name.
+			NodeStructFilter filter = new NodeStructFilter() { StructName = "bo", Cond = ComparatorCondition.Contains, Action = NodeStructFilter.StructFilterAction.Keep };
+			Link(merge, "Out", filter, "In");
+			filter.Evaluate();
+			Assert.Equal("Box", Out<RTStructCollection>(filter, "Out").RTStructs.Single().ROIName);
+			filter.Action = NodeStructFilter.StructFilterAction.Discard;
+			filter.Evaluate();
+			Assert.Equal("Seed", Out<RTStructCollection>(filter, "Out").RTStructs.Single().ROIName);
+
+			// Renaming rules from the editor's table; unmatched names take the default, or stop the run.
+			DataTable rules = new DataTable();
+			foreach (string column in new[] { "condition", "pattern", "newname", "casesensitive" })
+				rules.Columns.Add(column);
+			rules.Rows.Add("Equals", "box", "PTV_$c", "False");
+			NodeStructRenamer renamer = new NodeStructRenamer() { Rules = new StringMappingTable(rules), DA = NodeStructRenamer.NameMapperAction.Rename, DName = "X_$n" };
+			Link(merge, "Out", renamer, "In");
+			renamer.Evaluate();
+			Assert.Equal(new[] { "PTV_1", "X_Seed" }, Out<RTStructCollection>(renamer, "Out").RTStructs.Select(s => s.ROIName));
+			renamer.DA = NodeStructRenamer.NameMapperAction.Stop;
+			Assert.Contains("'Seed' did not match", Assert.Throws<Exception>(() => renamer.Evaluate()).Message);
+
+			// Point data and back keep every vertex.
+			NodeStructToData toData = new NodeStructToData();
+			Link(merge, "Out", toData, "Structure");
+			toData.Evaluate();
+			NodeDataToStruct fromData = new NodeDataToStruct();
+			Link(toData, "Points", fromData, "Points");
+			fromData.Evaluate();
+			RTStructCollection again = Out<RTStructCollection>(fromData, "Structure");
+			Assert.Equal(new[] { "Box", "Seed" }, again.RTStructs.Select(s => s.ROIName));
+			Assert.Equal(box.RTStructs[0].Volume, again.RTStructs[0].Volume, 6);
+
+			// The cleaner drops contours below the area; reduce thins the points of a polygon with collinear ones.
+			NodeStructCleaner cleaner = new NodeStructCleaner() { PArea = 5 };
+			Link(merge, "Out", cleaner, "In");
+			cleaner.Evaluate();
+			Assert.Empty(Out<RTStructCollection>(cleaner, "Out").RTStructs[1].GetAllPoints());
+			Assert.Equal(20, Out<RTStructCollection>(cleaner, "Out").RTStructs[0].GetAllPoints().Count);
+			RTStruct square = new RTStruct("Square", 1, ROIInterpretedType.ORGAN);
+			square.AddContour(new RTStructPolygon(new double[] { 0, 0, 12, 1, 0, 12, 2, 0, 12, 2, 1, 12, 2, 2, 12, 0, 2, 12 }), 1);
+			square.Initialize();
+			RTStructCollection squares = new RTStructCollection();
+			squares.RTStructs.Add(square);
+			NodeStructReduce reduce = new NodeStructReduce();
+			Feed(reduce, "Structure", squares);
+			reduce.Evaluate();
+			Assert.Equal(new[] { new Vector3(0, 0, 12), new Vector3(2, 0, 12), new Vector3(2, 2, 12), new Vector3(0, 2, 12) }, Out<RTStructCollection>(reduce, "Out").RTStructs[0].GetAllPoints());
+			Assert.Equal(6, square.GetAllPoints().Count);
+
+			// The processor names what it could not find; the RTSTRUCT writer refuses contours that cross the image slices.
+			NodeStructProcessor processor = new NodeStructProcessor() { StructName = "Lung, Heart" };
+			Feed(processor, "Image", grid);
+			Link(merge, "Out", processor, "Structures");
+			Assert.Contains("available structs are : [ Box ][ Seed ]", Assert.Throws<Exception>(() => processor.Evaluate()).Message);
+			RTStruct tilted = new RTStruct("Tilted", 1, ROIInterpretedType.ORGAN);
+			tilted.AddContour(new RTStructPolygon(new double[] { 0, 0, 12, 2, 0, 12, 2, 2, 15, 0, 2, 15 }), 1);
+			RTStructCollection tiltedSet = new RTStructCollection();
+			tiltedSet.RTStructs.Add(tilted);
+			NodeExportRTSTRUCT rtstruct = new NodeExportRTSTRUCT() { OutPath = Path.GetTempPath() };
+			Feed(rtstruct, "Reference Image", grid);
+			Feed(rtstruct, "Structures", tiltedSet);
+			Assert.Contains("Mismatch between structure polygons", Assert.Throws<Exception>(() => rtstruct.Evaluate()).Message);
+
+			// A DVH can render the structures itself (volume error column added).
+			Image4DFloat dose = grid.Clone();
+			for (int i = 0; i < dose.Count; i++)
+				dose[i] = 20;
+			NodeDoseVolumeHistogram dvh = new NodeDoseVolumeHistogram() { RStructs = true, MIter = 1 };
+			Feed(dvh, "Dose", dose);
+			Link(toStruct, "Out", dvh, "Structures");
+			dvh.Evaluate();
+			DataTable table = Out<DataCollection>(dvh, "DVH Data").Data;
+			Assert.Equal("Box", table.Rows[0]["Volume Image"]);
+			Assert.Equal("20", table.Rows[0]["DMean"]);
+			Assert.True(table.Columns.Contains("Volume Error(%)"));
+		}
 	}
 }
