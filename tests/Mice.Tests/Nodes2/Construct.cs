@@ -9,7 +9,7 @@ namespace Mice.Tests.Nodes2
 	public class ConstructTests
 	{
 		const string Classes = @"
-			NodeRegistrationDemons NodeRegistrationPreDefined NodeImageDeformVectorField NodeGenerateTransform NodeTransformixProcessor NodeDeformationAnalysis NodeStructApplyTransform NodeReadTFX NodeExportTFX
+			NodeRegistrationDemons NodeRegistrationPreDefined NodeImageDeformVectorField NodeGenerateTransform NodeTransformixProcessor NodeDeformationAnalysis NodeStructApplyTransform NodeReadTFX NodeExportTFX NodeElastixProcessor
 			NodeStructProcessor NodeStructToMask NodeMaskToStruct NodeImageIsoToStruct NodeDataToStruct NodeStructToData NodeStructDecimator NodeStructFilter NodeStructMerge NodeStructReduce NodeStructRenamer NodeStructReslice NodeStructCleaner
 			NodeDoseVolumeHistogram NodeDoseGammaIndex NodeEquivalentUniformDose NodePETSUV
 			NodeADCMap NodeADCPerfusion NodeT1IR NodeT1Schuff NodeT1VFA NodeT2Map NodeBOneCorrection

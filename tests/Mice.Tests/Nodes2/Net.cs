@@ -36,6 +36,12 @@ namespace Mice.Tests.Nodes2
 			return image;
 		}
 
+		public static T Also<T>(this T value, Action<T> action)
+		{
+			action(value);
+			return value;
+		}
+
 		public static Image4DBool Mask(Image4D like, Func<int, int, int, bool> f)
 		{
 			Image4DBool mask = Image4DBool.CloneEmpty3D(like);

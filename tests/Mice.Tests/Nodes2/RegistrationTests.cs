@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using Dicom;
+using Mice.LinearAlgebra;
+using Mice.Nodes;
+using Mice.Types;
+using Mice.Utility.ITK;
+using Xunit;
+using static Mice.Tests.Nodes2.Net;
+
+namespace Mice.Tests.Nodes2
+{
+	// K13: the in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains).
+	// Elastix and transformix themselves are Windows executables and do not run here.
+	public class RegistrationTests
+	{
+		static Image4DFloat Spot(string frameOfReference)
+		{
+			Image4DFloat image = Image(10, 6, 4, 1, (x, y, z, t) => x == 5 && y == 2 && z == 1 ? 100 : 0);
+			if (frameOfReference != null)
+				image.Metadata.Add("FrameOfReferenceUID", frameOfReference);
+			return image;
+		}
+
+		[Fact]
+		public void MovingImagesFollowARegistrationMatrixAndADisplacementField()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "k2-reg-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				// A spatial registration file (moving FoR 1.2.3 is its own, fixed 1.2.4 registered): fixed point + (2, 0, 0) is the moving point.
+				DicomDataset reg = new DicomDataset();
+				reg.Add(DicomTag.SOPClassUID, DicomUID.SpatialRegistrationStorage);
+				reg.Add(DicomTag.SOPInstanceUID, "1.2.9");
+				reg.Add(DicomTag.Modality, "REG");
+				reg.Add(DicomTag.FrameOfReferenceUID, "1.2.3");
+				reg.Add(new DicomSequence(DicomTag.RegistrationSequence, new DicomDataset()
+					.Add(DicomTag.FrameOfReferenceUID, "1.2.4")
+					.Add(new DicomSequence(DicomTag.MatrixRegistrationSequence, new DicomDataset()
+						.Add(new DicomSequence(DicomTag.RegistrationTypeCodeSequence, new DicomDataset().Add(DicomTag.CodeValue, "125024")))
+						.Add(new DicomSequence(DicomTag.MatrixSequence, new DicomDataset()
+							.Add(DicomTag.FrameOfReferenceTransformationMatrixType, "RIGID")
+							.Add(DicomTag.FrameOfReferenceTransformationMatrix, 1.0, 0, 0, 2, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1)))))));
+				string file = Path.Combine(dir, "reg.dcm");
+				new DicomFile(reg).Save(file);
+				NodeReadDicomFile reader = new NodeReadDicomFile() { File = file, FileType = typeof(RegistrationCollection) };
+				reader.Evaluate();
+
+				NodeRegistrationPreDefined apply = new NodeRegistrationPreDefined() { Interpolator = ITKEnumHelper.ResampleInterpolatorType.NearestNeighbour };
+				Feed(apply, "Fixed Image", Image(10, 6, 4, 1, (x, y, z, t) => 0).Also(i => i.Metadata.Add("FrameOfReferenceUID", "1.2.4")));
+				Feed(apply, "Moving Image", Spot("1.2.3"));
+				Link(reader, "File", apply, "Registration");
+				apply.Evaluate();
+				Image4DFloat registered = Out<Image4DFloat>(apply, "Out");
+				Assert.Equal(100, registered[3, 2, 1]);
+				Assert.Equal(100, registered.Sum());
+				Assert.Equal("1.2.4", registered.Metadata.FrameOfReferenceUID);
+
+				// Registered the other way the inverse matrix applies.
+				NodeRegistrationPreDefined back = new NodeRegistrationPreDefined() { Interpolator = ITKEnumHelper.ResampleInterpolatorType.NearestNeighbour };
+				Feed(back, "Fixed Image", Spot("1.2.3"));
+				Feed(back, "Moving Image", Spot("1.2.4"));
+				Link(reader, "File", back, "Registration");
+				back.Evaluate();
+				Assert.Equal(100, Out<Image4DFloat>(back, "Out")[7, 2, 1]);
+
+				// A displacement field of (2, 0, 0) mm warps the same way.
+				Image4DVector3 field = Image4DVector3.CloneEmpty(Spot(null), "field");
+				for (int i = 0; i < field.Count; i++)
+					field[i] = new Vector3(2, 0, 0);
+				NodeImageDeformVectorField deform = new NodeImageDeformVectorField() { Interpolator = ITKEnumHelper.ResampleInterpolatorType.Linear };
+				Feed(deform, "Image", Spot(null));
+				Feed(deform, "Vector", field);
+				deform.Evaluate();
+				Assert.Equal(100, Out<Image4DFloat>(deform, "Output")[3, 2, 1], 3);
+
+				// A transformix chain (a transform with an initial transform) read, written and read again.
+				File.WriteAllLines(Path.Combine(dir, "TransformParameters.1.txt"), new[] { "// elastix", "(Transform \"BSplineTransform\")", "(NumberOfParameters 2)", "(TransformParameters 0.5 -1.25)", "(InitialTransformParametersFileName \"TransformParameters.0.txt\")" });
+				File.WriteAllLines(Path.Combine(dir, "TransformParameters.0.txt"), new[] { "(Transform \"TranslationTransform\")", "(TransformParameters 2 0 0)", "(InitialTransformParametersFileName \"NoInitialTransform\")" });
+				NodeReadTFX readTfx = new NodeReadTFX() { FilePath = Path.Combine(dir, "TransformParameters.1.txt") };
+				readTfx.Evaluate();
+				TransformixParameter chain = Out<TransformixParameter>(readTfx, "TFX");
+				Assert.Equal(1, chain.Depth());
+				Assert.Equal(new[] { "2", "0", "0" }, chain.InitialTransform.TransformParameters[0]["TransformParameters"]);
+				NodeExportTFX exportTfx = new NodeExportTFX() { OutPath = Path.Combine(dir, "out") };
+				Link(readTfx, "TFX", exportTfx, "In");
+				exportTfx.Evaluate();
+				NodeReadTFX again = new NodeReadTFX() { FilePath = Path.Combine(dir, "out", "transformix_0.txt") };
+				again.Evaluate();
+				TransformixParameter read = Out<TransformixParameter>(again, "TFX");
+				Assert.Equal(new[] { "0.5", "-1.25" }, read.TransformParameters[0]["TransformParameters"]);
+				Assert.Equal(new[] { "\"TranslationTransform\"" }, read.InitialTransform.TransformParameters[0]["Transform"]);
+				Assert.Null(read.InitialTransform.InitialTransform);
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void RegistrationNeedsFramesOfReferenceAMatchingMatrixAndEveryChainFile()
+		{
+			RegistrationCollection registrations = new RegistrationCollection();
+			registrations.Registrations.Add(new Registration("1.2.3", "1.2.4", Matrix4.Identity, "", Registration.RegistrationMatrixType.RIGID, Registration.RegistrationTypeCode.Visual));
+			NodeRegistrationPreDefined apply = new NodeRegistrationPreDefined();
+			Feed(apply, "Fixed Image", Spot(null));
+			Feed(apply, "Moving Image", Spot("1.2.3"));
+			Feed(apply, "Registration", registrations);
+			Assert.Contains("Missing FrameOfReferenceUID for fixed", Assert.Throws<Exception>(() => apply.Evaluate()).Message);
+			apply = new NodeRegistrationPreDefined();
+			Feed(apply, "Fixed Image", Spot("1.2.4"));
+			Feed(apply, "Moving Image", Spot("1.2.3"));
+			Feed(apply, "Registration", registrations);
+			Assert.Contains("1.2.3 -> 1.2.4 Type: Visual", Assert.Throws<Exception>(() => apply.Evaluate()).Message);
+			apply.MatrixTypeCode = Registration.RegistrationTypeCode.Visual;
+			apply.Evaluate();
+			Assert.Equal(100, Out<Image4DFloat>(apply, "Out")[5, 2, 1], 3);
+
+			string file = Path.Combine(Path.GetTempPath(), "k2-tfx-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllLines(file, new[] { "(Transform \"TranslationTransform\")", "(InitialTransformParametersFileName \"missing.txt\")" });
+			try
+			{
+				NodeReadTFX read = new NodeReadTFX() { FilePath = file };
+				Assert.Contains("missing.txt does not exist", Assert.Throws<Exception>(() => read.Evaluate()).Message);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+	}
+}
