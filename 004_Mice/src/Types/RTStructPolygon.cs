@@ -180,8 +180,8 @@ namespace Mice.Types
         }
 
         /// <summary>
-        /// Rebuilds U and V so they are orthogonal to the normal and to each other. The in-plane
-        /// axes are derived from the original V and U, in that order.
+        /// Rebuilds U and V so they are orthogonal to the normal and to each other. V keeps its
+        /// direction and U is derived from it.
         /// </summary>
         public void CalculateNormal()
         {
@@ -189,7 +189,7 @@ namespace Mice.Types
             CalculateNormal(newNormal);
 
             Vector3 nU = newNormal.CrossProduct(V);
-            Vector3 nV = newNormal.CrossProduct(U);
+            Vector3 nV = nU.CrossProduct(newNormal);
 
             U = nU.Normalize();
             V = nV.Normalize();

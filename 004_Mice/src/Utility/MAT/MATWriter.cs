@@ -304,7 +304,7 @@ namespace Mice.Utility.MAT
             while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
             //Write actual position data 
-            writer.Write(6);
+            writer.Write(miDOUBLE);
             writer.Write(3 * 8); //Type, bytesize, 3x Double (64bit)
             writer.Write(image.Position[0]);
             writer.Write(image.Position[1]);
@@ -342,7 +342,7 @@ namespace Mice.Utility.MAT
             while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
             //Write actual voxel size data 
-            writer.Write(6);
+            writer.Write(miDOUBLE);
             writer.Write(3 * 8); //Type, bytesize, 3x Double (64bit)
             writer.Write(image.VoxelSizeX);
             writer.Write(image.VoxelSizeY);
@@ -430,7 +430,7 @@ namespace Mice.Utility.MAT
             while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
             //Write actual orientation data 
-            writer.Write(6);
+            writer.Write(miDOUBLE);
             writer.Write(9 * 8); //Type, bytesize, 3x3 Double (64bit)
 
             //Need to transpose since storaged linearly stored in column major order
@@ -534,7 +534,7 @@ namespace Mice.Utility.MAT
                 while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
                 //Write actual image data 
-                writer.Write(9); //Boolean are 1 Byte
+                writer.Write(miUINT8); //Boolean are 1 Byte
                 writer.Write(image.Count); //Type, bytesize, values
 
                 //We need to transpose
@@ -586,7 +586,7 @@ namespace Mice.Utility.MAT
                 while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
                 //Write actual image data 
-                writer.Write(6);
+                writer.Write(miDOUBLE);
                 writer.Write(image.Count * 8); //Type, bytesize, values
 
                 //We need to transpose
@@ -634,7 +634,7 @@ namespace Mice.Utility.MAT
                 while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
                 //Write actual image data 
-                writer.Write(6);
+                writer.Write(miDOUBLE);
                 writer.Write(image.Count * 8); //Type, bytesize, values
 
                 //We need to transpose
@@ -687,7 +687,7 @@ namespace Mice.Utility.MAT
                 while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
                 //Write actual image data 
-                writer.Write(6);
+                writer.Write(miDOUBLE);
                 writer.Write(image.Count * 8); //Type, bytesize, values
 
                 //We need to transpose
@@ -735,7 +735,7 @@ namespace Mice.Utility.MAT
                 while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
                 //Write actual image data 
-                writer.Write(6);
+                writer.Write(miDOUBLE);
                 writer.Write(image.Count * 8); //Type, bytesize, values
 
                 //We need to transpose
@@ -784,7 +784,7 @@ namespace Mice.Utility.MAT
                 while ((fs.Length % 8) != 0) writer.Write((byte)0);
 
                 //Write actual image data 
-                writer.Write(6);
+                writer.Write(miDOUBLE);
                 writer.Write(image.Count * 8); //Type, bytesize, values
 
                 //We need to transpose

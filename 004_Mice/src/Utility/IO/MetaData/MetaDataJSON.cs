@@ -130,10 +130,18 @@ namespace Mice.Utility.IO.MetaData
         {
             if (token.Type == JTokenType.Property)
             {
-                // don't include the property in the path - use the parent object
-                foreach (var child in token.Children())
+                // An object value names its own node below; any other value gets a node named
+                // after the property.
+                JProperty property = (JProperty)token;
+                if (property.Value.Type == JTokenType.Object)
                 {
-                    AddJsonProperty(child, node);
+                    AddJsonProperty(property.Value, node);
+                }
+                else
+                {
+                    var newNode = new MetaNode(property.Name);
+                    AddJsonProperty(property.Value, newNode);
+                    node.Add(newNode);
                 }
             }
             else if (token.Type == JTokenType.Object)

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Numerics;
+using BitMiracle.LibTiff.Classic;
+using Mice.LinearAlgebra;
+using Mice.Nodes;
+using Mice.Types;
+using Mice.Utility.Dicom;
+using OfficeOpenXml;
+using Xunit;
+using static Mice.Tests.Nodes2.Net;
+using Vector3 = Mice.LinearAlgebra.Vector3;
+
+namespace Mice.Tests.Nodes2
+{
+	// K22 and K23: what an exporter writes, the matching reader brings back; files of other programs are read.
+	public class ReadWriteTests : IDisposable
+	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "k2-io-" + Guid.NewGuid().ToString("N"));
+
+		public ReadWriteTests() { Directory.CreateDirectory(dir); }
+
+		public void Dispose() { Directory.Delete(dir, true); }
+
+		string Sub(string name) => Path.Combine(dir, name);
+
+		static Image4DFloat Volume(string name)
+		{
+			Image4DFloat image = Image4DFloat.CreateEmpty(name, 5, 4, 3, 2, 0.5, 0.75, 2, new Vector3(-10, 20, 5), Matrix3.Identity);
+			for (int i = 0; i < image.Count; i++)
+				image[i] = i * 0.5f - 7;
+			image.Metadata.AddAll("PatientID", "P7");
+			image.Metadata.AddAll("EchoTime", 30.0);
+			return image;
+		}
+
+		static void SameGrid(Image4D expected, Image4D actual)
+		{
+			Assert.Equal(expected.Size, actual.Size);
+			Assert.Equal(expected.SizeT, actual.SizeT);
+			Assert.Equal(expected.VoxelSize, actual.VoxelSize);
+			Assert.Equal(expected.Position, actual.Position);
+		}
+
+		static Image4D ReadMhd(string file)
+		{
+			NodeReadMHD read = new NodeReadMHD();
+			read.SetOutputType(file);
+			read.File = file;
+			read.Evaluate();
+			return (Image4D)NodeIO.GetRawValue(read.Outputs["Image"]);
+		}
+
+		static string[] Cells(DataTable table, string column) => table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
+
+		[Fact]
+		public void EveryWriterIsReadBackByItsReader()
+		{
+			Image4DFloat volume = Volume("Vol");
+
+			// MHD: float with its metadata, and the mask, complex and vector kinds.
+			NodeExportMHDFloat mhd = new NodeExportMHDFloat() { OutPath = Sub("mhd"), Metadata = true };
+			Feed(mhd, "In", volume);
+			mhd.Evaluate();
+			Image4DFloat back = (Image4DFloat)ReadMhd(Directory.GetFiles(Sub("mhd"), "*.mhd").Single());
+			SameGrid(volume, back);
+			Assert.Equal(volume.GetArray(), back.GetArray());
+			Assert.Equal("P7", back.Metadata.PatientID);
+			Image4DBool mask = Mask(volume, (x, y, z) => x > y);
+			Image4DComplex complex = Image4DComplex.CloneEmpty(volume, "C");
+			complex[7] = new Complex(1.5, -2);
+			Image4DVector3 field = Image4DVector3.CloneEmpty(volume, "V");
+			field[9] = new Vector3(1, -2, 3);
+			foreach (var pair in new (AbstractNodeExport node, object image)[] { (new NodeExportMHDBool(), mask), (new NodeExportMHDComplex(), complex), (new NodeExportMHDVector3(), field) })
+			{
+				pair.node.OutPath = Sub(pair.node.GetType().Name);
+				Feed(pair.node, "In", pair.image);
+				pair.node.Evaluate();
+				Image4D read = ReadMhd(Directory.GetFiles(pair.node.OutPath, "*.mhd").Single());
+				Assert.IsType(pair.image.GetType(), read);
+				SameGrid((Image4D)pair.image, read);
+			}
+			Assert.True(((Image4DBool)ReadMhd(Directory.GetFiles(Sub("NodeExportMHDBool"), "*.mhd").Single()))[3, 1, 2]);
+			Assert.Equal(new Complex(1.5, -2), ((Image4DComplex)ReadMhd(Directory.GetFiles(Sub("NodeExportMHDComplex"), "*.mhd").Single()))[7]);
+			Assert.Equal(new Vector3(1, -2, 3), ((Image4DVector3)ReadMhd(Directory.GetFiles(Sub("NodeExportMHDVector3"), "*.mhd").Single()))[9]);
+
+			// NIfTI (gzip) with its JSON side file, a 4-D and a 3-D image.
+			NodeExportNIfTI nifti = new NodeExportNIfTI() { OutPath = Sub("nii"), Metadata = true, Compress = true };
+			Feed(nifti, "In", volume);
+			Feed(nifti, "In", volume.Clone3D("Vol3"));
+			nifti.Evaluate();
+			NodeReadNifti readNifti = new NodeReadNifti() { File = Path.Combine(Sub("nii"), "Image Vol.nii.gz") };
+			readNifti.Evaluate();
+			Image4DFloat nii = Out<Image4DFloat>(readNifti, "Image");
+			SameGrid(volume, nii);
+			Assert.Equal(volume.GetArray(), nii.GetArray());
+			Assert.Equal("P7", nii.Metadata.PatientID);
+			Assert.Equal(30.0, nii.Metadata.GetValue<double>("EchoTime", 1));
+			readNifti.File = Path.Combine(Sub("nii"), "Image Vol3.nii.gz");
+			readNifti.Evaluate();
+			Assert.Equal(1, Out<Image4DFloat>(readNifti, "Image").SizeT);
+
+			// PNG, windowed to the full range of the image, read back through GDI+.
+			NodeExportBitmap png = new NodeExportBitmap() { OutPath = Sub("png"), Format = NodeExportBitmap.ExportImageFormat.Png };
+			Feed(png, "In", Image(4, 3, 1, 1, (x, y, z, t) => 20 * x + 60 * y));
+			png.Evaluate();
+			NodeReadImage readPng = new NodeReadImage() { File = Path.Combine(Sub("png"), "Image img S1 T1.png") };
+			readPng.Evaluate();
+			Assert.Equal(new float[] { 0, 28, 56, 85, 85, 113, 141, 170, 170, 198, 226, 255 }, Out<Image4DFloat>(readPng, "G").GetArray());
+
+			// CSV and Excel of a table.
+			DataCollection table = new DataCollection() { Name = "Stats" };
+			table.NewDataTable("Stats", new List<string> { "Name", "Mean" });
+			table.AddRow(new[] { "a", "1.5" });
+			table.AddRow(new[] { "b", "-2" });
+			NodeExportCSV csv = new NodeExportCSV() { OutPath = Sub("csv") };
+			Feed(csv, "In", table);
+			csv.Evaluate();
+			NodeReadCSV readCsv = new NodeReadCSV() { File = Path.Combine(Sub("csv"), "Stats.csv"), FLCN = true };
+			readCsv.Evaluate();
+			Assert.Equal(new[] { "1.5", "-2" }, Cells(Out<DataCollection>(readCsv, "Data").Data, "Mean"));
+			NodeExportExcel excel = new NodeExportExcel() { OutPath = Sub("xlsx") };
+			Feed(excel, "In", table);
+			excel.Evaluate();
+			using (ExcelPackage package = new ExcelPackage(new FileInfo(Path.Combine(Sub("xlsx"), "Stats.xlsx"))))
+			{
+				ExcelWorksheet sheet = package.Workbook.Worksheets["Stats"];
+				Assert.Equal("Mean", sheet.Cells[1, 2].Value);
+				Assert.Equal("b", sheet.Cells[3, 1].Value);
+				Assert.Equal("-2", sheet.Cells[3, 2].Value);
+			}
+
+			// MAT (level 5) read by the MAT (XPS) reader: the matrix has rows y, columns x.
+			NodeExportMATFloat mat = new NodeExportMATFloat() { OutPath = Sub("mat") };
+			Feed(mat, "In", Image(3, 2, 1, 1, (x, y, z, t) => x + 10 * y).Also(i => i.SetPosition(1, 2, 3)));
+			mat.Evaluate();
+			NodeReadXPS readMat = new NodeReadXPS() { File = Path.Combine(Sub("mat"), "Image img.mat") };
+			readMat.Evaluate();
+			DataTable matTable = Out<DataCollection>(readMat, "Data").Data;
+			Assert.Equal(new[] { "1", "2", "3" }, new[] { "Position_x", "Position_y", "Position_z" }.Select(c => matTable.Rows[0][c].ToString()));
+			Assert.Equal(new[] { "1", "11" }, Cells(matTable, "Voxels_y").Take(2));
+			Image4DFloat slice = Image(3, 2, 1, 1, (x, y, z, t) => 0).Also(i => i.SetVoxelSize(0.5, 1, 1));
+			Image4DBool maskSlice = Mask(slice, (x, y, z) => x == 2);
+			Image4DComplex complexSlice = Image4DComplex.CloneEmpty(slice, "C").Also(c => c[1] = new Complex(4, -1));
+			Image4DVector3 fieldSlice = Image4DVector3.CloneEmpty(slice, "V").Also(v => v[1] = new Vector3(5, 6, 7));
+			foreach (var pair in new (AbstractNodeExport node, object image, string column, string value)[] { (new NodeExportMATBool(), maskSlice, "Voxels_z", "1"), (new NodeExportMATComplex(), complexSlice, "VoxelsIm_y", "-1"), (new NodeExportMATVector3(), fieldSlice, "VoxelsZ_y", "7") })
+			{
+				pair.node.OutPath = Sub(pair.node.GetType().Name);
+				Feed(pair.node, "In", pair.image);
+				pair.node.Evaluate();
+				NodeReadXPS read = new NodeReadXPS() { File = Directory.GetFiles(pair.node.OutPath).Single() };
+				read.Evaluate();
+				DataTable readTable = Out<DataCollection>(read, "Data").Data;
+				Assert.Equal("0.5", readTable.Rows[0]["VoxelSize_x"].ToString());
+				Assert.Equal(pair.value, readTable.Rows[0][pair.column].ToString());
+			}
+
+			// RTDOSE through DICOM and the folder reader (16-bit scaled).
+			Image4DFloat dose = Image4DFloat.CreateEmpty("Dose", 5, 4, 3, 1, 2, 2, 3, new Vector3(-4, -4, 0), Matrix3.Identity);
+			for (int i = 0; i < dose.Count; i++)
+				dose[i] = i * 0.25f;
+			NodeExportDICOM rtdose = new NodeExportDICOM() { OutPath = Sub("rd"), Modality = DicomProcessor.DicomExportModality.RTDOSE, OR = true };
+			Feed(rtdose, "In", dose);
+			rtdose.Evaluate();
+			NodeReadDicomFolder readDose = new NodeReadDicomFolder() { Folder = Path.Combine(Sub("rd"), "Dose") };
+			readDose.Evaluate();
+			Image4DFloat doseBack = Out<Image4DFloat>(readDose, "File");
+			SameGrid(dose, doseBack);
+			Assert.Equal(dose[1, 2, 1], doseBack[1, 2, 1], 3);
+			Assert.Equal(dose[4, 3, 2], doseBack[4, 3, 2], 3);
+
+			// A PDF report with text, an image and a table.
+			Directory.CreateDirectory(Sub("pdf"));
+			NodeExportPDF pdf = new NodeExportPDF() { OutPath = Sub("pdf"), Text = "Report text" };
+			Feed(pdf, "Images", volume);
+			Feed(pdf, "Tables", table);
+			pdf.Evaluate();
+			byte[] report = File.ReadAllBytes(Directory.GetFiles(Sub("pdf")).Single());
+			Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(report, 0, 4));
+			Assert.Contains("/Image", System.Text.Encoding.ASCII.GetString(report));
+		}
+
+		static void WriteTiff(string file, int width, int height, int samples, int bits, IEnumerable<byte[]> pages, string description = null, int tile = 0)
+		{
+			using (Tiff tif = Tiff.Open(file, "w"))
+				foreach (byte[] page in pages)
+				{
+					tif.SetField(TiffTag.IMAGEWIDTH, width);
+					tif.SetField(TiffTag.IMAGELENGTH, height);
+					tif.SetField(TiffTag.BITSPERSAMPLE, bits);
+					tif.SetField(TiffTag.SAMPLESPERPIXEL, samples);
+					tif.SetField(TiffTag.PHOTOMETRIC, samples == 3 ? Photometric.RGB : Photometric.MINISBLACK);
+					tif.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
+					tif.SetField(TiffTag.COMPRESSION, Compression.LZW);
+					if (description != null)
+						tif.SetField(TiffTag.IMAGEDESCRIPTION, description);
+					description = null;
+					if (tile == 0)
+					{
+						tif.SetField(TiffTag.ROWSPERSTRIP, height);
+						tif.WriteEncodedStrip(0, page, page.Length);
+					}
+					else
+					{
+						tif.SetField(TiffTag.TILEWIDTH, tile);
+						tif.SetField(TiffTag.TILELENGTH, tile);
+						int size = tile * tile * samples;
+						for (int t = 0; t * size < page.Length; t++)
+							tif.WriteEncodedTile(t, page.Skip(t * size).Take(size).ToArray(), size);
+					}
+					tif.WriteDirectory();
+				}
+		}
+
+		[Fact]
+		public void FilesOfOtherProgramsAreRead()
+		{
+			// NRRD: header, blank line, raw little-endian floats.
+			string nrrd = Sub("v.nrrd");
+			using (BinaryWriter w = new BinaryWriter(File.Create(nrrd)))
+			{
+				w.Write(System.Text.Encoding.ASCII.GetBytes("NRRD0004\ntype: float\ndimension: 3\nsizes: 3 2 2\nspace directions: (0.5,0,0) (0,0.75,0) (0,0,2)\nspace origin: (-10,20,5)\nendian: little\nencoding: raw\n\n"));
+				for (int i = 0; i < 12; i++)
+					w.Write(i * 1.5f);
+			}
+			NodeReadNrrd readNrrd = new NodeReadNrrd() { HeaderOut = true };
+			readNrrd.SetOutputType(Mice.Utility.Nrrd.NrrdFile.Open(nrrd, false));
+			readNrrd.File = nrrd;
+			readNrrd.Evaluate();
+			Image4DFloat n = Out<Image4DFloat>(readNrrd, "C1");
+			Assert.Equal(new[] { 3, 2, 2 }, n.Size);
+			Assert.Equal(new Vector3(0.5, 0.75, 2), n.VoxelSize);
+			Assert.Equal(new Vector3(-10, 20, 5), n.Position);
+			Assert.Equal(16.5f, n[2, 1, 1]);
+			Assert.Equal("float", Out<DataCollection>(readNrrd, "Header").Data.Rows[0]["type"]);
+
+			// OME-TIFF: two uint16 channels as two pages of one file.
+			WriteTiff(Sub("cells.ome.tif"), 4, 3, 1, 16, Enumerable.Range(0, 2).Select(c => Enumerable.Range(0, 12).SelectMany(i => BitConverter.GetBytes((ushort)(i + 100 * c))).ToArray()),
+				"<OME xmlns=\"http://www.openmicroscopy.org/Schemas/OME/2016-06\"><Image ID=\"Image:0\" Name=\"cells\"><Pixels ID=\"Pixels:0\" DimensionOrder=\"XYZCT\" Type=\"uint16\" SizeX=\"4\" SizeY=\"3\" SizeZ=\"1\" SizeC=\"2\" SizeT=\"1\">" +
+				"<Channel ID=\"Channel:0:0\" SamplesPerPixel=\"1\"/><Channel ID=\"Channel:0:1\" SamplesPerPixel=\"1\"/>" +
+				"<TiffData FirstC=\"0\" IFD=\"0\"><UUID FileName=\"cells.ome.tif\">urn:uuid:1</UUID></TiffData><TiffData FirstC=\"1\" IFD=\"1\"><UUID FileName=\"cells.ome.tif\">urn:uuid:1</UUID></TiffData></Pixels></Image></OME>");
+			NodeReadOmeTiff ome = new NodeReadOmeTiff() { File = Sub("cells.ome.tif") };
+			Assert.Equal(new[] { "Channel:0:0 cells", "Channel:0:1 cells" }, ome.Outputs.Keys);
+			ome.Evaluate();
+			Assert.Equal(6, Out<Image4DFloat>(ome, "Channel:0:0 cells")[2, 1]);
+			Assert.Equal(106, Out<Image4DFloat>(ome, "Channel:0:1 cells")[2, 1]);
+
+			// ORA: an XML description with a rescale around an MHD image.
+			NodeExportMHDFloat mhd = new NodeExportMHDFloat() { OutPath = Sub("ora"), ImagePrefix = "" };
+			Feed(mhd, "In", Image(3, 2, 1, 1, (x, y, z, t) => x + 10 * y));
+			mhd.Evaluate();
+			File.WriteAllText(Sub("ora/ct.xml"), "<ora><volume_meta_info><image_intensity><rescale_intercept>-1000</rescale_intercept><rescale_slope>2</rescale_slope><rescale_descriptor>CT</rescale_descriptor></image_intensity>" +
+				"<basic><direction>1,0,0,0,1,0,0,0,1</direction><origin>1,2,3</origin><spacing>0.5,0.5,1</spacing><size>3,2,1</size><mhd_file>img.mhd</mhd_file></basic></volume_meta_info></ora>");
+			NodeReadORA ora = new NodeReadORA();
+			ora.SetOutputType(Sub("ora/ct.xml"));
+			ora.File = Sub("ora/ct.xml");
+			ora.Evaluate();
+			Image4DFloat ct = Out<Image4DFloat>(ora, "CT");
+			Assert.Equal(new Vector3(1, 2, 3), ct.Position);
+			Assert.Equal(-1000 + 2 * 12, ct[2, 1]);
+
+			// An NDP.view annotation in micrometres becomes a structure in millimetres.
+			File.WriteAllText(Sub("a.ndpa"), "<annotations><ndpviewstate id=\"1\"><title>Tumour</title><coordformat>micrometers</coordformat><annotation type=\"freehand\"><pointlist>" +
+				"<point><x>0</x><y>0</y></point><point><x>2000</x><y>0</y></point><point><x>2000</x><y>1000</y></point><point><x>0</x><y>1000</y></point></pointlist></annotation></ndpviewstate></annotations>");
+			NodeReadROI roi = new NodeReadROI() { File = Sub("a.ndpa") };
+			roi.Evaluate();
+			RTStruct tumour = Out<RTStructCollection>(roi, "Struct").RTStructs.Single();
+			Assert.Equal("Tumour", tumour.ROIName);
+			Assert.Equal(new Vector3(2, 1, 0), tumour.GetAllPoints()[2]);
+			Assert.Equal(2, tumour.ContourSeqs[0].Polygons[0].Area, 9);
+
+			// A tiled RGB TIFF through OpenSlide: four 16-pixel tiles of different colour.
+			WriteTiff(Sub("slide.tif"), 32, 32, 3, 8, new[] { Enumerable.Range(0, 4).SelectMany(t => Enumerable.Range(0, 256).SelectMany(p => new[] { (byte)(t % 2 * 100 + 10), (byte)(t / 2 * 100 + 20), (byte)30 })).ToArray() }, tile: 16);
+			NodeReadOpenSlide slide = new NodeReadOpenSlide() { File = Sub("slide.tif"), Level = 0 };
+			slide.Evaluate();
+			Image4DFloat red = Out<Image4DFloat>(slide, "R");
+			Assert.Equal(new[] { 32, 32, 1 }, red.Size);
+			Assert.Equal(110, red[20, 3]);
+			Assert.Equal(120, Out<Image4DFloat>(slide, "G")[3, 20]);
+			Assert.Equal(30, Out<Image4DFloat>(slide, "B")[31, 31]);
+		}
+	}
+}
