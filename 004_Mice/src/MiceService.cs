@@ -211,6 +211,9 @@ namespace Mice
 
 		private static void NormalStart(StringCollection fileCollection)
         {
+			// Mono ends the program on any exception in a window's message handler (it counts no session as interactive); print it and go on instead.
+			if (Type.GetType("Mono.Runtime") != null) Application.ThreadException += (s, e) => Console.WriteLine(e.Exception);
+
 			Assembly asm = typeof(MICEToolkitSkin).Assembly;
 			DevExpress.LookAndFeel.UserLookAndFeel.Default.SkinName = "MICE Toolkit Dark";
 			SkinManager.Default.RegisterAssembly(asm);

@@ -21,6 +21,7 @@ namespace DevExpress.XtraWaitForm
 
         public ProgressPanel()
         {
+            SetStyle(ControlStyles.SupportsTransparentBackColor, true);
             BackColor = SkinPalette.Back;
             ForeColor = SkinPalette.Fore;
             var box = new Panel { Width = 260, Height = 56, Anchor = AnchorStyles.None };
