@@ -8,7 +8,7 @@ namespace Mice
     /// Random samples for the noise and simulation nodes, drawn with MathNet's distributions from
     /// one thread-safe generator, since nodes run on several threads at once.
     /// </summary>
-    internal static class Mathematics
+    public static class Mathematics
     {
         private static readonly Random random = SystemRandomSource.Default;
 
