@@ -68,18 +68,16 @@ namespace Mice.Nodes
             {
                 columns.Add("Slice");
             }
+            columns.Add("Mask 1");
+            columns.Add("Mask 2");
             foreach(Image4DBool i1 in inputImages)
             {
-                if (i1.SizeT > 1)
+                if (sw || i1.SizeT > 1)
                 {
-                    columns.Add("Frame");
+                    columns.Add("Time frame");
                     break;
                 }
             }
-            columns.Add("Mask 1");
-            columns.Add("Mask 2");
-
-            columns.Add("Time frame");
 
             columns.Add("Dice Coefficient");
             columns.Add("Jaccard Coefficient");
@@ -201,7 +199,7 @@ namespace Mice.Nodes
                                 }
 
                                 string[] rows = new string[] { };
-                                rows = new string[] { (s+1).ToString(), mask1.Name, mask2.Name, t.ToString(), Filter.GetDiceCoefficient().ToString(CultureInfo.InvariantCulture), Filter.GetJaccardCoefficient().ToString(CultureInfo.InvariantCulture), Filter.GetVolumeSimilarity().ToString(CultureInfo.InvariantCulture), Filter.GetFalsePositiveError().ToString(CultureInfo.InvariantCulture), Filter.GetFalseNegativeError().ToString(CultureInfo.InvariantCulture)};
+                                rows = new string[] { s.ToString(), mask1.Name, mask2.Name, t.ToString(), Filter.GetDiceCoefficient().ToString(CultureInfo.InvariantCulture), Filter.GetJaccardCoefficient().ToString(CultureInfo.InvariantCulture), Filter.GetVolumeSimilarity().ToString(CultureInfo.InvariantCulture), Filter.GetFalsePositiveError().ToString(CultureInfo.InvariantCulture), Filter.GetFalseNegativeError().ToString(CultureInfo.InvariantCulture)};
                                 dataSet.AddRow(rows);
                             }
 
