@@ -481,11 +481,11 @@ namespace Mice.Nodes
             switch (s)
             {
                 case "vpx":
-                    return image.GetCenterOfVoxel(voxelIndex)[0];
+                    return image.GetCenterOfVoxel(voxelIndex, true)[0];
                 case "vpy":
-                    return image.GetCenterOfVoxel(voxelIndex)[1];
+                    return image.GetCenterOfVoxel(voxelIndex, true)[1];
                 case "vpz":
-                    return image.GetCenterOfVoxel(voxelIndex)[2];
+                    return image.GetCenterOfVoxel(voxelIndex, true)[2];
                 case "vix":
                     return image.GetVoxelIndex(voxelIndex)[0];
                 case "viy":
