@@ -2,7 +2,7 @@
 // algorithm; each returns a pass-through so the node runs: AntiAliasBinary (the mask as Float64), DemonsRegistration
 // (a zero displacement field), GeodesicActiveContourLevelSet and ScalarChanAndVeseDenseLevelSet (the initial level set),
 // MorphologicalWatershed (one basin, label 1, no lines), N4BiasFieldCorrection (the input: bias field 1),
-// Landweber and ProjectedLandweber deconvolution (the input), PatchBasedDenoising (the input).
+// PatchBasedDenoising (the input).
 
 namespace itk.simple
 {
@@ -83,56 +83,6 @@ namespace itk.simple
         public void SetSplineOrder(uint n) { }
         public void SetWienerFilterNoise(double v) { }
         public Image Execute(Image img, Image mask) => Copy(img, PixelIDValueEnum.sitkFloat32);
-    }
-
-    public class LandweberDeconvolutionImageFilter : PassThroughFilter
-    {
-        public sealed class BoundaryConditionType : SwigEnum
-        {
-            BoundaryConditionType(string n, int v) : base(n, v) { }
-            public static readonly BoundaryConditionType ZERO_PAD = new BoundaryConditionType("ZERO_PAD", 0);
-            public static readonly BoundaryConditionType ZERO_FLUX_NEUMANN_PAD = new BoundaryConditionType("ZERO_FLUX_NEUMANN_PAD", 1);
-            public static readonly BoundaryConditionType PERIODIC_PAD = new BoundaryConditionType("PERIODIC_PAD", 2);
-        }
-
-        public sealed class OutputRegionModeType : SwigEnum
-        {
-            OutputRegionModeType(string n, int v) : base(n, v) { }
-            public static readonly OutputRegionModeType SAME = new OutputRegionModeType("SAME", 0);
-            public static readonly OutputRegionModeType VALID = new OutputRegionModeType("VALID", 1);
-        }
-
-        public void SetAlpha(double v) { }
-        public void SetNormalize(bool b) { }
-        public void SetNumberOfIterations(int n) { }
-        public void SetBoundaryCondition(BoundaryConditionType b) { }
-        public void SetOutputRegionMode(OutputRegionModeType r) { }
-        public Image Execute(Image img, Image kernel) => Copy(img, PixelIDValueEnum.sitkFloat32);
-    }
-
-    public class ProjectedLandweberDeconvolutionImageFilter : PassThroughFilter
-    {
-        public sealed class BoundaryConditionType : SwigEnum
-        {
-            BoundaryConditionType(string n, int v) : base(n, v) { }
-            public static readonly BoundaryConditionType ZERO_PAD = new BoundaryConditionType("ZERO_PAD", 0);
-            public static readonly BoundaryConditionType ZERO_FLUX_NEUMANN_PAD = new BoundaryConditionType("ZERO_FLUX_NEUMANN_PAD", 1);
-            public static readonly BoundaryConditionType PERIODIC_PAD = new BoundaryConditionType("PERIODIC_PAD", 2);
-        }
-
-        public sealed class OutputRegionModeType : SwigEnum
-        {
-            OutputRegionModeType(string n, int v) : base(n, v) { }
-            public static readonly OutputRegionModeType SAME = new OutputRegionModeType("SAME", 0);
-            public static readonly OutputRegionModeType VALID = new OutputRegionModeType("VALID", 1);
-        }
-
-        public void SetAlpha(double v) { }
-        public void SetNormalize(bool b) { }
-        public void SetNumberOfIterations(int n) { }
-        public void SetBoundaryCondition(BoundaryConditionType b) { }
-        public void SetOutputRegionMode(OutputRegionModeType r) { }
-        public Image Execute(Image img, Image kernel) => Copy(img, PixelIDValueEnum.sitkFloat32);
     }
 
     public class PatchBasedDenoisingImageFilter : PassThroughFilter
