@@ -184,9 +184,9 @@ namespace itk.simple
             return a;
         }
 
-        /// <summary>Central difference along an axis (per voxel, or per mm when useSpacing).</summary>
+        /// <summary>Central difference along an axis (per voxel, or per mm when useSpacing); Convolve1D weighs a[p + j] by k[j + r].</summary>
         internal static double[] Derivative(Grid g, double[] a, int axis, bool useSpacing) =>
-            Convolve1D(g, a, axis, new[] { 0.5 / (useSpacing ? g.sp[axis] : 1), 0, -0.5 / (useSpacing ? g.sp[axis] : 1) });
+            Convolve1D(g, a, axis, new[] { -0.5 / (useSpacing ? g.sp[axis] : 1), 0, 0.5 / (useSpacing ? g.sp[axis] : 1) });
 
         /// <summary>Voxels reachable from the seeds through allowed voxels (face or full connectivity).</summary>
         internal static bool[] Flood(Grid g, Func<int, bool> allowed, IEnumerable<int> seeds, bool full)

@@ -132,6 +132,14 @@ namespace Mice.Tests.Nodes1
 			Assert.Equal(4, crossed[1][0], 10);
 			Assert.Equal(-3, crossed[1][1], 10);
 			Assert.Equal(0, crossed[1][2], 10);
+
+			// A displacement u = (0.5 x, 4 x, 0) stretches x by 1.5: det(I + grad u) = 1.5.
+			var stretch = Image4DVector3.CreateEmpty("u", 3, 1, 1, 1, 1, 1, 1, new Vector3(0, 0, 0), Matrix3.Identity);
+			for (int x = 0; x < 3; x++)
+				stretch[x] = new Vector3(0.5 * x, 4 * x, 0);
+			var jacobian = new NodeVectorJacobian();
+			Rig.Feed(jacobian, "In", stretch);
+			Assert.Equal(1.5, Rig.Run<Image4DFloat>("Out", jacobian)[1], 5);
 		}
 
 		[Fact]
