@@ -20,6 +20,22 @@ namespace Mice
             return random.NextDouble();
         }
 
+        /// <summary>
+        /// Uniform on [0, x), as the expression nodes' help offers it.
+        /// </summary>
+        public static double rand(double x)
+        {
+            return x * random.NextDouble();
+        }
+
+        /// <summary>
+        /// Exponential with the given rate.
+        /// </summary>
+        public static double rande(double rate)
+        {
+            return Exponential.Sample(random, rate);
+        }
+
         public static double randn(double mean, double sd)
         {
             return Normal.Sample(random, mean, sd);
