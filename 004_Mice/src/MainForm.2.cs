@@ -171,6 +171,7 @@ namespace Mice
         {
             //GUI Info 
             double ram = ramCounter.NextValue();
+            if (ramCounter.CategoryName == "Mono Memory") ram /= 1048576;
             // Values are treated as megabytes. 2560 shows "2.5 GB ", while 900 shows "900 MB ".
             // Exactly 1024 is not above 1, so it still shows as "1024 MB ".
             double ratio = ram / 1024.0;

@@ -445,7 +445,8 @@ namespace Mice
 
             // "Available MBytes" is free system memory, not this process's use. "_Total" gives
             // processor time summed across all logical processors as one percentage.
-            this.ramCounter = new PerformanceCounter("Memory", "Available MBytes");
+            // Mono has no "Memory" category (it reads 0); its "Mono Memory" counter gives bytes.
+            this.ramCounter = Type.GetType("Mono.Runtime") == null ? new PerformanceCounter("Memory", "Available MBytes") : new PerformanceCounter("Mono Memory", "Available Physical Memory");
             this.cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
             this.SetMemoryLabel();
 

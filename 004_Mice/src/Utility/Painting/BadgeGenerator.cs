@@ -48,10 +48,10 @@ namespace Mice.Utility.Painting
                 badges.Add(badge);
             }
             // Removes the gap counted after the last badge, so 3 badges of width 50 give 3*54 - 4
-            // = 158. With no features this leaves width -4, which the Bitmap constructor rejects.
+            // = 158. With no features the bitmap is one empty pixel.
             width -= padding;
 
-            Bitmap newBitmap = new Bitmap(width, height, PixelFormat.Format32bppPArgb);
+            Bitmap newBitmap = new Bitmap(System.Math.Max(1, width), System.Math.Max(1, height), PixelFormat.Format32bppPArgb);
 
             int i = 0;
             using (Graphics g = Graphics.FromImage(newBitmap)) {
