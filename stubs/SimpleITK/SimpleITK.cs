@@ -48,7 +48,10 @@ namespace itk.simple
             using (Stream s = File.OpenRead(fileName))
             using (var m = new MemoryStream())
             {
-                (fileName.EndsWith(".gz", StringComparison.OrdinalIgnoreCase) ? new GZipStream(s, CompressionMode.Decompress) : s).CopyTo(m);
+                // As zlib reads it: gzip by its magic number, whatever the file is called.
+                bool gz = s.ReadByte() == 0x1f & s.ReadByte() == 0x8b;
+                s.Position = 0;
+                (gz ? new GZipStream(s, CompressionMode.Decompress) : s).CopyTo(m);
                 f = m.ToArray();
             }
             if (f.Length < 348) throw new IOException(fileName + " is not a NIfTI-1 file.");

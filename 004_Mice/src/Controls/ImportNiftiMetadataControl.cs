@@ -97,7 +97,7 @@ namespace Mice.Controls
             int index = pathLevelCombobox.SelectedIndex;
             path = folder.Trim();
             pathLevelCombobox.Properties.Items.Clear();
-            string[] levels = path.Split('\\');
+            string[] levels = path.Split('\\', '/');
             for(int i = 1; i < levels.Length - 1; i++)
             {
                 pathLevelCombobox.Properties.Items.Add(levels[i]);
@@ -173,7 +173,7 @@ namespace Mice.Controls
                         {
                             if (text != null && text.Trim().Length > 0)
                             {
-                                string[] levels = text.Split('\\');
+                                string[] levels = text.Split('\\', '/');
                                 if (pathLevelCombobox.SelectedIndex > -1)
                                 {
                                     // The + 1 skips the empty part left by the leading backslash.
@@ -197,7 +197,7 @@ namespace Mice.Controls
                             {
                                 // ".nii.gz" is removed first. The other order would turn
                                 // "scan.nii.gz" into "scan.gz".
-                                value = text.Split('\\').Last().Replace(".nii.gz", "").Replace(".nii", "");
+                                value = text.Split('\\', '/').Last().Replace(".nii.gz", "").Replace(".nii", "");
                             }
                         }
                         catch

@@ -151,12 +151,16 @@ namespace DevExpress.XtraEditors
         protected override void OnEditValueChanged()
         {
             int before = lastIndex;
+            object beforeItem = lastItem;
             lastIndex = SelectedIndex;
+            lastItem = SelectedItem;
             base.OnEditValueChanged();
-            if (before != lastIndex) SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+            // Another item at the same index (the list was rebuilt) is a new selection too.
+            if (before != lastIndex || !Equals(beforeItem, lastItem)) SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
 
         int lastIndex = -1;
+        object lastItem;
 
         public int SelectedIndex
         {
