@@ -765,7 +765,7 @@ namespace Mice.Utility.DataManagement
                         sqlCmd.CommandText = "DROP INDEX IndexFileUID";
                         sqlCmd.ExecuteNonQuery();
 
-                        sqlCmd.CommandText = "DROP IndexFileSeriesUID";
+                        sqlCmd.CommandText = "DROP INDEX IndexFileSeriesUID";
                         sqlCmd.ExecuteNonQuery();
 
                         transaction.Commit();

@@ -34,7 +34,7 @@ namespace Mice.Utility.IO.Dicom
 
                 // Private tags are removed unless the scheme gives them an explicit action.
                 // Removal waits until after the loop.
-                if (action == DicomAnonymizerScheme.TagAction.Remove || (item.Tag.IsPrivate && action == DicomAnonymizerScheme.TagAction.None))
+                if (action == DicomAnonymizerScheme.TagAction.Remove || (item.Tag.IsPrivate && !scheme.TagDictionary.ContainsKey(item.Tag)))
                 {
                     purge.Add(item.Tag);
                     continue;
