@@ -89,6 +89,11 @@ namespace Mice.Tests.Database
 			DicomDataset ds = Header(patientId, "RTSTRUCT", Uid(), "Structures");
 			ds.Add(DicomTag.StructureSetLabel, "Contours");
 			ds.Add(DicomTag.ReferencedFrameOfReferenceSequence, new DicomDataset().Add(DicomTag.FrameOfReferenceUID, Study(patientId) + ".1"));
+			ds.Add(DicomTag.StructureSetROISequence, new DicomDataset().Add(DicomTag.ROINumber, "1").Add(DicomTag.ROIName, "Body"));
+			ds.Add(DicomTag.RTROIObservationsSequence, new DicomDataset().Add(DicomTag.ReferencedROINumber, "1").Add(DicomTag.RTROIInterpretedType, "EXTERNAL"));
+			DicomDataset contour = new DicomDataset().Add(DicomTag.ContourGeometricType, "CLOSED_PLANAR").Add(DicomTag.NumberOfContourPoints, "4")
+				.Add(DicomTag.ContourData, "1.5", "1.5", "2.5", "6", "1.5", "2.5", "6", "6", "2.5", "1.5", "6", "2.5");
+			ds.Add(DicomTag.ROIContourSequence, new DicomDataset().Add(DicomTag.ReferencedROINumber, "1").Add(DicomTag.ContourSequence, contour));
 			new DicomFile(ds).Save(Path.Combine(folder, "rs.dcm"));
 		}
 
