@@ -117,9 +117,19 @@ namespace DevExpress.XtraGrid
         /// <summary>The rows behind the grid: a DataTable's view, a list, or a typed copy of any other sequence.</summary>
         internal object BoundList { get; private set; }
 
+        bool binding;
+
         internal void Bind()
         {
-            if (updating > 0) return;
+            // A refresh asked for by another grid's event while this one binds is left to the binding under way.
+            if (updating > 0 || binding) return;
+            binding = true;
+            try { BindList(); }
+            finally { binding = false; }
+        }
+
+        void BindList()
+        {
             (mainView as GridView)?.BuildColumns();
             object list = dataSource;
             if (list is DataTable table) list = table.DefaultView;
