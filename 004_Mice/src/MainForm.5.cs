@@ -912,6 +912,8 @@ namespace Mice
                         if (Dialog.SelectFolder(out folderPath))
                         {
                             SplashScreenManager.ShowForm(typeof(StandardWaitForm));
+                            // GetMetaData reads through the manager's open connection.
+                            m.OpenConnection();
                             for (int i = 0; i < seriesCount; i++)
                             {
                                 string id = dt.Rows[i]["SeriesID"].ToString();
@@ -967,6 +969,7 @@ namespace Mice
                                 }
                             }
 
+                            m.CloseConnection();
                             // Closed only after every series has been tried, whether it was saved,
                             // skipped or failed.
                             SplashScreenManager.CloseForm();
