@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
@@ -62,6 +63,12 @@ namespace Mice.Tests.Database
 				Assert.Equal(new[] { 8, 8, 4 }, new[] { image.SizeX, image.SizeY, image.SizeZ });
 				Assert.Equal(321f, image[1, 2, 3, 0]);
 				Assert.Equal("Body", reader.Outputs["Structures"].GetValue<RTStructCollection>().RTStructs.Single().ROIName);
+
+				// Dropped on a viewer window, the series replaces what it shows.
+				VisualizationWindow viewer = DbKit.Field<List<VisualizationWindow>>(DbKit.Host(new VisualizationControl(new List<MiceProcessControl>(), panel)), "Windows")[0];
+				viewer.GetType().GetProperty("Replace", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(viewer, true);
+				DbKit.Call(viewer, "OnDragDrop", new DragEventArgs(new DataObject(Row(tree, "T2 axial")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+				Assert.Equal("T2 axial", viewer.MiceRenderer.RenderItems.Where(r => r != null).SelectMany(r => r.GetItems()).Single().OriginalImage.Name);
 
 				// Popup › View Metadata Tags shows the series' DICOM tags.
 				MetadataViewerControl tags = DbKit.Field<MetadataViewerControl>(panel, "MetadataControl");
