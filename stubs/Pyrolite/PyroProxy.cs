@@ -68,7 +68,19 @@ namespace Razorvine.Pyro
         {
             if (client != null)
                 return;
-            client = new TcpClient(host, port) { NoDelay = true };
+            // A refused connection is tried again for two seconds, as Windows does for a port on
+            // this machine, so that a daemon still starting up is reached.
+            for (var until = DateTime.Now.AddSeconds(2); client == null; )
+            {
+                try
+                {
+                    client = new TcpClient(host, port) { NoDelay = true };
+                }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionRefused && DateTime.Now < until)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
+            }
             stream = client.GetStream();
             var handshake = new Dictionary<object, object> { { "handshake", "hello" }, { "object", objectId } };
             Send(MsgConnect, FlagMetaOnConnect, Serpent.Dump(handshake));
