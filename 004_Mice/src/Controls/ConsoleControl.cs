@@ -259,9 +259,9 @@ namespace Mice.Controls
         }
 
         /// <summary>
-        /// Creates one instance of every Node subclass in every loaded assembly through its
-        /// parameterless constructor. Abstract or constructor-less subclasses, or an assembly whose
-        /// types can't load, make this throw.
+        /// Creates one instance of every concrete Node subclass in every loaded assembly through its
+        /// parameterless constructor. Constructor-less subclasses, or an assembly whose types can't
+        /// load, make this throw.
         /// </summary>
         private List<Node> GetAllNodes()
         {
@@ -275,7 +275,7 @@ namespace Mice.Controls
 
                 foreach (Type T in Types2)
                 {
-                    if (T.IsSubclassOf(typeof(Node)))
+                    if (T.IsSubclassOf(typeof(Node)) && !T.IsAbstract)
                     {
                         // Instantiate Node objects
                         var obj = Activator.CreateInstance(T) as Node;
