@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Mice.Nodes;
+using Mice.Types;
+using Mice.Utility.Plugin;
+using Mice.Utility.Settings;
+
+namespace Mice.Tests.Scripting
+{
+	// Points the plugin library at a temporary folder and, as a Linux user would in the Python settings, the
+	// plugins at this machine's interpreter (the bundled python.exe is Windows's); puts everything back after.
+	class PythonRig : IDisposable
+	{
+		public const string Python = "/usr/bin/python3";
+		public readonly string Folder = Path.Combine(Path.GetTempPath(), "scripting-" + Guid.NewGuid().ToString("N"));
+		readonly string oldPluginPath = PluginManager.PluginPath;
+		readonly bool oldExternal = PythonSettings.UseExternalInterpreter;
+		readonly string oldInterpreter = PythonSettings.PythonInterpreter;
+
+		public PythonRig()
+		{
+			PythonSettings.UseExternalInterpreter = true;
+			PythonSettings.PythonInterpreter = Python;
+			PluginManager.PluginPath = Path.Combine(Folder, "plugins");
+		}
+
+		public void Dispose()
+		{
+			PythonSettings.UseExternalInterpreter = oldExternal;
+			PythonSettings.PythonInterpreter = oldInterpreter;
+			PluginManager.PluginPath = oldPluginPath;
+			PluginManager.PluginLibrary.Clear();
+			if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+		}
+
+		// An image node as a user adds it (Image › Create), its voxels then numbered 0, 1, 2...
+		public static NodeImageCreate Ramp(int sx, int sy, int sz, int st)
+		{
+			return Ramp(new NodeImageCreate() { MatrixX = sx, MatrixY = sy, MatrixZ = sz, MatrixT = st });
+		}
+
+		public static NodeImageCreate Ramp(NodeImageCreate source)
+		{
+			source.ImageName = "Ramp";
+			source.Evaluate();
+			var image = source.Outputs["Out"].GetValue<Image4DFloat>();
+			for (int i = 0; i < image.Count; i++) image[i] = i;
+			return source;
+		}
+	}
+}
