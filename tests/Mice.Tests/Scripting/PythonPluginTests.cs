@@ -63,12 +63,16 @@ namespace Mice.Tests.Scripting
 		[Fact]
 		public void PythonPluginNodeRunsItsScriptOnTheInputs()
 		{
-			// A .plg in the plugin folder, read by PLUGIN › Refresh Library; its menu entry adds the node.
+			// A .plg brought in by PLUGIN › Import Plugin File(s)…, then read by Refresh Library; its menu entry adds the node.
 			PluginDefinition definition = Scale(
 				"Outputs.out = Inputs.img * Settings.factor\n" +
 				"Outputs.total = float(Inputs.img.sum())\n" +
 				"Outputs.table = [['voxels', 'name'], [Inputs.img.size, Inputs.img.name]]\n");
-			definition.Save(PluginManager.PluginPath, definition.ID + ".plg");
+			definition.Save(rig.Folder, "scale.plg");
+			Answer.Next(Path.Combine(rig.Folder, "scale.plg"));
+			PluginManager.ImportPluginsFromDisks();
+			Assert.True(File.Exists(Path.Combine(PluginManager.PluginPath, definition.ID + ".plg")));
+			PluginManager.PluginLibrary.Clear();
 			PluginManager.LoadLibrary();
 
 			var source = PythonRig.Ramp(new NodeImageCreate() { MatrixX = 4, MatrixY = 3, MatrixZ = 2, MatrixT = 2, DX = 0.5, DT = 3, PosZ = -7 });

@@ -247,7 +247,8 @@ namespace Mice.Utility.Python
             var debug = node.GetSetting<bool>("Debug");
 
             Dictionary<string, string> scripts = definition.Scripts;
-            // The full path has the system's separators, which the interpreter needs.
+            // The full path has the system's separators (under Mono the backslashes become '/'),
+            // as the interpreter needs them.
             var directory = Path.GetFullPath(System.IO.Path.Combine(PythonManager.WorkDirectory, node.ID + "\\"));
             // Clears leftovers from an earlier run of the same node, which would otherwise make
             // WriteOutputVariable throw on an existing output folder.
