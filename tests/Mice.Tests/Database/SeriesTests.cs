@@ -22,10 +22,10 @@ namespace Mice.Tests.Database
 	public class SeriesTests
 	{
 		/// <summary>The DATABASE panel on the given database, with the patient chosen in the search box.</summary>
-		static DatabaseControl Browse(DataConnection connection, string patientId, out TreeList tree)
+		static DatabaseControl Browse(DataConnection connection, string patientId, out TreeList tree, MiceProcessControl canvas = null)
 		{
 			DbKit.UseConnections(connection);
-			DatabaseControl panel = DbKit.Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
+			DatabaseControl panel = DbKit.Host(new DatabaseControl(canvas == null ? new List<MiceProcessControl>() : new List<MiceProcessControl> { canvas }, canvas, new MetadataViewerControl()));
 			SearchLookUpEdit search = DbKit.Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit");
 			search.EditValue = ((DataTable)search.Properties.DataSource).Rows.Cast<DataRow>().Single(r => r["ID"].ToString() == patientId)["PatientID"];
 			tree = DbKit.Field<TreeList>(panel, "treeList1");
@@ -47,7 +47,8 @@ namespace Mice.Tests.Database
 				DbKit.WriteSeries(Path.Combine(dir, "in", "other"), "P2", "Other");
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
 
-				DatabaseControl panel = Browse(db, "P1", out TreeList tree);
+				MiceProcessControl canvas = DbKit.Host(new MiceProcessControl());
+				DatabaseControl panel = Browse(db, "P1", out TreeList tree, canvas);
 
 				TreeListNode date = tree.Nodes.Single();
 				Assert.Equal("20200102", date.GetDisplayText("name"));
@@ -63,6 +64,14 @@ namespace Mice.Tests.Database
 				Assert.Equal(new[] { 8, 8, 4 }, new[] { image.SizeX, image.SizeY, image.SizeZ });
 				Assert.Equal(321f, image[1, 2, 3, 0]);
 				Assert.Equal("Body", reader.Outputs["Structures"].GetValue<RTStructCollection>().RTStructs.Single().ROIName);
+
+				// Dragged onto the canvas, the series adds its reader to the process.
+				tree.FocusedNode = Row(tree, "T1 axial");
+				DbKit.Call(panel, "treeListBeforeDragNode", tree, null);
+				DbKit.Call(canvas, "OnDragDrop", new DragEventArgs(new DataObject(Row(tree, "T1 axial")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+				NodeReadDicomDB added = canvas.CurrentProcess.Nodes.OfType<NodeReadDicomDB>().Single();
+				Assert.Equal(new object[] { db.Name, "T1 axial", Row(tree, "T1 axial").GetValue("seriesId") }, new object[] { added.Connection, added.MatchString, added.SeriesID.ToString() });
+				Assert.NotSame(Row(tree, "T1 axial").Tag, added);
 
 				// Dropped on a viewer window, the series replaces what it shows.
 				VisualizationWindow viewer = DbKit.Field<List<VisualizationWindow>>(DbKit.Host(new VisualizationControl(new List<MiceProcessControl>(), panel)), "Windows")[0];
