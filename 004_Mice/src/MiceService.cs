@@ -211,8 +211,8 @@ namespace Mice
 
 		private static void NormalStart(StringCollection fileCollection)
         {
-			// Mono ends the program on any exception in a window's message handler (it counts no session as interactive); print it and go on instead.
-			if (Type.GetType("Mono.Runtime") != null) Application.ThreadException += (s, e) => Console.WriteLine(e.Exception);
+			// Mono ends the program on any exception in a window's message handler (it counts no session as interactive); show it as Windows does.
+			if (Type.GetType("Mono.Runtime") != null) Application.ThreadException += (s, e) => new ThreadExceptionDialog(e.Exception).ShowDialog();
 
 			Assembly asm = typeof(MICEToolkitSkin).Assembly;
 			DevExpress.LookAndFeel.UserLookAndFeel.Default.SkinName = "MICE Toolkit Dark";
@@ -235,6 +235,12 @@ namespace Mice
 
 			var formSplash = new SplashScreenForm();
 			var thread = new Thread(() => formSplash.ShowDialog(DevExpress.LookAndFeel.UserLookAndFeel.Default));
+			// Mono's windows share one caret across threads, so painting on a second UI thread can crash it; there the splash shows on this thread.
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				formSplash.Show();
+				thread = new Thread(() => { });
+			}
 			thread.Start();
 
 			// The splash is shown on its own thread. Invoke calls against it would fail before its
