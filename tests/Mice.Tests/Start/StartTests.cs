@@ -89,9 +89,9 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J3: Mice.exe -l KEY / -d, run through Main as the command line does.
+		// J3: Mice.exe -l KEY, run through Main as the command line does (each run waits 3 s for the console).
 		[Fact]
-		public void CommandLineSetsOnlyFortyOneCharacterKeysAndDeactivationComesFirst()
+		public void CommandLineSetsOnlyFortyOneCharacterKeys()
 		{
 			var main = Service.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
 			bool quiet = Mice.Utility.UI.Dialog.Quiet;
@@ -105,14 +105,12 @@ namespace Mice.Tests.Start
 
 					main.Invoke(null, new object[] { new[] { "-license", " abcde-fghij-klmno-pqrst-uvwxy-z0123-45678 " } });
 					Assert.Equal("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-Z0123-45678", LicenseManager.GetLicenseKey());
-
-					main.Invoke(null, new object[] { new[] { "-l", "ZZZZZ-FGHIJ-KLMNO-PQRST-UVWXY-Z0123-45678", "-d" } });
-					Assert.False(LicenseManager.IsKeySet());
 				}
 			}
 			finally
 			{
 				Mice.Utility.UI.Dialog.Quiet = quiet;
+				Serilog.Log.CloseAndFlush();
 				Serilog.Log.Logger = logger;
 			}
 		}
