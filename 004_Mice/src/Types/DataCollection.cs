@@ -207,9 +207,9 @@ namespace Mice.Types
                 sb.AppendLine(line);
             }
             string csvString = sb.ToString();
-            // Removes the final two-character line break that AppendLine adds. An empty line list
-            // makes Length - 2 negative and throws.
-            return Encoding.UTF8.GetBytes(csvString.Substring(0,csvString.Length - 2));
+            // Removes the final line break that AppendLine adds (two characters on Windows, one
+            // under Mono on Linux). An empty line list makes the length negative and throws.
+            return Encoding.UTF8.GetBytes(csvString.Substring(0,csvString.Length - Environment.NewLine.Length));
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Mice.Types
             }
 
             string csvString = sb.ToString();
-            return Encoding.UTF8.GetBytes(csvString.Substring(0, csvString.Length - 2));
+            return Encoding.UTF8.GetBytes(csvString.Substring(0, csvString.Length - Environment.NewLine.Length));
         }
 
         /// <summary>

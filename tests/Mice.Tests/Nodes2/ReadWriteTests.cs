@@ -8,7 +8,9 @@ using BitMiracle.LibTiff.Classic;
 using Mice.LinearAlgebra;
 using Mice.Nodes;
 using Mice.Types;
+using Mice.Utility.DataManagement;
 using Mice.Utility.Dicom;
+using Mice.Utility.Settings;
 using OfficeOpenXml;
 using Xunit;
 using static Mice.Tests.Nodes2.Net;
@@ -281,6 +283,61 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal(110, red[20, 3]);
 			Assert.Equal(120, Out<Image4DFloat>(slide, "G")[3, 20]);
 			Assert.Equal(30, Out<Image4DFloat>(slide, "B")[31, 31]);
+		}
+
+		[Fact]
+		public void ImagesTablesAndTagsGoToADatabaseAndComeBack()
+		{
+			DataConnectionManager stored = ConnectionSettings.ConnectionManager;
+			try
+			{
+				DataConnection connection = new DataConnection("k2", "", Sub("k2.sqlite"));
+				new DataManagerMice(connection).CreateDB();
+				ConnectionSettings.ConnectionManager = new DataConnectionManager();
+				ConnectionSettings.ConnectionManager.AddConnection(connection);
+
+				// Derived from a DICOM series, so it carries the patient and study the database files it under.
+				Image4DFloat volume = Volume("Vol").Clone3D("Derived");
+				volume.Metadata.Add("StudyDate", "20200102");
+				NodeExportDB export = new NodeExportDB() { Connection = "k2" };
+				Feed(export, "Images", volume);
+				export.Evaluate();
+				DataManager db = connection.GetManager();
+				DataRow series = db.GetSeries().Rows.Cast<DataRow>().Single();
+				Assert.Equal("Derived", series["SeriesName"].ToString());
+
+				NodeReadDicomDB read = new NodeReadDicomDB() { Connection = "k2", SeriesID = int.Parse(series["SeriesID"].ToString()), MiceType = "Image4DFloat" };
+				read.Evaluate();
+				Image4DFloat back = Out<Image4DFloat>(read, "Image");
+				SameGrid(volume, back);
+				Assert.Equal(volume.GetArray(), back.GetArray());
+				Assert.Equal("k2", back.Metadata.GetValue<string>("MICEDatabaseInfo.DatabaseName"));
+
+				// A table linked to the image, and a number stored as a tag of its series.
+				DataCollection table = new DataCollection() { Name = "Volumes" };
+				table.NewDataTable("Volumes", new List<string> { "Region", "cc" });
+				table.AddRow(new[] { "Liver", "1.25" });
+				NodeExportDBData data = new NodeExportDBData();
+				Feed(data, "Data", table);
+				Link(read, "Image", data, "Images");
+				data.Evaluate();
+				DataRow dataSeries = db.GetSeries().Rows.Cast<DataRow>().Single(r => r["MiceType"].ToString() == "DataCollection");
+				NodeReadDicomDB readData = new NodeReadDicomDB() { Connection = "k2", SeriesID = int.Parse(dataSeries["SeriesID"].ToString()), MiceType = "DataCollection" };
+				readData.Evaluate();
+				Assert.Equal("1.25", Out<DataCollection>(readData, "Data").Data.Rows[0]["cc"].ToString());
+
+				MiceProcess process = new MiceProcess() { Name = "Measure" };
+				NodeExportTagDB tag = new NodeExportTagDB() { TagName = "Liver cc", Parent = process };
+				Feed(tag, "Value", 1.25);
+				Link(read, "Image", tag, "Reference");
+				tag.Evaluate();
+				Assert.Contains(db.GetSeriesTags(read.SeriesID).Rows.Cast<DataRow>(), r => r.ItemArray.Any(v => v.ToString() == "Liver cc") && r.ItemArray.Any(v => v.ToString() == "1.25"));
+				Assert.Contains("already exist", Assert.Throws<Exception>(() => tag.Evaluate()).Message);
+			}
+			finally
+			{
+				ConnectionSettings.ConnectionManager = stored;
+			}
 		}
 	}
 }
