@@ -339,5 +339,67 @@ namespace Mice.Tests.Nodes2
 				ConnectionSettings.ConnectionManager = stored;
 			}
 		}
+
+		[Fact]
+		public void WritersAndReadersKeepTheirRules()
+		{
+			// CSV: appending adds rows without a header; two tables of one name in one run are refused.
+			DataCollection table = new DataCollection() { Name = "T" };
+			table.NewDataTable("T", new List<string> { "A" });
+			table.AddRow(new[] { "1" });
+			NodeExportCSV csv = new NodeExportCSV() { OutPath = Sub("csv") };
+			Feed(csv, "In", table);
+			csv.Evaluate();
+			csv.App = true;
+			csv.Evaluate();
+			Assert.Equal(new[] { "A", "1", "1" }, File.ReadAllLines(Path.Combine(Sub("csv"), "T.csv")));
+			Feed(csv, "In", table);
+			Assert.Contains("Duplicate file names", Assert.Throws<Exception>(() => csv.Evaluate()).Message);
+
+			// Bitmaps: one file per slice and frame in the chosen format; a prefix is required.
+			NodeExportBitmap bitmap = new NodeExportBitmap() { OutPath = Sub("gif"), Format = NodeExportBitmap.ExportImageFormat.Gif };
+			Feed(bitmap, "In", Image(4, 4, 2, 2, (x, y, z, t) => x));
+			bitmap.Evaluate();
+			Assert.Equal(4, Directory.GetFiles(Sub("gif"), "*.gif").Length);
+			NodeReadImage gif = new NodeReadImage() { File = Path.Combine(Sub("gif"), "Image img S2 T2.gif"), VR = true };
+			gif.Evaluate();
+			Assert.Equal(1, Out<Image4DFloat>(gif, "R")[3, 1], 1);
+			Assert.Equal(0, Out<Image4DFloat>(gif, "R")[0, 1], 1);
+			bitmap.ImagePrefix = " ";
+			Assert.Contains("image prefix", Assert.Throws<Exception>(() => bitmap.Evaluate()).Message);
+
+			// MAT file names must be MATLAB names.
+			NodeExportMATFloat mat = new NodeExportMATFloat() { OutPath = Sub("mat"), ImagePrefix = "1st" };
+			Feed(mat, "In", Image(2, 2, 1, 1, (x, y, z, t) => 0));
+			Assert.Contains("not allowed to start with digit", Assert.Throws<Exception>(() => mat.Evaluate()).Message);
+			mat.ImagePrefix = "a.b";
+			Assert.Contains("character not allowed", Assert.Throws<Exception>(() => mat.Evaluate()).Message);
+
+			// Readers refuse what they cannot read.
+			File.WriteAllText(Sub("i.nrrd"), "NRRD0004\ntype: int\ndimension: 3\nsizes: 1 1 1\nspace directions: (1,0,0) (0,1,0) (0,0,1)\nspace origin: (0,0,0)\nencoding: raw\n\n");
+			Assert.Contains("Only float and double", Assert.Throws<Exception>(() => Mice.Utility.Nrrd.NrrdFile.Open(Sub("i.nrrd"), false)).Message);
+			File.WriteAllText(Sub("s.nrrd"), "NRRD0004\ntype: float\ndimension: 3\nsizes: 2 2 2\nspace directions: (1,0,0) (0,1,0) (0,0,1)\nspace origin: (0,0,0)\nencoding: raw\n\nabcd");
+			NodeReadNrrd nrrd = new NodeReadNrrd();
+			nrrd.SetOutputType(Mice.Utility.Nrrd.NrrdFile.Open(Sub("s.nrrd"), false));
+			nrrd.File = Sub("s.nrrd");
+			Assert.Contains("smaller than the sizes", Assert.Throws<Exception>(() => nrrd.Evaluate()).Message);
+			File.WriteAllText(Sub("a.xml"), "<annotations/>");
+			Assert.Contains("not supported", Assert.Throws<Exception>(() => new NodeReadROI() { File = Sub("a.xml") }.Evaluate()).Message);
+			File.WriteAllText(Sub("b.ndpa"), "<annotations><ndpviewstate><title>X</title><coordformat>inches</coordformat></ndpviewstate></annotations>");
+			Assert.Contains("unknown coordformat: inches", Assert.Throws<Exception>(() => new NodeReadROI() { File = Sub("b.ndpa") }.Evaluate()).Message);
+			Directory.CreateDirectory(Sub("empty"));
+			Assert.Contains("No files to read", Assert.Throws<Exception>(() => new NodeReadDicomFolder() { Folder = Sub("empty") }.Evaluate()).Message);
+			NodeReadNifti nifti = new NodeReadNifti() { File = Sub("x.nii"), SetNewName = true, NewName = "" };
+			Assert.Contains("New name not set", Assert.Throws<Exception>(() => nifti.Evaluate()).Message);
+
+			// Two series exported into one folder are refused by the folder reader.
+			NodeExportDICOM dicom = new NodeExportDICOM() { OutPath = Sub("ct"), SIN = true, NewName = "Same" };
+			Feed(dicom, "In", Image(4, 4, 2, 1, (x, y, z, t) => x));
+			dicom.Evaluate();
+			NodeExportDICOM again = new NodeExportDICOM() { OutPath = Sub("ct"), SIN = true, NewName = "Same" };
+			Feed(again, "In", Image(4, 4, 2, 1, (x, y, z, t) => y));
+			again.Evaluate();
+			Assert.Contains("Only one series per directory", Assert.Throws<Exception>(() => new NodeReadDicomFolder() { Folder = Path.Combine(Sub("ct"), "Same") }.Evaluate()).Message);
+		}
 	}
 }
