@@ -401,5 +401,41 @@ namespace Mice.Tests.Nodes2
 			again.Evaluate();
 			Assert.Contains("Only one series per directory", Assert.Throws<Exception>(() => new NodeReadDicomFolder() { Folder = Path.Combine(Sub("ct"), "Same") }.Evaluate()).Message);
 		}
+
+		[Fact]
+		public void DicomExportSendsTheSeriesToAStorageServer()
+		{
+			// dcmtk's storescp on this machine plays the remote DICOM storage.
+			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Directory.CreateDirectory(Sub("received"));
+			using (System.Diagnostics.Process scp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("storescp", "-od \"" + Sub("received") + "\" " + port) { UseShellExecute = false }))
+			{
+				try
+				{
+					for (int tries = 0; tries < 100; tries++)
+					{
+						try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) break; }
+						catch (System.Net.Sockets.SocketException) { System.Threading.Thread.Sleep(50); }
+					}
+					NodeExportDICOM send = new NodeExportDICOM() { OutPath = Sub("out"), SDP = true, Host = "127.0.0.1", Port = port, Modality = DicomProcessor.DicomExportModality.MR, OR = true };
+					Image4DFloat image = Image(4, 3, 2, 1, (x, y, z, t) => 10 * z + x);
+					Feed(send, "In", image);
+					send.Evaluate();
+					Assert.Empty(Directory.GetFiles(Sub("out"), "*", SearchOption.AllDirectories));
+					NodeReadDicomFolder read = new NodeReadDicomFolder() { Folder = Sub("received") };
+					read.Evaluate();
+					Image4DFloat back = Out<Image4DFloat>(read, "File");
+					Assert.Equal(image.Size, back.Size);
+					Assert.Equal(13, back[3, 1, 1], 2);
+				}
+				finally
+				{
+					scp.Kill();
+				}
+			}
+		}
 	}
 }
