@@ -124,6 +124,18 @@ namespace Mice.Tests.Nodes2
 			NodeReadCSV readCsv = new NodeReadCSV() { File = Path.Combine(Sub("csv"), "Stats.csv"), FLCN = true };
 			readCsv.Evaluate();
 			Assert.Equal(new[] { "1.5", "-2" }, Cells(Out<DataCollection>(readCsv, "Data").Data, "Mean"));
+			// Voxels as CSV rows: two images side by side in one file, only inside the mask.
+			NodeExportImageCSV voxels = new NodeExportImageCSV() { OutPath = Sub("vcsv"), SF = true };
+			Image4DFloat second = Image(4, 3, 1, 1, (x, y, z, t) => -x);
+			Feed(voxels, "In", Image(4, 3, 1, 1, (x, y, z, t) => 20 * x + 60 * y).Also(i => i.Name = "first"));
+			Feed(voxels, "In", second.Also(i => i.Name = "second"));
+			Feed(voxels, "Mask", Mask(second, (x, y, z) => y == 1));
+			voxels.Evaluate();
+			NodeReadCSV readVoxels = new NodeReadCSV() { File = Directory.GetFiles(Sub("vcsv")).Single(), FLCN = true };
+			readVoxels.Evaluate();
+			DataTable voxelTable = Out<DataCollection>(readVoxels, "Data").Data;
+			Assert.Equal(new[] { "60", "80", "100", "120" }, Cells(voxelTable, "first Value"));
+			Assert.Equal(new[] { "0", "-1", "-2", "-3" }, Cells(voxelTable, "second Value"));
 			NodeExportExcel excel = new NodeExportExcel() { OutPath = Sub("xlsx") };
 			Feed(excel, "In", table);
 			excel.Evaluate();

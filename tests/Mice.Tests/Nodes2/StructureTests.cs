@@ -201,6 +201,15 @@ namespace Mice.Tests.Nodes2
 			Feed(rtstruct, "Structures", tiltedSet);
 			Assert.Contains("Mismatch between structure polygons", Assert.Throws<Exception>(() => rtstruct.Evaluate()).Message);
 
+			// One drawing per contour.
+			string drawings = Path.Combine(Path.GetTempPath(), "k2-draw-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(drawings);
+			NodeExportStructImages images = new NodeExportStructImages() { OutPath = drawings };
+			Link(merge, "Out", images, "Structures");
+			images.Evaluate();
+			Assert.Equal(new[] { "Box1Ap1.png", "Box1Ap2.png", "Box1Ap3.png", "Box1Ap4.png", "Seed2Ap1.png" }, Directory.GetFiles(drawings).Select(Path.GetFileName).OrderBy(f => f));
+			Directory.Delete(drawings, true);
+
 			// A DVH can render the structures itself (volume error column added).
 			Image4DFloat dose = grid.Clone();
 			for (int i = 0; i < dose.Count; i++)
