@@ -17,11 +17,33 @@ namespace Kitware.VTK
     public class vtkObject : vtkObjectBase
     {
         public delegate void vtkObjectEventHandler(vtkObject sender, vtkObjectEventArgs e);
-#pragma warning disable CS0067 // Only ModifiedEvt is raised: the others come from the user input a drawing renderer would take.
+#pragma warning disable CS0067 // InteractionEvt comes from the box widget's handles, which the drawing stand-in does not draw.
         public event vtkObjectEventHandler ModifiedEvt, CharEvt, KeyPressEvt, KeyReleaseEvt, LeftButtonPressEvt, RenderEvt,
             InteractionEvt, StartWindowLevelEvt, EndWindowLevelEvt, WindowLevelEvt, MouseMoveEvt,
             MouseWheelForwardEvt, MouseWheelBackwardEvt, LeaveEvt;
 #pragma warning restore CS0067
+
+        /// <summary>Raises the user-input event of that name (the window control's mouse and keys).</summary>
+        internal void Fire(string name)
+        {
+            vtkObjectEventHandler h;
+            switch (name)
+            {
+                case "Char": h = CharEvt; break;
+                case "KeyPress": h = KeyPressEvt; break;
+                case "KeyRelease": h = KeyReleaseEvt; break;
+                case "LeftButtonPress": h = LeftButtonPressEvt; break;
+                case "Render": h = RenderEvt; break;
+                case "StartWindowLevel": h = StartWindowLevelEvt; break;
+                case "EndWindowLevel": h = EndWindowLevelEvt; break;
+                case "WindowLevel": h = WindowLevelEvt; break;
+                case "MouseMove": h = MouseMoveEvt; break;
+                case "MouseWheelForward": h = MouseWheelForwardEvt; break;
+                case "MouseWheelBackward": h = MouseWheelBackwardEvt; break;
+                default: h = LeaveEvt; break;
+            }
+            h?.Invoke(this, new vtkObjectEventArgs());
+        }
 
         internal static bool WarningDisplay = true;
         public static void GlobalWarningDisplayOff() { WarningDisplay = false; }
@@ -43,6 +65,9 @@ namespace Kitware.VTK
         protected void Flag([CallerMemberName] string member = "") { Keep(null, member); }
 
         protected T Kept<T>(string key, T fallback) { return values.TryGetValue(key, out object v) && v is T t ? t : fallback; }
+
+        /// <summary>A kept value, for the drawing stand-in.</summary>
+        internal T Value<T>(string key, T fallback) { return Kept(key, fallback); }
     }
 
     public class vtkInformation : vtkObject { }
@@ -86,6 +111,16 @@ namespace Kitware.VTK
         }
 
         public vtkDataObject GetOutputDataObject(int port) { return output ?? (output = NewOutput()); }
+
+        /// <summary>The inputs of a port as set: data objects or upstream output ports.</summary>
+        internal List<object> Sources(int port = 0) { return Port(port); }
+
+        /// <summary>Voxel reader of this algorithm's image output; image filters override it to read lazily.</summary>
+        internal virtual VoxelSampler Sampler()
+        {
+            Update();
+            return (GetOutputDataObject(0) as vtkImageData)?.Sampler();
+        }
 
         protected virtual vtkDataObject NewOutput() { return null; }
         protected virtual void Execute() { }

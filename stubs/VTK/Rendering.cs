@@ -1,20 +1,101 @@
-// Stand-in for Kitware.VTK's rendering (window control, window, renderer, camera, props, mappers, interaction, widgets, passes, sources): keeps what is set and draws nothing.
+// Stand-in for Kitware.VTK's rendering (window control, window, renderer, camera, props, mappers, interaction, widgets, passes, sources): keeps what is set; Drawing.cs paints it.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Kitware.VTK
 {
-    /// <summary>An empty panel holding a render window that already has one renderer and an interactor.</summary>
+    /// <summary>
+    /// A panel showing a render window that already has one renderer and an interactor. Mouse and keys go to the
+    /// interactor and its style as VTK's do (positions from the bottom-left corner, left drag is window/level).
+    /// </summary>
     public class RenderWindowControl : UserControl
     {
         public vtkRenderWindow RenderWindow { get; } = new vtkRenderWindow();
 
         public RenderWindowControl()
         {
+            SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.Selectable, true);
             RenderWindow.AddRenderer(new vtkRenderer());
             RenderWindow.Control = this;
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            using (Bitmap frame = SoftwareRenderer.Frame(RenderWindow, ClientSize)) e.Graphics.DrawImageUnscaled(frame, 0, 0);
+        }
+
+        vtkRenderWindowInteractor Interactor => RenderWindow.GetInteractor();
+        vtkInteractorObserver Style => Interactor.Value<vtkInteractorObserver>("InteractorStyle", null);
+        bool ImageStyle => Style is vtkInteractorStyleImage;
+
+        void At(MouseEventArgs e) { Interactor.EventPosition = new[] { e.X, ClientSize.Height - 1 - e.Y }; }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            Focus();
+            At(e);
+            if (e.Button != MouseButtons.Left) return;
+            Interactor.Fire("LeftButtonPress");
+            if (ImageStyle) Style.Fire("StartWindowLevel");
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            At(e);
+            if (e.Button == MouseButtons.Left && ImageStyle) Style.Fire("EndWindowLevel");
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            At(e);
+            Style?.Fire("MouseMove");
+            if (e.Button == MouseButtons.Left && ImageStyle) Style.Fire("WindowLevel");
+        }
+
+        protected override void OnMouseWheel(MouseEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            At(e);
+            Style?.Fire(e.Delta > 0 ? "MouseWheelForward" : "MouseWheelBackward");
+        }
+
+        protected override void OnMouseLeave(EventArgs e)
+        {
+            base.OnMouseLeave(e);
+            Style?.Fire("Leave");
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            Interactor.KeySym = Sym(e.KeyCode);
+            Interactor.Fire("KeyPress");
+            Interactor.Fire("Char");
+        }
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            base.OnKeyUp(e);
+            Interactor.KeySym = Sym(e.KeyCode);
+            Style?.Fire("KeyRelease");
+            Interactor.Fire("KeyRelease");
+        }
+
+        /// <summary>VTK's key symbols: "x", "3", "Up", "Alt_L".</summary>
+        static string Sym(Keys k)
+        {
+            if (k >= Keys.A && k <= Keys.Z) return ((char)('a' + (k - Keys.A))).ToString();
+            if (k >= Keys.D0 && k <= Keys.D9) return ((char)('0' + (k - Keys.D0))).ToString();
+            if (k == Keys.Menu || k == Keys.LMenu) return "Alt_L";
+            return k.ToString();
         }
     }
 
@@ -31,7 +112,15 @@ namespace Kitware.VTK
         public void AddRenderer(vtkRenderer r) { renderers.Items.Add(r); r.Window = this; }
         public void RemoveRenderer(vtkRenderer r) { renderers.Items.Remove(r); }
         public void MakeCurrent() { }
-        public void Render() { }
+
+        /// <summary>Has the window control repaint (from any thread).</summary>
+        public void Render()
+        {
+            Control c = Control;
+            if (c == null || c.IsDisposed || !c.IsHandleCreated) return;
+            if (c.InvokeRequired) c.BeginInvoke((Action)c.Invalidate);
+            else c.Invalidate();
+        }
         public void SetAAFrames(int n) { Keep(n); }
         public void SetAlphaBitPlanes(int n) { Keep(n); }
         public void SetLineSmoothing(int n) { Keep(n); }
@@ -80,7 +169,20 @@ namespace Kitware.VTK
         public int GetUseShadows() { return Kept("UseShadows", 0); }
         public void SetAmbient(double r, double g, double b) { Keep(new[] { r, g, b }); }
         public void SetPass(vtkRenderPass pass) { Keep(pass); }
-        public void ResetCamera() { }
+        /// <summary>Fits the visible images: focal point at their centre, distance and parallel scale from their radius.</summary>
+        public void ResetCamera()
+        {
+            double[] b = SoftwareRenderer.Bounds(this);
+            if (b == null) return;
+            double[] centre = { (b[0] + b[1]) / 2, (b[2] + b[3]) / 2, (b[4] + b[5]) / 2 };
+            double radius = 0.5 * Math.Sqrt(Math.Pow(b[1] - b[0], 2) + Math.Pow(b[3] - b[2], 2) + Math.Pow(b[5] - b[4], 2));
+            if (radius == 0) radius = 1;
+            double[] dop = Mesh.Sub(camera.GetFocalPoint(), camera.GetPosition());
+            double len = Math.Sqrt(Mesh.Dot(dop, dop)), distance = radius / Math.Sin(camera.ViewAngle * Math.PI / 360);
+            camera.SetFocalPoint(centre[0], centre[1], centre[2]);
+            camera.SetPosition(centre[0] - dop[0] / len * distance, centre[1] - dop[1] / len * distance, centre[2] - dop[2] / len * distance);
+            camera.SetParallelScale(radius);
+        }
         public void ResetCameraClippingRange() { }
     }
 
@@ -95,6 +197,8 @@ namespace Kitware.VTK
         double[] position = { 0, 0, 1 }, focalPoint = { 0, 0, 0 }, viewUp = { 0, 1, 0 };
         double parallelScale = 1, viewAngle = 30;
         bool parallel;
+        internal bool Parallel => parallel;
+        internal double ViewAngle => viewAngle;
 
         public double[] GetPosition() { return (double[])position.Clone(); }
         public double[] GetFocalPoint() { return (double[])focalPoint.Clone(); }
@@ -328,6 +432,7 @@ namespace Kitware.VTK
         public static vtkImageSlice New() { return new vtkImageSlice(); }
         public vtkImageProperty GetProperty() { return property; }
         public void SetMapper(vtkImageMapper3D m) { mapper = m; }
+        internal vtkImageMapper3D Mapper => mapper;
     }
 
     public class vtkImageActor : vtkImageSlice
@@ -339,6 +444,7 @@ namespace Kitware.VTK
     public class vtkImageStack : vtkImageSlice
     {
         readonly List<vtkImageSlice> images = new List<vtkImageSlice>();
+        internal IEnumerable<vtkImageSlice> Images => images;
         public static new vtkImageStack New() { return new vtkImageStack(); }
         public void AddImage(vtkImageSlice s) { images.Add(s); }
         public void RemoveImage(vtkImageSlice s) { images.Remove(s); }
@@ -377,30 +483,40 @@ namespace Kitware.VTK
 
     public class vtkAbstractPicker : vtkObject
     {
-        readonly List<vtkProp> pickList = new List<vtkProp>();
+        protected readonly List<vtkProp> pickList = new List<vtkProp>();
+        protected double[] position = new double[3];
         public void AddPickList(vtkProp p) { pickList.Add(p); }
         public void PickFromListOn() { Flag(); }
-        /// <summary>Nothing is drawn, so nothing is hit: the pick position stays 0, 0, 0.</summary>
-        public void GetPickPosition(IntPtr xyz) { Marshal.Copy(new double[3], 0, xyz, 3); }
+        public void GetPickPosition(IntPtr xyz) { Marshal.Copy(position, 0, xyz, 3); }
     }
 
+    /// <summary>Picks the voxel of the drawn image slices (or of those in the pick list) under a display position.</summary>
     public class vtkCellPicker : vtkAbstractPicker
     {
+        long cell = -1;
         public static vtkCellPicker New() { return new vtkCellPicker(); }
         public void SetTolerance(double t) { Keep(t); }
-        public int Pick(double x, double y, double z, vtkRenderer renderer) { return 0; }
-        public long GetCellId() { return -1; }
+
+        public int Pick(double x, double y, double z, vtkRenderer renderer)
+        {
+            IEnumerable<vtkImageSlice> slices = Kept("PickFromList", 0) != 0 ? pickList.OfType<vtkImageSlice>() : SoftwareRenderer.Slices(renderer);
+            return SoftwareRenderer.Pick(renderer, x, y, slices, out position, out cell) ? 1 : 0;
+        }
+
+        public long GetCellId() { return cell; }
     }
 
     public class vtkRenderWindowInteractor : vtkObject
     {
+        internal int[] EventPosition = new int[2];
+        internal string KeySym = "";
         public void SetInteractorStyle(vtkInteractorObserver style) { Keep(style); }
         public void SetPicker(vtkAbstractPicker picker) { Keep(picker); }
         public void SetEnableRender(bool on) { Keep(on); }
         public void SetKeyCode(sbyte code) { Keep(code); }
         public int GetControlKey() { return 0; }
-        public string GetKeySym() { return ""; }
-        public int[] GetEventPosition() { return new int[2]; }
+        public string GetKeySym() { return KeySym; }
+        public int[] GetEventPosition() { return (int[])EventPosition.Clone(); }
     }
 
     public class vtkInteractorObserver : vtkObject
@@ -449,7 +565,7 @@ namespace Kitware.VTK
         public void SetRepresentation(vtkBoxRepresentation r) { Keep(r); }
     }
 
-    /// <summary>An RGB image of the window's size in black: the stand-in draws nothing.</summary>
+    /// <summary>The window's picture as an RGB image, rows from the bottom up as VTK keeps them.</summary>
     public class vtkWindowToImageFilter : vtkAlgorithm
     {
         vtkRenderWindow window;
@@ -459,10 +575,26 @@ namespace Kitware.VTK
 
         protected override void Execute()
         {
-            vtkImageData im = new vtkImageData();
-            im.SetDimensions(Math.Max(1, window.Control?.Width ?? 1), Math.Max(1, window.Control?.Height ?? 1), 1);
-            im.AllocateScalars(3, 3);
-            output = im;
+            using (Bitmap frame = SoftwareRenderer.Frame(window, window.Control?.ClientSize ?? new Size(1, 1)))
+            {
+                int w = frame.Width, h = frame.Height;
+                int[] pixels = new int[w * h];
+                BitmapData data = frame.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                for (int j = 0; j < h; j++) Marshal.Copy(data.Scan0 + j * data.Stride, pixels, j * w, w);
+                frame.UnlockBits(data);
+                vtkImageData im = new vtkImageData();
+                im.SetDimensions(w, h, 1);
+                im.AllocateScalars(3, 3);
+                for (int j = 0; j < h; j++)
+                    for (int i = 0; i < w; i++)
+                    {
+                        Color c = Color.FromArgb(pixels[(h - 1 - j) * w + i]);
+                        im.SetScalarComponentFromDouble(i, j, 0, 0, c.R);
+                        im.SetScalarComponentFromDouble(i, j, 0, 1, c.G);
+                        im.SetScalarComponentFromDouble(i, j, 0, 2, c.B);
+                    }
+                output = im;
+            }
         }
     }
 

@@ -43,7 +43,7 @@ namespace DevExpress.XtraTreeList.Nodes
         public TreeListNode RootNode => ParentNode == null ? this : ParentNode.RootNode;
         public bool IsSelected => TreeList.Selection.Contains(this);
         public bool HasChildren { get => hasChildren || Nodes.Count > 0; set { hasChildren = value; TreeList.Changed(); } }
-        public int StateImageIndex { get => stateImageIndex; set { stateImageIndex = value; TreeList.Invalidate(); } }
+        public int StateImageIndex { get => stateImageIndex; set { if (stateImageIndex == value) return; stateImageIndex = value; TreeList.Invalidate(); } }
 
         public bool Expanded
         {
