@@ -223,7 +223,10 @@ namespace DevExpress.XtraVerticalGrid
 
         IEnumerable<BaseRow> MakeRows(object target, int level)
         {
-            var props = TypeDescriptor.GetProperties(target, new Attribute[] { BrowsableAttribute.Yes }).Cast<PropertyDescriptor>();
+            // As the WinForms grid: an object whose type converter lists properties shows those.
+            var browsable = new Attribute[] { BrowsableAttribute.Yes };
+            var converter = TypeDescriptor.GetConverter(target);
+            var props = (converter.GetPropertiesSupported() ? converter.GetProperties(null, target, browsable) : TypeDescriptor.GetProperties(target, browsable)).Cast<PropertyDescriptor>();
             if (OptionsBehavior.PropertySort != PropertySort.NoSort) props = props.OrderBy(p => p.Category).ThenBy(p => p.DisplayName);
             foreach (var p in props)
             {
