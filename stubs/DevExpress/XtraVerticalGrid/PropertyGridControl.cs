@@ -178,7 +178,7 @@ namespace DevExpress.XtraVerticalGrid
         public void UpdateData()
         {
             EndEdit(false);
-            BuildRows();
+            BuildRows(true);
         }
 
         public override void Refresh()
@@ -208,15 +208,21 @@ namespace DevExpress.XtraVerticalGrid
 
         static IEnumerable<BaseRow> AllRows(IEnumerable<BaseRow> rows) => rows.SelectMany(r => new[] { r }.Concat(AllRows(r.Children)));
 
-        void BuildRows()
+        /// <summary>Rows anew from the object; rows of the same property keep their expansion, and on a re-read of the same object their appearance.</summary>
+        void BuildRows(bool sameObject = false)
         {
-            var expanded = new HashSet<string>(AllRows(Rows).Where(r => r.Expanded).Select(r => r.Name + "/" + r.Level));
+            var before = AllRows(Rows).GroupBy(r => r.Name + "/" + r.Level).ToDictionary(g => g.Key, g => g.First());
             Rows.Clear();
             if (selectedObject != null)
                 foreach (var row in MakeRows(selectedObject, 0))
                 {
                     Rows.Add(row);
-                    foreach (var r in AllRows(new[] { row })) r.Expanded = expanded.Contains(r.Name + "/" + r.Level);
+                    foreach (var r in AllRows(new[] { row }))
+                        if (before.TryGetValue(r.Name + "/" + r.Level, out BaseRow was))
+                        {
+                            r.Expanded = was.Expanded;
+                            if (sameObject) r.Appearance.Assign(was.Appearance);
+                        }
                 }
             Relayout();
         }

@@ -87,11 +87,12 @@ namespace Mice.Tests.Run
 			return image;
 		}
 
-		/// <summary>A node holding an image on its ready output, as a reader leaves it after a run.</summary>
-		public static NodeImageCreate Source(Image4D image)
+		/// <summary>A node holding an image on its ready output, as a reader leaves it after a run; placed on the canvas first if one is given.</summary>
+		public static NodeImageCreate Source(Image4D image, Controls.MiceProcessControl panel = null)
 		{
 			NodeImageCreate node = new NodeImageCreate();
 			if (image is Image4DBool) node.IType = Image4D.ImageType.Mask;
+			panel?.Add(node);
 			node.Outputs["Out"].SetValue(image);
 			node.SetAllOutputsReady();
 			node.UpdateStatus();
