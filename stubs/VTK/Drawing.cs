@@ -42,8 +42,8 @@ namespace Kitware.VTK
             return k;
         }
 
-        /// <summary>Rounds half down, so a point midway between two slices shows the lower one.</summary>
-        internal static int Nearest(double c) { return (int)Math.Ceiling(c - 0.5); }
+        /// <summary>Rounds half down (within rounding noise), so a point midway between two slices shows the lower one.</summary>
+        internal static int Nearest(double c) { return (int)Math.Ceiling(c - 0.5 - 1e-6); }
     }
 
     /// <summary>How a renderer's camera maps the world onto the renderer's part of the window (top-left pixel origin).</summary>

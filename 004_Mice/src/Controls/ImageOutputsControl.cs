@@ -766,8 +766,9 @@ namespace Mice.Controls
                 // The trackbar runs 0..10000, so its thumbs are fractions of the slice's value
                 // range. Example: range 0..200 with thumbs at 2500 and 7500 gives a window of
                 // 50..150.
-                WindowMin = rangeMin + ((double)windowTrackBar.Value.Minimum / (double)10000) * range;
+                windowMin = rangeMin + ((double)windowTrackBar.Value.Minimum / (double)10000) * range;
                 WindowMax = rangeMin + ((double)windowTrackBar.Value.Maximum / (double)10000) * range;
+                WindowMin = windowMin;
                 imageMapColors.SetInputData(cache[z, t]);
             }
         }

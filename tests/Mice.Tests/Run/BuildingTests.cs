@@ -204,6 +204,11 @@ namespace Mice.Tests.Run
 			Assert.Equal(typeof(double), group.Outputs["Root"].ValueType);
 			Assert.Equal(new[] { typeof(NodeIORepeater), typeof(NodeDoubleSqrt), typeof(NodeIORepeater) }, group.GroupProcess.Nodes.Select(n => n.GetType()));
 
+			// Edit Group opens the inner process in a panel of its own, which refuses to run it.
+			MiceProcessControl editor = new MiceProcessControl { AttachedToGroup = true, AttachedGroup = group, CurrentProcess = group.GroupProcess };
+			editor.Evaluate();
+			Assert.All(group.GroupProcess.Nodes, n => Assert.False(n.RunError));
+
 			// Add To Library saves a process holding a copy of the group; a library menu item loads it back.
 			string file = TempFile(".ice");
 			MiceProcess library = new MiceProcess { Name = group.Name };

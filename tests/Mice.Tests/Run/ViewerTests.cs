@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraBars.Docking;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraTab;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using Dicom;
+using Kitware.VTK;
+using Mice.Controls;
+using Mice.Controls.Visualization;
+using Mice.Nodes;
+using Mice.Types;
+using Mice.Utility.Painting;
+using Xunit;
+using static Mice.Tests.Run.RunKit;
+
+namespace Mice.Tests.Run
+{
+	/// <summary>J25 output panels, J26 visualizer, J27 regions of interest, J28 DICOM tags.</summary>
+	public class ViewerTests
+	{
+		/// <summary>What a render window shows, read the way Copy to Clipboard and Export Image read it.</summary>
+		static Bitmap Frame(RenderWindowControl control)
+		{
+			vtkWindowToImageFilter shot = vtkWindowToImageFilter.New();
+			shot.SetInput(control.RenderWindow);
+			shot.Update();
+			return BitmapHelper.FromVtkImageData((vtkImageData)shot.GetOutputDataObject(0));
+		}
+
+		static void MouseAt(Control control, int x, int y)
+		{
+			Call(control, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
+		}
+
+		static int Number(string label) { return int.Parse(label.Split(' ').Last()); }
+
+		[Fact]
+		public void ImageOutputsShowTheSelectedNodesSlicesWithWindowAndReadout()
+		{
+			MetadataViewerControl metadata = new MetadataViewerControl();
+			ImageOutputsControl outputs = new ImageOutputsControl(metadata) { Panel = new DockPanel() };
+			using (Host(outputs, 420, 520))
+			{
+				NodeImageCreate source = Source(Image("Ramp", 3, (x, y, z) => x + 10 * z));
+				outputs.SetNode(source);
+				RenderWindowControl view = Get<RenderWindowControl>(outputs, "windowControl");
+				DevExpress.XtraEditors.VScrollBar slices = Get<DevExpress.XtraEditors.VScrollBar>(outputs, "outputVScrollBar");
+				Assert.Equal("Out", Get<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem.ToString());
+				Assert.Equal(2, slices.Maximum);
+
+				// The slice is drawn with the window spanning its own values: black on the left, white on the right.
+				Func<int[]> middleRow = () => { Bitmap b = Frame(view); return Enumerable.Range(0, b.Width).Select(x => Grey(b, x, b.Height / 2)).ToArray(); };
+				int[] row = middleRow();
+				Assert.Equal(0, row.Min());
+				Assert.Equal(255, row.Max());
+				Assert.True(Array.IndexOf(row, 0) < Array.IndexOf(row, 255));
+
+				// Unlocked, each slice gets its own window; locked, the window stays and lower slices go black.
+				slices.Value = 2;
+				Assert.Equal(255, middleRow().Max());
+				Get<CheckButton>(outputs, "lockButton").Checked = true;
+				slices.Value = 0;
+				Assert.True(middleRow().Max() < 40);
+
+				// Moving the mouse over the image reads the voxel under it (indices shown from 1).
+				MouseAt(view, view.Width / 3, view.Height / 2);
+				string Text(string label) => Get<LabelControl>(outputs, label).Text;
+				Assert.Equal("Z: 1", Text("outputZLabel"));
+				Assert.Equal("V: " + (Number(Text("outputXLabel")) - 1), Text("outputVLabel"));
+
+				// "metadata" opens the image's metadata as a page of the viewer.
+				Call(outputs, "ViewMetadataLabel_Click", null, EventArgs.Empty);
+				Assert.Equal("Ramp", Get<XtraTabControl>(metadata, "xtraTabControl").TabPages.Cast<TabPage>().Single().Text);
+
+				// A node without images leaves the panel empty.
+				outputs.SetNode(new NodeGenerateDouble());
+				Assert.Null(Get<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem);
+			}
+		}
+
+		[Fact]
+		public void PlotAndDataOutputsShowTheCurvesAndTablesOfTheSelectedNode()
+		{
+			NodeImageHistogram histogram = new NodeImageHistogram();
+			NodeGenerateDataCurves table = new NodeGenerateDataCurves();
+			NodeImageCreate source = Source(Image("Ramp", 2, (x, y, z) => x));
+			Connect(source.Outputs["Out"], histogram.Inputs["Images"]);
+			Connect(histogram.Outputs["Out"], table.Inputs["Curves"]);
+			Eval(histogram, table);
+			PlotOutputsControl plots = new PlotOutputsControl { Panel = new DockPanel() };
+			DataOutputsControl data = new DataOutputsControl { Panel = new DockPanel() };
+			using (Host(plots))
+			using (Host(data))
+			{
+				plots.SetNode(histogram);
+				DevExpress.XtraCharts.Series series = Get<DevExpress.XtraCharts.ChartControl>(plots, "plotChartControl").Series.Cast<DevExpress.XtraCharts.Series>().Single();
+				Assert.Equal(histogram.Outputs["Out"].GetValue<CurveCollection>().Curves[0].Points.Count, series.Points.Count);
+
+				data.SetNode(table);
+				DataTable shown = (DataTable)Get<DevExpress.XtraGrid.GridControl>(data, "dataGridControl").DataSource;
+				Assert.Equal(series.Points.Count, shown.Rows.Count);
+				Assert.Equal(2, shown.Columns.Count);
+
+				// A new result reaches the open panel.
+				table.Invalidate();
+				Eval(table);
+				Assert.NotSame(shown, Get<DevExpress.XtraGrid.GridControl>(data, "dataGridControl").DataSource);
+			}
+		}
+
+		[Fact]
+		public void StructureOutputsListTheStructuresDrawThemAndAddAProcessorForOne()
+		{
+			Image4DBool ball = Image4DBool.CreateEmpty("Ball", 16, 16, 8, 1, 1, 1, 1, new LinearAlgebra.Vector3(0, 0, 0), LinearAlgebra.Matrix3.Identity);
+			for (int z = 0; z < 8; z++)
+				for (int y = 0; y < 16; y++)
+					for (int x = 0; x < 16; x++)
+						ball[x, y, z, 0] = (x - 8) * (x - 8) + (y - 8) * (y - 8) + 4 * (z - 4) * (z - 4) < 30;
+			NodeMaskToStruct structures = new NodeMaskToStruct();
+			Connect(Source(ball).Outputs["Out"], structures.Inputs["Mask"]);
+			Eval(structures);
+			StructureOutputsControl outputs = new StructureOutputsControl { Panel = new DockPanel() };
+			using (Host(outputs))
+			{
+				Node added = null;
+				outputs.AddToProcessRequested += (s, n) => added = n;
+				outputs.SetNode(structures);
+				RTStruct shown = structures.Outputs["Out"].GetValue<RTStructCollection>().RTStructs.Single();
+				Assert.Equal(shown.ROIName, Get<LabelControl>(outputs, "nameLabel").Text);
+				Assert.StartsWith((shown.Volume / 1000d).ToString("0.00") + " cm³", Get<LabelControl>(outputs, "volumeLabel").Text);
+
+				// The contour lines are drawn in green.
+				Bitmap frame = Frame(Get<RenderWindowControl>(outputs, "windowControl"));
+				Assert.Contains(Enumerable.Range(0, frame.Width * frame.Height).Select(i => frame.GetPixel(i % frame.Width, i / frame.Width)), c => c.G > c.R + 60);
+
+				Call(outputs, "addToProcessButton_Click", null, EventArgs.Empty);
+				NodeStructProcessor processor = Assert.IsType<NodeStructProcessor>(added);
+				Assert.Equal(shown.ROIName, processor.StructName);
+				Assert.Same(structures.Outputs["Out"], processor.Inputs["Structures"].ConnectedNodes.Single());
+			}
+		}
+
+		static VisualizationControl Visualizer(MetadataViewerControl metadata)
+		{
+			List<MiceProcessControl> panels = new List<MiceProcessControl> { new MiceProcessControl() };
+			return new VisualizationControl(panels, new DatabaseControl(panels, panels[0], metadata)) { DataViewer = metadata };
+		}
+
+		[Fact]
+		public void VisualizerShowsTheImageInAViewportAndStepsThroughItsSlicesAndViews()
+		{
+			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
+			using (Host(visualizer, 1000, 700))
+			{
+				// IMAGE OUTPUTS › visualize puts the image on layer 1 of viewport 1.
+				visualizer.AddImage(Image("Steps", 4, (x, y, z) => 100 * z), 1, 1);
+				VisualizationWindow window = Get<List<VisualizationWindow>>(visualizer, "Windows")[0];
+				Assert.Equal(1, window.MiceRenderer.NumberOfItems);
+				Assert.Equal(3, window.MiceRenderer.MaxSlice);
+				Func<int> centre = () => { Bitmap b = window.GetBitmapCurrentFrame(); return Grey(b, b.Width / 2, b.Height / 2); };
+
+				// The axial view starts in the middle (z = 2 of 0..3, window 0..300); up and down step through z.
+				Assert.Equal(170, centre());
+				window.SliceUp();
+				Assert.Equal(255, centre());
+				window.SliceDown();
+				window.SliceDown();
+				Assert.Equal(85, centre());
+
+				// Sagittal: z runs up the viewport.
+				window.SetViewMode(Mice.Visualization.MiceRenderer.ViewportViewMode.SAG);
+				Bitmap sagittal = window.GetBitmapCurrentFrame();
+				Assert.True(Grey(sagittal, sagittal.Width / 2, sagittal.Height / 2 - 30) > Grey(sagittal, sagittal.Width / 2, sagittal.Height / 2 + 30));
+
+				// The item's delete button empties the viewport.
+				Call(visualizer, "Edit_ButtonClick", null, new ButtonPressedEventArgs(new EditorButton { Tag = "delete" }));
+				Assert.Equal(0, window.MiceRenderer.NumberOfItems);
+				Assert.True(centre() < 40);
+
+				// Complex images are not shown.
+				visualizer.AddImage(Image4DComplex.CreateEmpty("Complex", 4, 4), 1, 1);
+				Assert.Equal(0, window.MiceRenderer.NumberOfItems);
+			}
+		}
+
+		/// <summary>A click on the item's row in the Viewport Items list.</summary>
+		static void Select(VisualizationControl visualizer, RenderItem item)
+		{
+			TreeList items = Get<TreeList>(visualizer, "viewportItemsTreeList");
+			items.FocusedNode = items.Nodes.Cast<TreeListNode>().Single(n => n.Tag == item);
+			Assert.Same(item, visualizer.SelectedItem);
+		}
+
+		[Fact]
+		public void RegionsPaintedOnTheImageAreExportedAsMasksAndMeasured()
+		{
+			MetadataViewerControl metadata = new MetadataViewerControl();
+			VisualizationControl visualizer = Visualizer(metadata);
+			visualizer.ROIStatPanel = new DockPanel();
+			using (Host(visualizer, 1000, 700))
+			{
+				visualizer.AddImage(Image("Block", 4, (x, y, z) => x >= 2 && x <= 5 && y >= 2 && y <= 5 && z >= 1 && z <= 2 ? 100 : 0), 1, 1);
+				VisualizationWindow window = Get<List<VisualizationWindow>>(visualizer, "Windows")[0];
+				RenderItem image = visualizer.SelectedItem;
+				List<NodeMaskROIDefinition> exported = new List<NodeMaskROIDefinition>();
+				visualizer.ExportRoiEvt += n => exported.Add(n);
+				Func<Image4DBool> export = () =>
+				{
+					Call(visualizer, "exportRoiButton_ItemClick", null, null);
+					NodeMaskROIDefinition node = exported.Last();
+					node.BuildROI();
+					node.Evaluate();
+					return node.Outputs.Values.Single().GetValue<Image4DBool>();
+				};
+				Func<Image4DBool, int> count = m => Enumerable.Range(0, m.Count).Count(i => m[i]);
+
+				// The region-grow fill at the voxel under the viewport's centre takes the connected voxels of the brush's range.
+				RenderWindowControl view = Get<RenderWindowControl>(window, "WindowControl");
+				Assert.True(image.PickCords(new[] { view.Width / 2, view.Height / 2 }, Get<vtkRenderer>(window, "Renderer")));
+				Assert.Equal(100, image.PickValue().Single());
+				window.SetCircularBrush(image, 1.0);
+				Call(window, "RegionGrow", image.PickedCords);
+				Assert.True(visualizer.SelectedItem.IsRoi);
+				Image4DBool grown = export();
+				Assert.Equal("ROI 1", grown.Name);
+				Assert.Equal(32, count(grown));
+				Assert.True(grown[2, 5, 1] && !grown[1, 5, 1] && !grown[2, 5, 3]);
+
+				// The ROI statistics table measures every image under the mask.
+				Call(visualizer, "roiStatisticsButton_ItemClick", null, null);
+				GridEditControl table = (GridEditControl)Get<XtraTabControl>(metadata, "xtraTabControl").TabPages.Cast<TabPage>().Last().Controls[0];
+				DataRow stats = ((DataTable)Get<DevExpress.XtraGrid.GridControl>(table, "dataGridControl").DataSource).Rows[0];
+				Assert.Equal("100", stats["Mean"]);
+				Assert.Equal("0.032", stats["Volume cc"]);
+
+				// The brush paints a round footprint into a new blank ROI ("edit" on the image).
+				Select(visualizer, image);
+				Call(visualizer, "Edit_ButtonClick", null, new ButtonPressedEventArgs(new EditorButton { Tag = "edit" }));
+				window.SetCircularBrush(visualizer.SelectedItem, 1.0);
+				Call(window, "DrawBrush", new[] { 6, 6, 2 }, (byte)1);
+				Image4DBool brushed = export();
+				Assert.Equal(5, count(brushed));
+				Assert.True(brushed[6, 6, 2] && brushed[7, 6, 2] && brushed[6, 5, 2] && !brushed[7, 7, 2]);
+
+				// Convert to ROI takes the voxels inside the window range (lower bound exclusive).
+				Select(visualizer, image);
+				Call(visualizer, "convertToRoiButton_ItemClick", null, null);
+				Assert.Equal(32, count(export()));
+			}
+		}
+
+		[Fact]
+		public void DicomTagsOfAFileAreListedWithTheirSequences()
+		{
+			DicomDataset data = new DicomDataset();
+			data.Add(DicomTag.SOPClassUID, DicomUID.CTImageStorage);
+			data.Add(DicomTag.SOPInstanceUID, "1.2.3.4.5");
+			data.Add(DicomTag.PatientName, "Doe^Jane");
+			DicomDataset item = new DicomDataset();
+			item.Add(DicomTag.CodeValue, "C1");
+			data.Add(new DicomSequence(DicomTag.ConceptNameCodeSequence, item));
+			DicomFile file = new DicomFile(data);
+			file.FileMetaInfo.MediaStorageSOPClassUID = DicomUID.CTImageStorage;
+			file.FileMetaInfo.MediaStorageSOPInstanceUID = DicomUID.Parse("1.2.3.4.5");
+			file.FileMetaInfo.TransferSyntax = DicomTransferSyntax.ExplicitVRLittleEndian;
+			string path = TempFile(".dcm"), text = TempFile(".txt");
+			file.Save(path);
+			File.WriteAllText(text, "not DICOM");
+			MetadataViewerControl viewer = new MetadataViewerControl();
+			using (Host(viewer))
+			{
+				// TOOLS › View Dicom Tags of File…: one page per file, file meta information first.
+				viewer.AddPage(path);
+				viewer.AddPage(text);
+				XtraTabControl tabs = Get<XtraTabControl>(viewer, "xtraTabControl");
+				TabPage page = tabs.TabPages.Cast<TabPage>().Single();
+				Assert.Equal(Path.GetFileName(path), page.Text);
+				TreeList tree = (TreeList)page.Controls[0];
+				List<TreeListNode> rows = tree.Nodes.Cast<TreeListNode>().ToList();
+				Assert.StartsWith("(0002,", (string)rows[0].GetValue("Tag"));
+				TreeListNode name = rows.Single(r => ((string)r.GetValue("Tag")).EndsWith("Patient Name"));
+				Assert.Equal("Doe^Jane", name.GetValue("Value"));
+				Assert.Equal("PN", name.GetValue("Code"));
+				Assert.Equal("1.2.840.10008.5.1.4.1.1.2 (CT Image Storage)", rows.Single(r => ((string)r.GetValue("Tag")).EndsWith(" SOP Class UID") && ((string)r.GetValue("Tag")).StartsWith("(0008")).GetValue("Value"));
+				TreeListNode sequence = rows.Last();
+				Assert.Equal("Item 1", sequence.Nodes[0].GetValue("Tag"));
+				Assert.Equal("C1", sequence.Nodes[0].Nodes[0].GetValue("Value"));
+			}
+			File.Delete(path);
+			File.Delete(text);
+		}
+	}
+}
