@@ -55,7 +55,7 @@ namespace Mice.Tests.Run
 			panel.AddValueDisplaysFor(text, false);
 			Assert.Same(text.Outputs["Value"], panel.CurrentProcess.Nodes.OfType<NodeStringDisplay>().Single().Inputs["In"].ConnectedNodes.Single());
 			panel.CurrentProcess.Evaluating = true;
-			panel.AddValueDisplaysFor(add, false);
+			using (Quiet()) panel.AddValueDisplaysFor(add, false);
 			Assert.Equal(8, panel.CurrentProcess.Nodes.Count);
 		}
 
@@ -206,7 +206,7 @@ namespace Mice.Tests.Run
 
 			// Edit Group opens the inner process in a panel of its own, which refuses to run it.
 			MiceProcessControl editor = new MiceProcessControl { AttachedToGroup = true, AttachedGroup = group, CurrentProcess = group.GroupProcess };
-			editor.Evaluate();
+			using (Quiet()) editor.Evaluate();
 			Assert.All(group.GroupProcess.Nodes, n => Assert.False(n.RunError));
 
 			// Add To Library saves a process holding a copy of the group; a library menu item loads it back.
@@ -256,7 +256,7 @@ namespace Mice.Tests.Run
 
 			// Ctrl+G on such a selection only reports; the canvas keeps its nodes.
 			panel.SelectedNodes = new List<Node> { inner, loose };
-			panel.GroupSelected();
+			using (Quiet()) panel.GroupSelected();
 			Assert.Empty(panel.CurrentProcess.Nodes.OfType<NodeGroup>());
 			Assert.Equal(7, panel.CurrentProcess.Nodes.Count);
 		}

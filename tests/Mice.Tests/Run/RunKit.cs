@@ -14,16 +14,19 @@ namespace Mice.Tests.Run
 	{
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
-		static RunKit()
+		/// <summary>Keeps the program's plain messages from opening (they would wait for a click) until disposed.</summary>
+		public static IDisposable Quiet()
 		{
-			// Message boxes would wait for a click. The database panel reads the Quick Process folder
-			// beside the program, which the first commit does not ship.
+			bool was = Utility.UI.Dialog.Quiet;
 			Utility.UI.Dialog.Quiet = true;
-			if (!Directory.Exists(Utility.IO.Folders.QucikProcessFolder))
-			{
-				Utility.IO.Folders.QucikProcessFolder = Path.Combine(Path.GetTempPath(), "mice-run-tests", "Quick Process") + Path.DirectorySeparatorChar;
-				Directory.CreateDirectory(Utility.IO.Folders.QucikProcessFolder);
-			}
+			return new Undo(() => Utility.UI.Dialog.Quiet = was);
+		}
+
+		sealed class Undo : IDisposable
+		{
+			readonly Action undo;
+			public Undo(Action undo) { this.undo = undo; }
+			public void Dispose() { undo(); }
 		}
 
 		public static Form Host(Control control, int width = 640, int height = 480)

@@ -186,7 +186,7 @@ namespace Mice.Tests.Run
 				Assert.True(centre() < 40);
 
 				// Complex images are not shown.
-				visualizer.AddImage(Image4DComplex.CreateEmpty("Complex", 4, 4), 1, 1);
+				using (Quiet()) visualizer.AddImage(Image4DComplex.CreateEmpty("Complex", 4, 4), 1, 1);
 				Assert.Equal(0, window.MiceRenderer.NumberOfItems);
 			}
 		}
@@ -279,7 +279,7 @@ namespace Mice.Tests.Run
 			{
 				// TOOLS › View Dicom Tags of File…: one page per file, file meta information first.
 				viewer.AddPage(path);
-				viewer.AddPage(text);
+				using (Quiet()) viewer.AddPage(text);
 				XtraTabControl tabs = Get<XtraTabControl>(viewer, "xtraTabControl");
 				TabPage page = tabs.TabPages.Cast<TabPage>().Single();
 				Assert.Equal(Path.GetFileName(path), page.Text);
