@@ -258,6 +258,45 @@ namespace Mice.Tests.Run
 		}
 
 		[Fact]
+		public void InterpolateFillsTheSlicesBetweenPaintedOnesAndTheRoiGoesToTheDatabase()
+		{
+			string file = TempFile(".sqlite");
+			Utility.DataManagement.DataConnection connection = new Utility.DataManagement.DataConnection("roi", "", file);
+			Assert.True(new Utility.DataManagement.DataManagerMice(connection).CreateDB());
+			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
+			using (Host(visualizer, 1000, 700))
+			{
+				Image4DFloat image = Image("Patient", 5, (x, y, z) => x);
+				image.Metadata.AddOrUpdateValue("PatientID", "P1");
+				image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
+				visualizer.AddImage(image, 1, 1);
+				VisualizationWindow window = Get<List<VisualizationWindow>>(visualizer, "Windows")[0];
+				RenderItem roi = visualizer.AddRoi();
+				window.SetCircularBrush(roi, 2.0);
+				Call(window, "DrawBrush", new[] { 4, 4, 1 }, (byte)1);
+				Call(window, "DrawBrush", new[] { 4, 4, 3 }, (byte)1);
+
+				// Interpolate adds a new ROI whose slice between the painted ones is filled too.
+				Call(visualizer, "interpolateButton_Click", null, EventArgs.Empty);
+				RenderItem filled = visualizer.SelectedItem;
+				Assert.NotSame(roi, filled);
+				Func<int, int> painted = z => Enumerable.Range(0, 64).Count(i => filled.GetVoxelBool(i % 8, i / 8, z));
+				Assert.Equal(new[] { 0, 13, 13, 13, 0 }, Enumerable.Range(0, 5).Select(painted));
+
+				// Quick Export › To Database as › Mask stores it as a mask series of the selected database.
+				Get<Utility.DataManagement.DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
+				Call(visualizer, "qExportDBCTButton_ItemClick", null, null);
+				Utility.DataManagement.DataManager manager = connection.GetManager();
+				manager.OpenConnection();
+				DataRow series = manager.GetSeries().Rows.Cast<DataRow>().Single();
+				manager.CloseConnection();
+				Assert.Equal(filled.Item.Image4DName, series["SeriesName"]);
+				Assert.Equal("Image4DBool", series["MiceType"]);
+			}
+			File.Delete(file);
+		}
+
+		[Fact]
 		public void DicomTagsOfAFileAreListedWithTheirSequences()
 		{
 			DicomDataset data = new DicomDataset();
