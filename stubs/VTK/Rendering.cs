@@ -169,7 +169,7 @@ namespace Kitware.VTK
         public int GetUseShadows() { return Kept("UseShadows", 0); }
         public void SetAmbient(double r, double g, double b) { Keep(new[] { r, g, b }); }
         public void SetPass(vtkRenderPass pass) { Keep(pass); }
-        /// <summary>Fits the visible images: focal point at their centre, distance and parallel scale from their radius.</summary>
+        /// <summary>Fits the visible images and poly data: focal point at their centre, distance and parallel scale from their radius.</summary>
         public void ResetCamera()
         {
             double[] b = SoftwareRenderer.Bounds(this);
