@@ -24,8 +24,19 @@ using static Mice.Tests.Run.RunKit;
 namespace Mice.Tests.Run
 {
 	/// <summary>J25 output panels, J26 visualizer, J27 regions of interest, J28 DICOM tags.</summary>
-	public class ViewerTests
+	public class ViewerTests : IDisposable
 	{
+		readonly List<DatabaseControl> databases = new List<DatabaseControl>();
+
+		/// <summary>The database panel listens to a static event for the program's whole life; those made here stop listening.</summary>
+		public void Dispose()
+		{
+			System.Reflection.EventInfo changed = typeof(Utility.DataManagement.DataManager).GetEvent("DBChanged");
+			System.Reflection.MethodInfo handler = typeof(DatabaseControl).GetMethod("DataManager_DBChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			foreach (DatabaseControl d in databases)
+				changed.RemoveEventHandler(null, Delegate.CreateDelegate(changed.EventHandlerType, d, handler));
+		}
+
 		/// <summary>What a render window shows, read the way Copy to Clipboard and Export Image read it.</summary>
 		static Bitmap Frame(RenderWindowControl control)
 		{
@@ -148,10 +159,11 @@ namespace Mice.Tests.Run
 			}
 		}
 
-		static VisualizationControl Visualizer(MetadataViewerControl metadata)
+		VisualizationControl Visualizer(MetadataViewerControl metadata)
 		{
 			List<MiceProcessControl> panels = new List<MiceProcessControl> { new MiceProcessControl() };
-			return new VisualizationControl(panels, new DatabaseControl(panels, panels[0], metadata)) { DataViewer = metadata };
+			databases.Add(new DatabaseControl(panels, panels[0], metadata));
+			return new VisualizationControl(panels, databases.Last()) { DataViewer = metadata };
 		}
 
 		[Fact]
