@@ -17,7 +17,7 @@ namespace Kitware.VTK
     public class vtkObject : vtkObjectBase
     {
         public delegate void vtkObjectEventHandler(vtkObject sender, vtkObjectEventArgs e);
-#pragma warning disable CS0067 // InteractionEvt comes from the box widget's handles, which the drawing stand-in does not draw.
+#pragma warning disable CS0067 // InteractionEvt (the box widget's handles) and RenderEvt (an interactor that renders) never come: nothing is shown.
         public event vtkObjectEventHandler ModifiedEvt, CharEvt, KeyPressEvt, KeyReleaseEvt, LeftButtonPressEvt, RenderEvt,
             InteractionEvt, StartWindowLevelEvt, EndWindowLevelEvt, WindowLevelEvt, MouseMoveEvt,
             MouseWheelForwardEvt, MouseWheelBackwardEvt, LeaveEvt;
@@ -33,7 +33,6 @@ namespace Kitware.VTK
                 case "KeyPress": h = KeyPressEvt; break;
                 case "KeyRelease": h = KeyReleaseEvt; break;
                 case "LeftButtonPress": h = LeftButtonPressEvt; break;
-                case "Render": h = RenderEvt; break;
                 case "StartWindowLevel": h = StartWindowLevelEvt; break;
                 case "EndWindowLevel": h = EndWindowLevelEvt; break;
                 case "WindowLevel": h = WindowLevelEvt; break;
@@ -66,7 +65,7 @@ namespace Kitware.VTK
 
         protected T Kept<T>(string key, T fallback) { return values.TryGetValue(key, out object v) && v is T t ? t : fallback; }
 
-        /// <summary>A kept value, for the drawing stand-in.</summary>
+        /// <summary>A kept value, for the window control, picking and camera fit.</summary>
         internal T Value<T>(string key, T fallback) { return Kept(key, fallback); }
     }
 
@@ -114,13 +113,6 @@ namespace Kitware.VTK
 
         /// <summary>The inputs of a port as set: data objects or upstream output ports.</summary>
         internal List<object> Sources(int port = 0) { return Port(port); }
-
-        /// <summary>Voxel reader of this algorithm's image output; image filters override it to read lazily.</summary>
-        internal virtual VoxelSampler Sampler()
-        {
-            Update();
-            return (GetOutputDataObject(0) as vtkImageData)?.Sampler();
-        }
 
         protected virtual vtkDataObject NewOutput() { return null; }
         protected virtual void Execute() { }

@@ -139,17 +139,6 @@ namespace Kitware.VTK
         public void SetScalarComponentFromDouble(int x, int y, int z, int c, double v) { this[Index(x, y, z, c)] = v; }
         public void SetScalarComponentFromFloat(int x, int y, int z, int c, float v) { this[Index(x, y, z, c)] = v; }
 
-        /// <summary>Reads the components of a voxel given by its index from the extent's start; null while no scalars are allocated.</summary>
-        internal VoxelSampler Sampler()
-        {
-            if (bytes == 0) return null;
-            return new VoxelSampler(this, Components, (x, y, z, v) =>
-            {
-                long i = (((long)z * Dim(1) + y) * Dim(0) + x) * Components;
-                for (int c = 0; c < Components; c++) v[c] = this[i + c];
-            });
-        }
-
         /// <summary>Component 0 of the z-th slice of the extent, as floats.</summary>
         internal float[] Slice(int z)
         {

@@ -58,29 +58,13 @@ namespace Kitware.VTK
             if (input == null) return;
             im.CopyStructure(input);
             im.AllocateScalars(3, format);
-            double[] o = new double[format];
+            if (table == null) { vtkLookupTable lut = new vtkLookupTable(); lut.Build(); table = lut; }
             for (long v = 0, n = input.GetNumberOfPoints(); v < n; v++)
             {
-                Map(input[v * input.Components], o);
-                for (int k = 0; k < format; k++) im[v * format + k] = o[k];
+                double[] c = table.MapValue(input[v * input.Components]);
+                if (format == 1) im[v] = Byte(0.30 * c[0] + 0.59 * c[1] + 0.11 * c[2]);
+                else for (int k = 0; k < format; k++) im[v * format + k] = Byte(c[k]);
             }
-        }
-
-        /// <summary>Maps voxel by voxel as they are read, for the drawing stand-in.</summary>
-        internal override VoxelSampler Sampler()
-        {
-            VoxelSampler input = VoxelSampler.Of(Sources().FirstOrDefault());
-            if (input == null) return null;
-            double[] v = new double[input.Components];
-            return new VoxelSampler(input.Grid, format, (x, y, z, o) => { input.Read(x, y, z, v); Map(v[0], o); });
-        }
-
-        void Map(double value, double[] o)
-        {
-            if (table == null) { vtkLookupTable lut = new vtkLookupTable(); lut.Build(); table = lut; }
-            double[] c = table.MapValue(value);
-            if (format == 1) o[0] = Byte(0.30 * c[0] + 0.59 * c[1] + 0.11 * c[2]);
-            else for (int k = 0; k < format; k++) o[k] = Byte(c[k]);
         }
 
         static double Byte(double c) { return Math.Round(Math.Max(0, Math.Min(1, c)) * 255); }
@@ -107,23 +91,6 @@ namespace Kitware.VTK
                     for (int c = 0; c < i.Components; c++) im[v * total + k++] = i[v * i.Components + c];
             }
         }
-
-        /// <summary>Concatenates voxel by voxel as they are read, for the drawing stand-in.</summary>
-        internal override VoxelSampler Sampler()
-        {
-            VoxelSampler[] inputs = Sources().Select(VoxelSampler.Of).Where(s => s != null && s.Grid.GetNumberOfPoints() > 0).ToArray();
-            if (inputs.Length == 0) return null;
-            double[][] parts = inputs.Select(s => new double[s.Components]).ToArray();
-            return new VoxelSampler(inputs[0].Grid, parts.Sum(p => p.Length), (x, y, z, o) =>
-            {
-                int k = 0;
-                for (int i = 0; i < inputs.Length; i++)
-                {
-                    inputs[i].Read(x, y, z, parts[i]);
-                    foreach (double d in parts[i]) o[k++] = d;
-                }
-            });
-        }
     }
 
     /// <summary>Passes its input through whole (the streaming pieces make no difference to the result).</summary>
@@ -131,6 +98,5 @@ namespace Kitware.VTK
     {
         public static vtkImageDataStreamer New() { return new vtkImageDataStreamer(); }
         protected override void Execute() { output = Input() as vtkImageData ?? new vtkImageData(); }
-        internal override VoxelSampler Sampler() { return VoxelSampler.Of(Sources().FirstOrDefault()); }
     }
 }

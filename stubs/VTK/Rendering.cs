@@ -1,8 +1,6 @@
-// Stand-in for Kitware.VTK's rendering (window control, window, renderer, camera, props, mappers, interaction, widgets, passes, sources): keeps what is set; Drawing.cs paints it.
+// Stand-in for Kitware.VTK's rendering (window control, window, renderer, camera, props, mappers, interaction, widgets, passes, sources): keeps what is set and draws nothing; Picking.cs finds what is under the mouse and fits the camera.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -10,8 +8,8 @@ using System.Windows.Forms;
 namespace Kitware.VTK
 {
     /// <summary>
-    /// A panel showing a render window that already has one renderer and an interactor. Mouse and keys go to the
-    /// interactor and its style as VTK's do (positions from the bottom-left corner, left drag is window/level).
+    /// An empty panel holding a render window that already has one renderer and an interactor. Mouse and keys go to
+    /// the interactor and its style as VTK's do (positions from the bottom-left corner, left drag is window/level).
     /// </summary>
     public class RenderWindowControl : UserControl
     {
@@ -19,14 +17,9 @@ namespace Kitware.VTK
 
         public RenderWindowControl()
         {
-            SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.Selectable, true);
+            SetStyle(ControlStyles.Selectable, true);
             RenderWindow.AddRenderer(new vtkRenderer());
             RenderWindow.Control = this;
-        }
-
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            using (Bitmap frame = SoftwareRenderer.Frame(RenderWindow, ClientSize)) e.Graphics.DrawImageUnscaled(frame, 0, 0);
         }
 
         vtkRenderWindowInteractor Interactor => RenderWindow.GetInteractor();
@@ -112,15 +105,7 @@ namespace Kitware.VTK
         public void AddRenderer(vtkRenderer r) { renderers.Items.Add(r); r.Window = this; }
         public void RemoveRenderer(vtkRenderer r) { renderers.Items.Remove(r); }
         public void MakeCurrent() { }
-
-        /// <summary>Has the window control repaint (from any thread).</summary>
-        public void Render()
-        {
-            Control c = Control;
-            if (c == null || c.IsDisposed || !c.IsHandleCreated) return;
-            if (c.InvokeRequired) c.BeginInvoke((Action)c.Invalidate);
-            else c.Invalidate();
-        }
+        public void Render() { }
         public void SetAAFrames(int n) { Keep(n); }
         public void SetAlphaBitPlanes(int n) { Keep(n); }
         public void SetLineSmoothing(int n) { Keep(n); }
@@ -172,7 +157,7 @@ namespace Kitware.VTK
         /// <summary>Fits the visible images and poly data: focal point at their centre, distance and parallel scale from their radius.</summary>
         public void ResetCamera()
         {
-            double[] b = SoftwareRenderer.Bounds(this);
+            double[] b = Picking.Bounds(this);
             if (b == null) return;
             double[] centre = { (b[0] + b[1]) / 2, (b[2] + b[3]) / 2, (b[4] + b[5]) / 2 };
             double radius = 0.5 * Math.Sqrt(Math.Pow(b[1] - b[0], 2) + Math.Pow(b[3] - b[2], 2) + Math.Pow(b[5] - b[4], 2));
@@ -490,7 +475,7 @@ namespace Kitware.VTK
         public void GetPickPosition(IntPtr xyz) { Marshal.Copy(position, 0, xyz, 3); }
     }
 
-    /// <summary>Picks the voxel of the drawn image slices (or of those in the pick list) under a display position.</summary>
+    /// <summary>Picks the voxel of the renderer's image slices (or of those in the pick list) under a display position.</summary>
     public class vtkCellPicker : vtkAbstractPicker
     {
         long cell = -1;
@@ -499,8 +484,9 @@ namespace Kitware.VTK
 
         public int Pick(double x, double y, double z, vtkRenderer renderer)
         {
-            IEnumerable<vtkImageSlice> slices = Kept("PickFromList", 0) != 0 ? pickList.OfType<vtkImageSlice>() : SoftwareRenderer.Slices(renderer);
-            return SoftwareRenderer.Pick(renderer, x, y, slices, out position, out cell) ? 1 : 0;
+            IEnumerable<vtkImageSlice> slices = Kept("PickFromList", 0) != 0 ? pickList.OfType<vtkImageSlice>() : Picking.Slices(renderer);
+            cell = Picking.Pick(renderer, x, y, slices, out position);
+            return cell >= 0 ? 1 : 0;
         }
 
         public long GetCellId() { return cell; }
@@ -565,7 +551,7 @@ namespace Kitware.VTK
         public void SetRepresentation(vtkBoxRepresentation r) { Keep(r); }
     }
 
-    /// <summary>The window's picture as an RGB image, rows from the bottom up as VTK keeps them.</summary>
+    /// <summary>An RGB image of the window's size in black: the stand-in draws nothing.</summary>
     public class vtkWindowToImageFilter : vtkAlgorithm
     {
         vtkRenderWindow window;
@@ -575,26 +561,10 @@ namespace Kitware.VTK
 
         protected override void Execute()
         {
-            using (Bitmap frame = SoftwareRenderer.Frame(window, window.Control?.ClientSize ?? new Size(1, 1)))
-            {
-                int w = frame.Width, h = frame.Height;
-                int[] pixels = new int[w * h];
-                BitmapData data = frame.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                for (int j = 0; j < h; j++) Marshal.Copy(data.Scan0 + j * data.Stride, pixels, j * w, w);
-                frame.UnlockBits(data);
-                vtkImageData im = new vtkImageData();
-                im.SetDimensions(w, h, 1);
-                im.AllocateScalars(3, 3);
-                for (int j = 0; j < h; j++)
-                    for (int i = 0; i < w; i++)
-                    {
-                        Color c = Color.FromArgb(pixels[(h - 1 - j) * w + i]);
-                        im.SetScalarComponentFromDouble(i, j, 0, 0, c.R);
-                        im.SetScalarComponentFromDouble(i, j, 0, 1, c.G);
-                        im.SetScalarComponentFromDouble(i, j, 0, 2, c.B);
-                    }
-                output = im;
-            }
+            vtkImageData im = new vtkImageData();
+            im.SetDimensions(Math.Max(1, window.Control?.Width ?? 1), Math.Max(1, window.Control?.Height ?? 1), 1);
+            im.AllocateScalars(3, 3);
+            output = im;
         }
     }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -107,13 +106,6 @@ namespace Mice.Tests.Run
 			string folder = Path.Combine(Path.GetTempPath(), "mice-run-tests");
 			Directory.CreateDirectory(folder);
 			return Path.Combine(folder, Guid.NewGuid().ToString("N") + extension);
-		}
-
-		/// <summary>A pixel of a bitmap as its grey level (the mean of red, green and blue).</summary>
-		public static int Grey(Bitmap bitmap, int x, int y)
-		{
-			Color c = bitmap.GetPixel(x, y);
-			return (c.R + c.G + c.B) / 3;
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -17,7 +16,6 @@ using Mice.Controls;
 using Mice.Controls.Visualization;
 using Mice.Nodes;
 using Mice.Types;
-using Mice.Utility.Painting;
 using Xunit;
 using static Mice.Tests.Run.RunKit;
 
@@ -35,15 +33,6 @@ namespace Mice.Tests.Run
 			System.Reflection.MethodInfo handler = typeof(DatabaseControl).GetMethod("DataManager_DBChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			foreach (DatabaseControl d in databases)
 				changed.RemoveEventHandler(null, Delegate.CreateDelegate(changed.EventHandlerType, d, handler));
-		}
-
-		/// <summary>What a render window shows, read the way Copy to Clipboard and Export Image read it.</summary>
-		static Bitmap Frame(RenderWindowControl control)
-		{
-			vtkWindowToImageFilter shot = vtkWindowToImageFilter.New();
-			shot.SetInput(control.RenderWindow);
-			shot.Update();
-			return BitmapHelper.FromVtkImageData((vtkImageData)shot.GetOutputDataObject(0));
 		}
 
 		static void MouseAt(Control control, int x, int y)
@@ -67,19 +56,15 @@ namespace Mice.Tests.Run
 				Assert.Equal("Out", Get<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem.ToString());
 				Assert.Equal(2, slices.Maximum);
 
-				// The slice is drawn with the window spanning its own values: black on the left, white on the right.
-				Func<int[]> middleRow = () => { Bitmap b = Frame(view); return Enumerable.Range(0, b.Width).Select(x => Grey(b, x, b.Height / 2)).ToArray(); };
-				int[] row = middleRow();
-				Assert.Equal(0, row.Min());
-				Assert.Equal(255, row.Max());
-				Assert.True(Array.IndexOf(row, 0) < Array.IndexOf(row, 255));
+				// The first slice is shown with the window spanning its own values (x + 10 z, x of 0..7).
+				Assert.Equal(new[] { 0.0, 7.0 }, new[] { outputs.WindowMin, outputs.WindowMax });
 
-				// Unlocked, each slice gets its own window; locked, the window stays and lower slices go black.
+				// Unlocked, each slice gets its own window; locked, the window stays.
 				slices.Value = 2;
-				Assert.Equal(255, middleRow().Max());
+				Assert.Equal(new[] { 20.0, 27.0 }, new[] { outputs.WindowMin, outputs.WindowMax });
 				Get<CheckButton>(outputs, "lockButton").Checked = true;
 				slices.Value = 0;
-				Assert.True(middleRow().Max() < 40);
+				Assert.Equal(new[] { 20.0, 27.0 }, new[] { outputs.WindowMin, outputs.WindowMax });
 
 				// Moving the mouse over the image reads the voxel under it (indices shown from 1).
 				MouseAt(view, view.Width / 3, view.Height / 2);
@@ -148,9 +133,9 @@ namespace Mice.Tests.Run
 				Assert.Equal(shown.ROIName, Get<LabelControl>(outputs, "nameLabel").Text);
 				Assert.StartsWith((shown.Volume / 1000d).ToString("0.00") + " cm³", Get<LabelControl>(outputs, "volumeLabel").Text);
 
-				// The contour lines are drawn in green.
-				Bitmap frame = Frame(Get<RenderWindowControl>(outputs, "windowControl"));
-				Assert.Contains(Enumerable.Range(0, frame.Width * frame.Height).Select(i => frame.GetPixel(i % frame.Width, i / frame.Width)), c => c.G > c.R + 60);
+				// The structure's contours are computed and put on the view.
+				Assert.True(shown.Contours.GetNumberOfPoints() > 0);
+				Assert.NotNull(Get<vtkActor>(outputs, "contourActor"));
 
 				Call(outputs, "addToProcessButton_Click", null, EventArgs.Empty);
 				NodeStructProcessor processor = Assert.IsType<NodeStructProcessor>(added);
@@ -175,31 +160,35 @@ namespace Mice.Tests.Run
 				// IMAGE OUTPUTS › visualize puts the image on layer 1 of viewport 1.
 				visualizer.AddImage(Image("Steps", 4, (x, y, z) => 100 * z), 1, 1);
 				VisualizationWindow window = Get<List<VisualizationWindow>>(visualizer, "Windows")[0];
-				Assert.Equal(1, window.MiceRenderer.NumberOfItems);
-				Assert.Equal(3, window.MiceRenderer.MaxSlice);
-				Func<int> centre = () => { Bitmap b = window.GetBitmapCurrentFrame(); return Grey(b, b.Width / 2, b.Height / 2); };
+				Mice.Visualization.MiceRenderer view = window.MiceRenderer;
+				Func<double[]> focus = () => view.Camera.GetFocalPoint();
+				Assert.Equal(1, view.NumberOfItems);
+				Assert.Equal(3, view.MaxSlice);
 
-				// The axial view starts in the middle (z = 2 of 0..3, window 0..300); up and down step through z.
-				Assert.Equal(170, centre());
+				// The axial view starts in the middle (z = 2 of 0..3, slices counted from the top), the camera's focal point on it; up and down step through z.
+				Assert.Equal(Image4D.ImagePlane.XY, view.DataPlane);
+				Assert.Equal(1, view.CurrentSlice);
+				Assert.Equal(2, focus()[2], 6);
 				window.SliceUp();
-				Assert.Equal(255, centre());
+				Assert.Equal(3, focus()[2], 6);
 				window.SliceDown();
 				window.SliceDown();
-				Assert.Equal(85, centre());
+				Assert.Equal(1, focus()[2], 6);
 
-				// Sagittal: z runs up the viewport.
+				// Sagittal: slices step along x from the middle, z runs up the viewport.
 				window.SetViewMode(Mice.Visualization.MiceRenderer.ViewportViewMode.SAG);
-				Bitmap sagittal = window.GetBitmapCurrentFrame();
-				Assert.True(Grey(sagittal, sagittal.Width / 2, sagittal.Height / 2 - 30) > Grey(sagittal, sagittal.Width / 2, sagittal.Height / 2 + 30));
+				Assert.Equal(Image4D.ImagePlane.YZ, view.DataPlane);
+				Assert.Equal(7, view.MaxSlice);
+				Assert.Equal(4, focus()[0], 6);
+				Assert.Equal(1, view.Camera.GetViewUp()[2], 6);
 
 				// The item's delete button empties the viewport.
 				Call(visualizer, "Edit_ButtonClick", null, new ButtonPressedEventArgs(new EditorButton { Tag = "delete" }));
-				Assert.Equal(0, window.MiceRenderer.NumberOfItems);
-				Assert.True(centre() < 40);
+				Assert.Equal(0, view.NumberOfItems);
 
 				// Complex images are not shown.
 				using (Quiet()) visualizer.AddImage(Image4DComplex.CreateEmpty("Complex", 4, 4), 1, 1);
-				Assert.Equal(0, window.MiceRenderer.NumberOfItems);
+				Assert.Equal(0, view.NumberOfItems);
 			}
 		}
 
