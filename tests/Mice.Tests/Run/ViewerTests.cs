@@ -266,6 +266,7 @@ namespace Mice.Tests.Run
 			Assert.True(new Utility.DataManagement.DataManagerMice(connection).CreateDB());
 			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
 			using (Host(visualizer, 1000, 700))
+			using (Host(databases.Last()))
 			{
 				Image4DFloat image = Image("Patient", 5, (x, y, z) => x);
 				image.Metadata.AddOrUpdateValue("PatientID", "P1");
@@ -284,8 +285,9 @@ namespace Mice.Tests.Run
 				Func<int, int> painted = z => Enumerable.Range(0, 64).Count(i => filled.GetVoxelBool(i % 8, i / 8, z));
 				Assert.Equal(new[] { 0, 13, 13, 13, 0 }, Enumerable.Range(0, 5).Select(painted));
 
-				// Quick Export › To Database as › Mask stores it as a mask series of the selected database.
+				// Quick Export › To Database as › Mask stores it as a mask series of the database selected (as the database panel selects it).
 				Get<Utility.DataManagement.DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
+				databases.Last().Manager = connection.GetManager();
 				Call(visualizer, "qExportDBCTButton_ItemClick", null, null);
 				Utility.DataManagement.DataManager manager = connection.GetManager();
 				manager.OpenConnection();
