@@ -8,7 +8,7 @@ namespace Mice
     /// Random samples for the noise and simulation nodes, drawn with MathNet's distributions from
     /// one thread-safe generator, since nodes run on several threads at once.
     /// </summary>
-    internal static class Mathematics
+    public static class Mathematics
     {
         private static readonly Random random = SystemRandomSource.Default;
 
@@ -18,6 +18,22 @@ namespace Mice
         public static double rand()
         {
             return random.NextDouble();
+        }
+
+        /// <summary>
+        /// Uniform on [0, x), as the expression nodes' help offers it.
+        /// </summary>
+        public static double rand(double x)
+        {
+            return x * random.NextDouble();
+        }
+
+        /// <summary>
+        /// Exponential with the given rate.
+        /// </summary>
+        public static double rande(double rate)
+        {
+            return Exponential.Sample(random, rate);
         }
 
         public static double randn(double mean, double sd)

@@ -178,7 +178,7 @@ namespace DevExpress.XtraVerticalGrid
         public void UpdateData()
         {
             EndEdit(false);
-            BuildRows();
+            BuildRows(true);
         }
 
         public override void Refresh()
@@ -208,22 +208,31 @@ namespace DevExpress.XtraVerticalGrid
 
         static IEnumerable<BaseRow> AllRows(IEnumerable<BaseRow> rows) => rows.SelectMany(r => new[] { r }.Concat(AllRows(r.Children)));
 
-        void BuildRows()
+        /// <summary>Rows anew from the object; rows of the same property keep their expansion, and on a re-read of the same object their appearance.</summary>
+        void BuildRows(bool sameObject = false)
         {
-            var expanded = new HashSet<string>(AllRows(Rows).Where(r => r.Expanded).Select(r => r.Name + "/" + r.Level));
+            var before = AllRows(Rows).GroupBy(r => r.Name + "/" + r.Level).ToDictionary(g => g.Key, g => g.First());
             Rows.Clear();
             if (selectedObject != null)
                 foreach (var row in MakeRows(selectedObject, 0))
                 {
                     Rows.Add(row);
-                    foreach (var r in AllRows(new[] { row })) r.Expanded = expanded.Contains(r.Name + "/" + r.Level);
+                    foreach (var r in AllRows(new[] { row }))
+                        if (before.TryGetValue(r.Name + "/" + r.Level, out BaseRow was))
+                        {
+                            r.Expanded = was.Expanded;
+                            if (sameObject) r.Appearance.Assign(was.Appearance);
+                        }
                 }
             Relayout();
         }
 
         IEnumerable<BaseRow> MakeRows(object target, int level)
         {
-            var props = TypeDescriptor.GetProperties(target, new Attribute[] { BrowsableAttribute.Yes }).Cast<PropertyDescriptor>();
+            // As the WinForms grid: an object whose type converter lists properties shows those.
+            var browsable = new Attribute[] { BrowsableAttribute.Yes };
+            var converter = TypeDescriptor.GetConverter(target);
+            var props = (converter.GetPropertiesSupported() ? converter.GetProperties(null, target, browsable) : TypeDescriptor.GetProperties(target, browsable)).Cast<PropertyDescriptor>();
             if (OptionsBehavior.PropertySort != PropertySort.NoSort) props = props.OrderBy(p => p.Category).ThenBy(p => p.DisplayName);
             foreach (var p in props)
             {
