@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -26,8 +25,6 @@ namespace Mice.Tests.Processes
 
 		public MainWindow()
 		{
-			// The program's "Quick Process" folder is not shipped yet; the database panel lists it.
-			Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Quick Process"));
 			ApplicationLayoutSettings.CurrentLayout = "Advanced";
 			timer.Tick += (s, e) => Modals.Answer(Answers, Dialogs);
 			timer.Start();
@@ -57,7 +54,18 @@ namespace Mice.Tests.Processes
 			Answers.Enqueue("Don't Save");
 			Form.Close();
 			timer.Stop();
+			// The program has one window for its lifetime; this one stops listening to the static
+			// events it joined, so later windows and tests do not reach a closed one.
+			Forget(typeof(Rennovia.Licensing.LicenseManager), "AfterLicenseVerification", Form, "LicenseManager_AfterLicenseVerification");
+			Forget(typeof(Rennovia.Licensing.LicenseManager), "Log", Form, "LicenseManager_Log");
+			Forget(typeof(Mice.Utility.DataManagement.DataManager), "DBChanged", Field<DatabaseControl>("databaseControl"), "DataManager_DBChanged");
 			Form.Dispose();
+		}
+
+		static void Forget(Type source, string evt, object listener, string handler)
+		{
+			var e = source.GetEvent(evt);
+			e.RemoveEventHandler(null, Delegate.CreateDelegate(e.EventHandlerType, listener, handler));
 		}
 	}
 
