@@ -35,21 +35,32 @@ namespace Mice.Tests.Processes
 			{
 				Assert.Single(w.Panels);
 				w.Click("barButtonItem24");
+				Assert.Equal(2, w.Panels.Count);
 				var plus = All(w.Form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == "Add New Process");
 				plus.PerformClick();
 				Assert.Equal(3, w.Panels.Count);
 				Assert.Same(w.Panels.Last(), w.Selected);
 
+				// The tab holds a group whose own tab is open; it closes along with it.
 				var tab = w.Panels.Last();
-				tab.Add(new NodeGenerateDouble());
+				var input = new NodeIORepeater(typeof(double)) { Desc = "in" };
+				var output = new NodeIORepeater(typeof(double)) { Desc = "out" };
+				input.DoConnection(input.Outputs["Out"], output.Inputs["In"]);
+				var group = MiceProcess.CreateGroup(new List<Node> { input, output });
+				tab.Add(group);
+				tab.SelectedNode = group;
+				w.Click("barButtonItem73");
+				var groupTab = w.Panels.Single(p => p.AttachedToGroup);
 				Assert.Equal("New Process *", tab.ParentDockPanel.Text);
 				var close = w.Field<DockManager>("dockManager").DockController;
 				w.Answers.Enqueue("Cancel");
 				close.Close(tab.ParentDockPanel);
 				Assert.Contains(tab, w.Panels);
+				Assert.Equal(4, w.Panels.Count);
 				w.Answers.Enqueue("Don't Save");
 				close.Close(tab.ParentDockPanel);
 				Assert.DoesNotContain(tab, w.Panels);
+				Assert.DoesNotContain(groupTab, w.Panels);
 				Assert.True(tab.IsDisposed);
 				Assert.Equal(2, w.Dialogs.Count(d => d.StartsWith("Save?")));
 
