@@ -1477,7 +1477,7 @@ namespace Mice.Utility.Dicom
                         }
                         // Columns come from the first sorted slice, but Rows from dcmFiles[0]. The
                         // casts to ushort wrap sizes above 65535.
-                        outImage = Image4DFloat.CreateEmpty(GetName(dcmFiles[kvp.Key].Dataset), dcmFiles[kvp.Key].Dataset.Get<ushort>(DicomTag.Columns, 0), dcmFiles[0].Dataset.Get<ushort>(DicomTag.Rows, 0), (int)(ushort)tlen, (int)(ushort)zlen, pixelSizes[0], pixelSizes[1], pixelz, start2, rot, new MetaData(zlen), timeOffsets);
+                        outImage = Image4DFloat.CreateEmpty(GetName(dcmFiles[kvp.Key].Dataset), dcmFiles[kvp.Key].Dataset.Get<ushort>(DicomTag.Columns, 0), dcmFiles[0].Dataset.Get<ushort>(DicomTag.Rows, 0), (int)(ushort)(tlen * dcmFiles[kvp.Key].Dataset.GetSingleValueOrDefault(DicomTag.NumberOfFrames, 1)), (int)(ushort)zlen, pixelSizes[0], pixelSizes[1], pixelz, start2, rot, new MetaData(zlen), timeOffsets);
                     }
                     // Dataset metadata is recorded once per time point, from its first slice.
                     if (frameCounter < 1)
@@ -1494,7 +1494,7 @@ namespace Mice.Utility.Dicom
                     }
 
                     AddFileToSlice(dcmFiles[kvp.Key], frameCounter, timeCounter, outImage);
-                    frameCounter++;
+                    frameCounter += dcmFiles[kvp.Key].Dataset.GetSingleValueOrDefault(DicomTag.NumberOfFrames, 1);
                 }
                 timeCounter++;
             }
