@@ -104,7 +104,8 @@ namespace itk.simple
         }
     }
 
-    public class ConvolutionImageFilter : FourierFilter
+    /// <summary>The kernel normalisation, boundary condition and output region that convolution and Landweber deconvolution share.</summary>
+    public abstract class KernelFilter : FourierFilter
     {
         public sealed class BoundaryConditionType : SwigEnum
         {
@@ -121,14 +122,19 @@ namespace itk.simple
             public static readonly OutputRegionModeType VALID = new OutputRegionModeType("VALID", 1);
         }
 
-        bool normalize;
+        internal bool normalize;
         BoundaryConditionType boundary = BoundaryConditionType.ZERO_FLUX_NEUMANN_PAD;
         OutputRegionModeType region = OutputRegionModeType.SAME;
         public void SetNormalize(bool b) => normalize = b;
         public void SetBoundaryCondition(BoundaryConditionType b) { if (b != null) boundary = b; }
         public void SetOutputRegionMode(OutputRegionModeType r) { if (r != null) region = r; }
+        internal int Boundary => boundary.swigValue;
+        internal bool Valid => region == OutputRegionModeType.VALID;
+    }
 
-        public Image Execute(Image img, Image kernel) => Convolve(img, kernel, normalize, boundary.swigValue, region == OutputRegionModeType.VALID);
+    public class ConvolutionImageFilter : KernelFilter
+    {
+        public Image Execute(Image img, Image kernel) => Convolve(img, kernel, normalize, Boundary, Valid);
     }
 
     public class FFTConvolutionImageFilter : FourierFilter
@@ -137,16 +143,14 @@ namespace itk.simple
     }
 
     /// <summary>Landweber iterations from f = g: f += alpha·(k′ ∗ (g − k ∗ f)), k′ the mirrored kernel; the projected form keeps f ≥ 0.</summary>
-    public abstract class LandweberFilter : FourierFilter
+    public abstract class LandweberFilter : KernelFilter
     {
         double alpha = 0.1;
         int iterations = 1;
-        bool normalize;
         public void SetAlpha(double v) => alpha = v;
-        public void SetNormalize(bool b) => normalize = b;
         public void SetNumberOfIterations(int n) => iterations = Math.Max(0, n);
 
-        internal Image Run(Image img, Image kernel, int boundary, bool valid, bool project)
+        internal Image Run(Image img, Image kernel, bool project)
         {
             Start();
             double[] kv = kernel.Read(), g = img.Read(), f = (double[])g.Clone();
@@ -155,65 +159,27 @@ namespace itk.simple
             var mirrored = kernel.Like(kernel.Type, kv.Reverse().ToArray());
             for (int it = 0; it < iterations; it++)
             {
-                var kf = Convolve(img.Like(PixelIDValueEnum.sitkFloat64, f), kernel, false, boundary, false).Read();
-                var u = Convolve(img.Like(PixelIDValueEnum.sitkFloat64, g.Select((v, i) => v - kf[i]).ToArray()), mirrored, false, boundary, false).Read();
+                var kf = Convolve(img.Like(PixelIDValueEnum.sitkFloat64, f), kernel, false, Boundary, false).Read();
+                var u = Convolve(img.Like(PixelIDValueEnum.sitkFloat64, g.Select((v, i) => v - kf[i]).ToArray()), mirrored, false, Boundary, false).Read();
                 for (int i = 0; i < f.Length; i++) f[i] = project ? Math.Max(0, f[i] + alpha * u[i]) : f[i] + alpha * u[i];
             }
             var res = img.Like(PixelIDValueEnum.sitkFloat32, f);
-            if (!valid) return Done(res);
+            if (!Valid) return Done(res);
             // The valid region of a convolution with the kernel: the same crop as a centred impulse of the kernel's size.
             var kg = Grid.Of(kernel);
             var delta = new double[kv.Length];
             delta[kg.Idx(kg.nx / 2, kg.ny / 2, kg.nz / 2)] = 1;
-            return Done(Convolve(res, kernel.Like(kernel.Type, delta), false, boundary, true));
+            return Done(Convolve(res, kernel.Like(kernel.Type, delta), false, Boundary, true));
         }
     }
 
     public class LandweberDeconvolutionImageFilter : LandweberFilter
     {
-        public sealed class BoundaryConditionType : SwigEnum
-        {
-            BoundaryConditionType(string n, int v) : base(n, v) { }
-            public static readonly BoundaryConditionType ZERO_PAD = new BoundaryConditionType("ZERO_PAD", 0);
-            public static readonly BoundaryConditionType ZERO_FLUX_NEUMANN_PAD = new BoundaryConditionType("ZERO_FLUX_NEUMANN_PAD", 1);
-            public static readonly BoundaryConditionType PERIODIC_PAD = new BoundaryConditionType("PERIODIC_PAD", 2);
-        }
-
-        public sealed class OutputRegionModeType : SwigEnum
-        {
-            OutputRegionModeType(string n, int v) : base(n, v) { }
-            public static readonly OutputRegionModeType SAME = new OutputRegionModeType("SAME", 0);
-            public static readonly OutputRegionModeType VALID = new OutputRegionModeType("VALID", 1);
-        }
-
-        BoundaryConditionType boundary = BoundaryConditionType.ZERO_FLUX_NEUMANN_PAD;
-        OutputRegionModeType region = OutputRegionModeType.SAME;
-        public void SetBoundaryCondition(BoundaryConditionType b) { if (b != null) boundary = b; }
-        public void SetOutputRegionMode(OutputRegionModeType r) { if (r != null) region = r; }
-        public Image Execute(Image img, Image kernel) => Run(img, kernel, boundary.swigValue, region == OutputRegionModeType.VALID, false);
+        public Image Execute(Image img, Image kernel) => Run(img, kernel, false);
     }
 
     public class ProjectedLandweberDeconvolutionImageFilter : LandweberFilter
     {
-        public sealed class BoundaryConditionType : SwigEnum
-        {
-            BoundaryConditionType(string n, int v) : base(n, v) { }
-            public static readonly BoundaryConditionType ZERO_PAD = new BoundaryConditionType("ZERO_PAD", 0);
-            public static readonly BoundaryConditionType ZERO_FLUX_NEUMANN_PAD = new BoundaryConditionType("ZERO_FLUX_NEUMANN_PAD", 1);
-            public static readonly BoundaryConditionType PERIODIC_PAD = new BoundaryConditionType("PERIODIC_PAD", 2);
-        }
-
-        public sealed class OutputRegionModeType : SwigEnum
-        {
-            OutputRegionModeType(string n, int v) : base(n, v) { }
-            public static readonly OutputRegionModeType SAME = new OutputRegionModeType("SAME", 0);
-            public static readonly OutputRegionModeType VALID = new OutputRegionModeType("VALID", 1);
-        }
-
-        BoundaryConditionType boundary = BoundaryConditionType.ZERO_FLUX_NEUMANN_PAD;
-        OutputRegionModeType region = OutputRegionModeType.SAME;
-        public void SetBoundaryCondition(BoundaryConditionType b) { if (b != null) boundary = b; }
-        public void SetOutputRegionMode(OutputRegionModeType r) { if (r != null) region = r; }
-        public Image Execute(Image img, Image kernel) => Run(img, kernel, boundary.swigValue, region == OutputRegionModeType.VALID, true);
+        public Image Execute(Image img, Image kernel) => Run(img, kernel, true);
     }
 }
