@@ -16,7 +16,6 @@ namespace itk.simple
     {
         public VectorFloat() { }
         public VectorFloat(int capacity) : base(capacity) { }
-        public VectorFloat(IEnumerable<float> c) : base(c) { }
     }
 
     public class VectorUInt32 : List<uint>
@@ -28,20 +27,16 @@ namespace itk.simple
 
     public class VectorBool : List<bool>
     {
-        public VectorBool() { }
-        public VectorBool(int capacity) : base(capacity) { }
         public VectorBool(IEnumerable<bool> c) : base(c) { }
     }
 
     public class VectorInt64 : List<long>
     {
-        public VectorInt64() { }
         public VectorInt64(IEnumerable<long> c) : base(c) { }
     }
 
     public class VectorOfImage : List<Image>
     {
-        public VectorOfImage() { }
         public VectorOfImage(int capacity) : base(capacity) { }
     }
 
@@ -75,7 +70,6 @@ namespace itk.simple
         public static readonly PixelIDValueEnum sitkFloat32 = new PixelIDValueEnum("sitkFloat32", Kind.F32, 1, "32-bit float");
         public static readonly PixelIDValueEnum sitkFloat64 = new PixelIDValueEnum("sitkFloat64", Kind.F64, 1, "64-bit float");
         public static readonly PixelIDValueEnum sitkComplexFloat32 = new PixelIDValueEnum("sitkComplexFloat32", Kind.F32, 2, "complex of 32-bit float");
-        public static readonly PixelIDValueEnum sitkVectorFloat32 = new PixelIDValueEnum("sitkVectorFloat32", Kind.F32, 0, "vector of 32-bit float");
         public static readonly PixelIDValueEnum sitkVectorFloat64 = new PixelIDValueEnum("sitkVectorFloat64", Kind.F64, 0, "vector of 64-bit float");
 
         public static PixelIDValueEnum swigToEnum(int value)
