@@ -166,10 +166,10 @@ namespace itk.simple
             return res;
         }
 
-        internal static double[] GaussKernel(double sigma, int maxRadius = 32)
+        internal static double[] GaussKernel(double sigma)
         {
             if (sigma <= 0) return new[] { 1.0 };
-            int r = Math.Max(1, Math.Min(maxRadius, (int)Math.Ceiling(3 * sigma)));
+            int r = Math.Max(1, Math.Min(32, (int)Math.Ceiling(3 * sigma)));
             var k = new double[2 * r + 1];
             for (int i = -r; i <= r; i++) k[i + r] = Math.Exp(-0.5 * i * i / (sigma * sigma));
             double s = k.Sum();
@@ -178,9 +178,9 @@ namespace itk.simple
         }
 
         /// <summary>Gaussian smoothing with a sigma in physical units (divided by the spacing per axis).</summary>
-        internal static double[] Smooth(Grid g, double[] a, double sigma, bool physical = true)
+        internal static double[] Smooth(Grid g, double[] a, double sigma)
         {
-            for (int ax = 0; ax < 3; ax++) a = Convolve1D(g, a, ax, GaussKernel(physical ? sigma / g.sp[ax] : sigma));
+            for (int ax = 0; ax < 3; ax++) a = Convolve1D(g, a, ax, GaussKernel(sigma / g.sp[ax]));
             return a;
         }
 

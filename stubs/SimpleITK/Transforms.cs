@@ -166,9 +166,8 @@ namespace itk.simple
         {
             double n = Math.Sqrt(axis.Take(3).Sum(a => a * a));
             if (n == 0) throw new ArgumentException("The rotation axis is zero.");
-            double s = Math.Sin(angle / 2) / n;
+            double s = Math.Sin(angle / 2) / n * (Math.Cos(angle / 2) < 0 ? -1 : 1);
             A = Rotation(axis[0] * s, axis[1] * s, axis[2] * s);
-            if (Math.Cos(angle / 2) < 0) A = Rotation(-axis[0] * s, -axis[1] * s, -axis[2] * s);
         }
 
         public void SetTranslation(VectorDouble v) => t = v.Take(3).ToArray();
