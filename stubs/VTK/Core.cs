@@ -63,10 +63,8 @@ namespace Kitware.VTK
 
         protected void Flag([CallerMemberName] string member = "") { Keep(null, member); }
 
-        protected T Kept<T>(string key, T fallback) { return values.TryGetValue(key, out object v) && v is T t ? t : fallback; }
-
-        /// <summary>A kept value, for the window control, picking and camera fit.</summary>
-        internal T Value<T>(string key, T fallback) { return Kept(key, fallback); }
+        /// <summary>A kept value, also for the window control, picking and camera fit.</summary>
+        internal T Kept<T>(string key, T fallback) { return values.TryGetValue(key, out object v) && v is T t ? t : fallback; }
     }
 
     public class vtkInformation : vtkObject { }
@@ -112,15 +110,15 @@ namespace Kitware.VTK
         public vtkDataObject GetOutputDataObject(int port) { return output ?? (output = NewOutput()); }
 
         /// <summary>The inputs of a port as set: data objects or upstream output ports.</summary>
-        internal List<object> Sources(int port = 0) { return Port(port); }
+        internal List<object> Sources() { return Port(0); }
 
         protected virtual vtkDataObject NewOutput() { return null; }
         protected virtual void Execute() { }
 
         /// <summary>The data on an input port, whether set directly or produced upstream.</summary>
-        protected IEnumerable<vtkDataObject> Inputs(int port = 0)
+        protected IEnumerable<vtkDataObject> Inputs()
         {
-            foreach (object input in Port(port))
+            foreach (object input in Port(0))
             {
                 vtkDataObject data = input as vtkDataObject ?? ((vtkAlgorithmOutput)input).Producer.GetOutputDataObject(0);
                 if (data != null) yield return data;

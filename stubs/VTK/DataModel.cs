@@ -25,8 +25,6 @@ namespace Kitware.VTK
         public vtkPointData GetPointData() { return pointData; }
         public abstract long GetNumberOfPoints();
         public abstract double[] GetPoint(long id);
-        public virtual long GetNumberOfCells() { return 0; }
-        public virtual vtkCell GetCell(long id) { throw new ArgumentOutOfRangeException(nameof(id)); }
         public virtual void CopyStructure(vtkDataSet ds) { }
 
         /// <summary>xmin, xmax, ymin, ymax, zmin, zmax over all points (VTK's empty bounds when there are none).</summary>
@@ -68,9 +66,9 @@ namespace Kitware.VTK
         public static vtkPolyData New() { return new vtkPolyData(); }
         public void SetLines(vtkCellArray lines) { Lines = lines ?? new vtkCellArray(); }
         public void SetPolys(vtkCellArray polys) { Polys = polys ?? new vtkCellArray(); }
-        public override long GetNumberOfCells() { return Lines.Cells.Count + Polys.Cells.Count; }
+        public long GetNumberOfCells() { return Lines.Cells.Count + Polys.Cells.Count; }
 
-        public override vtkCell GetCell(long id)
+        public vtkCell GetCell(long id)
         {
             bool line = id < Lines.Cells.Count;
             vtkCell cell = line ? new vtkPolyLine() : new vtkCell();

@@ -8,7 +8,7 @@ namespace Kitware.VTK
 {
     internal static class Picking
     {
-        static bool Visible(vtkProp p) { return p.Value("Visibility", 1) != 0; }
+        static bool Visible(vtkProp p) { return p.Kept("Visibility", 1) != 0; }
 
         /// <summary>The visible image slices of a renderer, those of its stacks included.</summary>
         internal static IEnumerable<vtkImageSlice> Slices(vtkRenderer r)
@@ -35,7 +35,7 @@ namespace Kitware.VTK
         internal static long Pick(vtkRenderer r, double x, double y, IEnumerable<vtkImageSlice> slices, out double[] world)
         {
             Size size = r.GetRenderWindow()?.Control?.ClientSize ?? Size.Empty;
-            double[] v = r.Value("Viewport", new double[] { 0, 0, 1, 1 });
+            double[] v = r.Kept("Viewport", new double[] { 0, 0, 1, 1 });
             vtkCamera c = r.GetActiveCamera();
             double[] focal = c.GetFocalPoint(), dop = Unit(Mesh.Sub(focal, c.GetPosition())), right = Unit(Mesh.Cross(dop, c.GetViewUp())), up = Mesh.Cross(right, dop);
             double scale = 2 * c.GetParallelScale() / Math.Max(1, (v[3] - v[1]) * size.Height);
@@ -76,7 +76,7 @@ namespace Kitware.VTK
         internal static double[] Bounds(vtkRenderer r)
         {
             IEnumerable<vtkDataSet> data = Slices(r).Select(s => (vtkDataSet)Grid(s.Mapper))
-                .Concat(r.Props.OfType<vtkActor>().Where(Visible).Select(a => { vtkMapper m = a.Value<vtkMapper>("Mapper", null); m?.Update(); return m?.Input() as vtkDataSet; }));
+                .Concat(r.Props.OfType<vtkActor>().Where(Visible).Select(a => { vtkMapper m = a.Kept<vtkMapper>("Mapper", null); m?.Update(); return m?.Input() as vtkDataSet; }));
             double[] b = null;
             foreach (vtkDataSet d in data.Where(d => d != null && d.GetNumberOfPoints() > 0))
             {

@@ -23,7 +23,7 @@ namespace Kitware.VTK
         }
 
         vtkRenderWindowInteractor Interactor => RenderWindow.GetInteractor();
-        vtkInteractorObserver Style => Interactor.Value<vtkInteractorObserver>("InteractorStyle", null);
+        vtkInteractorObserver Style => Interactor.Kept<vtkInteractorObserver>("InteractorStyle", null);
         bool ImageStyle => Style is vtkInteractorStyleImage;
 
         void At(MouseEventArgs e) { Interactor.EventPosition = new[] { e.X, ClientSize.Height - 1 - e.Y }; }
@@ -135,7 +135,6 @@ namespace Kitware.VTK
         readonly vtkCamera camera = new vtkCamera();
         readonly List<vtkLight> lights = new List<vtkLight>();
         internal vtkRenderWindow Window;
-        public static vtkRenderer New() { return new vtkRenderer(); }
 
         public vtkCamera GetActiveCamera() { return camera; }
         public vtkRenderWindow GetRenderWindow() { return Window; }
@@ -173,7 +172,7 @@ namespace Kitware.VTK
 
     public class vtkOpenGLRenderer : vtkRenderer
     {
-        public static new vtkOpenGLRenderer New() { return new vtkOpenGLRenderer(); }
+        public static vtkOpenGLRenderer New() { return new vtkOpenGLRenderer(); }
     }
 
     /// <summary>Position, focal point, view up and parallel scale, moved by Azimuth, Roll and Zoom as VTK's camera moves them.</summary>
