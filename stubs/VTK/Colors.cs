@@ -15,19 +15,19 @@ namespace Kitware.VTK
     public class vtkColorTransferFunction : vtkScalarsToColors
     {
         List<double[]> nodes = new List<double[]>();
-        bool clamping = true, allowDuplicates;
+        bool clamping = true;
         IntPtr data;
 
         public static vtkColorTransferFunction New() { return new vtkColorTransferFunction(); }
         ~vtkColorTransferFunction() { Release(); }
         public void ClampingOn() { clamping = true; }
         public void ClampingOff() { clamping = false; }
-        public void AllowDuplicateScalarsOff() { allowDuplicates = false; }
+        public void AllowDuplicateScalarsOff() { }
         public int GetSize() { return nodes.Count; }
 
         public int AddRGBPoint(double x, double r, double g, double b)
         {
-            if (!allowDuplicates) nodes.RemoveAll(n => n[0] == x);
+            nodes.RemoveAll(n => n[0] == x);
             int i = nodes.FindLastIndex(n => n[0] <= x) + 1;
             nodes.Insert(i, new[] { x, r, g, b });
             Modified();
@@ -78,18 +78,17 @@ namespace Kitware.VTK
         {
             vtkColorTransferFunction f = (vtkColorTransferFunction)other;
             nodes = f.nodes.ConvertAll(n => (double[])n.Clone());
-            clamping = f.clamping; allowDuplicates = f.allowDuplicates;
+            clamping = f.clamping;
             Modified();
         }
     }
 
-    /// <summary>Nodes (x, y) kept sorted by x, interpolated linearly; outside them the end values when clamping, else 0.</summary>
+    /// <summary>Nodes (x, y) kept sorted by x, interpolated linearly; outside them the end values (clamping is always on).</summary>
     public class vtkPiecewiseFunction : vtkDataObject
     {
         List<double[]> nodes = new List<double[]>();
-        bool clamping = true;
         public static vtkPiecewiseFunction New() { return new vtkPiecewiseFunction(); }
-        public void ClampingOn() { clamping = true; }
+        public void ClampingOn() { }
         public int GetSize() { return nodes.Count; }
 
         public int AddPoint(double x, double y)
@@ -104,8 +103,7 @@ namespace Kitware.VTK
         public double GetValue(double x)
         {
             if (nodes.Count == 0) return 0;
-            if (x < nodes[0][0]) return clamping ? nodes[0][1] : 0;
-            if (x > nodes[nodes.Count - 1][0]) return clamping ? nodes[nodes.Count - 1][1] : 0;
+            if (x < nodes[0][0]) return nodes[0][1];
             int i = nodes.FindLastIndex(n => n[0] <= x);
             if (i == nodes.Count - 1) return nodes[i][1];
             double[] a = nodes[i], b = nodes[i + 1];
@@ -122,7 +120,6 @@ namespace Kitware.VTK
         {
             vtkPiecewiseFunction f = (vtkPiecewiseFunction)other;
             nodes = f.nodes.ConvertAll(n => (double[])n.Clone());
-            clamping = f.clamping;
             Modified();
         }
     }

@@ -44,8 +44,7 @@ namespace Kitware.VTK
             h?.Invoke(this, new vtkObjectEventArgs());
         }
 
-        internal static bool WarningDisplay = true;
-        public static void GlobalWarningDisplayOff() { WarningDisplay = false; }
+        public static void GlobalWarningDisplayOff() { }
 
         public virtual void Modified() { ModifiedEvt?.Invoke(this, new vtkObjectEventArgs()); }
 

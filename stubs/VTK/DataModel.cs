@@ -6,15 +6,13 @@ namespace Kitware.VTK
 {
     public class vtkDataObject : vtkObject
     {
-        internal static bool GlobalReleaseData;
-        public void GlobalReleaseDataFlagOn() { GlobalReleaseData = true; }
+        public void GlobalReleaseDataFlagOn() { }
         public virtual void ReleaseData() { }
     }
 
     public class vtkDataSetAttributes : vtkObject
     {
-        internal string ActiveVectors;
-        public void SetActiveVectors(string name) { ActiveVectors = name; }
+        public void SetActiveVectors(string name) { }
     }
 
     public class vtkPointData : vtkDataSetAttributes { }
