@@ -115,11 +115,11 @@ namespace itk.simple
     /// <summary>Gaussian smoothing, gradient, non-maximum suppression and hysteresis; edges are 1.</summary>
     public class CannyEdgeDetectionImageFilter : ImageFilter
     {
-        double variance, lower, upper, maxError = 0.01;
+        double variance, lower, upper;
         public void SetVariance(double v) => variance = v;
         public void SetLowerThreshold(double v) => lower = v;
         public void SetUpperThreshold(double v) => upper = v;
-        public void SetMaximumError(double v) => maxError = v;
+        public void SetMaximumError(double v) { }
 
         public Image Execute(Image img) => PerFrame(img, null, (g, a) =>
         {
