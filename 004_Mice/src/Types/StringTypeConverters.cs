@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
-using System.Linq;
 using Dicom;
 
 namespace Mice.Types
@@ -59,8 +58,7 @@ namespace Mice.Types
     }
 
     /// <summary>
-    /// A tag is written as its dictionary keyword (any case) or as "(gggg,eeee)"; the property grid
-    /// offers every keyword of the DICOM dictionary, but other text is accepted too.
+    /// A tag is written as its dictionary keyword (any case) or as "(gggg,eeee)".
     /// </summary>
     internal class DicomTagStringConverter : StringBackedConverter
     {
@@ -85,14 +83,5 @@ namespace Mice.Types
         }
 
         protected override object FromString(string s) => new DicomTagString(s, Keywords);
-
-        public override bool GetStandardValuesSupported(ITypeDescriptorContext context) => true;
-
-        public override bool GetStandardValuesExclusive(ITypeDescriptorContext context) => false;
-
-        public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
-        {
-            return new StandardValuesCollection(Keywords.Values.Select(t => new DicomTagString() { Tag = t }.ToString()).OrderBy(k => k).ToList());
-        }
     }
 }
