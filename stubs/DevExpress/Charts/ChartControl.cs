@@ -39,7 +39,6 @@ namespace DevExpress.XtraCharts
 
     public class Series : SeriesBase
     {
-        public Series() : this("", ViewType.Line) { }
         public Series(string name, ViewType viewType) { Name = name; ViewType = viewType; View = new LineSeriesView(); }
         public string Name { get; set; }
         public ViewType ViewType { get; }

@@ -23,29 +23,11 @@ namespace DevExpress.XtraEditors
     public enum TileItemContentAlignment { Default, TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight, Manual }
     public enum TileItemImageScaleMode { Default, NoScale, Stretch, ZoomInside, ZoomOutside, Squeeze, StretchHorizontal, StretchVertical }
 
-    /// <summary>Control with a tool tip (plain text or a super tip) shown through a ToolTipController.</summary>
-    public class BaseControl : Control
-    {
-        ToolTipController toolTipController;
-        string toolTip = "";
-        SuperToolTip superTip;
-
-        public ToolTipController ToolTipController { get => toolTipController; set { toolTipController = value; UpdateToolTip(); } }
-        public string ToolTip { get => toolTip; set { toolTip = value ?? ""; UpdateToolTip(); } }
-        public SuperToolTip SuperTip { get => superTip; set { superTip = value; UpdateToolTip(); } }
-
-        void UpdateToolTip()
-        {
-            ToolTipController c = toolTipController ?? DefaultToolTipController.Shared;
-            if (superTip != null) c.SetSuperTip(this, superTip); else c.SetToolTip(this, toolTip);
-        }
-    }
-
     /// <summary>
     /// An editor: a value (EditValue) shown and edited under the settings of a repository item (Properties).
     /// Subclasses host a native WinForms control for the content; without one the registered painter draws it.
     /// </summary>
-    public class BaseEdit : BaseControl, ISupportInitialize
+    public class BaseEdit : Control, ISupportInitialize
     {
         RepositoryItem properties;
         object editValue;

@@ -154,7 +154,6 @@ namespace DevExpress.XtraEditors
     {
         ToolTipController toolTipController;
         string toolTip = "";
-        SuperToolTip superTip;
 
         public BaseButton()
         {
@@ -186,13 +185,8 @@ namespace DevExpress.XtraEditors
 
         public ToolTipController ToolTipController { get => toolTipController; set { toolTipController = value; UpdateToolTip(); } }
         public string ToolTip { get => toolTip; set { toolTip = value ?? ""; UpdateToolTip(); } }
-        public SuperToolTip SuperTip { get => superTip; set { superTip = value; UpdateToolTip(); } }
 
-        void UpdateToolTip()
-        {
-            ToolTipController c = toolTipController ?? DefaultToolTipController.Shared;
-            if (superTip != null) c.SetSuperTip(this, superTip); else c.SetToolTip(this, toolTip);
-        }
+        void UpdateToolTip() { (toolTipController ?? DefaultToolTipController.Shared).SetToolTip(this, toolTip); }
 
         protected override bool ShowFocusCues => ShowFocusRectangle != DefaultBoolean.False && base.ShowFocusCues;
     }
@@ -270,7 +264,6 @@ namespace DevExpress.XtraEditors
 
         public int ItemCount => Items.Count;
         public ItemTemplateCollection Templates { get; } = new ItemTemplateCollection();
-        public AppearanceObject Appearance { get; } = new AppearanceObject();
 
         public void BeginInit() { }
         public void EndInit() { }
@@ -415,8 +408,6 @@ namespace DevExpress.XtraEditors.TableLayout
     public class ItemTemplateBase
     {
         public string Name { get; set; }
-        public TableColumnDefinitionCollection Columns { get; } = new TableColumnDefinitionCollection();
-        public TableRowDefinitionCollection Rows { get; } = new TableRowDefinitionCollection();
     }
 
     public class ItemTemplateCollection : DXCollection<ItemTemplateBase> { }

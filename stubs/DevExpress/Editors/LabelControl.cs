@@ -62,7 +62,7 @@ namespace DevExpress.XtraEditors
         }
 
         public ToolTipController ToolTipController { get => toolTipController; set { toolTipController = value; UpdateToolTip(); } }
-        public new string ToolTip { get => toolTip; set { toolTip = value ?? ""; UpdateToolTip(); } }
+        public string ToolTip { get => toolTip; set { toolTip = value ?? ""; UpdateToolTip(); } }
         public SuperToolTip SuperTip { get => superTip; set { superTip = value; UpdateToolTip(); } }
 
         void UpdateToolTip()

@@ -108,13 +108,6 @@ namespace DevExpress.XtraEditors.Repository
         {
             Painter.Draw(new ControlGraphicsInfoArgs(viewInfo, new DXPaintEventArgs(g)));
         }
-
-        public void Draw(Graphics g, Rectangle bounds, object value)
-        {
-            BaseEditViewInfo vi = CreateViewInfo();
-            vi.Calc(bounds, value);
-            Draw(g, vi);
-        }
     }
 
     public class RepositoryItemCollection : DXCollection<RepositoryItem> { }

@@ -362,7 +362,7 @@ namespace DevExpress.XtraEditors
 
         sealed class Row
         {
-            public object Value, Item;
+            public object Value;
             public string Text;
             public override string ToString() { return Text; }
         }
@@ -387,7 +387,7 @@ namespace DevExpress.XtraEditors
             string text = LookUp.Member(item, Properties.DisplayMember)?.ToString() ?? "";
             var args = new CustomDisplayTextEventArgs(value, text);
             CustomDisplayText?.Invoke(this, args);
-            return new Row { Value = value, Item = item, Text = args.DisplayText };
+            return new Row { Value = value, Text = args.DisplayText };
         }
 
         protected override void ApplyProperties()

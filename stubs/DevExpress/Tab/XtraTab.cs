@@ -112,8 +112,6 @@ namespace DevExpress.XtraTab.Buttons
     /// <summary>A button in a tab header strip.</summary>
     public class CustomHeaderButton : EditorButton
     {
-        public CustomHeaderButton() { }
-
         public CustomHeaderButton(ButtonPredefines kind, string caption, int width, bool enabled, bool visible,
             EditorButtonImageOptions imageOptions, SerializableAppearanceObject appearance, string toolTip, object tag, SuperToolTip superTip)
             : base(kind, caption, width, enabled, visible, imageOptions, toolTip, tag, superTip) { }

@@ -1,6 +1,5 @@
 // Stand-in for DevExpress WinForms controls: image lists, paint arguments and menu interfaces.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -11,24 +10,12 @@ namespace DevExpress.Utils
     public class ImageCollectionImages : DXCollection<Image>
     {
         readonly ImageCollection owner;
-        readonly Dictionary<int, string> keys = new Dictionary<int, string>();
 
         internal ImageCollectionImages(ImageCollection owner) { this.owner = owner; }
 
         public void SetKeyName(int index, string name)
         {
             while (Count <= index) Add(new Bitmap(owner.ImageSize.Width, owner.ImageSize.Height));
-            keys[index] = name;
-        }
-
-        public string GetKeyName(int index) { return keys.TryGetValue(index, out string k) ? k : ""; }
-
-        /// <summary>The images as a WinForms ImageList (for TreeView, ListView, ToolStrip and the like).</summary>
-        public ImageList ToImageList()
-        {
-            var list = new ImageList { ImageSize = owner.ImageSize, ColorDepth = ColorDepth.Depth32Bit };
-            foreach (Image img in this) list.Images.Add(img ?? new Bitmap(owner.ImageSize.Width, owner.ImageSize.Height));
-            return list;
         }
     }
 

@@ -143,7 +143,6 @@ namespace DevExpress.Utils
     {
         static readonly ToolTipController shared = new ToolTipController();
 
-        public DefaultToolTipController() { }
         public DefaultToolTipController(IContainer container) { container?.Add(this); }
 
         public ToolTipController DefaultController => shared;

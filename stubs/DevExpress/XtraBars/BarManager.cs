@@ -37,7 +37,6 @@ namespace DevExpress.XtraBars
 
     public class BarAndDockingController : Component, ISupportInitialize
     {
-        public BarAndDockingController() { }
         public BarAndDockingController(IContainer container) { container?.Add(this); }
         public BarManagerProperties PropertiesBar { get; } = new BarManagerProperties();
         public void BeginInit() { }
@@ -184,12 +183,7 @@ namespace DevExpress.XtraBars
         protected override void InsertItem(int index, BarItem item) { base.InsertItem(index, item); item.Adopt(manager); }
     }
 
-    public class BarDockControls : DXCollection<BarDockControl>
-    {
-        readonly BarManager manager;
-        internal BarDockControls(BarManager manager) { this.manager = manager; }
-        protected override void InsertItem(int index, BarDockControl dock) { base.InsertItem(index, dock); dock.Manager = manager; }
-    }
+    public class BarDockControls : DXCollection<BarDockControl> { }
 
     /// <summary>Owns the bars and items of a form; places each bar in the dock control of its edge.</summary>
     public class BarManager : Component, ISupportInitialize, DevExpress.Utils.Menu.IDXMenuManager
@@ -198,19 +192,16 @@ namespace DevExpress.XtraBars
         internal readonly HashSet<BarItem> Known = new HashSet<BarItem>();
         internal bool Initialized;
 
-        public BarManager() : this(null) { }
-
         public BarManager(IContainer container)
         {
             container?.Add(this);
             Bars = new Bars(this);
             Items = new BarItems(this);
-            DockControls = new BarDockControls(this);
         }
 
         public Bars Bars { get; }
         public BarItems Items { get; }
-        public BarDockControls DockControls { get; }
+        public BarDockControls DockControls { get; } = new BarDockControls();
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
         public ImageCollection Images { get; set; }
         public ToolTipController ToolTipController { get; set; }
@@ -283,8 +274,6 @@ namespace DevExpress.XtraBars
     {
         ContextMenuStrip menu;
 
-        public PopupMenu() : this(null) { }
-
         public PopupMenu(IContainer container)
         {
             container?.Add(this);
@@ -312,8 +301,6 @@ namespace DevExpress.XtraBars
             menu.Show(screenPoint);
         }
 
-        public void HidePopup() { menu?.Close(); }
-
         void DevExpress.Utils.Menu.IDXDropDownControl.Show(DevExpress.Utils.Menu.IDXMenuManager manager, Control control, Point pos) { ShowPopup(control.PointToScreen(pos)); }
 
         public void BeginInit() { }
@@ -331,7 +318,6 @@ namespace DevExpress.XtraBars.Ribbon
 {
     public class ApplicationMenu : PopupMenu
     {
-        public ApplicationMenu() { }
         public ApplicationMenu(System.ComponentModel.IContainer container) : base(container) { }
     }
 }

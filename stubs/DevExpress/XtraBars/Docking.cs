@@ -383,8 +383,6 @@ namespace DevExpress.XtraBars.Docking
         DockPanel activePanel;
         int panelCount;
 
-        public DockManager() : this(null) { }
-
         public DockManager(IContainer container)
         {
             container?.Add(this);

@@ -20,8 +20,6 @@ namespace DevExpress.XtraBars.Docking2010
         Control container;
         BaseView view;
 
-        public DocumentManager() : this(null) { }
-
         public DocumentManager(IContainer owner)
         {
             owner?.Add(this);
@@ -187,7 +185,6 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
 
     public class DocumentGroup : Component, ISupportInitialize
     {
-        public DocumentGroup() { }
         public DocumentGroup(IContainer container) { container?.Add(this); }
         public void BeginInit() { }
         public void EndInit() { }
@@ -197,8 +194,6 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
     public class TabbedView : BaseView
     {
         readonly ToolStrip header = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-
-        public TabbedView() : this(null) { }
 
         public TabbedView(IContainer container)
         {

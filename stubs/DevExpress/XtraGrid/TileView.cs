@@ -79,12 +79,13 @@ namespace DevExpress.XtraGrid.Views.Tile
         public Padding Padding { get; set; }
     }
 
-    /// <summary>Tiles of rows of a data source; here it keeps the rows, the selection and the template choice.</summary>
+    /// <summary>Tiles of rows of a data source; here it keeps the rows and the selection.</summary>
     public class TileView : ColumnView
     {
         readonly System.Collections.Generic.List<int> selected = new System.Collections.Generic.List<int>();
 
-        public event TileViewCustomItemTemplateEventHandler CustomItemTemplate;
+        /// <summary>Never raised: no tiles are drawn.</summary>
+        public event TileViewCustomItemTemplateEventHandler CustomItemTemplate { add { } remove { } }
 
         public object DataSource { get; set; }
         public bool ActiveFilterEnabled { get; set; }
@@ -97,14 +98,6 @@ namespace DevExpress.XtraGrid.Views.Tile
         public TileViewItemElementCollection TileTemplate { get; } = new TileViewItemElementCollection();
 
         IList Rows => DataSource as IList ?? (DataSource as IEnumerable)?.Cast<object>().ToList() ?? (IList)new object[0];
-
-        /// <summary>The template a row is drawn with (the handler may pick a custom one).</summary>
-        public ItemTemplate GetItemTemplate(int rowHandle)
-        {
-            var e = new TileViewCustomItemTemplateEventArgs(rowHandle, Templates);
-            CustomItemTemplate?.Invoke(this, e);
-            return e.Template;
-        }
 
         public override object GetRow(int rowHandle) => rowHandle >= 0 && rowHandle < Rows.Count ? Rows[rowHandle] : null;
         public override int GetDataSourceRowIndex(int rowHandle) => rowHandle;

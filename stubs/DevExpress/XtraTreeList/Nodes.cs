@@ -52,7 +52,6 @@ namespace DevExpress.XtraTreeList.Nodes
         }
 
         public void Expand() { Expanded = true; }
-        public void Collapse() { Expanded = false; }
 
         public CheckState CheckState
         {
@@ -99,7 +98,6 @@ namespace DevExpress.XtraTreeList.Nodes
 
         public int Count => list.Count;
         public TreeListNode this[int index] => list[index];
-        public TreeListNode FirstNode => list.FirstOrDefault();
 
         public TreeListNode Add() => tree.AppendNode(null, owner);
 

@@ -144,7 +144,7 @@ namespace DevExpress.XtraVerticalGrid
         public PGridOptionsCollectionEditor OptionsCollectionEditor { get; } = new PGridOptionsCollectionEditor();
         public VGridOptionsSelectionAndFocus OptionsSelectionAndFocus { get; } = new VGridOptionsSelectionAndFocus();
         public PGridOptionsView OptionsView { get; } = new PGridOptionsView();
-        public new BorderStyles BorderStyle { get; set; }
+        public BorderStyles BorderStyle { get; set; }
         public int RecordWidth { get; set; } = 100;
         public int RowHeaderWidth { get; set; } = 100;
         public BaseRow FocusedRow { get; private set; }
