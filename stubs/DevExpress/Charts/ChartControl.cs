@@ -39,9 +39,8 @@ namespace DevExpress.XtraCharts
 
     public class Series : SeriesBase
     {
-        public Series(string name, ViewType viewType) { Name = name; ViewType = viewType; View = new LineSeriesView(); }
+        public Series(string name, ViewType viewType) { Name = name; }
         public string Name { get; set; }
-        public ViewType ViewType { get; }
         public SeriesPointCollection Points { get; } = new SeriesPointCollection();
     }
 

@@ -80,7 +80,7 @@ namespace DevExpress.XtraEditors
             set
             {
                 if (Equals(editValue, value)) return;
-                var args = new ChangingEventArgs(editValue, value);
+                var args = new ChangingEventArgs(value);
                 EditValueChanging?.Invoke(this, args);
                 if (args.Cancel) { SyncInner(); return; }
                 editValue = value;

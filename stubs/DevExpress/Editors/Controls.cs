@@ -33,17 +33,17 @@ namespace DevExpress.XtraEditors.Controls
             EditorButtonImageOptions imageOptions, KeyShortcut shortcut, SerializableAppearanceObject appearance,
             SerializableAppearanceObject appearanceHovered, SerializableAppearanceObject appearancePressed,
             SerializableAppearanceObject appearanceDisabled, string toolTip, object tag, SuperToolTip superTip, ToolTipAnchor anchor)
-            : this(kind, caption, width, enabled, visible, imageOptions, toolTip, tag, superTip)
+            : this(kind, caption, width, enabled, visible, imageOptions, tag, superTip)
         {
             IsLeft = isLeft;
         }
 
         protected EditorButton(ButtonPredefines kind, string caption, int width, bool enabled, bool visible,
-            EditorButtonImageOptions imageOptions, string toolTip, object tag, SuperToolTip superTip)
+            EditorButtonImageOptions imageOptions, object tag, SuperToolTip superTip)
         {
             Kind = kind; Caption = caption; Width = width; Enabled = enabled; Visible = visible;
             if (imageOptions != null) ImageOptions = imageOptions;
-            ToolTip = toolTip; Tag = tag; SuperTip = superTip;
+            Tag = tag; SuperTip = superTip;
         }
 
         public ButtonPredefines Kind { get; set; }
@@ -53,7 +53,6 @@ namespace DevExpress.XtraEditors.Controls
         public bool Visible { get; set; } = true;
         public bool IsLeft { get; set; }
         public object Tag { get; set; }
-        public string ToolTip { get; set; } = "";
         public SuperToolTip SuperTip { get; set; }
         public EditorButtonImageOptions ImageOptions { get; private set; } = new EditorButtonImageOptions();
         public Image Image { get => ImageOptions.Image; set => ImageOptions.Image = value; }
@@ -154,8 +153,7 @@ namespace DevExpress.XtraEditors.Controls
 
     public class ChangingEventArgs : CancelEventArgs
     {
-        public ChangingEventArgs(object oldValue, object newValue) { OldValue = oldValue; NewValue = newValue; }
-        public object OldValue { get; }
+        public ChangingEventArgs(object newValue) { NewValue = newValue; }
         public object NewValue { get; set; }
     }
 

@@ -86,7 +86,7 @@ namespace DevExpress.XtraTab
             for (int i = 0; i < TabCount; i++)
                 if (HasClose(i) && CloseRect(i).Contains(e.Location))
                 {
-                    CloseButtonClick?.Invoke(this, new ClosePageButtonEventArgs(TabPages[i], TabPages[i]));
+                    CloseButtonClick?.Invoke(this, new ClosePageButtonEventArgs(TabPages[i]));
                     return;
                 }
             base.OnMouseDown(e);
@@ -101,8 +101,7 @@ namespace DevExpress.XtraTab.ViewInfo
 {
     public class ClosePageButtonEventArgs : EventArgs
     {
-        public ClosePageButtonEventArgs(object prevPage, object page) { PrevPage = prevPage; Page = page; }
-        public object PrevPage { get; }
+        public ClosePageButtonEventArgs(object page) { Page = page; }
         public object Page { get; }
     }
 }
@@ -114,7 +113,7 @@ namespace DevExpress.XtraTab.Buttons
     {
         public CustomHeaderButton(ButtonPredefines kind, string caption, int width, bool enabled, bool visible,
             EditorButtonImageOptions imageOptions, SerializableAppearanceObject appearance, string toolTip, object tag, SuperToolTip superTip)
-            : base(kind, caption, width, enabled, visible, imageOptions, toolTip, tag, superTip) { }
+            : base(kind, caption, width, enabled, visible, imageOptions, tag, superTip) { }
     }
 
     public class CustomHeaderButtonCollection : DXCollection<CustomHeaderButton> { }

@@ -126,8 +126,7 @@ namespace DevExpress.Utils
 
     public class KeyShortcut
     {
-        public KeyShortcut(Keys key) { Key = key; }
-        public Keys Key { get; }
+        public KeyShortcut(Keys key) { }
     }
 
     public delegate void HyperlinkClickEventHandler(object sender, HyperlinkClickEventArgs e);

@@ -1,6 +1,5 @@
 // Stand-in for DevExpress WinForms controls: data-layer enums and selection event arguments.
 using System;
-using System.ComponentModel;
 
 namespace DevExpress.Data
 {
@@ -8,11 +7,5 @@ namespace DevExpress.Data
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
-    public class SelectionChangedEventArgs : EventArgs
-    {
-        public SelectionChangedEventArgs() : this(CollectionChangeAction.Refresh, -1) { }
-        public SelectionChangedEventArgs(CollectionChangeAction action, int controllerRow) { Action = action; ControllerRow = controllerRow; }
-        public CollectionChangeAction Action { get; }
-        public int ControllerRow { get; }
-    }
+    public class SelectionChangedEventArgs : EventArgs { }
 }

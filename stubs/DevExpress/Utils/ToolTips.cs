@@ -76,11 +76,7 @@ namespace DevExpress.Utils
 
     public class ToolTipControllerGetActiveObjectInfoEventArgs : EventArgs
     {
-        public ToolTipControllerGetActiveObjectInfoEventArgs(Control control, Point position)
-        {
-            SelectedControl = control; ControlMousePosition = position;
-        }
-        public Control SelectedControl { get; }
+        public ToolTipControllerGetActiveObjectInfoEventArgs(Point position) { ControlMousePosition = position; }
         public Point ControlMousePosition { get; }
         public ToolTipControlInfo Info { get; set; }
     }
@@ -121,7 +117,7 @@ namespace DevExpress.Utils
             control.MouseMove += (s, e) =>
             {
                 if (GetActiveObjectInfo == null) return;
-                var args = new ToolTipControllerGetActiveObjectInfoEventArgs(control, e.Location);
+                var args = new ToolTipControllerGetActiveObjectInfoEventArgs(e.Location);
                 GetActiveObjectInfo(this, args);
                 object key = args.Info?.Object;
                 if (Equals(key, last)) return;

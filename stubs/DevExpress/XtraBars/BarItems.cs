@@ -23,9 +23,8 @@ namespace DevExpress.XtraBars
 
     public class ItemClickEventArgs : EventArgs
     {
-        public ItemClickEventArgs(BarItem item, BarItemLink link) { Item = item; Link = link; }
+        public ItemClickEventArgs(BarItem item) { Item = item; }
         public BarItem Item { get; }
-        public BarItemLink Link { get; }
     }
 
     public class BarShortcut
@@ -244,7 +243,7 @@ namespace DevExpress.XtraBars
         {
             var view = NewView(inMenu);
             view.Tag = link;
-            view.Click += (s, e) => OnViewClick(link);
+            view.Click += (s, e) => OnViewClick();
             views.Add(view);
             Apply(view);
             return view;
@@ -286,12 +285,11 @@ namespace DevExpress.XtraBars
             if (normal.Options.UseForeColor) view.ForeColor = normal.ForeColor;
         }
 
-        internal virtual void OnViewClick(BarItemLink link) { PerformClick(link); }
+        internal virtual void OnViewClick() { PerformClick(); }
 
-        /// <summary>Raises ItemClick as a click on the given link.</summary>
-        public void PerformClick(BarItemLink link = null)
+        public void PerformClick()
         {
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, link ?? Links.FirstOrDefault()));
+            ItemClick?.Invoke(this, new ItemClickEventArgs(this));
         }
     }
 
@@ -322,10 +320,10 @@ namespace DevExpress.XtraBars
             else if (view is ToolStripButton b) b.Checked = isChecked;
         }
 
-        internal override void OnViewClick(BarItemLink link)
+        internal override void OnViewClick()
         {
             Checked = !Checked;
-            base.OnViewClick(link);
+            base.OnViewClick();
         }
     }
 
@@ -395,7 +393,7 @@ namespace DevExpress.XtraBars
             return view;
         }
 
-        internal override void OnViewClick(BarItemLink link) { }
+        internal override void OnViewClick() { }
     }
 
     public class BarSubItem : BarCustomContainerItem
@@ -452,6 +450,6 @@ namespace DevExpress.XtraBars
             view.Alignment = Alignment == BarItemLinkAlignment.Right ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left;
         }
 
-        internal override void OnViewClick(BarItemLink link) { }
+        internal override void OnViewClick() { }
     }
 }

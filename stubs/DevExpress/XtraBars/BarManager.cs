@@ -17,9 +17,8 @@ namespace DevExpress.XtraBars
 
     public class ShortcutItemClickEventArgs : EventArgs
     {
-        public ShortcutItemClickEventArgs(BarItem item, BarShortcut shortcut) { Item = item; Shortcut = shortcut; }
+        public ShortcutItemClickEventArgs(BarItem item) { Item = item; }
         public BarItem Item { get; }
-        public BarShortcut Shortcut { get; }
     }
 
     public class BarOptions

@@ -16,11 +16,7 @@ namespace DevExpress.XtraBars.Docking
 
     public delegate void DockPanelCancelEventHandler(object sender, DockPanelCancelEventArgs e);
 
-    public class DockPanelCancelEventArgs : CancelEventArgs
-    {
-        public DockPanelCancelEventArgs(DockPanel panel) { Panel = panel; }
-        public DockPanel Panel { get; }
-    }
+    public class DockPanelCancelEventArgs : CancelEventArgs { }
 
     /// <summary>Client area of a dock panel.</summary>
     public class ControlContainer : Panel
@@ -151,7 +147,7 @@ namespace DevExpress.XtraBars.Docking
         /// <summary>Asks ClosingPanel, then takes the panel away from where it is shown.</summary>
         public void Close()
         {
-            var e = new DockPanelCancelEventArgs(this);
+            var e = new DockPanelCancelEventArgs();
             ClosingPanel?.Invoke(this, e);
             if (e.Cancel) return;
             Document?.View.RemoveDocument(Document);

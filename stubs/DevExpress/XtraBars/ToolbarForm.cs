@@ -53,7 +53,7 @@ namespace DevExpress.XtraBars.ToolbarForm
 
         internal override void OnShortcut(BarItem item)
         {
-            ShortcutItemClick?.Invoke(this, new ShortcutItemClickEventArgs(item, item.ItemShortcut));
+            ShortcutItemClick?.Invoke(this, new ShortcutItemClickEventArgs(item));
         }
     }
 }

@@ -217,25 +217,16 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public class CustomColumnDisplayTextEventArgs : EventArgs
     {
-        public CustomColumnDisplayTextEventArgs(GridColumn column, object value, string displayText, int listSourceRowIndex)
+        public CustomColumnDisplayTextEventArgs(GridColumn column, string displayText, int listSourceRowIndex)
         {
-            Column = column; Value = value; DisplayText = displayText; ListSourceRowIndex = listSourceRowIndex;
+            Column = column; DisplayText = displayText; ListSourceRowIndex = listSourceRowIndex;
         }
         public GridColumn Column { get; }
-        public object Value { get; }
         public string DisplayText { get; set; }
         public int ListSourceRowIndex { get; }
     }
 
-    public class FocusedRowChangedEventArgs : EventArgs
-    {
-        public FocusedRowChangedEventArgs(int prevFocusedRowHandle, int focusedRowHandle)
-        {
-            PrevFocusedRowHandle = prevFocusedRowHandle; FocusedRowHandle = focusedRowHandle;
-        }
-        public int PrevFocusedRowHandle { get; }
-        public int FocusedRowHandle { get; }
-    }
+    public class FocusedRowChangedEventArgs : EventArgs { }
 
     public abstract class BaseView : Component, ISupportInitialize
     {
@@ -285,11 +276,10 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class RowCellStyleEventArgs : EventArgs
     {
-        public RowCellStyleEventArgs(int rowHandle, GridColumn column, object cellValue, AppearanceObject appearance)
+        public RowCellStyleEventArgs(GridColumn column, object cellValue, AppearanceObject appearance)
         {
-            RowHandle = rowHandle; Column = column; CellValue = cellValue; Appearance = appearance;
+            Column = column; CellValue = cellValue; Appearance = appearance;
         }
-        public int RowHandle { get; }
         public GridColumn Column { get; }
         public object CellValue { get; }
         public AppearanceObject Appearance { get; }
@@ -397,11 +387,10 @@ namespace DevExpress.XtraGrid.Views.Grid
                 {
                     int row = g.CurrentCell?.RowIndex ?? -1;
                     if (row == focusedRow) return;
-                    int old = focusedRow;
                     focusedRow = row;
-                    FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(old, row));
+                    FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs());
                 };
-                g.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, new Data.SelectionChangedEventArgs(CollectionChangeAction.Refresh, -1));
+                g.SelectionChanged += (s, e) => SelectionChanged?.Invoke(this, new Data.SelectionChangedEventArgs());
                 g.CurrentCellDirtyStateChanged += (s, e) => { if (g.CurrentCell is DataGridViewCheckBoxCell) g.CommitEdit(DataGridViewDataErrorContexts.Commit); };
                 if (value.MainView == null) value.MainView = this;
             }
@@ -466,7 +455,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             object raw = e.Value;
             if (CustomColumnDisplayText != null)
             {
-                var args = new CustomColumnDisplayTextEventArgs(column, e.Value, e.Value?.ToString() ?? "", GetDataSourceRowIndex(e.RowIndex));
+                var args = new CustomColumnDisplayTextEventArgs(column, e.Value?.ToString() ?? "", GetDataSourceRowIndex(e.RowIndex));
                 CustomColumnDisplayText(this, args);
                 if (!(e.Value is bool)) { e.Value = args.DisplayText; e.FormattingApplied = true; }
             }
@@ -474,7 +463,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 var appearance = new AppearanceObject();
                 appearance.Assign(column.AppearanceCell);
-                RowCellStyle(this, new RowCellStyleEventArgs(e.RowIndex, column, raw, appearance));
+                RowCellStyle(this, new RowCellStyleEventArgs(column, raw, appearance));
                 if (appearance.Options.UseForeColor && !appearance.ForeColor.IsEmpty) e.CellStyle.ForeColor = appearance.ForeColor;
                 if (appearance.Options.UseBackColor && !appearance.BackColor.IsEmpty) e.CellStyle.BackColor = appearance.BackColor;
                 if (appearance.Options.UseFont) e.CellStyle.Font = appearance.Font;
@@ -545,7 +534,6 @@ namespace DevExpress.XtraGrid.Views.Grid
                 info.RowHandle = hit.RowIndex;
                 info.InRow = true;
                 info.InRowCell = hit.Type == DataGridViewHitTestType.Cell;
-                if (hit.ColumnIndex >= 0) info.Column = ColumnOf(hit.ColumnIndex);
             }
             return info;
         }
@@ -572,6 +560,5 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
         public bool InRow { get; internal set; }
         public bool InRowCell { get; internal set; }
         public int RowHandle { get; internal set; }
-        public GridColumn Column { get; internal set; }
     }
 }

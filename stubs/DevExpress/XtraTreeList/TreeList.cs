@@ -40,8 +40,7 @@ namespace DevExpress.XtraTreeList
 
     public class FocusedNodeChangedEventArgs : NodeEventArgs
     {
-        public FocusedNodeChangedEventArgs(TreeListNode oldNode, TreeListNode node) : base(node) { OldNode = oldNode; }
-        public TreeListNode OldNode { get; }
+        public FocusedNodeChangedEventArgs(TreeListNode node) : base(node) { }
     }
 
     public class BeforeDragNodeEventArgs : NodeEventArgs
@@ -74,15 +73,13 @@ namespace DevExpress.XtraTreeList
 
     public class CustomDrawNodeCellEventArgs : EventArgs
     {
-        public CustomDrawNodeCellEventArgs(TreeListNode node, TreeListColumn column, BaseEditViewInfo viewInfo, Graphics graphics, Rectangle bounds)
+        public CustomDrawNodeCellEventArgs(TreeListNode node, TreeListColumn column, BaseEditViewInfo viewInfo)
         {
-            Node = node; Column = column; EditViewInfo = viewInfo; Graphics = graphics; Bounds = bounds;
+            Node = node; Column = column; EditViewInfo = viewInfo;
         }
         public TreeListNode Node { get; }
         public TreeListColumn Column { get; }
         public BaseEditViewInfo EditViewInfo { get; }
-        public Graphics Graphics { get; }
-        public Rectangle Bounds { get; }
         public bool Handled { get; set; }
     }
 
@@ -307,7 +304,7 @@ namespace DevExpress.XtraTreeList
             Nodes.Clear();
             Selection.List.Clear();
             focused = anchor = null;
-            if (old != null) FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(old, null));
+            if (old != null) FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(null));
             Changed();
         }
 
@@ -376,7 +373,7 @@ namespace DevExpress.XtraTreeList
                 ScrollTo(node);
             }
             Invalidate();
-            if (old != node) FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(old, node));
+            if (old != node) FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(node));
         }
 
         // ----- rows and columns -----
@@ -648,7 +645,7 @@ namespace DevExpress.XtraTreeList
             var item = editArgs.RepositoryItem;
             var vi = (item ?? plainItem).CreateViewInfo();
             vi.Calc(cell, node.GetValue(column));
-            var draw = new CustomDrawNodeCellEventArgs(node, column, vi, g, cell);
+            var draw = new CustomDrawNodeCellEventArgs(node, column, vi);
             CustomDrawNodeCell?.Invoke(this, draw);
             if (draw.Handled) return;
             if (item != null)
@@ -686,7 +683,7 @@ namespace DevExpress.XtraTreeList
                 var old = focused;
                 focused = hit.Node;
                 Invalidate();
-                if (old != focused) FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(old, focused));
+                if (old != focused) FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(focused));
             }
             else if (OptionsSelection.MultiSelect && (ModifierKeys & Keys.Shift) != 0 && anchor != null)
             {

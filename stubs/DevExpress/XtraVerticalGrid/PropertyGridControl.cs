@@ -59,7 +59,6 @@ namespace DevExpress.XtraVerticalGrid.Rows
         readonly BaseRow row;
         internal RowProperties(BaseRow row) { this.row = row; }
         public string Caption { get; set; }
-        public string FieldName { get; set; }
         public bool ReadOnly { get; set; }
         public bool IsSourceReadOnly { get => row.Descriptor?.IsReadOnly ?? true; set => ReadOnly = value; }
     }
@@ -70,7 +69,7 @@ namespace DevExpress.XtraVerticalGrid.Rows
         internal BaseRow(object target, PropertyDescriptor descriptor, int level)
         {
             Target = target; Descriptor = descriptor; Level = level;
-            Properties = new RowProperties(this) { Caption = descriptor.DisplayName, FieldName = descriptor.Name };
+            Properties = new RowProperties(this) { Caption = descriptor.DisplayName };
             Name = "row" + descriptor.Name;
         }
         internal readonly object Target;
