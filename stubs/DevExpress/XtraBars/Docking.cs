@@ -150,15 +150,7 @@ namespace DevExpress.XtraBars.Docking
             var e = new DockPanelCancelEventArgs();
             ClosingPanel?.Invoke(this, e);
             if (e.Cancel) return;
-            Document?.View.RemoveDocument(Document);
-            Document = null;
-            if (FloatForm != null)
-            {
-                var form = FloatForm;
-                FloatForm = null;
-                form.Controls.Remove(this);
-                form.Dispose();
-            }
+            Unhost();
             Visibility = DockVisibility.Hidden;
         }
 
@@ -192,7 +184,15 @@ namespace DevExpress.XtraBars.Docking
         /// <summary>Takes the panel out of its container, float window or document tab.</summary>
         internal void Detach()
         {
-            if (Document != null) { Document.View.RemoveDocument(Document); Document = null; }
+            Unhost();
+            Parent?.Controls.Remove(this);
+        }
+
+        /// <summary>Takes the panel out of its document tab or float window (disposing the window).</summary>
+        void Unhost()
+        {
+            Document?.View.RemoveDocument(Document);
+            Document = null;
             if (FloatForm != null)
             {
                 var form = FloatForm;
@@ -200,7 +200,6 @@ namespace DevExpress.XtraBars.Docking
                 form.Controls.Remove(this);
                 form.Dispose();
             }
-            Parent?.Controls.Remove(this);
         }
 
         protected override void OnTextChanged(EventArgs e)

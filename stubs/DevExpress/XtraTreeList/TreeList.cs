@@ -107,7 +107,7 @@ namespace DevExpress.XtraTreeList
         /// <summary>Every node, parents before children.</summary>
         public IEnumerable<TreeListNode> All => Walk(tree.Nodes).ToList();
 
-        static IEnumerable<TreeListNode> Walk(TreeListNodes nodes)
+        internal static IEnumerable<TreeListNode> Walk(IEnumerable<TreeListNode> nodes)
         {
             foreach (var node in nodes)
             {
@@ -336,7 +336,7 @@ namespace DevExpress.XtraTreeList
 
         internal void Forget(TreeListNode node)
         {
-            foreach (var gone in new[] { node }.Concat(new TreeListNodesIterator(this).AllOf(node)))
+            foreach (var gone in TreeListNodesIterator.Walk(new[] { node }))
             {
                 Selection.List.Remove(gone);
                 shownEditors.Remove(gone);
@@ -784,18 +784,6 @@ namespace DevExpress.XtraTreeList
                 default: return;
             }
             e.Handled = true;
-        }
-    }
-
-    static class IteratorExtensions
-    {
-        internal static IEnumerable<TreeListNode> AllOf(this TreeListNodesIterator iterator, TreeListNode node)
-        {
-            foreach (var child in node.Nodes)
-            {
-                yield return child;
-                foreach (var deeper in iterator.AllOf(child)) yield return deeper;
-            }
         }
     }
 }
