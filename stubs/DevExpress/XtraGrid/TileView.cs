@@ -18,7 +18,6 @@ namespace DevExpress.XtraGrid.Views.Tile
 
     public class TileViewCustomItemTemplateEventArgs : EventArgs
     {
-        public TileViewCustomItemTemplateEventArgs(int rowHandle, TileViewItemTemplateCollection templates) { RowHandle = rowHandle; Templates = templates; }
         public int RowHandle { get; }
         public TileViewItemTemplateCollection Templates { get; }
         public ItemTemplate Template { get; set; }
