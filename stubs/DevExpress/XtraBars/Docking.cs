@@ -16,11 +16,7 @@ namespace DevExpress.XtraBars.Docking
 
     public delegate void DockPanelCancelEventHandler(object sender, DockPanelCancelEventArgs e);
 
-    public class DockPanelCancelEventArgs : CancelEventArgs
-    {
-        public DockPanelCancelEventArgs(DockPanel panel) { Panel = panel; }
-        public DockPanel Panel { get; }
-    }
+    public class DockPanelCancelEventArgs : CancelEventArgs { }
 
     /// <summary>Client area of a dock panel.</summary>
     public class ControlContainer : Panel
@@ -151,18 +147,10 @@ namespace DevExpress.XtraBars.Docking
         /// <summary>Asks ClosingPanel, then takes the panel away from where it is shown.</summary>
         public void Close()
         {
-            var e = new DockPanelCancelEventArgs(this);
+            var e = new DockPanelCancelEventArgs();
             ClosingPanel?.Invoke(this, e);
             if (e.Cancel) return;
-            Document?.View.RemoveDocument(Document);
-            Document = null;
-            if (FloatForm != null)
-            {
-                var form = FloatForm;
-                FloatForm = null;
-                form.Controls.Remove(this);
-                form.Dispose();
-            }
+            Unhost();
             Visibility = DockVisibility.Hidden;
         }
 
@@ -196,7 +184,15 @@ namespace DevExpress.XtraBars.Docking
         /// <summary>Takes the panel out of its container, float window or document tab.</summary>
         internal void Detach()
         {
-            if (Document != null) { Document.View.RemoveDocument(Document); Document = null; }
+            Unhost();
+            Parent?.Controls.Remove(this);
+        }
+
+        /// <summary>Takes the panel out of its document tab or float window (disposing the window).</summary>
+        void Unhost()
+        {
+            Document?.View.RemoveDocument(Document);
+            Document = null;
             if (FloatForm != null)
             {
                 var form = FloatForm;
@@ -204,7 +200,6 @@ namespace DevExpress.XtraBars.Docking
                 form.Controls.Remove(this);
                 form.Dispose();
             }
-            Parent?.Controls.Remove(this);
         }
 
         protected override void OnTextChanged(EventArgs e)
@@ -382,8 +377,6 @@ namespace DevExpress.XtraBars.Docking
     {
         DockPanel activePanel;
         int panelCount;
-
-        public DockManager() : this(null) { }
 
         public DockManager(IContainer container)
         {

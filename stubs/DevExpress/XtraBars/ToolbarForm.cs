@@ -47,14 +47,13 @@ namespace DevExpress.XtraBars.ToolbarForm
 
     public class ToolbarFormManager : BarManager
     {
-        public ToolbarFormManager() { }
         public ToolbarFormManager(IContainer container) : base(container) { }
 
         public event ShortcutItemClickEventHandler ShortcutItemClick;
 
         internal override void OnShortcut(BarItem item)
         {
-            ShortcutItemClick?.Invoke(this, new ShortcutItemClickEventArgs(item, item.ItemShortcut));
+            ShortcutItemClick?.Invoke(this, new ShortcutItemClickEventArgs(item));
         }
     }
 }
