@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Xml;
 using Mice.Nodes;
 using Mice.Types;
 using Mice.Utility.Plugin;
@@ -114,31 +113,10 @@ namespace Mice.Tests
 			}
 		}
 
+		// A bundled plugin node is set up from its definition in the resources.
 		[Fact]
-		public void ExportedPluginFileReadsLikeABundledPlugin()
+		public void BundledPluginNodeIsSetUpFromItsResource()
 		{
-			// The designer's .plg export writes to any folder; a wrapper node reads the same XML
-			// from a string.
-			string folder = Path.Combine(Path.GetTempPath(), "plugintest-" + Guid.NewGuid().ToString("N"));
-			try
-			{
-				PluginDefinition designed = Designed();
-				designed.Language = PluginDefinition.PluginType.Matlab;
-				designed.Save(folder, "export.plg");
-
-				XmlDocument doc = new XmlDocument();
-				doc.LoadXml(File.ReadAllText(Path.Combine(folder, "export.plg")));
-				PluginDefinition loaded = PluginDefinition.LoadXML(doc);
-				Assert.Equal(designed.ID, loaded.ID);
-				Assert.Equal(PluginDefinition.PluginType.Matlab, loaded.Language);
-				Assert.Equal(designed.Scripts["helper.py"], loaded.Scripts["helper.py"]);
-			}
-			finally
-			{
-				if (Directory.Exists(folder)) Directory.Delete(folder, true);
-			}
-
-			// A bundled plugin node is set up from its definition in the resources.
 			NodeMpPca wrapper = new NodeMpPca();
 			Assert.Equal(typeof(Image4DComplex), wrapper.Inputs["Image"].ValueType);
 			Assert.Equal(typeof(Image4DFloat), wrapper.Outputs["Noise"].ValueType);

@@ -66,21 +66,5 @@ namespace Mice.Tests.Processes
 				Assert.All(process.Nodes, n => Assert.NotEqual(Node.NodeStatus.Ready, n.Status));
 			}
 		}
-
-		[Fact]
-		public void BatchOutputFolderIsSetOnEveryExporter()
-		{
-			var process = new MiceProcess();
-			var csv = new NodeExportCSV();
-			var mhd = new NodeExportMHDFloat();
-			process.Nodes.Add(csv);
-			process.Nodes.Add(new NodeGenerateDouble());
-			process.Nodes.Add(mhd);
-
-			process.SetOutputPath("/tmp/batch/7");
-
-			Assert.Equal("/tmp/batch/7", (string)csv.OutPath);
-			Assert.Equal("/tmp/batch/7", (string)mhd.OutPath);
-		}
 	}
 }

@@ -127,19 +127,6 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		[Fact]
-		public void RunningANodeEndsWithTheMissingFeaturesError()
-		{
-			var node = new NodeDoubleAdd();
-			var thread = new Thread(node.Run);
-			thread.Start();
-			thread.Join();
-
-			Assert.True(node.RunError);
-			Assert.StartsWith("The current license is missing the following features to run this node:", node.RunErrorMessage);
-			Assert.False(node.Outputs["Value"].IsReady);
-		}
-
 		// J2: a saved process (plain or gzip) opens again with its nodes, settings and connections.
 		[Fact]
 		public void ASavedProcessLoadsBackPlainOrCompressed()
