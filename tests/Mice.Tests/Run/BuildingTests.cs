@@ -259,6 +259,28 @@ namespace Mice.Tests.Run
 			using (Quiet()) panel.GroupSelected();
 			Assert.Empty(panel.CurrentProcess.Nodes.OfType<NodeGroup>());
 			Assert.Equal(7, panel.CurrentProcess.Nodes.Count);
+
+			// Output repeaters need distinct descriptions too.
+			NodeIORepeater input = new NodeIORepeater(typeof(Image4DFloat)) { Desc = "image" }, output = new NodeIORepeater(typeof(Image4DFloat)) { Desc = " " };
+			NodeIORepeater second = new NodeIORepeater(typeof(Image4DFloat)) { Desc = "smoothed" };
+			NodeSimpleGaussian smooth = new NodeSimpleGaussian();
+			Connect(input.Outputs["Out"], smooth.Inputs["Image"]);
+			Connect(smooth.Outputs["Output"], output.Inputs["In"]);
+			List<Node> nodes = new List<Node> { input, smooth, output };
+			Assert.Contains("One or more output repeaters have no description.", MiceProcess.CheckGroupCreation(nodes));
+			output.Desc = "smoothed";
+			Assert.Empty(MiceProcess.CheckGroupCreation(nodes));
+			Connect(smooth.Outputs["Output"], second.Inputs["In"]);
+			Assert.Contains("Duplicate output repeater name: smoothed", MiceProcess.CheckGroupCreation(new List<Node> { input, smooth, output, second }));
+			Connect(smooth.Outputs["Output"], second.Inputs["In"]);
+
+			// A group made under a name (as the library does for older files) keeps it and its inner links when saved.
+			MiceProcess process = new MiceProcess();
+			process.Nodes.Add(MiceProcess.CreateGroup("Smooth", "Smooths its input.", nodes));
+			NodeGroup reopened = (NodeGroup)MiceProcess.Load(process.GenerateXML()).Nodes.Single();
+			Assert.Equal("Smooth", reopened.GroupName);
+			Assert.Equal(new[] { "image" }, reopened.Inputs.Keys);
+			Assert.Equal(2, reopened.GroupProcess.Nodes.Sum(n => n.Inputs.Values.Sum(i => i.ConnectedNodes.Count)));
 		}
 	}
 }
