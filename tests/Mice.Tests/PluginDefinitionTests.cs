@@ -52,7 +52,7 @@ namespace Mice.Tests
 		[Fact]
 		public void SavedPluginIsLoadedBackWithItsPortsSettingsAndScripts()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "plugintest-" + Guid.NewGuid().ToString("N"));
+			string folder = Kit.TempFolder();
 			string oldPath = PluginManager.PluginPath;
 			PluginManager.PluginPath = folder;
 			try
@@ -109,7 +109,7 @@ namespace Mice.Tests
 			{
 				PluginManager.PluginPath = oldPath;
 				PluginManager.PluginLibrary.Clear();
-				if (Directory.Exists(folder)) Directory.Delete(folder, true);
+				Directory.Delete(folder, true);
 			}
 		}
 

@@ -15,6 +15,7 @@ using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.IO.Nifti;
 using Xunit;
+using static Mice.Tests.Kit;
 
 namespace Mice.Tests.Database
 {
@@ -23,11 +24,11 @@ namespace Mice.Tests.Database
 		/// <summary>A batch document on the process and connection, as DATABASE › Create Batch… opens it.</summary>
 		static BatchControl Batch(MiceProcess process, DataConnection connection, string output)
 		{
-			BatchControl batch = DbKit.Host(new BatchControl(new MetadataViewerControl()));
+			BatchControl batch = Host(new BatchControl(new MetadataViewerControl()));
 			Assert.True(batch.ValidateProcess(process, out List<string> errors));
 			batch.SetDocument(new BaseDocument(), (MiceProcess)process.Clone(), connection);
-			DbKit.Field<TextEdit>(batch, "pathEdit").Text = output;
-			DbKit.Field<TextEdit>(batch, "batchNameTextbox").Text = "run";
+			Field<TextEdit>(batch, "pathEdit").Text = output;
+			Field<TextEdit>(batch, "batchNameTextbox").Text = "run";
 			return batch;
 		}
 
@@ -48,7 +49,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "a"), "P1", "T1 axial", 4);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "b"), "P2", "T1 axial", 3);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "c"), "P2", "T2 axial", 2);
@@ -57,9 +58,9 @@ namespace Mice.Tests.Database
 				DbKit.UseConnections(db);
 				BatchControl batch = Batch(ReadAndExport("T1 axial", db.Name), db, Path.Combine(dir, "out"));
 
-				TreeList list = DbKit.Field<TreeList>(batch, "batchList");
+				TreeList list = Field<TreeList>(batch, "batchList");
 				Assert.Equal(new[] { "P1 Doe P1", "P2 Doe P2" }, list.Nodes.Cast<TreeListNode>().Select(n => n.GetDisplayText("name")).OrderBy(n => n));
-				DbKit.Call(batch, "generateJobsButton_Click", null, EventArgs.Empty);
+				Call(batch, "generateJobsButton_Click", null, EventArgs.Empty);
 
 				string[] jobFiles = Directory.GetFiles(Path.Combine(dir, "out", "Mice Batch"), "MICEjob*.ice", SearchOption.AllDirectories);
 				Assert.Equal(2, jobFiles.Length);
@@ -114,7 +115,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				for (int p = 1; p <= 6; p++)
 					DbKit.WriteSeries(Path.Combine(dir, "in", "p" + p), "P" + p, "T1 axial", 1);
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
@@ -123,19 +124,19 @@ namespace Mice.Tests.Database
 				Modal.Next<LicenseNoticeForm>(f => { notices.Add(DbKit.Text(f, "messageLabel")); f.Close(); });
 				BatchControl patients = Batch(ReadAndExport("T1 axial", db.Name), db, Path.Combine(dir, "out"));
 				Assert.Contains("more than 5 patients", notices.Single());
-				Assert.Equal(5, DbKit.Field<TreeList>(patients, "batchList").Nodes.Count);
+				Assert.Equal(5, Field<TreeList>(patients, "batchList").Nodes.Count);
 
 				// A batch variable with six values gives one job per value, but only five are made.
 				MiceProcess process = new MiceProcess();
 				process.Nodes.Add(new NodeGenerateDouble { IsBatchVariable = true, VariableName = "dose" });
 				process.Nodes.Add(new NodeExportNIfTI());
 				BatchControl values = Batch(process, db, Path.Combine(dir, "out"));
-				BatchControl.BatchVariable variable = DbKit.Field<Dictionary<string, BatchControl.BatchVariable>>(values, "Variables")["dose"];
+				BatchControl.BatchVariable variable = Field<Dictionary<string, BatchControl.BatchVariable>>(values, "Variables")["dose"];
 				variable.ClearValues();
 				for (int i = 1; i <= 6; i++)
 					variable.AddValue(i * 1.5);
 				Modal.Next<LicenseNoticeForm>(f => { notices.Add(DbKit.Text(f, "messageLabel")); f.Close(); });
-				DbKit.Call(values, "generateJobsButton_Click", null, EventArgs.Empty);
+				Call(values, "generateJobsButton_Click", null, EventArgs.Empty);
 				Assert.Contains("more than 5 batch jobs", notices.Last());
 				Assert.Equal(new[] { 1.5, 3, 4.5, 6, 7.5 }, values.Jobs.Values.Select(j => j.Process.Nodes.OfType<NodeGenerateDouble>().Single().V));
 			}

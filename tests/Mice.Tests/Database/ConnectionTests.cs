@@ -14,12 +14,13 @@ using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.Settings;
 using Xunit;
+using static Mice.Tests.Kit;
 
 namespace Mice.Tests.Database
 {
 	public class ConnectionTests
 	{
-		static DatabaseControl Panel() => DbKit.Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
+		static DatabaseControl Panel() => Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
 
 		// J29: DATABASE › Create New Database… makes the file, selects it, and keeps it in the user's encrypted list.
 		[Fact]
@@ -27,22 +28,22 @@ namespace Mice.Tests.Database
 		{
 			using (DbScope scope = new DbScope())
 			{
-				string file = Path.Combine(DbKit.TempFolder(), "Study A.sqlite");
+				string file = Path.Combine(TempFolder(), "Study A.sqlite");
 				ConnectionSettings.ConnectionManager = new DataConnectionManager();
 				DatabaseControl panel = Panel();
 
 				Modal.Next<CreateLocalDatabaseForm>(f =>
 				{
-					DbKit.Field<TextEdit>(f, "nameEdit").Text = "Study A";
-					DbKit.Field<TextEdit>(f, "pathEdit").Text = file;
-					DbKit.Call(f, "createButton_Click", null, System.EventArgs.Empty);
+					Field<TextEdit>(f, "nameEdit").Text = "Study A";
+					Field<TextEdit>(f, "pathEdit").Text = file;
+					Call(f, "createButton_Click", null, System.EventArgs.Empty);
 				});
 				panel.CreateNewDatabase();
 
 				Assert.Equal(file, panel.Manager.Connection.Database);
 				Assert.True(panel.Manager.TestConnection(out string version));
 				Assert.Equal("1.5", version);
-				Assert.Equal("Study A", DbKit.Field<ComboBoxEdit>(panel, "activeConnectionDropDown").SelectedItem);
+				Assert.Equal("Study A", Field<ComboBoxEdit>(panel, "activeConnectionDropDown").SelectedItem);
 
 				byte[] stored = File.ReadAllBytes(scope.File);
 				Assert.DoesNotContain("Study A", Encoding.Unicode.GetString(stored));
@@ -53,7 +54,7 @@ namespace Mice.Tests.Database
 				Assert.Equal(new[] { "MICE Demo Examples", "Study A" }, ConnectionSettings.ConnectionManager.Connections.Keys.ToArray());
 
 				// The built-in demo database can't be removed.
-				ComboBoxEdit drop = DbKit.Field<ComboBoxEdit>(panel, "activeConnectionDropDown");
+				ComboBoxEdit drop = Field<ComboBoxEdit>(panel, "activeConnectionDropDown");
 				drop.SelectedItem = "MICE Demo Examples";
 				Assert.True(panel.Manager.TestConnection(out _));
 				List<string> message = Modal.Answer(DialogResult.OK);
@@ -68,20 +69,20 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DataConnection local = DbKit.Database(Path.Combine(dir, "local.sqlite"), null);
 				// As installed without the demo database file.
 				DbKit.UseConnections(local);
 				ConnectionSettings.ConnectionManager.Connections.Remove("MICE Demo Examples");
 				DatabaseControl panel = Panel();
-				ComboBoxEdit drop = DbKit.Field<ComboBoxEdit>(panel, "activeConnectionDropDown");
+				ComboBoxEdit drop = Field<ComboBoxEdit>(panel, "activeConnectionDropDown");
 
 				// A second connection of the same name is refused.
 				Modal.Next<AddConnectionForm>(f =>
 				{
-					DbKit.Field<TextEdit>(f, "nameEdit").Text = "local";
-					DbKit.Field<TextEdit>(f, "hostEdit").Text = "127.0.0.1";
-					DbKit.Call(f, "okButton_Click", null, System.EventArgs.Empty);
+					Field<TextEdit>(f, "nameEdit").Text = "local";
+					Field<TextEdit>(f, "hostEdit").Text = "127.0.0.1";
+					Call(f, "okButton_Click", null, System.EventArgs.Empty);
 				});
 				List<string> message = Modal.Answer(DialogResult.OK);
 				panel.AddNewMiqaConnection();
@@ -91,14 +92,14 @@ namespace Mice.Tests.Database
 				// Renaming keeps the connection working under its new name.
 				Modal.Next<AddConnectionForm>(f =>
 				{
-					DbKit.Field<TextEdit>(f, "nameEdit").Text = "Renamed";
-					DbKit.Call(f, "okButton_Click", null, System.EventArgs.Empty);
+					Field<TextEdit>(f, "nameEdit").Text = "Renamed";
+					Call(f, "okButton_Click", null, System.EventArgs.Empty);
 				});
 				panel.EditCurrentConnection();
 				Assert.Equal("Renamed", drop.SelectedItem);
 				Assert.Equal("Renamed", panel.Manager.Connection.Name);
 				Assert.Same(local, ConnectionSettings.ConnectionManager.GetConnection("Renamed"));
-				Assert.NotNull(DbKit.Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit").Properties.DataSource);
+				Assert.NotNull(Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit").Properties.DataSource);
 
 				// Removing forgets the connection and keeps its file.
 				drop.SelectedItem = "Renamed";
@@ -111,14 +112,14 @@ namespace Mice.Tests.Database
 				// A MIQA connection is made to a SQL Server; with none listening it can't connect.
 				Modal.Next<AddConnectionForm>(f =>
 				{
-					DbKit.Field<TextEdit>(f, "nameEdit").Text = "MIQA";
-					DbKit.Field<TextEdit>(f, "hostEdit").Text = "127.0.0.1";
-					DbKit.Field<TextEdit>(f, "databaseEdit").Text = "MIQA";
-					DbKit.Call(f, "okButton_Click", null, System.EventArgs.Empty);
+					Field<TextEdit>(f, "nameEdit").Text = "MIQA";
+					Field<TextEdit>(f, "hostEdit").Text = "127.0.0.1";
+					Field<TextEdit>(f, "databaseEdit").Text = "MIQA";
+					Call(f, "okButton_Click", null, System.EventArgs.Empty);
 				});
 				panel.AddNewMiqaConnection();
 				Assert.IsType<DataManagerMiqa>(panel.Manager);
-				Assert.Null(DbKit.Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit").Properties.DataSource);
+				Assert.Null(Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit").Properties.DataSource);
 			}
 		}
 
@@ -128,7 +129,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "mr"), "P1", "T1 axial");
 				DbKit.WriteStructureSet(Path.Combine(dir, "in", "rs"), "P1");
 				DataConnection old = DbKit.Database(Path.Combine(dir, "old.sqlite"), Path.Combine(dir, "in"));

@@ -9,19 +9,13 @@ using Dicom;
 using Mice.Nodes;
 using Mice.Utility.DataManagement;
 using Mice.Utility.Settings;
+using static Mice.Tests.Kit;
 
 namespace Mice.Tests.Database
 {
-	/// <summary>DICOM series on disk, databases filled through the import form, and reach into the forms' private parts.</summary>
+	/// <summary>DICOM series on disk, databases filled through the import form, and the texts its forms show.</summary>
 	static class DbKit
 	{
-		public static string TempFolder()
-		{
-			string folder = Path.Combine(Path.GetTempPath(), "dbtest-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			return folder;
-		}
-
 		static int uid;
 		public static string Uid() => "1.2.826.0.1.3680043.2.1125.9." + Environment.TickCount.ToString(CultureInfo.InvariantCulture) + "." + (++uid).ToString(CultureInfo.InvariantCulture);
 
@@ -127,16 +121,6 @@ namespace Mice.Tests.Database
 			ConnectionSettings.ConnectionManager.SelectedConnection = connections.LastOrDefault();
 		}
 
-		/// <summary>Shows a control in a form, so that Invoke works on it.</summary>
-		public static T Host<T>(T control) where T : Control
-		{
-			Form form = new Form { Width = 800, Height = 600 };
-			control.Dock = DockStyle.Fill;
-			form.Controls.Add(control);
-			form.Show();
-			return control;
-		}
-
 		/// <summary>Closes the hosts and forgets the DatabaseControls listening to the static DataManager.DBChanged.</summary>
 		public static void Cleanup()
 		{
@@ -144,10 +128,6 @@ namespace Mice.Tests.Database
 			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
 				f.Close();
 		}
-
-		public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-
-		public static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
 
 		public static string Text(object o, string name) => Field<Control>(o, name).Text;
 	}

@@ -14,6 +14,7 @@ using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.IO.Nifti;
 using Xunit;
+using static Mice.Tests.Kit;
 
 namespace Mice.Tests.Database
 {
@@ -22,13 +23,13 @@ namespace Mice.Tests.Database
 		/// <summary>Picks field, condition, action and value in the filter box and presses Add Filter.</summary>
 		static void AddFilter(ImportDicomForm form, string action, string field, string condition, object value)
 		{
-			DbKit.Field<ComboBoxEdit>(form, "fieldComboBox").EditValue = field;
-			DbKit.Field<ComboBoxEdit>(form, "conditionComboBox").EditValue = condition;
-			DbKit.Field<ComboBoxEdit>(form, "actionComboBox").EditValue = action;
+			Field<ComboBoxEdit>(form, "fieldComboBox").EditValue = field;
+			Field<ComboBoxEdit>(form, "conditionComboBox").EditValue = condition;
+			Field<ComboBoxEdit>(form, "actionComboBox").EditValue = action;
 			string editor = value is DateTime ? "dateEdit" : value is string ? "valueTextEdit" : "numberEdit";
-			DbKit.Field<BaseEdit>(form, editor).EditValue = value is DateTime || value is string ? value : value.ToString();
-			Assert.True(DbKit.Field<SimpleButton>(form, "addFilterButton").Enabled);
-			DbKit.Call(form, "addFilterButton_Click", null, EventArgs.Empty);
+			Field<BaseEdit>(form, editor).EditValue = value is DateTime || value is string ? value : value.ToString();
+			Assert.True(Field<SimpleButton>(form, "addFilterButton").Enabled);
+			Call(form, "addFilterButton_Click", null, EventArgs.Empty);
 		}
 
 		static string[] Names(DataConnection db) => db.GetManager().GetSeries().Rows.Cast<DataRow>().Select(r => r["SeriesName"].ToString()).OrderBy(n => n).ToArray();
@@ -39,7 +40,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				string input = Path.Combine(dir, "in");
 				DbKit.WriteSeries(Path.Combine(input, "Brain T1"), "P1", "T1 axial", 3);
 				DbKit.WriteSeries(Path.Combine(input, "Brain T1", "Perfusion"), "P1", "DSC", 2);
@@ -48,9 +49,9 @@ namespace Mice.Tests.Database
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), null);
 				ImportDicomForm form = new ImportDicomForm(db, input);
 				List<string> log = new List<string>();
-				Modal.Next<TextViewerForm>(f => { log.Add(DbKit.Field<MemoEdit>(f, "memoEdit1").Text); f.Close(); });
+				Modal.Next<TextViewerForm>(f => { log.Add(Field<MemoEdit>(f, "memoEdit1").Text); f.Close(); });
 
-				string counts = DbKit.Import(form, f => DbKit.Field<ComboBoxEdit>(f, "nameTypeBox").SelectedItem = "ContainingFolder");
+				string counts = DbKit.Import(form, f => Field<ComboBoxEdit>(f, "nameTypeBox").SelectedItem = "ContainingFolder");
 
 				Assert.Equal("Imported: 5 Duplicates: 0 Failed: 2 Filtered: 0", counts);
 				Assert.Contains("Study Date", log.Single());
@@ -70,7 +71,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				string input = Path.Combine(dir, "in");
 				DbKit.WriteSeries(Path.Combine(input, "a"), "P1", "T1 axial", 4, edit: ds => ds.Add(DicomTag.ImageType, "ORIGINAL", "PRIMARY", "AXIAL").Add(DicomTag.PatientAge, "030Y"));
 				DbKit.WriteSeries(Path.Combine(input, "e"), "P3", "T1 axial", 1, edit: ds => ds.Add(DicomTag.ImageType, "ORIGINAL", "PRIMARY", "AXIAL"));
@@ -87,7 +88,7 @@ namespace Mice.Tests.Database
 				AddFilter(form, "Exclude", "Study Date", "After", new DateTime(2021, 1, 1));
 				AddFilter(form, "Exclude", "Patient Age", "Smaller than", 18);
 				AddFilter(form, "Exclude", "Rows", "Equals", 8);
-				CheckedListBoxControl list = DbKit.Field<CheckedListBoxControl>(form, "filtersListBox");
+				CheckedListBoxControl list = Field<CheckedListBoxControl>(form, "filtersListBox");
 				Assert.Equal("Exclude: Rows Equals 8", list.Items[5].ToString());
 				((CheckedListBoxItem)list.Items[5]).CheckState = CheckState.Unchecked;
 
@@ -103,7 +104,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "a"), "P1", "T1 axial", 3);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "b"), "P2", "T2 axial", 2);
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), null);
@@ -115,7 +116,7 @@ namespace Mice.Tests.Database
 				manager.EndFastImport();
 				Assert.Equal(4, indexes());
 
-				Action<ImportDicomForm> fast = f => DbKit.Field<CheckEdit>(f, "quickImportEdit").Checked = true;
+				Action<ImportDicomForm> fast = f => Field<CheckEdit>(f, "quickImportEdit").Checked = true;
 				Assert.Equal("Imported: 5 Duplicates: 0 Failed: 0 Filtered: 0", DbKit.Import(new ImportDicomForm(db, Path.Combine(dir, "in")), fast));
 				Assert.Equal(4, indexes());
 				Assert.Equal(new[] { "T1 axial", "T2 axial" }, Names(db));
@@ -132,21 +133,21 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "a"), "P1", "T1 axial", 2);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "b"), "P2", "Chest", 3, "CT");
 				DataConnection source = DbKit.Database(Path.Combine(dir, "source.sqlite"), Path.Combine(dir, "in"));
 				DataConnection target = DbKit.Database(Path.Combine(dir, "target.sqlite"), null);
 
 				List<string> message = Modal.Answer(DialogResult.OK);
-				Assert.Equal("Imported: 0 Duplicates: 0 Failed: 0 Filtered: 0", DbKit.Import(new ImportDicomForm(target, source), f => DbKit.Field<ComboBoxEdit>(f, "nameTypeBox").SelectedItem = "ContainingFolder"));
+				Assert.Equal("Imported: 0 Duplicates: 0 Failed: 0 Filtered: 0", DbKit.Import(new ImportDicomForm(target, source), f => Field<ComboBoxEdit>(f, "nameTypeBox").SelectedItem = "ContainingFolder"));
 				Assert.Contains("no containing folder", message.Single());
 
 				string counts = DbKit.Import(new ImportDicomForm(target, source), f =>
 				{
-					DbKit.Field<ComboBoxEdit>(f, "nameTypeBox").SelectedItem = "Modality";
-					DbKit.Field<CheckEdit>(f, "anonCheckEdit").Checked = true;
-					DbKit.Field<CheckEdit>(f, "keepSDEdit").Checked = true;
+					Field<ComboBoxEdit>(f, "nameTypeBox").SelectedItem = "Modality";
+					Field<CheckEdit>(f, "anonCheckEdit").Checked = true;
+					Field<CheckEdit>(f, "keepSDEdit").Checked = true;
 				});
 
 				Assert.Equal("Imported: 5 Duplicates: 0 Failed: 0 Filtered: 0", counts);
@@ -166,7 +167,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				Image4DFloat volume = Image4DFloat.CreateEmpty("volume", 6, 5, 4);
 				for (int z = 0; z < 4; z++)
 					for (int y = 0; y < 5; y++)
@@ -182,12 +183,12 @@ namespace Mice.Tests.Database
 				ImportNiftiForm form = new ImportNiftiForm(db, Path.Combine(dir, "in"));
 				form.Show();
 				ImportNiftiControl import = form.Controls.OfType<ImportNiftiControl>().Single();
-				ImportNiftiMetadataControl seriesName = DbKit.Field<List<ImportNiftiMetadataControl>>(import, "metadataControls").Single(c => c.TagName == "SeriesName");
-				ComboBoxEdit preview = DbKit.Field<ComboBoxEdit>(import, "filePreviewComboBox");
+				ImportNiftiMetadataControl seriesName = Field<List<ImportNiftiMetadataControl>>(import, "metadataControls").Single(c => c.TagName == "SeriesName");
+				ComboBoxEdit preview = Field<ComboBoxEdit>(import, "filePreviewComboBox");
 				preview.EditValue = preview.Properties.Items.Cast<string>().Single(f => f.Contains("T1"));
-				DbKit.Field<ComboBoxEdit>(seriesName, "pathLevelCombobox").SelectedIndex = 1;
+				Field<ComboBoxEdit>(seriesName, "pathLevelCombobox").SelectedIndex = 1;
 				Assert.Equal("T1", DbKit.Text(seriesName, "valueLabel"));
-				DbKit.Call(import, "importButton_Click", null, EventArgs.Empty);
+				Call(import, "importButton_Click", null, EventArgs.Empty);
 				form.Close();
 
 				DataTable series = db.GetManager().GetSeries();

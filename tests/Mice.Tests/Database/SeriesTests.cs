@@ -16,6 +16,7 @@ using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.QuickProcess;
 using Xunit;
+using static Mice.Tests.Kit;
 
 namespace Mice.Tests.Database
 {
@@ -25,10 +26,10 @@ namespace Mice.Tests.Database
 		static DatabaseControl Browse(DataConnection connection, string patientId, out TreeList tree, MiceProcessControl canvas = null)
 		{
 			DbKit.UseConnections(connection);
-			DatabaseControl panel = DbKit.Host(new DatabaseControl(canvas == null ? new List<MiceProcessControl>() : new List<MiceProcessControl> { canvas }, canvas, new MetadataViewerControl()));
-			SearchLookUpEdit search = DbKit.Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit");
+			DatabaseControl panel = Host(new DatabaseControl(canvas == null ? new List<MiceProcessControl>() : new List<MiceProcessControl> { canvas }, canvas, new MetadataViewerControl()));
+			SearchLookUpEdit search = Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit");
 			search.EditValue = ((DataTable)search.Properties.DataSource).Rows.Cast<DataRow>().Single(r => r["ID"].ToString() == patientId)["PatientID"];
-			tree = DbKit.Field<TreeList>(panel, "treeList1");
+			tree = Field<TreeList>(panel, "treeList1");
 			return panel;
 		}
 
@@ -40,14 +41,14 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t1"), "P1", "T1 axial", 4, number: 2);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t2"), "P1", "T2 axial", 3, number: 1);
 				DbKit.WriteStructureSet(Path.Combine(dir, "in", "rs"), "P1");
 				DbKit.WriteSeries(Path.Combine(dir, "in", "other"), "P2", "Other");
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
 
-				MiceProcessControl canvas = DbKit.Host(new MiceProcessControl());
+				MiceProcessControl canvas = Host(new MiceProcessControl());
 				DatabaseControl panel = Browse(db, "P1", out TreeList tree, canvas);
 
 				TreeListNode date = tree.Nodes.Single();
@@ -67,23 +68,23 @@ namespace Mice.Tests.Database
 
 				// Dragged onto the canvas, the series adds its reader to the process.
 				tree.FocusedNode = Row(tree, "T1 axial");
-				DbKit.Call(panel, "treeListBeforeDragNode", tree, null);
-				DbKit.Call(canvas, "OnDragDrop", new DragEventArgs(new DataObject(Row(tree, "T1 axial")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+				Call(panel, "treeListBeforeDragNode", tree, null);
+				Call(canvas, "OnDragDrop", new DragEventArgs(new DataObject(Row(tree, "T1 axial")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
 				NodeReadDicomDB added = canvas.CurrentProcess.Nodes.OfType<NodeReadDicomDB>().Single();
 				Assert.Equal(new object[] { db.Name, "T1 axial", Row(tree, "T1 axial").GetValue("seriesId") }, new object[] { added.Connection, added.MatchString, added.SeriesID.ToString() });
 				Assert.NotSame(Row(tree, "T1 axial").Tag, added);
 
 				// Dropped on a viewer window, the series replaces what it shows.
-				VisualizationWindow viewer = DbKit.Field<List<VisualizationWindow>>(DbKit.Host(new VisualizationControl(new List<MiceProcessControl>(), panel)), "Windows")[0];
+				VisualizationWindow viewer = Field<List<VisualizationWindow>>(Host(new VisualizationControl(new List<MiceProcessControl>(), panel)), "Windows")[0];
 				viewer.GetType().GetProperty("Replace", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(viewer, true);
-				DbKit.Call(viewer, "OnDragDrop", new DragEventArgs(new DataObject(Row(tree, "T2 axial")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+				Call(viewer, "OnDragDrop", new DragEventArgs(new DataObject(Row(tree, "T2 axial")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
 				Assert.Equal("T2 axial", viewer.MiceRenderer.RenderItems.Where(r => r != null).SelectMany(r => r.GetItems()).Single().OriginalImage.Name);
 
 				// Popup › View Metadata Tags shows the series' DICOM tags.
-				MetadataViewerControl tags = DbKit.Field<MetadataViewerControl>(panel, "MetadataControl");
+				MetadataViewerControl tags = Field<MetadataViewerControl>(panel, "MetadataControl");
 				tree.FocusedNode = Row(tree, "T2 axial");
-				DbKit.Call(panel, "ViewDicomInfo");
-				Assert.Equal("T2 axial", DbKit.Field<DevExpress.XtraTab.XtraTabControl>(tags, "xtraTabControl").TabPages.Cast<Control>().Single().Text);
+				Call(panel, "ViewDicomInfo");
+				Assert.Equal("T2 axial", Field<DevExpress.XtraTab.XtraTabControl>(tags, "xtraTabControl").TabPages.Cast<Control>().Single().Text);
 			}
 		}
 
@@ -93,7 +94,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				string[] t1 = DbKit.WriteSeries(Path.Combine(dir, "in", "t1"), "P1", "T1 axial", 2);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t2"), "P1", "T2 axial", 3);
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
@@ -102,7 +103,7 @@ namespace Mice.Tests.Database
 				string t1Id = Row(tree, "T1 axial").GetValue("seriesId").ToString();
 
 				tree.FocusedNode = Row(tree, "T1 axial");
-				Modal.Next<GetStringForm>(f => { DbKit.Field<TextEdit>(f, "textEdit").Text = "Baseline T1"; f.DialogResult = DialogResult.OK; });
+				Modal.Next<GetStringForm>(f => { Field<TextEdit>(f, "textEdit").Text = "Baseline T1"; f.DialogResult = DialogResult.OK; });
 				List<string> question = Modal.Answer(DialogResult.OK);
 				panel.RenameSeries();
 				Assert.Contains("rename 1 series to 'Baseline T1'", question.Single());
@@ -111,7 +112,7 @@ namespace Mice.Tests.Database
 
 				tree.FocusedNode = Row(tree, "T2 axial");
 				Modal.Answer(DialogResult.OK);
-				DbKit.Call(panel, "deleteSeriesButtonItem_ItemClick", null, null);
+				Call(panel, "deleteSeriesButtonItem_ItemClick", null, null);
 				Assert.Equal(new[] { "Baseline T1" }, manager.GetSeries().Rows.Cast<DataRow>().Select(r => r["SeriesName"].ToString()));
 				Assert.DoesNotContain(tree.NodesIterator.All, n => n.GetDisplayText("name") == "T2 axial");
 
@@ -126,7 +127,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t1"), "P1", "T1 axial", 2);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t2"), "P1", "T2 axial", 2);
 				DataConnection named = DbKit.Database(Path.Combine(dir, "named.sqlite"), Path.Combine(dir, "in"));
@@ -151,11 +152,11 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t1"), "P1", "T1 axial", 40);
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
 				DbKit.UseConnections(db);
-				DatabaseControl panel = DbKit.Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
+				DatabaseControl panel = Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
 				panel.Manager.OpenConnection();
 				Assert.True(panel.Manager.DeleteSeries("1"));
 				panel.Manager.CloseConnection();
@@ -175,13 +176,13 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t1"), "P1", "T1 axial", 2);
 				DbKit.WriteStructureSet(Path.Combine(dir, "in", "rs"), "P1");
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
 				DatabaseControl panel = Browse(db, "P1", out TreeList tree);
 				NodeReadDicomDB row = (NodeReadDicomDB)Row(tree, "T1 axial").Tag;
-				BarSubItem menu = DbKit.Field<BarSubItem>(panel, "processMenuSubItem");
+				BarSubItem menu = Field<BarSubItem>(panel, "processMenuSubItem");
 
 				QuickProcessManager.UpdateMenu(row, menu);
 				BarItem item = menu.ItemLinks.Cast<BarItemLink>().Select(l => l.Item).Single(i => i.Caption == "View Image");

@@ -13,6 +13,7 @@ using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.IO.Dicom;
 using Xunit;
+using static Mice.Tests.Kit;
 
 namespace Mice.Tests.Database
 {
@@ -24,7 +25,7 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string dir = DbKit.TempFolder();
+				string dir = TempFolder();
 				DbKit.WriteSeries(Path.Combine(dir, "in", "a"), "P1", "T1 axial", 2);
 				DbKit.WriteSeries(Path.Combine(dir, "in", "b"), "P1", "Blank", 2, edit: ds => ds.AddOrUpdate(DicomTag.PixelData, new byte[128]));
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
@@ -61,19 +62,19 @@ namespace Mice.Tests.Database
 		{
 			using (new DbScope())
 			{
-				string file = Path.Combine(DbKit.TempFolder(), "job.ice");
+				string file = Path.Combine(TempFolder(), "job.ice");
 				new MiceProcess { Name = "job" }.Save(file);
-				RunProcessFilesControl control = DbKit.Host(new RunProcessFilesControl());
+				RunProcessFilesControl control = Host(new RunProcessFilesControl());
 				control.SetDocument(new DevExpress.XtraBars.Docking2010.Views.BaseDocument());
-				DataTable jobs = DbKit.Field<DataTable>(control, "jobsDataTable");
+				DataTable jobs = Field<DataTable>(control, "jobsDataTable");
 				jobs.Rows.Add(file, "IDLE", "0.0%");
 				byte[] before = File.ReadAllBytes(file);
 
 				List<string> message = Modal.Answer(DialogResult.OK);
-				DbKit.Call(control, "startButton_Click", null, EventArgs.Empty);
+				Call(control, "startButton_Click", null, EventArgs.Empty);
 				Assert.Contains("not allowed to run process files", message.Single());
 				message = Modal.Answer(DialogResult.OK);
-				DbKit.Call(control, "reSaveButton_ItemClick", null, null);
+				Call(control, "reSaveButton_ItemClick", null, null);
 				Assert.Contains("not allowed to run process files", message.Single());
 
 				Assert.Equal("IDLE", jobs.Rows[0]["status"]);
@@ -85,7 +86,7 @@ namespace Mice.Tests.Database
 		[Fact]
 		public void FilesAreDeidentifiedPerPatientAndSeries()
 		{
-			string dir = DbKit.TempFolder();
+			string dir = TempFolder();
 			DicomTag siemensB = new DicomTag(0x0019, 0x100C), otherPrivate = new DicomTag(0x0029, 0x1010);
 			Action<DicomDataset> diffusion = ds => ds.Add(siemensB, "1000").Add(otherPrivate, "secret").Add(DicomTag.InstitutionName, "General Hospital");
 			string[] p1 = DbKit.WriteSeries(Path.Combine(dir, "in", "p1a"), "P1", "T1 axial", 2, edit: diffusion)
@@ -94,16 +95,16 @@ namespace Mice.Tests.Database
 			File.WriteAllText(Path.Combine(dir, "in", "readme.txt"), "not DICOM");
 			AnonymizerForm form = new AnonymizerForm();
 			form.Show();
-			DbKit.Field<TextEdit>(form, "sourceEdit").Text = Path.Combine(dir, "in");
-			DbKit.Field<TextEdit>(form, "destEdit").Text = Path.Combine(dir, "out");
-			DbKit.Field<CheckEdit>(form, "keepSDEdit").Checked = true;
-			DbKit.Field<CheckEdit>(form, "keepBValEdit").Checked = true;
+			Field<TextEdit>(form, "sourceEdit").Text = Path.Combine(dir, "in");
+			Field<TextEdit>(form, "destEdit").Text = Path.Combine(dir, "out");
+			Field<CheckEdit>(form, "keepSDEdit").Checked = true;
+			Field<CheckEdit>(form, "keepBValEdit").Checked = true;
 
-			DbKit.Call(form, "simpleButton3_Click", null, EventArgs.Empty);
+			Call(form, "simpleButton3_Click", null, EventArgs.Empty);
 
 			Assert.Equal("Processed: 6", DbKit.Text(form, "processedLabel"));
 			Assert.Equal("Failed: 1", DbKit.Text(form, "failedLabel"));
-			Dictionary<string, string[]> keys = DbKit.Field<DicomAnonymizer>(form, "anonymizer").KeysPatientID;
+			Dictionary<string, string[]> keys = Field<DicomAnonymizer>(form, "anonymizer").KeysPatientID;
 			Assert.Equal(new[] { "P1", "P2" }, keys.Keys.OrderBy(k => k));
 			string[] outFiles = Directory.GetFiles(Path.Combine(dir, "out"), "*.dcm", SearchOption.AllDirectories);
 			Assert.Equal(5, outFiles.Length);

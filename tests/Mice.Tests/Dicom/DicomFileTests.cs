@@ -16,8 +16,7 @@ namespace Mice.Tests.DicomRead
 		{
 			// IMPORT › DICOM file on an 8-bit XA cine of 4 frames, 8x8, compressed by dcmtk to JPEG Lossless SV1;
 			// pixel (x, y) of frame f holds 50f + 5y + x.
-			string folder = Path.Combine(Path.GetTempPath(), "dcmtest-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
+			string folder = Kit.TempFolder();
 			try
 			{
 				DicomDataset ds = new DicomDataset();

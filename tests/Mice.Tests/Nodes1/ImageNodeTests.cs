@@ -19,10 +19,10 @@ namespace Mice.Tests.Nodes1
 			Rig.Feed(subtract, "Subtract", Rig.Image(4, 3, 2, 1, (x, y, z, t) => 1));
 			var two = new NodeGenerateDouble { V = 2 };
 			var formula = new NodeImageExpression { NumNum = 1, Expression = "a * b + vix" };
-			Rig.Join(subtract, "Out", formula, "a");
-			Rig.Join(two, "Value", formula, "b");
+			Rig.Link(subtract, "Out", formula, "a");
+			Rig.Link(two, "Value", formula, "b");
 			var truncate = new NodeImageTruncate { NewMin = 0, NewMax = 30 };
-			Rig.Join(formula, "Result", truncate, "In");
+			Rig.Link(formula, "Result", truncate, "In");
 
 			var result = Rig.Run<Image4DFloat>("Out", subtract, two, formula, truncate);
 
@@ -77,9 +77,9 @@ namespace Mice.Tests.Nodes1
 			var forward = new NodeFlexibleForwardFFT();
 			Rig.Feed(forward, "Image", image);
 			var parts = new NodeComplexToPMImage();
-			Rig.Join(forward, "Output", parts, "Image");
+			Rig.Link(forward, "Output", parts, "Image");
 			var inverse = new NodeFlexibleInverseFFT { Input = AbstractNodeFlexibleFFT.IOType.Complex, Output = AbstractNodeFlexibleFFT.IOType.Real };
-			Rig.Join(forward, "Output", inverse, "Image");
+			Rig.Link(forward, "Output", inverse, "Image");
 
 			var magnitude = Rig.Run<Image4DFloat>("Magnitude", forward, parts);
 			var back = Rig.Run<Image4DFloat>("Output", inverse);
@@ -107,7 +107,7 @@ namespace Mice.Tests.Nodes1
 			var shift = new NodeForwardFFTShift();
 			Rig.Feed(shift, "Image", Rig.Image(5, 1, 1, 1, (x, y, z, t) => x));
 			var unshift = new NodeInverseFFTShift();
-			Rig.Join(shift, "Output", unshift, "Image");
+			Rig.Link(shift, "Output", unshift, "Image");
 			Assert.Equal(new float[] { 3, 4, 0, 1, 2 }, Rig.Run<Image4DFloat>("Output", shift).GetArray());
 			Assert.Equal(new float[] { 0, 1, 2, 3, 4 }, Rig.Run<Image4DFloat>("Output", unshift).GetArray());
 		}
@@ -120,9 +120,9 @@ namespace Mice.Tests.Nodes1
 			Rig.Feed(field, "Y", Rig.Image(2, 1, 1, 1, (x, y, z, t) => 4 * x));
 			Rig.Feed(field, "Z", Rig.Image(2, 1, 1, 1, (x, y, z, t) => 0));
 			var cross = new NodeVectorCrossProduct { ScalarX = 0, ScalarY = 0, ScalarZ = 1 };
-			Rig.Join(field, "Vector Field", cross, "v1");
+			Rig.Link(field, "Vector Field", cross, "v1");
 			var length = new NodeVectorToImage();
-			Rig.Join(field, "Vector Field", length, "v");
+			Rig.Link(field, "Vector Field", length, "v");
 
 			var crossed = Rig.Run<Image4DVector3>("Out", field, cross);
 			var norm = Rig.Run<Image4DFloat>("Image", length);
@@ -155,12 +155,12 @@ namespace Mice.Tests.Nodes1
 			Rig.Feed(series, "Frame 1", first);
 			Rig.Feed(series, "Frame 2", second);
 			var pad = new NodeImagePad { LXBound = 1, LYBound = 0, LZBound = 0, UXBound = 0, UYBound = 0, UZBound = 0, PVal = -1 };
-			Rig.Join(series, "Time Series", pad, "In");
+			Rig.Link(series, "Time Series", pad, "In");
 			var time = new NodeTimeMean();
-			Rig.Join(pad, "Out", time, "Time Series");
+			Rig.Link(pad, "Out", time, "Time Series");
 			var corner = new NodeGetVoxelPosition { PZ = 1 };
 			var last = new NodeExtractFrames { Start = 2, End = 2 };
-			Rig.Join(pad, "Out", last, "Time Series");
+			Rig.Link(pad, "Out", last, "Time Series");
 
 			var padded = Rig.Run<Image4DFloat>("Out", series, pad);
 			var mean = Rig.Run<Image4DFloat>("Mean", time);

@@ -16,12 +16,12 @@ namespace Mice.Tests.Nodes1
 			Rig.Feed(and, "In", Rig.Mask(6, 6, 1, 1, (x, y, z, t) => x < 3));
 			Rig.Feed(and, "In", Rig.Mask(6, 6, 1, 1, (x, y, z, t) => y < 3));
 			var grow = new NodeMaskDilate { RadiusX = 1, RadiusY = 1, RadiusZ = 0 };
-			Rig.Join(and, "Out", grow, "Mask");
+			Rig.Link(and, "Out", grow, "Mask");
 			var outside = new NodeMaskNot();
-			Rig.Join(grow, "Out", outside, "In");
+			Rig.Link(grow, "Out", outside, "In");
 			var apply = new NodeMaskApply { VV = -1 };
 			Rig.Feed(apply, "Image", Rig.Image(6, 6, 1, 1, (x, y, z, t) => x + 10 * y));
-			Rig.Join(outside, "Out", apply, "Mask");
+			Rig.Link(outside, "Out", apply, "Mask");
 
 			var grown = Rig.Run<Image4DBool>("Out", and, grow);
 			var kept = Rig.Run<Image4DFloat>("Result", outside, apply);
@@ -65,7 +65,7 @@ namespace Mice.Tests.Nodes1
 			var labels = new NodeMaskToRegionImage();
 			Rig.Feed(labels, "Mask", blobs);
 			var largest = new NodeRegionShapeKeep { Keep = 1, Property = NodeRegionShapeKeep.ShapeProperty.NumberOfPixels };
-			Rig.Join(labels, "Image", largest, "Label Map");
+			Rig.Link(labels, "Image", largest, "Label Map");
 			var fromSeed = new NodeMaskSeedReconstruction();
 			Rig.Feed(fromSeed, "Mask", blobs);
 			Rig.Feed(fromSeed, "Seed", Rig.Mask(7, 5, 1, 1, (x, y, z, t) => x == 6 && y == 3));
@@ -111,7 +111,7 @@ namespace Mice.Tests.Nodes1
 			Rig.Feed(stats, "Input", image);
 			Rig.Feed(stats, "Masks", Rig.Mask(4, 4, 2, 2, (x, y, z, t) => x < 2 && y < 2, "corner"));
 			var mean = new NodeDataToDouble { CName = "mean" };
-			Rig.Join(stats, "Output", mean, "Data");
+			Rig.Link(stats, "Output", mean, "Data");
 			var size = new NodeMaskToDouble { VCTT = true };
 			Rig.Feed(size, "Image", Rig.Mask(4, 4, 2, 2, (x, y, z, t) => x < 2 && y < 2, "corner"));
 

@@ -48,7 +48,7 @@ namespace Mice.Tests.Nodes1
 			var number = new NodeGenerateDouble { V = 2 };
 			var root = new NodeDoubleSqrt();
 			Assert.Equal("IO value type mismatch", Assert.ThrowsAny<Exception>(() => new NodeGenerateString().Outputs["Value"].ConnectTo(root.Inputs["In"])).Message);
-			Rig.Join(number, "Value", root, "In");
+			Rig.Link(number, "Value", root, "In");
 			Assert.Equal(Math.Sqrt(2), Rig.Run<double>("Value", number, root));
 			Assert.True(root.Outputs["Value"].IsReady);
 

@@ -18,15 +18,15 @@ namespace Mice.Tests.Nodes1
 			var four = new NodeGenerateDouble { V = 4 };
 			var pi = new NodeGenerateDoublePi();
 			var add = new NodeDoubleAdd();
-			Rig.Join(three, "Value", add, "In");
-			Rig.Join(four, "Value", add, "In");
+			Rig.Link(three, "Value", add, "In");
+			Rig.Link(four, "Value", add, "In");
 			var divide = new NodeDoubleDivide();
-			Rig.Join(add, "Value", divide, "In");
-			Rig.Join(four, "Value", divide, "Div");
+			Rig.Link(add, "Value", divide, "In");
+			Rig.Link(four, "Value", divide, "Div");
 			var formula = new NodeDoubleExpression { NumNum = 3, Expression = "a * b + sqrt(c + 2.25) + Max(a, 10)" };
-			Rig.Join(add, "Value", formula, "a");
-			Rig.Join(pi, "Value", formula, "b");
-			Rig.Join(divide, "Value", formula, "c");
+			Rig.Link(add, "Value", formula, "a");
+			Rig.Link(pi, "Value", formula, "b");
+			Rig.Link(divide, "Value", formula, "c");
 
 			double result = Rig.Run<double>("Result", three, four, pi, add, divide, formula);
 
@@ -70,20 +70,20 @@ namespace Mice.Tests.Nodes1
 			var tr = new NodeDicomTagToDouble { Tag = new DicomTagString { Tag = DicomTag.RepetitionTime } };
 			Rig.Feed(tr, "Image", image);
 			var longTr = new NodeDoubleToBool { CVal = 2000, Cond = NodeDoubleToBool.BoolCondition.HigherOrEqual };
-			Rig.Join(tr, "Value", longTr, "Double");
+			Rig.Link(tr, "Value", longTr, "Double");
 			var shortTr = new NodeBoolNot();
-			Rig.Join(longTr, "Value", shortTr, "In");
+			Rig.Link(longTr, "Value", shortTr, "In");
 			var name = new NodeImageNameToString();
 			Rig.Feed(name, "Image", image);
 			var patient = new NodeDicomTagToString { Tag = new DicomTagString { Tag = DicomTag.PatientName } };
 			Rig.Feed(patient, "Image", image);
 			var label = new NodeStringConcatenate { Sep = " / " };
-			Rig.Join(name, "Value", label, "S1");
-			Rig.Join(patient, "Value", label, "S2");
+			Rig.Link(name, "Value", label, "S1");
+			Rig.Link(patient, "Value", label, "S2");
 			var prefix = new NodeExtractSubstring { Start = 1, Length = 2 };
-			Rig.Join(label, "Value", prefix, "In");
+			Rig.Link(label, "Value", prefix, "In");
 			var isJane = new NodeStringToBool { CVal = "JANE", Cond = NodeStringToBool.StringCondition.Contains };
-			Rig.Join(label, "Value", isJane, "String");
+			Rig.Link(label, "Value", isJane, "String");
 
 			Assert.Equal(2500, Rig.Run<double>("Value", tr));
 			Assert.False(Rig.Run<bool>("Value", longTr, shortTr));
@@ -122,12 +122,12 @@ namespace Mice.Tests.Nodes1
 			var dose = new NodeGenerateDouble { V = 2 };
 			var signal = new NodeGenerateDouble { V = 5 };
 			var doseCell = new NodeDoubleToDataElement { CName = "Dose" };
-			Rig.Join(dose, "Value", doseCell, "Double");
+			Rig.Link(dose, "Value", doseCell, "Double");
 			var signalCell = new NodeDoubleToDataElement { CName = "Signal" };
-			Rig.Join(signal, "Value", signalCell, "Double");
+			Rig.Link(signal, "Value", signalCell, "Double");
 			var row = new NodeDataGenerateDataElements { NumColumns = 2, Tag = "Scan A" };
-			Rig.Join(doseCell, "Value", row, "Column 1");
-			Rig.Join(signalCell, "Value", row, "Column 2");
+			Rig.Link(doseCell, "Value", row, "Column 1");
+			Rig.Link(signalCell, "Value", row, "Column 2");
 
 			var earlier = new DataCollection { Name = "Scan B" };
 			earlier.NewDataTable("Scan B", new List<string> { "Dose", "Signal" });
@@ -135,16 +135,16 @@ namespace Mice.Tests.Nodes1
 			earlier.AddRow(new[] { "1", "3" });
 
 			var merge = new NodeMergeData();
-			Rig.Join(row, "Out", merge, "In");
+			Rig.Link(row, "Out", merge, "In");
 			Rig.Feed(merge, "In", earlier);
 			var ratio = new NodeDataExpression { Expression = "c3 / c2", OutType = NodeDataExpression.OutputType.Append, ColumnName = "Ratio" };
-			Rig.Join(merge, "Out", ratio, "In");
+			Rig.Link(merge, "Out", ratio, "In");
 			var sort = new NodeSortData { SCP = 2 };
-			Rig.Join(ratio, "Result", sort, "In");
+			Rig.Link(ratio, "Result", sort, "In");
 			var curve = new NodeDataToCurve { XColumn = 2, YColumn = 4 };
-			Rig.Join(sort, "Out", curve, "In");
+			Rig.Link(sort, "Out", curve, "In");
 			var numbers = new NodeCurveToDouble { MAVV = true, VVSUM = true };
-			Rig.Join(curve, "Out", numbers, "Curve");
+			Rig.Link(curve, "Out", numbers, "Curve");
 
 			var table = Rig.Run<DataCollection>("Out", dose, signal, doseCell, signalCell, row, merge, ratio, sort);
 			Assert.Equal(new[] { "Collection Name", "Dose", "Signal", "Ratio" }, table.Data.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));

@@ -8,15 +8,13 @@ using Dicom.IO.Buffer;
 using Mice.Nodes;
 using Mice.Types;
 using Xunit;
-using static Mice.Tests.Nodes2.Net;
+using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
 	// K15: dose volume histograms, gamma index, EUD and PET SUV.
 	public class DoseTests
 	{
-		static string Cell(DataCollection data, int row, string column) => data.Data.Rows[row][column].ToString();
-
 		[Fact]
 		public void DoseIsSummarisedPerVolumeAndPetBecomesSuv()
 		{
@@ -78,7 +76,7 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal(1 / (1 + Math.Pow(15 / value, 12)), double.Parse(Cell(eudTable, 0, "NTCP")), 5);
 
 			// SUV from a PET slice read from DICOM: 5000 Bq/ml, 70 kg, 370 MBq given one half life (6586 s) before.
-			string file = Path.Combine(Path.GetTempPath(), "k2-pet-" + Guid.NewGuid().ToString("N") + ".dcm");
+			string file = Kit.TempFile(".dcm");
 			try
 			{
 				DicomDataset ds = new DicomDataset();

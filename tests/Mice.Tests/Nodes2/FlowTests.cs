@@ -5,7 +5,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Mice.Visualization;
 using Xunit;
-using static Mice.Tests.Nodes2.Net;
+using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {

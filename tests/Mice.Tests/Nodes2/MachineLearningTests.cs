@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using Mice.Nodes;
 using Mice.Types;
 using Xunit;
-using static Mice.Tests.Nodes2.Net;
+using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
@@ -47,15 +46,14 @@ namespace Mice.Tests.Nodes2
 		static NodeONNXModel OnnxNode(string file)
 		{
 			NodeONNXModel node = new NodeONNXModel() { ModelPath = file };
-			typeof(NodeONNXModel).GetMethod("UpdateIO", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(node, null);
+			Kit.Call(node, "UpdateIO");
 			return node;
 		}
 
 		[Fact]
 		public void OnnxModelScoresEachSliceAndTrainingDataGoesToSqlite()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "k2-ml-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
+			string dir = Kit.TempFolder();
 			try
 			{
 				NodeONNXModel onnx = OnnxNode(WriteModel(Path.Combine(dir, "scale.onnx"), "Mul"));
@@ -104,8 +102,7 @@ namespace Mice.Tests.Nodes2
 		[Fact]
 		public void OnnxNodeRefusesWrongSizesAndAChangedModel()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "k2-ml-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
+			string dir = Kit.TempFolder();
 			try
 			{
 				string model = WriteModel(Path.Combine(dir, "m.onnx"), "Add");

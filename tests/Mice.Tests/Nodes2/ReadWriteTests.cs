@@ -13,7 +13,7 @@ using Mice.Utility.Dicom;
 using Mice.Utility.Settings;
 using OfficeOpenXml;
 using Xunit;
-using static Mice.Tests.Nodes2.Net;
+using static Mice.Tests.Rig;
 using Vector3 = Mice.LinearAlgebra.Vector3;
 
 namespace Mice.Tests.Nodes2
@@ -21,9 +21,7 @@ namespace Mice.Tests.Nodes2
 	// K22 and K23: what an exporter writes, the matching reader brings back; files of other programs are read.
 	public class ReadWriteTests : IDisposable
 	{
-		readonly string dir = Path.Combine(Path.GetTempPath(), "k2-io-" + Guid.NewGuid().ToString("N"));
-
-		public ReadWriteTests() { Directory.CreateDirectory(dir); }
+		readonly string dir = Kit.TempFolder();
 
 		public void Dispose() { Directory.Delete(dir, true); }
 

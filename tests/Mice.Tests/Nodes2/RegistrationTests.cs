@@ -7,7 +7,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Mice.Utility.ITK;
 using Xunit;
-using static Mice.Tests.Nodes2.Net;
+using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
@@ -26,8 +26,7 @@ namespace Mice.Tests.Nodes2
 		[Fact]
 		public void MovingImagesFollowARegistrationMatrixAndADisplacementField()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "k2-reg-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
+			string dir = Kit.TempFolder();
 			try
 			{
 				// A spatial registration file (moving FoR 1.2.3 is its own, fixed 1.2.4 registered): fixed point + (2, 0, 0) is the moving point.
@@ -119,7 +118,7 @@ namespace Mice.Tests.Nodes2
 			apply.Evaluate();
 			Assert.Equal(100, Out<Image4DFloat>(apply, "Out")[5, 2, 1], 3);
 
-			string file = Path.Combine(Path.GetTempPath(), "k2-tfx-" + Guid.NewGuid().ToString("N") + ".txt");
+			string file = Kit.TempFile(".txt");
 			File.WriteAllLines(file, new[] { "(Transform \"TranslationTransform\")", "(InitialTransformParametersFileName \"missing.txt\")" });
 			try
 			{

@@ -2,7 +2,7 @@ using System;
 using Mice.Nodes;
 using Mice.Types;
 using Xunit;
-using static Mice.Tests.Nodes2.Net;
+using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {

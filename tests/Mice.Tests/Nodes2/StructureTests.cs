@@ -9,7 +9,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Mice.Utility.StringUtils;
 using Xunit;
-using static Mice.Tests.Nodes2.Net;
+using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
@@ -44,7 +44,7 @@ namespace Mice.Tests.Nodes2
 		[Fact]
 		public void MaskBecomesAStructureThatRendersBackAndTravelsThroughRtstructAndStl()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "k2-struct-" + Guid.NewGuid().ToString("N"));
+			string dir = Kit.TempFolder();
 			try
 			{
 				Image4DFloat ct = ReadBackCT(dir);
@@ -119,8 +119,7 @@ namespace Mice.Tests.Nodes2
 			}
 			finally
 			{
-				if (Directory.Exists(dir))
-					Directory.Delete(dir, true);
+				Directory.Delete(dir, true);
 			}
 		}
 
@@ -202,8 +201,7 @@ namespace Mice.Tests.Nodes2
 			Assert.Contains("Mismatch between structure polygons", Assert.Throws<Exception>(() => rtstruct.Evaluate()).Message);
 
 			// One drawing per contour.
-			string drawings = Path.Combine(Path.GetTempPath(), "k2-draw-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(drawings);
+			string drawings = Kit.TempFolder();
 			NodeExportStructImages images = new NodeExportStructImages() { OutPath = drawings };
 			Link(merge, "Out", images, "Structures");
 			images.Evaluate();

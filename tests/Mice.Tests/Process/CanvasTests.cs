@@ -73,7 +73,7 @@ namespace Mice.Tests.Processes
 				Point from = number.Outputs["Value"].Center, to = add.Inputs["In"].Center;
 				c.Paint();
 				c.Move(new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
-				typeof(Mice.Controls.MiceProcessControl).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(c.Control, new object[] { System.EventArgs.Empty });
+				Kit.Call(c.Control, "OnDoubleClick", System.EventArgs.Empty);
 				Assert.False(number.Outputs["Value"].HasConnectedNodes());
 				Assert.True(add.Outputs["Value"].HasConnectedNodes());
 
@@ -166,7 +166,7 @@ namespace Mice.Tests.Processes
 				c.Control.BringSelectedNoteToFront();
 				c.Control.SendSelectedNoteToBack();
 
-				string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "notes-" + System.Guid.NewGuid().ToString("N") + ".ice");
+				string file = Kit.TempFile(".ice");
 				try
 				{
 					c.Control.Save(file);

@@ -12,22 +12,6 @@ namespace Mice.Tests.Processes
 {
 	public class MainWindowTests
 	{
-		static IEnumerable<Control> All(Control c)
-		{
-			foreach (Control x in c.Controls)
-			{
-				yield return x;
-				foreach (var y in All(x)) yield return y;
-			}
-		}
-
-		// Files for the file dialogs go to a folder of their own: Mono's dialog can hang when it is
-		// closed while it still makes thumbnails of the pictures in the folder it shows.
-		static string TempFolder()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "process-" + Guid.NewGuid().ToString("N"))).FullName;
-		}
-
 		[Fact]
 		public void NewTabsOpenAndClosingAsksToSaveWhileExitAsksOnceForAll()
 		{
@@ -36,7 +20,7 @@ namespace Mice.Tests.Processes
 				Assert.Single(w.Panels);
 				w.Click("barButtonItem24");
 				Assert.Equal(2, w.Panels.Count);
-				var plus = All(w.Form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == "Add New Process");
+				var plus = Kit.All(w.Form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == "Add New Process");
 				plus.PerformClick();
 				Assert.Equal(3, w.Panels.Count);
 				Assert.Same(w.Panels.Last(), w.Selected);
@@ -81,7 +65,7 @@ namespace Mice.Tests.Processes
 		[Fact]
 		public void SaveAsWritesAnIceFileThatReopensAsTheSameProcess()
 		{
-			string folder = TempFolder(), file = Path.Combine(folder, "saved.ice");
+			string folder = Kit.TempFolder(), file = Path.Combine(folder, "saved.ice");
 			try
 			{
 				using (var w = new MainWindow())
@@ -241,7 +225,7 @@ namespace Mice.Tests.Processes
 		[Fact]
 		public void ImportMenuAddsAReaderForTheChosenFile()
 		{
-			string folder = TempFolder(), mhd = Path.Combine(folder, "mask.mhd"), nrrd = Path.Combine(folder, "image.nrrd"), csv = Path.Combine(folder, "table.csv");
+			string folder = Kit.TempFolder(), mhd = Path.Combine(folder, "mask.mhd"), nrrd = Path.Combine(folder, "image.nrrd"), csv = Path.Combine(folder, "table.csv");
 			try
 			{
 				File.WriteAllText(mhd, "ObjectType = Image\nNDims = 3\nDimSize = 2 2 1\nElementNumberOfChannels = 1\nElementType = MET_UCHAR\nElementDataFile = mask.raw\n");

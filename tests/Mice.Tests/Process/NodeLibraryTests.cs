@@ -45,7 +45,7 @@ namespace Mice.Tests.Processes
 		[Fact]
 		public void OnnxModelNodeTakesItsPortsFromTheModelChosenInItsSetup()
 		{
-			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "process-" + Guid.NewGuid().ToString("N"))).FullName;
+			string folder = Kit.TempFolder();
 			try
 			{
 				string model = Path.Combine(folder, "max.onnx");
@@ -65,13 +65,8 @@ namespace Mice.Tests.Processes
 				var picture = Image4DFloat.CreateEmpty("p", 3, 4, 1, 1, 1, 1, 1, Mice.LinearAlgebra.Vector3.Zero, Mice.LinearAlgebra.Matrix3.Identity);
 				var other = picture.CloneEmpty("q");
 				for (int i = 0; i < 12; i++) { picture[i] = i; other[i] = 11 - i; }
-				foreach (var (port, image) in new[] { ("Input 1 [3x4]", picture), ("Input 2 [3x4]", other) })
-				{
-					var source = new NodeIORepeater(typeof(Image4DFloat));
-					source.Outputs["Out"].SetValue(image);
-					source.Outputs["Out"].SetReady();
-					source.Outputs["Out"].ConnectTo(node.Inputs[port]);
-				}
+				Rig.Feed(node, "Input 1 [3x4]", picture);
+				Rig.Feed(node, "Input 2 [3x4]", other);
 				node.Evaluate();
 				var result = node.Outputs["Output 1"].GetValue<Image4DFloat>();
 				Assert.Equal(Enumerable.Range(0, 12).Select(i => (float)Math.Max(i, 11 - i)), Enumerable.Range(0, 12).Select(i => result[i]));

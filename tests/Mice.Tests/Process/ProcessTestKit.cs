@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
-using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
@@ -20,7 +19,7 @@ namespace Mice.Tests.Processes
 	{
 		public readonly MainForm Form;
 		public readonly List<string> Dialogs = new List<string>();
-		public readonly Queue<string> Answers = new Queue<string>();
+		public readonly Queue<object> Answers = new Queue<object>();
 		readonly Timer timer = new Timer { Interval = 50 };
 
 		public MainWindow()
@@ -35,7 +34,7 @@ namespace Mice.Tests.Processes
 
 		public T Field<T>(string name)
 		{
-			return (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
+			return Kit.Field<T>(Form, name);
 		}
 
 		public void Click(string item)
@@ -69,60 +68,6 @@ namespace Mice.Tests.Processes
 		}
 	}
 
-	static class Modals
-	{
-		// Mono's file dialog makes thumbnails of the pictures in the folder it opens on and hangs
-		// if it is closed meanwhile. The first one, which may open on any folder, gets time for that.
-		static DateTime firstFileDialog = DateTime.MaxValue;
-
-		/// <summary>Answers every open modal window with the next answer; none left cancels it.</summary>
-		public static void Answer(Queue<string> answers, List<string> seen)
-		{
-			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-			{
-				if (!f.Modal || !f.Visible) continue;
-				var controls = All(f).ToList();
-				var fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-				if (fileName != null && firstFileDialog == DateTime.MaxValue) firstFileDialog = DateTime.Now;
-				if (fileName != null && DateTime.Now - firstFileDialog < TimeSpan.FromSeconds(0.5)) continue;
-				seen.Add(f.Text + ": " + string.Join(" ", controls.OfType<Label>().Select(l => l.Text)));
-				string answer = answers.Count > 0 ? answers.Dequeue() : null;
-				if (answer != null && fileName != null)
-				{
-					fileName.Text = answer;
-					controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
-				}
-				else if (answer != null)
-					controls.OfType<Button>().First(b => b.Visible && b.Text == answer).PerformClick();
-				else
-					f.DialogResult = DialogResult.Cancel;
-			}
-		}
-
-		static IEnumerable<Control> All(Control c)
-		{
-			foreach (Control x in c.Controls)
-			{
-				yield return x;
-				foreach (var y in All(x)) yield return y;
-			}
-		}
-
-		/// <summary>Runs an action that opens modal windows, answering them in turn.</summary>
-		public static List<string> While(Action action, params string[] answers)
-		{
-			var queue = new Queue<string>(answers);
-			var seen = new List<string>();
-			using (var timer = new Timer { Interval = 50 })
-			{
-				timer.Tick += (s, e) => Answer(queue, seen);
-				timer.Start();
-				action();
-			}
-			return seen;
-		}
-	}
-
 	/// <summary>
 	/// A process canvas in a window of its own, driven through its mouse and key handlers.
 	/// </summary>
@@ -145,7 +90,7 @@ namespace Mice.Tests.Processes
 
 		void Raise(string handler, EventArgs e)
 		{
-			typeof(MiceProcessControl).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Control, new object[] { e });
+			Kit.Call(Control, handler, e);
 		}
 
 		/// <summary>Paints the canvas once, which lays out the ports and the links under the pointer.</summary>

@@ -1,7 +1,5 @@
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
-using Mice.Controls;
 using Mice.Nodes;
 using Xunit;
 
@@ -31,7 +29,7 @@ namespace Mice.Tests.Processes
 				c.Paint();
 				Point from = add.Outputs["Value"].Center, to = show.Inputs["In"].Center;
 				c.Move(new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
-				typeof(MiceProcessControl).GetMethod("AddRepeaterToSpline", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c.Control, null);
+				Kit.Call(c.Control, "AddRepeaterToSpline");
 				var spliced = (NodeIORepeater)show.Inputs["In"].ConnectedNodes.Single().Parent;
 				Assert.Same(add, spliced.Inputs["In"].ConnectedNodes.Single().Parent);
 

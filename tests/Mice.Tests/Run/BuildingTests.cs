@@ -12,6 +12,8 @@ using Mice.Types;
 using Mice.Utility.DataManagement;
 using Mice.Utility.Settings;
 using Xunit;
+using static Mice.Tests.Kit;
+using static Mice.Tests.Rig;
 using static Mice.Tests.Run.RunKit;
 
 namespace Mice.Tests.Run
@@ -19,13 +21,6 @@ namespace Mice.Tests.Run
 	/// <summary>J20 value displays and tag exports, J21 node and process settings, J22 groups and the group library.</summary>
 	public class BuildingTests
 	{
-		static MiceProcessControl Panel(params Node[] nodes)
-		{
-			MiceProcessControl panel = new MiceProcessControl();
-			foreach (Node n in nodes) panel.Add(n);
-			return panel;
-		}
-
 		[Fact]
 		public void ValueDisplaysAreSplicedIntoConnectedOutputsAndPassTheValueOn()
 		{
@@ -67,7 +62,7 @@ namespace Mice.Tests.Run
 			// As DATABASE › Create Local Database makes one.
 			Assert.True(new DataManagerMice(connection).CreateDB());
 			DataManager manager = connection.GetManager();
-			Image4DFloat image = Image("CT", 2, (x, y, z) => x);
+			Image4DFloat image = Image(8, 8, 2, 1, (x, y, z, t) => x, "CT");
 			image.Metadata.AddOrUpdateValue("PatientID", "P1");
 			image.Metadata.AddOrUpdateValue("SeriesInstanceUID", "1.2.826.0.1.3680043.2.1");
 			image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
@@ -132,9 +127,9 @@ namespace Mice.Tests.Run
 		public void SettingsPanelEditsANodeAndTurnsASettingIntoAnInput()
 		{
 			NodeSettingsControl settings = new NodeSettingsControl();
-			using (Host(settings, 400, 700))
+			using (Host(settings, 400, 700).FindForm())
 			{
-				PropertyGridControl grid = Get<PropertyGridControl>(settings, "nodePropertyGrid");
+				PropertyGridControl grid = Field<PropertyGridControl>(settings, "nodePropertyGrid");
 				int changes = 0;
 				settings.AfterValueChange += (s, e) => changes++;
 				NodeImageCreate create = new NodeImageCreate();
@@ -149,7 +144,7 @@ namespace Mice.Tests.Run
 
 				// The set-as-input button makes the focused setting a port of the node, and a second press takes it back.
 				BaseRow row = Focus(grid, "Matrix Size X");
-				EditorButton setInput = Get<EditorButton>(settings, "setAsInputButton");
+				EditorButton setInput = Field<EditorButton>(settings, "setAsInputButton");
 				Assert.True(setInput.Enabled);
 				Call(settings, "ValueEditorButtonClick", null, new ButtonPressedEventArgs(setInput));
 				Assert.Equal(typeof(double), create.Inputs["Matrix Size X"].ValueType);
@@ -170,7 +165,7 @@ namespace Mice.Tests.Run
 				// With nothing selected the panel edits the process.
 				MiceProcess process = new MiceProcess();
 				settings.SelectedObject = process;
-				Assert.Equal("Process Settings", Get<DevExpress.XtraEditors.LabelControl>(settings, "settingsNodeTitleLabel").Text);
+				Assert.Equal("Process Settings", Field<DevExpress.XtraEditors.LabelControl>(settings, "settingsNodeTitleLabel").Text);
 				grid.SetCellValue(grid.GetRowByCaption("Name"), 0, "Perfusion");
 				grid.SetCellValue(grid.GetRowByCaption("Version"), 0, " 2.1 ");
 				grid.SetCellValue(grid.GetRowByCaption("Description"), 0, "Maps");

@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using Mice.Controls;
 using Mice.Nodes;
 using Xunit;
+using static Mice.Tests.Kit;
+using static Mice.Tests.Rig;
 using static Mice.Tests.Run.RunKit;
 
 namespace Mice.Tests.Run
@@ -12,13 +14,6 @@ namespace Mice.Tests.Run
 	/// <summary>J23 run or stop a process, J24 clear results.</summary>
 	public class ProcessRunTests
 	{
-		static MiceProcessControl Panel(params Node[] nodes)
-		{
-			MiceProcessControl panel = new MiceProcessControl();
-			foreach (Node n in nodes) panel.Add(n);
-			return panel;
-		}
-
 		static List<Node> Started(params Node[] nodes)
 		{
 			List<Node> started = new List<Node>();

@@ -17,6 +17,8 @@ using Mice.Controls.Visualization;
 using Mice.Nodes;
 using Mice.Types;
 using Xunit;
+using static Mice.Tests.Kit;
+using static Mice.Tests.Rig;
 using static Mice.Tests.Run.RunKit;
 
 namespace Mice.Tests.Run
@@ -47,13 +49,13 @@ namespace Mice.Tests.Run
 		{
 			MetadataViewerControl metadata = new MetadataViewerControl();
 			ImageOutputsControl outputs = new ImageOutputsControl(metadata) { Panel = new DockPanel() };
-			using (Host(outputs, 420, 520))
+			using (Host(outputs, 420, 520).FindForm())
 			{
-				NodeImageCreate source = Source(Image("Ramp", 3, (x, y, z) => x + 10 * z));
+				NodeImageCreate source = Source(Image(8, 8, 3, 1, (x, y, z, t) => x + 10 * z, "Ramp"));
 				outputs.SetNode(source);
-				RenderWindowControl view = Get<RenderWindowControl>(outputs, "windowControl");
-				DevExpress.XtraEditors.VScrollBar slices = Get<DevExpress.XtraEditors.VScrollBar>(outputs, "outputVScrollBar");
-				Assert.Equal("Out", Get<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem.ToString());
+				RenderWindowControl view = Field<RenderWindowControl>(outputs, "windowControl");
+				DevExpress.XtraEditors.VScrollBar slices = Field<DevExpress.XtraEditors.VScrollBar>(outputs, "outputVScrollBar");
+				Assert.Equal("Out", Field<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem.ToString());
 				Assert.Equal(2, slices.Maximum);
 
 				// The first slice is shown with the window spanning its own values (x + 10 z, x of 0..7).
@@ -62,23 +64,23 @@ namespace Mice.Tests.Run
 				// Unlocked, each slice gets its own window; locked, the window stays.
 				slices.Value = 2;
 				Assert.Equal(new[] { 20.0, 27.0 }, new[] { outputs.WindowMin, outputs.WindowMax });
-				Get<CheckButton>(outputs, "lockButton").Checked = true;
+				Field<CheckButton>(outputs, "lockButton").Checked = true;
 				slices.Value = 0;
 				Assert.Equal(new[] { 20.0, 27.0 }, new[] { outputs.WindowMin, outputs.WindowMax });
 
 				// Moving the mouse over the image reads the voxel under it (indices shown from 1).
 				MouseAt(view, view.Width / 3, view.Height / 2);
-				string Text(string label) => Get<LabelControl>(outputs, label).Text;
+				string Text(string label) => Field<LabelControl>(outputs, label).Text;
 				Assert.Equal("Z: 1", Text("outputZLabel"));
 				Assert.Equal("V: " + (Number(Text("outputXLabel")) - 1), Text("outputVLabel"));
 
 				// "metadata" opens the image's metadata as a page of the viewer.
 				Call(outputs, "ViewMetadataLabel_Click", null, EventArgs.Empty);
-				Assert.Equal("Ramp", Get<XtraTabControl>(metadata, "xtraTabControl").TabPages.Cast<TabPage>().Single().Text);
+				Assert.Equal("Ramp", Field<XtraTabControl>(metadata, "xtraTabControl").TabPages.Cast<TabPage>().Single().Text);
 
 				// A node without images leaves the panel empty.
 				outputs.SetNode(new NodeGenerateDouble());
-				Assert.Null(Get<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem);
+				Assert.Null(Field<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem);
 			}
 		}
 
@@ -87,55 +89,51 @@ namespace Mice.Tests.Run
 		{
 			NodeImageHistogram histogram = new NodeImageHistogram();
 			NodeGenerateDataCurves table = new NodeGenerateDataCurves();
-			NodeImageCreate source = Source(Image("Ramp", 2, (x, y, z) => x));
+			NodeImageCreate source = Source(Image(8, 8, 2, 1, (x, y, z, t) => x, "Ramp"));
 			Connect(source.Outputs["Out"], histogram.Inputs["Images"]);
 			Connect(histogram.Outputs["Out"], table.Inputs["Curves"]);
 			Eval(histogram, table);
 			PlotOutputsControl plots = new PlotOutputsControl { Panel = new DockPanel() };
 			DataOutputsControl data = new DataOutputsControl { Panel = new DockPanel() };
-			using (Host(plots))
-			using (Host(data))
+			using (Host(plots).FindForm())
+			using (Host(data).FindForm())
 			{
 				plots.SetNode(histogram);
-				DevExpress.XtraCharts.Series series = Get<DevExpress.XtraCharts.ChartControl>(plots, "plotChartControl").Series.Cast<DevExpress.XtraCharts.Series>().Single();
+				DevExpress.XtraCharts.Series series = Field<DevExpress.XtraCharts.ChartControl>(plots, "plotChartControl").Series.Cast<DevExpress.XtraCharts.Series>().Single();
 				Assert.Equal(histogram.Outputs["Out"].GetValue<CurveCollection>().Curves[0].Points.Count, series.Points.Count);
 
 				data.SetNode(table);
-				DataTable shown = (DataTable)Get<DevExpress.XtraGrid.GridControl>(data, "dataGridControl").DataSource;
+				DataTable shown = (DataTable)Field<DevExpress.XtraGrid.GridControl>(data, "dataGridControl").DataSource;
 				Assert.Equal(series.Points.Count, shown.Rows.Count);
 				Assert.Equal(2, shown.Columns.Count);
 
 				// A new result reaches the open panel.
 				table.Invalidate();
 				Eval(table);
-				Assert.NotSame(shown, Get<DevExpress.XtraGrid.GridControl>(data, "dataGridControl").DataSource);
+				Assert.NotSame(shown, Field<DevExpress.XtraGrid.GridControl>(data, "dataGridControl").DataSource);
 			}
 		}
 
 		[Fact]
 		public void StructureOutputsListTheStructuresDrawThemAndAddAProcessorForOne()
 		{
-			Image4DBool ball = Image4DBool.CreateEmpty("Ball", 16, 16, 8, 1, 1, 1, 1, new LinearAlgebra.Vector3(0, 0, 0), LinearAlgebra.Matrix3.Identity);
-			for (int z = 0; z < 8; z++)
-				for (int y = 0; y < 16; y++)
-					for (int x = 0; x < 16; x++)
-						ball[x, y, z, 0] = (x - 8) * (x - 8) + (y - 8) * (y - 8) + 4 * (z - 4) * (z - 4) < 30;
+			Image4DBool ball = Mask(16, 16, 8, 1, (x, y, z, t) => (x - 8) * (x - 8) + (y - 8) * (y - 8) + 4 * (z - 4) * (z - 4) < 30, "Ball");
 			NodeMaskToStruct structures = new NodeMaskToStruct();
 			Connect(Source(ball).Outputs["Out"], structures.Inputs["Mask"]);
 			Eval(structures);
 			StructureOutputsControl outputs = new StructureOutputsControl { Panel = new DockPanel() };
-			using (Host(outputs))
+			using (Host(outputs).FindForm())
 			{
 				Node added = null;
 				outputs.AddToProcessRequested += (s, n) => added = n;
 				outputs.SetNode(structures);
 				RTStruct shown = structures.Outputs["Out"].GetValue<RTStructCollection>().RTStructs.Single();
-				Assert.Equal(shown.ROIName, Get<LabelControl>(outputs, "nameLabel").Text);
-				Assert.StartsWith((shown.Volume / 1000d).ToString("0.00") + " cm³", Get<LabelControl>(outputs, "volumeLabel").Text);
+				Assert.Equal(shown.ROIName, Field<LabelControl>(outputs, "nameLabel").Text);
+				Assert.StartsWith((shown.Volume / 1000d).ToString("0.00") + " cm³", Field<LabelControl>(outputs, "volumeLabel").Text);
 
 				// The structure's contours are computed and put on the view.
 				Assert.True(shown.Contours.GetNumberOfPoints() > 0);
-				Assert.NotNull(Get<vtkActor>(outputs, "contourActor"));
+				Assert.NotNull(Field<vtkActor>(outputs, "contourActor"));
 
 				Call(outputs, "addToProcessButton_Click", null, EventArgs.Empty);
 				NodeStructProcessor processor = Assert.IsType<NodeStructProcessor>(added);
@@ -155,11 +153,11 @@ namespace Mice.Tests.Run
 		public void VisualizerShowsTheImageInAViewportAndStepsThroughItsSlicesAndViews()
 		{
 			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
-			using (Host(visualizer, 1000, 700))
+			using (Host(visualizer, 1000, 700).FindForm())
 			{
 				// IMAGE OUTPUTS › visualize puts the image on layer 1 of viewport 1.
-				visualizer.AddImage(Image("Steps", 4, (x, y, z) => 100 * z), 1, 1);
-				VisualizationWindow window = Get<List<VisualizationWindow>>(visualizer, "Windows")[0];
+				visualizer.AddImage(Image(8, 8, 4, 1, (x, y, z, t) => 100 * z, "Steps"), 1, 1);
+				VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
 				Mice.Visualization.MiceRenderer view = window.MiceRenderer;
 				Func<double[]> focus = () => view.Camera.GetFocalPoint();
 				Assert.Equal(1, view.NumberOfItems);
@@ -195,7 +193,7 @@ namespace Mice.Tests.Run
 		/// <summary>A click on the item's row in the Viewport Items list.</summary>
 		static void Select(VisualizationControl visualizer, RenderItem item)
 		{
-			TreeList items = Get<TreeList>(visualizer, "viewportItemsTreeList");
+			TreeList items = Field<TreeList>(visualizer, "viewportItemsTreeList");
 			items.FocusedNode = items.Nodes.Cast<TreeListNode>().Single(n => n.Tag == item);
 			Assert.Same(item, visualizer.SelectedItem);
 		}
@@ -206,10 +204,10 @@ namespace Mice.Tests.Run
 			MetadataViewerControl metadata = new MetadataViewerControl();
 			VisualizationControl visualizer = Visualizer(metadata);
 			visualizer.ROIStatPanel = new DockPanel();
-			using (Host(visualizer, 1000, 700))
+			using (Host(visualizer, 1000, 700).FindForm())
 			{
-				visualizer.AddImage(Image("Block", 4, (x, y, z) => x >= 2 && x <= 5 && y >= 2 && y <= 5 && z >= 1 && z <= 2 ? 100 : 0), 1, 1);
-				VisualizationWindow window = Get<List<VisualizationWindow>>(visualizer, "Windows")[0];
+				visualizer.AddImage(Image(8, 8, 4, 1, (x, y, z, t) => x >= 2 && x <= 5 && y >= 2 && y <= 5 && z >= 1 && z <= 2 ? 100 : 0, "Block"), 1, 1);
+				VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
 				RenderItem image = visualizer.SelectedItem;
 				List<NodeMaskROIDefinition> exported = new List<NodeMaskROIDefinition>();
 				visualizer.ExportRoiEvt += n => exported.Add(n);
@@ -224,8 +222,8 @@ namespace Mice.Tests.Run
 				Func<Image4DBool, int> count = m => Enumerable.Range(0, m.Count).Count(i => m[i]);
 
 				// The region-grow fill at the voxel under the viewport's centre takes the connected voxels of the brush's range.
-				RenderWindowControl view = Get<RenderWindowControl>(window, "WindowControl");
-				Assert.True(image.PickCords(new[] { view.Width / 2, view.Height / 2 }, Get<vtkRenderer>(window, "Renderer")));
+				RenderWindowControl view = Field<RenderWindowControl>(window, "WindowControl");
+				Assert.True(image.PickCords(new[] { view.Width / 2, view.Height / 2 }, Field<vtkRenderer>(window, "Renderer")));
 				Assert.Equal(100, image.PickValue().Single());
 				window.SetCircularBrush(image, 1.0);
 				Call(window, "RegionGrow", image.PickedCords);
@@ -237,8 +235,8 @@ namespace Mice.Tests.Run
 
 				// The ROI statistics table measures every image under the mask.
 				Call(visualizer, "roiStatisticsButton_ItemClick", null, null);
-				GridEditControl table = (GridEditControl)Get<XtraTabControl>(metadata, "xtraTabControl").TabPages.Cast<TabPage>().Last().Controls[0];
-				DataRow stats = ((DataTable)Get<DevExpress.XtraGrid.GridControl>(table, "dataGridControl").DataSource).Rows[0];
+				GridEditControl table = (GridEditControl)Field<XtraTabControl>(metadata, "xtraTabControl").TabPages.Cast<TabPage>().Last().Controls[0];
+				DataRow stats = ((DataTable)Field<DevExpress.XtraGrid.GridControl>(table, "dataGridControl").DataSource).Rows[0];
 				Assert.Equal("100", stats["Mean"]);
 				Assert.Equal("0.032", stats["Volume cc"]);
 
@@ -265,14 +263,14 @@ namespace Mice.Tests.Run
 			Utility.DataManagement.DataConnection connection = new Utility.DataManagement.DataConnection("roi", "", file);
 			Assert.True(new Utility.DataManagement.DataManagerMice(connection).CreateDB());
 			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
-			using (Host(visualizer, 1000, 700))
-			using (Host(databases.Last()))
+			using (Host(visualizer, 1000, 700).FindForm())
+			using (Host(databases.Last()).FindForm())
 			{
-				Image4DFloat image = Image("Patient", 5, (x, y, z) => x);
+				Image4DFloat image = Image(8, 8, 5, 1, (x, y, z, t) => x, "Patient");
 				image.Metadata.AddOrUpdateValue("PatientID", "P1");
 				image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
 				visualizer.AddImage(image, 1, 1);
-				VisualizationWindow window = Get<List<VisualizationWindow>>(visualizer, "Windows")[0];
+				VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
 				RenderItem roi = visualizer.AddRoi();
 				window.SetCircularBrush(roi, 2.0);
 				Call(window, "DrawBrush", new[] { 4, 4, 1 }, (byte)1);
@@ -286,7 +284,7 @@ namespace Mice.Tests.Run
 				Assert.Equal(new[] { 0, 13, 13, 13, 0 }, Enumerable.Range(0, 5).Select(painted));
 
 				// Quick Export › To Database as › Mask stores it as a mask series of the database selected (as the database panel selects it).
-				Get<Utility.DataManagement.DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
+				Field<Utility.DataManagement.DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
 				databases.Last().Manager = connection.GetManager();
 				Call(visualizer, "qExportDBCTButton_ItemClick", null, null);
 				Utility.DataManagement.DataManager manager = connection.GetManager();
@@ -317,12 +315,12 @@ namespace Mice.Tests.Run
 			file.Save(path);
 			File.WriteAllText(text, "not DICOM");
 			MetadataViewerControl viewer = new MetadataViewerControl();
-			using (Host(viewer))
+			using (Host(viewer).FindForm())
 			{
 				// TOOLS › View Dicom Tags of File…: one page per file, file meta information first.
 				viewer.AddPage(path);
 				using (Quiet()) viewer.AddPage(text);
-				XtraTabControl tabs = Get<XtraTabControl>(viewer, "xtraTabControl");
+				XtraTabControl tabs = Field<XtraTabControl>(viewer, "xtraTabControl");
 				TabPage page = tabs.TabPages.Cast<TabPage>().Single();
 				Assert.Equal(Path.GetFileName(path), page.Text);
 				TreeList tree = (TreeList)page.Controls[0];

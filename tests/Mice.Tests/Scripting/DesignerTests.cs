@@ -15,13 +15,12 @@ using Mice.Utility.Nodes;
 using Mice.Utility.Plugin;
 using Mice.Utility.UI;
 using Xunit;
+using static Mice.Tests.Kit;
 
 namespace Mice.Tests.Scripting
 {
 	public class DesignerTests
 	{
-		static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
-
 		[Fact]
 		public void PluginMadeInTheDesignerRunsAsANode()
 		{
@@ -91,16 +90,8 @@ namespace Mice.Tests.Scripting
 			var control = new MiceMLProcessControl(container.MLbackend) { CurrentProcess = container.MLrocess };
 
 			// Without a trainer the graph is no model: nothing is shown.
-			bool quiet = Dialog.Quiet;
-			Dialog.Quiet = true;
-			try
-			{
+			using (Quiet())
 				control.GenerateCode();
-			}
-			finally
-			{
-				Dialog.Quiet = quiet;
-			}
 			Assert.Empty(Application.OpenForms.OfType<PythonEditorForm>());
 
 			loss.Outputs["Training"].ConnectTo(trainer.Inputs["Losses"]);

@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Mice.Controls;
@@ -16,9 +15,7 @@ namespace Mice.Tests.Scripting
 {
 	public class DeveloperTests : IDisposable
 	{
-		readonly string folder = Path.Combine(Path.GetTempPath(), "developer-" + Guid.NewGuid().ToString("N"));
-
-		public DeveloperTests() => Directory.CreateDirectory(folder);
+		readonly string folder = Kit.TempFolder();
 
 		public void Dispose() => Directory.Delete(folder, true);
 
@@ -81,8 +78,7 @@ namespace Mice.Tests.Scripting
 			File.WriteAllText(project, "<Project><Content><Pages><Page ID=\"home\">Home</Page></Pages></Content></Project>");
 
 			// DEVELOPER › Documentation › Add nodes to doc project: one page per menu node.
-			Answer.Next(project);
-			new DocManager().BuildNodesDocumentation();
+			Modals.While(new DocManager().BuildNodesDocumentation, project);
 
 			var menus = XmlMenus(project);
 			Assert.Contains("Values", menus);
@@ -101,12 +97,11 @@ namespace Mice.Tests.Scripting
 			string source = Path.Combine(sources, "NodeImageClosing.cs");
 			File.WriteAllText(source, "\t\t[DisplayName(\"Radius X\"), Category(\"Node\"), Browsable(true), Description(\"The radius of the kernel in the X direction, specified in voxels.\")]\n");
 			string report = null;
-			Answer.Next(docs, sources, new Action<Form>(viewer =>
+			Modals.While(new DocManager().CheckNodeDescriptions, docs, sources, new Action<Form>(viewer =>
 			{
-				report = viewer.Controls.Find("memoEdit1", true)[0].Text;
+				report = Kit.Find<Control>(viewer, "memoEdit1").Text;
 				viewer.Close();
 			}));
-			new DocManager().CheckNodeDescriptions();
 
 			Assert.Contains("[DisplayName(\"Radius X\"), Category(\"Node\"), Browsable(true), Description(\"Half the kernel width along X, in voxels.\")]", File.ReadAllText(source));
 			Assert.Contains("Settings description mismatch, Setting: [Radius X]", report);
@@ -126,15 +121,14 @@ namespace Mice.Tests.Scripting
 		public void ConsoleCommandsReportOnTheNodes()
 		{
 			var console = new ConsoleControl();
-			Control input = console.Controls.Find("commandEdit", true)[0];
-			Control output = console.Controls.Find("console", true)[0];
-			MethodInfo keyDown = typeof(ConsoleControl).GetMethod("commandEdit_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+			Control input = Kit.Find<Control>(console, "commandEdit");
+			Control output = Kit.Find<Control>(console, "console");
 			Node added = null;
 			console.NodeAddRequested += n => added = n;
 			void Type(string command)
 			{
 				input.Text = command;
-				keyDown.Invoke(console, new object[] { input, new KeyEventArgs(Keys.Enter) });
+				Kit.Call(console, "commandEdit_KeyDown", input, new KeyEventArgs(Keys.Enter));
 			}
 
 			Type("node summary");

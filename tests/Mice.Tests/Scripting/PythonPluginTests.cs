@@ -11,6 +11,7 @@ using Mice.Utility.Plugin;
 using Mice.Utility.Python;
 using Mice.Utility.Settings;
 using Xunit;
+using static Mice.Tests.Kit;
 using static Mice.Utility.Plugin.PluginHelper;
 
 namespace Mice.Tests.Scripting
@@ -69,8 +70,7 @@ namespace Mice.Tests.Scripting
 				"Outputs.total = float(Inputs.img.sum())\n" +
 				"Outputs.table = [['voxels', 'name'], [Inputs.img.size, Inputs.img.name]]\n");
 			definition.Save(rig.Folder, "scale.plg");
-			Answer.Next(Path.Combine(rig.Folder, "scale.plg"));
-			PluginManager.ImportPluginsFromDisks();
+			Modals.While(PluginManager.ImportPluginsFromDisks, Path.Combine(rig.Folder, "scale.plg"));
 			Assert.True(File.Exists(Path.Combine(PluginManager.PluginPath, definition.ID + ".plg")));
 			PluginManager.PluginLibrary.Clear();
 			PluginManager.LoadLibrary();
@@ -236,21 +236,20 @@ namespace Mice.Tests.Scripting
 			string oldFile = PythonSettings.FileName, oldDebugger = PythonSettings.Debugger, oldArguments = PythonSettings.DebuggerArguments;
 			bool oldSave = PythonSettings.SaveDebuggerChanges, oldContinue = PythonSettings.ContinueWhenClosed;
 			PythonSettings.FileName = Path.Combine(rig.Folder, "pythonsettings.dat");
-			Directory.CreateDirectory(rig.Folder);
 			try
 			{
 				// The "debugger" edits the plugin's section of main.py, as a user would in an IDE, and runs it.
 				string debugger = "-c \"import sys, runpy; p = sys.argv[1]; s = open(p).read().replace('* Settings', '* 10 * Settings'); " +
 					"open(p, 'w').write(s); runpy.run_path(p, run_name='__main__')\"";
-				Answer.Next(new Action<Form>(form =>
+				Modals.While(() => new PythonSettingsForm().ShowDialog(), new Action<Form>(form =>
 				{
-					Controls(form, "externalCheck").First().GetType().GetProperty("Checked").SetValue(Controls(form, "externalCheck").First(), true);
-					Controls(form, "interpreterEdit").First().Text = PythonRig.Python;
-					Controls(form, "debuggerEdit").First().Text = PythonRig.Python;
-					Controls(form, "debuggerArgumentsEdit").First().Text = debugger;
-					((Button)Controls(form, "okButton").First()).PerformClick();
+					Control external = Find<Control>(form, "externalCheck");
+					external.GetType().GetProperty("Checked").SetValue(external, true);
+					Find<Control>(form, "interpreterEdit").Text = PythonRig.Python;
+					Find<Control>(form, "debuggerEdit").Text = PythonRig.Python;
+					Find<Control>(form, "debuggerArgumentsEdit").Text = debugger;
+					Find<Button>(form, "okButton").PerformClick();
 				}));
-				new PythonSettingsForm().ShowDialog();
 				Assert.Equal(debugger, PythonSettings.DebuggerArguments);
 				PythonSettings.Debugger = "";
 				PythonSettings.Load();
@@ -275,8 +274,6 @@ namespace Mice.Tests.Scripting
 				PythonSettings.ContinueWhenClosed = oldContinue;
 			}
 		}
-
-		static IEnumerable<Control> Controls(Control parent, string name) => parent.Controls.Find(name, true);
 
 		[Fact]
 		public void OldPythonScriptNodeAsksToBeConverted()

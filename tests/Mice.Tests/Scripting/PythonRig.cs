@@ -12,7 +12,7 @@ namespace Mice.Tests.Scripting
 	class PythonRig : IDisposable
 	{
 		public const string Python = "/usr/bin/python3";
-		public readonly string Folder = Path.Combine(Path.GetTempPath(), "scripting-" + Guid.NewGuid().ToString("N"));
+		public readonly string Folder = Kit.TempFolder();
 		readonly string oldPluginPath = PluginManager.PluginPath;
 		readonly bool oldExternal = PythonSettings.UseExternalInterpreter;
 		readonly string oldInterpreter = PythonSettings.PythonInterpreter;
@@ -30,7 +30,7 @@ namespace Mice.Tests.Scripting
 			PythonSettings.PythonInterpreter = oldInterpreter;
 			PluginManager.PluginPath = oldPluginPath;
 			PluginManager.PluginLibrary.Clear();
-			if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+			Directory.Delete(Folder, true);
 		}
 
 		// An image node as a user adds it (Image › Create), its voxels then numbered 0, 1, 2...

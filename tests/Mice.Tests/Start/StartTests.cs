@@ -21,11 +21,10 @@ namespace Mice.Tests.Start
 		sealed class FreshUser : IDisposable
 		{
 			readonly string old = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-			public readonly string Folder = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
+			public readonly string Folder = Kit.TempFolder();
 
 			public FreshUser()
 			{
-				Directory.CreateDirectory(Folder);
 				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
 			}
 
@@ -42,13 +41,6 @@ namespace Mice.Tests.Start
 		static T Call<T>(string name, params object[] args)
 		{
 			return (T)Service.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
-		}
-
-		static string TempFolder()
-		{
-			string folder = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			return folder;
 		}
 
 		[Fact]
@@ -131,7 +123,7 @@ namespace Mice.Tests.Start
 		[Fact]
 		public void ASavedProcessLoadsBackPlainOrCompressed()
 		{
-			string folder = TempFolder();
+			string folder = Kit.TempFolder();
 			try
 			{
 				foreach (bool compress in new[] { false, true })
@@ -171,7 +163,7 @@ namespace Mice.Tests.Start
 		[Fact]
 		public void TheMonitorQueuesIceFilesButTheRefusedLicenceProcessesNone()
 		{
-			string folder = TempFolder();
+			string folder = Kit.TempFolder();
 			try
 			{
 				Directory.CreateDirectory(Path.Combine(folder, "sub"));
@@ -213,7 +205,7 @@ namespace Mice.Tests.Start
 			var folders = ServiceSettings.Folders;
 			int interval = ServiceSettings.UpdateInterval;
 			byte[] original = File.Exists(file) ? File.ReadAllBytes(file) : null;
-			string folder = TempFolder().ToLower();
+			string folder = Kit.TempFolder().ToLower();
 			try
 			{
 				ServiceSettings.SetFolders(new System.Collections.Generic.List<string>());
@@ -252,8 +244,7 @@ namespace Mice.Tests.Start
 				using (var form = new ActivateLicenseForm("License Key", "Please enter the license key you would like to activate."))
 				{
 					form.Show();
-					T Field<T>(string name) => (T)typeof(ActivateLicenseForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-					var activate = Field<SimpleButton>("activateButton");
+					var activate = Kit.Field<SimpleButton>(form, "activateButton");
 
 					form.SetLicKey("SHORT-KEY");
 					Assert.False(activate.Enabled);
@@ -261,8 +252,8 @@ namespace Mice.Tests.Start
 					Assert.True(activate.Enabled);
 
 					// The button takes no focus, so a click is its handler.
-					typeof(ActivateLicenseForm).GetMethod("activateButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { activate, EventArgs.Empty });
-					Assert.Equal("Could not activate license.", Field<Label>("statusLabel").Text);
+					Kit.Call(form, "activateButton_Click", activate, EventArgs.Empty);
+					Assert.Equal("Could not activate license.", Kit.Field<Label>(form, "statusLabel").Text);
 					Assert.NotEqual(DialogResult.OK, form.DialogResult);
 					Assert.True(activate.Enabled);
 					Assert.Equal("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-Z0123-45678", LicenseManager.GetLicenseKey());
@@ -280,9 +271,8 @@ namespace Mice.Tests.Start
 				Environment.CurrentDirectory = Path.GetDirectoryName(Service.Assembly.Location);
 				using (var about = new Mice.Forms.AboutForm("Licensed to: Someone"))
 				{
-					var label = (Control)typeof(Mice.Forms.AboutForm).GetField("licenseLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(about);
-					Assert.Equal("Licensed to: Someone", label.Text);
-					string doc = (string)typeof(Mice.Forms.AboutForm).GetMethod("BuildLicenseDocument", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(about, null);
+					Assert.Equal("Licensed to: Someone", Kit.Field<Control>(about, "licenseLabel").Text);
+					string doc = (string)Kit.Call(about, "BuildLicenseDocument");
 					Assert.Contains("############################### NuGet packages ###############################", doc);
 					Assert.Contains("Newtonsoft.Json 13.0.3", doc);
 				}

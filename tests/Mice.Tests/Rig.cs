@@ -4,9 +4,9 @@ using Mice.LinearAlgebra;
 using Mice.Nodes;
 using Mice.Types;
 
-namespace Mice.Tests.Nodes1
+namespace Mice.Tests
 {
-	// Joins nodes as canvas links do (output.ConnectTo(input)) and builds tiny inputs.
+	// Joins nodes as canvas links do and builds tiny inputs, for the node tests of every folder.
 	static class Rig
 	{
 		// A value handed to an input through a repeater's output, as an upstream node's link would.
@@ -18,9 +18,15 @@ namespace Mice.Tests.Nodes1
 			source.Outputs["Out"].ConnectTo(node.Inputs[input]);
 		}
 
-		public static void Join(Node from, string output, Node to, string input)
+		public static void Link(Node from, string output, Node to, string input)
 		{
 			from.Outputs[output].ConnectTo(to.Inputs[input]);
+		}
+
+		// As the canvas links two ports (or unlinks them, if they are linked).
+		public static void Connect(NodeIO output, NodeIO input)
+		{
+			output.Parent.DoConnection(output, input);
 		}
 
 		// Evaluates the nodes upstream first, as the scheduler does, and reads one output of the last.
@@ -28,12 +34,24 @@ namespace Mice.Tests.Nodes1
 		{
 			foreach (Node n in nodes)
 				n.Evaluate();
-			return nodes[nodes.Length - 1].Outputs[output].GetValue<T>();
+			return Out<T>(nodes[nodes.Length - 1], output);
 		}
 
-		public static Image4DFloat Image(int sx, int sy, int sz, int st, Func<int, int, int, int, float> value)
+		public static T Out<T>(Node node, string output)
 		{
-			var image = Image4DFloat.CreateEmpty("img", sx, sy, sz, st, 1, 1, 1, new Vector3(0, 0, 0), Matrix3.Identity);
+			return node.Outputs[output].GetValue<T>();
+		}
+
+		public static T Also<T>(this T value, Action<T> action)
+		{
+			action(value);
+			return value;
+		}
+
+		// An image of 1 mm voxels at the origin, filled by voxel index.
+		public static Image4DFloat Image(int sx, int sy, int sz, int st, Func<int, int, int, int, float> value, string name = "img")
+		{
+			var image = Image4DFloat.CreateEmpty(name, sx, sy, sz, st, 1, 1, 1, new Vector3(0, 0, 0), Matrix3.Identity);
 			for (int t = 0; t < st; t++)
 				for (int z = 0; z < sz; z++)
 					for (int y = 0; y < sy; y++)
@@ -53,13 +71,15 @@ namespace Mice.Tests.Nodes1
 			return mask;
 		}
 
-		public static int Count(Image4DBool mask)
+		// A one-frame mask on the grid of another image.
+		public static Image4DBool Mask(Image4D like, Func<int, int, int, bool> value)
 		{
-			int n = 0;
-			for (int i = 0; i < mask.Count; i++)
-				if (mask[i])
-					n++;
-			return n;
+			Image4DBool mask = Image4DBool.CloneEmpty3D(like);
+			for (int z = 0; z < like.SizeZ; z++)
+				for (int y = 0; y < like.SizeY; y++)
+					for (int x = 0; x < like.SizeX; x++)
+						mask[x, y, z] = value(x, y, z);
+			return mask;
 		}
 
 		// One XY slice as rows of '#' and '.', y downwards.
