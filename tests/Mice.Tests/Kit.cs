@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Dicom;
 
 namespace Mice.Tests
 {
@@ -70,6 +71,26 @@ namespace Mice.Tests
 					if (m.Name == name && m.GetParameters().Length == args.Length)
 						return m.Invoke(o, args);
 			throw new MissingMethodException(o.GetType().Name, name);
+		}
+
+		/// <summary>The pixel module of a monochrome image of unsigned samples.</summary>
+		public static void Pixels(DicomDataset ds, ushort rows, ushort columns, ushort bits)
+		{
+			ds.Add(DicomTag.Rows, rows);
+			ds.Add(DicomTag.Columns, columns);
+			ds.Add(DicomTag.SamplesPerPixel, (ushort)1);
+			ds.Add(DicomTag.PhotometricInterpretation, "MONOCHROME2");
+			ds.Add(DicomTag.BitsAllocated, bits);
+			ds.Add(DicomTag.BitsStored, bits);
+			ds.Add(DicomTag.HighBit, (ushort)(bits - 1));
+			ds.Add(DicomTag.PixelRepresentation, (ushort)0);
+		}
+
+		/// <summary>Takes a handler of the listener off a static event of the source.</summary>
+		public static void Forget(Type source, string evt, object listener, string handler)
+		{
+			EventInfo e = source.GetEvent(evt);
+			e.RemoveEventHandler(null, Delegate.CreateDelegate(e.EventHandlerType, listener, handler));
 		}
 
 		public static T Find<T>(Control parent, string name) where T : Control

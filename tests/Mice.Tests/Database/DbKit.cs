@@ -57,14 +57,7 @@ namespace Mice.Tests.Database
 				ds.Add(DicomTag.ImageOrientationPatient, "1", "0", "0", "0", "1", "0");
 				ds.Add(DicomTag.PixelSpacing, "1.5", "1.5");
 				ds.Add(DicomTag.SliceThickness, "2.5");
-				ds.Add(DicomTag.Rows, (ushort)8);
-				ds.Add(DicomTag.Columns, (ushort)8);
-				ds.Add(DicomTag.SamplesPerPixel, (ushort)1);
-				ds.Add(DicomTag.PhotometricInterpretation, "MONOCHROME2");
-				ds.Add(DicomTag.BitsAllocated, (ushort)16);
-				ds.Add(DicomTag.BitsStored, (ushort)16);
-				ds.Add(DicomTag.HighBit, (ushort)15);
-				ds.Add(DicomTag.PixelRepresentation, (ushort)0);
+				Pixels(ds, 8, 8, 16);
 				ushort[] pixels = Enumerable.Range(0, 64).Select(i => (ushort)(100 * z + 10 * (i / 8) + i % 8)).ToArray();
 				byte[] bytes = new byte[128];
 				Buffer.BlockCopy(pixels, 0, bytes, 0, 128);

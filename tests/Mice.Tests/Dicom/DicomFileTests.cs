@@ -28,14 +28,7 @@ namespace Mice.Tests.DicomRead
 				ds.Add(DicomTag.SeriesDescription, "Cine");
 				ds.Add(DicomTag.Modality, "XA");
 				ds.Add(DicomTag.NumberOfFrames, "4");
-				ds.Add(DicomTag.Rows, (ushort)8);
-				ds.Add(DicomTag.Columns, (ushort)8);
-				ds.Add(DicomTag.SamplesPerPixel, (ushort)1);
-				ds.Add(DicomTag.PhotometricInterpretation, "MONOCHROME2");
-				ds.Add(DicomTag.BitsAllocated, (ushort)8);
-				ds.Add(DicomTag.BitsStored, (ushort)8);
-				ds.Add(DicomTag.HighBit, (ushort)7);
-				ds.Add(DicomTag.PixelRepresentation, (ushort)0);
+				Kit.Pixels(ds, 8, 8, 8);
 				ds.Add(DicomTag.PixelData, Enumerable.Range(0, 256).Select(i => (byte)(50 * (i / 64) + 5 * (i % 64 / 8) + i % 8)).ToArray());
 				string plain = Path.Combine(folder, "plain.dcm"), jpeg = Path.Combine(folder, "jpeg.dcm");
 				new DicomFile(ds).Save(plain);

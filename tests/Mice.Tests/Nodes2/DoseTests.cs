@@ -98,14 +98,7 @@ namespace Mice.Tests.Nodes2
 					.Add(DicomTag.RadionuclideHalfLife, "6586")
 					.Add(DicomTag.RadionuclideTotalDose, "370000000")
 					.Add(DicomTag.RadiopharmaceuticalStartDateTime, "20200101090000")));
-				ds.Add(DicomTag.Rows, (ushort)2);
-				ds.Add(DicomTag.Columns, (ushort)2);
-				ds.Add(DicomTag.BitsAllocated, (ushort)16);
-				ds.Add(DicomTag.BitsStored, (ushort)16);
-				ds.Add(DicomTag.HighBit, (ushort)15);
-				ds.Add(DicomTag.PixelRepresentation, (ushort)0);
-				ds.Add(DicomTag.SamplesPerPixel, (ushort)1);
-				ds.Add(DicomTag.PhotometricInterpretation, "MONOCHROME2");
+				Kit.Pixels(ds, 2, 2, 16);
 				DicomPixelData.Create(ds, true).AddFrame(new MemoryByteBuffer(new ushort[] { 500, 0, 250, 1000 }.SelectMany(BitConverter.GetBytes).ToArray()));
 				new DicomFile(ds).Save(file);
 

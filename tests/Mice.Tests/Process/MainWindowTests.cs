@@ -12,6 +12,19 @@ namespace Mice.Tests.Processes
 {
 	public class MainWindowTests
 	{
+		/// <summary>Puts a group on the tab and opens it with GROUP › Edit Group; returns the tab that shows.</summary>
+		static MiceProcessControl EditGroup(MainWindow w, MiceProcessControl tab)
+		{
+			var input = new NodeIORepeater(typeof(double)) { Desc = "in" };
+			var output = new NodeIORepeater(typeof(double)) { Desc = "out" };
+			input.DoConnection(input.Outputs["Out"], output.Inputs["In"]);
+			var group = MiceProcess.CreateGroup(new List<Node> { input, output });
+			tab.Add(group);
+			tab.SelectedNode = group;
+			w.Click("barButtonItem73");
+			return w.Selected;
+		}
+
 		[Fact]
 		public void NewTabsOpenAndClosingAsksToSaveWhileExitAsksOnceForAll()
 		{
@@ -27,14 +40,7 @@ namespace Mice.Tests.Processes
 
 				// The tab holds a group whose own tab is open; it closes along with it.
 				var tab = w.Panels.Last();
-				var input = new NodeIORepeater(typeof(double)) { Desc = "in" };
-				var output = new NodeIORepeater(typeof(double)) { Desc = "out" };
-				input.DoConnection(input.Outputs["Out"], output.Inputs["In"]);
-				var group = MiceProcess.CreateGroup(new List<Node> { input, output });
-				tab.Add(group);
-				tab.SelectedNode = group;
-				w.Click("barButtonItem73");
-				var groupTab = w.Panels.Single(p => p.AttachedToGroup);
+				var groupTab = EditGroup(w, tab);
 				Assert.Equal("New Process *", tab.ParentDockPanel.Text);
 				var close = w.Field<DockManager>("dockManager").DockController;
 				w.Answers.Enqueue("Cancel");
@@ -117,14 +123,7 @@ namespace Mice.Tests.Processes
 				Assert.Equal("", tab.FullFileName);
 				Assert.True(tab.Changed);
 
-				var input = new NodeIORepeater(typeof(double)) { Desc = "in" };
-				var output = new NodeIORepeater(typeof(double)) { Desc = "out" };
-				input.DoConnection(input.Outputs["Out"], output.Inputs["In"]);
-				var group = MiceProcess.CreateGroup(new List<Node> { input, output });
-				tab.Add(group);
-				tab.SelectedNode = group;
-				w.Click("barButtonItem73");
-				var groupTab = w.Selected;
+				var groupTab = EditGroup(w, tab);
 				Assert.True(groupTab.AttachedToGroup);
 				w.Dialogs.Clear();
 				w.Answers.Enqueue("OK");

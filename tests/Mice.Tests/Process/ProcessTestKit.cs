@@ -55,16 +55,10 @@ namespace Mice.Tests.Processes
 			timer.Stop();
 			// The program has one window for its lifetime; this one stops listening to the static
 			// events it joined, so later windows and tests do not reach a closed one.
-			Forget(typeof(Rennovia.Licensing.LicenseManager), "AfterLicenseVerification", Form, "LicenseManager_AfterLicenseVerification");
-			Forget(typeof(Rennovia.Licensing.LicenseManager), "Log", Form, "LicenseManager_Log");
-			Forget(typeof(Mice.Utility.DataManagement.DataManager), "DBChanged", Field<DatabaseControl>("databaseControl"), "DataManager_DBChanged");
+			Kit.Forget(typeof(Rennovia.Licensing.LicenseManager), "AfterLicenseVerification", Form, "LicenseManager_AfterLicenseVerification");
+			Kit.Forget(typeof(Rennovia.Licensing.LicenseManager), "Log", Form, "LicenseManager_Log");
+			Kit.Forget(typeof(Mice.Utility.DataManagement.DataManager), "DBChanged", Field<DatabaseControl>("databaseControl"), "DataManager_DBChanged");
 			Form.Dispose();
-		}
-
-		static void Forget(Type source, string evt, object listener, string handler)
-		{
-			var e = source.GetEvent(evt);
-			e.RemoveEventHandler(null, Delegate.CreateDelegate(e.EventHandlerType, listener, handler));
 		}
 	}
 

@@ -31,10 +31,8 @@ namespace Mice.Tests.Run
 		/// <summary>The database panel listens to a static event for the program's whole life; those made here stop listening.</summary>
 		public void Dispose()
 		{
-			System.Reflection.EventInfo changed = typeof(Utility.DataManagement.DataManager).GetEvent("DBChanged");
-			System.Reflection.MethodInfo handler = typeof(DatabaseControl).GetMethod("DataManager_DBChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			foreach (DatabaseControl d in databases)
-				changed.RemoveEventHandler(null, Delegate.CreateDelegate(changed.EventHandlerType, d, handler));
+				Forget(typeof(Utility.DataManagement.DataManager), "DBChanged", d, "DataManager_DBChanged");
 		}
 
 		static void MouseAt(Control control, int x, int y)
