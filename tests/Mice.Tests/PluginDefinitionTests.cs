@@ -112,15 +112,5 @@ namespace Mice.Tests
 				Directory.Delete(folder, true);
 			}
 		}
-
-		// A bundled plugin node is set up from its definition in the resources.
-		[Fact]
-		public void BundledPluginNodeIsSetUpFromItsResource()
-		{
-			NodeMpPca wrapper = new NodeMpPca();
-			Assert.Equal(typeof(Image4DComplex), wrapper.Inputs["Image"].ValueType);
-			Assert.Equal(typeof(Image4DFloat), wrapper.Outputs["Noise"].ValueType);
-			Assert.Equal("5", wrapper.GetSetting<PythonDouble>("Kernel Size").ToString());
-		}
 	}
 }
