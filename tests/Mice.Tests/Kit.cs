@@ -8,7 +8,7 @@ using Dicom;
 
 namespace Mice.Tests
 {
-	/// <summary>What the tests of every folder share: temporary folders, forms to host controls, the program's private members, quiet messages.</summary>
+	/// <summary>What the tests of every folder share: temporary folders, forms to host controls, the program's private members, quiet messages, a DICOM pixel module.</summary>
 	static class Kit
 	{
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
@@ -45,13 +45,8 @@ namespace Mice.Tests
 			control.Dock = DockStyle.Fill;
 			form.Controls.Add(control);
 			form.Show();
-			Pump();
-			return control;
-		}
-
-		public static void Pump()
-		{
 			for (int i = 0; i < 5; i++) Application.DoEvents();
+			return control;
 		}
 
 		public static T Field<T>(object o, string name)

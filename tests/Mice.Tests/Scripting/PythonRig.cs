@@ -3,11 +3,13 @@ using System.IO;
 using Mice.Nodes;
 using Mice.Types;
 using Mice.Utility.Plugin;
+using Mice.Utility.Python;
 using Mice.Utility.Settings;
 
 namespace Mice.Tests.Scripting
 {
-	// Points the plugin library at a temporary folder and, as a Linux user would in the Python settings, the
+	// Points the plugin library and the plugins' work folders at a temporary folder (a main window opened by
+	// another test run clears the user's work folders) and, as a Linux user would in the Python settings, the
 	// plugins at this machine's interpreter (the bundled python.exe is Windows's); puts everything back after.
 	class PythonRig : IDisposable
 	{
@@ -16,12 +18,14 @@ namespace Mice.Tests.Scripting
 		readonly string oldPluginPath = PluginManager.PluginPath;
 		readonly bool oldExternal = PythonSettings.UseExternalInterpreter;
 		readonly string oldInterpreter = PythonSettings.PythonInterpreter;
+		readonly string oldWork = PythonManager.WorkDirectory;
 
 		public PythonRig()
 		{
 			PythonSettings.UseExternalInterpreter = true;
 			PythonSettings.PythonInterpreter = Python;
 			PluginManager.PluginPath = Path.Combine(Folder, "plugins");
+			PythonManager.WorkDirectory = Path.Combine(Folder, "work");
 		}
 
 		public void Dispose()
@@ -29,6 +33,7 @@ namespace Mice.Tests.Scripting
 			PythonSettings.UseExternalInterpreter = oldExternal;
 			PythonSettings.PythonInterpreter = oldInterpreter;
 			PluginManager.PluginPath = oldPluginPath;
+			PythonManager.WorkDirectory = oldWork;
 			PluginManager.PluginLibrary.Clear();
 			Directory.Delete(Folder, true);
 		}
