@@ -12,20 +12,17 @@ namespace Mice.Tests.Processes
 {
 	public class MainWindowTests
 	{
-		static IEnumerable<Control> All(Control c)
+		/// <summary>Puts a group on the tab and opens it with GROUP › Edit Group; returns the tab that shows.</summary>
+		static MiceProcessControl EditGroup(MainWindow w, MiceProcessControl tab)
 		{
-			foreach (Control x in c.Controls)
-			{
-				yield return x;
-				foreach (var y in All(x)) yield return y;
-			}
-		}
-
-		// Files for the file dialogs go to a folder of their own: Mono's dialog can hang when it is
-		// closed while it still makes thumbnails of the pictures in the folder it shows.
-		static string TempFolder()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "process-" + Guid.NewGuid().ToString("N"))).FullName;
+			var input = new NodeIORepeater(typeof(double)) { Desc = "in" };
+			var output = new NodeIORepeater(typeof(double)) { Desc = "out" };
+			input.DoConnection(input.Outputs["Out"], output.Inputs["In"]);
+			var group = MiceProcess.CreateGroup(new List<Node> { input, output });
+			tab.Add(group);
+			tab.SelectedNode = group;
+			w.Click("barButtonItem73");
+			return w.Selected;
 		}
 
 		[Fact]
@@ -36,21 +33,14 @@ namespace Mice.Tests.Processes
 				Assert.Single(w.Panels);
 				w.Click("barButtonItem24");
 				Assert.Equal(2, w.Panels.Count);
-				var plus = All(w.Form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == "Add New Process");
+				var plus = Kit.All(w.Form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.ToolTipText == "Add New Process");
 				plus.PerformClick();
 				Assert.Equal(3, w.Panels.Count);
 				Assert.Same(w.Panels.Last(), w.Selected);
 
 				// The tab holds a group whose own tab is open; it closes along with it.
 				var tab = w.Panels.Last();
-				var input = new NodeIORepeater(typeof(double)) { Desc = "in" };
-				var output = new NodeIORepeater(typeof(double)) { Desc = "out" };
-				input.DoConnection(input.Outputs["Out"], output.Inputs["In"]);
-				var group = MiceProcess.CreateGroup(new List<Node> { input, output });
-				tab.Add(group);
-				tab.SelectedNode = group;
-				w.Click("barButtonItem73");
-				var groupTab = w.Panels.Single(p => p.AttachedToGroup);
+				var groupTab = EditGroup(w, tab);
 				Assert.Equal("New Process *", tab.ParentDockPanel.Text);
 				var close = w.Field<DockManager>("dockManager").DockController;
 				w.Answers.Enqueue("Cancel");
@@ -81,7 +71,7 @@ namespace Mice.Tests.Processes
 		[Fact]
 		public void SaveAsWritesAnIceFileThatReopensAsTheSameProcess()
 		{
-			string folder = TempFolder(), file = Path.Combine(folder, "saved.ice");
+			string folder = Kit.TempFolder(), file = Path.Combine(folder, "saved.ice");
 			try
 			{
 				using (var w = new MainWindow())
@@ -133,14 +123,7 @@ namespace Mice.Tests.Processes
 				Assert.Equal("", tab.FullFileName);
 				Assert.True(tab.Changed);
 
-				var input = new NodeIORepeater(typeof(double)) { Desc = "in" };
-				var output = new NodeIORepeater(typeof(double)) { Desc = "out" };
-				input.DoConnection(input.Outputs["Out"], output.Inputs["In"]);
-				var group = MiceProcess.CreateGroup(new List<Node> { input, output });
-				tab.Add(group);
-				tab.SelectedNode = group;
-				w.Click("barButtonItem73");
-				var groupTab = w.Selected;
+				var groupTab = EditGroup(w, tab);
 				Assert.True(groupTab.AttachedToGroup);
 				w.Dialogs.Clear();
 				w.Answers.Enqueue("OK");
@@ -241,7 +224,7 @@ namespace Mice.Tests.Processes
 		[Fact]
 		public void ImportMenuAddsAReaderForTheChosenFile()
 		{
-			string folder = TempFolder(), mhd = Path.Combine(folder, "mask.mhd"), nrrd = Path.Combine(folder, "image.nrrd"), csv = Path.Combine(folder, "table.csv");
+			string folder = Kit.TempFolder(), mhd = Path.Combine(folder, "mask.mhd"), nrrd = Path.Combine(folder, "image.nrrd"), csv = Path.Combine(folder, "table.csv");
 			try
 			{
 				File.WriteAllText(mhd, "ObjectType = Image\nNDims = 3\nDimSize = 2 2 1\nElementNumberOfChannels = 1\nElementType = MET_UCHAR\nElementDataFile = mask.raw\n");
