@@ -130,14 +130,6 @@ namespace Extreme.Mathematics
 
     public static class Elementary
     {
-        public static double Pow(double x, int n) => Math.Pow(x, n);
         public static double Pow(double x, double y) => Math.Pow(x, y);
-        public static int Pow(int x, int n)
-        {
-            int r = 1;
-            for (int k = 0; k < n; k++)
-                r *= x;
-            return r;
-        }
     }
 }

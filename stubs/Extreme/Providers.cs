@@ -1,6 +1,5 @@
 // Stand-in for the numerics library's provider plumbing: core provider base, provider manager, generic ring interfaces.
 using System;
-using System.Collections.Generic;
 using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme.Providers
@@ -18,12 +17,10 @@ namespace Extreme.Providers
         bool HasSharedDegreeOfParallelism { get; }
     }
 
-    /// <summary>Keeps the open generic provider types registered with it.</summary>
+    /// <summary>Nothing here looks providers up, so a registration is not kept.</summary>
     public class ProviderManager
     {
-        readonly List<Type> genericProviderTypes = new List<Type>();
-
-        public void RegisterGenericProviderType(Type openGenericType) => genericProviderTypes.Add(openGenericType);
+        public void RegisterGenericProviderType(Type openGenericType) { }
     }
 }
 
