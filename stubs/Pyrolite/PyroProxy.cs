@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
@@ -19,7 +18,7 @@ namespace Razorvine.Pyro
     {
         const ushort ProtocolVersion = 48, SerpentId = 1;
         const ushort MsgConnect = 1, MsgConnectOk = 2, MsgConnectFail = 3, MsgInvoke = 4, MsgResult = 5;
-        const ushort FlagException = 1, FlagCompressed = 2, FlagOneway = 4, FlagMetaOnConnect = 16;
+        const ushort FlagException = 1, FlagMetaOnConnect = 16;
 
         readonly string host;
         readonly int port;
@@ -28,7 +27,6 @@ namespace Razorvine.Pyro
         TcpClient client;
         Stream stream;
         ushort seq;
-        HashSet<string> oneway = new HashSet<string>();
 
         public PyroProxy(string host, int port, string objectId)
         {
@@ -45,11 +43,8 @@ namespace Razorvine.Pyro
                 try
                 {
                     Connect();
-                    bool isOneway = oneway.Contains(method);
                     var body = Serpent.Dump(new object[] { objectId, method, arguments ?? new object[0], new Dictionary<object, object>() });
-                    Send(MsgInvoke, isOneway ? FlagOneway : (ushort)0, body);
-                    if (isOneway)
-                        return null;
+                    Send(MsgInvoke, 0, body);
                     var reply = Receive(MsgResult, out ushort flags);
                     object result = Serpent.Load(reply);
                     if ((flags & FlagException) != 0)
@@ -82,6 +77,7 @@ namespace Razorvine.Pyro
                 }
             }
             stream = client.GetStream();
+            // With the object's metadata asked for, the daemon rejects the connection to an object it does not know.
             var handshake = new Dictionary<object, object> { { "handshake", "hello" }, { "object", objectId } };
             Send(MsgConnect, FlagMetaOnConnect, Serpent.Dump(handshake));
             var reply = Receive(0, out ushort flags, out ushort type);
@@ -91,9 +87,6 @@ namespace Razorvine.Pyro
                 Close();
                 throw new PyroException("connection rejected, reason: " + data);
             }
-            // With the metadata come the names of the methods that return nothing, which are called without waiting.
-            if (data is IDictionary d && d["meta"] is IDictionary meta && meta["oneway"] is IEnumerable names)
-                oneway = new HashSet<string>(names.Cast<object>().Select(n => n.ToString()));
         }
 
         void Send(ushort type, ushort flags, byte[] data)
@@ -135,15 +128,7 @@ namespace Razorvine.Pyro
             if (serializer != SerpentId)
                 throw new PyroException("unsupported serializer in reply: " + serializer);
             ReadExactly(annotations);
-            var data = ReadExactly(length);
-            if ((flags & FlagCompressed) != 0)
-            {
-                var output = new MemoryStream();
-                using (var z = new DeflateStream(new MemoryStream(data, 2, data.Length - 2), CompressionMode.Decompress))
-                    z.CopyTo(output);
-                data = output.ToArray();
-            }
-            return data;
+            return ReadExactly(length);
         }
 
         byte[] ReadExactly(int count)

@@ -1,10 +1,9 @@
-// Stand-in for Razorvine.Serpent: writes and reads serpent, the Python-literal text serializer that Pyro4 daemons accept by default.
+// Stand-in for Razorvine.Serpent: writes and reads serpent, the Python-literal text serializer that Pyro4 daemons accept by default (the strings, tuples and dicts the daemon is sent, and the literals it answers with).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Numerics;
 using System.Text;
 
 namespace Razorvine.Pyro
@@ -22,28 +21,10 @@ namespace Razorvine.Pyro
 
         static void Write(StringBuilder sb, object v)
         {
-            var inv = CultureInfo.InvariantCulture;
             switch (v)
             {
                 case null: sb.Append("None"); break;
-                case bool b: sb.Append(b ? "True" : "False"); break;
                 case string s: WriteString(sb, s); break;
-                case char c: WriteString(sb, c.ToString()); break;
-                case decimal m: WriteString(sb, m.ToString(inv)); break;
-                case float f: WriteFloat(sb, f); break;
-                case double d: WriteFloat(sb, d); break;
-                case Complex z:
-                    sb.Append('(');
-                    WriteFloat(sb, z.Real);
-                    sb.Append(z.Imaginary < 0 ? "" : "+");
-                    WriteFloat(sb, z.Imaginary);
-                    sb.Append("j)");
-                    break;
-                case byte[] bytes:
-                    sb.Append("{'data':");
-                    WriteString(sb, Convert.ToBase64String(bytes));
-                    sb.Append(",'encoding':'base64'}");
-                    break;
                 case IDictionary dict:
                     sb.Append('{');
                     foreach (DictionaryEntry e in dict)
@@ -64,32 +45,7 @@ namespace Razorvine.Pyro
                     }
                     sb.Append(')');
                     break;
-                case IEnumerable list:
-                    sb.Append('[');
-                    foreach (var item in list)
-                    {
-                        Write(sb, item);
-                        sb.Append(',');
-                    }
-                    sb.Append(']');
-                    break;
-                case sbyte _: case byte _: case short _: case ushort _: case int _: case uint _: case long _: case ulong _: case BigInteger _:
-                    sb.Append(((IFormattable)v).ToString(null, inv));
-                    break;
                 default: throw new PyroException("cannot serialize an object of type " + v.GetType());
-            }
-        }
-
-        static void WriteFloat(StringBuilder sb, double d)
-        {
-            if (double.IsNaN(d))
-                sb.Append("{'__class__':'float','value':'nan'}");
-            else if (double.IsInfinity(d))
-                sb.Append(d > 0 ? "1e30000" : "-1e30000");
-            else
-            {
-                string s = d.ToString("R", CultureInfo.InvariantCulture);
-                sb.Append(s.IndexOfAny(new[] { '.', 'E' }) < 0 ? s + ".0" : s);
             }
         }
 
@@ -146,7 +102,7 @@ namespace Razorvine.Pyro
             {
                 char c = Peek();
                 if (c == '\'' || c == '"') return String();
-                if (c == '(') return Tuple();
+                if (c == '(') return Items(')').ToArray();
                 if (c == '[') return new List<object>(Items(']'));
                 if (c == '{') return Dict();
                 if (c == '-' || c == '+' || char.IsDigit(c) || c == '.') return Number();
@@ -173,35 +129,8 @@ namespace Razorvine.Pyro
                 return items;
             }
 
-            object Tuple()
-            {
-                int start = pos;
-                pos++;
-                if (Peek() != ')')
-                {
-                    // A complex number is written as (real+imagj).
-                    object first = Value();
-                    char c = Peek();
-                    if ((c == '+' || c == '-') && Number() is Complex imaginary)
-                    {
-                        Expect(')');
-                        return new Complex(Convert.ToDouble(first, CultureInfo.InvariantCulture), imaginary.Imaginary);
-                    }
-                }
-                pos = start;
-                return Items(')').ToArray();
-            }
-
             object Dict()
             {
-                int start = pos;
-                pos++;
-                if (Peek() == '}') { pos++; return new Dictionary<object, object>(); }
-                Value();
-                bool isSet = Peek() != ':';
-                pos = start;
-                if (isSet)
-                    return new HashSet<object>(Items('}'));
                 pos++;
                 var dict = new Dictionary<object, object>();
                 while (Peek() != '}')
@@ -213,42 +142,21 @@ namespace Razorvine.Pyro
                     else if (Peek() != '}') throw Error("expected ',' or '}'");
                 }
                 pos++;
-                // Values that serpent cannot write as literals come as dicts: a float nan, and bytes in base64.
-                if (dict.TryGetValue("__class__", out var cls) && "float".Equals(cls) && dict.TryGetValue("value", out var nan) && "nan".Equals(nan))
-                    return double.NaN;
-                if (dict.Count == 2 && dict.TryGetValue("encoding", out var enc) && "base64".Equals(enc) && dict["data"] is string b64)
-                    return Convert.FromBase64String(b64);
                 return dict;
             }
 
             object Number()
             {
-                SkipSpace();
                 int start = pos;
                 if (Text[pos] == '-' || Text[pos] == '+') pos++;
-                SkipSpace();
                 while (pos < Text.Length && (char.IsLetterOrDigit(Text[pos]) || Text[pos] == '.' ||
                        ((Text[pos] == '-' || Text[pos] == '+') && (Text[pos - 1] == 'e' || Text[pos - 1] == 'E'))))
                     pos++;
-                string s = Text.Substring(start, pos - start).Replace(" ", "");
+                string s = Text.Substring(start, pos - start);
                 var inv = CultureInfo.InvariantCulture;
-                if (s.EndsWith("j"))
-                    return new Complex(0, ParseDouble(s.Substring(0, s.Length - 1)));
-                if (s.IndexOfAny(new[] { '.', 'e', 'E' }) >= 0)
-                    return ParseDouble(s);
                 if (int.TryParse(s, NumberStyles.AllowLeadingSign, inv, out int i)) return i;
                 if (long.TryParse(s, NumberStyles.AllowLeadingSign, inv, out long l)) return l;
-                if (BigInteger.TryParse(s, NumberStyles.AllowLeadingSign, inv, out BigInteger big)) return big;
-                throw Error("invalid number '" + s + "'");
-            }
-
-            double ParseDouble(string s)
-            {
-                if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
-                    return d;
-                // Python writes infinity as a literal too large for a double, e.g. 1e30000.
-                if (s.Contains("e") && double.TryParse(s.Substring(0, s.IndexOf('e')), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
-                    return d < 0 ? double.NegativeInfinity : double.PositiveInfinity;
+                if (double.TryParse(s, NumberStyles.Float, inv, out double d)) return d;
                 throw Error("invalid number '" + s + "'");
             }
 
