@@ -26,8 +26,8 @@ namespace MatFileHandler
     public interface IStructureArray : IArray
     {
         IEnumerable<string> FieldNames { get; }
-        /// <summary>The field of the element at the given (column-major) indices; no indices means the first element.</summary>
-        IArray this[string field, params int[] index] { get; }
+        /// <summary>The field of the first element.</summary>
+        IArray this[string field] { get; }
     }
 
     public interface IVariable
@@ -209,18 +209,8 @@ namespace MatFileHandler
             readonly Dictionary<string, IArray>[] elements;
             public StructureArray(int[] dims, string[] fields, Dictionary<string, IArray>[] elements) : base(dims) { FieldNames = fields; this.elements = elements; }
             public IEnumerable<string> FieldNames { get; }
-            public IArray this[string field, params int[] index]
-            {
-                get
-                {
-                    if (elements.Length == 0)
-                        return new NumericArray(new[] { 0, 0 }, new double[0], null);
-                    int i = 0;
-                    for (int k = index.Length - 1; k >= 0; k--)
-                        i = i * Dimensions[k] + index[k];
-                    return elements[i][field];
-                }
-            }
+            public IArray this[string field] =>
+                elements.Length == 0 ? new NumericArray(new[] { 0, 0 }, new double[0], null) : elements[0][field];
         }
 
         /// <summary>Sparse, object and function arrays: known by their size only.</summary>
