@@ -120,20 +120,14 @@ namespace Microsoft.ML.Data
 
     public sealed class VectorDataViewType : DataViewType
     {
-        public VectorDataViewType(PrimitiveDataViewType itemType, params int[] dimensions)
-        {
-            ItemType = itemType;
-            Dimensions = dimensions;
-        }
-        public PrimitiveDataViewType ItemType { get; }
+        public VectorDataViewType(PrimitiveDataViewType itemType, params int[] dimensions) => Dimensions = dimensions;
         public int[] Dimensions { get; }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class LoadColumnAttribute : Attribute
     {
-        public LoadColumnAttribute(int columnIndex) { ColumnIndex = columnIndex; }
-        public int ColumnIndex { get; }
+        public LoadColumnAttribute(int columnIndex) { }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]

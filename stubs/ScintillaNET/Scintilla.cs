@@ -10,9 +10,9 @@ namespace ScintillaNET
 {
     public enum Lexer { Null, Python, Cpp, Matlab, Markdown }
 
-    public enum WrapMode { None, Word, Char, Whitespace }
+    public enum WrapMode { None, Word }
 
-    public enum WhitespaceMode { Invisible, VisibleAlways, VisibleAfterIndent, VisibleOnlyIndent }
+    public enum WhitespaceMode { Invisible }
 
     public class UpdateUIEventArgs : EventArgs { }
 

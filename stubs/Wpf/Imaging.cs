@@ -50,9 +50,9 @@ namespace System.Windows.Interop
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None, PreservePixelFormat }
+    public enum BitmapCreateOptions { PreservePixelFormat }
 
-    public enum BitmapCacheOption { Default, OnDemand, OnLoad, None }
+    public enum BitmapCacheOption { OnLoad }
 
     public class BitmapSizeOptions
     {
