@@ -219,7 +219,7 @@ namespace Dicom.IO
                 else
                 {
                     if (bigEndian)
-                        Swap(data, vr == DicomVR.AT ? 2 : vr.UnitSize);
+                        Swap(data, vr);
                     el = new DicomElement(tag, vr, data);
                 }
                 ds.AddOrUpdate(el);
@@ -238,8 +238,10 @@ namespace Dicom.IO
         private bool IsItemAt(int at, uint length)
             => length == Undefined || (length >= 8 && at + 4 <= b.Length && BitConverter.ToUInt16(b, at) == 0xFFFE && BitConverter.ToUInt16(b, at + 2) == 0xE000);
 
-        private static void Swap(byte[] data, int unit)
+        /// <summary>Reverses the byte order of each value (of each half of an AT value).</summary>
+        internal static void Swap(byte[] data, DicomVR vr)
         {
+            int unit = vr == DicomVR.AT ? 2 : vr.UnitSize;
             if (unit > 1)
                 for (int i = 0; i + unit <= data.Length; i += unit)
                     Array.Reverse(data, i, unit);
@@ -328,9 +330,7 @@ namespace Dicom.IO.Writer
                     if (syntax.IsBigEndian && el.ValueRepresentation.UnitSize > 1)
                     {
                         data = (byte[])data.Clone();
-                        int unit = el.ValueRepresentation == DicomVR.AT ? 2 : el.ValueRepresentation.UnitSize;
-                        for (int i = 0; i + unit <= data.Length; i += unit)
-                            Array.Reverse(data, i, unit);
+                        DicomReader.Swap(data, el.ValueRepresentation);
                     }
                 }
                 int padded = (data.Length + 1) & ~1;

@@ -57,7 +57,6 @@ namespace Dicom.Imaging
         public ushort BitsStored => Dataset.GetSingleValueOrDefault(DicomTag.BitsStored, BitsAllocated);
         public ushort HighBit => Dataset.GetSingleValueOrDefault(DicomTag.HighBit, (ushort)(BitsStored - 1));
         public ushort SamplesPerPixel => Dataset.GetSingleValueOrDefault<ushort>(DicomTag.SamplesPerPixel, 1);
-        public ushort PlanarConfiguration => Dataset.GetSingleValueOrDefault<ushort>(DicomTag.PlanarConfiguration, 0);
         public PixelRepresentation PixelRepresentation => (PixelRepresentation)Dataset.GetSingleValueOrDefault<ushort>(DicomTag.PixelRepresentation, 0);
         public PhotometricInterpretation PhotometricInterpretation => PhotometricInterpretation.Parse(Dataset.GetSingleValueOrDefault(DicomTag.PhotometricInterpretation, "MONOCHROME2"));
         public int BytesAllocated => (BitsAllocated - 1) / 8 + 1;
