@@ -47,5 +47,39 @@ namespace Mice.Tests.DicomRead
 				Directory.Delete(folder, true);
 			}
 		}
+
+		[Fact]
+		public void NuclearMedicineMultiFrameFileIsReadFrameBySlice()
+		{
+			// IMPORT › DICOM file on an 8-bit NM file of 3 frames, 4x4, 4 mm apart; pixel (x, y) of frame f holds 50f + 4y + x.
+			string file = Kit.TempFile(".dcm");
+			try
+			{
+				DicomDataset ds = new DicomDataset();
+				ds.Add(DicomTag.SOPClassUID, DicomUID.NuclearMedicineImageStorage.UID);
+				ds.Add(DicomTag.SOPInstanceUID, "1.2.826.0.1.3680043.2.1125.8.1");
+				ds.Add(DicomTag.SeriesInstanceUID, "1.2.826.0.1.3680043.2.1125.8.2");
+				ds.Add(DicomTag.StudyDate, "20200102");
+				ds.Add(DicomTag.StudyTime, "101500");
+				ds.Add(DicomTag.Modality, "NM");
+				ds.Add(DicomTag.NumberOfFrames, "3");
+				ds.Add(DicomTag.PixelSpacing, 4.0, 4.0);
+				ds.Add(DicomTag.SpacingBetweenSlices, 4.0);
+				ds.Add(new DicomSequence(DicomTag.DetectorInformationSequence, new DicomDataset().Add(DicomTag.ImagePositionPatient, -8.0, -8.0, 20.0)));
+				Kit.Pixels(ds, 4, 4, 8);
+				ds.Add(DicomTag.PixelData, Enumerable.Range(0, 48).Select(i => (byte)(50 * (i / 16) + i % 16)).ToArray());
+				new DicomFile(ds).Save(file);
+
+				NodeReadDicomFile node = new NodeReadDicomFile { File = file };
+				node.Evaluate();
+				Image4DFloat image = node.Outputs["File"].GetValue<Image4DFloat>();
+				Assert.Equal(new[] { 4, 4, 3, 1 }, new[] { image.SizeX, image.SizeY, image.SizeZ, image.SizeT });
+				Assert.Equal(new[] { 0f, 59f, 115f }, new[] { image[0, 0, 0, 0], image[1, 2, 1, 0], image[3, 3, 2, 0] });
+			}
+			finally
+			{
+				Directory.Delete(Path.GetDirectoryName(file), true);
+			}
+		}
 	}
 }

@@ -2004,7 +2004,7 @@ namespace Mice.Utility.Dicom
                             }
                         }
                         // For a single position with no spacing tag, NM leaves the Z size at 0.
-                        outImage = Image4DFloat.CreateEmpty(GetName(dcmFiles[kvp.Key].Dataset), dcmFiles[kvp.Key].Dataset.Get<ushort>(DicomTag.Columns, 0), dcmFiles[0].Dataset.Get<ushort>(DicomTag.Rows, 0), (int)(ushort)tlen, (int)(ushort)zlen, pixelSizes[0], pixelSizes[1], pixelz, start2, rot, new MetaData(zlen), timeOffsets);
+                        outImage = Image4DFloat.CreateEmpty(GetName(dcmFiles[kvp.Key].Dataset), dcmFiles[kvp.Key].Dataset.Get<ushort>(DicomTag.Columns, 0), dcmFiles[0].Dataset.Get<ushort>(DicomTag.Rows, 0), (int)(ushort)(tlen * dcmFiles[kvp.Key].Dataset.GetSingleValueOrDefault(DicomTag.NumberOfFrames, 1)), (int)(ushort)zlen, pixelSizes[0], pixelSizes[1], pixelz, start2, rot, new MetaData(zlen), timeOffsets);
                     }
                     if (frameCounter < 1)
                     {
@@ -2017,7 +2017,7 @@ namespace Mice.Utility.Dicom
                     }
 
                     AddFileToSlice(dcmFiles[kvp.Key], frameCounter, timeCounter, outImage);
-                    frameCounter++;
+                    frameCounter += dcmFiles[kvp.Key].Dataset.GetSingleValueOrDefault(DicomTag.NumberOfFrames, 1);
                 }
                 timeCounter++;
             }
