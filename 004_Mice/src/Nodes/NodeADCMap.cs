@@ -64,7 +64,7 @@ namespace Mice.Nodes
 
         void Calculate(Image4DFloat input)
         {
-            Image4DFloat resultAdc = input.CloneEmpty3D("ADC Map"); //[mm^2/s]
+            Image4DFloat resultAdc = input.CloneEmpty3D("ADC Map"); //[10^-6 mm^2/s]
             Image4DFloat resultSignal = input.CloneEmpty3D("ADC Signal");
             Image4DBool mask = new Image4DBool();
 
@@ -149,7 +149,7 @@ namespace Mice.Nodes
 
                             // The scale factor 1e6 is applied to the fitted ADC, so an ADC of
                             // 0.0007 becomes 700 in the output.
-                            resultAdc[i] = (float)(fitter.BestFitParameters[0] * 1000000); //[mm2/s]
+                            resultAdc[i] = (float)(fitter.BestFitParameters[0] * 1000000); //[10^-6 mm2/s]
                             resultSignal[i] = (float)fitter.BestFitParameters[1];
                         }
                         else
@@ -158,7 +158,7 @@ namespace Mice.Nodes
                             // outputs.
                             if (ls.Solution[1] > 0)
                             {
-                                resultAdc[i] = (float)(ls.Solution[1] * 1000000); //[mm2/s]
+                                resultAdc[i] = (float)(ls.Solution[1] * 1000000); //[10^-6 mm2/s]
                                 resultSignal[i] = (float)Math.Exp(ls.Solution[0]);
                             }
                         }

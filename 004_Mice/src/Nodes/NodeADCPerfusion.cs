@@ -85,10 +85,10 @@ namespace Mice.Nodes
                     if (ok)
                     {
                         NonlinearCurveFitter fitter = new NonlinearCurveFitter();
-                        // The starting perfusion is a tenth of the voxel's ADC and the starting
-                        // fraction is 0; for example, an ADC of 0.001 starts the perfusion at
-                        // 0.0001.
-                        fitter.Curve = new IVIMCurve(adcMap[i], adcMap[i] * 0.1, 0, signalMap[i]); //[units: mm^2/s, mm^2/s, a.u., a.u.]
+                        // The ADC map is in 10^-6 mm^2/s, as ADC Map writes it. The starting
+                        // perfusion is a tenth of the voxel's ADC and the starting fraction is 0;
+                        // for example, an ADC of 1000 (0.001 mm^2/s) starts the perfusion at 0.0001.
+                        fitter.Curve = new IVIMCurve(adcMap[i] * 1e-6, adcMap[i] * 1e-6 * 0.1, 0, signalMap[i]); //[units: mm^2/s, mm^2/s, a.u., a.u.]
                         fitter.XValues = bValues;
                         fitter.YValues = bSignal; //original data
                         fitter.WeightVector = null;

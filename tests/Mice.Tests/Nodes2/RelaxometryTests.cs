@@ -37,15 +37,23 @@ namespace Mice.Tests.Nodes2
 				Assert.Equal(0, map[3, 0, 0]);
 			}
 
-			// IVIM (hidden node): perfusion and its fraction with ADC and S0 held at the given maps (mm2/s).
+			// IVIM (hidden node): perfusion and its fraction, with ADC and S0 held at the maps ADC Map gives
+			// (10^-6 mm2/s) for the tissue's own signal, D = 0.001 mm2/s.
 			double[] bi = { 0, 10, 20, 50, 100, 200, 400, 800 };
 			Image4DFloat ivim = Image(4, 3, 2, 8, (x, y, z, t) => (float)(1000 * (0.1 * Math.Exp(-bi[t] * 0.011) + 0.9 * Math.Exp(-bi[t] * 0.001))));
+			Image4DFloat tissue = Image(4, 3, 2, 8, (x, y, z, t) => (float)(1000 * Math.Exp(-bi[t] * 0.001)));
 			for (int t = 0; t < 8; t++)
+			{
 				ivim.Metadata.Add("BValue", bi[t], t);
+				tissue.Metadata.Add("BValue", bi[t], t);
+			}
+			NodeADCMap tissueAdc = new NodeADCMap();
+			Feed(tissueAdc, "B-Value Series", tissue);
 			NodeADCPerfusion perfusion = new NodeADCPerfusion();
-			Feed(perfusion, "ADC Map", Image(4, 3, 2, 1, (x, y, z, t) => 0.001f));
+			Link(tissueAdc, "ADC", perfusion, "ADC Map");
+			Link(tissueAdc, "Signal", perfusion, "Signal");
 			Feed(perfusion, "B-Value Series", ivim);
-			Feed(perfusion, "Signal", Image(4, 3, 2, 1, (x, y, z, t) => 1000));
+			tissueAdc.Evaluate();
 			perfusion.Evaluate();
 			Assert.Equal(0.01, Out<Image4DFloat>(perfusion, "Perfusion")[1, 1, 1], 4);
 			Assert.Equal(0.1, Out<Image4DFloat>(perfusion, "Perfusion Fraction")[1, 1, 1], 4);
