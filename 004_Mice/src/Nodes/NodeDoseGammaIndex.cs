@@ -360,21 +360,22 @@ namespace Mice.Nodes
                                     foreach (var ip in finalPoints)
                                     {
                                         double d = 0;
+                                        double w = 0;
                                         foreach (var kvp in ip.Point)
                                         {
                                             // Stencil indices are relative to the current voxel.
-                                            // Contributions outside the volume are skipped, so
-                                            // near borders the applied weights can sum to less
-                                            // than 1.
+                                            // Contributions outside the volume are skipped, and
+                                            // the dose is weighted by the weights inside alone.
                                             int xpos = kvp.XPos + x;
                                             int ypos = kvp.YPos + y;
                                             int zpos = kvp.ZPos + z;
                                             if (xpos >= 0 && xpos < refDose.SizeX && ypos >= 0 && ypos < refDose.SizeY && zpos >= 0 && zpos < refDose.SizeZ)
                                             {
                                                 d = d + (evaluatedDose[xpos, ypos, zpos] * kvp.Weight);
+                                                w = w + kvp.Weight;
                                             }
                                         }
-                                        double doseDiff = rD - d;
+                                        double doseDiff = rD - d / w;
 
                                         // Local tolerance scales with this voxel's reference dose.
                                         // For example, 3% of 2 Gy is 0.06 Gy.
@@ -441,6 +442,7 @@ namespace Mice.Nodes
                                     foreach (var ip in finalPoints)
                                     {
                                         double d = 0;
+                                        double w = 0;
                                         foreach (var kvp in ip.Point)
                                         {
                                             int xpos = kvp.XPos + x;
@@ -449,9 +451,10 @@ namespace Mice.Nodes
                                             if (xpos >= 0 && xpos < refDose.SizeX && ypos >= 0 && ypos < refDose.SizeY && zpos >= 0 && zpos < refDose.SizeZ)
                                             {
                                                 d = d + (evaluatedDose[xpos, ypos, zpos] * kvp.Weight);
+                                                w = w + kvp.Weight;
                                             }
                                         }
-                                        double doseDiff = rD - d;
+                                        double doseDiff = rD - d / w;
                                         double gSE = ip.DistanceFactor + (doseDiff * doseDiff) / doseCritSquared;
                                         if (gSE < gammaMinSquared)
                                         {

@@ -65,6 +65,16 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal("448", Cell(rate, 0, "Evaluated Voxels"));
 			Assert.Equal(double.Parse(Cell(rate, 0, "Passed Voxels")) / 448, double.Parse(Cell(rate, 0, "Gamma Pass Rate")), 6);
 
+			// At the border only the neighbours inside the grid are interpolated: 11 Gy against 10 Gy fails everywhere, globally and locally.
+			foreach (bool local in new[] { false, true })
+			{
+				NodeDoseGammaIndex flat = new NodeDoseGammaIndex() { UseLocal = local, PreDose = 10 };
+				Feed(flat, "Reference Dose", Image(8, 8, 4, 1, (x, y, z, t) => 10).Also(i => i.SetVoxelSize(2, 2, 2)));
+				Feed(flat, "Evaluated Dose", Image(8, 8, 4, 1, (x, y, z, t) => 11).Also(i => i.SetVoxelSize(2, 2, 2)));
+				flat.Evaluate();
+				Assert.Equal("0", Cell(Out<DataCollection>(flat, "Gamma Index"), 0, "Passed Voxels"));
+			}
+
 			// EUD = (mean of D^a)^(1/a): doses 10 and 20 Gy with a = 2 give sqrt(250).
 			NodeEquivalentUniformDose eud = new NodeEquivalentUniformDose() { A = 2, TD50 = 15, Y50 = 3, TCD50 = 1000 };
 			Feed(eud, "Dose", dose);
