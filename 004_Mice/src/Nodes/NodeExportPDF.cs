@@ -159,8 +159,8 @@ namespace Mice.Nodes
                     layout.DrawHeader(PTitle);
                 }
             }
-            // Written directly under OutPath using the configured file name. This method does not
-            // create the folder.
+            // Written directly under OutPath using the configured file name.
+            Directory.CreateDirectory(OutPath);
             layout.Document.Save(Path.Combine(OutPath, filename));
         }
     }

@@ -43,6 +43,7 @@ namespace Mice.Nodes
         public override void Evaluate()
 		{
 			System.Collections.Generic.List<RTStructCollection> structs = Inputs["Structures"].GetValues<RTStructCollection>();
+			Directory.CreateDirectory(OutPath);
 
 			// Progress counts collections, not individual structures.
 			SetMaxProgressSteps(structs.Count);

@@ -57,6 +57,15 @@ namespace Mice.Tests.Nodes2
 		static string[] Cells(DataTable table, string column) => table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
 
 		[Fact]
+		public void PdfReportIsWrittenIntoAFolderItMakes()
+		{
+			// EXPORT › PDF into a folder that does not exist yet: the report of its title and text alone.
+			NodeExportPDF pdf = new NodeExportPDF() { OutPath = Path.Combine(Sub("reports"), "pdf") };
+			pdf.Evaluate();
+			Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(Sub("reports"), "pdf", "report.pdf")));
+		}
+
+		[Fact]
 		public void EveryWriterIsReadBackByItsReader()
 		{
 			Image4DFloat volume = Volume("Vol");

@@ -86,11 +86,11 @@ namespace Mice.Tests.Nodes2
 				Assert.Equal(new double[] { 12, 14, 16, 18 }, SliceZ(resliced));
 				Assert.InRange(resliced.Volume / read.Volume, 0.98, 1.02);
 
-				// STL of the structure spans its slices.
-				NodeExportStructSTL stl = new NodeExportStructSTL() { OutPath = dir };
+				// STL of the structure, written into a folder it makes, spans its slices.
+				NodeExportStructSTL stl = new NodeExportStructSTL() { OutPath = Path.Combine(dir, "STL") };
 				Link(reader, "File", stl, "Structures");
 				stl.Evaluate();
-				double[] z = File.ReadAllLines(Path.Combine(dir, "Struct Box.stl")).Where(l => l.Trim().StartsWith("vertex"))
+				double[] z = File.ReadAllLines(Path.Combine(dir, "STL", "Struct Box.stl")).Where(l => l.Trim().StartsWith("vertex"))
 					.Select(l => double.Parse(l.Trim().Split(' ').Last(), CultureInfo.InvariantCulture)).ToArray();
 				Assert.InRange(z.Min(), 11, 12);
 				Assert.InRange(z.Max(), 18, 19);
