@@ -136,9 +136,7 @@ namespace Mice.Nodes
                 double min = yval.Min();
 
                 double[] ycorval = new double[yval.Length];
-                // The loop stops before the last index, so the last point keeps its default value
-                // of 0 instead of yval[last] - min.
-                for (int i = 0; i < (xval.Length-1); i++)
+                for (int i = 0; i < xval.Length; i++)
                 {
                     ycorval[i] = yval[i] - min;
                 }
@@ -179,12 +177,14 @@ namespace Mice.Nodes
                     }
                     else if (!fr)
                     {
-                        if (ycorval[i] == halfMax)
+                        // A point on half maximum is taken at the segment's end: its start is the
+                        // left crossing itself or was checked as the previous segment's end.
+                        if (ycorval[i + 1] == halfMax)
                         {
-                            right = new Vector2(xval[i], ycorval[i]);
+                            right = new Vector2(xval[i + 1], ycorval[i + 1]);
                             fr = true;
                         }
-                        else
+                        else if (ycorval[i] != halfMax)
                         {
                             
                             fr = dataLine.Intersects(baseLine, out right);

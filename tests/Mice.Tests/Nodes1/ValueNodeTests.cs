@@ -117,6 +117,19 @@ namespace Mice.Tests.Nodes1
 		}
 
 		[Fact]
+		public void FullWidthHalfMaximumOfSampledPeaks()
+		{
+			// y = 1,3,5,3,1 is at half maximum on the samples x = 1 and x = 3; y = 1,9,5 crosses it at x = 0.5 and on its last sample.
+			var curves = new CurveCollection("Profile", "x", "y");
+			curves.Curves.Add(new Curve("Profile", new double[] { 0, 1, 2, 3, 4 }, new double[] { 1, 3, 5, 3, 1 }));
+			var numbers = new NodeCurveToDouble { FWHM = true };
+			Rig.Feed(numbers, "Curve", curves);
+			Assert.Equal(2, Rig.Run<double>("Full Width Half Maximum", numbers));
+			curves.Curves[0] = new Curve("Profile", new double[] { 0, 1, 2 }, new double[] { 1, 9, 5 });
+			Assert.Equal(1.5, Rig.Run<double>("Full Width Half Maximum", numbers));
+		}
+
+		[Fact]
 		public void RowsFromNumbersAreMergedComputedSortedAndPlotted()
 		{
 			var dose = new NodeGenerateDouble { V = 2 };
