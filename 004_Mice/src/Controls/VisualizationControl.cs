@@ -2028,9 +2028,7 @@ namespace Mice.Controls
                 Cursor.Current = Cursors.WaitCursor;
 
                 var lowerBound = this.windowEdit.WindowLow;
-                // The upper bound is read from WindowMax, while the lower bound is read from
-                // WindowLow.
-                var upperBound = this.windowEdit.WindowMax;
+                var upperBound = this.windowEdit.WindowHigh;
 
                 // The new blank ROI becomes the selected item through UpdateItems, so the source
                 // is captured first in local variables.

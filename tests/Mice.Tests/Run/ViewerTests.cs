@@ -251,6 +251,20 @@ namespace Mice.Tests.Run
 				Select(visualizer, image);
 				Call(visualizer, "convertToRoiButton_ItemClick", null, null);
 				Assert.Equal(32, count(export()));
+
+				// ... and up to the window's top: on levels 100, 200 and 300 (x of 0-2, 3-5, 6-7), the top handle dragged
+				// a quarter of the way down takes only the 200s.
+				visualizer.AddImage(Image(8, 8, 4, 1, (x, y, z, t) => 100 * (1 + x / 3), "Levels"), 1, 1);
+				Mice.Visualization.WindowEdit windowEdit = Field<Mice.Visualization.WindowEdit>(visualizer, "windowEdit");
+				Mice.Visualization.PlotEditPoint top = Field<Mice.Visualization.PlotEditPoint>(windowEdit, "maxHandle");
+				System.Drawing.Point at = top.RealPosition;
+				MouseAt(windowEdit, at.X, at.Y);
+				Call(windowEdit, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+				Call(windowEdit, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, at.X - (int)(0.25f / top.ScaleX), at.Y, 0));
+				Call(windowEdit, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+				Assert.InRange(visualizer.SelectedItem.WindowHigh, 240, 260);
+				Call(visualizer, "convertToRoiButton_ItemClick", null, null);
+				Assert.Equal(96, count(export()));
 			}
 		}
 
