@@ -169,6 +169,7 @@ namespace Mice.Controls
                 dm.CloseConnection();
                 importButton.Text = "IMPORT";
                 SetStatus("Idle...");
+                importing = false;
 
                 Enabled = true;
             }

@@ -189,10 +189,13 @@ namespace Mice.Tests.Database
 				Field<ComboBoxEdit>(seriesName, "pathLevelCombobox").SelectedIndex = 1;
 				Assert.Equal("T1", DbKit.Text(seriesName, "valueLabel"));
 				Call(import, "importButton_Click", null, EventArgs.Empty);
+				Assert.Equal(new[] { "T1", "T2" }, Names(db));
+				// A second IMPORT click imports the folder again.
+				Call(import, "importButton_Click", null, EventArgs.Empty);
 				form.Close();
 
 				DataTable series = db.GetManager().GetSeries();
-				Assert.Equal(new[] { "T1", "T2" }, Names(db));
+				Assert.Equal(new[] { "T1", "T1", "T2", "T2" }, Names(db));
 				Assert.Equal("Pat7", db.GetManager().GetPatients().Rows[0]["ID"]);
 				foreach (DataRow row in series.Rows)
 				{
