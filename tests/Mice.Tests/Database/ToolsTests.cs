@@ -88,7 +88,9 @@ namespace Mice.Tests.Database
 		{
 			string dir = TempFolder();
 			DicomTag siemensB = new DicomTag(0x0019, 0x100C), otherPrivate = new DicomTag(0x0029, 0x1010);
-			Action<DicomDataset> diffusion = ds => ds.Add(siemensB, "1000").Add(otherPrivate, "secret").Add(DicomTag.InstitutionName, "General Hospital");
+			DicomTag siemensCreator = new DicomTag(0x0019, 0x0010), otherCreator = new DicomTag(0x0029, 0x0010);
+			Action<DicomDataset> diffusion = ds => ds.Add(siemensCreator, "SIEMENS MR HEADER").Add(siemensB, "1000").Add(otherCreator, "OTHER")
+				.Add(otherPrivate, "secret").Add(DicomTag.InstitutionName, "General Hospital");
 			string[] p1 = DbKit.WriteSeries(Path.Combine(dir, "in", "p1a"), "P1", "T1 axial", 2, edit: diffusion)
 				.Concat(DbKit.WriteSeries(Path.Combine(dir, "in", "p1b"), "P1", "DWI", 2, edit: diffusion)).ToArray();
 			DbKit.WriteSeries(Path.Combine(dir, "in", "p2"), "P2", "Chest", 1, "CT", edit: diffusion);
@@ -118,9 +120,10 @@ namespace Mice.Tests.Database
 				Assert.Equal(keys[original][1], ds.Get<string>(DicomTag.PatientName));
 				Assert.Equal(11, patient.Length);
 				Assert.False(ds.Contains(DicomTag.PatientWeight));
-				Assert.False(ds.Contains(otherPrivate));
+				Assert.False(ds.Contains(otherPrivate) || ds.Contains(otherCreator));
 				Assert.False(ds.Contains(DicomTag.InstitutionName));
 				Assert.Equal("1000", ds.Get<string>(siemensB));
+				Assert.Equal("SIEMENS MR HEADER", ds.Get<string>(siemensCreator));
 				Assert.Contains(ds.Get<string>(DicomTag.SeriesDescription), new[] { "T1 axial", "DWI", "Chest" });
 				Assert.DoesNotContain(p1, p => Path.GetFileNameWithoutExtension(p) == ds.Get<string>(DicomTag.SOPInstanceUID));
 			}

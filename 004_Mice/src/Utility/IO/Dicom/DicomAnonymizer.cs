@@ -32,9 +32,9 @@ namespace Mice.Utility.IO.Dicom
             {
                 var action = scheme.GetAction(item.Tag);
 
-                // Private tags are removed unless the scheme gives them an explicit action.
-                // Removal waits until after the loop.
-                if (action == DicomAnonymizerScheme.TagAction.Remove || (item.Tag.IsPrivate && !scheme.TagDictionary.ContainsKey(item.Tag)))
+                // Private tags are removed unless the scheme gives them, or a tag whose private
+                // creator they are, an explicit action. Removal waits until after the loop.
+                if (action == DicomAnonymizerScheme.TagAction.Remove || (item.Tag.IsPrivate && !scheme.TagDictionary.ContainsKey(item.Tag) && !scheme.TagDictionary.Keys.Any(t => t.Group == item.Tag.Group && t.Element >> 8 == item.Tag.Element)))
                 {
                     purge.Add(item.Tag);
                     continue;
