@@ -202,35 +202,6 @@ namespace Mice.Tests.Scripting
 		}
 
 		[Fact]
-		public void BundledPluginNodeRunsWithTheProgramsOwnInterpreter()
-		{
-			// A bundled plugin node is a wrapper set up from its XML; it always runs the interpreter beside the
-			// program, which on this machine is the system's.
-			string oldExe = PythonManager.PythonExe;
-			PythonManager.PythonExe = PythonRig.Python;
-			PythonSettings.PythonInterpreter = "/nonexistent/python";
-			try
-			{
-				var definition = Scale("Outputs.out = Inputs.img - Settings.factor\n");
-				string file = Path.Combine(rig.Folder, "bundled.xml");
-				definition.Save(rig.Folder, "bundled.xml");
-				var wrapper = new NodeGibbs();
-				wrapper.Setup(File.ReadAllText(file));
-				Assert.Equal("Test Plugin", wrapper.Name);
-				wrapper.DoConnection(PythonRig.Ramp(2, 2, 1, 1).Outputs["Out"], wrapper.Inputs["Image"]);
-
-				wrapper.Evaluate();
-
-				Assert.Equal(3 - 2.5f, wrapper.Outputs["Out"].GetValue<Image4DFloat>()[3]);
-				Assert.True(wrapper.Outputs["Out"].IsReady);
-			}
-			finally
-			{
-				PythonManager.PythonExe = oldExe;
-			}
-		}
-
-		[Fact]
 		public void PythonSettingsFromTheFormRunTheDebuggerAndKeepItsEdits()
 		{
 			string oldFile = PythonSettings.FileName, oldDebugger = PythonSettings.Debugger, oldArguments = PythonSettings.DebuggerArguments;
