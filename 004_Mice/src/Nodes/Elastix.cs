@@ -131,12 +131,15 @@ namespace Mice.Nodes
                 }
             }
 
-            // Every pair in this job shares a single output directory and parameter file.
-            arguments = arguments + " -out " + Quote(parameters[0].OutputDirectory) + " -p " + Quote(parameters[0].ParameterFilename);
+            // Every pair in this job shares a single output directory and parameter file. elastix
+            // runs in the output directory, given as ".": off Windows it escapes a space in an -out
+            // path with a backslash and then finds no such folder.
+            arguments = arguments + " -out . -p " + Quote(parameters[0].ParameterFilename);
 
             pProcess = new Process();
             pProcess.StartInfo.FileName = elastixExe;
             pProcess.StartInfo.Arguments = arguments;
+            pProcess.StartInfo.WorkingDirectory = parameters[0].OutputDirectory;
             pProcess.StartInfo.CreateNoWindow = true;
             pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
@@ -169,11 +172,13 @@ namespace Mice.Nodes
                 arguments = arguments + " -t0 " + Quote(parameter.InitialTransformFilename);
             }
 
-            arguments = arguments + " -out " + Quote(parameter.OutputDirectory) + " -p " + Quote(parameter.ParameterFilename);
+            // The output directory is the working directory, as in the other form.
+            arguments = arguments + " -out . -p " + Quote(parameter.ParameterFilename);
 
             pProcess = new Process();
             pProcess.StartInfo.FileName = elastixExe;
             pProcess.StartInfo.Arguments = arguments;
+            pProcess.StartInfo.WorkingDirectory = parameter.OutputDirectory;
             pProcess.StartInfo.CreateNoWindow = true;
             pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 

@@ -50,7 +50,7 @@ namespace Mice.Nodes
             string userPath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
             // The work directory is keyed by node ID, so separate nodes never share the same
             // transformix files.
-            workDirectory = System.IO.Path.Combine(userPath, "MICE Toolkit", "transformix\\", ID.ToString() + "\\");
+            workDirectory = System.IO.Path.Combine(userPath, "MICE Toolkit", "transformix", ID.ToString() + System.IO.Path.DirectorySeparatorChar);
             transformixExe = basePath + "\\External\\Elastix\\transformix.exe";
 
             References.Add("S. Klein, M. Staring, K. Murphy, M.A. Viergever, J.P.W. Pluim, \"elastix: a toolbox for intensity based medical image registration\", IEEE Transactions on Medical Imaging, vol. 29, no. 1, pp. 196 - 205, January 2010.");

@@ -67,7 +67,7 @@ namespace Mice.Nodes
 
             // The work folder is keyed by the node ID, so several elastix nodes do not share
             // temporary files.
-            workDirectory = Path.Combine(Folders.ElastixWorkFolder, this.ID.ToString() + "\\");
+            workDirectory = Path.Combine(Folders.ElastixWorkFolder, this.ID.ToString() + Path.DirectorySeparatorChar);
             elastixExe = Folders.ApplicationFolder + @"\External\Elastix\elastix.exe";
             parameters = Convert.ToBase64String(Encoding.UTF8.GetBytes(DefaultParameters));
 

@@ -145,7 +145,7 @@ namespace Mice.Nodes
 
             // The work folder is keyed by the node ID, so separate nodes do not share point or
             // output files.
-            workDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MICE Toolkit", "transformix\\", ID + "\\");
+            workDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MICE Toolkit", "transformix", ID + Path.DirectorySeparatorChar);
             transformixExe = executablePath + "\\External\\Elastix\\transformix.exe";
 
             this.References.Add("S. Klein, M. Staring, K. Murphy, M.A. Viergever, J.P.W. Pluim, \"elastix: a toolbox for intensity based medical image registration\", IEEE Transactions on Medical Imaging, vol. 29, no. 1"+

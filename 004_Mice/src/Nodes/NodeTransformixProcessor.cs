@@ -30,13 +30,16 @@ namespace Mice.Nodes
         public TransformixJob(string transformixFile, string image, string outDirectory, string transformixExe)
         {
             // The thread count is the machine's processor count and paths are quoted so that
-            // spaces in the work folder survive on the command line.
+            // spaces in the work folder survive on the command line. transformix runs in the
+            // output folder, given as ".": off Windows it escapes a space in an -out path with a
+            // backslash and then finds no such folder.
             parameters = "-threads " + Environment.ProcessorCount.ToString() + " -in \"" + image + "\"";
             parameters += " -tp \"" + transformixFile + "\"";
-            parameters += " -out \"" + outDirectory + "\"";
+            parameters += " -out .";
             pProcess = new Process();
             pProcess.StartInfo.FileName = transformixExe;
             pProcess.StartInfo.Arguments = parameters;
+            pProcess.StartInfo.WorkingDirectory = outDirectory;
             pProcess.StartInfo.CreateNoWindow = true;
             pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             outDir = outDirectory;
@@ -130,12 +133,12 @@ namespace Mice.Nodes
         {
             parameters = "-threads " + Environment.ProcessorCount.ToString() + " -def \"" + pointFile + "\"";
             parameters += " -tp \"" + transformixFile + "\"";
-            // The trailing backslash is trimmed so it cannot escape the closing quote of the -out
-            // argument.
-            parameters += " -out \"" + outDirectory.TrimEnd('\\') + "\"";
+            // The output folder is the working directory, as in TransformixJob.
+            parameters += " -out .";
             pProcess = new Process();
             pProcess.StartInfo.FileName = transformixExe;
             pProcess.StartInfo.Arguments = parameters;
+            pProcess.StartInfo.WorkingDirectory = outDirectory;
             pProcess.StartInfo.CreateNoWindow = true;
             pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             outDir = outDirectory;
@@ -147,10 +150,11 @@ namespace Mice.Nodes
             // deformation field.
             parameters = "-threads " + Environment.ProcessorCount.ToString() + " -def all";
             parameters += " -tp \"" + transformixFile + "\"";
-            parameters += " -out \"" + outDirectory.TrimEnd('\\') + "\"";
+            parameters += " -out .";
             pProcess = new Process();
             pProcess.StartInfo.FileName = transformixExe;
             pProcess.StartInfo.Arguments = parameters;
+            pProcess.StartInfo.WorkingDirectory = outDirectory;
             pProcess.StartInfo.CreateNoWindow = true;
             pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             outDir = outDirectory;
@@ -426,7 +430,7 @@ namespace Mice.Nodes
             string executable_location = file.DirectoryName;
             // The work folder is keyed by the node ID, so several transformix nodes do not share
             // temporary files.
-            workDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MICE Toolkit", "transformix\\", this.ID.ToString()+"\\");
+            workDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MICE Toolkit", "transformix", this.ID.ToString()+Path.DirectorySeparatorChar);
             transformixExe = executable_location + @"\External\Elastix\transformix.exe";
 
             this.UpdateIO();

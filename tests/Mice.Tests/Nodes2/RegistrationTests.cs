@@ -11,8 +11,8 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K13: the in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains).
-	// Elastix and transformix themselves are Windows executables and do not run here.
+	// K13: the in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains),
+	// and the nodes that start elastix and transformix (Debian's, where the built program looks for them).
 	public class RegistrationTests
 	{
 		static Image4DFloat Spot(string frameOfReference)
@@ -97,6 +97,40 @@ namespace Mice.Tests.Nodes2
 			{
 				Directory.Delete(dir, true);
 			}
+		}
+
+		// A Gaussian blob centred on voxel (16 + offset, 16, 8).
+		static Image4DFloat Blob(int offset)
+		{
+			return Image(32, 32, 16, 1, (x, y, z, t) => (float)(100 * Math.Exp(-((x - 16 - offset) * (x - 16 - offset) + (y - 16) * (y - 16) + (z - 8) * (z - 8)) / 20.0)));
+		}
+
+		[Fact]
+		public void ElastixFindsTheOffsetThatTransformixAndDeformationAnalysisThenApply()
+		{
+			// The moving blob lies 3 mm further along x; the node's default rigid registration brings its peak (64 there
+			// before) onto the fixed one's.
+			NodeElastixProcessor elastix = new NodeElastixProcessor();
+			Feed(elastix, "Fixed", Blob(0));
+			Feed(elastix, "Moving", Blob(3));
+			Image4DFloat registered = Run<Image4DFloat>("Out", elastix);
+			Assert.Equal(100, registered[16, 16, 8], 0);
+
+			// Another image of the moving space, a box at x 13..15, comes back 3 voxels to x 10..12.
+			NodeTransformixProcessor transformix = new NodeTransformixProcessor();
+			Link(elastix, "Transformix", transformix, "Transformix 1");
+			Feed(transformix, "Image 1", Image(32, 32, 16, 1, (x, y, z, t) => x >= 13 && x <= 15 && y >= 10 && y <= 12 && z >= 6 && z <= 8 ? 1 : 0));
+			Image4DFloat box = Run<Image4DFloat>("Out 1", transformix);
+			Assert.Equal(new[] { 0.0, 1, 1, 1, 0 }, new[] { 9, 10, 11, 12, 13 }.Select(x => Math.Round(box[x, 11, 7])));
+
+			// The fixed image's centre maps to the moving image's 3 mm along x.
+			NodeDeformationAnalysis analysis = new NodeDeformationAnalysis();
+			Link(elastix, "Transformix", analysis, "Transformix");
+			Feed(analysis, "Image Reference", Blob(0));
+			Vector3 shift = Run<Image4DVector3>("Deformation", analysis)[16, 16, 8];
+			Assert.Equal(3, shift[0], 1);
+			Assert.Equal(0, shift[1], 1);
+			Assert.Equal(0, shift[2], 1);
 		}
 
 		[Fact]

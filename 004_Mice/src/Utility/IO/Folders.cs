@@ -13,7 +13,7 @@ namespace Mice.Utility.IO
         /// </summary>
         public static string ApplicationFolder = new FileInfo(Assembly.GetExecutingAssembly().Location).Directory.FullName;
         public static string SettingsSharedFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MICE Toolkit\\");
-        public static string SettingsUserFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MICE Toolkit\\");
+        public static string SettingsUserFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MICE Toolkit" + Path.DirectorySeparatorChar);
 
         public static string PythonExe = ApplicationFolder + "\\External\\Python\\python.exe";
         public static string PythonHome = ApplicationFolder + "\\External\\Python\\";
@@ -22,7 +22,7 @@ namespace Mice.Utility.IO
 
         // work folders
         public static string OpenFilesFolder       = SettingsUserFolder + "\\files\\";
-        public static string ElastixWorkFolder     = Path.Combine(SettingsUserFolder, "elastix\\");
+        public static string ElastixWorkFolder     = Path.Combine(SettingsUserFolder, "elastix" + Path.DirectorySeparatorChar);
         public static string TransformixWorkFolder = Path.Combine(SettingsUserFolder, "transformix\\");
         public static string MatlabWorkFolder      = Path.Combine(SettingsUserFolder, "matlab\\");
         public static string PythonWorkFolder      = Path.Combine(SettingsUserFolder, "python\\");
