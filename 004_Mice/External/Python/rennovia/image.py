@@ -22,6 +22,16 @@ class Image4D(np.ndarray):
         image.time_offset = np.arange(frames, dtype=float) if time_offset is None else np.array(time_offset, float)
         return image
 
+    @property
+    def matrix(self):
+        """The voxels as a plain numpy array; writing to it writes the image."""
+        return self.view(np.ndarray)
+
+    def clone_empty(self, dtype):
+        """A zero image of this size and geometry, of voxel type dtype."""
+        return Image4D(self.shape[:4], self.name, dtype, self.voxel_size, self.position, self.orientation,
+                       self.time_offset)
+
     def __array_finalize__(self, obj):
         self.name = getattr(obj, 'name', 'Image')
         self.voxel_size = getattr(obj, 'voxel_size', np.ones(3))

@@ -329,6 +329,13 @@ namespace Mice.Utility.Python
             // "liver", so files differing only after the first dot share one ID.
             ID = NetworkFile.Name.Split('.')[0];
             LastUsed = DateTime.Now;
+
+            // The timer looks for queued jobs from the start; the first job's load creates the
+            // daemon.
+            jobCheckTimer = new System.Timers.Timer(100);
+            jobCheckTimer.Elapsed += JobCheckTimer_Elapsed;
+            jobCheckTimer.AutoReset = false;
+            jobCheckTimer.Start();
         }
 
         /// <summary>
@@ -376,24 +383,14 @@ namespace Mice.Utility.Python
             Daemon = new PythonDaemon(port, 300);
             // All calls through this daemon go to its PersistentProxy.
             Daemon.DefaultProxy = Daemon.PersistentProxy;
-
-            // The timer is created once per instance. A later CreateDaemon call replaces only the
-            // daemon.
-            if(jobCheckTimer == null)
-            {
-                jobCheckTimer = new System.Timers.Timer(100);
-                jobCheckTimer.Elapsed += JobCheckTimer_Elapsed;
-                jobCheckTimer.AutoReset = false;
-                jobCheckTimer.Start();
-            }
         }
 
         private void JobCheckTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // At most one job is handled per tick, and only while the daemon is idle. Loading
-            // happens before the dequeue, so the job that triggers a load is the first one run on
-            // it.
-            if (Jobs.Count > 0 && !Daemon.Busy)
+            // At most one job is handled per tick, and only while the daemon is idle or not yet
+            // made. Loading happens before the dequeue, so the job that triggers a load is the
+            // first one run on it.
+            if (Jobs.Count > 0 && (Daemon == null || !Daemon.Busy))
             {
                 LoadNetwork();
 

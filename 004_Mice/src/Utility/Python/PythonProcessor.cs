@@ -628,7 +628,8 @@ namespace Mice.Utility.Python
         /// </summary>
         internal static List<Image4DFloat> RunNetwork(string[] script, string networkId, string id, List<Image4DFloat> images, List<string> outputs, Node node)
         {
-            var directory = System.IO.Path.Combine(PythonManager.WorkDirectory, id + "\\");
+            // The full paths have the system's separators, as the interpreter needs them.
+            var directory = Path.GetFullPath(System.IO.Path.Combine(PythonManager.WorkDirectory, id + "\\"));
             DeleteWorkDir(directory);
             StringBuilder mainBuilder = new StringBuilder();
             if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
@@ -639,7 +640,7 @@ namespace Mice.Utility.Python
             lines.Add("import os");
             lines.Add("import sys");
             lines.Add("import numpy as np");
-            lines.Add("sys.path.append('" + PythonManager.IncludeDirectory.Replace("\\", "\\\\") + "')");
+            lines.Add("sys.path.append('" + Path.GetFullPath(PythonManager.IncludeDirectory).Replace("\\", "\\\\") + "')");
             lines.Add("import image4d");
             lines.Add("import tensorflow as tf");
             lines.Add("import keras");
