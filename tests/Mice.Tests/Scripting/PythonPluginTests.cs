@@ -96,6 +96,24 @@ namespace Mice.Tests.Scripting
 		}
 
 		[Fact]
+		public void PluginRunsWithTheInterpreterBesideTheProgramUnlessAnotherIsChosen()
+		{
+			// "Use external interpreter" off: the interpreter chosen in the settings is not the one that runs.
+			PythonSettings.UseExternalInterpreter = false;
+			PythonSettings.PythonInterpreter = "/nonexistent/python";
+			var definition = Plugin("import sys\nOutputs.out = Inputs.img + 1\nOutputs.exe = sys.executable\n",
+				new[] { In("Image", "img", PluginIOTypeList.Image4DFloat) },
+				new[] { Out("Out", "out", PluginIOTypeList.Image4DFloat), Out("Interpreter", "exe", PluginIOTypeList.String) });
+			var node = Scaler(definition, PythonRig.Ramp(2, 2, 1, 1));
+
+			node.Evaluate();
+
+			Assert.Equal(4, node.Outputs["Out"].GetValue<Image4DFloat>()[3]);
+			Assert.Equal(Path.Combine(Path.GetDirectoryName(typeof(PythonManager).Assembly.Location), "External", "Python", "python.exe"),
+				node.Outputs["Interpreter"].GetValue<string>());
+		}
+
+		[Fact]
 		public void EveryPortKindCrossesToPythonAndBack()
 		{
 			var definition = Plugin(

@@ -10,7 +10,7 @@ namespace Mice.Tests.Scripting
 {
 	// Points the plugin library and the plugins' work folders at a temporary folder (a main window opened by
 	// another test run clears the user's work folders) and, as a Linux user would in the Python settings, the
-	// plugins at this machine's interpreter (the bundled python.exe is Windows's); puts everything back after.
+	// plugins at this machine's interpreter; puts everything back after.
 	class PythonRig : IDisposable
 	{
 		public const string Python = "/usr/bin/python3";
