@@ -103,7 +103,8 @@ namespace DevExpress.XtraBars
             get
             {
                 if (strip != null) return strip;
-                strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, AutoSize = false, Dock = System.Windows.Forms.DockStyle.None, Visible = visible, Stretch = false };
+                strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, AutoSize = false, Dock = System.Windows.Forms.DockStyle.None, Visible = visible, Stretch = false,
+                    LayoutStyle = OptionsBar.UseWholeRow ? ToolStripLayoutStyle.HorizontalStackWithOverflow : ToolStripLayoutStyle.Flow };
                 if (BarAppearance.Normal.Options.UseFont) strip.Font = BarAppearance.Normal.Font;
                 LinkViews.Fill(strip.Items, ItemLinks, false);
                 return strip;
@@ -111,7 +112,7 @@ namespace DevExpress.XtraBars
         }
     }
 
-    /// <summary>Area along one form edge holding the tool strips of the bars docked there, row by row.</summary>
+    /// <summary>Area along one form edge holding the tool strips of the bars docked there, row by row; a bar that would run past the edge starts a new line, and one wider than the edge wraps its items.</summary>
     public class BarDockControl : Panel
     {
         readonly List<Bar> bars = new List<Bar>();
@@ -139,13 +140,17 @@ namespace DevExpress.XtraBars
             foreach (var row in bars.Where(b => b.Visible).GroupBy(b => b.DockRow))
             {
                 int x = 0, height = 0;
+                ToolStrip last = null;
                 foreach (var bar in row)
                 {
                     var size = bar.Strip.GetPreferredSize(Size.Empty);
+                    if (x > 0 && x + size.Width > ClientSize.Width) { last.Width = ClientSize.Width - last.Left; y += height; x = height = 0; }
                     int width = bar.OptionsBar.UseWholeRow || bar == row.Last() ? Math.Max(ClientSize.Width - x, size.Width) : size.Width;
+                    if (width > ClientSize.Width && !bar.OptionsBar.UseWholeRow) size = bar.Strip.GetPreferredSize(new Size(width = ClientSize.Width, 0));
                     bar.Strip.SetBounds(x, y, width, size.Height);
                     x += width;
                     height = Math.Max(height, size.Height);
+                    last = bar.Strip;
                 }
                 y += height;
             }
