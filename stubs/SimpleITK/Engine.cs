@@ -79,7 +79,7 @@ namespace itk.simple
                     for (int x = -r[0]; x <= r[0]; x++)
                     {
                         double e = Sq(x, r[0]) + Sq(y, r[1]) + Sq(z, r[2]);
-                        bool on = k == KernelEnum.sitkBall ? e <= 1 + 1e-9
+                        bool on = k == KernelEnum.sitkBall ? Ell(x, r[0]) + Ell(y, r[1]) + Ell(z, r[2]) <= 1
                             : k == KernelEnum.sitkCross ? (x == 0 ? 1 : 0) + (y == 0 ? 1 : 0) + (z == 0 ? 1 : 0) >= 2
                             : k == KernelEnum.sitkAnnulus ? e <= 1 + 1e-9 && Sq(x, r[0] - 1) + Sq(y, r[1] - 1) + Sq(z, r[2] - 1) > 1 + 1e-9
                             : true;
@@ -89,6 +89,9 @@ namespace itk.simple
         }
 
         static double Sq(int v, int r) => v == 0 ? 0 : r <= 0 ? double.PositiveInfinity : (double)v * v / ((double)r * r);
+
+        /// <summary>ITK's ball of radius r is the ellipsoid with axes 2r+1: half-axis r+0.5.</summary>
+        static double Ell(int v, int r) => v * v / ((r + 0.5) * (r + 0.5));
 
         /// <summary>Face (6) or full (26) neighbours, without the centre.</summary>
         public static int[][] Neighbours(bool full) =>

@@ -316,7 +316,7 @@ namespace itk.simple
 
         public Image Execute(Image img) => PerFrame(img, null, (g, a) =>
         {
-            var ball = Grid.Shape(KernelEnum.sitkBall, new[] { stencil, stencil, g.nz > 1 ? stencil : 0 });
+            var ball = Grid.Shape(KernelEnum.sitkBox, new[] { stencil, stencil, g.nz > 1 ? stencil : 0 }).Where(o => o[0] * o[0] + o[1] * o[1] + o[2] * o[2] <= stencil * stencil).ToArray();
             return Iterate(g, a, x =>
             {
                 var k = CurvatureSpeed(g, x);

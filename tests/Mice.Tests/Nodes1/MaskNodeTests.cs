@@ -26,11 +26,23 @@ namespace Mice.Tests.Nodes1
 			var grown = Rig.Run<Image4DBool>("Out", and, grow);
 			var kept = Rig.Run<Image4DFloat>("Result", outside, apply);
 
-			Assert.Equal("####../####../####../###.../....../......", Rig.Rows(grown));
+			Assert.Equal("####../####../####../####../....../......", Rig.Rows(grown));
 			Assert.Equal(-1, kept[0, 0]);
-			Assert.Equal(-1, kept[3, 2]);
-			Assert.Equal(33, kept[3, 3]);
-			Assert.Equal(36 - 15, kept.GetArray().Count(v => v != -1));
+			Assert.Equal(-1, kept[3, 3]);
+			Assert.Equal(34, kept[4, 3]);
+			Assert.Equal(36 - 16, kept.GetArray().Count(v => v != -1));
+		}
+
+		// The default kernel, ITK's ball of radius 1, is the 3x3x3 cube less its 8 corners.
+		[Fact]
+		public void DilateWithTheDefaultBallGrowsOneVoxelToNineteen()
+		{
+			var dilate = new NodeMaskDilate();
+			Rig.Feed(dilate, "Mask", Rig.Mask(5, 5, 5, 1, (x, y, z, t) => x == 2 && y == 2 && z == 2));
+			var grown = Rig.Run<Image4DBool>("Out", dilate);
+			Assert.Equal(19, grown.GetArray().Count(v => v));
+			Assert.True(grown[1, 1, 2]);
+			Assert.False(grown[1, 1, 1]);
 		}
 
 		[Fact]
