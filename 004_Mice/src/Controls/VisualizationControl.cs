@@ -1995,6 +1995,75 @@ namespace Mice.Controls
             }
         }
 
+        private void qExportDBRTSButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            if (this.SelectedItem != null && this.SelectedItem.IsRoi && this.SelectedItem.Item.Image4DInfo != null && this.dataConnectionManager.SelectedConnection != null)
+            {
+                DataManager manager = this.dataConnectionManager.SelectedConnection.GetManager();
+                Cursor.Current = Cursors.WaitCursor;
+                Forms.ProgressForm f = new Forms.ProgressForm("Exporting structure..");
+
+                // The structure set is written to a folder of its own and imported from there.
+                string path = Path.Combine(Path.GetTempPath(), DicomHelper.GetUID());
+                this.ExportStruct(path);
+                manager.OpenConnection();
+                foreach (string file in Directory.GetFiles(path))
+                {
+                    if (manager.ImportDicomFile(Dicom.DicomFile.Open(file), this.SelectedItem.Item.Image4DName) == DataManager.ProcessResult.FAILED)
+                    {
+                        throw new Exception(manager.ErrorMessage);
+                    }
+                }
+                manager.CloseConnection();
+                Directory.Delete(path, true);
+                f.Stop();
+                Cursor.Current = Cursors.Default;
+            }
+            else
+            {
+                if (this.dataConnectionManager.SelectedConnection == null)
+                {
+                    Dialog.Message("No Database", "Please select a database to export to in the databse panel."); return;
+                }
+            }
+        }
+
+        private void qExportFileRTSButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            if (this.SelectedItem != null && this.SelectedItem.IsRoi && this.SelectedItem.Item.Image4DInfo != null && Dialog.SelectFolder(out string path))
+            {
+                Cursor.Current = Cursors.WaitCursor;
+                Forms.ProgressForm f = new Forms.ProgressForm("Export as RT-STRUCT");
+                f.SetStatus("Generating structure..");
+                this.ExportStruct(path);
+                f.Stop();
+                Cursor.Current = Cursors.Default;
+            }
+        }
+
+        /// <summary>
+        /// Writes the selected ROI as one RT structure set file in the folder: the mask is traced
+        /// into a structure by NodeMaskToStruct and written by NodeExportRTSTRUCT against an image
+        /// of the ROI's own geometry and info.
+        /// </summary>
+        private void ExportStruct(string path)
+        {
+            Image4DBool mask = this.GetImage4DBool();
+            NodeIORepeater roi = new NodeIORepeater(typeof(Image4DBool));
+            roi.Outputs["Out"].SetValue(mask);
+            NodeIORepeater reference = new NodeIORepeater(typeof(Image4DFloat));
+            reference.Outputs["Out"].SetValue(Image4DFloat.CloneEmpty(mask));
+
+            NodeMaskToStruct structure = new NodeMaskToStruct { SName = mask.Name };
+            roi.Outputs["Out"].ConnectTo(structure.Inputs["Mask"]);
+            structure.Evaluate();
+
+            NodeExportRTSTRUCT export = new NodeExportRTSTRUCT { OutPath = path };
+            reference.Outputs["Out"].ConnectTo(export.Inputs["Reference Image"]);
+            structure.Outputs["Out"].ConnectTo(export.Inputs["Structures"]);
+            export.Evaluate();
+        }
+
         private List<Dicom.DicomFile> GetFiles()
         {
             return DicomProcessor.GetDicomFiles(this.GetImage4DBool(), DicomProcessor.DicomExportModality.CT, false, false);
@@ -2547,9 +2616,9 @@ namespace Mice.Controls
             this.qExportDBCTButton.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.qExportDBCTButton_ItemClick);
 
             this.qExportDBRTSButton.Caption = "RT-STRUCT";
-            this.qExportDBRTSButton.Enabled = false;
             this.qExportDBRTSButton.Id = 7;
             this.qExportDBRTSButton.Name = "qExportDBRTSButton";
+            this.qExportDBRTSButton.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.qExportDBRTSButton_ItemClick);
 
             this.barSubItem2.Caption = "To File as...";
             this.barSubItem2.Id = 6;
@@ -2564,9 +2633,9 @@ namespace Mice.Controls
             this.qExportFileCTButton.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.qExportFileCTButton_ItemClick);
 
             this.qExportFileRTSButton.Caption = "RT-STRUCT";
-            this.qExportFileRTSButton.Enabled = false;
             this.qExportFileRTSButton.Id = 9;
             this.qExportFileRTSButton.Name = "qExportFileRTSButton";
+            this.qExportFileRTSButton.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.qExportFileRTSButton_ItemClick);
 
             this.quickExportMenu.Caption = "Quick Export...";
             this.quickExportMenu.Id = 11;

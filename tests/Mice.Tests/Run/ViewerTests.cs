@@ -267,6 +267,8 @@ namespace Mice.Tests.Run
 				Image4DFloat image = Image(8, 8, 5, 1, (x, y, z, t) => x, "Patient");
 				image.Metadata.AddOrUpdateValue("PatientID", "P1");
 				image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
+				image.Metadata.AddOrUpdateValue("SeriesInstanceUID", "1.2.3.1");
+				image.Metadata.AddOrUpdateValue("FrameOfReferenceUID", "1.2.3.2");
 				visualizer.AddImage(image, 1, 1);
 				VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
 				RenderItem roi = visualizer.AddRoi();
@@ -293,6 +295,66 @@ namespace Mice.Tests.Run
 				Assert.Equal("Image4DBool", series["MiceType"]);
 			}
 			File.Delete(file);
+		}
+
+		[Fact]
+		public void QuickExportWritesTheRoiAsAStructureSetToAFolderOrTheDatabaseThatReadsBackAsDrawn()
+		{
+			string file = TempFile(".sqlite"), folder = TempFolder();
+			Utility.DataManagement.DataConnection connection = new Utility.DataManagement.DataConnection("rts", "", file);
+			Assert.True(new Utility.DataManagement.DataManagerMice(connection).CreateDB());
+			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
+			using (Host(visualizer, 1000, 700).FindForm())
+			using (Host(databases.Last()).FindForm())
+			{
+				Image4DFloat image = Image(12, 12, 4, 1, (x, y, z, t) => x, "Patient");
+				image.Metadata.AddOrUpdateValue("PatientID", "P1");
+				image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
+				image.Metadata.AddOrUpdateValue("SeriesInstanceUID", "1.2.3.1");
+				image.Metadata.AddOrUpdateValue("FrameOfReferenceUID", "1.2.3.2");
+				visualizer.AddImage(image, 1, 1);
+				VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
+				RenderItem roi = visualizer.AddRoi();
+				window.SetCircularBrush(roi, 2.0);
+				Call(window, "DrawBrush", new[] { 4, 4, 1 }, (byte)1);
+				Call(window, "DrawBrush", new[] { 6, 7, 2 }, (byte)1);
+				Func<int, bool> drawn = i => roi.GetVoxelBool(i % 12, i / 12 % 12, i / 144);
+				Assert.Equal(26, Enumerable.Range(0, image.Count).Count(drawn));
+
+				// Read DICOM File reads the structure set, which rendered on the image gives the voxels drawn.
+				Action<string> readsBackAsDrawn = rs =>
+				{
+					NodeReadDicomFile reader = new NodeReadDicomFile { File = rs, FileType = typeof(RTStructCollection) };
+					reader.Evaluate();
+					Assert.Equal(roi.Item.Image4DName, Out<RTStructCollection>(reader, "File").RTStructs.Single().ROIName);
+					NodeStructProcessor render = new NodeStructProcessor { StructName = roi.Item.Image4DName };
+					Connect(reader.Outputs["File"], render.Inputs["Structures"]);
+					Connect(Source(image).Outputs["Out"], render.Inputs["Image"]);
+					render.Evaluate();
+					Image4DBool mask = Out<Image4DBool>(render, "Mask");
+					Assert.All(Enumerable.Range(0, image.Count), i => Assert.Equal(drawn(i), mask[i]));
+				};
+
+				// Quick Export › To File as › RT-STRUCT writes one file into the folder chosen.
+				Modals.While(() => Call(visualizer, "qExportFileRTSButton_ItemClick", null, null), folder);
+				readsBackAsDrawn(Directory.GetFiles(folder).Single());
+
+				// Quick Export › To Database as › RT-STRUCT stores it as an RTSTRUCT series of the database selected.
+				Field<Utility.DataManagement.DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
+				databases.Last().Manager = connection.GetManager();
+				Call(visualizer, "qExportDBRTSButton_ItemClick", null, null);
+				Utility.DataManagement.DataManager manager = connection.GetManager();
+				manager.OpenConnection();
+				DataRow series = manager.GetSeries().Rows.Cast<DataRow>().Single();
+				manager.CloseConnection();
+				Assert.Equal(roi.Item.Image4DName, series["SeriesName"]);
+				Assert.Equal("RTSTRUCT", series["Modality"]);
+				string stored = Path.Combine(folder, "stored.dcm");
+				File.WriteAllBytes(stored, manager.GetSeriesFiles(series["SeriesID"].ToString()).Single().Data);
+				readsBackAsDrawn(stored);
+			}
+			File.Delete(file);
+			Directory.Delete(folder, true);
 		}
 
 		[Fact]
