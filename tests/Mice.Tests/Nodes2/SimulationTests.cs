@@ -8,8 +8,8 @@ using static Mice.Tests.Rig;
 namespace Mice.Tests.Nodes2
 {
 	// K19: MR contrast simulated from parameter maps (and fitted back by the K16 maps), CT to susceptibility,
-	// the field a susceptible sphere induces, and B0 distortion. The BrainWeb phantom, the MRI emulator (BrainWeb
-	// data) and the synthetic CT (a Python network) do not run here.
+	// the field a susceptible sphere induces, B0 distortion, and the BrainWeb phantom and MRI emulator on the
+	// build's synthetic BrainWeb subjects. The synthetic CT (a Python network) does not run here.
 	public class SimulationTests
 	{
 		static Image4DFloat Map(Func<int, double> f) => Image(4, 3, 2, 1, (x, y, z, t) => (float)f(x));
@@ -118,6 +118,37 @@ namespace Mice.Tests.Nodes2
 			ir.Evaluate();
 			Assert.Equal(0, Out<Image4DFloat>(ir, "Signal")[3, 3, 1], 3);
 			Assert.Equal(693.147, Out<Image4DFloat>(ir, "Signal").Metadata.GetValue<double>("InversionTime"), 3);
+		}
+
+		// Each node reads one subject's twelve tissue volumes (362 x 434 x 362), so each runs once, on a coarse grid.
+		[Fact]
+		public void TheBrainwebPhantomAndTheMriEmulatorGiveMapsAndImagesFromBothSubjects()
+		{
+			// Subject 04 on a 4 mm grid: air around the head, white matter inside it, with the table's PD and T1 (s).
+			NodePhantomBrainwebMR phantom = new NodePhantomBrainwebMR() { Subject = NodePhantomBrainwebMR.BSubject.Subject04, MapPD = true, MapT1 = true, MapTWM = true, MapBAK = true,
+				EditFOV = true, MatrixX = 46, MatrixY = 55, MatrixZ = 46, DX = 4, DY = 4, DZ = 4 };
+			phantom.Evaluate();
+			Image4DFloat pd = Out<Image4DFloat>(phantom, "PD"), t1 = Out<Image4DFloat>(phantom, "T1");
+			Assert.Equal(new[] { 46, 55, 46 }, pd.Size);
+			Assert.Equal(1, Out<Image4DFloat>(phantom, "Background")[0, 27, 23]);
+			Assert.Equal(0, pd[0, 27, 23]);
+			Assert.Equal(1, Out<Image4DFloat>(phantom, "White Matter")[12, 27, 23], 3);
+			Assert.Equal(0.7, pd[12, 27, 23], 3);
+			Assert.Equal(0.656, t1[12, 27, 23], 3);
+
+			// Subject 05 through a noiseless spin echo (TR 5000 ms, TE 100 ms): nothing outside the head, white matter,
+			// and at the centre the ventricles' CSF.
+			NodeMRIEmulator emulator = new NodeMRIEmulator() { Subject = NodeMRIEmulator.BSubject.Subject05, Coil = NodeMRIEmulator.CoilSelection.IdealCoil,
+				MatrixX = 64, MatrixY = 64, MatrixZ = 16, DX = 4, DY = 4, DZ = 10 };
+			emulator.Evaluate();
+			Image4DFloat image = Out<Image4DFloat>(emulator, "MR Image");
+			float[] row = new float[64];
+			for (int x = 0; x < 64; x++)
+				row[x] = image[x, 32, 8];
+			Assert.Equal(0, row[0]);
+			Assert.Equal(0, row[63]);
+			Assert.Contains(row, v => Math.Abs(v - 0.7 * (1 - Math.Exp(-5000 / 656.0)) * Math.Exp(-100 / 70.0)) < 1e-3);
+			Assert.Equal((1 - Math.Exp(-5000 / 4070.0)) * Math.Exp(-100 / 329.0), image[32, 32, 8], 1e-3);
 		}
 	}
 }
