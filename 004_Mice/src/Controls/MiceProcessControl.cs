@@ -3262,6 +3262,7 @@ namespace Mice.Controls
                 // front and index 0 sends it to the back.
                 CurrentProcess.Notes.Remove(SelectedNote);
                 CurrentProcess.Notes.Add(SelectedNote);
+                SetChanged();
                 Refresh();
             }
         }
@@ -3272,6 +3273,7 @@ namespace Mice.Controls
             {
                 CurrentProcess.Notes.Remove(SelectedNote);
                 CurrentProcess.Notes.Insert(0, SelectedNote);
+                SetChanged();
                 Refresh();
             }
         }

@@ -161,9 +161,13 @@ namespace Mice.Tests.Processes
 				c.Drag(new Point(50, 5), new Point(350, 105));
 				Assert.Same(front, c.Control.SelectedNote);
 				Assert.Equal(new Point(300, 100), front.BoundingBox.Location);
+				c.Control.Changed = false;
 				c.Control.SendSelectedNoteToBack();
 				Assert.Equal(new[] { front, back }, c.Process.Notes);
+				Assert.True(c.Control.Changed);
+				c.Control.Changed = false;
 				c.Control.BringSelectedNoteToFront();
+				Assert.True(c.Control.Changed);
 				c.Control.SendSelectedNoteToBack();
 
 				string file = Kit.TempFile(".ice");
