@@ -43,7 +43,7 @@ namespace Mice.Tests.Scripting
 		{
 			APIGenerator.SaveAPI(folder);
 
-			// An outside program compiles the API files it needs and writes a process with them.
+			// An outside program compiles the whole API and writes a process with it.
 			File.WriteAllText(Path.Combine(folder, "Client.cs"),
 				"using Alsalio.Mice; using Alsalio.Mice.Nodes;\n" +
 				"public static class Client { public static void Make(string file) {\n" +
@@ -52,10 +52,10 @@ namespace Mice.Tests.Scripting
 				"  var b = process.Nodes.Add(new NodeGenerateDouble { V = 2 });\n" +
 				"  var add = process.Nodes.Add(new NodeDoubleAdd(), 200, 20);\n" +
 				"  a.Value.ConnectTo(add.In); b.Value.ConnectTo(add.In);\n" +
+				"  process.Nodes.Add(new NodeMpPca { KernelSize = \"3\" });\n" +
 				"  process.Save(file);\n} }\n");
-			var sources = new[] { "Node", "NodeIO", "NodeCollection", "MiceProcess", "Types", "NodeGenerateDouble", "NodeDoubleAdd", "Client" };
 			var parameters = new CompilerParameters(new[] { "System.dll", "System.Core.dll", "System.Xml.dll", "System.Xml.Linq.dll" }) { GenerateInMemory = true };
-			CompilerResults compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromFile(parameters, sources.Select(s => Path.Combine(folder, s + ".cs")).ToArray());
+			CompilerResults compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromFile(parameters, Directory.GetFiles(folder, "*.cs"));
 			Assert.Empty(compiled.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
 			string file = Path.Combine(folder, "sum.ice");
 			compiled.CompiledAssembly.GetType("Client").GetMethod("Make").Invoke(null, new object[] { file });
@@ -63,8 +63,9 @@ namespace Mice.Tests.Scripting
 			MiceProcess process = MiceProcess.Load(file);
 			Assert.False(process.LoadError);
 			Assert.Equal("Sum", process.Name);
-			Assert.Equal(new[] { "NodeGenerateDouble", "NodeGenerateDouble", "NodeDoubleAdd" }, process.Nodes.Select(n => n.GetType().Name));
-			foreach (Node node in process.Nodes) node.Evaluate();
+			Assert.Equal(new[] { "NodeGenerateDouble", "NodeGenerateDouble", "NodeDoubleAdd", "NodeMpPca" }, process.Nodes.Select(n => n.GetType().Name));
+			Assert.Equal("3", process.Nodes[3].GetSetting<PythonDouble>("Kernel Size").ToString());
+			foreach (Node node in process.Nodes.Take(3)) node.Evaluate();
 			Assert.Equal(3.5, process.Nodes[2].Outputs["Value"].GetValue<double>());
 		}
 

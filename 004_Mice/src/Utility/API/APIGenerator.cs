@@ -68,6 +68,9 @@ namespace Mice.Utility.API
             TypeDict.Add("PythonString", "string");
             TypeDict.Add("MatlabString", "string");
             TypeDict.Add("DicomTagString", "string");
+            TypeDict.Add("PythonDouble", "string");
+            TypeDict.Add("ColorMap", "string");
+            TypeDict.Add("VisualizationSettings", "string");
             TypeDict.Add("DateTime", "System.DateTime");
             TypeDict.Add("Type", "string");
 
@@ -83,6 +86,9 @@ namespace Mice.Utility.API
             TypeConversionDict.Add("PythonString", typeof(string));
             TypeConversionDict.Add("MatlabString", typeof(string));
             TypeConversionDict.Add("DicomTagString", typeof(string));
+            TypeConversionDict.Add("PythonDouble", typeof(string));
+            TypeConversionDict.Add("ColorMap", typeof(string));
+            TypeConversionDict.Add("VisualizationSettings", typeof(string));
             TypeConversionDict.Add("Type", typeof(string));
         }
 
@@ -146,12 +152,15 @@ namespace Mice.Utility.API
 
             template = template.Replace("FInputs", string.Join(";", node.InputAttributes));
 
+            // The property names taken so far in this node.
+            var names = new HashSet<string>();
+
             string inputs = "";
             string initInputs = "";
             string setInputsFromXML = "";
             foreach (NodeIO connection in node.Inputs.Values)
             {
-                string conName = Clean(connection.Name);
+                string conName = Clean(connection.Name, names, "Input");
                 string ioType = "IO" + connection.ValueType.Name;
                 if (!ioTypes.Contains(ioType))
                 {
@@ -183,7 +192,7 @@ namespace Mice.Utility.API
             string setOutputsConnections = "";
             foreach (NodeIO connection in node.Outputs.Values)
             {
-                string conName = Clean(connection.Name);
+                string conName = Clean(connection.Name, names, "Output");
                 string ioType = "IO" + connection.ValueType.Name;
                 if (!ioTypes.Contains(ioType))
                 {
@@ -220,7 +229,7 @@ namespace Mice.Utility.API
             {
                 foreach (NodeSetting setting in node.Settings.GetProperties())
                 {
-                    string settingName = Clean(setting.Name);
+                    string settingName = Clean(setting.Name, names, "Setting");
                     string settingValue = CleanVar(setting.Value, setting.Type.Name);
 
                     settings += "        /// <summary>\r\n";
@@ -255,7 +264,7 @@ namespace Mice.Utility.API
                     // Only properties explicitly marked not read-only are emitted.
                     if (description.Attributes[typeof (ReadOnlyAttribute)].Equals(ReadOnlyAttribute.No))
                     {
-                        string settingName = Clean(description.Name);
+                        string settingName = Clean(description.Name, names, "Setting");
                         string settingValue = CleanVar(description.GetValue(node), description.PropertyType.Name);
 
                         // Properties whose current value is null are skipped entirely.
@@ -305,15 +314,21 @@ namespace Mice.Utility.API
 
         /// <summary>
         /// Removes non-alphanumerics and prefixes "_" when the result starts with a digit, so "2D
-        /// Size" becomes "_2DSize". An empty result is not handled.
+        /// Size" becomes "_2DSize". A name already in used gets kind added until it is new, so an
+        /// output named like the input "Image" becomes "ImageOutput". An empty result is not handled.
         /// </summary>
-        private static string Clean(string s)
+        private static string Clean(string s, HashSet<string> used, string kind)
         {
             string cleaned = rgx.Replace(s, "");
 
             if (Regex.IsMatch(cleaned, @"^\d"))
             {
                 cleaned = "_" + cleaned;
+            }
+
+            while (!used.Add(cleaned))
+            {
+                cleaned += kind;
             }
 
             return cleaned;
