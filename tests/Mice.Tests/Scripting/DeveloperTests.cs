@@ -90,13 +90,14 @@ namespace Mice.Tests.Scripting
 			int radius = Array.FindIndex(page, l => l.StartsWith("#### Radius X "));
 			Assert.Equal("The radius of the kernel in the X direction, specified in voxels.", page[radius + 1]);
 
-			// A writer improves a description; Check Node Setting Documentation… carries it into the source.
+			// A writer improves a description; Check Node Setting Documentation… carries it into the
+			// source, keeping the source's alias of System.ComponentModel.
 			page[radius + 1] = "Half the kernel width along X, in voxels.";
 			File.WriteAllLines(closingPage, page);
 			string sources = Path.Combine(folder, "src");
 			Directory.CreateDirectory(sources);
 			string source = Path.Combine(sources, "NodeImageClosing.cs");
-			File.WriteAllText(source, "\t\t[DisplayName(\"Radius X\"), Category(\"Node\"), Browsable(true), Description(\"The radius of the kernel in the X direction, specified in voxels.\")]\n");
+			File.WriteAllText(source, "\t\t[DC.DisplayName(\"Radius X\"), DC.Category(\"Node\"), DC.Browsable(true), DC.Description(\"The radius of the kernel in the X direction, specified in voxels.\")]\n");
 			string report = null;
 			Modals.While(new DocManager().CheckNodeDescriptions, docs, sources, new Action<Form>(viewer =>
 			{
@@ -104,7 +105,7 @@ namespace Mice.Tests.Scripting
 				viewer.Close();
 			}));
 
-			Assert.Contains("[DisplayName(\"Radius X\"), Category(\"Node\"), Browsable(true), Description(\"Half the kernel width along X, in voxels.\")]", File.ReadAllText(source));
+			Assert.Contains("[DC.DisplayName(\"Radius X\"), DC.Category(\"Node\"), DC.Browsable(true), DC.Description(\"Half the kernel width along X, in voxels.\")]", File.ReadAllText(source));
 			Assert.Contains("Settings description mismatch, Setting: [Radius X]", report);
 			// Nodes that are in no menu have no page.
 			Assert.Contains("***** Nodes Lacking Documentation *****", report);

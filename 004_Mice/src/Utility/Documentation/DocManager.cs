@@ -350,7 +350,7 @@ namespace Mice.Utility.Documentation
                         split[c] = split[c].Trim().Replace('Æ', ',');
                         if (split[c].Contains("Description("))
                         {
-                            split[c] = "Description(\"" + description + "\")";
+                            split[c] = split[c].Substring(0, split[c].IndexOf("Description(")) + "Description(\"" + description + "\")";
                             replaced = true;
                             break;
                         }
