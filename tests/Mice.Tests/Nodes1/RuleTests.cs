@@ -32,7 +32,7 @@ namespace Mice.Tests.Nodes1
 		public void EveryNodeOfTheGroupsIsRegisteredBuiltAndOfferedUnlessHidden()
 		{
 			string menuFile = Path.Combine(Path.GetDirectoryName(typeof(Node).Assembly.Location), "MenuDefinition.xml");
-			var menu = XDocument.Load(menuFile).Descendants("Node").Select(e => e.Attributes().First().Value).ToList();
+			var menu = XDocument.Load(menuFile).Descendants("Button").Select(e => e.Attributes().First().Value).ToList();
 			foreach (string name in Groups.SelectMany(g => g.Split(' ').Skip(1)))
 			{
 				Assert.True(TypeDictionary.NodeDictionary.ContainsKey(name), name + " is not registered");

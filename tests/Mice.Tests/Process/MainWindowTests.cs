@@ -204,7 +204,7 @@ namespace Mice.Tests.Processes
 						if (link.Item is DevExpress.XtraBars.BarSubItem sub) menus.Push(sub.ItemLinks);
 						else buttons.Add((DevExpress.XtraBars.BarButtonItem)link.Item);
 
-				int listed = System.Xml.Linq.XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MenuDefinition.xml")).Descendants("Node").Count();
+				int listed = System.Xml.Linq.XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MenuDefinition.xml")).Descendants("Button").Count();
 				Assert.Equal(listed, buttons.Count);
 				Assert.All(buttons, b => Assert.True(b.Enabled && ((Type)b.Tag).IsSubclassOf(typeof(Node)), b.Caption));
 

@@ -14,7 +14,7 @@ namespace Mice.Tests.Processes
 		[Fact]
 		public void EveryNodeInTheMenuCanBePlacedDrawnUndoneAndReopened()
 		{
-			var names = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MenuDefinition.xml")).Descendants("Node").Select(e => e.Attributes().First().Value);
+			var names = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MenuDefinition.xml")).Descendants("Button").Select(e => e.Attributes().First().Value);
 			var failed = new System.Collections.Generic.List<string>();
 			using (var c = new Canvas())
 			{

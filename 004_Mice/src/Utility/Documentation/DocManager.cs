@@ -409,14 +409,14 @@ namespace Mice.Utility.Documentation
             else if (e.Name == "Menu")
             {
                 XElement ele = new XElement("Menu");
-                ele.Add(new XAttribute("Title", e.FirstAttribute.Value));
+                ele.Add(new XAttribute("Title", e.Attribute("Name").Value));
 
                 foreach (XElement item in e.Elements())
                     WriteElement(item, ele, contentFolder);
 
                 nodesElement.Add(ele);
             }
-            else if (e.Name == "Button" || e.Name == "Node")
+            else if (e.Name == "Button")
             {
                 // Uses the first attribute as the node name, whatever that attribute is called.
                 string nodeName = e.Attributes().First().Value.ToString();
