@@ -62,7 +62,7 @@ namespace Mice.Tests.Start
 			using (var user = new FreshUser())
 			{
 				Assert.False(Call<bool>("CheckEULAVersion", true));
-				string file = Path.Combine(user.Folder, "MICE Toolkit", "eula.dat");
+				string file = Path.Combine(user.Folder, Path.GetFileName(Mice.Utility.IO.Folders.SettingsUserFolder.TrimEnd('\\')), "eula.dat");
 				Assert.True(File.Exists(file));
 
 				var settings = new EulaSettings();
@@ -201,7 +201,7 @@ namespace Mice.Tests.Start
 		[Fact]
 		public void ServiceSettingsKeepFoldersOnceAndSurviveSaveAndLoad()
 		{
-			string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MICE Toolkit", "service.settings.xml");
+			string file = Path.Combine(Mice.Utility.IO.Folders.SettingsSharedFolder, "service.settings.xml");
 			var folders = ServiceSettings.Folders;
 			int interval = ServiceSettings.UpdateInterval;
 			byte[] original = File.Exists(file) ? File.ReadAllBytes(file) : null;
