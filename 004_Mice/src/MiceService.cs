@@ -86,7 +86,7 @@ namespace Mice
 				{
 					var service = new MiceService();
 
-					// Mono always reports a non-interactive session, so a start under it counts as interactive.
+					// Mono reports Environment.UserInteractive as false, even in a terminal, so a start under it counts as interactive.
 					if (Environment.UserInteractive || Type.GetType("Mono.Runtime") != null)
 					{
 						Mice.Utility.UI.Dialog.Quiet = true;
@@ -211,7 +211,7 @@ namespace Mice
 
 		private static void NormalStart(StringCollection fileCollection)
         {
-			// Mono ends the program on any exception in a window's message handler (it counts no session as interactive); show it as Windows does.
+			// Mono ends the program on any exception in a window's message handler (it reports Environment.UserInteractive as false); show it as Windows does.
 			if (Type.GetType("Mono.Runtime") != null) Application.ThreadException += (s, e) => new ThreadExceptionDialog(e.Exception).ShowDialog();
 
 			Assembly asm = typeof(MICEToolkitSkin).Assembly;

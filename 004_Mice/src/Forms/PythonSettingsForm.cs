@@ -7,8 +7,8 @@ using System.IO;
 namespace Mice.Forms
 {
     /// <summary>
-    /// Edits PythonSettings: the external interpreter and debugger with their arguments, and how
-    /// debugging sessions end. Saved to the user's settings file on OK.
+    /// Edits PythonSettings: the external interpreter and debugger with their arguments, and what
+    /// happens when debugging ends. Saved to the user's settings file on OK.
     /// </summary>
     internal partial class PythonSettingsForm : XtraForm
     {
