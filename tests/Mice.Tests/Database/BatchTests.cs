@@ -43,7 +43,7 @@ namespace Mice.Tests.Database
 			return process;
 		}
 
-		// J37: one job per patient with a matching series, each reading that patient's series and exporting into its own folder.
+		// One job per patient with a matching series, each reading that patient's series and exporting into its own folder.
 		[Fact]
 		public void BatchMakesOneJobPerPatientThatExportsItsSeries()
 		{

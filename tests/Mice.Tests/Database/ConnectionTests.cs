@@ -22,7 +22,7 @@ namespace Mice.Tests.Database
 	{
 		static DatabaseControl Panel() => Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
 
-		// J29: DATABASE › Create New Database… makes the file, selects it, and keeps it in the user's encrypted list.
+		// DATABASE › Create New Database… makes the file, selects it, and keeps it in the user's encrypted list.
 		[Fact]
 		public void NewDatabaseIsSelectedAndKeptInTheEncryptedConnectionList()
 		{

@@ -34,7 +34,7 @@ namespace Mice.Tests.Database
 
 		static string[] Names(DataConnection db) => db.GetManager().GetSeries().Rows.Cast<DataRow>().Select(r => r["SeriesName"].ToString()).OrderBy(n => n).ToArray();
 
-		// J31: a folder is imported, series named after their folders; bad files are reported, a second run finds duplicates.
+		// A folder is imported, series named after their folders; bad files are reported, a second run finds duplicates.
 		[Fact]
 		public void FolderIsImportedAndProblemsAreReported()
 		{
@@ -127,7 +127,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J32: series are copied from another database file, de-identified and named by modality.
+		// Series are copied from another database file, de-identified and named by modality.
 		[Fact]
 		public void SeriesAreImportedFromAnotherDatabase()
 		{
@@ -161,7 +161,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J33: NIfTI files are imported with metadata from their path and read back as images.
+		// NIfTI files are imported with metadata from their path and read back as images.
 		[Fact]
 		public void NiftiFilesAreImportedAndReadBack()
 		{

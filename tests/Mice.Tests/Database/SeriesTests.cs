@@ -35,7 +35,7 @@ namespace Mice.Tests.Database
 
 		static TreeListNode Row(TreeList tree, string name) => tree.NodesIterator.All.Single(n => n.GetDisplayText("name") == name && n.Tag is NodeReadDicomDB);
 
-		// J30: the patient's studies and series are listed; a series row reads into an image with its structures.
+		// The patient's studies and series are listed; a series row reads into an image with its structures.
 		[Fact]
 		public void PatientSeriesAreListedAndReadIntoImages()
 		{
@@ -88,7 +88,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J34: rename, delete and save a series from the series popup.
+		// Rename, delete and save a series from the series popup.
 		[Fact]
 		public void SeriesAreRenamedDeletedAndSaved()
 		{
@@ -121,7 +121,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J34: DATABASE › Import Series Names from Database File copies the names of matching series.
+		// DATABASE › Import Series Names from Database File copies the names of matching series.
 		[Fact]
 		public void SeriesNamesAreCopiedFromAnotherDatabase()
 		{
@@ -146,7 +146,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J35: Vacuum and Reindex gives the space of deleted series back.
+		// Vacuum and Reindex gives the space of deleted series back.
 		[Fact]
 		public void VacuumShrinksTheFileAfterADelete()
 		{
@@ -170,7 +170,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J36: the shipped quick process is offered for an image series and shows it.
+		// The shipped quick process is offered for an image series and shows it.
 		[Fact]
 		public void QuickProcessShowsTheChosenSeries()
 		{

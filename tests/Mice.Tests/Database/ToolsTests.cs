@@ -19,7 +19,7 @@ namespace Mice.Tests.Database
 {
 	public class ToolsTests
 	{
-		// J39: the test flow made for a series learns its checksums and then holds the series to them.
+		// The test flow made for a series learns its checksums and then holds the series to them.
 		[Fact]
 		public void ImageTestFlowLearnsASeriesAndAssertsIt()
 		{
@@ -56,7 +56,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J38: running process files needs the MiceConvert feature, which the licence refuses.
+		// Running process files needs the MiceConvert feature, which the licence refuses.
 		[Fact]
 		public void ProcessFilesAreNotRunWithoutTheLicence()
 		{
@@ -82,7 +82,7 @@ namespace Mice.Tests.Database
 			}
 		}
 
-		// J40: every file under the source is de-identified into <new patient ID>\<series UID>\<modality>.<SOP UID>.dcm.
+		// Every file under the source is de-identified into <new patient ID>\<series UID>\<modality>.<SOP UID>.dcm.
 		[Fact]
 		public void FilesAreDeidentifiedPerPatientAndSeries()
 		{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Mice.Tests.Nodes1
 {
-	// K7 filters and deconvolution, K8 noise, K9 grayscale morphology.
+	// Filters and deconvolution, noise, grayscale morphology.
 	public class FilterNodeTests
 	{
 		[Fact]

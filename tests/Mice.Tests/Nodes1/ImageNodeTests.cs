@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Mice.Tests.Nodes1
 {
-	// K4 image arithmetic, K5 complex/vector/FFT, K6 creation and geometry.
+	// Image arithmetic, complex/vector/FFT, creation and geometry.
 	public class ImageNodeTests
 	{
 		[Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Mice.Tests.Nodes1
 {
-	// K10 masks, K11 segmentation, K12 measurement.
+	// Masks, segmentation, measurement.
 	public class MaskNodeTests
 	{
 		[Fact]

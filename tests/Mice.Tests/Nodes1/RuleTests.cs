@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Mice.Tests.Nodes1
 {
-	// Rules the K1-K12 nodes rest on: registry and menu, ports, invalidation, voxel layout and the ITK hand-over.
+	// Rules the nodes rest on: registry and menu, ports, invalidation, voxel layout and the ITK hand-over.
 	public class RuleTests
 	{
 		static readonly string[] Groups =

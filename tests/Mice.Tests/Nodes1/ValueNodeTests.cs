@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Mice.Tests.Nodes1
 {
-	// K1 numbers, K2 logic/text/metadata, K3 tables and curves.
+	// Numbers, logic/text/metadata, tables and curves.
 	public class ValueNodeTests
 	{
 		[Fact]

@@ -12,7 +12,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K15: dose volume histograms, gamma index, EUD and PET SUV.
+	// Dose volume histograms, gamma index, EUD and PET SUV.
 	public class DoseTests
 	{
 		[Fact]

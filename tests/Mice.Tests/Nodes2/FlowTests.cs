@@ -9,7 +9,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K25: repeaters and groups, choosing an image by a bit, display nodes, colour maps and the regression assert.
+	// Repeaters and groups, choosing an image by a bit, display nodes, colour maps and the regression assert.
 	public class FlowTests
 	{
 		static NodeIORepeater Repeater(Type type, string description) => new NodeIORepeater(type) { Desc = description };

@@ -9,7 +9,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K17: DCE kinetics, from signal to concentration, a population AIF fitted to the bolus arrival, and Kety maps.
+	// DCE kinetics, from signal to concentration, a population AIF fitted to the bolus arrival, and Kety maps.
 	public class KineticsTests
 	{
 		// Parker's population AIF (plasma, mM), t in minutes.

@@ -11,7 +11,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K21: an ONNX model applied slice by slice (ONNX Runtime), and training data written to SQLite.
+	// An ONNX model applied slice by slice (ONNX Runtime), and training data written to SQLite.
 	// TensorFlow graphs are not supported here.
 	public class MachineLearningTests
 	{

@@ -18,7 +18,7 @@ using Vector3 = Mice.LinearAlgebra.Vector3;
 
 namespace Mice.Tests.Nodes2
 {
-	// K22 and K23: what an exporter writes, the matching reader brings back; files of other programs are read.
+	// What an exporter writes, the matching reader brings back; files of other programs are read.
 	public class ReadWriteTests : IDisposable
 	{
 		readonly string dir = Kit.TempFolder();

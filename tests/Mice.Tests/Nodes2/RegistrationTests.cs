@@ -11,7 +11,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K13: the in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains).
+	// The in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains).
 	// Elastix and transformix themselves are Windows executables and do not run here.
 	public class RegistrationTests
 	{

@@ -6,7 +6,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K16: relaxometry and diffusion maps fitted per voxel from images whose metadata carries the sequence times.
+	// Relaxometry and diffusion maps fitted per voxel from images whose metadata carries the sequence times.
 	public class RelaxometryTests
 	{
 		static Image4DFloat Frame(Func<int, int, int, float> f, string tag, double value)

@@ -7,7 +7,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K19: MR contrast simulated from parameter maps (and fitted back by the K16 maps), CT to susceptibility,
+	// MR contrast simulated from parameter maps (and fitted back by the relaxometry maps), CT to susceptibility,
 	// the field a susceptible sphere induces, and B0 distortion. The BrainWeb phantom, the MRI emulator (BrainWeb
 	// data) and the synthetic CT (a Python network) do not run here.
 	public class SimulationTests

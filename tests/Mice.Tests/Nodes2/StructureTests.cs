@@ -13,7 +13,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K14: structures made from masks and images, rendered back, written as RTSTRUCT and STL, and re-sliced.
+	// Structures made from masks and images, rendered back, written as RTSTRUCT and STL, and re-sliced.
 	public class StructureTests
 	{
 		// A CT as the program holds it after reading DICOM: exported by the DICOM node and read back from its folder.

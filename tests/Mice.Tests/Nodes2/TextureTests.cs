@@ -7,7 +7,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K20: co-occurrence matrices, Haralick features, moving-window maps and local binary patterns.
+	// Co-occurrence matrices, Haralick features, moving-window maps and local binary patterns.
 	public class TextureTests
 	{
 		[Fact]

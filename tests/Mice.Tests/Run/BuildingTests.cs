@@ -18,7 +18,7 @@ using static Mice.Tests.Run.RunKit;
 
 namespace Mice.Tests.Run
 {
-	/// <summary>J20 value displays and tag exports, J21 node and process settings, J22 groups and the group library.</summary>
+	/// <summary>Value displays and tag exports, node and process settings, groups and the group library.</summary>
 	public class BuildingTests
 	{
 		[Fact]

@@ -11,7 +11,7 @@ using static Mice.Tests.Run.RunKit;
 
 namespace Mice.Tests.Run
 {
-	/// <summary>J23 run or stop a process, J24 clear results.</summary>
+	/// <summary>Run or stop a process, clear results.</summary>
 	public class ProcessRunTests
 	{
 		static List<Node> Started(params Node[] nodes)

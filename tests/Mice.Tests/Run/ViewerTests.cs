@@ -23,7 +23,7 @@ using static Mice.Tests.Run.RunKit;
 
 namespace Mice.Tests.Run
 {
-	/// <summary>J25 output panels, J26 visualizer, J27 regions of interest, J28 DICOM tags.</summary>
+	/// <summary>Output panels, visualizer, regions of interest, DICOM tags.</summary>
 	public class ViewerTests : IDisposable
 	{
 		readonly List<DatabaseControl> databases = new List<DatabaseControl>();

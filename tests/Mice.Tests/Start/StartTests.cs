@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Mice.Tests.Start
 {
-	// The program's start (MiceService), its command-line modes and the licence, service and help jobs J1-J8.
+	// The program's start (MiceService), its command-line modes and the licence, service and help jobs.
 	public class StartTests
 	{
 		// Per-user settings (EULA, licence key) go to a fresh folder for the test, as a fresh user would have.
@@ -81,7 +81,7 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J3: Mice.exe -l KEY, run through Main as the command line does (each run waits 3 s for the console).
+		// Mice.exe -l KEY, run through Main as the command line does (each run waits 3 s for the console).
 		[Fact]
 		public void CommandLineSetsOnlyFortyOneCharacterKeys()
 		{
@@ -107,7 +107,7 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J1: with a key set the start goes on to the main form although the licence server refuses.
+		// With a key set the start goes on to the main form although the licence server refuses.
 		[Fact]
 		public void WithAKeySetTheActivationCheckLetsTheStartGoOnUnlicensed()
 		{
@@ -119,7 +119,7 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J2: a saved process (plain or gzip) opens again with its nodes, settings and connections.
+		// A saved process (plain or gzip) opens again with its nodes, settings and connections.
 		[Fact]
 		public void ASavedProcessLoadsBackPlainOrCompressed()
 		{
@@ -159,7 +159,7 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J4: the monitor queues .ice files below its folders once each, and without the licence processes (and deletes) none.
+		// The monitor queues .ice files below its folders once each, and without the licence processes (and deletes) none.
 		[Fact]
 		public void TheMonitorQueuesIceFilesButTheRefusedLicenceProcessesNone()
 		{
@@ -197,7 +197,7 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J5: the service settings keep folders normalised and without duplicates, and save and load them.
+		// The service settings keep folders normalised and without duplicates, and save and load them.
 		[Fact]
 		public void ServiceSettingsKeepFoldersOnceAndSurviveSaveAndLoad()
 		{
@@ -234,7 +234,7 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J6: Activate/Change Key with a refused key keeps the earlier key and leaves the dialog open.
+		// Activate/Change Key with a refused key keeps the earlier key and leaves the dialog open.
 		[Fact]
 		public void ARefusedActivationRestoresTheEarlierKey()
 		{
@@ -261,7 +261,7 @@ namespace Mice.Tests.Start
 			}
 		}
 
-		// J8: About opens without licence features and lists the third-party licence files shipped beside the program.
+		// About opens without licence features and lists the third-party licence files shipped beside the program.
 		[Fact]
 		public void AboutShowsTheLicenseeAndTheShippedThirdPartyLicences()
 		{
