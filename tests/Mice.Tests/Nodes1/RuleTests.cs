@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Mice.Tests.Nodes1
 {
-	// Rules the K1-K12 nodes rest on: registry and menu, ports, invalidation, voxel layout and the ITK hand-over.
+	// Rules the nodes rest on: registry and menu, ports, invalidation, voxel layout and the ITK hand-over.
 	public class RuleTests
 	{
 		static readonly string[] Groups =
@@ -32,7 +32,7 @@ namespace Mice.Tests.Nodes1
 		public void EveryNodeOfTheGroupsIsRegisteredBuiltAndOfferedUnlessHidden()
 		{
 			string menuFile = Path.Combine(Path.GetDirectoryName(typeof(Node).Assembly.Location), "MenuDefinition.xml");
-			var menu = XDocument.Load(menuFile).Descendants("Node").Select(e => e.Attributes().First().Value).ToList();
+			var menu = XDocument.Load(menuFile).Descendants("Button").Select(e => e.Attributes().First().Value).ToList();
 			foreach (string name in Groups.SelectMany(g => g.Split(' ').Skip(1)))
 			{
 				Assert.True(TypeDictionary.NodeDictionary.ContainsKey(name), name + " is not registered");

@@ -11,7 +11,7 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K13: the in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains),
+	// The in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains),
 	// and the nodes that start elastix and transformix (Debian's, where the built program looks for them).
 	public class RegistrationTests
 	{

@@ -7,9 +7,9 @@ using static Mice.Tests.Rig;
 
 namespace Mice.Tests.Nodes2
 {
-	// K19: MR contrast simulated from parameter maps (and fitted back by the K16 maps), CT to susceptibility,
+	// MR contrast simulated from parameter maps (and fitted back by the relaxometry maps), CT to susceptibility,
 	// the field a susceptible sphere induces, B0 distortion, and the BrainWeb phantom and MRI emulator on the
-	// build's synthetic BrainWeb subjects. The synthetic CT (a Python network) does not run here.
+	// build's synthetic BrainWeb subjects.
 	public class SimulationTests
 	{
 		static Image4DFloat Map(Func<int, double> f) => Image(4, 3, 2, 1, (x, y, z, t) => (float)f(x));
