@@ -132,7 +132,7 @@ namespace Mice
 		{
 			// Drops TopMost so the opened browser window is not hidden behind this dialog.
 			TopMost = false;
-			System.Diagnostics.Process.Start(e.Link);
+			System.Diagnostics.Process.Start(Utility.IO.Folders.Shell(e.Link));
 		}
 
 		protected override void Dispose(bool disposing)

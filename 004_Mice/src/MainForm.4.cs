@@ -410,7 +410,7 @@ namespace Mice
         private void barButtonItem75_ItemClick(object sender, ItemClickEventArgs e)
         {            
             // Process.Start on a folder path opens that folder in the Windows shell.
-            Process.Start(Utility.IO.Folders.GroupLibFolder);
+            Process.Start(Utility.IO.Folders.Shell(Utility.IO.Folders.GroupLibFolder));
         }
 
         private void barButtonItem76_ItemClick(object sender, ItemClickEventArgs e)

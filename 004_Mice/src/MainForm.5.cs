@@ -484,7 +484,7 @@ namespace Mice
         {
             // The link text from the tooltip is passed straight to the shell, which opens it with
             // the default handler.
-            Process.Start(e.Link);
+            Process.Start(Utility.IO.Folders.Shell(e.Link));
         }
 
         private void runProcessFilesButton_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
@@ -565,7 +565,7 @@ namespace Mice
 
         private void openPluginFolderButton_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
-            Process.Start(PluginManager.PluginPath);
+            Process.Start(Utility.IO.Folders.Shell(PluginManager.PluginPath));
         }
 
         private void refreshPluginLibButton_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
@@ -789,7 +789,7 @@ namespace Mice
                 {
                     if (i.Tag.GetType() == typeof(string))
                     {
-                        Process.Start(i.Tag.ToString());
+                        Process.Start(Utility.IO.Folders.Shell(i.Tag.ToString()));
                     }
                 }
             }

@@ -392,7 +392,7 @@ namespace Mice
             {
                 // On .NET Framework, Process.Start with a URL hands it to the shell, which opens
                 // the default handler.
-                Process.Start(value.Tag.ToString());
+                Process.Start(Utility.IO.Folders.Shell(value.Tag.ToString()));
             }
         }
 

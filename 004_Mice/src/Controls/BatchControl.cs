@@ -1554,7 +1554,7 @@ namespace Mice.Controls
 			foreach (int curRow in selectedRows)
 			{
 				DataRowView rowView = gridView.GetRow(curRow) as DataRowView;
-				Process.Start(Jobs[(int)rowView.Row["id"]].Path);
+				Process.Start(Utility.IO.Folders.Shell(Jobs[(int)rowView.Row["id"]].Path));
 			}
 		}
 
@@ -1599,7 +1599,7 @@ namespace Mice.Controls
 			{
 				if (gridView.GetRow(selectedRows[0]) is DataRowView rowView)
 				{
-					Process.Start(Jobs[(int)rowView.Row["id"]].BatchDataPath);
+					Process.Start(Utility.IO.Folders.Shell(Jobs[(int)rowView.Row["id"]].BatchDataPath));
 				}
 			}
 		}

@@ -745,7 +745,7 @@ namespace Mice.Controls
                 FileInfo f = new FileInfo(Manager.Connection.Database);
                 if (Directory.Exists(f.Directory.FullName))
                 {
-                    Process.Start(f.Directory.FullName);
+                    Process.Start(Utility.IO.Folders.Shell(f.Directory.FullName));
                 }
                 else
                 {

@@ -540,7 +540,7 @@ namespace Mice.Controls
             {
                 // Tooltip links are opened with the shell's default handler. Any failure to start
                 // it is swallowed so a bad link cannot crash the panel.
-                Process.Start(e.Link);
+                Process.Start(Utility.IO.Folders.Shell(e.Link));
             }
             catch
             {

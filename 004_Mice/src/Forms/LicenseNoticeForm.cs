@@ -26,7 +26,7 @@ namespace Mice.Forms
 
         private void premiumButton_Click(object sender, EventArgs e)
         {
-            Process.Start("https://service.vendor.example/?t=premium");
+            Process.Start(Utility.IO.Folders.Shell("https://service.vendor.example/?t=premium"));
         }
     }
 }

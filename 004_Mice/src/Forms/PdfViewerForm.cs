@@ -35,7 +35,7 @@ namespace Mice.Forms
             if (documentListBox.SelectedItem == null) return;
             try
             {
-                Process.Start(Path.Combine(Folders.ApplicationFolder, documentListBox.SelectedItem.ToString()));
+                Process.Start(Folders.Shell(Path.Combine(Folders.ApplicationFolder, documentListBox.SelectedItem.ToString())));
                 Close();
             }
             catch (Exception ex)

@@ -62,7 +62,7 @@ namespace Mice.Tests.Start
 			using (var user = new FreshUser())
 			{
 				Assert.False(Call<bool>("CheckEULAVersion", true));
-				string file = Path.Combine(user.Folder, Path.GetFileName(Mice.Utility.IO.Folders.SettingsUserFolder.TrimEnd('\\')), "eula.dat");
+				string file = Path.Combine(user.Folder, Path.GetFileName(Path.GetDirectoryName(Mice.Utility.IO.Folders.SettingsUserFolder)), "eula.dat");
 				Assert.True(File.Exists(file));
 
 				var settings = new EulaSettings();

@@ -56,6 +56,15 @@ namespace Mice.Utility.IO
             DeleteFolder(OpenFilesFolder);
         }
 
+        /// <summary>
+        /// What opens a path or a web link with the desktop's handler: the target itself on Windows,
+        /// xdg-open with the target elsewhere (Mono's own shell start gives up before it runs xdg-open).
+        /// </summary>
+        public static ProcessStartInfo Shell(string target)
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT ? new ProcessStartInfo(target) : new ProcessStartInfo("xdg-open", "\"" + target + "\"");
+        }
+
         public static void OpenFolder(string folder)
         {
             // The argument is treated as a file path, so the folder that contains it is opened,
@@ -63,7 +72,7 @@ namespace Mice.Utility.IO
             FileInfo fileInfo = new FileInfo(folder);
 
             if (fileInfo.Directory.Exists)
-                Process.Start(fileInfo.Directory.FullName);
+                Process.Start(Shell(fileInfo.Directory.FullName));
 
         }
 
