@@ -19,12 +19,8 @@ namespace Mice.Tests.Nodes2
 		public void DoseIsSummarisedPerVolumeAndPetBecomesSuv()
 		{
 			// Dose 10x Gy in a 4x4x4 grid of 2 mm voxels; the volume is the half y < 2 (32 voxels, 0.256 cc).
-			Image4DFloat dose = Image4DFloat.CreateEmpty("Dose", 4, 4, 4, 1, 2, 2, 2, Mice.LinearAlgebra.Vector3.Zero, Mice.LinearAlgebra.Matrix3.Identity);
-			for (int i = 0; i < dose.Count; i++)
-				dose[i] = 10 * dose.GetVoxelIndex(i)[0];
-			Image4DFloat volume = dose.CloneEmpty("PTV");
-			for (int i = 0; i < volume.Count; i++)
-				volume[i] = dose.GetVoxelIndex(i)[1] < 2 ? 1 : 0;
+			Image4DFloat dose = Image(4, 4, 4, 1, (x, y, z, t) => 10 * x, "Dose").Also(i => i.SetVoxelSize(2, 2, 2));
+			Image4DFloat volume = Image(4, 4, 4, 1, (x, y, z, t) => y < 2 ? 1 : 0, "PTV").Also(i => i.SetVoxelSize(2, 2, 2));
 			NodeDoseVolumeHistogram dvh = new NodeDoseVolumeHistogram() { MaxDose = 40, Bins = 4, PreDose = 40, DLevels = "50", VLevels = "50", RVLevels = "15" };
 			Feed(dvh, "Dose", dose);
 			Feed(dvh, "Volume(s)", volume);
@@ -42,14 +38,8 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal("75", Cell(Out<DataCollection>(dvh, "DVH Plot Data"), 1, "PTV"));
 
 			// Gamma 3 %/3 mm of 10 Gy: 0.2 Gy off passes (0.67), 0.6 Gy off over 4 mm fails, zero reference is not evaluated.
-			Image4DFloat reference = Image4DFloat.CreateEmpty("Ref", 8, 8, 8, 1, 2, 2, 2, Mice.LinearAlgebra.Vector3.Zero, Mice.LinearAlgebra.Matrix3.Identity);
-			Image4DFloat evaluated = reference.CloneEmpty("Eval");
-			for (int i = 0; i < reference.Count; i++)
-			{
-				int x = reference.GetVoxelIndex(i)[0];
-				reference[i] = x == 0 ? 0 : 10;
-				evaluated[i] = x < 4 ? 10.2f : 10.6f;
-			}
+			Image4DFloat reference = Image(8, 8, 8, 1, (x, y, z, t) => x == 0 ? 0 : 10, "Ref").Also(i => i.SetVoxelSize(2, 2, 2));
+			Image4DFloat evaluated = Image(8, 8, 8, 1, (x, y, z, t) => x < 4 ? 10.2f : 10.6f, "Eval").Also(i => i.SetVoxelSize(2, 2, 2));
 			NodeDoseGammaIndex gamma = new NodeDoseGammaIndex() { PreDose = 10, SSize = 1 };
 			Feed(gamma, "Reference Dose", reference);
 			Feed(gamma, "Evaluated Dose", evaluated);
