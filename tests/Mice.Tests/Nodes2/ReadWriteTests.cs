@@ -57,15 +57,6 @@ namespace Mice.Tests.Nodes2
 		static string[] Cells(DataTable table, string column) => table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
 
 		[Fact]
-		public void PdfReportIsWrittenIntoAFolderItMakes()
-		{
-			// EXPORT › PDF into a folder that does not exist yet: the report of its title and text alone.
-			NodeExportPDF pdf = new NodeExportPDF() { OutPath = Path.Combine(Sub("reports"), "pdf") };
-			pdf.Evaluate();
-			Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(Sub("reports"), "pdf", "report.pdf")));
-		}
-
-		[Fact]
 		public void EveryWriterIsReadBackByItsReader()
 		{
 			Image4DFloat volume = Volume("Vol");
@@ -193,13 +184,12 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal(dose[1, 2, 1], doseBack[1, 2, 1], 3);
 			Assert.Equal(dose[4, 3, 2], doseBack[4, 3, 2], 3);
 
-			// A PDF report with text, an image and a table.
-			Directory.CreateDirectory(Sub("pdf"));
-			NodeExportPDF pdf = new NodeExportPDF() { OutPath = Sub("pdf"), Text = "Report text" };
+			// A PDF report with text, an image and a table, written into a folder it makes.
+			NodeExportPDF pdf = new NodeExportPDF() { OutPath = Path.Combine(Sub("reports"), "pdf"), Text = "Report text" };
 			Feed(pdf, "Images", volume);
 			Feed(pdf, "Tables", table);
 			pdf.Evaluate();
-			byte[] report = File.ReadAllBytes(Directory.GetFiles(Sub("pdf")).Single());
+			byte[] report = File.ReadAllBytes(Path.Combine(Sub("reports"), "pdf", "report.pdf"));
 			Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(report, 0, 4));
 			Assert.Contains("/Image", System.Text.Encoding.ASCII.GetString(report));
 		}
