@@ -37,7 +37,7 @@ namespace Kitware.VTK
             Size size = r.GetRenderWindow()?.Control?.ClientSize ?? Size.Empty;
             double[] v = r.Kept("Viewport", new double[] { 0, 0, 1, 1 });
             vtkCamera c = r.GetActiveCamera();
-            double[] focal = c.GetFocalPoint(), dop = Unit(Mesh.Sub(focal, c.GetPosition())), right = Unit(Mesh.Cross(dop, c.GetViewUp())), up = Mesh.Cross(right, dop);
+            double[] focal = c.GetFocalPoint(), dop = Mesh.Unit(Mesh.Sub(focal, c.GetPosition())), right = Mesh.Unit(Mesh.Cross(dop, c.GetViewUp())), up = Mesh.Cross(right, dop);
             double scale = 2 * c.GetParallelScale() / Math.Max(1, (v[3] - v[1]) * size.Height);
             double h = (x + 0.5 - (v[0] + v[2]) / 2 * size.Width) * scale, u = (y + 0.5 - (v[1] + v[3]) / 2 * size.Height) * scale;
             world = new[] { focal[0] + h * right[0] + u * up[0], focal[1] + h * right[1] + u * up[1], focal[2] + h * right[2] + u * up[2] };
@@ -48,12 +48,6 @@ namespace Kitware.VTK
                 if (id >= 0) return id;
             }
             return -1;
-        }
-
-        static double[] Unit(double[] a)
-        {
-            double n = Math.Sqrt(Mesh.Dot(a, a));
-            return n == 0 ? a : new[] { a[0] / n, a[1] / n, a[2] / n };
         }
 
         /// <summary>The id of the voxel nearest a world point, or -1 outside the grid (its border reaches half a voxel out).</summary>

@@ -47,6 +47,7 @@ namespace Kitware.VTK
         internal static double[] Sub(double[] a, double[] b) { return new[] { a[0] - b[0], a[1] - b[1], a[2] - b[2] }; }
         internal static double[] Cross(double[] a, double[] b) { return new[] { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] }; }
         internal static double Dot(double[] a, double[] b) { return a[0] * b[0] + a[1] * b[1] + a[2] * b[2]; }
+        internal static double[] Unit(double[] a) { double n = Math.Sqrt(Dot(a, a)); return n == 0 ? a : new[] { a[0] / n, a[1] / n, a[2] / n }; }
     }
 
     /// <summary>Regions are sets of cells joined through shared points, numbered in cell order; sizes count cells.</summary>

@@ -161,10 +161,10 @@ namespace Kitware.VTK
             double[] centre = { (b[0] + b[1]) / 2, (b[2] + b[3]) / 2, (b[4] + b[5]) / 2 };
             double radius = 0.5 * Math.Sqrt(Math.Pow(b[1] - b[0], 2) + Math.Pow(b[3] - b[2], 2) + Math.Pow(b[5] - b[4], 2));
             if (radius == 0) radius = 1;
-            double[] dop = Mesh.Sub(camera.GetFocalPoint(), camera.GetPosition());
-            double len = Math.Sqrt(Mesh.Dot(dop, dop)), distance = radius / Math.Sin(camera.ViewAngle * Math.PI / 360);
+            double[] dop = Mesh.Unit(Mesh.Sub(camera.GetFocalPoint(), camera.GetPosition()));
+            double distance = radius / Math.Sin(camera.ViewAngle * Math.PI / 360);
             camera.SetFocalPoint(centre[0], centre[1], centre[2]);
-            camera.SetPosition(centre[0] - dop[0] / len * distance, centre[1] - dop[1] / len * distance, centre[2] - dop[2] / len * distance);
+            camera.SetPosition(centre[0] - dop[0] * distance, centre[1] - dop[1] * distance, centre[2] - dop[2] * distance);
             camera.SetParallelScale(radius);
         }
         public void ResetCameraClippingRange() { }
