@@ -79,7 +79,6 @@ namespace Kitware.VTK
             base.OnKeyUp(e);
             Interactor.KeySym = Sym(e.KeyCode);
             Style?.Fire("KeyRelease");
-            Interactor.Fire("KeyRelease");
         }
 
         /// <summary>VTK's key symbols: "x", "3", "Up", "Alt_L".</summary>
