@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using Mice.Nodes;
+using Mice.Tests.Scripting;
 using Mice.Types;
 using Mice.Utility.Plugin;
 using Xunit;
@@ -52,10 +52,7 @@ namespace Mice.Tests
 		[Fact]
 		public void SavedPluginIsLoadedBackWithItsPortsSettingsAndScripts()
 		{
-			string folder = Kit.TempFolder();
-			string oldPath = PluginManager.PluginPath;
-			PluginManager.PluginPath = folder;
-			try
+			using (new PythonRig())
 			{
 				PluginDefinition designed = Designed();
 				PluginManager.SavePlugin(designed);
@@ -104,12 +101,6 @@ namespace Mice.Tests
 				PluginManager.LoadLibrary();
 				Assert.False(PluginManager.PluginLibrary.ContainsKey(designed.ID));
 				Assert.False(PluginManager.DeletePlugin(loaded));
-			}
-			finally
-			{
-				PluginManager.PluginPath = oldPath;
-				PluginManager.PluginLibrary.Clear();
-				Directory.Delete(folder, true);
 			}
 		}
 	}
