@@ -245,7 +245,6 @@ namespace Mice.Tests.Scripting
 				Assert.Equal(PythonRig.Python, PythonSettings.Debugger);
 
 				PluginDefinition definition = Scale("Outputs.out = Inputs.img * Settings.factor\n");
-				PluginManager.SavePlugin(definition);
 				var node = Scaler(definition, PythonRig.Ramp(2, 2, 1, 1));
 				node.Settings.SetFromString("Debug", "True");
 				node.Evaluate();
