@@ -81,8 +81,9 @@ namespace Mice.Tests.Scripting
 			// DEVELOPER › Documentation › Add nodes to doc project: one page per menu node.
 			Modals.While(new DocManager().BuildNodesDocumentation, project);
 
-			var menus = XmlMenus(project);
-			Assert.Contains("Values", menus);
+			var doc = new XmlDocument();
+			doc.Load(project);
+			Assert.Contains("Values", doc.SelectNodes("/Project/Content/Pages/Menu[@Title='Nodes']/Menu/@Title").Cast<XmlNode>().Select(a => a.Value));
 			string closingPage = Directory.GetFiles(Path.Combine(docs, "content", "pages"))
 				.Single(p => File.ReadAllText(p).Contains("Class: **NodeImageClosing**"));
 			Assert.True(File.Exists(Path.Combine(docs, "content", "images", "nodes", "nodeimageclosing.png")));
@@ -110,13 +111,6 @@ namespace Mice.Tests.Scripting
 			// Nodes that are in no menu have no page.
 			Assert.Contains("***** Nodes Lacking Documentation *****", report);
 			Assert.Contains("\nNodePlugin", report.Replace("\r", ""));
-		}
-
-		static string[] XmlMenus(string project)
-		{
-			var doc = new XmlDocument();
-			doc.Load(project);
-			return doc.SelectNodes("/Project/Content/Pages/Menu[@Title='Nodes']/Menu/@Title").Cast<XmlNode>().Select(a => a.Value).ToArray();
 		}
 
 		[Fact]
