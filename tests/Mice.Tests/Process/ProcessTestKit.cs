@@ -97,15 +97,15 @@ namespace Mice.Tests.Processes
 
 		public void Move(Point p) { Raise("OnMouseMove", new MouseEventArgs(System.Windows.Forms.Control.MouseButtons, 0, p.X, p.Y, 0)); }
 
-		public void Press(Point p, MouseButtons button = MouseButtons.Left)
+		public void Press(Point p)
 		{
-			held.SetValue(null, button);
-			Raise("OnMouseDown", new MouseEventArgs(button, 1, p.X, p.Y, 0));
+			held.SetValue(null, MouseButtons.Left);
+			Raise("OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
 		}
 
-		public void Release(Point p, MouseButtons button = MouseButtons.Left)
+		public void Release(Point p)
 		{
-			Raise("OnMouseUp", new MouseEventArgs(button, 1, p.X, p.Y, 0));
+			Raise("OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
 			held.SetValue(null, MouseButtons.None);
 		}
 
