@@ -51,11 +51,11 @@ namespace Mice.Tests.Scripting
 		}
 
 		[Fact]
-		public void ScriptErrorEndsTheRunInAnError()
+		public async Task ScriptErrorEndsTheRunInAnError()
 		{
 			var node = Node("x = 1;\ny = no_such_function(x);\n");
 			Task run = Task.Run(() => node.Evaluate());
-			Assert.True(Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(60))).Result == run, "the run did not end");
+			Assert.True(await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(60))) == run, "the run did not end");
 			Exception e = run.Exception.InnerException;
 			Assert.Contains("Error on Line: 2 in 'micescript'", e.Message);
 			Assert.Contains("no_such_function", e.Message);
