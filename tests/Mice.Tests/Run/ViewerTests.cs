@@ -16,6 +16,7 @@ using Mice.Controls;
 using Mice.Controls.Visualization;
 using Mice.Nodes;
 using Mice.Types;
+using Mice.Utility.DataManagement;
 using Xunit;
 using static Mice.Tests.Kit;
 using static Mice.Tests.Rig;
@@ -32,7 +33,7 @@ namespace Mice.Tests.Run
 		public void Dispose()
 		{
 			foreach (DatabaseControl d in databases)
-				Forget(typeof(Utility.DataManagement.DataManager), "DBChanged", d, "DataManager_DBChanged");
+				Forget(typeof(DataManager), "DBChanged", d, "DataManager_DBChanged");
 		}
 
 		static void MouseAt(Control control, int x, int y)
@@ -268,27 +269,45 @@ namespace Mice.Tests.Run
 			}
 		}
 
+		/// <summary>Shows the image, tagged as a patient's series, in viewport 1 and paints a new ROI with a brush of radius 2 at the two voxels.</summary>
+		static RenderItem PaintRoi(VisualizationControl visualizer, Image4DFloat image, int[] first, int[] second)
+		{
+			image.Metadata.AddOrUpdateValue("PatientID", "P1");
+			image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
+			image.Metadata.AddOrUpdateValue("SeriesInstanceUID", "1.2.3.1");
+			image.Metadata.AddOrUpdateValue("FrameOfReferenceUID", "1.2.3.2");
+			visualizer.AddImage(image, 1, 1);
+			VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
+			RenderItem roi = visualizer.AddRoi();
+			window.SetCircularBrush(roi, 2.0);
+			Call(window, "DrawBrush", first, (byte)1);
+			Call(window, "DrawBrush", second, (byte)1);
+			return roi;
+		}
+
+		/// <summary>Quick Export › To Database as › … into a new database, selected as the database panel selects it; returns the one series stored.</summary>
+		DataRow ExportToDatabase(VisualizationControl visualizer, string button, out DataManager manager)
+		{
+			DataConnection connection = new DataConnection("roi", "", TempFile(".sqlite"));
+			Assert.True(new DataManagerMice(connection).CreateDB());
+			Field<DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
+			databases.Last().Manager = connection.GetManager();
+			Call(visualizer, button, null, null);
+			manager = connection.GetManager();
+			manager.OpenConnection();
+			DataRow series = manager.GetSeries().Rows.Cast<DataRow>().Single();
+			manager.CloseConnection();
+			return series;
+		}
+
 		[Fact]
 		public void InterpolateFillsTheSlicesBetweenPaintedOnesAndTheRoiGoesToTheDatabase()
 		{
-			string file = TempFile(".sqlite");
-			Utility.DataManagement.DataConnection connection = new Utility.DataManagement.DataConnection("roi", "", file);
-			Assert.True(new Utility.DataManagement.DataManagerMice(connection).CreateDB());
 			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
 			using (Host(visualizer, 1000, 700).FindForm())
 			using (Host(databases.Last()).FindForm())
 			{
-				Image4DFloat image = Image(8, 8, 5, 1, (x, y, z, t) => x, "Patient");
-				image.Metadata.AddOrUpdateValue("PatientID", "P1");
-				image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
-				image.Metadata.AddOrUpdateValue("SeriesInstanceUID", "1.2.3.1");
-				image.Metadata.AddOrUpdateValue("FrameOfReferenceUID", "1.2.3.2");
-				visualizer.AddImage(image, 1, 1);
-				VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
-				RenderItem roi = visualizer.AddRoi();
-				window.SetCircularBrush(roi, 2.0);
-				Call(window, "DrawBrush", new[] { 4, 4, 1 }, (byte)1);
-				Call(window, "DrawBrush", new[] { 4, 4, 3 }, (byte)1);
+				RenderItem roi = PaintRoi(visualizer, Image(8, 8, 5, 1, (x, y, z, t) => x, "Patient"), new[] { 4, 4, 1 }, new[] { 4, 4, 3 });
 
 				// Interpolate adds a new ROI whose slice between the painted ones is filled too.
 				Call(visualizer, "interpolateButton_Click", null, EventArgs.Empty);
@@ -297,41 +316,23 @@ namespace Mice.Tests.Run
 				Func<int, int> painted = z => Enumerable.Range(0, 64).Count(i => filled.GetVoxelBool(i % 8, i / 8, z));
 				Assert.Equal(new[] { 0, 13, 13, 13, 0 }, Enumerable.Range(0, 5).Select(painted));
 
-				// Quick Export › To Database as › Mask stores it as a mask series of the database selected (as the database panel selects it).
-				Field<Utility.DataManagement.DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
-				databases.Last().Manager = connection.GetManager();
-				Call(visualizer, "qExportDBCTButton_ItemClick", null, null);
-				Utility.DataManagement.DataManager manager = connection.GetManager();
-				manager.OpenConnection();
-				DataRow series = manager.GetSeries().Rows.Cast<DataRow>().Single();
-				manager.CloseConnection();
+				// Quick Export › To Database as › Mask stores it as a mask series.
+				DataRow series = ExportToDatabase(visualizer, "qExportDBCTButton_ItemClick", out _);
 				Assert.Equal(filled.Item.Image4DName, series["SeriesName"]);
 				Assert.Equal("Image4DBool", series["MiceType"]);
 			}
-			File.Delete(file);
 		}
 
 		[Fact]
 		public void QuickExportWritesTheRoiAsAStructureSetToAFolderOrTheDatabaseThatReadsBackAsDrawn()
 		{
-			string file = TempFile(".sqlite"), folder = TempFolder();
-			Utility.DataManagement.DataConnection connection = new Utility.DataManagement.DataConnection("rts", "", file);
-			Assert.True(new Utility.DataManagement.DataManagerMice(connection).CreateDB());
+			string folder = TempFolder();
 			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
 			using (Host(visualizer, 1000, 700).FindForm())
 			using (Host(databases.Last()).FindForm())
 			{
 				Image4DFloat image = Image(12, 12, 4, 1, (x, y, z, t) => x, "Patient");
-				image.Metadata.AddOrUpdateValue("PatientID", "P1");
-				image.Metadata.AddOrUpdateValue("StudyDate", "20240102");
-				image.Metadata.AddOrUpdateValue("SeriesInstanceUID", "1.2.3.1");
-				image.Metadata.AddOrUpdateValue("FrameOfReferenceUID", "1.2.3.2");
-				visualizer.AddImage(image, 1, 1);
-				VisualizationWindow window = Field<List<VisualizationWindow>>(visualizer, "Windows")[0];
-				RenderItem roi = visualizer.AddRoi();
-				window.SetCircularBrush(roi, 2.0);
-				Call(window, "DrawBrush", new[] { 4, 4, 1 }, (byte)1);
-				Call(window, "DrawBrush", new[] { 6, 7, 2 }, (byte)1);
+				RenderItem roi = PaintRoi(visualizer, image, new[] { 4, 4, 1 }, new[] { 6, 7, 2 });
 				Func<int, bool> drawn = i => roi.GetVoxelBool(i % 12, i / 12 % 12, i / 144);
 				Assert.Equal(26, Enumerable.Range(0, image.Count).Count(drawn));
 
@@ -353,21 +354,14 @@ namespace Mice.Tests.Run
 				Modals.While(() => Call(visualizer, "qExportFileRTSButton_ItemClick", null, null), folder);
 				readsBackAsDrawn(Directory.GetFiles(folder).Single());
 
-				// Quick Export › To Database as › RT-STRUCT stores it as an RTSTRUCT series of the database selected.
-				Field<Utility.DataManagement.DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = connection;
-				databases.Last().Manager = connection.GetManager();
-				Call(visualizer, "qExportDBRTSButton_ItemClick", null, null);
-				Utility.DataManagement.DataManager manager = connection.GetManager();
-				manager.OpenConnection();
-				DataRow series = manager.GetSeries().Rows.Cast<DataRow>().Single();
-				manager.CloseConnection();
+				// Quick Export › To Database as › RT-STRUCT stores it as an RTSTRUCT series.
+				DataRow series = ExportToDatabase(visualizer, "qExportDBRTSButton_ItemClick", out DataManager manager);
 				Assert.Equal(roi.Item.Image4DName, series["SeriesName"]);
 				Assert.Equal("RTSTRUCT", series["Modality"]);
 				string stored = Path.Combine(folder, "stored.dcm");
 				File.WriteAllBytes(stored, manager.GetSeriesFiles(series["SeriesID"].ToString()).Single().Data);
 				readsBackAsDrawn(stored);
 			}
-			File.Delete(file);
 			Directory.Delete(folder, true);
 		}
 
