@@ -105,13 +105,12 @@ namespace Mice.Tests.Database
 			return counts;
 		}
 
-		/// <summary>A fresh connection list holding the given connections, the last one selected.</summary>
-		public static void UseConnections(params DataConnection[] connections)
+		/// <summary>A fresh connection list holding the connection, selected.</summary>
+		public static void UseConnections(DataConnection connection)
 		{
 			ConnectionSettings.ConnectionManager = new DataConnectionManager();
-			foreach (DataConnection c in connections)
-				ConnectionSettings.ConnectionManager.AddConnection(c);
-			ConnectionSettings.ConnectionManager.SelectedConnection = connections.LastOrDefault();
+			ConnectionSettings.ConnectionManager.AddConnection(connection);
+			ConnectionSettings.ConnectionManager.SelectedConnection = connection;
 		}
 
 		/// <summary>Closes the hosts and forgets the DatabaseControls listening to the static DataManager.DBChanged.</summary>
