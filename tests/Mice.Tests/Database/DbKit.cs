@@ -113,14 +113,6 @@ namespace Mice.Tests.Database
 			ConnectionSettings.ConnectionManager.SelectedConnection = connection;
 		}
 
-		/// <summary>Closes the hosts and forgets the DatabaseControls listening to the static DataManager.DBChanged.</summary>
-		public static void Cleanup()
-		{
-			typeof(DataManager).GetField("DBChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-				f.Close();
-		}
-
 		public static string Text(object o, string name) => Field<Control>(o, name).Text;
 	}
 
@@ -164,10 +156,7 @@ namespace Mice.Tests.Database
 			}
 		}
 	}
-}
 
-namespace Mice.Tests.Database
-{
 	/// <summary>Keeps the user's stored connections and the program's connection list as they were, and cleans up after the test.</summary>
 	sealed class DbScope : IDisposable
 	{
@@ -182,7 +171,10 @@ namespace Mice.Tests.Database
 
 		public void Dispose()
 		{
-			DbKit.Cleanup();
+			// Closes the hosts and forgets the DatabaseControls listening to the static DataManager.DBChanged.
+			typeof(DataManager).GetField("DBChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+				f.Close();
 			System.IO.File.WriteAllBytes(File, stored);
 			ConnectionSettings.ConnectionManager = manager;
 		}
