@@ -20,8 +20,6 @@ namespace Mice.Tests.Database
 {
 	public class ConnectionTests
 	{
-		static DatabaseControl Panel() => Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
-
 		// DATABASE › Create New Database… makes the file, selects it, and keeps it in the user's encrypted list.
 		[Fact]
 		public void NewDatabaseIsSelectedAndKeptInTheEncryptedConnectionList()
@@ -30,7 +28,7 @@ namespace Mice.Tests.Database
 			{
 				string file = Path.Combine(TempFolder(), "Study A.sqlite");
 				ConnectionSettings.ConnectionManager = new DataConnectionManager();
-				DatabaseControl panel = Panel();
+				DatabaseControl panel = DbKit.Panel();
 
 				Modal.Next<CreateLocalDatabaseForm>(f =>
 				{
@@ -74,7 +72,7 @@ namespace Mice.Tests.Database
 				// As installed without the demo database file.
 				DbKit.UseConnections(local);
 				ConnectionSettings.ConnectionManager.Connections.Remove("MICE Demo Examples");
-				DatabaseControl panel = Panel();
+				DatabaseControl panel = DbKit.Panel();
 				ComboBoxEdit drop = Field<ComboBoxEdit>(panel, "activeConnectionDropDown");
 
 				// A second connection of the same name is refused.
@@ -142,7 +140,7 @@ namespace Mice.Tests.Database
 
 				DbKit.UseConnections(old);
 				List<string> question = Modal.Answer(DialogResult.OK);
-				DatabaseControl panel = Panel();
+				DatabaseControl panel = DbKit.Panel();
 
 				Assert.Contains("needs to be updated", question.Single());
 				Assert.True(panel.Manager.TestConnection(out string version));

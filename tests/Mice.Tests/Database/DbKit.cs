@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Dicom;
+using Mice.Controls;
 using Mice.Nodes;
 using Mice.Utility.DataManagement;
 using Mice.Utility.Settings;
@@ -104,6 +105,9 @@ namespace Mice.Tests.Database
 			form.Close();
 			return counts;
 		}
+
+		/// <summary>The DATABASE panel, beside the canvas if one is given.</summary>
+		public static DatabaseControl Panel(MiceProcessControl canvas = null) => Host(new DatabaseControl(canvas == null ? new List<MiceProcessControl>() : new List<MiceProcessControl> { canvas }, canvas, new MetadataViewerControl()));
 
 		/// <summary>A fresh connection list holding the connection, selected.</summary>
 		public static void UseConnections(DataConnection connection)

@@ -26,7 +26,7 @@ namespace Mice.Tests.Database
 		static DatabaseControl Browse(DataConnection connection, string patientId, out TreeList tree, MiceProcessControl canvas = null)
 		{
 			DbKit.UseConnections(connection);
-			DatabaseControl panel = Host(new DatabaseControl(canvas == null ? new List<MiceProcessControl>() : new List<MiceProcessControl> { canvas }, canvas, new MetadataViewerControl()));
+			DatabaseControl panel = DbKit.Panel(canvas);
 			SearchLookUpEdit search = Field<SearchLookUpEdit>(panel, "patientSearchLookUpEdit");
 			search.EditValue = ((DataTable)search.Properties.DataSource).Rows.Cast<DataRow>().Single(r => r["ID"].ToString() == patientId)["PatientID"];
 			tree = Field<TreeList>(panel, "treeList1");
@@ -156,7 +156,7 @@ namespace Mice.Tests.Database
 				DbKit.WriteSeries(Path.Combine(dir, "in", "t1"), "P1", "T1 axial", 40);
 				DataConnection db = DbKit.Database(Path.Combine(dir, "db.sqlite"), Path.Combine(dir, "in"));
 				DbKit.UseConnections(db);
-				DatabaseControl panel = Host(new DatabaseControl(new List<MiceProcessControl>(), null, new MetadataViewerControl()));
+				DatabaseControl panel = DbKit.Panel();
 				panel.Manager.OpenConnection();
 				Assert.True(panel.Manager.DeleteSeries("1"));
 				panel.Manager.CloseConnection();
