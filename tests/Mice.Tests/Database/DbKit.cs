@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Dicom;
+using Mice.Controls;
 using Mice.Nodes;
 using Mice.Utility.DataManagement;
 using Mice.Utility.Settings;
@@ -105,21 +106,15 @@ namespace Mice.Tests.Database
 			return counts;
 		}
 
-		/// <summary>A fresh connection list holding the given connections, the last one selected.</summary>
-		public static void UseConnections(params DataConnection[] connections)
+		/// <summary>The DATABASE panel, beside the canvas if one is given.</summary>
+		public static DatabaseControl Panel(MiceProcessControl canvas = null) => Host(new DatabaseControl(canvas == null ? new List<MiceProcessControl>() : new List<MiceProcessControl> { canvas }, canvas, new MetadataViewerControl()));
+
+		/// <summary>A fresh connection list holding the connection, selected.</summary>
+		public static void UseConnections(DataConnection connection)
 		{
 			ConnectionSettings.ConnectionManager = new DataConnectionManager();
-			foreach (DataConnection c in connections)
-				ConnectionSettings.ConnectionManager.AddConnection(c);
-			ConnectionSettings.ConnectionManager.SelectedConnection = connections.LastOrDefault();
-		}
-
-		/// <summary>Closes the hosts and forgets the DatabaseControls listening to the static DataManager.DBChanged.</summary>
-		public static void Cleanup()
-		{
-			typeof(DataManager).GetField("DBChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-				f.Close();
+			ConnectionSettings.ConnectionManager.AddConnection(connection);
+			ConnectionSettings.ConnectionManager.SelectedConnection = connection;
 		}
 
 		public static string Text(object o, string name) => Field<Control>(o, name).Text;
@@ -165,10 +160,7 @@ namespace Mice.Tests.Database
 			}
 		}
 	}
-}
 
-namespace Mice.Tests.Database
-{
 	/// <summary>Keeps the user's stored connections and the program's connection list as they were, and cleans up after the test.</summary>
 	sealed class DbScope : IDisposable
 	{
@@ -183,7 +175,10 @@ namespace Mice.Tests.Database
 
 		public void Dispose()
 		{
-			DbKit.Cleanup();
+			// Closes the hosts and forgets the DatabaseControls listening to the static DataManager.DBChanged.
+			typeof(DataManager).GetField("DBChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+				f.Close();
 			System.IO.File.WriteAllBytes(File, stored);
 			ConnectionSettings.ConnectionManager = manager;
 		}
