@@ -32,6 +32,12 @@ class Image4D(np.ndarray):
         return Image4D(self.shape[:4], self.name, dtype, self.voxel_size, self.position, self.orientation,
                        self.time_offset)
 
+    def new_image(self, values, name):
+        """A float image holding values [x, y, z, t], of this image's voxel size, position and orientation."""
+        image = Image4D(np.shape(values), name, 'float', self.voxel_size, self.position, self.orientation)
+        image[...] = values
+        return image
+
     def __array_finalize__(self, obj):
         self.name = getattr(obj, 'name', 'Image')
         self.voxel_size = getattr(obj, 'voxel_size', np.ones(3))
