@@ -1237,38 +1237,16 @@ namespace Mice.Utility.DataManagement
             return this.GetSeriesFileIDs(seriesID.ToString()).Select(int.Parse).ToList();
         }
 
-        public override bool AddPatientTag(int patientId, string title, string softwareUID, string softwareName, string softwareDesc, string softwareVersion, object value, bool update = false)
-        {
-            title = title.Trim();
-            ValidateTag(title, value, softwareUID, softwareName, softwareDesc, out int tagId, out string valueType, out int softwareId);
-
-            string valueColumn;
-            switch (valueType)
-            {
-                case "Numeric": valueColumn = "NumericValue"; break;
-                case "Text": valueColumn = "TextValue"; break;
-                case "Boolean": valueColumn = "BoolValue"; value = ((bool)value) ? "1" : "0"; break;
-                default: return false;
-            }
-
-            using (SqlCommand cmd = new SqlCommand())
-            {
-                cmd.CommandText = @"INSERT INTO TagValue (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, " + valueColumn + @", Timestamp) VALUES (@tagId, @patientId, @softwareId, @softwareVersion, @value, CURRENT_TIMESTAMP)";
-                cmd.Parameters.AddWithValue(@"tagId", tagId);
-                cmd.Parameters.AddWithValue(@"patientId", patientId);
-                cmd.Parameters.AddWithValue(@"softwareId", softwareId);
-                cmd.Parameters.AddWithValue(@"softwareVersion", softwareVersion);
-                cmd.Parameters.AddWithValue(@"value", value.ToString());
-
-                NonQuery(cmd);
-            }
-            return true;
-        }
-
         // The MIQA database is read through this interface only (every Can* flag stays false):
         // writes and maintenance do nothing and report failure, as Update does.
 
         private const string ReadOnlyMessage = "MIQA database can't be changed with this interface.";
+
+        public override bool AddPatientTag(int patientId, string title, string softwareUID, string softwareName, string softwareDesc, string softwareVersion, object value, bool update = false)
+        {
+            this.ErrorMessage = ReadOnlyMessage;
+            return false;
+        }
 
         public override bool CreateDB()
         {
