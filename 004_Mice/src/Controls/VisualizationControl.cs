@@ -2019,12 +2019,9 @@ namespace Mice.Controls
                 f.Stop();
                 Cursor.Current = Cursors.Default;
             }
-            else
+            else if (this.dataConnectionManager.SelectedConnection == null)
             {
-                if (this.dataConnectionManager.SelectedConnection == null)
-                {
-                    Dialog.Message("No Database", "Please select a database to export to in the databse panel."); return;
-                }
+                Dialog.Message("No Database", "Please select a database to export to in the databse panel.");
             }
         }
 
