@@ -314,7 +314,7 @@ namespace Mice.Utility.API
 
         /// <summary>
         /// Removes non-alphanumerics and prefixes "_" when the result starts with a digit, so "2D
-        /// Size" becomes "_2DSize". A name already in used gets kind added until it is new, so an
+        /// Size" becomes "_2DSize". A name already in use gets kind added until it is new, so an
         /// output named like the input "Image" becomes "ImageOutput". An empty result is not handled.
         /// </summary>
         private static string Clean(string s, HashSet<string> used, string kind)
