@@ -61,7 +61,8 @@ namespace CefSharp.WinForms
         protected override void OnClick(EventArgs e)
         {
             base.OnClick(e);
-            try { Process.Start(Address); }
+            // Off Windows, Mono's own shell start gives up before it runs xdg-open: hand the address to xdg-open.
+            try { Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT ? new ProcessStartInfo(Address) : new ProcessStartInfo("xdg-open", "\"" + Address + "\"")); }
             catch (Exception) { }
         }
     }
