@@ -26,6 +26,11 @@ classdef Image4D
             end
         end
 
+        function obj = Clone(obj)
+            % A copy of the image (or of an array of images): Image4D being a value class, the
+            % returned value is already independent of obj.
+        end
+
         function ExportNamedMHD(obj, file, compressed)
             % Writes the image as file (an .mhd header) and its voxels beside it as <name>.raw,
             % gzipped to <name>.raw.gz when compressed is true.

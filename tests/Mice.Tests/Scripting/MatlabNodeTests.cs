@@ -33,7 +33,7 @@ namespace Mice.Tests.Scripting
 		public void ScriptOutputsComeBackFromMatlab()
 		{
 			var node = Node(
-				"OutImage(1) = Image(1);\n" +
+				"OutImage(1) = Image(1).Clone();\n" +
 				"OutImage(1).Matrix = Image(1).Matrix * Number(1);\n" +
 				"OutNumber(1) = sum(Image(1).Matrix(:));\n" +
 				"OutText(1) = sprintf('%d voxels of %s', numel(Image(1).Matrix), Image(1).Name);\n");
@@ -48,6 +48,7 @@ namespace Mice.Tests.Scripting
 			Assert.Equal(3, scaled.TimeOffset[1].TotalSeconds);
 			Assert.Equal(47 * 48 / 2.0, node.Outputs["OutNumber(1)"].GetValue<double>());
 			Assert.Equal("48 voxels of Ramp", node.Outputs["OutText(1)"].GetValue<string>());
+			Assert.DoesNotContain("execution_exception", node.RuntimeMessage);
 		}
 
 		[Fact]
