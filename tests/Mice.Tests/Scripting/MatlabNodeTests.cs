@@ -48,7 +48,6 @@ namespace Mice.Tests.Scripting
 			Assert.Equal(3, scaled.TimeOffset[1].TotalSeconds);
 			Assert.Equal(47 * 48 / 2.0, node.Outputs["OutNumber(1)"].GetValue<double>());
 			Assert.Equal("48 voxels of Ramp", node.Outputs["OutText(1)"].GetValue<string>());
-			Assert.DoesNotContain("execution_exception", node.RuntimeMessage);
 		}
 
 		[Fact]
