@@ -138,7 +138,6 @@ namespace Mice.Nodes
                             tformParams[0]["InitialTransformParametersFileName"] = new List<string> { "\"" + nextFile + "\"" };
                         }
 
-                        tformParams[0]["InitialTransformParametersFileName"] = new List<string> { "NoInitialTransform" };
                         tformParams[0].WriteTo(currentFile);
 
                         // Steps down to the nested initial transform, so the next pass writes the

@@ -99,10 +99,10 @@ namespace Mice.Tests.Nodes2
 			}
 		}
 
-		// A Gaussian blob centred on voxel (16 + offset, 16, 8).
-		static Image4DFloat Blob(int offset)
+		// A Gaussian blob centred on voxel (16 + offset, 16, 8 + dz).
+		static Image4DFloat Blob(int offset, int dz = 0)
 		{
-			return Image(32, 32, 16, 1, (x, y, z, t) => (float)(100 * Math.Exp(-((x - 16 - offset) * (x - 16 - offset) + (y - 16) * (y - 16) + (z - 8) * (z - 8)) / 20.0)));
+			return Image(32, 32, 16, 1, (x, y, z, t) => (float)(100 * Math.Exp(-((x - 16 - offset) * (x - 16 - offset) + (y - 16) * (y - 16) + (z - 8 - dz) * (z - 8 - dz)) / 20.0)));
 		}
 
 		[Fact]
@@ -131,6 +131,24 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal(3, shift[0], 1);
 			Assert.Equal(0, shift[1], 1);
 			Assert.Equal(0, shift[2], 1);
+		}
+
+		[Fact]
+		public void DeformationAnalysisFollowsEveryLevelOfATwoStageRegistration()
+		{
+			// The moving blob lies (4, 0, 6) mm from the fixed one; the second registration starts from the first's transform.
+			NodeElastixProcessor first = new NodeElastixProcessor(), second = new NodeElastixProcessor();
+			foreach (NodeElastixProcessor elastix in new[] { first, second })
+			{
+				Feed(elastix, "Fixed", Blob(-2, -3));
+				Feed(elastix, "Moving", Blob(2, 3));
+			}
+			Link(first, "Transformix", second, "Initial Transform");
+			NodeDeformationAnalysis analysis = new NodeDeformationAnalysis();
+			Link(second, "Transformix", analysis, "Transformix");
+			Feed(analysis, "Image Reference", Blob(0));
+			Vector3 shift = Run<Image4DVector3>("Deformation", first, second, analysis)[14, 16, 5];
+			Assert.Equal(new[] { 4.0, 0, 6 }, new[] { shift[0], shift[1], shift[2] }.Select(v => Math.Round(v, 1)));
 		}
 
 		[Fact]
