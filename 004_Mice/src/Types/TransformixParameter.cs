@@ -102,14 +102,14 @@ namespace Mice.Types
                         var ort = new VectorDouble() { parameters[0], parameters[1], 0.0 };
                         translationTransform.SetTranslation(ort);
                         translationTransform.SetInverse();
-                        inverseParameters = new VectorDouble() { translationTransform.GetParameters()[0], translationTransform.GetParameters()[1] };
+                        inverseParameters = new VectorDouble() { translationTransform.GetParameters()[9], translationTransform.GetParameters()[10] };
                     }
                     else if (parameters.Count == 3)
                     {
                         var translationTransform = new AffineTransform(3);
                         translationTransform.SetTranslation(parameters);
                         translationTransform.SetInverse();
-                        inverseParameters = translationTransform.GetParameters();
+                        inverseParameters = new VectorDouble() { translationTransform.GetParameters()[9], translationTransform.GetParameters()[10], translationTransform.GetParameters()[11] };
                     }
                     else if (parameters.Count == 6)
                     {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Dicom;
 using Mice.LinearAlgebra;
 using Mice.Nodes;
@@ -149,6 +150,25 @@ namespace Mice.Tests.Nodes2
 			Feed(analysis, "Image Reference", Blob(0));
 			Vector3 shift = Run<Image4DVector3>("Deformation", first, second, analysis)[14, 16, 5];
 			Assert.Equal(new[] { 4.0, 0, 6 }, new[] { shift[0], shift[1], shift[2] }.Select(v => Math.Round(v, 1)));
+		}
+
+		[Fact]
+		public void StructApplyTransformBringsAStructureBackThroughATranslationRegistration()
+		{
+			// Registered with a translation transform (the moving blob 3 mm further along x), a square round the moving
+			// blob's centre comes, moving to fixed, 3 mm back along x.
+			NodeElastixProcessor elastix = new NodeElastixProcessor();
+			elastix.Parameters = new ElastixString(Convert.ToBase64String(Encoding.UTF8.GetBytes(elastix.Parameters.ConvertFromBase64().Replace("EulerTransform", "TranslationTransform"))));
+			Feed(elastix, "Fixed", Blob(0));
+			Feed(elastix, "Moving", Blob(3));
+			RTStruct square = new RTStruct("Square", 1, ROIInterpretedType.ORGAN);
+			square.AddContour(new RTStructPolygon(new double[] { 17, 14, 8, 21, 14, 8, 21, 18, 8, 17, 18, 8 }), 1);
+			RTStructCollection structs = new RTStructCollection();
+			structs.RTStructs.Add(square);
+			NodeStructApplyTransform apply = new NodeStructApplyTransform();
+			Link(elastix, "Transformix", apply, "Transform");
+			Feed(apply, "Structure", structs);
+			Assert.Equal(new[] { 14.0, 18, 18, 14 }, Run<RTStructCollection>("Structure", elastix, apply).RTStructs[0].GetAllPoints().Select(p => Math.Round(p[0], 1)));
 		}
 
 		[Fact]
