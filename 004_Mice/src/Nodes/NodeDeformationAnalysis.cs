@@ -118,7 +118,7 @@ namespace Mice.Nodes
 
                 try
                 {
-                    int depth = transformix.Depth();
+                    int depth = ignoreIT ? 0 : transformix.Depth();
                     string currentFile = System.IO.Path.Combine(workDirectory, "tansformixparameters.txt");
 
                     // Writes one parameter file per level of the initial transform chain, which is

@@ -150,6 +150,9 @@ namespace Mice.Tests.Nodes2
 			Feed(analysis, "Image Reference", Blob(0));
 			Vector3 shift = Run<Image4DVector3>("Deformation", first, second, analysis)[14, 16, 5];
 			Assert.Equal(new[] { 4.0, 0, 6 }, new[] { shift[0], shift[1], shift[2] }.Select(v => Math.Round(v, 1)));
+			// Ignoring the initial transform leaves the second stage's small correction alone.
+			analysis.IgnoreIT = true;
+			Assert.True(Run<Image4DVector3>("Deformation", analysis)[14, 16, 5].Norm() < 1);
 		}
 
 		[Fact]
