@@ -118,7 +118,7 @@ namespace Mice.Nodes
 
                 try
                 {
-                    int depth = transformix.Depth();
+                    int depth = ignoreIT ? 0 : transformix.Depth();
                     string currentFile = System.IO.Path.Combine(workDirectory, "tansformixparameters.txt");
 
                     // Writes one parameter file per level of the initial transform chain, which is
@@ -138,7 +138,6 @@ namespace Mice.Nodes
                             tformParams[0]["InitialTransformParametersFileName"] = new List<string> { "\"" + nextFile + "\"" };
                         }
 
-                        tformParams[0]["InitialTransformParametersFileName"] = new List<string> { "NoInitialTransform" };
                         tformParams[0].WriteTo(currentFile);
 
                         // Steps down to the nested initial transform, so the next pass writes the
