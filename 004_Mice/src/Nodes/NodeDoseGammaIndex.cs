@@ -270,9 +270,9 @@ namespace Mice.Nodes
                 int zpos = (int)v[2];
 
                 Vector3 posVec = refDose.GetCenterOfVoxelLocal(xpos, ypos, zpos);
-                // Residual between the sample and the centre of the voxel it hit, scaled by voxel
-                // size so it can be compared with the neighbour distances.
-                Vector3 d = ((kvp.Key + refVoxelCenter) - posVec) * voxelSize;
+                // Residual in mm between the sample and the centre of the voxel it hit, compared
+                // with the neighbour distances in mm.
+                Vector3 d = (kvp.Key + refVoxelCenter) - posVec;
                 GammaIndexTestPoint itp = new GammaIndexTestPoint();
                 itp.Position = new Vector3(xpos, ypos, zpos);
                 itp.Point = new List<IndexTestPoint>();

@@ -123,6 +123,18 @@ namespace Mice.Tests.Nodes2
 		}
 
 		[Fact]
+		public void GammaWithAStepFinerThanTheVoxelFailsAnOffsetRamp()
+		{
+			// 2 mm voxels, a ramp of 0.5 Gy/mm, evaluated 1 Gy higher, 3 %/1.5 mm of 10 Gy: gamma is about 1.24, all fail.
+			NodeDoseGammaIndex gamma = new NodeDoseGammaIndex() { PreDose = 10, DistCrit = 1.5 };
+			Feed(gamma, "Reference Dose", Image(8, 8, 4, 1, (x, y, z, t) => 10 + x).Also(i => i.SetVoxelSize(2, 2, 2)));
+			Feed(gamma, "Evaluated Dose", Image(8, 8, 4, 1, (x, y, z, t) => 11 + x).Also(i => i.SetVoxelSize(2, 2, 2)));
+			gamma.Evaluate();
+			Assert.True(Out<Image4DFloat>(gamma, "Map")[4, 4, 2] > 1);
+			Assert.Equal("0", Cell(Out<DataCollection>(gamma, "Gamma Index"), 0, "Passed Voxels"));
+		}
+
+		[Fact]
 		public void DoseNodesRefuseMismatchedGridsAndPetWithoutItsTags()
 		{
 			Image4DFloat dose = Image(4, 4, 2, 1, (x, y, z, t) => 10);
