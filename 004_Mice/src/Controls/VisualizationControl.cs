@@ -2005,17 +2005,24 @@ namespace Mice.Controls
 
                 // The structure set is written to a folder of its own and imported from there.
                 string path = Path.Combine(Path.GetTempPath(), DicomHelper.GetUID());
-                this.ExportStruct(path);
-                manager.OpenConnection();
-                foreach (string file in Directory.GetFiles(path))
+                try
                 {
-                    if (manager.ImportDicomFile(Dicom.DicomFile.Open(file), this.SelectedItem.Item.Image4DName) == DataManager.ProcessResult.FAILED)
+                    this.ExportStruct(path);
+                    manager.OpenConnection();
+                    foreach (string file in Directory.GetFiles(path))
                     {
-                        throw new Exception(manager.ErrorMessage);
+                        if (manager.ImportDicomFile(Dicom.DicomFile.Open(file), this.SelectedItem.Item.Image4DName) == DataManager.ProcessResult.FAILED)
+                        {
+                            throw new Exception(manager.ErrorMessage);
+                        }
                     }
+                    manager.CloseConnection();
+                    Directory.Delete(path, true);
                 }
-                manager.CloseConnection();
-                Directory.Delete(path, true);
+                catch (Exception ex)
+                {
+                    Dialog.Message("Export Error", ex.Message);
+                }
                 f.Stop();
                 Cursor.Current = Cursors.Default;
             }
@@ -2032,7 +2039,14 @@ namespace Mice.Controls
                 Cursor.Current = Cursors.WaitCursor;
                 Forms.ProgressForm f = new Forms.ProgressForm("Export as RT-STRUCT");
                 f.SetStatus("Generating structure..");
-                this.ExportStruct(path);
+                try
+                {
+                    this.ExportStruct(path);
+                }
+                catch (Exception ex)
+                {
+                    Dialog.Message("Export Error", ex.Message);
+                }
                 f.Stop();
                 Cursor.Current = Cursors.Default;
             }
