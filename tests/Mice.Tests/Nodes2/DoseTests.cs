@@ -125,7 +125,7 @@ namespace Mice.Tests.Nodes2
 		[Fact]
 		public void GammaWithAStepFinerThanTheVoxelFailsAnOffsetRamp()
 		{
-			// 2 mm voxels, a ramp of 0.5 Gy/mm, evaluated 1 Gy higher, 3 %/1.5 mm of 10 Gy: gamma is about 1.24, all fail.
+			// 2 mm voxels, a ramp of 0.5 Gy/mm, evaluated 1 Gy higher, 3 %/1.5 mm of 10 Gy: gamma is above 1 (1.24 on a continuous ramp), all fail.
 			NodeDoseGammaIndex gamma = new NodeDoseGammaIndex() { PreDose = 10, DistCrit = 1.5 };
 			Feed(gamma, "Reference Dose", Image(8, 8, 4, 1, (x, y, z, t) => 10 + x).Also(i => i.SetVoxelSize(2, 2, 2)));
 			Feed(gamma, "Evaluated Dose", Image(8, 8, 4, 1, (x, y, z, t) => 11 + x).Also(i => i.SetVoxelSize(2, 2, 2)));
