@@ -139,6 +139,7 @@ namespace DevExpress.XtraEditors
             syncing = true;
             try { EditValue = value; }
             finally { syncing = false; }
+            if (!Equals(editValue, value)) SyncInner();
         }
 
         void SyncInner()

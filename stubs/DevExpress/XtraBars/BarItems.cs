@@ -407,10 +407,15 @@ namespace DevExpress.XtraBars
     {
         object editValue;
         bool syncing;
+        RepositoryItem edit;
+        Size size;
 
         public event EventHandler EditValueChanged;
-        public RepositoryItem Edit { get; set; }
-        public Size Size { get; set; }
+        public RepositoryItem Edit { get => edit; set { edit = value; Remake(); } }
+        public Size Size { get => size; set { size = value; Remake(); } }
+
+        /// <summary>Views made before the editor or its size was set are made again.</summary>
+        void Remake() { foreach (var link in Links) link.Owner.LinksChanged(); }
 
         public object EditValue
         {
@@ -439,7 +444,7 @@ namespace DevExpress.XtraBars
                 edit.EditValueChanged += (s, e) => { if (!syncing) EditValue = edit.EditValue; };
             }
             var host = new ToolStripControlHost(editor) { AutoSize = false };
-            host.Size = Size.IsEmpty ? new Size(150, 22) : Size;
+            host.Size = new Size(Size.Width > 0 ? Size.Width : 150, Size.Height > 0 ? Size.Height : 22);
             return host;
         }
 

@@ -12,6 +12,14 @@ namespace Mice.Tests.Processes
 {
 	public class MainWindowTests
 	{
+		/// <summary>Posts awaited work to the test's thread; Mono's own context posts to the thread that made the first control.</summary>
+		sealed class ThisThread : System.Threading.SynchronizationContext
+		{
+			readonly Control control;
+			public ThisThread(Control control) { this.control = control; }
+			public override void Post(System.Threading.SendOrPostCallback d, object state) { control.BeginInvoke(d, new[] { state }); }
+		}
+
 		/// <summary>Puts a group on the tab and opens it with GROUP › Edit Group; returns the tab that shows.</summary>
 		static MiceProcessControl EditGroup(MainWindow w, MiceProcessControl tab)
 		{
@@ -208,16 +216,20 @@ namespace Mice.Tests.Processes
 				Assert.Equal(listed, buttons.Count);
 				Assert.All(buttons, b => Assert.True(b.Enabled && ((Type)b.Tag).IsSubclassOf(typeof(Node)), b.Caption));
 
-				var found = Mice.Utility.UI.Search.SearchHelper.QueryAsync("gauss", System.Threading.CancellationToken.None).Result.Cast<Mice.Utility.UI.Search.SearchRecord>().ToList();
-				var blur = found.Single(r => r.ClassName == "NodeSimpleGaussian");
-				Assert.Equal("Filters » Smoothing", blur.MenuPath);
-
-				// Choosing a node adds nothing: the licence refuses every node.
+				// Typing in Find Node lists the matching nodes. Choosing one adds nothing: the licence refuses every node.
+				var box = Kit.All(w.Field<Control>("toolbarFormControl")).OfType<ComboBox>().Single();
+				box.Text = "dilate";
+				System.Threading.SynchronizationContext.SetSynchronizationContext(new ThisThread(box));
+				Kit.Call(box, "OnTextUpdate", EventArgs.Empty);
+				for (int i = 0; i < 100 && box.Items.Count == 0; i++) { System.Threading.Thread.Sleep(20); Application.DoEvents(); }
+				Assert.Equal(new[] { "NodeImageDilate", "NodeMaskDilate" }, box.Items.Cast<object>().Select(o => o.ToString()));
 				w.Answers.Enqueue("Close");
-				w.Field<DevExpress.XtraBars.BarEditItem>("searchEditItem").EditValue = blur;
-				Application.DoEvents();
+				box.SelectedIndex = 1;
+				Kit.Call(box, "OnSelectionChangeCommitted", EventArgs.Empty);
 				Assert.StartsWith("License", w.Dialogs.Single());
 				Assert.Empty(w.Selected.CurrentProcess.Nodes);
+				Assert.Equal("Mask » Morphology", Mice.Utility.UI.Search.SearchHelper.SearchRecords.Single(r => r.Used > 0).MenuPath);
+				Assert.Equal("", box.Text);
 			}
 		}
 
