@@ -161,7 +161,7 @@ namespace Mice.Tests.Nodes2
 			// Registered with a translation transform (the moving blob 3 mm further along x), a square round the moving
 			// blob's centre comes, moving to fixed, 3 mm back along x.
 			NodeElastixProcessor elastix = new NodeElastixProcessor();
-			elastix.Parameters = new ElastixString(Convert.ToBase64String(Encoding.UTF8.GetBytes(elastix.Parameters.ConvertFromBase64().Replace("EulerTransform", "TranslationTransform"))));
+			elastix.Parameters = Convert.ToBase64String(Encoding.UTF8.GetBytes(elastix.Parameters.ConvertFromBase64().Replace("EulerTransform", "TranslationTransform")));
 			Feed(elastix, "Fixed", Blob(0));
 			Feed(elastix, "Moving", Blob(3));
 			RTStruct square = new RTStruct("Square", 1, ROIInterpretedType.ORGAN);

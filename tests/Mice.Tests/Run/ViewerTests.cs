@@ -361,22 +361,9 @@ namespace Mice.Tests.Run
 				string stored = Path.Combine(folder, "stored.dcm");
 				File.WriteAllBytes(stored, manager.GetSeriesFiles(series["SeriesID"].ToString()).Single().Data);
 				readsBackAsDrawn(stored);
-			}
-			Directory.Delete(folder, true);
-		}
 
-		[Fact]
-		public void QuickExportOfAnEmptyRoiAsAStructureSetSaysSoAndClosesItsProgress()
-		{
-			string folder = TempFolder();
-			VisualizationControl visualizer = Visualizer(new MetadataViewerControl());
-			using (Host(visualizer, 1000, 700).FindForm())
-			{
-				visualizer.AddImage(Image(8, 8, 2, 1, (x, y, z, t) => x, "Patient"), 1, 1);
+				// With nothing painted, both tell so and close their progress window.
 				visualizer.AddRoi();
-				Field<DataConnectionManager>(visualizer, "dataConnectionManager").SelectedConnection = new DataConnection("roi", "", TempFile(".sqlite"));
-
-				// Quick Export › To File as / To Database as › RT-STRUCT with nothing painted tells so and closes its progress window.
 				string error = "Export Error: Could not extract any polygons.";
 				Assert.Contains(error, Modals.While(() => Call(visualizer, "qExportFileRTSButton_ItemClick", null, null), folder, "OK"));
 				Assert.Contains(error, Modals.While(() => Call(visualizer, "qExportDBRTSButton_ItemClick", null, null), "OK"));
