@@ -141,7 +141,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                             // The diagonal is updated before the subdiagonal part of the column.
                             // Both use the same temp.
                             a[j, j] = new Complex<T>(Operations<T>.Add(a[j, j].Re, Operations<Complex<T>>.Multiply(temp, xdata[j]).Re));
-                            BlasKernels<T>.Axpy(n - j - 1, a_j.From(j + 1), temp, x.From(j + 1));
+                            BlasKernels<Complex<T>>.Axpy(n - j - 1, a_j.From(j + 1), temp, x.From(j + 1));
                             i = n;
                         }
                         else
