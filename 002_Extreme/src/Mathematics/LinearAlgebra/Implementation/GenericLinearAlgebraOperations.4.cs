@@ -429,7 +429,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
             {
                 if (upper)
                 {
-                    if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                    if (object.Equals(beta, Operations<T>.Zero))
                     {
                         for (j = 0; j < n; j++)
                         {
@@ -449,7 +449,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                 }
                 else
                 {
-                    if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                    if (object.Equals(beta, Operations<T>.Zero))
                     {
                         for (j = 0; j < n; j++)
                         {
@@ -485,7 +485,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                     {
                         Collections.Array1D<Complex<T>> cj = c.Column(j);
                         Collections.ArraySlice<Complex<T>> aj = a.Row(j);
-                        if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                        if (object.Equals(beta, Operations<T>.Zero))
                         {
                             VectorDataOperations<Complex<T>>.SetValue(j + 1, Operations<Complex<T>>.Zero, cj);
                         }
@@ -525,7 +525,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                     {
                         Collections.Array1D<Complex<T>> cj = c.Column(j);
                         Collections.ArraySlice<Complex<T>> aj = a.Row(j);
-                        if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                        if (object.Equals(beta, Operations<T>.Zero))
                         {
                             VectorDataOperations<Complex<T>>.SetValue(n - j, Operations<Complex<T>>.Zero, cj.From(j));
                         }
@@ -573,7 +573,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                             Collections.Array1D<Complex<T>> ai = a.Column(i);
                             temp = Operations<Complex<T>>.Zero;
                             temp = Operations<Complex<T>>.Add(temp, ComplexVectorKernels<T>.ConjugateDot(k, ai, aj));
-                            if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                            if (object.Equals(beta, Operations<T>.Zero))
                             {
                                 cj[i] = Operations<Complex<T>>.Multiply((Complex<T>)alpha, temp);
                             }
@@ -593,7 +593,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                         }
                         // When beta is zero the old diagonal is not read and is replaced by
                         // alpha*rtemp.
-                        if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                        if (object.Equals(beta, Operations<T>.Zero))
                         {
                             c[j, j] = new Complex<T>(Operations<T>.Multiply(alpha, rtemp));
                         }
@@ -617,7 +617,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                         {
                             rtemp = Operations<T>.Add(rtemp, aj[l].MagnitudeSquared);
                         }
-                        if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                        if (object.Equals(beta, Operations<T>.Zero))
                         {
                             c[j, j] = new Complex<T>(Operations<T>.Multiply(alpha, rtemp));
                         }
@@ -634,7 +634,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                             Collections.Array1D<Complex<T>> ai = a.Column(i);
                             temp = Operations<Complex<T>>.Zero;
                             temp = Operations<Complex<T>>.Add(temp, ComplexVectorKernels<T>.ConjugateDot(k, ai, aj));
-                            if (object.Equals(beta, Operations<Complex<T>>.Zero))
+                            if (object.Equals(beta, Operations<T>.Zero))
                             {
                                 cj[i] = Operations<Complex<T>>.Multiply((Complex<T>)alpha, temp);
                             }
