@@ -553,11 +553,12 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 				{
 					// beta zero stores zeros rather than multiplying. Existing values in y,
 					// including non-finite ones, are then not propagated. beta one leaves y
-					// untouched.
+					// untouched. A transposed A gives y k entries.
+					int ny = (transA == TransposeOperation.None || transA == TransposeOperation.Conjugate) ? m : k;
 					if (Operations<T>.IsZero(beta))
-						VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
+						VectorDataOperations<T>.SetValue(ny, Operations<T>.Zero, y);
 					else if (!Operations<T>.IsOne(beta))
-						KRB<T>.O(m, beta, y);
+						KRB<T>.O(ny, beta, y);
 					return;
 				}
 				switch (structure)
@@ -642,9 +643,9 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			else
 			{
 				if (Operations<T>.IsZero(beta))
-					VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
+					VectorDataOperations<T>.SetValue(k, Operations<T>.Zero, y);
 				else if (!Operations<T>.IsOne(beta))
-					KRB<T>.O(m, beta, y);
+					KRB<T>.O(k, beta, y);
 				if (!Operations<T>.IsZero(alpha))
 				{
 					// Add the dot product of each column with x.
