@@ -808,7 +808,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
         {
             Array1D<T> work = null;
 
-            if (norm == MatrixNorm.InfinityNorm)
+            if (norm == MatrixNorm.InfinityNorm || norm == MatrixNorm.OneNorm)
             {
                 work = new Array1D<T>(System.Math.Max(n, 1));
             }
