@@ -280,7 +280,7 @@ namespace Extreme
             Int32 f_LDVR = VR.LeadingDimension;
             System.Func<Extreme.Mathematics.Complex<A>, A> f_CABS1 = Extreme.Mathematics.Math<A>.Abs;
             // These flags decide which of the right and left eigenvector passes below run.
-            f_BOTHV = SIDE == MatrixOperationSide.Left;
+            f_BOTHV = SIDE == MatrixOperationSide.Both;
             f_RIGHTV = ( SIDE == MatrixOperationSide.Right ) || f_BOTHV;
             f_LEFTV = ( SIDE == MatrixOperationSide.Left ) || f_BOTHV;
             f_ALLV = HOWMNY == 'A';
@@ -498,7 +498,7 @@ namespace Extreme
                         }
                         else
                         {
-                            Extreme.Mathematics.LinearAlgebra.Implementation.VectorOperations.SetValue<Extreme.Mathematics.Complex<A>>( ( N - KI - 1 ), c_Zero, WORK.From( ( KI + 1 ) ) );
+                            Extreme.Mathematics.LinearAlgebra.Implementation.VectorOperations.SetValue<Extreme.Mathematics.Complex<A>>( ( N - KI - 1 ), c_Zero, WORK.From( ( ( KI + 1 ) + ( IV * N ) ) ) );
                             K = N;
                             // The block is flushed when all NB work columns are full or when the
                             // first eigenvalue has been reached. One matrix product then
@@ -604,7 +604,7 @@ namespace Extreme
                         {
                             // Clears the leading KI entries of the work column for the blocked
                             // path, matching the zero head of a left vector.
-                            Extreme.Mathematics.LinearAlgebra.Implementation.VectorOperations.SetValue<Extreme.Mathematics.Complex<A>>( KI, c_Zero, WORK );
+                            Extreme.Mathematics.LinearAlgebra.Implementation.VectorOperations.SetValue<Extreme.Mathematics.Complex<A>>( KI, c_Zero, WORK.From( ( IV * N ) ) );
                             K = KI;
                             // Flushes when the block is full or the last eigenvalue has been
                             // handled, by the same scheme as the right-vector pass but in the

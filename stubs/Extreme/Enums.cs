@@ -31,6 +31,7 @@ namespace Extreme.Mathematics
     {
         Left,
         Right,
+        Both,
     }
 
     /// <summary>(MatrixNorm)3 is the largest absolute value.</summary>

@@ -17,7 +17,8 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
         public static char Encode(MatrixDiagonal diagonal) => diagonal == MatrixDiagonal.UnitDiagonal ? 'U' : 'N';
 
-        public static char Encode(MatrixOperationSide side) => side == MatrixOperationSide.Left ? 'L' : 'R';
+        public static char Encode(MatrixOperationSide side) =>
+            side == MatrixOperationSide.Left ? 'L' : side == MatrixOperationSide.Right ? 'R' : 'B';
 
         public static MatrixOperationSide DecodeMatrixOperationSide(char side) =>
             char.ToUpperInvariant(side) == 'L' ? MatrixOperationSide.Left : MatrixOperationSide.Right;
