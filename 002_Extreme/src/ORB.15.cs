@@ -36,9 +36,9 @@ namespace Extreme
 
             int ldab = ab.LeadingDimension;
 
-            // Only the real part of the largest entry is used as its size when judging whether
-            // rescaling the work vector could overflow.
-            Func<Complex<A>, A> elementValue = (x) => x.Re;
+            // The sum of the absolute real and imaginary parts of the largest entry is used as its
+            // size when judging whether rescaling the work vector could overflow.
+            Func<Complex<A>, A> elementValue = (x) => Operations<A>.Add(Operations<A>.Abs(x.Re), Operations<A>.Abs(x.Im));
 
             //
             // Test the input arguments.
