@@ -222,7 +222,13 @@ namespace Extreme
                 }
                 else
                 {
-                    ORB<A>.Z(Mathematics.MatrixTriangle.Lower, leftSize, deflatedSize, u2, u);
+                    for (j = 0; (j < deflatedSize); j += 1)
+                    {
+                        for (i = 0; (i < leftSize); i += 1)
+                        {
+                            u[i, j] = u2[i, j];
+                        }
+                    }
                 }
 
                 // Row leftSize of u, the middle row, is the first row of q.
