@@ -44,7 +44,7 @@ namespace Extreme
             {
                 // Backward pass starts reading pivots at a later entry. For example, ix=5 and
                 // incpvt=-1 gives ix0=5, so entry 5 (1-based) is read first.
-                ix0 = (1 - ix) * incpvt + 1;
+                ix0 = (incx - ix) * incpvt + incx;
                 i0 = ix;
                 i1 = incx;
                 k = -1;

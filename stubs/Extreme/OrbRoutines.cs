@@ -49,7 +49,7 @@ namespace Extreme
             if (incx == 0)
                 return;
             int step = incx > 0 ? 1 : -1;
-            int ix = incx > 0 ? k1 - 1 : (1 - k2) * incx;
+            int ix = incx > 0 ? k1 - 1 : (k1 - 1) + (k1 - k2) * incx;
             for (int i = incx > 0 ? k1 : k2; step > 0 ? i <= k2 : i >= k1; i += step, ix += incx)
             {
                 int ip = ipiv[ix];
