@@ -61,8 +61,8 @@ namespace OpenSlideNET
         }
 
         /// <summary>
-        /// Reads a region of a level, its origin given in level-0 pixels. Four bytes per pixel, R, G, B, A, from
-        /// openslide's premultiplied ARGB words, as the caller reads them.
+        /// Reads a region of a level, its origin given in level-0 pixels. Four bytes per pixel, B, G, R, A: openslide's
+        /// premultiplied ARGB words as they lie in memory, as OpenSlideNET returns them.
         /// </summary>
         public byte[] ReadRegion(int level, long x, long y, long width, long height)
         {
@@ -73,9 +73,9 @@ namespace OpenSlideNET
             for (int i = 0; i < pixels.Length; i++)
             {
                 uint p = pixels[i];
-                bytes[4 * i] = (byte)(p >> 16);
+                bytes[4 * i] = (byte)p;
                 bytes[4 * i + 1] = (byte)(p >> 8);
-                bytes[4 * i + 2] = (byte)p;
+                bytes[4 * i + 2] = (byte)(p >> 16);
                 bytes[4 * i + 3] = (byte)(p >> 24);
             }
             return bytes;

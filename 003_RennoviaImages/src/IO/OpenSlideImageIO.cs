@@ -86,13 +86,13 @@ namespace Rennovia.Images.IO
                 var imageB = imageR.CloneEmpty(name + " B");
 
                 long arrIndex = 0;
-                // Each pixel is four bytes, and only the first three are copied into R, G and B,
+                // Each pixel is four bytes, and only the first three are copied into B, G and R,
                 // in that order. The fourth byte is skipped.
                 for (long i0 = 0; i0 < imageR.Count; i0++)
                 {
-                    imageR[i0] = arr[arrIndex];
+                    imageR[i0] = arr[arrIndex + 2];
                     imageG[i0] = arr[arrIndex + 1];
-                    imageB[i0] = arr[arrIndex + 2];
+                    imageB[i0] = arr[arrIndex];
                     arrIndex += 4;
                 }
                 return new Image4DFloat[] { imageR, imageG, imageB };
