@@ -90,9 +90,10 @@ namespace Rennovia.Images
         public static Image4DBool CreateEmpty(string name)
         {
             // Sets up a 1x1x1x1 geometry with unit voxels at the origin, and passes null metadata
-            // and time offsets to Setup. No voxel array is assigned here.
+            // and time offsets to Setup. The voxel array is allocated after Setup.
             Image4DBool image = new Image4DBool();
             image.Setup(name, 1, 1, 1, 1, 1, 1, 1, Vector3.Zero, Matrix3.Identity, null, null);
+            image.Voxels = new bool[image.Count];
             return image;
         }
         //Create empty
@@ -292,8 +293,8 @@ namespace Rennovia.Images
         }
         public double SD()
         {
-            // The square root is truncated to a whole number before returning.
-            return (long)Math.Sqrt(Variance());
+            // The square root of the sample variance.
+            return Math.Sqrt(Variance());
         }
         public double Variance()
         {
@@ -321,7 +322,7 @@ namespace Rennovia.Images
         }
         public static double SD(long[] voxels)
         {
-            return (long)Math.Sqrt(Variance(voxels));
+            return Math.Sqrt(Variance(voxels));
         }
         public static double Variance(long[] voxels)
         {
