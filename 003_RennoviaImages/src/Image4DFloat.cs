@@ -581,8 +581,8 @@ namespace Rennovia.Images
         public static float AdjustedSkewness(float[] voxels, double skewness)
         {
             double n = voxels.Length;
-            // \sqrt{\mathbf{n}(\mathbf{n}-1)} / (\mathbf{n}-1)* s_{1}$
-            return (float)(Math.Sqrt(n * (n - 1)) / (n - 1) * skewness);
+            // \sqrt{\mathbf{n}(\mathbf{n}-1)} / (\mathbf{n}-2)* s_{1}$
+            return (float)(Math.Sqrt(n * (n - 1)) / (n - 2) * skewness);
         }
 
         /// <summary>
@@ -871,10 +871,11 @@ namespace Rennovia.Images
             long value = 0;
             for (var index = startIndex; index < endIndex + 1; index++)
             {
-                // The value is rounded before longercept is subtracted. Results above 65535 are
-                // clamped so they fit the ushort.
-                value = (long)(Math.Round(Voxels[index]) - longercept);
+                // The value is rounded before longercept is subtracted and the difference divided
+                // by slope. Results are clamped to 0 to 65535 so they fit the ushort.
+                value = (long)((Math.Round(Voxels[index]) - longercept) / slope);
                 value = value > 65535 ? 65535 : value;
+                value = value < 0 ? 0 : value;
                 var arr = BitConverter.GetBytes((ushort)value);
                 bytes[counter] = arr[0];
                 bytes[counter + 1] = arr[1];
