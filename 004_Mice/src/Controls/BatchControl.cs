@@ -1736,7 +1736,7 @@ namespace Mice.Controls
 											// Numbers are parsed with invariant culture first and
 											// then with the installed culture; a value that fails
 											// both is skipped and does not add a row.
-											if (double.TryParse(split[pair.Key].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+											if (double.TryParse(split[pair.Key].Trim(), NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num))
 											{
 												cV.AddValue(num);
 											}
@@ -2698,6 +2698,11 @@ namespace Mice.Controls
 				{
 					//Reuse last in chain if to few
 					it = NumValues - 1;
+				}
+
+				if (it < 0)
+				{
+					return;
 				}
 
 				switch (VarType)
