@@ -79,7 +79,7 @@ namespace Mice.Controls
             // Only the panel whose active connection has the same name as the changed manager
             // reloads. The event is static and can be raised off the UI thread, so the reload is
             // marshalled with Invoke.
-            if (Manager.Connection.Name == manager.Connection.Name)
+            if (Manager != null && Manager.Connection.Name == manager.Connection.Name)
             {
                 this.Invoke(new Action(() =>
                 {
@@ -240,17 +240,24 @@ namespace Mice.Controls
                 {
                     DevExpress.XtraSplashScreen.SplashScreenManager.ShowForm(typeof(StandardWaitForm));
                     manager.OpenConnection();
-                    // Update is called repeatedly until it returns false. Each call presumably
-                    // applies one step. The version out value is ignored.
-                    while (manager.Update(out string version)) { }
-                    manager.CloseConnection();
-                    // The splash form is closed only on success. If an exception is thrown it
-                    // stays open while the error dialog shows.
+                    try
+                    {
+                        // Update is called repeatedly until it returns false. Each call presumably
+                        // applies one step. The version out value is ignored.
+                        while (manager.Update(out string version)) { }
+                    }
+                    finally
+                    {
+                        manager.CloseConnection();
+                    }
+                    // The splash form is closed here on success, and before the error dialog if
+                    // an exception is thrown.
                     DevExpress.XtraSplashScreen.SplashScreenManager.CloseForm();
                     return true;
                 }
                 catch (Exception ex)
                 {
+                    DevExpress.XtraSplashScreen.SplashScreenManager.CloseForm(false);
                     Utility.UI.Dialog.Message("Error", ex.Message);
                     return false;
                 }
@@ -785,34 +792,45 @@ namespace Mice.Controls
                 {
                     if (Utility.UI.Dialog.Ask("Rename Series", "Are you sure you want to rename " + selection.Count.ToString() + " series to '" + form.NewName + "'?"))
                     {
-                        // If an exception is thrown, EndUpdate and CloseConnection are skipped, so
-                        // the tree can stay frozen and the connection can stay open.
+                        // EndUpdate and CloseConnection run even if an exception is thrown.
                         treeList1.BeginUpdate();
                         try
                         {
                             Manager.OpenConnection();
-                            foreach (string id in selection.Keys)
+                            try
                             {
-                                bool success = Manager.RenameSeries(id, form.NewName);
-                                if (success)
+                                foreach (string id in selection.Keys)
                                 {
-                                    // The tree cell and the node's MatchString are updated
-                                    // together so that they match the renamed value in the
-                                    // database.
-                                    selection[id].SetValue("name", form.NewName);
-                                    (selection[id].Tag as NodeReadDicomDB).MatchString = form.NewName;
-                                }
-                                else
-                                {
-                                    Utility.UI.Dialog.Message("Error", "Could not rename series " + id);
+                                    bool success = Manager.RenameSeries(id, form.NewName);
+                                    if (success)
+                                    {
+                                        // The tree cell and the node's MatchString are updated
+                                        // together so that they match the renamed value in the
+                                        // database.
+                                        selection[id].SetValue("name", form.NewName);
+                                        if (selection[id].Tag is NodeReadDicomDB dicomNode)
+                                        {
+                                            dicomNode.MatchString = form.NewName;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        Utility.UI.Dialog.Message("Error", "Could not rename series " + id);
+                                    }
                                 }
                             }
-                            Manager.CloseConnection();
-                            treeList1.EndUpdate();
+                            finally
+                            {
+                                Manager.CloseConnection();
+                            }
                         }
                         catch (Exception ex)
                         {
                             Utility.UI.Dialog.Message("Error", ex.Message);
+                        }
+                        finally
+                        {
+                            treeList1.EndUpdate();
                         }
                     }
                 }
@@ -877,25 +895,31 @@ namespace Mice.Controls
                 if (Utility.UI.Dialog.Ask("Delete Series", "Are you sure you want to delete " + selection.Count.ToString() + 
                     " series? Please note that the series will still remain in the database file after deletetion, to reduce the size of the file please use the vacuum maintenance option."))
                 {
+                    treeList1.BeginUpdate();
                     try
                     {
-                        treeList1.BeginUpdate();
                         Manager.OpenConnection();
-                        foreach (string id in selection.Keys)
+                        try
                         {
-                            bool success = Manager.DeleteSeries(id);
-                            if (success)
+                            foreach (string id in selection.Keys)
                             {
-                                // Only rows removed successfully in the database are taken out of
-                                // the tree. Failures are reported one series at a time.
-                                treeList1.Nodes.Remove(selection[id]);
-                            }
-                            else
-                            {
-                                Utility.UI.Dialog.Message("Error", "Could not delete series " + id);
+                                bool success = Manager.DeleteSeries(id);
+                                if (success)
+                                {
+                                    // Only rows removed successfully in the database are taken out of
+                                    // the tree. Failures are reported one series at a time.
+                                    (selection[id].ParentNode != null ? selection[id].ParentNode.Nodes : treeList1.Nodes).Remove(selection[id]);
+                                }
+                                else
+                                {
+                                    Utility.UI.Dialog.Message("Error", "Could not delete series " + id);
+                                }
                             }
                         }
-                        Manager.CloseConnection();
+                        finally
+                        {
+                            Manager.CloseConnection();
+                        }
 
                         //Remove unused folder nodes
                         List<TreeListNode> empty = new List<TreeListNode>();
@@ -913,11 +937,14 @@ namespace Mice.Controls
                         {
                             treeList1.Nodes.Remove(node);
                         }
-                        treeList1.EndUpdate();
                     }
                     catch (Exception ex)
                     {
                         Utility.UI.Dialog.Message("Error", ex.Message);
+                    }
+                    finally
+                    {
+                        treeList1.EndUpdate();
                     }
                 }
             }

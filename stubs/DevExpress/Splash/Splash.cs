@@ -109,6 +109,9 @@ namespace DevExpress.XtraSplashScreen
             if (f != null && !f.IsDisposed && f.IsHandleCreated) f.BeginInvoke((Action)f.Close);
         }
 
+        /// <summary>Closing when no form is shown is never an error here, so the flag changes nothing.</summary>
+        public static void CloseForm(bool throwExceptionIfAlreadyClosed) { CloseForm(); }
+
         public void SetWaitFormDescription(string description)
         {
             if (form is WaitForm w && w.IsHandleCreated) w.BeginInvoke((Action)(() => w.SetDescription(description)));
