@@ -174,7 +174,7 @@ namespace Mice.Controls
                             if (text != null && text.Trim().Length > 0)
                             {
                                 string[] levels = text.Split('\\', '/');
-                                if (pathLevelCombobox.SelectedIndex > -1)
+                                if (pathLevelCombobox.SelectedIndex > -1 && pathLevelCombobox.SelectedIndex + 1 < levels.Length - 1)
                                 {
                                     // The + 1 skips the empty part left by the leading backslash.
                                     // A level past the end of this file's path leaves the value
