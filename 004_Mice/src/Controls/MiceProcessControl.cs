@@ -543,7 +543,7 @@ namespace Mice.Controls
         public void SetStatusIdle(string text)
         {
             string idleText = "Ready (Press SPACE to run the process)";
-            SetStatusbar(idleText, StatusMessageType.Idle);
+            SetStatusbar(text, StatusMessageType.Idle);
         }
         public void SetStatusMessage(string text)
         {
@@ -3010,6 +3010,7 @@ namespace Mice.Controls
                 group.Offset(-minX, -minY);
 
                 CurrentProcess.Nodes.Add(group);
+                SetChanged();
                 Refresh();
             }
             else
