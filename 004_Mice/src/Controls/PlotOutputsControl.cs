@@ -89,13 +89,11 @@ namespace Mice.Controls
                     foreach (NodeIO io2 in node.Outputs.Values) {
                         if (io2.ValueType == typeof(CurveCollection)) {
                             this.Collection.Add(io2);
-                            // This is overwritten on each match, so the panel's enabled state
-                            // follows only the last curve output in enumeration order.
-                            enabled = !io2.IsNullValue();
+                            // The panel is enabled when any curve output holds a value.
+                            enabled |= !io2.IsNullValue();
+                            // This subscribes only to the curve outputs added to the list.
+                            io2.AfterValueChange += new NodeIO.ChangedEventHandler(this.UpdateCallback);
                         }
-                        // This subscribes to every output, not only the curve outputs added to the
-                        // list.
-                        io2.AfterValueChange += new NodeIO.ChangedEventHandler(this.UpdateCallback);
                     }
                 }
                 if (this.Collection.Count > 0) {
@@ -216,7 +214,9 @@ namespace Mice.Controls
             Image image = null;
             using (MemoryStream stream = new MemoryStream()) {
                 chart.ExportToImage(stream, format);
-                image = Image.FromStream(stream);
+                using (Image decoded = Image.FromStream(stream)) {
+                    image = new Bitmap(decoded);
+                }
             }
             return image;
         }
