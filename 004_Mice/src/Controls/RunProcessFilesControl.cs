@@ -292,8 +292,9 @@ namespace Mice.Controls
                 EnableButtons(true);
 
                 startButton.Text = "START";
+                startButton.Enabled = true;
             }
-            else
+            else if (running)
             {
                 abort = true;
                 startButton.Enabled = false;
