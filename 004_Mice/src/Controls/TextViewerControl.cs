@@ -109,6 +109,7 @@ namespace Mice.Controls
             set
             {
                 lexer = value;
+                scintilla.Lexer = value;
                 // Changing the lexer reapplies every style, since SetupStyle resets the defaults.
                 SetupStyle();
             }
