@@ -44,6 +44,7 @@ namespace Mice.Controls.Visualization
 
             ImageMapColors.SetInputConnection(ImageData.GetOutputPort());
             ImageMapColors.SetLookupTable(ColorTFunction);
+            ImageMapColors.SetOutputFormatToRGB();
 
             // Clamping holds values outside the first and last points at the end colours and
             // opacities.
