@@ -107,6 +107,7 @@ namespace Mice.Controls
         public double BrushSize { get; set; }
         private List<int[]> BrushPoints;
         private bool QuickErase;
+        private bool regionGrowPending = false;
 
         private Color buttonSelectedBorder = Color.FromArgb(51, 153, 255);
         private Color buttonSelectedBackground = Color.FromArgb(38, 115, 192);
@@ -1070,8 +1071,9 @@ namespace Mice.Controls
                             {
                                 DrawBrush(visualizationControl.SelectedItem.PickedCords, 0);
                             }
-                            else if (PaintMode == VisualizationPaintMode.RegionGrow)
+                            else if (PaintMode == VisualizationPaintMode.RegionGrow && regionGrowPending)
                             {
+                                regionGrowPending = false;
                                 RegionGrow(visualizationControl.SelectedItem.PickedCords);
                             }
 
@@ -1287,8 +1289,8 @@ namespace Mice.Controls
         }
 
         /// <summary>
-        /// Builds one readout line for an item. Index and position use PickedCords from the last
-        /// pick, which PickCords updates only when value display is on.
+        /// Builds one readout line for an item. Index and position use PickedCords from the pick
+        /// made here.
         /// </summary>
         private string GetValueString(int[] posDisplay, RenderItem item, bool showName)
         {
@@ -1296,9 +1298,10 @@ namespace Mice.Controls
             double[] v = new double[0];
             if (showName)
                 value += item.Item.Image4DName + ": ";
+            bool picked = item.PickCords(posDisplay, Renderer);
             if (MiceRenderer.ShowVoxelValue)
             {
-                if (item.PickCords(posDisplay, Renderer))
+                if (picked)
                 {
                     v = item.PickValue();
                 }
@@ -1362,7 +1365,9 @@ namespace Mice.Controls
 
             if (MiceRenderer.ViewMode != MiceRenderer.ViewportViewMode.XYZ)
             {
+                regionGrowPending = true;
                 PaintIt(posDisplay);
+                regionGrowPending = false;
             }
 
             DateTime dt = DateTime.Now;
