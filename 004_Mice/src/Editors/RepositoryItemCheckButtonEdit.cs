@@ -103,7 +103,7 @@ namespace Mice.Editors
                 {
                     // The value is kept as the text "true" or "false" and compared
                     // case-insensitively; any other text toggles to "true".
-                    if (EditValue.ToString().ToLower().Equals("true"))
+                    if (EditValue != null && EditValue.ToString().ToLower().Equals("true"))
                     {
                         EditValue = "false";
                     }
