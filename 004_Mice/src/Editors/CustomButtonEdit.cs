@@ -29,13 +29,14 @@ namespace Mice.Editors
         }
 
         /// <summary>
-        /// Clears the whole area, then draws a grey frame sized from the measured text of "EDIT"
+        /// Fills the editor bounds, then draws a grey frame sized from the measured text of "EDIT"
         /// and the label inside it, offset a few pixels from the content rectangle.
         /// </summary>
         public override void Draw(ControlGraphicsInfoArgs info)
         {
             CustomButtonEditViewInfo vi = info.ViewInfo as CustomButtonEditViewInfo;
-            info.PaintArgs.Graphics.Clear(vi.Appearance.BackColor);
+            using (SolidBrush brush = new SolidBrush(vi.Appearance.BackColor))
+                info.PaintArgs.Graphics.FillRectangle(brush, vi.Bounds);
             SizeF sz = info.PaintArgs.Graphics.MeasureString("EDIT", vi.Appearance.Font);
             info.PaintArgs.Graphics.DrawRectangle(new Pen(Color.FromArgb(67, 67, 70)), vi.ContentRect.X + 3, vi.ContentRect.Y, sz.Width + 4, sz.Height - 3);
             info.PaintArgs.Graphics.DrawString("EDIT", vi.Appearance.Font, new SolidBrush(vi.Appearance.ForeColor), vi.ContentRect.X + 5, vi.ContentRect.Y-1);

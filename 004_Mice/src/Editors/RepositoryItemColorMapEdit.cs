@@ -87,7 +87,7 @@ namespace Mice.Editors
         {
             // Opens the editor only for a click inside the content area when the value is exactly
             // a ColorMap; subclasses do not match.
-            if (ViewInfo.ContentRect.Contains(e.Location) && EditValue.GetType() == typeof(ColorMap))
+            if (ViewInfo.ContentRect.Contains(e.Location) && EditValue != null && EditValue.GetType() == typeof(ColorMap))
             {
                 Forms.ColorMapEditForm cmap = new Forms.ColorMapEditForm();
                 cmap.SetMap(EditValue as ColorMap);
@@ -118,11 +118,14 @@ namespace Mice.Editors
         public override void Draw(ControlGraphicsInfoArgs info)
         {
             ColorMapEditViewInfo vi = info.ViewInfo as ColorMapEditViewInfo;
-            // Clears the whole surface with the background colour first, so nothing painted before
+            // Fills the editor bounds with the background colour first, so nothing painted before
             // remains underneath the map.
-            info.PaintArgs.Graphics.Clear(vi.Appearance.BackColor);
+            using (SolidBrush brush = new SolidBrush(vi.Appearance.BackColor))
+                info.PaintArgs.Graphics.FillRectangle(brush, vi.Bounds);
             ColorMap map = vi.EditValue as ColorMap;
-            info.PaintArgs.Graphics.DrawImageUnscaled(map.GenerateBitmap(vi.ContentRect.Width,vi.ContentRect.Height), vi.ContentRect.X, vi.ContentRect.Y);
+            if (map != null)
+                using (Image bmp = map.GenerateBitmap(vi.ContentRect.Width,vi.ContentRect.Height))
+                    info.PaintArgs.Graphics.DrawImageUnscaled(bmp, vi.ContentRect.X, vi.ContentRect.Y);
         }
     }
 }
