@@ -98,6 +98,8 @@ namespace Mice.Editors
                 if (e.Location.Y < this.Height)
                 {
                     // Types are compared exactly, so a subclass of a listed type opens nothing.
+                    if (EditValue == null)
+                        return;
                     Type type = EditValue.GetType();
 
                     if (type == typeof(ElastixString))
