@@ -95,7 +95,12 @@ namespace Mice.Forms
                 rename.CloseConnection();
 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                simpleButton1.Enabled = false;
+                statusLabel.Text = "Error..";
+                Utility.UI.Dialog.Message("Batch rename", ex.Message);
+            }
 
 
         }
