@@ -72,8 +72,8 @@ namespace Mice.LinearAlgebra
         public override bool Equals(object o)
         {
             // Exact type check, so an instance of a derived type never compares equal; a null
-            // argument throws here instead of returning false.
-            if (o.GetType() == typeof(Matrix3))
+            // argument is not equal.
+            if (o != null && o.GetType() == typeof(Matrix3))
             {
                 Matrix3 b = o as Matrix3;
                 return Equals(b);
@@ -89,11 +89,13 @@ namespace Mice.LinearAlgebra
 
         public static bool operator ==(Matrix3 a, Matrix3 b)
         {
+            if (ReferenceEquals(a, b)) return true;
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
             return a.Equals(b);
         }
         public static bool operator !=(Matrix3 a, Matrix3 b)
         {
-            return !a.Equals(b);
+            return !(a == b);
         }
         /// <summary>
         /// Reads the array row by row: a[0..2] is the top row. Needs at least nine elements; extra
