@@ -82,9 +82,11 @@ namespace Mice.LinearAlgebra
         }
         public override int GetHashCode()
         {
-            // Uses reference identity while Equals compares values, so two equal matrices can hash
-            // differently and repeated lookups in a dictionary or set may miss.
-            return base.GetHashCode();
+            // Value-based, consistent with Equals.
+            int hash = 17;
+            foreach (double v in values)
+                hash = unchecked(hash * 397 ^ v.GetHashCode());
+            return hash;
         }
 
         public static bool operator ==(Matrix3 a, Matrix3 b)

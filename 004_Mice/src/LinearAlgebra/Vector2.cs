@@ -82,17 +82,18 @@ namespace Mice.LinearAlgebra
         }
 
         /// <summary>
-        /// No null check: comparing with null, or a null left operand, throws
-        /// NullReferenceException.
+        /// Two null operands are equal; a null operand and a vector are not.
         /// </summary>
         public static bool operator ==(Vector2 a, Vector2 b)
         {
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+                return ReferenceEquals(a, b);
             return (a[0] == b[0] && a[1] == b[1]);
         }
 
         public static bool operator !=(Vector2 a, Vector2 b)
         {
-            return !(a[0] == b[0] && a[1] == b[1]);
+            return !(a == b);
         }
 
         public static Vector2 operator -(Vector2 a)
@@ -217,8 +218,8 @@ namespace Mice.LinearAlgebra
 
         public override bool Equals(object o)
         {
-            // Exact type check; a null argument throws here instead of returning false.
-            if (o.GetType() == typeof(Vector2))
+            // Exact type check; a null argument is not equal.
+            if (o != null && o.GetType() == typeof(Vector2))
             {
                 Vector2 u = o as Vector2;
                 return (values[0] == u[0] && values[1] == u[1]);
@@ -228,9 +229,11 @@ namespace Mice.LinearAlgebra
 
         public override int GetHashCode()
         {
-            // Reference-based while equality compares values, so equal vectors can hash
-            // differently.
-            return base.GetHashCode();
+            // Value-based, consistent with equality.
+            unchecked
+            {
+                return (values[0].GetHashCode() * 397) ^ values[1].GetHashCode();
+            }
         }
 
         public void SetAll(double value)

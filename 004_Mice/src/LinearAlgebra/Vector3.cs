@@ -106,17 +106,18 @@ namespace Mice.LinearAlgebra
         }
 
         /// <summary>
-        /// No null check: comparing with null, or a null left operand, throws
-        /// NullReferenceException.
+        /// Two null operands are equal; a null operand and a vector are not.
         /// </summary>
         public static bool operator ==(Vector3 a, Vector3 b)
         {
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+                return ReferenceEquals(a, b);
             return (a[0] == b[0] && a[1] == b[1] && a[2] == b[2]);
         }
 
         public static bool operator !=(Vector3 a, Vector3 b)
         {
-            return !(a[0] == b[0] && a[1] == b[1] && a[2] == b[2]);
+            return !(a == b);
         }
 
         public static Vector3 operator -(Vector3 a)
@@ -220,8 +221,8 @@ namespace Mice.LinearAlgebra
 
         public override bool Equals(object o)
         {
-            // Exact type check; a null argument throws here instead of returning false.
-            if (o.GetType() == typeof(Vector3))
+            // Exact type check; a null argument is not equal.
+            if (o != null && o.GetType() == typeof(Vector3))
             {
                 return Equals(o as Vector3);
             }
@@ -230,9 +231,11 @@ namespace Mice.LinearAlgebra
 
         public override int GetHashCode()
         {
-            // Reference-based while equality compares values, so equal vectors can hash
-            // differently.
-            return base.GetHashCode();
+            // Value-based, consistent with equality.
+            unchecked
+            {
+                return ((values[0].GetHashCode() * 397) ^ values[1].GetHashCode()) * 397 ^ values[2].GetHashCode();
+            }
         }
 
         public void SetValue(double x, double y, double z)
