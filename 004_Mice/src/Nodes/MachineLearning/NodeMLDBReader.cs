@@ -249,9 +249,8 @@ namespace Mice.Nodes.MachineLearning
                 // Keras channels_last order: height before width, e.g. Width 256, Height 128, C -1
                 // gives shape=(128, 256, 1).
                 inAsString += "shape=(" + height + ", " + width;
-                // A positive depth is appended here and, for volumes, appended again below, giving
-                // two depth entries.
-                if(depth > 0) { inAsString += ", " + depth; }
+                // A positive depth is appended here for slices; volumes append it below.
+                if(depth > 0 && ImageFormat != ImageFormatEnum.Volumes) { inAsString += ", " + depth; }
                 if(ImageFormat == ImageFormatEnum.Volumes)
                 {
                     if (depth > 0) { inAsString += ", " + depth; }
