@@ -1307,8 +1307,8 @@ namespace Mice.Nodes {
 
                         // Appends each value of the exception's Data dictionary on its own line.
                         // The keys are not included.
-                        for (int i = 0; i < x.Data.Count; i++) {
-                            RunErrorMessage += Environment.NewLine + x.Data[i].ToString();
+                        foreach (object value in x.Data.Values) {
+                            RunErrorMessage += Environment.NewLine + value;
                         }
                     }
                 } else {
@@ -1367,10 +1367,9 @@ namespace Mice.Nodes {
                 if (prop.Attributes[typeof(ReadOnlyAttribute)].Equals(ReadOnlyAttribute.No)) {
                     string name = prop.Name;
                     object originalValue = PropertyDescriptors[name].GetValue(this);
-                    // This compares a value with a second read of the same property. For reference
-                    // types both reads normally return the same object, which sends them to the
-                    // ICloneable branch. That cast throws for non-cloneable values and for null.
-                    if (originalValue != PropertyDescriptors[name].GetValue(this)) {
+                    // Values that are not ICloneable, including null, are copied as they are.
+                    // Cloneable values are copied through their Clone method.
+                    if (!(originalValue is ICloneable)) {
                         newPropertyDescriptors[name].SetValue(newNode, originalValue);
                     } else {
                         ICloneable cloneable = (ICloneable)originalValue;
@@ -1459,7 +1458,7 @@ namespace Mice.Nodes {
                         // it would reach a dragged output's own node, which would form a cycle, or
                         // if it would touch a node that is still running.
                         Queue<Node> DownstreamNodes = new Queue<Node>();
-                        DownstreamNodes.Enqueue(currentNode);
+                        DownstreamNodes.Enqueue(input.Parent);
 
                         while (DownstreamNodes.Count > 0) {
                             currentNode = DownstreamNodes.Dequeue();
