@@ -142,9 +142,9 @@ namespace Mice.Nodes
                             fitter.WeightVector = null;
                             fitter.Optimizer.UpperBounds = UpperBound;
                             fitter.Optimizer.LowerBounds = LowerBound;
-                            // A failed fit throws inside Parallel.For, which ends the whole
-                            // evaluation with an AggregateException.
-                            fitter.Optimizer.ThrowExceptionOnFailure = true;
+                            // A failed fit does not throw; the voxel keeps the best parameters
+                            // found, so the rest of the evaluation continues.
+                            fitter.Optimizer.ThrowExceptionOnFailure = false;
                             fitter.Fit();
 
                             // The scale factor 1e6 is applied to the fitted ADC, so an ADC of
