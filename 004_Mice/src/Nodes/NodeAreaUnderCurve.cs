@@ -63,8 +63,8 @@ namespace Mice.Nodes
 
             // nrOfframes counts frames with an offset of at most time. With offsets 0, 2, 4 and
             // time 3, nrOfframes is 2; with time 4 it is 3. If every offset is below time, it
-            // stays -1 and the check below throws.
-            int nrOfframes = -1;
+            // stays at SizeT and all frames are used.
+            int nrOfframes = dynamicImage.SizeT;
             for (int t = 0; t < dynamicImage.SizeT; t++)
             {
                 if (dynamicImage.TimeOffset[t].TotalSeconds >= time)
