@@ -143,6 +143,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (processAbortedITK)
+                {
+                    break;
+                }
+
                 // An empty message means success here, so an exception with an empty message would
                 // go unnoticed.
                 if (exception.Length > 0)

@@ -160,6 +160,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 if (exception.Length > 0) { throw new Exception(exception); }
 
                 imageIndex++;

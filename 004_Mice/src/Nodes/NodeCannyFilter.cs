@@ -169,6 +169,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new System.Exception(exceptionMessage);

@@ -182,6 +182,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new System.Exception(exceptionMessage);

@@ -216,6 +216,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
 				// An exception from the worker thread is thrown again here, on the node's thread.
 				if (exceptionMessage != null)
 				{

@@ -99,6 +99,11 @@ namespace Mice.Nodes
 
                 }
 
+                if (processAbortedITK)
+                {
+                    break;
+                }
+
                 // The worker's exception comes back here as a message string only.
                 if (exceptionMessage != null)
                     throw new Exception(exceptionMessage);

@@ -134,13 +134,17 @@ namespace Mice.Nodes
                     Thread.Sleep(20);
 
                     SetRunProgress(Filter.GetProgress() * percentage + n * percentage);
-                    // Abort is sent only once. Later volumes are still started but may end at
-                    // once.
+                    // Abort is sent only once, and no later volume is started after it.
                     if (Aborting && !aborted)
                     {
                         aborted = true;
                         Filter.Abort();
                     }
+                }
+
+                if (aborted)
+                {
+                    break;
                 }
 
                 // Errors from the worker thread are stored and thrown again here, on the node's

@@ -114,6 +114,10 @@ namespace Mice.Nodes {
 						}
 					}
 
+					if(abortbool) {
+						break;
+					}
+
 					if(errorMessage != null) {
 						throw new Exception(errorMessage);
 					}

@@ -149,6 +149,10 @@ namespace Mice.Nodes {
                     }
                 }
 
+                if (ITKAborted) {
+                    break;
+                }
+
                 if (exceptionMessage != null) { throw new Exception(exceptionMessage); }
 
                 currentTimeCount++;

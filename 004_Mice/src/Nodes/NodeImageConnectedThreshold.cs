@@ -139,6 +139,10 @@ namespace Mice.Nodes {
                     }
                 }
 
+                if (ITKAborted) {
+                    break;
+                }
+
                 // A failing frame stops the whole run; results from earlier frames are thrown
                 // away.
                 if (exceptionMessage != null) { throw new Exception(exceptionMessage); }

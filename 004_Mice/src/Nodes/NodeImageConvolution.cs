@@ -159,6 +159,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (isAborting)
+                {
+                    break;
+                }
+
                 if (exception.Length > 0)
                 {
                     throw new Exception(exception);

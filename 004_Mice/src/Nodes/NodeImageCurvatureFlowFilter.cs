@@ -138,6 +138,11 @@ namespace Mice.Nodes
 
                 }
 
+                if (processAbortedITK)
+                {
+                    break;
+                }
+
                 // A failure in the worker is rethrown here with only its message, so the original
                 // stack trace is lost.
                 if (exceptionMessage != null)

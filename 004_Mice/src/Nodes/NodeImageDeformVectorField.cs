@@ -106,6 +106,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 // An error from any frame stops the whole run and is rethrown on this thread with
                 // its message only.
                 if (exceptionMessage != null)

@@ -153,6 +153,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (Aborted)
+                {
+                    break;
+                }
+
                 if (errorMessage != null)
                 {
                     // A worker exception cannot cross threads, so only its message is carried back

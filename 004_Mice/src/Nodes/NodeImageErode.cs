@@ -157,6 +157,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (Aborted)
+                {
+                    break;
+                }
+
                 if (errorMessage != null)
                 {
                     // The worker's exception message is rethrown here on the calling thread, and

@@ -106,6 +106,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (Aborted)
+                {
+                    break;
+                }
+
                 if (errorMessage != null)
                 {
                     // The error is captured on the worker thread and rethrown here with its

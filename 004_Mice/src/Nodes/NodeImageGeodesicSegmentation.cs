@@ -229,6 +229,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 // Checked after the worker ends, so a failure on any time point stops processing
                 // of the rest.
                 if (exceptionMessage != null)

@@ -134,6 +134,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (aborting)
+                {
+                    break;
+                }
+
                 // A worker exception is rethrown on this thread with only its message, which stops
                 // any remaining frames.
                 if (exceptionMessage != null)

@@ -90,6 +90,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (aborting)
+                {
+                    break;
+                }
+
                 // Only the exception message crosses back to this thread; processing stops at the
                 // failing frame.
                 if (exceptionMessage != null)

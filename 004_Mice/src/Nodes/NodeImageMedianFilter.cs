@@ -145,6 +145,11 @@ namespace Mice.Nodes
 
                 }
 
+                if (processAbortedITK)
+                {
+                    break;
+                }
+
                 // An empty message counts as success.
                 if (exception.Length > 0)
                     throw new Exception(exception);

@@ -163,6 +163,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new System.Exception(exceptionMessage);

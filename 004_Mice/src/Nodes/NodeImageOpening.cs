@@ -148,6 +148,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (Aborted)
+                {
+                    break;
+                }
+
                 if (errorMessage != null)
                 {
                     // A worker failure ends the whole node and is rethrown with the worker's

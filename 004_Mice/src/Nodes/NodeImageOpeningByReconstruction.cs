@@ -169,6 +169,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (Aborted)
+                {
+                    break;
+                }
+
                 if (errorMessage != null)
                 {
                     // The worker's message is rethrown on this thread, and later time points are

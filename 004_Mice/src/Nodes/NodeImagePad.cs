@@ -351,6 +351,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (abort)
+                {
+                    break;
+                }
+
                 // This check runs after the worker has finished. A failure on any frame stops the
                 // remaining frames and propagates out of Evaluate.
                 if (exception.Length > 0)
@@ -424,6 +430,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (abort)
+                {
+                    break;
+                }
+
                 if (exception.Length > 0)
                     throw new Exception(exception);
                 ++TCount;
@@ -491,6 +503,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (abort)
+                {
+                    break;
+                }
+
                 if (exception.Length > 0)
                     throw new Exception(exception);
                 ++TCount;
@@ -557,6 +575,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (abort)
+                {
+                    break;
+                }
+
                 if (exception.Length > 0)
                     throw new Exception(exception);
                 ++TCount;
@@ -623,6 +647,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (abort)
+                {
+                    break;
+                }
+
                 if (exception.Length > 0)
                     throw new Exception(exception);
                 ++TCount;
@@ -689,6 +719,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (abort)
+                {
+                    break;
+                }
+
                 if (exception.Length > 0)
                     throw new Exception(exception);
                 ++TCount;

@@ -134,6 +134,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (aborting)
+                {
+                    break;
+                }
+
                 // A worker failure is rethrown here with only its message, ending the loop.
                 if (exceptionMessage != null)
                     throw new Exception(exceptionMessage);

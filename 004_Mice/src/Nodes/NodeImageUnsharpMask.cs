@@ -131,6 +131,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 // An exception on the worker thread cannot propagate by itself, so its message is
                 // carried out and rethrown here, stopping at the first failing frame.
                 if (exceptionMessage != null)

@@ -122,6 +122,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (aborting)
+                {
+                    break;
+                }
+
                 // Only the message of a worker exception is rethrown here, on the calling thread;
                 // frames after the failing one are not processed.
                 if (exceptionMessage != null)

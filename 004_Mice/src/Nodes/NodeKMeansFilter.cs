@@ -179,6 +179,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (isAborting)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new Exception(exceptionMessage);

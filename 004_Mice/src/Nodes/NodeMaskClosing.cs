@@ -197,6 +197,11 @@ namespace Mice.Nodes
           }
         }
 
+        if (aborted)
+        {
+          break;
+        }
+
         // Only the message is rethrown; the original exception type and stack trace are not
         // carried over.
         if (exceptionMessage != null)

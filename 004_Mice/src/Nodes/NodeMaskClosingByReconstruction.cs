@@ -171,6 +171,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (abortIssued)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new Exception(exceptionMessage);

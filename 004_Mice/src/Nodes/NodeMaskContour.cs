@@ -131,6 +131,11 @@ namespace Mice.Nodes
             }
           }
 
+          if (aborted)
+          {
+            break;
+          }
+
           if (exceptionMessage != null)
             throw new Exception(exceptionMessage);
 

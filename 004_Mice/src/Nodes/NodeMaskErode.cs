@@ -173,6 +173,11 @@ namespace Mice.Nodes
           }
         }
 
+        if (aborted)
+        {
+          break;
+        }
+
         // Worker exceptions are caught on the worker thread, so they are raised here on the
         // calling thread by message.
         if (exceptionMessage != null)

@@ -133,6 +133,11 @@ namespace Mice.Nodes
             }
           }
 
+          if (aborted)
+          {
+            break;
+          }
+
           // Only the message is kept; the type and stack of the worker exception are lost.
           if (exceptionMessage != null)
             throw new Exception(exceptionMessage);

@@ -107,6 +107,12 @@ namespace Mice.Nodes
                                 Filter.Abort();
                             }
                         }
+
+                        if (abort)
+                        {
+                            return;
+                        }
+
                         ProgressStep();
 
                         if (exceptionMessage != null)

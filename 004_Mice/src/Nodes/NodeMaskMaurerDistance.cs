@@ -158,6 +158,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (AbortCalled)
+                {
+                    break;
+                }
+
                 // Wait until execute exists and itk image is added to the list
                 if (exceptionMessage != null)
                 {

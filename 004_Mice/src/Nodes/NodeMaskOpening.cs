@@ -176,6 +176,12 @@ namespace Mice.Nodes
                         }
                     }
                 }
+
+                if (aborted)
+                {
+                    break;
+                }
+
                 // If an exception happened during the ITK processing, throw the exception.
                 if (exceptionMessage != null)
                 {

@@ -176,6 +176,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (abortIssued)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new Exception(exceptionMessage);

@@ -130,6 +130,12 @@ namespace Mice.Nodes
                                     Filter.Abort();
                                 }
                             }
+
+                            if (abort)
+                            {
+                                return;
+                            }
+
                             ProgressStep();
 
                             if (exceptionMessage != null)
@@ -193,6 +199,12 @@ namespace Mice.Nodes
                                         Filter.Abort();
                                     }
                                 }
+
+                                if (abort)
+                                {
+                                    return;
+                                }
+
                                 if (exceptionMessage != null)
                                 {
                                     throw new Exception(exceptionMessage);

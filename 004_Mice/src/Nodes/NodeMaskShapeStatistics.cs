@@ -120,6 +120,11 @@ namespace Mice.Nodes
                         }
                     }
 
+                    if (aborting)
+                    {
+                        return;
+                    }
+
                     // The step is counted before the error check, so a failing frame still
                     // advances progress before the exception is thrown.
                     ProgressStep();
@@ -189,7 +194,7 @@ namespace Mice.Nodes
                 }
             }
 
-            // Rows are still computed after an abort, but the table is only published when the run
+            // An abort returns from inside the loops, so the table is only published when the run
             // was not aborted.
             if (!Aborting)
             {

@@ -122,6 +122,12 @@ namespace Mice.Nodes
                         Filter.Abort();
                     }
                 }
+
+                if (abort)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new Exception(exceptionMessage);

@@ -119,6 +119,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (aborted)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                     throw new Exception(exceptionMessage);
   

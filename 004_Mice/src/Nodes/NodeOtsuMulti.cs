@@ -113,6 +113,10 @@ namespace Mice.Nodes {
                     }
                 }
 
+                if (ITKAborted) {
+                    break;
+                }
+
                 if (exceptionMessage != null) { throw new Exception(exceptionMessage); }
 
                 // This is incremented before the row is built, so the table reads 1 for the first

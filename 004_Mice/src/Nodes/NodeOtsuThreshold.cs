@@ -78,6 +78,10 @@ namespace Mice.Nodes {
                     }
                 }
 
+                if (ITKAborted) {
+                    break;
+                }
+
                 if (exceptionMessage != null) { throw new Exception(exceptionMessage); }
 
                 currentTimeCount++;

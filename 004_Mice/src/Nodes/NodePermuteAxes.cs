@@ -236,6 +236,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (AbortCalled)
+                {
+                    break;
+                }
+
                 // Wait until execute exists and itk image is added to the list
                 if (exceptionMessage != null)
                 {
@@ -304,6 +309,11 @@ namespace Mice.Nodes
                         AbortCalled = true;
                         Filter.Abort();
                     }
+                }
+
+                if (AbortCalled)
+                {
+                    break;
                 }
 
                 // Wait until execute exists and itk image is added to the list

@@ -125,6 +125,11 @@ namespace Mice.Nodes {
                         Filter.Abort();
                     }
                 }
+
+                if (aborting) {
+                    break;
+                }
+
                 // The worker cannot throw across threads, so its message is rethrown here on the
                 // node's thread once the worker has stopped.
                 if (exceptionMessage != null) {

@@ -160,6 +160,12 @@ namespace Mice.Nodes
                         }
                     }
                 }
+
+                if (abortted)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new Exception(exceptionMessage);

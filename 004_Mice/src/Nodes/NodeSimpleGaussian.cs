@@ -139,6 +139,11 @@ namespace Mice.Nodes {
                         Filter.Abort();
                     }
                 }
+
+                if (aborting) {
+                    break;
+                }
+
                 // Worker exceptions are captured as a message and rethrown here so the node fails
                 // on its own thread, losing the original stack trace.
                 if (exceptionMessage != null) {
@@ -206,6 +211,10 @@ namespace Mice.Nodes {
                         aborting = true;
                         Filter.Abort();
                     }
+                }
+
+                if (aborting) {
+                    break;
                 }
 
                 if (exceptionMessage != null) {

@@ -83,6 +83,11 @@ namespace Mice.Nodes
                     }
                 }
 
+                if (isAborting)
+                {
+                    break;
+                }
+
                 if (exceptionMessage != null)
                 {
                     throw new Exception(exceptionMessage);

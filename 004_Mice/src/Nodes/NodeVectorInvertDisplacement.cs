@@ -119,6 +119,12 @@ namespace Mice.Nodes
 							Filter.Abort();
 						}
 					}
+
+					if (abortFlag)
+					{
+						return new Image4DVector3();
+					}
+
 					// A filter error raised on the worker thread is rethrown here, on the
 					// evaluating thread.
 					if (exceptionMessage != null) throw new Exception(exceptionMessage);

@@ -81,6 +81,10 @@ namespace Mice.Nodes {
                     }
                 }
 
+                if(DidAbort) {
+                    break;
+                }
+
                 // Throw exceptions caught in thread
                 if(exceptionMessage != null) throw new System.Exception(exceptionMessage);
 
