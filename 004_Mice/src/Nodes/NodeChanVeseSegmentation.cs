@@ -333,6 +333,10 @@ namespace Mice.Nodes
                     throw new Exception(exceptionMessage);
                 }
                 finished++;
+                if (Aborting)
+                {
+                    break;
+                }
             }
 
             output = new Image4DFloat();
