@@ -312,6 +312,7 @@ namespace Mice.Nodes
 						// format.
 						this.Save(bm, Path.Combine(this.OutPath, this.imagePrefix + " " + image.Name + "."));
 					}
+					bm.Dispose();
 				}
 				else
 				{
@@ -343,6 +344,7 @@ namespace Mice.Nodes
 							{
 								this.Save(bm, Path.Combine(this.OutPath, this.imagePrefix + " " + image.Name + " S" + (k + 1).ToString() + " T" + (c + 1).ToString() + "."));
 							}
+							bm.Dispose();
 						}
 					}
 				}         
