@@ -171,11 +171,11 @@ namespace Mice.Nodes
 				{
 					for (int i = 0; i < currentData.Columns.Count; i++)
 					{
-						toCSV += currentData.Columns[i].ColumnName + sep;
+						toCSV += QuoteCsv(currentData.Columns[i].ColumnName) + sep;
 					}
 
-					// TrimEnd removes any trailing separator characters, not just one copy of sep,
-					// so a column name ending in a separator character loses it.
+					// TrimEnd removes any trailing separator characters, not just one copy of sep;
+					// a column name containing the separator is quoted, so it keeps its own.
 					toCSV = toCSV.TrimEnd(sep.ToCharArray());
 					csvData.Add(toCSV);
 				}
@@ -187,9 +187,9 @@ namespace Mice.Nodes
 				toCSV = "";
 				for (int j = 0; j < currentData.Rows[i].ItemArray.Length; j++)
 				{
-					// Values are written with ToString() and never quoted, so a value containing
-					// the separator splits into extra columns.
-					toCSV += currentData.Rows[i].ItemArray[j].ToString() + sep;
+					// Values are written with ToString() and quoted when they contain
+					// the separator, a quote or a line break.
+					toCSV += QuoteCsv(currentData.Rows[i].ItemArray[j].ToString()) + sep;
 				}
 
 				// Removes exactly one trailing separator. A row with no items would throw here,
@@ -228,6 +228,13 @@ namespace Mice.Nodes
 			{
 				throw new Exception(errorMessage);
 			}
+		}
+
+		private string QuoteCsv(string value)
+		{
+			if ((sep.Length > 0 && value.Contains(sep)) || value.Contains("\"") || value.Contains("\n") || value.Contains("\r"))
+				return "\"" + value.Replace("\"", "\"\"") + "\"";
+			return value;
 		}
     }
 }
