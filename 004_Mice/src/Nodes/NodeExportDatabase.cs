@@ -205,13 +205,12 @@ namespace Mice.Nodes
                         }
                         try
                         {
-                            // A failed slice insert is swallowed, and the loop goes on to the next
-                            // slice.
+                            // A failed slice insert stops the export and is passed on to the caller.
                             cmd.ExecuteNonQuery();
                         }
                         catch
                         {
-
+                            throw;
                         }
                     }
                 }
