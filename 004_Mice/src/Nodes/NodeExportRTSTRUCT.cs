@@ -77,7 +77,7 @@ namespace Mice.Nodes
             DateTime studyDateTime = DateTime.Now;
             DateTime seriesDateTime = DateTime.Now;
             DicomUID seriesUID = DicomHelper.GetUIDTag();
-            Dictionary<string, RTStructContourSeq> namedStructs = new Dictionary<string, RTStructContourSeq>();
+            List<KeyValuePair<string, RTStructContourSeq>> namedStructs = new List<KeyValuePair<string, RTStructContourSeq>>();
             Dictionary<string, DicomDataset> refSlices = new Dictionary<string, DicomDataset>();
             Dictionary<int, ROIInterpretedType> interpretedTypes = new Dictionary<int, ROIInterpretedType>();
             int roiId = 1;
@@ -85,11 +85,11 @@ namespace Mice.Nodes
             {
                 foreach (RTStructContourSeq seqs in s.ContourSeqs.Values)
                 {
-                    // Keyed by ROI name. If a name repeats, or one RTStruct has more than one
-                    // contour sequence, Add throws an ArgumentException.
-                    namedStructs.Add(s.ROIName, seqs);
+                    // Paired with the ROI name. A name may repeat, and one RTStruct may have more
+                    // than one contour sequence; each pair becomes its own ROI.
+                    namedStructs.Add(new KeyValuePair<string, RTStructContourSeq>(s.ROIName, seqs));
                     // ROI numbers start at 1 in insertion order. The second loop counts roiId
-                    // again in the same dictionary order to look up each interpreted type.
+                    // again in the same list order to look up each interpreted type.
                     interpretedTypes[roiId] = s.InterpretedType;
                     roiId++;
                 }
