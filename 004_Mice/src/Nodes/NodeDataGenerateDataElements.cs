@@ -88,9 +88,9 @@ namespace Mice.Nodes
             data.Name = Tag;
             var columns = new List<string>();
             var values = new List<string>();
-            // This walks every input in dictionary order, including the field inputs, and expects
-            // each one to yield a DataElement.
-            for (var i = 0; i < Inputs.Count; i++)
+            // This walks the column inputs in dictionary order; the field inputs follow them and
+            // are not read here.
+            for (var i = 0; i < NumColumns; i++)
             {
                 var element = Inputs.ElementAt(i).Value.GetValue<DataElement>();
                 if (!columns.Contains(element.ColumnName))

@@ -167,7 +167,7 @@ namespace Mice.Nodes
                         List<Image4DBool> images = new List<Image4DBool>();
                         // Each input is read in turn as this node's image type, so the slice order
                         // here sets the order of slices in the stack.
-                        for (int i = 0; i < Inputs.Count; i++)
+                        for (int i = 0; i < NumImages; i++)
                         {
                             Image4DBool image = Inputs.ElementAt(i).Value.GetValue<Image4DBool>();
                             images.Add(image);
@@ -178,7 +178,7 @@ namespace Mice.Nodes
                 case ImageType.Image:
                     {
                         List<Image4DFloat> images = new List<Image4DFloat>();
-                        for (int i = 0; i < Inputs.Count; i++)
+                        for (int i = 0; i < NumImages; i++)
                         {
                             Image4DFloat image = Inputs.ElementAt(i).Value.GetValue<Image4DFloat>();
                             images.Add(image);
@@ -190,7 +190,7 @@ namespace Mice.Nodes
                     {
                         List<Image4DFloat> real = new List<Image4DFloat>();
                         List<Image4DFloat> imaginary = new List<Image4DFloat>();
-                        for (int i = 0; i < Inputs.Count; i++)
+                        for (int i = 0; i < NumImages; i++)
                         {
                             // Real and imaginary parts are stacked separately with the same code
                             // and joined again afterwards, so both stacks get the same slice order

@@ -138,7 +138,7 @@ namespace Mice.Nodes
                     List<Image4DBool> maskInput = new List<Image4DBool>();
                     // Inputs are read by position, so frame order follows the order in which the
                     // numbered inputs were added.
-                    for (int i = 0; i < Inputs.Count; i++)
+                    for (int i = 0; i < NumFrames; i++)
                     {
                         var input = Inputs.ElementAt(i).Value.GetValue<Image4DBool>();
                         maskInput.Add(input);
@@ -150,7 +150,7 @@ namespace Mice.Nodes
                 case ImageType.Image:
 
                     List<Image4DFloat> imageInput = new List<Image4DFloat>();
-                    for (int i = 0; i < Inputs.Count; i++)
+                    for (int i = 0; i < NumFrames; i++)
                     {
                         var input = Inputs.ElementAt(i).Value.GetValue<Image4DFloat>();
                         imageInput.Add(input);
@@ -166,7 +166,7 @@ namespace Mice.Nodes
                     // time axis.
                     List<Image4DFloat> complexRealInput = new List<Image4DFloat>();
                     List<Image4DFloat> complexImaginaryInput = new List<Image4DFloat>();
-                    for (int i = 0; i < Inputs.Count; i++)
+                    for (int i = 0; i < NumFrames; i++)
                     {
                         complexRealInput.Add(Inputs.ElementAt(i).Value.GetValue<Image4DComplex>().CloneReal());
                         complexImaginaryInput.Add(Inputs.ElementAt(i).Value.GetValue<Image4DComplex>().CloneImaginary());
