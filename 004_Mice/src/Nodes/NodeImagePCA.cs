@@ -244,11 +244,17 @@ namespace Mice.Nodes
                     s /= (InData.RowCount - 1);
                     std[c] = Math.Sqrt(s);
                     // A constant column has zero standard deviation, and scaling would then divide
-                    // by zero. Nudging one element by ZV gives the column a tiny nonzero variance.
+                    // by zero. Nudging one element by ZV, or by the smallest representable step when
+                    // ZV is lost to rounding, gives the column a tiny nonzero variance.
                     if(std[c] == 0)
                     {
                         Log("Added variance to column " + c.ToString() + ".");
-                        InData[0, c] += ZV;
+                        var nudged = InData[0, c] + ZV;
+                        if (ZV != 0 && nudged == InData[0, c])
+                        {
+                            nudged = BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(InData[0, c]) + 1);
+                        }
+                        InData[0, c] = nudged;
                     }
                 }
             }
