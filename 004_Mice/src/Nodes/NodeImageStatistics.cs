@@ -662,11 +662,12 @@ namespace Mice.Nodes
 
                     if (cVol)
                     {
-                        // The voxel count is divided by SizeT using integer division, then
+                        // When rows are not split by frame, the voxel count is divided by SizeT
+                        // using integer division; a single-frame row keeps its count. It is then
                         // multiplied by the voxel volume, then divided by 1000 to give the "Volume
                         // cc" column. For example, 10 frames of 500 selected voxels is 5000 / 10 =
                         // 500 voxels. With a voxel volume of 8 that is 500 * 8 / 1000 = 4.
-                        volume = sourceImage.VoxelVolume * (takenVoxels.Length / sourceImage.SizeT) / 1000;
+                        volume = sourceImage.VoxelVolume * (takenVoxels.Length / (tFrame == "-" ? sourceImage.SizeT : 1)) / 1000;
                         ProgressStep();
                     }
 
