@@ -123,15 +123,18 @@ namespace itk.simple
         }
     }
 
-    /// <summary>Circular shift by half the size, moving the zero frequency to the centre.</summary>
+    /// <summary>Circular shift by half the size, moving the zero frequency to the centre; the inverse shift moves it back.</summary>
     public class FFTShiftImageFilter : RemapFilter
     {
+        bool inverse;
+        public void SetInverse(bool b) => inverse = b;
+
         public Image Execute(Image img)
         {
             var sz = img.Sz;
             return Remap(img, sz, (o, i) =>
             {
-                for (int j = 0; j < o.Length; j++) i[j] = (o[j] - sz[j] / 2 + sz[j]) % sz[j];
+                for (int j = 0; j < o.Length; j++) i[j] = inverse ? (o[j] + sz[j] / 2) % sz[j] : (o[j] - sz[j] / 2 + sz[j]) % sz[j];
                 return true;
             });
         }

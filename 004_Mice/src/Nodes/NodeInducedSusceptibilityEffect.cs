@@ -305,7 +305,7 @@ namespace Mice.Nodes
             this.Log("Creating B0-Field");
             // The inverse result lives on the padded grid; resampling onto the unpadded
             // susceptibility grid crops it back to the input geometry.
-            deltaB = Image4D.CopyVoxels(susceptibility, this.Resample(susceptibility.ToItkImage(), this.FFTInverse(this.FFTShift(complexImage.ToItkImage()))));
+            deltaB = Image4D.CopyVoxels(susceptibility, this.Resample(susceptibility.ToItkImage(), this.FFTInverse(this.FFTShift(complexImage.ToItkImage(), true))));
             complexImage = null;
             if (this.Aborting)
                 return;
@@ -462,10 +462,12 @@ namespace Mice.Nodes
         /// Computes the Fourier shift of an image.
         /// </summary>
         /// <param name="image"> Image that will undergo the Fourier shift </param>
-        private Image FFTShift(Image image)
+        /// <param name="inverse"> Whether the inverse shift is applied </param>
+        private Image FFTShift(Image image, bool inverse = false)
         {
             string exception = "";
             var Filter = new FFTShiftImageFilter();
+            Filter.SetInverse(inverse);
             Image resultImage = new itk.simple.Image();
 
             bool aborted = false;
