@@ -424,7 +424,7 @@ namespace Mice.Nodes
                             }
 
                             values.Add(doubleOut);
-                            strOut = strOut + doubleOut + ", ";
+                            strOut = strOut + doubleOut.ToString(CultureInfo.InvariantCulture) + ", ";
                         }
                         catch
                         {
@@ -481,7 +481,7 @@ namespace Mice.Nodes
                             }
 
                             values.Add(doubleOut);
-                            strOut = strOut + doubleOut + ", ";
+                            strOut = strOut + doubleOut.ToString(CultureInfo.InvariantCulture) + ", ";
                         }
                         catch
                         {
@@ -535,7 +535,7 @@ namespace Mice.Nodes
                             }
 
                             values.Add(doubleOut);
-                            strOut = strOut + doubleOut + ", ";
+                            strOut = strOut + doubleOut.ToString(CultureInfo.InvariantCulture) + ", ";
                         }
                         catch
                         {

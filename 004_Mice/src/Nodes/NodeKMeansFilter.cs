@@ -83,7 +83,7 @@ namespace Mice.Nodes
                             return;
                         }
                         doubleList.Add(val);
-                        formattedValueString += val.ToString() + ", ";
+                        formattedValueString += val.ToString(CultureInfo.InvariantCulture) + ", ";
                     }
                 }
 
