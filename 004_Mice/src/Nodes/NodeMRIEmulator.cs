@@ -962,6 +962,14 @@ namespace Mice.Nodes
                 }
             }
 
+            else if (!((Sequence == SequenceName.IRSE || Sequence == SequenceName.IRFSE) && realRecon))
+            {
+                for (int k = 0; k < img.Count; k++)
+                {
+                    img[k] = Math.Abs(img[k]);
+                }
+            }
+
             return img;
         }
 
@@ -1214,7 +1222,7 @@ namespace Mice.Nodes
             else
             {
                 double slicesInTR = Math.Floor(TR / 1000 / (TE / 1000 + 1.0 / BWp));
-                slicesInTR = Math.Min(slicesInTR, MatrixZ);
+                slicesInTR = Math.Max(1, Math.Min(slicesInTR, MatrixZ));
 
                 double slicesInTR_block = Math.Ceiling(MatrixZ / slicesInTR);
 
@@ -1229,13 +1237,13 @@ namespace Mice.Nodes
         /// </summary>
         private string SETime()
         {
-            // This method uses the phase-encoding size despite the local name FE_n. In 2D,
-            // slicesInTR of 0 would make the block count infinite.
+            // This method uses the phase-encoding size despite the local name FE_n. At least one
+            // slice is counted per TR, so the block count stays finite.
             int FE_n = GetPESize();
             double N_PE_block_stop = (NSA / R) * (PF ? 0.625 : 1.00);
             double Tpost = TR / 1000;
             double slicesInTR = Math.Floor(TR / 1000 / (TE / 1000 + 1.0 / BWp));
-            slicesInTR = Math.Min(slicesInTR, MatrixZ);
+            slicesInTR = Math.Max(1, Math.Min(slicesInTR, MatrixZ));
 
             double slicesInTR_block = Math.Ceiling(MatrixZ / slicesInTR);
 
@@ -1256,7 +1264,7 @@ namespace Mice.Nodes
             double t_step = 1 / (bwp) + esp_fse;
             double ETL_max = 12;
             double block_duration = ETL_max * t_step;
-            double ETL_ptn = (Math.Floor((TR / 1000) / block_duration)) * ETL_max;
+            double ETL_ptn = Math.Max(1, Math.Floor((TR / 1000) / block_duration)) * ETL_max;
             double Nbl = (MatrixZ) * (Math.Ceiling((FE_n * N_PE_block_stop) / ETL_ptn));
             double coilDataTime = TR / 1000 * Math.Ceiling(Nbl);
 
@@ -1369,9 +1377,9 @@ namespace Mice.Nodes
 
             // Calculate the voxelshift of fat in comparison with water
             const double fat_shift = 149.02117919921875; // fat-water frequency difference in Hz per Tesla (delta_FWS * gamma_p)
-            // The phase difference is TE (ms, hence the /1000) times gamma_p times B0. Cos and sin
+            // The phase difference is 2π times TE (ms, hence the /1000) times fat_shift times B0. Cos and sin
             // in OutOfPhaseAdd are periodic, so only the value modulo 2π changes the image.
-            double phase_diff = TE * gamma_p * GetB0() / 1000;
+            double phase_diff = 2 * Math.PI * TE * fat_shift * GetB0() / 1000;
 
             // The chemical shift in pixels is the fat-water frequency offset divided by the pixel
             // bandwidth. For example, 149.02 Hz/T * 1.5 T / 220 Hz ≈ 1.016 pixels, so at DX = 1 mm
