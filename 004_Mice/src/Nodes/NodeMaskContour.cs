@@ -153,7 +153,7 @@ namespace Mice.Nodes
       else
       {
         // The buffer is one frame of three slices and is set all true; each input slice is written
-        // one voxel before the middle slice starts, so neighbouring voxels come from the true
+        // into the middle slice, so neighbouring slices come from the true
         // padding.
         var inputImageITKBuffer = Mice.Types.Image4DBool.CreateEmpty("Temp", input.SizeX, input.SizeY, 3, 1, input.VoxelSizeX, input.VoxelSizeY, input.VoxelSizeZ, input.Position, input.Orientation, input.Metadata, input.TimeOffset);
         
@@ -179,8 +179,8 @@ namespace Mice.Nodes
             //Copy input After 1 row of only true.
             for (int i = startIndexBuffer; i < stopIndexBuffer; i++)
             {
-              // Example: with CountXY = 100 the slice is written to buffer indices 99 to 198.
-              inputImageITKBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY - 1] = input[i];
+              // Example: with CountXY = 100 the slice is written to buffer indices 100 to 199.
+              inputImageITKBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY] = input[i];
             }
 
             //ITK once
@@ -221,9 +221,9 @@ namespace Mice.Nodes
             //Copy images 2..N-1
             for (int i = startIndexBuffer; i < stopIndexBuffer; i++)
             {
-              // The same one-voxel offset is read back so the filtered slice lands at its original
+              // The middle slice is read back so the filtered slice lands at its original
               // position in the result.
-              result[i] = resultBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY - 1];
+              result[i] = resultBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY];
             }
 
             if (Aborting) { break; } //Never do this in a multithread (parallel) loop!
