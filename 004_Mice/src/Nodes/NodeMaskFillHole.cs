@@ -168,7 +168,7 @@ namespace Mice.Nodes
         Filter.SetFullyConnected(this.fConnect);
 
         // The buffer is one frame of three slices and is set all true; each input slice is written
-        // one voxel before the middle slice starts, so neighbouring voxels come from the true
+        // into the middle slice, so neighbouring voxels come from the true
         // padding.
         var inputImageITKBuffer = Mice.Types.Image4DBool.CreateEmpty("Temp", input.SizeX, input.SizeY, 3, 1, input.VoxelSizeX, input.VoxelSizeY, input.VoxelSizeZ, input.Position, input.Orientation, input.Metadata, input.TimeOffset);
 
@@ -196,8 +196,8 @@ namespace Mice.Nodes
             //Copy input After 1 row of only true.
             for (int i = startIndexBuffer; i < stopIndexBuffer; i++)
             {
-              // Example: with CountXY = 64 the slice is written to buffer indices 63 to 126.
-              inputImageITKBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY - 1] = input[i];
+              // Example: with CountXY = 64 the slice is written to buffer indices 64 to 127.
+              inputImageITKBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY] = input[i];
             }
 
             //ITK once
@@ -237,9 +237,9 @@ namespace Mice.Nodes
             //Copy images 2..N-1
             for (int i = startIndexBuffer; i < stopIndexBuffer; i++)
             {
-              // Reads back with the same one-voxel offset used when writing the slice into the
+              // Reads back with the same offset used when writing the slice into the
               // buffer.
-              result[i] = resultBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY - 1];
+              result[i] = resultBuffer[i - startIndexBuffer + inputImageITKBuffer.CountXY];
             }
 
             if (Aborting) { break; } //Never do this in a multithread (parallel) loop!
