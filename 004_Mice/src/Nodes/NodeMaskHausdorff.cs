@@ -121,9 +121,9 @@ namespace Mice.Nodes
                         }
 
                         string[] rows = new string[] { };
-                        // The Frame value is written only when this pair has more than one frame,
+                        // The Frame value is written only when the table has a Frame column,
                         // so that the row width matches the columns.
-                        if(Math.Max(mask1.SizeT, mask2.SizeT) > 1)
+                        if(columns.Contains("Frame"))
                         {
                             rows = new string[] { mask1.Name, mask2.Name, t.ToString(), Filter.GetHausdorffDistance().ToString(CultureInfo.InvariantCulture), Filter.GetAverageHausdorffDistance().ToString(CultureInfo.InvariantCulture)};
                         }

@@ -144,7 +144,7 @@ namespace Mice.Nodes
                             }
 
                             string[] rows = new string[] { };
-                            if(Math.Max(mask1.SizeT, mask2.SizeT) > 1)
+                            if(columns.Contains("Time frame"))
                             {
                                 rows = new string[] { mask1.Name, mask2.Name, t.ToString(), Filter.GetDiceCoefficient().ToString(CultureInfo.InvariantCulture), Filter.GetJaccardCoefficient().ToString(CultureInfo.InvariantCulture), Filter.GetVolumeSimilarity().ToString(CultureInfo.InvariantCulture), Filter.GetFalsePositiveError().ToString(CultureInfo.InvariantCulture), Filter.GetFalseNegativeError().ToString(CultureInfo.InvariantCulture) };
                             }
