@@ -779,7 +779,7 @@ namespace Mice.Nodes
             for (int i = 1; i <= numOutText; i++)
             {
                 finishContent.Add("fileID = fopen('" + Path.Combine(workDirectory, "TO" + i.ToString() + ".txt") + "','w');");
-                finishContent.Add("fprintf(fileID, OutText(" + i.ToString() + "));");
+                finishContent.Add("fprintf(fileID, '%s', OutText(" + i.ToString() + "));");
                 finishContent.Add("fclose(fileID);");
             }
 
