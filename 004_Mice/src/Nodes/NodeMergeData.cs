@@ -110,8 +110,8 @@ namespace Mice.Nodes
                 {
 
                     // A count check alone would accept different column names. The name check
-                    // below rejects those, but input columns are still copied by position, not by
-                    // name.
+                    // below rejects those, and input columns are copied by name, not by
+                    // position.
                     if (tab.Data.Columns.Count != cOff)
                     {
                         throw new Exception("Column mismatch, please use seperate merge nodes for different kind of data.");
@@ -135,7 +135,7 @@ namespace Mice.Nodes
 
                         for (int ca = 0; ca < row.ItemArray.Length; ca++)
                         {
-                            newRow[ca + rOff] = row.ItemArray[ca];
+                            newRow[columns.IndexOf(tab.Data.Columns[ca].ColumnName, rOff)] = row.ItemArray[ca];
                         }
 
                         rs.AddRow(tag, newRow);
