@@ -92,7 +92,7 @@ namespace Mice.Nodes {
                 double oldRange = max - min;
 
                 //Get the factor needed to normalize the value range
-                double factor = newRange / oldRange;
+                double factor = oldRange != 0 ? newRange / oldRange : 0;
 
                 SetRunProgress(100);
 
@@ -123,7 +123,7 @@ namespace Mice.Nodes {
 
                         //Calculate the normalization factor
                         double oldRange = max - min;
-                        double factor = newRange / oldRange;
+                        double factor = oldRange != 0 ? newRange / oldRange : 0;
 
                         //Convert the voxel value to the new target range
                         for (int i = idx; i < (idx + result.CountXY); i++) {
