@@ -29,8 +29,8 @@ namespace Mice.Nodes {
         [DC.DisplayName("Number of Bins"), DC.Category("Node"), DC.Browsable(true), DC.Description("Set the number of histogram bins.")]
         public int NumBins {
             get { return numBins; }
-            // The byte cast wraps values above 255, so 300 is stored as 44.
-            set { if (value >= 1) { numBins = (byte)value; } Invalidate(); }
+            // Values below 1 are rejected; others are stored as given.
+            set { if (value >= 1) { numBins = value; } Invalidate(); }
         }
 
         [DC.DisplayName("Label Offset"), DC.Category("Node"), DC.Browsable(true), DC.Description("Set the offset which labels start from.")]
