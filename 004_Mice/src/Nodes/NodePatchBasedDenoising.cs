@@ -267,6 +267,10 @@ namespace Mice.Nodes
                     throw new Exception(exceptionMessage);
                 }
                 stepN++;
+                if (Aborting)
+                {
+                    break;
+                }
             }
             var result = new Image4DFloat();
 
