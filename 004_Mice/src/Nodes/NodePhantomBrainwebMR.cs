@@ -843,7 +843,8 @@ namespace Mice.Nodes
 
             // The offset is passed through the rotation before it is set as the translation, so it
             // is applied in the rotated frame about Centre.
-            VectorDouble tr = rigidTransform.TransformPoint(V3toVD(translation));
+            VectorDouble tr = V3toVD(VDtoV3(rigidTransform.TransformPoint(V3toVD(translation)))
+                - VDtoV3(rigidTransform.TransformPoint(new VectorDouble(3) { 0, 0, 0 })));
             rigidTransform.SetTranslation(tr);
 
             // Transform 3D output position (with FOV centre not at ImPos)
