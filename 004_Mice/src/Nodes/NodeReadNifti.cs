@@ -78,8 +78,7 @@ namespace Mice.Nodes
 				// Uses the text before the first dot, so "a.b.nii" becomes "a".
 				name = info.Name.Split('.')[0];
 			}
-			// This 10x10 placeholder only supplies the name for CopyVoxels. It is the image that
-			// is output if the copy below fails.
+			// This 10x10 placeholder only supplies the name for CopyVoxels.
 			var image = Image4DFloat.CreateEmpty(name, 10, 10);
 			var itk = tnt.SimpleITK.ReadImage(filename, tnt.PixelIDValueEnum.sitkFloat32, "NiftiImageIO");
 			tnt.FlipImageFilter flip = new tnt.FlipImageFilter();
@@ -88,8 +87,7 @@ namespace Mice.Nodes
 			flip.SetFlipAxes(new tnt.VectorBool(new bool[] { false, true, false }));
 			if (itk.GetDimension() != 4)
 			{
-				// Any failure in the flip or the copy is swallowed, and the placeholder image is
-				// output instead.
+				// Any failure in the flip or the copy is passed on to the caller.
 				try
 				{
 					itk = flip.Execute(itk);
@@ -97,7 +95,7 @@ namespace Mice.Nodes
 				}
 				catch
 				{
-
+					throw;
 				}
 			}
 			else
