@@ -434,15 +434,16 @@ namespace Mice.Nodes
 
                 }
 
-                // After an abort, the output is still built from whatever results were added
-                // before the abort.
+                // After an abort the remaining time points are not run and no output is built.
                 if (exceptionMessage != null) throw new Exception(exceptionMessage);
+                if (cancel) break;
 
                 imageIndex++;
                 currentRun++;
 
 
             }
+            if (cancel) return;
             // Results were appended in time order because each run finished before the next
             // started. That ordering lets them map back to time points of the moving image's
             // geometry.
