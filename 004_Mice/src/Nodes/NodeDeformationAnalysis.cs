@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -197,7 +198,7 @@ namespace Mice.Nodes
                         // 1.5, -2 and 0.25.
                         string[] pnt = line.Split(';').Last().Split('[').Last().Trim().Split(' ');
                         // 2D transforms give only two components, and z is set to 0.
-                        v[j] = new Vector3(float.Parse(pnt[0]), float.Parse(pnt[1]), (image3d ? float.Parse(pnt[2]) : 0));
+                        v[j] = new Vector3(float.Parse(pnt[0], CultureInfo.InvariantCulture), float.Parse(pnt[1], CultureInfo.InvariantCulture), (image3d ? float.Parse(pnt[2], CultureInfo.InvariantCulture) : 0));
                         j++;
                     }
                 }
@@ -215,7 +216,7 @@ namespace Mice.Nodes
                             // Same parsing as the unmasked branch. Here j counts output lines and
                             // i counts voxels.
                             string[] pnt = lines[j].Split(';').Last().Split('[').Last().Trim().Split(' ');
-                            v[i] = new Vector3(float.Parse(pnt[0]), float.Parse(pnt[1]), (image3d ? float.Parse(pnt[2]) : 0));
+                            v[i] = new Vector3(float.Parse(pnt[0], CultureInfo.InvariantCulture), float.Parse(pnt[1], CultureInfo.InvariantCulture), (image3d ? float.Parse(pnt[2], CultureInfo.InvariantCulture) : 0));
                             j++;
                         }
                     }

@@ -6,6 +6,7 @@ using Mice.LinearAlgebra;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Threading;
 using System.IO;
 using System.Reflection;
@@ -213,7 +214,7 @@ namespace Mice.Nodes
                             foreach (var v in struc.Vertecies)
                             {
 
-                                point_str = v[0].ToString()+" "+v[1].ToString() + " " + v[2].ToString();
+                                point_str = v[0].ToString(CultureInfo.InvariantCulture)+" "+v[1].ToString(CultureInfo.InvariantCulture) + " " + v[2].ToString(CultureInfo.InvariantCulture);
                                 lit.Add(point_str);
                                 count++;
 
@@ -236,7 +237,7 @@ namespace Mice.Nodes
                             for (int i = 0; i < vertices.GetNumberOfPoints(); i++)
                             {
                                 pointcoordinates = vertices.GetPoint(i);
-                                point_str = pointcoordinates[0].ToString() + " " + pointcoordinates[1].ToString() + " " + pointcoordinates[2].ToString();
+                                point_str = pointcoordinates[0].ToString(CultureInfo.InvariantCulture) + " " + pointcoordinates[1].ToString(CultureInfo.InvariantCulture) + " " + pointcoordinates[2].ToString(CultureInfo.InvariantCulture);
                                 lit.Add(point_str);
                                 count++;
                             }
@@ -283,9 +284,9 @@ namespace Mice.Nodes
                             {
                                 // Field 4 of each semicolon-separated output line is read as the
                                 // transformed point. Only the text after the last '[' is parsed,
-                                // with the current culture.
+                                // with the invariant culture.
                                 string[] q = output[at].Split(';')[4].Split('[').Last().Trim().Split(' ');
-                                v.SetValue(double.Parse(q[0]), double.Parse(q[1]), double.Parse(q[2]));
+                                v.SetValue(double.Parse(q[0], CultureInfo.InvariantCulture), double.Parse(q[1], CultureInfo.InvariantCulture), double.Parse(q[2], CultureInfo.InvariantCulture));
                                 at += 1;
                             }
                             // When decimating, Optimize is expected to take care of each polygon
@@ -326,7 +327,7 @@ namespace Mice.Nodes
                                 // vertex rather than replacing it.
                                 string[] outputPoint = output[at].Split(';')[5].Split('[').Last().Trim().Split(' ');
                                 Vector3 point_to_transform = (Vector3)vertices.GetPoint(i);
-                                Vector3 transform_result = new Vector3(double.Parse(outputPoint[0]), double.Parse(outputPoint[1]), double.Parse(outputPoint[2]));
+                                Vector3 transform_result = new Vector3(double.Parse(outputPoint[0], CultureInfo.InvariantCulture), double.Parse(outputPoint[1], CultureInfo.InvariantCulture), double.Parse(outputPoint[2], CultureInfo.InvariantCulture));
                                 point_to_transform += transform_result;
                                 vertices.SetPoint(i, point_to_transform[0], point_to_transform[1], point_to_transform[2]);
                                 at += 1;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -1162,7 +1163,7 @@ namespace Mice.Types
             for (int i = 0; i < image.CountVolume; i++)
             {
                 var p = image.GetCenterOfVoxel(i);
-                lines[i + 2] = p[0] + " " + p[1] + " " + p[2];
+                lines[i + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture) + " " + p[2].ToString(CultureInfo.InvariantCulture);
             }
 
             File.WriteAllLines(fileName, lines);
@@ -1185,7 +1186,7 @@ namespace Mice.Types
                 var p = image.GetCenterOfVoxel(i);
                 // The 2D variant writes only X and Y, so it is meaningful only for single-slice
                 // images.
-                lines[i + 2] = p[0] + " " + p[1];
+                lines[i + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture);
             }
 
             File.WriteAllLines(fileName, lines);
@@ -1210,7 +1211,7 @@ namespace Mice.Types
                 if (mask[i])
                 {
                     var p = image.GetCenterOfVoxel(i);
-                    lines[c + 2] = p[0] + " " + p[1] + " " + p[2];
+                    lines[c + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture) + " " + p[2].ToString(CultureInfo.InvariantCulture);
 
                     c++;
                 }
@@ -1239,7 +1240,7 @@ namespace Mice.Types
                 if (mask[i])
                 {
                     var p = image.GetCenterOfVoxel(i);
-                    lines[c + 2] = p[0] + " " + p[1];
+                    lines[c + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture);
 
                     c++;
                 }
