@@ -254,12 +254,14 @@ namespace Mice.Nodes
 
                     // Set output values
                     if (modelScorer.OutWidth == 1 || modelScorer.OutHeight == 1) { // 1D output
-                        for (int i = 0; i < modelScorer.OutChannels; i++) {
-                            var list = new List<string>() { t.ToString(), z.ToString() };
-                            foreach (float p in predictions[i].ToArray()) {
-                                list.Add(p.ToString());
+                        for (int b = 0; b < currentBatch; b++) {
+                            for (int i = 0; i < modelScorer.OutChannels; i++) {
+                                var list = new List<string>() { t.ToString(), (z + b).ToString() };
+                                for (int p = 0; p < outLayerSize; p++) {
+                                    list.Add(predictions[i][b * outLayerSize + p].ToString());
+                                }
+                                result.AddRow(list);
                             }
-                            result.AddRow(list);
                         }
                     }
                     else { // 2D output
@@ -272,7 +274,7 @@ namespace Mice.Nodes
                     }
                 }
             }
-            // In vector mode, every output port receives the same shared table. Each batch added
+            // In vector mode, every output port receives the same shared table. Each slice added
             // one row per channel.
             for (int i = 0; i < modelScorer.OutChannels; i++) {
                 if (modelScorer.OutWidth == 1 || modelScorer.OutHeight == 1) { // if 1D dataset has single layer
