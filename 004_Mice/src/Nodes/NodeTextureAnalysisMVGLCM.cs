@@ -352,15 +352,15 @@ namespace Mice.Nodes
                 }
             }
 
-            // A flat window would make the normaliser divide by zero, so raw values are rounded
-            // instead.
+            // A flat window would make the normaliser divide by zero, so every pixel is put in
+            // the first bin instead.
             if (minInt == maxInt)
             {
                 for (int i = 0; i < msize; i++)
                 {
                     for (int j = 0; j < msize; j++)
                     {
-                        resampled[i, j] = (int)Math.Round(tempData[i, j]);
+                        resampled[i, j] = 0;
                     }
                 }
                 return resampled;
