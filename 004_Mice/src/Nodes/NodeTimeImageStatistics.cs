@@ -423,9 +423,9 @@ namespace Mice.Nodes
                                     imskew[x, y, z] = (float)temp;
                                 }
 
-                                // Adjusted skewness is derived from the stored float skewness,
-                                // which may already be replaced by UnNum.
-                                temp = Image4DFloat.AdjustedSkewness(temporalValues, imskew[x, y, z]);
+                                // Adjusted skewness is derived from the stored float skewness;
+                                // where that is undefined, so is the adjusted one.
+                                temp = double.IsNaN(temp) ? double.NaN : Image4DFloat.AdjustedSkewness(temporalValues, imskew[x, y, z]);
 
                                 if (double.IsNaN(temp))
                                 {
@@ -453,7 +453,7 @@ namespace Mice.Nodes
                                     imekurt[x, y, z] = imkurt[x, y, z] - 3;
                                 }
 
-                                temp = Image4DFloat.KurtosisUnbiased(temporalValues, imkurt[x, y, z]);
+                                temp = double.IsNaN(temp) ? double.NaN : Image4DFloat.KurtosisUnbiased(temporalValues, imkurt[x, y, z]);
 
                                 if (double.IsNaN(temp))
                                 {
