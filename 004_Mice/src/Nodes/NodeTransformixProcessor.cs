@@ -609,9 +609,11 @@ namespace Mice.Nodes
                         }
                         else
                         {
-                            // File n_m names file n+1_m as its initial transform, so for example
+                            // File n_m names file n+1_m as its initial transform, or the last set of level n+1
+                            // when that level has fewer sets, so for example
                             // tansformixparameters_0_0 chains to 1_0, then 2_0 and so on.
-                            item["InitialTransformParametersFileName"] = new List<string> { "\"" + Path.Combine(workDirectory, "tansformixparameters_" + (fileCounter + 1).ToString() + "_" + fileCounter2.ToString() + ".txt") + "\"" };
+                            int nextSetCount = k < transformDepth ? transform.InitialTransform.TransformParameters.Count : this.GetNumberedInput("Transformix", j - 1).GetValue<TransformixParameter>().TransformParameters.Count;
+                            item["InitialTransformParametersFileName"] = new List<string> { "\"" + Path.Combine(workDirectory, "tansformixparameters_" + (fileCounter + 1).ToString() + "_" + Math.Min(fileCounter2, nextSetCount - 1).ToString() + ".txt") + "\"" };
                         }
                         item.WriteTo(Path.Combine(workDirectory, "tansformixparameters_" + fileCounter.ToString() + "_" + fileCounter2.ToString() + ".txt"));
                         fileCounter2++;
@@ -624,6 +626,7 @@ namespace Mice.Nodes
             }
 
             // Create jobs
+            this.jobs = new List<TransformixJob>();
             if (!this.Aborting)
             {
                 for (int i=0; i < this.numImages; i++)
@@ -647,7 +650,7 @@ namespace Mice.Nodes
                             // With per-frame transforms, frame t uses set t until the sets run
                             // out, then keeps the last one; for example three sets and five frames
                             // give 0, 1, 2, 2, 2.
-                            if (transformIndex < transformixParameters.Count - 1)
+                            if (transformIndex < this.GetNumberedInput("Transformix", this.numTransforms).GetValue<TransformixParameter>().TransformParameters.Count - 1)
                             {
                                 transformIndex++;
                             }
@@ -656,7 +659,11 @@ namespace Mice.Nodes
                 }
                 try
                 {
-                    this.Process();
+                    if (!this.Process())
+                    {
+                        DeleteWorkDir();
+                        return;
+                    }
                 }
                 catch(Exception e)
                 {
