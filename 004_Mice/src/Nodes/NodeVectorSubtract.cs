@@ -101,7 +101,9 @@ namespace Mice.Nodes
                 List<Image4DVector3> subtractFrom = Inputs["Subtract"].GetValues<Image4DVector3>();
 
                 // Make sure all the images are compatible.
-                if (!Image4D.IsAllSizeCompatible4D(subtractFrom))
+                List<Image4DVector3> allImages = new List<Image4DVector3>(subtractFrom);
+                allImages.Add(input);
+                if (!Image4D.IsAllSizeCompatible4D(allImages))
                 {
                     throw new Exception("Matrix sizes not compatible.");
                 }
