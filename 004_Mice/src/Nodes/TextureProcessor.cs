@@ -260,8 +260,8 @@ namespace Mice.Nodes
                 Index = i + 2;
                 toReturn[0] += Math.Pow(Index - sumAverage[0], 2) * Parameters.PXPlusY[i];
                 // Index - 1 is mapped onto [0, 2] relative to 2N - 1. With N = 4 and i = 0, this
-                // gives 1/7.
-                toReturn[1] += Math.Pow((Index - 1) / (2 * Parameters.N - 1) - sumAverage[1], 2) * Parameters.PXPlusYDelta[i] * Parameters.DXPlusY;
+                // gives 2/7.
+                toReturn[1] += Math.Pow(2 * (Index - 1) / (2 * Parameters.N - 1) - sumAverage[1], 2) * Parameters.PXPlusYDelta[i] * Parameters.DXPlusY;
             }
 
             return toReturn;
