@@ -272,6 +272,8 @@ namespace Mice.Notes
                 g.DrawString((string)Text, nodeFontDescription, nodeTextBrush, textRect, StringFormat.GenericDefault);
             }
 
+            if (NoteBitmap != null)
+                NoteBitmap.Dispose();
             NoteBitmap = noteBitmap;
         }
 
