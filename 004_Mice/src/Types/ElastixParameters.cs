@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -173,8 +174,8 @@ namespace Mice.Types
         }
 
         /// <summary>
-        /// Parsing uses the current culture, so a decimal-comma culture reads "0.5" differently
-        /// from text written with a point.
+        /// Parsing uses the invariant culture, so "0.5" is read with a point decimal separator
+        /// whatever the current culture.
         /// </summary>
         public double[] GetOrigin()
         {
@@ -182,9 +183,9 @@ namespace Mice.Types
             {
                 return new double[]
                 {
-                double.Parse(Parameters["Origin"][0]),
-                double.Parse(Parameters["Origin"][1]),
-                double.Parse(Parameters["Origin"][2])
+                double.Parse(Parameters["Origin"][0], CultureInfo.InvariantCulture),
+                double.Parse(Parameters["Origin"][1], CultureInfo.InvariantCulture),
+                double.Parse(Parameters["Origin"][2], CultureInfo.InvariantCulture)
                 };
             }
             else
@@ -200,9 +201,9 @@ namespace Mice.Types
             {
                 return new double[]
                 {
-                    double.Parse(Parameters["Spacing"][0]),
-                    double.Parse(Parameters["Spacing"][1]),
-                    double.Parse(Parameters["Spacing"][2])
+                    double.Parse(Parameters["Spacing"][0], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Spacing"][1], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Spacing"][2], CultureInfo.InvariantCulture)
                 };
             }
             else
@@ -219,15 +220,15 @@ namespace Mice.Types
             if (Parameters.ContainsKey("Direction") && Parameters["Direction"] != null)
             {
                 return new double[] {
-                    double.Parse(Parameters["Direction"][0]),
-                    double.Parse(Parameters["Direction"][1]),
-                    double.Parse(Parameters["Direction"][2]),
-                    double.Parse(Parameters["Direction"][3]),
-                    double.Parse(Parameters["Direction"][4]),
-                    double.Parse(Parameters["Direction"][5]),
-                    double.Parse(Parameters["Direction"][6]),
-                    double.Parse(Parameters["Direction"][7]),
-                    double.Parse(Parameters["Direction"][8])
+                    double.Parse(Parameters["Direction"][0], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][1], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][2], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][3], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][4], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][5], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][6], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][7], CultureInfo.InvariantCulture),
+                    double.Parse(Parameters["Direction"][8], CultureInfo.InvariantCulture)
                 };
             }
             else
