@@ -1525,7 +1525,7 @@ namespace Mice.Types
                 }),
                 new VectorDouble(new double[] {
                     image.VoxelSizeX, image.VoxelSizeY, image.VoxelSizeZ
-                }), new VectorDouble(image.Position.ToArray()), new VectorDouble(image.Orientation.ToArrayColumnMajor())));
+                }), new VectorDouble(image.GetCenterOfVoxel(0, 0, slice).ToArray()), new VectorDouble(image.Orientation.ToArrayColumnMajor())));
 
             image2.MakeUnique();
 
@@ -2277,7 +2277,7 @@ namespace Mice.Types
 
             for (int i = 0; i < image.Count; i++)
             {
-                image[i] = (float)dataFrame[i];
+                image[i] = (float)(uint)dataFrame[i];
             }
 
             return image;
@@ -2295,7 +2295,7 @@ namespace Mice.Types
 
             for (int i = 0; i < image.Count; i++)
             {
-                image[i] = (float)dataFrame[i];
+                image[i] = (float)(ushort)dataFrame[i];
             }
 
             return image;
@@ -2758,7 +2758,7 @@ namespace Mice.Types
 
             // The first frame of the reference defines the output grid. Each frame of the input is
             // then resampled onto it one at a time.
-            resampler.SetReferenceImage(reference.ToItkImage());
+            resampler.SetReferenceImage(reference.ToItkImage(0));
 
             List<Image> frames = new List<Image>();
             List<Image> resampledFrames = new List<Image>();
