@@ -487,9 +487,8 @@ namespace Mice.Types
         /// <returns></returns>
         public double SD()
         {
-            // The cast to int truncates the square root. An SD of 0.48 is returned as 0, and any
-            // mask gives 0 here unless the variance is at least 1.
-            return (int)Math.Sqrt(Variance());
+            // The square root of the variance is returned unrounded, so an SD of 0.48 stays 0.48.
+            return Math.Sqrt(Variance());
         }
 
         /// <summary>
@@ -549,8 +548,8 @@ namespace Mice.Types
         /// <returns></returns>
         public static double SD(int[] voxels)
         {
-            // Same integer truncation as the instance SD.
-            return (int)Math.Sqrt(Variance(voxels));
+            // Same unrounded square root as the instance SD.
+            return Math.Sqrt(Variance(voxels));
         }
 
         /// <summary>
