@@ -325,17 +325,15 @@ namespace Mice.Types
         /// <returns></returns>
         public override byte[] GetByteArray(int precision)
         {
-            var realtemp = CloneReal().GetByteArray();
-            var imaginarytemp = CloneImaginary().GetByteArray();
-            // Each byte is rounded as a double, so the values in real and imaginary are doubles
-            // rather than bytes.
-            var real = realtemp.Select(d => Math.Round((double)d, precision)).ToArray();
-            var imaginary = imaginarytemp.Select(d => Math.Round((double)d, precision)).ToArray();
+            var realtemp = CloneReal().GetByteArray(precision);
+            var imaginarytemp = CloneImaginary().GetByteArray(precision);
+            // Each half is rounded voxel data as Image4DFloat.GetByteArray(precision) produces it.
+            var real = realtemp;
+            var imaginary = imaginarytemp;
             var bytes = new byte[real.Length + imaginary.Length];
-            // BlockCopy counts bytes, not elements. Here real.Length is the number of doubles, so
-            // only the first real.Length bytes of the double data are copied, and the imaginary
-            // half starts at that same byte offset.
-            Buffer.BlockCopy(real.ToArray(), 0, bytes, 0, real.Length);
+            // BlockCopy counts bytes, and both arrays are byte arrays, so the imaginary half
+            // starts right after the real half.
+            Buffer.BlockCopy(real, 0, bytes, 0, real.Length);
             Buffer.BlockCopy(imaginary, 0, bytes, real.Length, imaginary.Length);
             return bytes;
         }
