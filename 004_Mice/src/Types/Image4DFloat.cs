@@ -382,13 +382,13 @@ namespace Mice.Types
         }
 
         /// <summary>
-        /// The factor is sqrt(N(N - 1)) / (N - 1). Example: N = 10 gives sqrt(90) / 9, about 1.054
+        /// The factor is sqrt(N(N - 1)) / (N - 2). Example: N = 10 gives sqrt(90) / 8, about 1.186
         /// times the input skewness.
         /// </summary>
         public static float AdjustedSkewness(IEnumerable<float> voxels, double skewness)
         {
             double N = voxels.Where(n => float.IsNaN(n) == false).Count();
-            return (float)(Math.Sqrt(N * (N - 1)) / (N - 1) * skewness);
+            return (float)(Math.Sqrt(N * (N - 1)) / (N - 2) * skewness);
         }
 
         public static float Median(IEnumerable<float> voxels)
@@ -725,9 +725,10 @@ namespace Mice.Types
             for (int i = startIndex; i < endIndex + 1; i++)
             {
                 // Math.Round rounds halves to even by default: 2.5 becomes 2 and 3.5 becomes 4.
-                v = (int)(Math.Round(Voxels[i]) - intercept);
-                // Values above 65535 are clamped to it before the cast to ushort.
+                v = (int)((Math.Round(Voxels[i]) - intercept) / slope);
+                // Values are clamped to the range 0 to 65535 before the cast to ushort.
                 v = v > 65535 ? 65535 : v;
+                v = v < 0 ? 0 : v;
                 b = BitConverter.GetBytes((ushort)v);
                 bytes[j] = b[0];
                 bytes[j + 1] = b[1];
