@@ -651,7 +651,7 @@ namespace Mice.Types
 
         /// <summary>
         /// Returns the integer mean coordinate and how many pixels were set. An empty mask makes
-        /// count zero and the division throws DivideByZeroException. Islands from GetIslands always
+        /// count zero and gives a centroid of (0, 0). Islands from GetIslands always
         /// hold at least one pixel.
         /// </summary>
         static int[] GetCentroid(bool[,] a, out int count) {
@@ -670,8 +670,8 @@ namespace Mice.Types
                     }
                 }
             }
-            centroidx = centroidx / count;
-            centroidy = centroidy / count;
+            centroidx = count > 0 ? centroidx / count : 0;
+            centroidy = count > 0 ? centroidy / count : 0;
 
             return new int[] { centroidx, centroidy};
         }
