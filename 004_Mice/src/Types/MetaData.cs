@@ -429,9 +429,8 @@ namespace Mice.Types
 		/// <param name="value">The value.</param>
 		public void AddOrUpdateValue(string path, object value)
 		{
-			// Contains looks at every frame, while Add and the update below act on the first
-			// frame.
-			if (!Contains(path))
+			// The check, Add and the update below all act on the first frame.
+			if (!MetaNodes[0].Contains(path))
 			{
 				Add(path, value);
 				return;
