@@ -175,12 +175,11 @@ namespace Mice.Types
             MetaNode m = new MetaNode(name, value, parent);
 
             //Add to directory if no other node has the same name
-            if (!nodes.ContainsKey(name))
+            if (!nodes.ContainsKey(m.Name))
             {
-                // The key is the trimmed Name of the new node, while the duplicate check above
-                // used the untrimmed argument; " a" passes the check when "a" exists and then
-                // fails inside Dictionary.Add with an ArgumentException.
-                nodes.Add(name, m);
+                // The key is the trimmed Name of the new node, which the duplicate check above
+                // also uses.
+                nodes.Add(m.Name, m);
             }
             else
             {
