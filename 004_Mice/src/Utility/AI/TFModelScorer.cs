@@ -58,7 +58,7 @@ namespace Mice.Utility.AI
             IDataView data = mlContext.Data.CreateTextLoader<ImageNetData>(separatorChar: ',', hasHeader: true).Load(Directory.GetFiles(DataFolder));
 
             //Sequential transform pipeline
-            var pipeline = mlContext.Transforms.LoadImages(outputColumnName: InTensorName, imageFolder: DataFolder, inputColumnName: nameof(ImageNetData.ImagePath))
+            var pipeline = mlContext.Transforms.LoadImages(outputColumnName: InTensorName, imageFolder: null, inputColumnName: nameof(ImageNetData.ImagePath))
                     .Append(mlContext.Transforms.ConvertToGrayscale(InTensorName, InTensorName)) //Image loaded has 3 bytes per pixel (RGB), but TF model only needs 1 byte for gray (R=G=B) 
                     .Append(mlContext.Transforms.ResizeImages(inputColumnName: InTensorName, outputColumnName: InTensorName, imageWidth: InWidth, imageHeight: InHeight, resizing: ImageResizingEstimator.ResizingKind.IsoCrop))
                     .Append(mlContext.Transforms.ExtractPixels(outputColumnName: InTensorName, colorsToExtract: ImagePixelExtractingEstimator.ColorBits.Red, scaleImage: NSscale))
