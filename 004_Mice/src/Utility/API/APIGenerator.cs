@@ -7,6 +7,7 @@ using Mice.Types;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -365,9 +366,9 @@ namespace Mice.Utility.API
                 if (type == typeof(PathString) || type == typeof(FileString))
                 {
                     // Paths use verbatim strings so backslashes need no escaping.
-                    return "@\"" + value.ToString() + "\"";
+                    return "@\"" + (value.ToString() ?? "").Replace("\"", "\"\"") + "\"";
                 }
-                return "\"" + value.ToString() + "\"";
+                return "\"" + (value.ToString() ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             }
             if (type_conv == typeof(DateTime))
             {
@@ -381,9 +382,9 @@ namespace Mice.Utility.API
                 {
                     return "float.PositiveInfinity";
                 }
-                // Formatting follows the current culture, so a comma decimal separator produces
-                // invalid source.
-                return value.ToString() + "f";
+                // Formatting uses the invariant culture, so the decimal separator is always a
+                // point.
+                return ((Single)value).ToString(CultureInfo.InvariantCulture) + "f";
             }
             if (type_conv == typeof(double))
             {
@@ -391,7 +392,7 @@ namespace Mice.Utility.API
                 {
                     return "double.PositiveInfinity";
                 }
-                return value.ToString();
+                return ((double)value).ToString(CultureInfo.InvariantCulture);
             }
 
             return value.ToString();
