@@ -325,7 +325,7 @@ namespace Mice.Utility.DataManagement
             }
 
             // Drops the last ';' so the selected name follows '|' directly, e.g. "A;srv;db|A".
-            retVal = retVal.TrimEnd(';');
+            if (retVal.EndsWith(";")) retVal = retVal.Substring(0, retVal.Length - 1);
 
             if (SelectedConnection != null)
                 retVal += "|" + SelectedConnection.Name;
