@@ -207,7 +207,7 @@ namespace Mice.Utility.DataManagement
 
                         if (currentIndex < 0 || currentIndex >= patientDict.Count)
                         {
-                            toRemove.Add(pair.Key);
+                            toRemove.Add(patientDict.ElementAt(i).Key);
                             break;
                         }
 
@@ -232,7 +232,7 @@ namespace Mice.Utility.DataManagement
                         }
                         if (!foundBinding)
                         {
-                            toRemove.Add(pair.Key);
+                            toRemove.Add(patientDict.ElementAt(i).Key);
                         }
                     }
 
@@ -242,6 +242,7 @@ namespace Mice.Utility.DataManagement
                 {
                     patientDict.Remove(item);
                 }
+                toRemove.Clear();
             }
 
 
@@ -1169,7 +1170,12 @@ namespace Mice.Utility.DataManagement
                     if (!patientIndexDict.ContainsKey(patientID))
                     {
 
-                        if (NonQuery("INSERT INTO Patient (ID, Name) VALUES ('" + patientID + "', '" + GetString(DicomTag.PatientName, dataset).Replace("^", " ").Replace("  ", " ").Replace("   ", " ").Replace("    ", " ").Trim() + "')"))
+                        DataTable dtPatient = ProcessQuery("SELECT PatientID FROM Patient WHERE ID = @p0", patientID);
+                        if (dtPatient.Rows.Count > 0)
+                        {
+                            patientIndexDict.Add(patientID, dtPatient.Rows[0][0].ToString());
+                        }
+                        else if (NonQuery("INSERT INTO Patient (ID, Name) VALUES ('" + patientID + "', '" + GetString(DicomTag.PatientName, dataset).Replace("^", " ").Replace("  ", " ").Replace("   ", " ").Replace("    ", " ").Trim() + "')"))
                         {
                             patientIndexDict.Add(patientID, GetLastID());
                         }
