@@ -182,14 +182,14 @@ namespace Mice.Utility.DataManagement
                                 }
                                 if (!found)
                                 {
-                                    removeNames.Add(item.Key);
+                                    removeNames.Add(studies.ElementAt(i).Key);
                                 }
                             }
                             else
                             {
                                 // An offset that falls outside the patient's study range ends the
                                 // check of the other groups for this study.
-                                removeNames.Add(item.Key);
+                                removeNames.Add(studies.ElementAt(i).Key);
                                 break;
                             }
                         }
@@ -708,7 +708,7 @@ namespace Mice.Utility.DataManagement
         /// </summary>
         public override DataFile GetFile(string fileID)
         {
-            DataFile dataFile = new DataFile();
+            DataFile dataFile = null;
             int tries = 10;
             for (int i = 0; i < tries; i++)
             {
@@ -728,7 +728,11 @@ namespace Mice.Utility.DataManagement
                                 reader.Read();
 
                                 IDataRecord record = (IDataRecord)reader;
-                                if (this.useZip)
+                                if (!this.useFilestream)
+                                {
+                                    dataFile = DataFile.Create(DicomFile.Open(this.GetFilePath(fileID)), (string)record[3], (int)record[2], (int)record[0]);
+                                }
+                                else if (this.useZip)
                                 {
                                     dataFile = DataFile.Create(UnZipStream(reader.GetStream(7)), (string)record[3], (int)record[2], (int)record[0]);
                                 } else
@@ -773,7 +777,10 @@ namespace Mice.Utility.DataManagement
                 cmd.Parameters.AddWithValue(@"softwareVersion", softwareVersion);
                 cmd.Parameters.AddWithValue(@"value", value);
 
-                NonQuery(cmd);
+                if (!NonQuery(cmd))
+                {
+                    throw new Exception("Could not store tag value for series " + seriesId);
+                }
             }
         }
 
@@ -787,7 +794,10 @@ namespace Mice.Utility.DataManagement
                 cmd.Parameters.AddWithValue(@"softwareId", softwareId);
                 cmd.Parameters.AddWithValue(@"softwareVersion", softwareVersion);
 
-                NonQuery(cmd);
+                if (!NonQuery(cmd))
+                {
+                    throw new Exception("Could not store tag value for series " + seriesId);
+                }
             }
         }
 
@@ -802,7 +812,10 @@ namespace Mice.Utility.DataManagement
                 cmd.Parameters.AddWithValue(@"tagId", tagId);
                 cmd.Parameters.AddWithValue(@"seriesId", seriesId);
 
-                NonQuery(cmd);
+                if (!NonQuery(cmd))
+                {
+                    throw new Exception("Could not store tag value for series " + seriesId);
+                }
             }
         }
 
@@ -816,7 +829,10 @@ namespace Mice.Utility.DataManagement
                 cmd.Parameters.AddWithValue(@"tagId", tagId);
                 cmd.Parameters.AddWithValue(@"seriesId", seriesId);
 
-                NonQuery(cmd);
+                if (!NonQuery(cmd))
+                {
+                    throw new Exception("Could not store tag value for series " + seriesId);
+                }
             }
         }
 
@@ -841,13 +857,13 @@ namespace Mice.Utility.DataManagement
                 case "Numeric":
                     if (tagValueRow == null)
                     {
-                        this.InsertSeriesTagValue("NumericValue", tagId, seriesId, softwareId, softwareVersion, value.ToString());
+                        this.InsertSeriesTagValue("NumericValue", tagId, seriesId, softwareId, softwareVersion, ((double)value).ToString(CultureInfo.InvariantCulture));
                     }
                     else
                     {
                         if (update)
                         {
-                            this.UpdateSeriesTagValue("NumericValue", tagId, seriesId, softwareId, softwareVersion, value.ToString());
+                            this.UpdateSeriesTagValue("NumericValue", tagId, seriesId, softwareId, softwareVersion, ((double)value).ToString(CultureInfo.InvariantCulture));
                         }
                         else
                         {
@@ -1080,7 +1096,7 @@ namespace Mice.Utility.DataManagement
 
         public override List<DataFile> GetSeriesFiles(string seriesID)
         {
-            List<DataFile> dataFiles = new List<DataFile>();
+            List<DataFile> dataFiles = null;
             int tries = 10;
             for (int i = 0; i < tries; i++)
             {
@@ -1090,6 +1106,7 @@ namespace Mice.Utility.DataManagement
                     conn.Open();
                     try
                     {
+                        dataFiles = new List<DataFile>();
                         string query = "SELECT * FROM [dbo].[File] WHERE [dbo].[File].[SeriesID] = @seriesID";
                         using (SqlCommand command = new SqlCommand(
                             query, conn))
@@ -1100,7 +1117,11 @@ namespace Mice.Utility.DataManagement
                                 while (reader.Read())
                                 {
                                     IDataRecord record = (IDataRecord)reader;
-                                    if (this.useZip)
+                                    if (!this.useFilestream)
+                                    {
+                                        dataFiles.Add(DataFile.Create(DicomFile.Open(this.GetFilePath(record[0].ToString())), (string)record[3], (int)record[2], (int)record[0]));
+                                    }
+                                    else if (this.useZip)
                                     {
                                         dataFiles.Add(DataFile.Create(UnZipStream(reader.GetStream(7)), (string)record[3], (int)record[2], (int)record[0]));
                                     } else
@@ -1113,6 +1134,7 @@ namespace Mice.Utility.DataManagement
                     }
                     catch
                     {
+                        dataFiles = null;
                         conn.Close();
                         throw new Exception("Could not open series '" + seriesID + "' ");
                     }
