@@ -84,6 +84,10 @@ namespace Mice.Utility.DataManagement
                 this.dbConnection.Close();
                 throw new Exception("Can't select from database.");
             }
+            finally
+            {
+                this.dbConnection.Close();
+            }
 
             this.dbConnection.Close();
             return dataTable;
@@ -152,6 +156,10 @@ namespace Mice.Utility.DataManagement
                 // caller gets only the generic message, not the SQLite error.
                 this.dbConnection.Close();
                 throw new Exception("Can't select from database.");
+            }
+            finally
+            {
+                this.dbConnection.Close();
             }
 
             this.dbConnection.Close();
