@@ -43,6 +43,9 @@ namespace Mice.Utility.Dicom
             {26, "yyyyMMdd HHmmss.ffffffffff"},
         };
 
+        private static string GetDateFormat(int length)
+            => dateStrings.TryGetValue(length, out var format) ? format : string.Empty;
+
 
         /// <summary>
         /// Returns null for any manufacturer not matched below, so callers must handle a missing
@@ -177,21 +180,20 @@ namespace Mice.Utility.Dicom
 
 
         /// <summary>
-        /// dateStrings is indexed by length, so an input whose length has no entry throws
-        /// KeyNotFoundException before any fallback runs.
+        /// dateStrings is indexed by length; an input whose length has no entry skips the exact
+        /// format and goes on to the fallbacks.
         /// </summary>
         public static DateTime GetDateTime(string input)
         {
-            if (DateTime.TryParseExact(input, dateStrings[input.Length], enUS, DateTimeStyles.None, out var DateTimeValue))
+            if (DateTime.TryParseExact(input, GetDateFormat(input.Length), enUS, DateTimeStyles.None, out var DateTimeValue))
                 return DateTimeValue;
 
             //Sometimes the date contains double spaces, awkward
-            if (DateTime.TryParseExact(input.Replace("  ", " "), dateStrings[input.Length], enUS, DateTimeStyles.None, out DateTimeValue))
+            if (DateTime.TryParseExact(input.Replace("  ", " "), GetDateFormat(input.Replace("  ", " ").Length), enUS, DateTimeStyles.None, out DateTimeValue))
                 return DateTimeValue;
 
-            // The format is still chosen from the original length, not from the length after the
-            // spaces are collapsed.
-            if (DateTime.TryParseExact(input.Replace("   ", " "), dateStrings[input.Length], enUS, DateTimeStyles.None, out DateTimeValue))
+            // The format is chosen from the length after the spaces are collapsed.
+            if (DateTime.TryParseExact(input.Replace("   ", " "), GetDateFormat(input.Replace("   ", " ").Length), enUS, DateTimeStyles.None, out DateTimeValue))
                 return DateTimeValue;
 
 
