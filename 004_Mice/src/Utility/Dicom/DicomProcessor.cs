@@ -1035,8 +1035,8 @@ namespace Mice.Utility.Dicom
                             kvp.Value.Add(i);
                         }
                         Dictionary<DateTime, List<int>> filesbytime3 = new Dictionary<DateTime, List<int>>();
-                        // If neither TriggerTime nor ContentTime is present, filesbytime3 stays
-                        // empty and no time points are produced.
+                        // If neither TriggerTime nor ContentTime is present, the placeholder groups
+                        // of filesbytime2 are kept in identifier order.
                         if (dcmFiles[0].Dataset.Contains(DicomTag.TriggerTime))
                         {
                             foreach (KeyValuePair<DateTime, List<int>> kvp in filesbytime2)
@@ -1063,6 +1063,10 @@ namespace Mice.Utility.Dicom
                             {
                                 filesbytime3.Add(contentTimes[0] + dcmFiles[kvp.Value.First()].Dataset.Get<DateTime>(DicomTag.ContentTime, 0).TimeOfDay, kvp.Value);
                             }
+                        }
+                        else
+                        {
+                            filesbytime3 = filesbytime2;
                         }
                         filesbytime = filesbytime3;
                         if (node != null)
@@ -1237,7 +1241,7 @@ namespace Mice.Utility.Dicom
                         try
                         {
                             // GetSingleValue throws if ContentTime cannot be read. The loop then
-                            // stops, and the partial grouping usually fails the count check below.
+                            // stops and the grouping is discarded, so the count check below fails.
                             DateTime contentTime = file.Dataset.GetSingleValue<DateTime>(DicomTag.ContentTime);
                             if (!filesbytime2.ContainsKey(contentTime))
                             {
@@ -1249,6 +1253,7 @@ namespace Mice.Utility.Dicom
                         }
                         catch
                         {
+                            filesbytime2.Clear();
                             break;
                         }
                     }
