@@ -78,9 +78,11 @@ namespace Mice.Utility.Documentation
 
                 foreach (string filePath in Directory.GetFiles(cSharpFolder, "*.cs", SearchOption.AllDirectories))
                 {
-                    // Keys on the bare file name, so two .cs files with the same name in different
-                    // folders make Add throw.
-                    codeDict.Add(new FileInfo(filePath).Name, filePath);
+                    // Keys on the bare file name; when two .cs files share a name in different
+                    // folders, the first one found is kept.
+                    string codeFileName = new FileInfo(filePath).Name;
+                    if (!codeDict.ContainsKey(codeFileName))
+                        codeDict.Add(codeFileName, filePath);
                 }
 
                 string[] docFiles = Directory.GetFiles(docFolder, "*.md", SearchOption.AllDirectories);
