@@ -17,8 +17,8 @@ namespace Mice.Utility.GPU
             {
                 var name = obj["Name"].ToString();
                 // Despite its name this holds megabytes. AdapterRAM is a 32-bit WMI field, so
-                // cards above 4 GB may report less; a null value throws here.
-                double ramBytes = (((double)(long.Parse(obj["AdapterRAM"].ToString())) / 1024) / 1024);
+                // cards above 4 GB may report less; a missing value is shown as 0 MB.
+                double ramBytes = (((double)(long.Parse((obj["AdapterRAM"] ?? 0).ToString())) / 1024) / 1024);
                 double ramGB = ramBytes / 1024;
                 string gpuram = "";
                 // Shows GB with one decimal from 1 GB up, otherwise whole MB.
