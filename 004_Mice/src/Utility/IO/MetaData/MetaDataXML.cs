@@ -95,6 +95,7 @@ namespace Mice.Utility.IO.MetaData
                             metaNode.ValueType = typeof(double);
                             break;
                         case "bool":
+                        case "boolean":
                             metaNode.ValueType = typeof(bool);
                             break;
                         case "dictionary":
@@ -192,6 +193,7 @@ namespace Mice.Utility.IO.MetaData
                         metaValue = double.Parse(node.Value.ToString(), CultureInfo.InvariantCulture);
                         break;
                     case "bool":
+                    case "boolean":
                         // Any text other than a case-insensitive "true" reads as false.
                         metaValue = node.Value.ToString().ToLower() == "true" ? true : false;
                         break;
@@ -232,8 +234,7 @@ namespace Mice.Utility.IO.MetaData
                 if (metaNode.ValueType != null)
                 {
                     // ValueType.Name gives "String", "Double" or "Boolean". ReadXml recognises
-                    // "string" and "double" but not "boolean", so bool values do not survive a
-                    // round trip.
+                    // "string", "double" and "boolean", so these values survive a round trip.
                     writer.WriteAttributeString("Type", metaNode.ValueType.Name);
                 }
 
