@@ -20,12 +20,12 @@ namespace Mice.Utility.IO.Nifti
             flipItkImageFilter.SetFlipAxes(new itk.simple.VectorBool(new bool[] { false, true, false }));
             
 
-            // A failed flip on a single frame is ignored, and the image is then written unflipped.
+            // A failed flip on a single frame is passed on to the caller, and nothing is written.
             if (image.SizeT == 1)
             {
                 try {
                     img = flipItkImageFilter.Execute(img);
-                } catch { }
+                } catch { throw; }
             }
             else
             {
@@ -73,8 +73,8 @@ namespace Mice.Utility.IO.Nifti
             flipItkImageFilter.SetFlipAxes(new itk.simple.VectorBool(new bool[] { false, true, false }));
             
 
-            // Any image that is not 4D gets one flip; if the flip or copy fails, the placeholder
-            // image is returned.
+            // Any image that is not 4D gets one flip; if the flip or copy fails, the error is
+            // passed on to the caller.
             if (image2.GetDimension() != 4)
             {
 
@@ -83,7 +83,7 @@ namespace Mice.Utility.IO.Nifti
                     image2 = flipItkImageFilter.Execute(image2);
                     image = Image4D.CopyVoxels(image, image2);
                 }
-                catch { }
+                catch { throw; }
             }
             else
             {
