@@ -82,9 +82,9 @@ namespace Mice.Utility.IO.Nifti
                        bb = 2 * quaternC * quaternD + 2 * quaternA * quaternB,
                        cb = quaternA * quaternA + quaternD * quaternD - quaternC * quaternC - quaternB * quaternB;
 
-                // The terms are placed in a custom order rather than row by row; keep it in step
+                // The terms are placed row by row, as the sform rows are below; keep it in step
                 // with how Matrix3 is used.
-                orientation = new Matrix3(ar, ag, ab, cb, bb, cr, cg, bg, br);
+                orientation = new Matrix3(ar, br, cr, ag, bg, cg, ab, bb, cb);
             }
             else if (header.GetSFormCode() > 0)
             {
@@ -93,13 +93,13 @@ namespace Mice.Utility.IO.Nifti
                 double[] srow_y = header.GetSRowY();
                 double[] srow_z = header.GetSRowZ();
 
-                // Dividing each row by one spacing value removes the scaling; e.g. a row of 2, 0,
-                // 0 with spacing 2 becomes 1, 0, 0.
+                // Dividing each column by its spacing value removes the scaling; e.g. a row of 2, 0,
+                // 0 with spacing 2 along the first axis becomes 1, 0, 0.
                 for(int i = 0; i < 3; i++)
                 {
-                    srow_x[i] /= voxelSize[0];
-                    srow_y[i] /= voxelSize[1];
-                    srow_z[i] /= voxelSize[2];
+                    srow_x[i] /= voxelSize[i];
+                    srow_y[i] /= voxelSize[i];
+                    srow_z[i] /= voxelSize[i];
                 }
 
 
