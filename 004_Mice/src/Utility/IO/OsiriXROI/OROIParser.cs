@@ -1,6 +1,7 @@
 using Mice.LinearAlgebra;
 using Mice.Types;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -27,11 +28,11 @@ namespace Mice.Utility.IO.OsiriXROI
                         string[] coord = pElement.Value.ToString().Replace("{", "").Replace("}", "").Split(',');
                         if (coord.Length == 2)
                         {
-                            poly.Add(new Vector3(double.Parse(coord[0]), double.Parse(coord[1]),0));
+                            poly.Add(new Vector3(double.Parse(coord[0], CultureInfo.InvariantCulture), double.Parse(coord[1], CultureInfo.InvariantCulture),0));
                         }
                         else if (coord.Length == 3)
                         {
-                            poly.Add(new Vector3(double.Parse(coord[0]), double.Parse(coord[1]), double.Parse(coord[2])));
+                            poly.Add(new Vector3(double.Parse(coord[0], CultureInfo.InvariantCulture), double.Parse(coord[1], CultureInfo.InvariantCulture), double.Parse(coord[2], CultureInfo.InvariantCulture)));
                         }
                     }
                 }
