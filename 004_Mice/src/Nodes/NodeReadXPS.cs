@@ -50,7 +50,7 @@ namespace Mice.Nodes
             IMatFile matfile;
             // The MAT file is fully read while the stream is open; the variables are used after it
             // closes.
-            using(FileStream fileStream = new FileStream(file, FileMode.Open))
+            using(FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
             {
                 var matFileReader = new MatFileReader(fileStream);
                 matfile = matFileReader.Read();

@@ -273,7 +273,7 @@ namespace Mice.Utility.MHD
 
             // A file name with no directory part gives an empty directory name here, and
             // Directory.Exists then reports false for it.
-            if (!Directory.Exists(Path.GetDirectoryName(mhdFilename)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(mhdFilename)) && !Directory.Exists(Path.GetDirectoryName(mhdFilename)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(mhdFilename));
             }
@@ -851,7 +851,7 @@ namespace Mice.Utility.MHD
             }
             // bind read into the appropriate image type... :-(
 
-            using (FileStream stream = new FileStream(rawFile, FileMode.Open))
+            using (FileStream stream = new FileStream(rawFile, FileMode.Open, FileAccess.Read))
             {
                 if (imageType == typeof(Image4DFloat))
                 {
@@ -1214,8 +1214,8 @@ namespace Mice.Utility.MHD
                     switch (elementType)
                     {
                         case "met_float":
-                            // Only float images stored as met_float honour the channel layout.
-                            // Every other element type is read sequentially, frame after frame.
+                            // Float images honour the channel layout for every element type. The
+                            // other cases map each read position through ChannelIndex.
                             if (channelImage)
                             {
                                 // The channel image data is interleaved per voxel, with all frames
@@ -1245,14 +1245,14 @@ namespace Mice.Utility.MHD
                             {
                                 // A double is narrowed to float, so precision beyond float is
                                 // lost.
-                                img[i] = (float)br.ReadDouble();
+                                img[ChannelIndex(img, i, channelImage)] = (float)br.ReadDouble();
                             }
                             break;
 
                         case "met_int":
                             for (int i = 0; i < img.Count; i++)
                             {
-                                img[i] = (float)br.ReadInt32();
+                                img[ChannelIndex(img, i, channelImage)] = (float)br.ReadInt32();
                             }
                             break;
 
@@ -1261,35 +1261,35 @@ namespace Mice.Utility.MHD
                             {
                                 // Values above 2^24 lose exact integer precision when stored as
                                 // float.
-                                img[i] = (float)br.ReadUInt32();
+                                img[ChannelIndex(img, i, channelImage)] = (float)br.ReadUInt32();
                             }
                             break;
 
                         case "met_short":
                             for (int i = 0; i < img.Count; i++)
                             {
-                                img[i] = (float)br.ReadInt16();
+                                img[ChannelIndex(img, i, channelImage)] = (float)br.ReadInt16();
                             }
                             break;
 
                         case "met_ushort":
                             for (int i = 0; i < img.Count; i++)
                             {
-                                img[i] = (float)br.ReadUInt16();
+                                img[ChannelIndex(img, i, channelImage)] = (float)br.ReadUInt16();
                             }
                             break;
 
                         case "met_char":
                             for (int i = 0; i < img.Count; i++)
                             {
-                                img[i] = br.ReadSByte();
+                                img[ChannelIndex(img, i, channelImage)] = br.ReadSByte();
                             }
                             break;
 
                         case "met_uchar":
                             for (int i = 0; i < img.Count; i++)
                             {
-                                img[i] = br.ReadByte();
+                                img[ChannelIndex(img, i, channelImage)] = br.ReadByte();
                             }
                             break;
 
@@ -1551,6 +1551,15 @@ namespace Mice.Utility.MHD
             {
                 throw new Exception("Missing or unsupported object type in MHD header");
             }
+        }
+
+        private static int ChannelIndex(Image4DFloat img, int i, bool channelImage)
+        {
+            if (!channelImage)
+            {
+                return i;
+            }
+            return img.GetFirstIndexFrame(i % img.SizeT) + i / img.SizeT;
         }
 
         private static string ResolveDataFile(string headerDirectory, string dataFile)

@@ -106,7 +106,7 @@ namespace Mice.Utility.Nrrd
 
             if (readData)
             {
-                using (var fs = new FileStream(filename, FileMode.Open))
+                using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     var voxelCount = GetVoxelCount(par);
 
