@@ -318,7 +318,7 @@ namespace Mice.Utility.Maths
                         foreach (T destination in list)
                         {
                             subgraph.AddVertex(destination);
-                            subgraph.AddEdge(origin, destination);
+                            subgraph.AddEdge(origin, destination, Edges[origin][destination]);
                         }
                     }
 
