@@ -455,9 +455,9 @@ namespace Mice.Utility.Matlab
             {
                 ioScript.AppendLine("outputs." + variable + " = '';");
                 finishScript.AppendLine("fileID = fopen('" + Path.Combine(outputDataDirectory, "string.txt") + "','w');");
-                // The string is passed as fprintf's format argument, so '%' and backslash
-                // sequences in it are interpreted by fprintf.
-                finishScript.AppendLine("fprintf(fileID, outputs."+variable+");");
+                // The string is passed as data under a '%s' format, so '%' and backslash
+                // sequences in it are written literally.
+                finishScript.AppendLine("fprintf(fileID, '%s', outputs."+variable+");");
                 finishScript.AppendLine("fclose(fileID);");
                 Directory.CreateDirectory(outputDataDirectory);
             }
