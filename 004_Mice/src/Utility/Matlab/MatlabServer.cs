@@ -43,24 +43,49 @@ namespace Mice.Utility.Matlab
         /// </summary>
         private static void JobTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if(!running)
-            { 
-                if (JobQueue.Count > 0)
-                {
-                    running = true;
-                    while (JobQueue.Count > 0)
-                    {
-                        var job = JobQueue.Dequeue();
-                        // Variables are cleared before each job so state from a previous plugin
-                        // run cannot leak into the next one.
-                        Execute("clearvars;");
-                        job.Run();
-                    }
-                    running = false;
-                }
-                else
+            lock (JobQueue)
+            {
+                if (running)
+                    return;
+                if (JobQueue.Count == 0)
                 {
                     jobTimer.Stop();
+                    return;
+                }
+                running = true;
+            }
+            try
+            {
+                while (true)
+                {
+                    MatlabJob job;
+                    lock (JobQueue)
+                    {
+                        if (JobQueue.Count == 0)
+                            break;
+                        job = JobQueue.Dequeue();
+                    }
+                    // Variables are cleared before each job so state from a previous plugin
+                    // run cannot leak into the next one. If that fails, the job ends in Error so
+                    // its caller, polling Status, does not wait forever.
+                    try
+                    {
+                        Execute("clearvars;");
+                    }
+                    catch (Exception err)
+                    {
+                        job.Status = MatlabJob.JobStatus.Error;
+                        job.Error = err.Message;
+                        continue;
+                    }
+                    job.Run();
+                }
+            }
+            finally
+            {
+                lock (JobQueue)
+                {
+                    running = false;
                 }
             }
         }
@@ -79,7 +104,7 @@ namespace Mice.Utility.Matlab
                     matlab = Type.GetTypeFromProgID("matlab.application.single");
                     matlabObject = Activator.CreateInstance(matlab);
                     MatlabAvailable = true;
-                    Execute("addpath('" + includeDirectory + "');");
+                    matlab.InvokeMember("Execute", BindingFlags.InvokeMethod, null, matlabObject, new object[] { "addpath('" + includeDirectory + "');" });
                 }
                 catch
                 {
@@ -95,8 +120,11 @@ namespace Mice.Utility.Matlab
 
         public static void AddJob(MatlabJob job)
         {
-            JobQueue.Enqueue(job);
-            jobTimer.Start();
+            lock (JobQueue)
+            {
+                JobQueue.Enqueue(job);
+                jobTimer.Start();
+            }
         }
 
         public static object Execute(string command)
