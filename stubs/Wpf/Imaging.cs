@@ -42,9 +42,19 @@ namespace System.Windows.Interop
                 for (int y = 0; y < argb.Height; y++)
                     Marshal.Copy(data.Scan0 + y * data.Stride, pixels, y * argb.Width * 4, argb.Width * 4);
                 argb.UnlockBits(data);
-                return new BitmapSource(argb.Width, argb.Height, () => pixels);
+                return new BitmapSource(argb.Width, argb.Height, 32, () => pixels);
             }
         }
+    }
+}
+
+namespace System.Windows.Media
+{
+    public struct PixelFormat
+    {
+        public PixelFormat(int bitsPerPixel) => BitsPerPixel = bitsPerPixel;
+
+        public int BitsPerPixel { get; }
     }
 }
 
@@ -64,15 +74,17 @@ namespace System.Windows.Media.Imaging
     {
         readonly Func<byte[]> samples;
 
-        internal BitmapSource(int width, int height, Func<byte[]> samples)
+        internal BitmapSource(int width, int height, int bitsPerPixel, Func<byte[]> samples)
         {
             PixelWidth = width;
             PixelHeight = height;
+            Format = new PixelFormat(bitsPerPixel);
             this.samples = samples;
         }
 
         public int PixelWidth { get; }
         public int PixelHeight { get; }
+        public PixelFormat Format { get; }
 
         internal byte[] Samples => samples();
 
@@ -90,9 +102,9 @@ namespace System.Windows.Media.Imaging
 
     public class BitmapFrame : BitmapSource
     {
-        internal BitmapFrame(int width, int height, Func<byte[]> samples) : base(width, height, samples) { }
+        internal BitmapFrame(int width, int height, int bitsPerPixel, Func<byte[]> samples) : base(width, height, bitsPerPixel, samples) { }
 
-        public static BitmapFrame Create(BitmapSource source) => new BitmapFrame(source.PixelWidth, source.PixelHeight, () => source.Samples);
+        public static BitmapFrame Create(BitmapSource source) => new BitmapFrame(source.PixelWidth, source.PixelHeight, source.Format.BitsPerPixel, () => source.Samples);
     }
 
     /// <summary>The pages (directories) of a TIFF file, each decoded when its pixels are copied.</summary>
@@ -115,7 +127,8 @@ namespace System.Windows.Media.Imaging
                 {
                     tif.SetDirectory(d);
                     short dir = d;
-                    frames.Add(new BitmapFrame(tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt(), tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt(), () => Read(path, dir)));
+                    int bits = tif.GetFieldDefaulted(TiffTag.BITSPERSAMPLE)[0].ToInt() * tif.GetFieldDefaulted(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
+                    frames.Add(new BitmapFrame(tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt(), tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt(), bits, () => Read(path, dir)));
                 }
             Frames = frames.AsReadOnly();
         }

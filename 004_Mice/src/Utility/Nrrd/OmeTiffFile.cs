@@ -45,7 +45,7 @@ namespace Mice.Utility.Nrrd
             else if (type.ToLower() == "uint16")
             {
                 var P = new ushort[l];
-                bm.CopyPixels(P, bm.PixelWidth, 0);
+                bm.CopyPixels(P, (bm.PixelWidth * bm.Format.BitsPerPixel + 7) / 8, 0);
                 var j = 0;
 
                 for (int i = 0; i < SizeY; i++)
@@ -58,7 +58,7 @@ namespace Mice.Utility.Nrrd
             else if (type.ToLower() == "uint32")
             {
                 var P = new uint[l];
-                bm.CopyPixels(P, bm.PixelWidth, 0);
+                bm.CopyPixels(P, (bm.PixelWidth * bm.Format.BitsPerPixel + 7) / 8, 0);
                 var j = 0;
 
                 for (int i = 0; i < SizeY; i++)
@@ -71,7 +71,7 @@ namespace Mice.Utility.Nrrd
             else if (type.ToLower() == "uint64")
             {
                 var P = new ulong[l];
-                bm.CopyPixels(P, bm.PixelWidth, 0);
+                bm.CopyPixels(P, (bm.PixelWidth * bm.Format.BitsPerPixel + 7) / 8, 0);
                 var j = 0;
 
                 for (int i = 0; i < SizeY; i++)
@@ -97,7 +97,7 @@ namespace Mice.Utility.Nrrd
             else if (type.ToLower() == "int16")
             {
                 var P = new short[l];
-                bm.CopyPixels(P, bm.PixelWidth, 0);
+                bm.CopyPixels(P, (bm.PixelWidth * bm.Format.BitsPerPixel + 7) / 8, 0);
                 var j = 0;
 
                 for (int i = 0; i < SizeY; i++)
@@ -110,7 +110,7 @@ namespace Mice.Utility.Nrrd
             else if (type.ToLower() == "int32")
             {
                 var P = new int[l];
-                bm.CopyPixels(P, bm.PixelWidth, 0);
+                bm.CopyPixels(P, (bm.PixelWidth * bm.Format.BitsPerPixel + 7) / 8, 0);
                 var j = 0;
 
                 for (int i = 0; i < SizeY; i++)
@@ -123,7 +123,7 @@ namespace Mice.Utility.Nrrd
             else if (type.ToLower() == "int64")
             {
                 var P = new long[l];
-                bm.CopyPixels(P, bm.PixelWidth, 0);
+                bm.CopyPixels(P, (bm.PixelWidth * bm.Format.BitsPerPixel + 7) / 8, 0);
                 var j = 0;
 
                 for (int i = 0; i < SizeY; i++)
