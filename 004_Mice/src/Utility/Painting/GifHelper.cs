@@ -1,19 +1,38 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace Mice.Utility.Painting
 {
     static class GifHelper
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
+
         private static void AddFrame(Bitmap map, GifBitmapEncoder gEnc) {
-            var source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                       map.GetHbitmap(),
-                       System.IntPtr.Zero,
-                       System.Windows.Int32Rect.Empty,
-                       System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-            gEnc.Frames.Add(BitmapFrame.Create(source));
+            System.IntPtr hBitmap = map.GetHbitmap();
+            try
+            {
+                var source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                           hBitmap,
+                           System.IntPtr.Zero,
+                           System.Windows.Int32Rect.Empty,
+                           System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                gEnc.Frames.Add(BitmapFrame.Create(source));
+            }
+            finally
+            {
+                try
+                {
+                    DeleteObject(hBitmap);
+                }
+                catch (System.Exception e) when (e is System.DllNotFoundException || e is System.EntryPointNotFoundException)
+                {
+                    // Mono on Linux has no gdi32 DeleteObject; the handle is left as it was.
+                }
+            }
         }
 
         /// <summary>
