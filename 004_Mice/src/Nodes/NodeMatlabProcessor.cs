@@ -674,8 +674,9 @@ namespace Mice.Nodes
             for (int i = 1; i <= numText; i++)
             {
                 // A null text input becomes an empty string. Single quotes are doubled, MATLAB's
-                // escape inside a quoted literal, e.g. it's becomes 'it''s'.
-                ioScriptContent.Add("Text(" + i.ToString() + ") = string('" + (Inputs["Text(" + i.ToString() + ")"].GetValue<string>() ?? "").Replace("'", "''") + "');");
+                // escape inside a quoted literal, e.g. it's becomes 'it''s'; line breaks are joined
+                // in as char(13) and char(10), since a literal cannot span lines.
+                ioScriptContent.Add("Text(" + i.ToString() + ") = string(['" + (Inputs["Text(" + i.ToString() + ")"].GetValue<string>() ?? "").Replace("'", "''").Replace("\r", "' char(13) '").Replace("\n", "' char(10) '") + "']);");
             }
 
 

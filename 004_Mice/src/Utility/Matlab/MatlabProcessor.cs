@@ -535,8 +535,9 @@ namespace Mice.Utility.Matlab
                 else if (io.ValueType == typeof(string))
                 {
                     // Single quotes are doubled to escape them inside a MATLAB char literal, e.g.
-                    // it's becomes 'it''s'; null becomes ''.
-                    setString = "'" + (io.GetValue<string>() ?? "").Replace("'", "''") + "'";
+                    // it's becomes 'it''s'; null becomes ''. Line breaks are joined in as char(13)
+                    // and char(10), since a literal cannot span lines.
+                    setString = "['" + (io.GetValue<string>() ?? "").Replace("'", "''").Replace("\r", "' char(13) '").Replace("\n", "' char(10) '") + "']";
                 }
 
                 if (append)

@@ -97,9 +97,9 @@ namespace Mice.Utility.Python
                 else if (io.ValueType == typeof(string))
                 {
                     // Backslashes are escaped first so the backslashes added for the quotes are
-                    // not doubled again. Newlines are not escaped here, unlike
+                    // not doubled again. Newlines are escaped here, as in
                     // ToPythonStringLiteral.
-                    value = "'" + io.GetValue<string>().Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"") +
+                    value = "'" + io.GetValue<string>().Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") +
                             "'";
                 }
 
@@ -522,6 +522,8 @@ namespace Mice.Utility.Python
                 }
                 else UI.Dialog.Message("External IDE", "Launching external IDE. Please close this message when you are ready to continue execution of the plugin.");
             }
+
+            if (res.HasExited) res.WaitForExit();
 
             // Copies files edited in the debugger back into the plugin definition before it is
             // saved.
