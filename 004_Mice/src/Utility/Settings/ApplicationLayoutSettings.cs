@@ -111,9 +111,9 @@ namespace Mice.Utility.Settings
 
         private static void LoadSettings(XmlNode node)
         {
-            if (node["CurrentLayout"] != null && node["CurrentLayout"].InnerXml != null)
+            if (node["CurrentLayout"] != null && node["CurrentLayout"].InnerText != null)
             {
-                CurrentLayout = node["CurrentLayout"].InnerXml;
+                CurrentLayout = node["CurrentLayout"].InnerText;
             }
         }
     }

@@ -109,9 +109,9 @@ namespace Mice.Utility.Settings
         {
             // An empty element sets DefaultLayout to an empty string rather than keeping
             // "Advanced".
-            if (node["DefaultLayout"] != null && node["DefaultLayout"].InnerXml != null)
+            if (node["DefaultLayout"] != null && node["DefaultLayout"].InnerText != null)
             {
-                DefaultLayout = node["DefaultLayout"].InnerXml;
+                DefaultLayout = node["DefaultLayout"].InnerText;
             }
         }
     }
