@@ -18,13 +18,20 @@ namespace Mice.Utility.Settings
 
         static ApplicationLayoutSettingsGlobal()
         {
-            Folders.CreateIfMissing(Folders.SettingsSharedFolder);
-            // Uses the same file name as the per-user layout file, in the shared folder.
-            FileName = Path.Combine(Folders.SettingsSharedFolder, "layoutsettings.dat");
-            if (!File.Exists(FileName))
-                Save();
-            else
-                Load();
+            try
+            {
+                Folders.CreateIfMissing(Folders.SettingsSharedFolder);
+                // Uses the same file name as the per-user layout file, in the shared folder.
+                FileName = Path.Combine(Folders.SettingsSharedFolder, "layoutsettings.dat");
+                if (!File.Exists(FileName))
+                    Save();
+                else
+                    Load();
+            }
+            catch (Exception)
+            {
+                // keep the default values when the shared folder cannot be written
+            }
         }
 
         public static void Save()
