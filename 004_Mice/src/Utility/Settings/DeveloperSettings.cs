@@ -122,7 +122,7 @@ namespace Mice.Utility.Settings
             // An empty element sets the directory to an empty string.
             if (node["MkDocsProjectDirectory"] != null && node["MkDocsProjectDirectory"].InnerXml != null)
             {
-                MkDocsProjectDirectory = node["MkDocsProjectDirectory"].InnerXml;
+                MkDocsProjectDirectory = node["MkDocsProjectDirectory"].InnerText;
             }
         }
     }
