@@ -133,19 +133,19 @@ namespace Mice.Utility.Settings
         {
             if (node["Arguments"] != null && node["Arguments"].InnerXml != null)
             {
-                Arguments = node["Arguments"].InnerXml;
+                Arguments = node["Arguments"].InnerText;
             }
             if (node["PythonInterpreter"] != null && node["PythonInterpreter"].InnerXml != null)
             {
-                PythonInterpreter = node["PythonInterpreter"].InnerXml;
+                PythonInterpreter = node["PythonInterpreter"].InnerText;
             }
             if (node["DebuggerArguments"] != null && node["DebuggerArguments"].InnerXml != null)
             {
-                DebuggerArguments = node["DebuggerArguments"].InnerXml;
+                DebuggerArguments = node["DebuggerArguments"].InnerText;
             }
             if (node["Debugger"] != null && node["Debugger"].InnerXml != null)
             {
-                Debugger = node["Debugger"].InnerXml;
+                Debugger = node["Debugger"].InnerText;
             }
             if (node["UseExternalInterpreter"] != null && node["UseExternalInterpreter"].InnerXml != null)
             {
