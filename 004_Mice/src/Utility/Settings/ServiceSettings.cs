@@ -185,7 +185,7 @@ namespace Mice.Utility.Settings
             {
                 // Empty or blank segments are skipped, so an empty element gives an empty list
                 // rather than one blank folder.
-                var folders = node["Folders"].InnerXml.Split(';').ToList();
+                var folders = node["Folders"].InnerText.Split(';').ToList();
                 Folders = new List<string>();
                 foreach (var f in folders)
                     if (f.Trim().Length > 0)
