@@ -95,14 +95,14 @@ internal class StringFilter
 	/// <param name="input">The input</param>
 	public void AddSplitTrim(string separator, string input)
 	{
-		// Empty pieces are removed before trimming, so whitespace-only pieces survive as empty
-		// strings, and with Contains an empty string matches every input.
+		// Pieces left empty after trimming are dropped, since with Contains an empty string
+		// would match every input.
 		string[] separated = input.Split(new string[] { separator }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < separated.Length; i++)
 		{
 			separated[i] = separated[i].Trim();
 		}
-		this.StringList.AddRange(separated);
+		this.StringList.AddRange(Array.FindAll(separated, s => s.Length > 0));
 	}
 
 	/// <summary>
