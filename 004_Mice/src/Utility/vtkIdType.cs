@@ -37,12 +37,14 @@ internal class vtkIdType
 	}
 	public static bool operator ==(vtkIdType a, vtkIdType b)
 	{
-		// Dereferences both sides, so comparing with null throws instead of returning false.
+		// Null on either side compares by reference.
+		if (ReferenceEquals(a, b)) return true;
+		if (a is null || b is null) return false;
 		return a.Value == b.Value;
 	}
 	public static bool operator !=(vtkIdType a, vtkIdType b)
 	{
-		return !(a.Value == b.Value);
+		return !(a == b);
 	}
 	public static vtkIdType operator -(vtkIdType a)
 	{
@@ -104,8 +106,8 @@ internal class vtkIdType
 	}
 	public override int GetHashCode()
 	{
-		// Hash is per instance, so two equal values can hash differently when used as dictionary
+		// Hash follows the stored value, so equal values hash alike when used as dictionary
 		// keys.
-		return base.GetHashCode();
+		return Value.GetHashCode();
 	}
 }
