@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
@@ -86,7 +87,7 @@ namespace Mice.Visualization
       foreach (var e in xElement.Element("Points").Elements())
       {
         // Children of Points are read in document order and each becomes one node.
-        f.AddRGBPoint(double.Parse(e.Element("X").Value), double.Parse(e.Element("R").Value), double.Parse(e.Element("G").Value), double.Parse(e.Element("B").Value));
+        f.AddRGBPoint(double.Parse(e.Element("X").Value, CultureInfo.InvariantCulture), double.Parse(e.Element("R").Value, CultureInfo.InvariantCulture), double.Parse(e.Element("G").Value, CultureInfo.InvariantCulture), double.Parse(e.Element("B").Value, CultureInfo.InvariantCulture));
       }
       return new ColorMap(xElement.Element("Name").Value, f);
     }
@@ -582,14 +583,14 @@ namespace Mice.Visualization
         {
           for (var i = 0; i < data.Length; i += 4)
           {
-            cmap.AddRGBPoint(min + (data[i]*d), data[i + 1], data[i + 2], data[i + 3]);
+            cmap.AddRGBPoint(min + ((data[i] - range[0])*d), data[i + 1], data[i + 2], data[i + 3]);
           }
         }
         else
         {
           // With an empty or inverted range only the first node is kept, giving a function with
           // one colour.
-          cmap.AddRGBPoint(min + (data[0] * d), data[1], data[2], data[3]);
+          cmap.AddRGBPoint(min + ((data[0] - range[0]) * d), data[1], data[2], data[3]);
         }
         return cmap;
       }
