@@ -380,9 +380,12 @@ namespace Mice.Visualization
                 Renderer.DrawOn();
                 Renderer.ResetCameraClippingRange();
                 // slicePositions was set by SetSlicing in the 2D modes. The XYZ case never calls
-                // SetSlicing, so it relies on an earlier 2D reset having filled the array and set
-                // CurrentSlice within it.
-                SetFocalPoint(slicePositions[CurrentSlice]);
+                // SetSlicing, so it uses the array only when an earlier 2D reset has filled it and
+                // set CurrentSlice within it; otherwise the focal point from SetView is kept.
+                if (slicePositions != null)
+                {
+                    SetFocalPoint(slicePositions[CurrentSlice]);
+                }
                 return;
             }
             Clear();
