@@ -59,9 +59,9 @@ namespace Mice.Visualization
                 }
             }
 
-            // If every point has the same X, or there are no points, this divides by zero and the
-            // mapped X values come out as NaN or infinite.
-            double distanceCorrection = 1.0 / (maxRange - minRange);
+            // If every point has the same X, or there are no points, the correction is zero and
+            // every point maps to minValue.
+            double distanceCorrection = maxRange > minRange ? 1.0 / (maxRange - minRange) : 0.0;
 
             for (int i = 0; i < this.Points.Count; i++)
             {
