@@ -324,8 +324,8 @@ namespace Mice.Visualization
               if ((r > 0 || gr > 0 || b > 0) && 
                 (PointsR[x].X == PointsG[x].X && PointsR[x].X == PointsB[x].X))
               {
-                SolidBrush barBrush = new SolidBrush(c);
-                g.FillRectangle(barBrush, PointsR[x].X, y, binWidthMin, 1);
+                using (SolidBrush barBrush = new SolidBrush(c))
+                  g.FillRectangle(barBrush, PointsR[x].X, y, binWidthMin, 1);
               }
             }
 
