@@ -132,6 +132,16 @@ namespace Mice.Tests.Nodes1
 			Assert.Equal("corner", Rig.Cell(table, 0, "Mask Name"));
 			Assert.Equal("121", Rig.Cell(table, 0, "Max"));
 			Assert.Equal(16, Rig.Run<double>("Voxel Count True", size));
+
+			// The adjusted Fisher-Pearson skewness is sqrt(n(n - 1)) / (n - 2) times the plain one: sqrt(12) / 2 for 4 voxels.
+			var skew = new NodeImageStatistics { CSkewness = true };
+			Rig.Feed(skew, "Input", Rig.Image(4, 1, 1, 1, (x, y, z, t) => x == 3 ? 4 : 0));
+			Rig.Feed(skew, "Masks", Rig.Mask(4, 1, 1, 1, (x, y, z, t) => true, "all"));
+			var skewTable = Rig.Run<DataCollection>("Output", skew);
+			double plain = double.Parse(Rig.Cell(skewTable, 0, "Skewness (Fisher-Pearson)"), System.Globalization.CultureInfo.InvariantCulture);
+			double adjusted = double.Parse(Rig.Cell(skewTable, 0, "Skewness (Adjusted Fisher-Pearson)"), System.Globalization.CultureInfo.InvariantCulture);
+			Assert.True(plain > 0);
+			Assert.Equal(Math.Sqrt(12) / 2, adjusted / plain, 5);
 		}
 
 		[Fact]
