@@ -139,6 +139,21 @@ namespace Mice.Tests.Database
 				Call(values, "generateJobsButton_Click", null, EventArgs.Empty);
 				Assert.Contains("more than 5 batch jobs", notices.Last());
 				Assert.Equal(new[] { 1.5, 3, 4.5, 6, 7.5 }, values.Jobs.Values.Select(j => j.Process.Nodes.OfType<NodeGenerateDouble>().Single().V));
+
+				// A batch variable left with no values (say a CSV column with no number in it) keeps its node's own value in every job.
+				MiceProcess two = new MiceProcess();
+				two.Nodes.Add(new NodeGenerateDouble { IsBatchVariable = true, VariableName = "dose" });
+				two.Nodes.Add(new NodeGenerateDouble { IsBatchVariable = true, VariableName = "gain", V = 2 });
+				two.Nodes.Add(new NodeExportNIfTI());
+				BatchControl both = Batch(two, db, Path.Combine(dir, "out2"));
+				Dictionary<string, BatchControl.BatchVariable> variables = Field<Dictionary<string, BatchControl.BatchVariable>>(both, "Variables");
+				variables["dose"].ClearValues();
+				variables["dose"].AddValue(1.5);
+				variables["dose"].AddValue(3.0);
+				variables["gain"].ClearValues();
+				Call(both, "generateJobsButton_Click", null, EventArgs.Empty);
+				Assert.Equal(new[] { 1.5, 3 }, both.Jobs.Values.Select(j => j.Process.Nodes.OfType<NodeGenerateDouble>().Single(n => n.VariableName == "dose").V));
+				Assert.All(both.Jobs.Values, j => Assert.Equal(2, j.Process.Nodes.OfType<NodeGenerateDouble>().Single(n => n.VariableName == "gain").V));
 			}
 		}
 	}

@@ -186,6 +186,12 @@ namespace Mice.Tests.Run
 				// Complex images are not shown.
 				using (Quiet()) visualizer.AddImage(Image4DComplex.CreateEmpty("Complex", 4, 4), 1, 1);
 				Assert.Equal(0, view.NumberOfItems);
+
+				// A viewport put in 3D before it shows anything takes an image with no error.
+				VisualizationWindow second = Field<List<VisualizationWindow>>(visualizer, "Windows")[1];
+				second.SetViewMode(Mice.Visualization.MiceRenderer.ViewportViewMode.XYZ);
+				Assert.Empty(Modals.While(() => visualizer.AddImage(Image(8, 8, 4, 1, (x, y, z, t) => 100 * z, "Volume"), 2, 1)));
+				Assert.Equal(1, second.MiceRenderer.NumberOfItems);
 			}
 		}
 
