@@ -169,6 +169,13 @@ namespace Mice.Tests.Nodes1
 			Rig.Feed(corner, "Image", padded);
 
 			Assert.Equal(new[] { 4, 2, 2 }, padded.Size);
+			// Stacked along z instead, with the slice thickness taken from a field input beside the slices.
+			var stack = new NodeImageCreateStack { NumImages = 2, UFC = false };
+			stack.ToggleFieldToInput("Slice Thickness");
+			Rig.Feed(stack, "Slice 1", first);
+			Rig.Feed(stack, "Slice 2", second);
+			Rig.Feed(stack, "Slice Thickness", 3.0);
+			Assert.Equal(new[] { 3, 2, 4 }, Rig.Run<Image4DFloat>("Stack", stack).Size);
 			Assert.Equal(2, padded.SizeT);
 			Assert.Equal(TimeSpan.FromSeconds(5), padded.TimeOffset[1]);
 			Assert.Equal(-1, padded[0, 1, 1, 1]);

@@ -133,6 +133,13 @@ namespace Mice.Tests.Nodes1
 			Assert.Equal("121", Rig.Cell(table, 0, "Max"));
 			Assert.Equal(16, Rig.Run<double>("Voxel Count True", size));
 
+			// Frame by frame, each row's volume is that frame's 2 x 2 x 2 voxels of 1 mm³.
+			stats.CalcFramewise = true;
+			stats.CVol = true;
+			table = Rig.Run<DataCollection>("Output", stats);
+			Assert.Equal("2", Rig.Cell(table, 1, "Time Frame"));
+			Assert.Equal("0.008", Rig.Cell(table, 1, "Volume cc"));
+
 			// The adjusted Fisher-Pearson skewness is sqrt(n(n - 1)) / (n - 2) times the plain one: sqrt(12) / 2 for 4 voxels.
 			var skew = new NodeImageStatistics { CSkewness = true };
 			Rig.Feed(skew, "Input", Rig.Image(4, 1, 1, 1, (x, y, z, t) => x == 3 ? 4 : 0));

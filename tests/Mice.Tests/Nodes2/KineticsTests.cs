@@ -154,6 +154,10 @@ namespace Mice.Tests.Nodes2
 			NodeAreaUnderCurve auc = new NodeAreaUnderCurve() { Seconds = 20 };
 			Feed(auc, "Time Series", series);
 			Assert.Contains("Increase timespan", Assert.Throws<Exception>(() => auc.Evaluate()).Message);
+			// A timespan past the last frame (90 s) integrates every frame: 30 s * (0.5 + 1.5 + 2.5).
+			auc.Seconds = 120;
+			auc.Evaluate();
+			Assert.Equal(135, Out<Image4DFloat>(auc, "Out")[1, 0, 0], 3);
 		}
 	}
 }

@@ -149,6 +149,20 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal(0, row[63]);
 			Assert.Contains(row, v => Math.Abs(v - 0.7 * (1 - Math.Exp(-5000 / 656.0)) * Math.Exp(-100 / 70.0)) < 1e-3);
 			Assert.Equal((1 - Math.Exp(-5000 / 4070.0)) * Math.Exp(-100 / 329.0), image[32, 32, 8], 1e-3);
+
+			// A spoiled gradient echo whose TR (8 ms) holds less than one slice's TE plus readout still gives an image
+			// and its imaging time: 32 phase steps of one slice each, 4 slices, 8 ms per TR.
+			emulator.Sequence = NodeMRIEmulator.SequenceName.SPGR;
+			emulator.TE = 5;
+			emulator.TR = 8;
+			emulator.MatrixX = 32;
+			emulator.MatrixY = 32;
+			emulator.MatrixZ = 4;
+			emulator.DX = 8;
+			emulator.DY = 8;
+			emulator.Evaluate();
+			Assert.Equal(4, Out<Image4DFloat>(emulator, "MR Image").SizeZ);
+			Assert.Equal("00h:00m:01s:024ms", Out<string>(emulator, "Imaging time"));
 		}
 	}
 }
