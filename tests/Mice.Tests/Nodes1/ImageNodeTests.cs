@@ -58,6 +58,10 @@ namespace Mice.Tests.Nodes1
 			Rig.Feed(normalize, "In", Rig.Image(3, 1, 2, 1, (x, y, z, t) => x * (z + 1)));
 			var normalized = Rig.Run<Image4DFloat>("Out", normalize);
 			Assert.Equal(new float[] { -1, 0, 1, -1, 0, 1 }, normalized.GetArray());
+			// A flat slice has no range to stretch and goes to the new minimum.
+			var flatSlice = new NodeNormalize { NewMin = -1, NewMax = 1, SliceWise = true };
+			Rig.Feed(flatSlice, "In", Rig.Image(3, 1, 2, 1, (x, y, z, t) => x * z));
+			Assert.Equal(new float[] { -1, -1, -1, -1, 0, 1 }, Rig.Run<Image4DFloat>("Out", flatSlice).GetArray());
 		}
 
 		[Fact]

@@ -31,6 +31,12 @@ namespace Mice.Tests.Nodes1
 			Assert.Equal(-1, kept[3, 3]);
 			Assert.Equal(34, kept[4, 3]);
 			Assert.Equal(36 - 16, kept.GetArray().Count(v => v != -1));
+
+			// Slice by slice, an enclosed hole is filled and a notch open at the right edge is kept.
+			var fill = new NodeMaskFillHole();
+			Rig.Feed(fill, "Mask", Rig.Mask(6, 6, 2, 1, (x, y, z, t) => !(x == 2 && y == 2) && !(x == 5 && y > 0 && y < 5)));
+			var filled = Rig.Run<Image4DBool>("Out", fill);
+			Assert.Equal("######/#####./#####./#####./#####./######", Rig.Rows(filled, 1));
 		}
 
 		// The default kernel, ITK's ball of radius 1, is the 3x3x3 cube less its 8 corners.

@@ -166,6 +166,17 @@ namespace Mice.Tests.Nodes1
 			Rig.Run<CurveCollection>("Out", curve);
 			Assert.Equal(3, Rig.Run<double>("Max", numbers));
 			Assert.Equal(7.75, Rig.Run<double>("Sum", numbers));
+
+			// A table with the same columns in another order is merged by column name.
+			var swapped = new DataCollection { Name = "Scan C" };
+			swapped.NewDataTable("Scan C", new List<string> { "Signal", "Dose" });
+			swapped.AddRow(new[] { "7", "2" });
+			var byName = new NodeMergeData();
+			Rig.Feed(byName, "In", earlier);
+			Rig.Feed(byName, "In", swapped);
+			var merged = Rig.Run<DataCollection>("Out", byName);
+			Assert.Equal("2", Rig.Cell(merged, 2, "Dose"));
+			Assert.Equal("7", Rig.Cell(merged, 2, "Signal"));
 		}
 	}
 }

@@ -43,6 +43,11 @@ namespace Mice.Tests.Nodes2
 			Assert.Equal(9, Out<Image4DFloat>(moving, "Horizontal")[2, 3, 1], 5);
 			Assert.Equal(0, Out<Image4DFloat>(moving, "Vertical")[2, 3, 1], 5);
 			Assert.Equal(0, Out<Image4DFloat>(moving, "Horizontal")[0, 3, 1]);
+			// A flat window (here all 10s, above the bin count) puts every voxel in one bin: no contrast.
+			NodeTextureAnalysisMVGLCM flat = new NodeTextureAnalysisMVGLCM() { MSize = 3, NumBins = 4, Param = TextureProcessor.Parameter.Contrast };
+			Feed(flat, "Input", Image(6, 6, 1, 1, (x, y, z, t) => 10));
+			flat.Evaluate();
+			Assert.Equal(0, Out<Image4DFloat>(flat, "Horizontal")[2, 3], 5);
 
 			// LBP: one brighter neighbour (above the centre) is bit 2; rotation invariance turns it into 1.
 			Image4DFloat spot = Image(3, 3, 1, 1, (x, y, z, t) => x == 1 && y == 1 ? 5 : x == 1 && y == 0 ? 9 : 1);
