@@ -69,6 +69,13 @@ namespace Mice.Tests.Nodes2
 			SameGrid(volume, back);
 			Assert.Equal(volume.GetArray(), back.GetArray());
 			Assert.Equal("P7", back.Metadata.PatientID);
+			// A yes/no value of the metadata comes back too.
+			Image4DFloat flagged = Volume("Flag");
+			flagged.Metadata.AddAll("Contrast", true);
+			NodeExportMHDFloat flag = new NodeExportMHDFloat() { OutPath = Sub("flag"), Metadata = true };
+			Feed(flag, "In", flagged);
+			flag.Evaluate();
+			Assert.True(ReadMhd(Directory.GetFiles(Sub("flag"), "*.mhd").Single()).Metadata.GetValue<bool>("Contrast"));
 			Image4DBool mask = Mask(volume, (x, y, z) => x > y);
 			Image4DComplex complex = Image4DComplex.CloneEmpty(volume, "C");
 			complex[7] = new Complex(1.5, -2);
@@ -272,6 +279,13 @@ namespace Mice.Tests.Nodes2
 			Image4DFloat ct = Out<Image4DFloat>(ora, "CT");
 			Assert.Equal(new Vector3(1, 2, 3), ct.Position);
 			Assert.Equal(-1000 + 2 * 12, ct[2, 1]);
+
+			// MHD of another program: four frames kept as channels of 16-bit voxels, interleaved per voxel.
+			File.WriteAllText(Sub("frames.mhd"), "ObjectType = Image\nNDims = 3\nDimSize = 2 1 1\nElementNumberOfChannels = 4\nElementType = MET_SHORT\nElementDataFile = frames.raw\n");
+			File.WriteAllBytes(Sub("frames.raw"), new short[] { 0, 1, 2, 3, 10, 11, 12, 13 }.SelectMany(BitConverter.GetBytes).ToArray());
+			Image4DFloat frames = (Image4DFloat)ReadMhd(Sub("frames.mhd"));
+			Assert.Equal(4, frames.SizeT);
+			Assert.Equal(new float[] { 0, 10, 1, 11, 2, 12, 3, 13 }, frames.GetArray());
 
 			// An NDP.view annotation in micrometres becomes a structure in millimetres.
 			File.WriteAllText(Sub("a.ndpa"), "<annotations><ndpviewstate id=\"1\"><title>Tumour</title><coordformat>micrometers</coordformat><annotation type=\"freehand\"><pointlist>" +
