@@ -165,6 +165,12 @@ namespace Mice.Tests.Scripting
 			Assert.False(node.Outputs["Flag"].GetValue<bool>());
 			// Each connection of a multiple input has a numbered folder of its own.
 			Assert.Equal("IT'S A \\ \"TEST\" " + Path.Combine("1", "image.mhd"), node.Outputs["Text"].GetValue<string>());
+
+			// Text of more than one line stays one Python literal.
+			text.V = "two\r\nlines";
+			text.Evaluate();
+			node.Evaluate();
+			Assert.Equal("TWO\r\nLINES " + Path.Combine("1", "image.mhd"), node.Outputs["Text"].GetValue<string>());
 		}
 
 		[Fact]

@@ -213,16 +213,20 @@ namespace Mice.Tests.Start
 				Assert.False(ServiceSettings.AddFolder(folder));
 				Assert.False(ServiceSettings.AddFolder(Path.Combine(folder, "missing")));
 				Assert.Equal(new[] { folder }, ServiceSettings.Folders);
+				// A folder named with a character that XML escapes comes back as it was.
+				string rd = Directory.CreateDirectory(Path.Combine(folder, "r&d")).FullName;
+				Assert.True(ServiceSettings.AddFolder(rd));
 
 				ServiceSettings.UpdateInterval = 42;
 				ServiceSettings.Save();
 				ServiceSettings.SetFolders(new System.Collections.Generic.List<string>());
 				ServiceSettings.UpdateInterval = 1;
 				Assert.True(ServiceSettings.Load());
-				Assert.Equal(new[] { folder }, ServiceSettings.Folders);
+				Assert.Equal(new[] { folder, rd }, ServiceSettings.Folders);
 				Assert.Equal(42, ServiceSettings.UpdateInterval);
 
 				Assert.True(ServiceSettings.RemoveFolder(folder));
+				Assert.True(ServiceSettings.RemoveFolder(rd));
 				Assert.Empty(ServiceSettings.Folders);
 			}
 			finally
