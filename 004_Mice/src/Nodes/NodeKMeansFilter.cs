@@ -83,7 +83,7 @@ namespace Mice.Nodes
                             return;
                         }
                         doubleList.Add(val);
-                        formattedValueString += val.ToString() + ", ";
+                        formattedValueString += val.ToString(CultureInfo.InvariantCulture) + ", ";
                     }
                 }
 
@@ -177,6 +177,11 @@ namespace Mice.Nodes
                         isAborting = true;
                         Filter.Abort();
                     }
+                }
+
+                if (isAborting)
+                {
+                    break;
                 }
 
                 if (exceptionMessage != null)

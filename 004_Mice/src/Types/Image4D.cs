@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -1162,7 +1163,7 @@ namespace Mice.Types
             for (int i = 0; i < image.CountVolume; i++)
             {
                 var p = image.GetCenterOfVoxel(i);
-                lines[i + 2] = p[0] + " " + p[1] + " " + p[2];
+                lines[i + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture) + " " + p[2].ToString(CultureInfo.InvariantCulture);
             }
 
             File.WriteAllLines(fileName, lines);
@@ -1185,7 +1186,7 @@ namespace Mice.Types
                 var p = image.GetCenterOfVoxel(i);
                 // The 2D variant writes only X and Y, so it is meaningful only for single-slice
                 // images.
-                lines[i + 2] = p[0] + " " + p[1];
+                lines[i + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture);
             }
 
             File.WriteAllLines(fileName, lines);
@@ -1210,7 +1211,7 @@ namespace Mice.Types
                 if (mask[i])
                 {
                     var p = image.GetCenterOfVoxel(i);
-                    lines[c + 2] = p[0] + " " + p[1] + " " + p[2];
+                    lines[c + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture) + " " + p[2].ToString(CultureInfo.InvariantCulture);
 
                     c++;
                 }
@@ -1239,7 +1240,7 @@ namespace Mice.Types
                 if (mask[i])
                 {
                     var p = image.GetCenterOfVoxel(i);
-                    lines[c + 2] = p[0] + " " + p[1];
+                    lines[c + 2] = p[0].ToString(CultureInfo.InvariantCulture) + " " + p[1].ToString(CultureInfo.InvariantCulture);
 
                     c++;
                 }
@@ -1524,7 +1525,7 @@ namespace Mice.Types
                 }),
                 new VectorDouble(new double[] {
                     image.VoxelSizeX, image.VoxelSizeY, image.VoxelSizeZ
-                }), new VectorDouble(image.Position.ToArray()), new VectorDouble(image.Orientation.ToArrayColumnMajor())));
+                }), new VectorDouble(image.GetCenterOfVoxel(0, 0, slice).ToArray()), new VectorDouble(image.Orientation.ToArrayColumnMajor())));
 
             image2.MakeUnique();
 
@@ -2276,7 +2277,7 @@ namespace Mice.Types
 
             for (int i = 0; i < image.Count; i++)
             {
-                image[i] = (float)dataFrame[i];
+                image[i] = (float)(uint)dataFrame[i];
             }
 
             return image;
@@ -2294,7 +2295,7 @@ namespace Mice.Types
 
             for (int i = 0; i < image.Count; i++)
             {
-                image[i] = (float)dataFrame[i];
+                image[i] = (float)(ushort)dataFrame[i];
             }
 
             return image;
@@ -2757,7 +2758,7 @@ namespace Mice.Types
 
             // The first frame of the reference defines the output grid. Each frame of the input is
             // then resampled onto it one at a time.
-            resampler.SetReferenceImage(reference.ToItkImage());
+            resampler.SetReferenceImage(reference.ToItkImage(0));
 
             List<Image> frames = new List<Image>();
             List<Image> resampledFrames = new List<Image>();

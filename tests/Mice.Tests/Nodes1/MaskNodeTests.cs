@@ -31,6 +31,12 @@ namespace Mice.Tests.Nodes1
 			Assert.Equal(-1, kept[3, 3]);
 			Assert.Equal(34, kept[4, 3]);
 			Assert.Equal(36 - 16, kept.GetArray().Count(v => v != -1));
+
+			// Slice by slice, an enclosed hole is filled and a notch open at the right edge is kept.
+			var fill = new NodeMaskFillHole();
+			Rig.Feed(fill, "Mask", Rig.Mask(6, 6, 2, 1, (x, y, z, t) => !(x == 2 && y == 2) && !(x == 5 && y > 0 && y < 5)));
+			var filled = Rig.Run<Image4DBool>("Out", fill);
+			Assert.Equal("######/#####./#####./#####./#####./######", Rig.Rows(filled, 1));
 		}
 
 		// The default kernel, ITK's ball of radius 1, is the 3x3x3 cube less its 8 corners.
@@ -132,6 +138,23 @@ namespace Mice.Tests.Nodes1
 			Assert.Equal("corner", Rig.Cell(table, 0, "Mask Name"));
 			Assert.Equal("121", Rig.Cell(table, 0, "Max"));
 			Assert.Equal(16, Rig.Run<double>("Voxel Count True", size));
+
+			// Frame by frame, each row's volume is that frame's 2 x 2 x 2 voxels of 1 mm³.
+			stats.CalcFramewise = true;
+			stats.CVol = true;
+			table = Rig.Run<DataCollection>("Output", stats);
+			Assert.Equal("2", Rig.Cell(table, 1, "Time Frame"));
+			Assert.Equal("0.008", Rig.Cell(table, 1, "Volume cc"));
+
+			// The adjusted Fisher-Pearson skewness is sqrt(n(n - 1)) / (n - 2) times the plain one: sqrt(12) / 2 for 4 voxels.
+			var skew = new NodeImageStatistics { CSkewness = true };
+			Rig.Feed(skew, "Input", Rig.Image(4, 1, 1, 1, (x, y, z, t) => x == 3 ? 4 : 0));
+			Rig.Feed(skew, "Masks", Rig.Mask(4, 1, 1, 1, (x, y, z, t) => true, "all"));
+			var skewTable = Rig.Run<DataCollection>("Output", skew);
+			double plain = double.Parse(Rig.Cell(skewTable, 0, "Skewness (Fisher-Pearson)"), System.Globalization.CultureInfo.InvariantCulture);
+			double adjusted = double.Parse(Rig.Cell(skewTable, 0, "Skewness (Adjusted Fisher-Pearson)"), System.Globalization.CultureInfo.InvariantCulture);
+			Assert.True(plain > 0);
+			Assert.Equal(Math.Sqrt(12) / 2, adjusted / plain, 5);
 		}
 
 		[Fact]

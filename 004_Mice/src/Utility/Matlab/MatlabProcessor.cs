@@ -455,9 +455,9 @@ namespace Mice.Utility.Matlab
             {
                 ioScript.AppendLine("outputs." + variable + " = '';");
                 finishScript.AppendLine("fileID = fopen('" + Path.Combine(outputDataDirectory, "string.txt") + "','w');");
-                // The string is passed as fprintf's format argument, so '%' and backslash
-                // sequences in it are interpreted by fprintf.
-                finishScript.AppendLine("fprintf(fileID, outputs."+variable+");");
+                // The string is passed as data under a '%s' format, so '%' and backslash
+                // sequences in it are written literally.
+                finishScript.AppendLine("fprintf(fileID, '%s', outputs."+variable+");");
                 finishScript.AppendLine("fclose(fileID);");
                 Directory.CreateDirectory(outputDataDirectory);
             }
@@ -535,8 +535,9 @@ namespace Mice.Utility.Matlab
                 else if (io.ValueType == typeof(string))
                 {
                     // Single quotes are doubled to escape them inside a MATLAB char literal, e.g.
-                    // it's becomes 'it''s'; null becomes ''.
-                    setString = "'" + (io.GetValue<string>() ?? "").Replace("'", "''") + "'";
+                    // it's becomes 'it''s'; null becomes ''. Line breaks are joined in as char(13)
+                    // and char(10), since a literal cannot span lines.
+                    setString = "['" + (io.GetValue<string>() ?? "").Replace("'", "''").Replace("\r", "' char(13) '").Replace("\n", "' char(10) '") + "']";
                 }
 
                 if (append)
