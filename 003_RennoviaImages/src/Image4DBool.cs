@@ -378,7 +378,7 @@ namespace Rennovia.Images
                         {
                             for (long y = 0; y < SizeY; y++)
                             {
-                                if (this[x, y, (long)slice])
+                                if (this[x, y, slice])
                                     return false;
                             }
                         }
@@ -391,7 +391,7 @@ namespace Rennovia.Images
                         {
                             for (long z = 0; z < SizeZ; z++)
                             {
-                                if (this[x, (long)slice, z])
+                                if (this[x, slice, z])
                                     return false;
                             }
                         }
@@ -404,7 +404,7 @@ namespace Rennovia.Images
                         {
                             for (long z = 0; z < SizeZ; z++)
                             {
-                                if (this[(long)slice, y, z])
+                                if (this[slice, y, z])
                                     return false;
                             }
                         }
@@ -431,7 +431,7 @@ namespace Rennovia.Images
                         {
                             for (long y = 0; y < SizeY; y++)
                             {
-                                data[x, y] = this[x, y, (long)slice];
+                                data[x, y] = this[x, y, slice];
                             }
                         }
                         return data;
@@ -444,7 +444,7 @@ namespace Rennovia.Images
                         {
                             for (long z = 0; z < SizeZ; z++)
                             {
-                                data[x, z] = this[x, (long)slice, z];
+                                data[x, z] = this[x, slice, z];
                             }
                         }
                         return data;
@@ -457,7 +457,7 @@ namespace Rennovia.Images
                         {
                             for (long z = 0; z < SizeZ; z++)
                             {
-                                data[y, z] = this[(long)slice, y, z];
+                                data[y, z] = this[slice, y, z];
                             }
                         }
                         return data;
@@ -482,7 +482,7 @@ namespace Rennovia.Images
                         {
                             for (long y = 0; y < SizeY; y++)
                             {
-                                this[x, y, (long)slice] = data[x, y];
+                                this[x, y, slice] = data[x, y];
                             }
                         }
                         break;
@@ -494,7 +494,7 @@ namespace Rennovia.Images
                         {
                             for (long z = 0; z < SizeZ; z++)
                             {
-                                this[x, (long)slice, z] = data[x, z];
+                                this[x, slice, z] = data[x, z];
                             }
                         }
                         break;
@@ -506,7 +506,7 @@ namespace Rennovia.Images
                         {
                             for (long z = 0; z < SizeZ; z++)
                             {
-                                this[(long)slice, y, z] = data[y, z];
+                                this[slice, y, z] = data[y, z];
                             }
                         }
                         break;
@@ -531,7 +531,7 @@ namespace Rennovia.Images
                         {
                             for (long y = 0; y < SizeY; y++)
                             {
-                                this[x, y, (long)slice] = this[x, y, (long)slice] || data[x, y];
+                                this[x, y, slice] = this[x, y, slice] || data[x, y];
                             }
                         }
                         break;
@@ -543,7 +543,7 @@ namespace Rennovia.Images
                     {
                         for (long z = 0; z < SizeZ; z++)
                         {
-                            this[x, (long)slice, z] = this[x, (long)slice, z] || data[x, z];
+                            this[x, slice, z] = this[x, slice, z] || data[x, z];
                         }
                     }
                     break;
@@ -555,7 +555,7 @@ namespace Rennovia.Images
                     {
                         for (long z = 0; z < SizeZ; z++)
                         {
-                            this[(long)slice, y, z] = this[(long)slice, y, z] || data[y, z];
+                            this[slice, y, z] = this[slice, y, z] || data[y, z];
                         }
                     }
                     break;

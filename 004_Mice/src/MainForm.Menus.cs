@@ -158,7 +158,7 @@ namespace Mice
 
         private void ImageOutputsControl_VisualizeRequested(object sender, NodeIO io)
         {
-            this.visualizationControl.AddImage((Image4D)io.GetValue<Image4D>(), 1, 1);
+            this.visualizationControl.AddImage(io.GetValue<Image4D>(), 1, 1);
         }
 
 

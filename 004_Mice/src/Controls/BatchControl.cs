@@ -270,7 +270,7 @@ namespace Mice.Controls
 			Manager.OpenConnection();
 			foreach (NodeReadDicomDB type in availableSeries)
 			{
-				DicomTagControl.AddPage(type.Description, Manager.GetMetaData(((int)type.SeriesID).ToString()));
+				DicomTagControl.AddPage(type.Description, Manager.GetMetaData(type.SeriesID.ToString()));
 			}
 
 			for (int i = 0; i < availableRTSeriesIDs.Count; i++)
@@ -1220,17 +1220,17 @@ namespace Mice.Controls
 
 															//Add LoadData nodes based on the common structures and register sets
 
-															foreach (int structseries in Manager.GetLinkedSeries(((int)tempn.SeriesID).ToString(), "RTSTRUCT"))
+															foreach (int structseries in Manager.GetLinkedSeries(tempn.SeriesID.ToString(), "RTSTRUCT"))
 															{
 																tempn.AddStruct(structseries);
 															}
 
-															foreach (int registerseries in Manager.GetLinkedSeries(((int)tempn.SeriesID).ToString(), "REG"))
+															foreach (int registerseries in Manager.GetLinkedSeries(tempn.SeriesID.ToString(), "REG"))
 															{
 																tempn.AddReg(registerseries);
 															}
 
-															foreach (int dataseries in Manager.GetLinkedSeries(((int)tempn.SeriesID).ToString(), "DATA"))
+															foreach (int dataseries in Manager.GetLinkedSeries(tempn.SeriesID.ToString(), "DATA"))
 															{
 																tempn.AddData(dataseries);
 															}

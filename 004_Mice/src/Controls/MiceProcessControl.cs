@@ -2925,7 +2925,7 @@ namespace Mice.Controls
                         // to the warning list.
                         if (n.NodeType == Node.NodeTypes.Export && n.GetType() == typeof(NodeExportDICOM))
                         {
-                            NodeExportDICOM exp = (NodeExportDICOM)(n as NodeExportDICOM);
+                            NodeExportDICOM exp = n as NodeExportDICOM;
                             if (exp.SDP)
                             {
                                 foundSDP = true;

@@ -64,7 +64,7 @@ namespace Mice.Nodes
 
             // The boolean mask is turned into a float label image of 1 and 0 so that it can be
             // split into regions.
-            Image4DFloat regions = (Image4DFloat)Image4DFloat.CloneEmpty(regionsMask);
+            Image4DFloat regions = Image4DFloat.CloneEmpty(regionsMask);
 
             Parallel.For(0, regionsMask.Count, (i, state) =>
             {

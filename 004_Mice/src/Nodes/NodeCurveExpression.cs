@@ -104,7 +104,7 @@ namespace Mice.Nodes
 
         public override void Evaluate()
         {
-            CurveCollection curveCollection = (CurveCollection)Inputs["In"].GetValue<CurveCollection>();
+            CurveCollection curveCollection = Inputs["In"].GetValue<CurveCollection>();
 
             CurveCollection newCurveCollection = new CurveCollection(curveCollection.Title, curveCollection.XTitle, curveCollection.YTitle);                      
 

@@ -278,7 +278,7 @@ namespace Mice.Nodes
                     {
                         // A cell that is not a number in invariant culture, such as "1,5" or text,
                         // becomes StrNum instead of failing.
-                        value = double.Parse((string)s, CultureInfo.InvariantCulture);
+                        value = double.Parse(s, CultureInfo.InvariantCulture);
                     }
                     catch
                     {

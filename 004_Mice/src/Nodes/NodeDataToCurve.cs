@@ -134,7 +134,7 @@ namespace Mice.Nodes
                 try
                 {
                     // With invariant culture, "1.5" parses and "1,5" fails.
-                    x = double.Parse((string)s, CultureInfo.InvariantCulture);
+                    x = double.Parse(s, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -145,7 +145,7 @@ namespace Mice.Nodes
                     throw new Exception("Could not fetch value.");
                 try
                 {
-                    y = double.Parse((string)s, CultureInfo.InvariantCulture);
+                    y = double.Parse(s, CultureInfo.InvariantCulture);
                 }
                 catch
                 {

@@ -61,7 +61,7 @@ namespace Mice.Nodes
         {
             // Example: for "abcdef" with Start 2 and Length 3 the result is "bcd". If the range
             // goes past the end of the input, Substring throws.
-            Outputs["Value"].SetValue(((string)Inputs["In"].GetValue<string>()).Substring(start - 1, length));
+            Outputs["Value"].SetValue(Inputs["In"].GetValue<string>().Substring(start - 1, length));
             this.SetAllOutputsReady();
         }
     }

@@ -332,7 +332,7 @@ namespace Mice.Nodes
                 case Image4D.ImageDimension.T:
                     // The T case keeps one frame as the template and collapses time instead of
                     // space. Evaluate never asks for it.
-                    result = (Image4DFloat)NodeExtractFrames.ExtractFrames(input, 1, 1);
+                    result = NodeExtractFrames.ExtractFrames(input, 1, 1);
                     Parallel.For(0, input.SizeX, (x, state) =>
                     {
                         for (int y = 0; y < input.SizeY; y++)
@@ -492,7 +492,7 @@ namespace Mice.Nodes
                     });
                     break;
                 case Image4D.ImageDimension.T:
-                    result = (Image4DBool) NodeExtractFrames.ExtractFrames(input, 1, 1);
+                    result = NodeExtractFrames.ExtractFrames(input, 1, 1);
                     Parallel.For(0, input.SizeX, (x, state) =>
                     {
                         for (int y = 0; y < input.SizeY; y++)
@@ -670,7 +670,7 @@ namespace Mice.Nodes
                     });
                     break;
                 case Image4D.ImageDimension.T:
-                    result = (Image4DComplex)NodeExtractFrames.ExtractFrames(input, 1, 1);
+                    result = NodeExtractFrames.ExtractFrames(input, 1, 1);
                     Parallel.For(0, input.SizeX, (x, state) =>
                     {
                         for (int y = 0; y < input.SizeY; y++)

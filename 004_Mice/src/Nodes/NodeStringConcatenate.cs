@@ -33,7 +33,7 @@ namespace Mice.Nodes
         {
             // String concatenation treats a null input or a null Sep as empty, so this line never
             // throws on null.
-            Outputs["Value"].SetValue((string)Inputs["S1"].GetValue<string>() + (string)sep + (string)Inputs["S2"].GetValue<string>());
+            Outputs["Value"].SetValue(Inputs["S1"].GetValue<string>() + sep + Inputs["S2"].GetValue<string>());
             this.SetAllOutputsReady();
         }
     }

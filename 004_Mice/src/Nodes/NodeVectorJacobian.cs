@@ -97,7 +97,7 @@ namespace Mice.Nodes {
             var outputImage = Image4DFloat.CloneEmpty((Image4D)inputImage);
 
             // Transfer the voxels if an abortion didn't occur.
-            if(!Aborting) outputImage = (Image4DFloat)Image4D.CopyVoxelsAsDouble(outputImage, resultImageITK);
+            if(!Aborting) outputImage = Image4D.CopyVoxelsAsDouble(outputImage, resultImageITK);
 
             // Return the output image
             return outputImage;

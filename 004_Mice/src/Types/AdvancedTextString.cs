@@ -48,7 +48,7 @@ namespace Mice.Types
             // A null wrapper converts to a null string instead of throwing.
             if (value == null)
             {
-                return ((string)null);
+                return null;
             }
             return value.ToString();
         }

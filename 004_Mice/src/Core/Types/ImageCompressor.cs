@@ -441,7 +441,7 @@ namespace Mice.Core.Types
                     {
                         for (int z = (int)oneBox.ZMin; z <= (int)oneBox.ZMax; z++)
                         {
-                            image[(int)x, (int)y, (int)z] = true;
+                            image[x, y, z] = true;
                         }
                     }
                 }
@@ -656,7 +656,7 @@ namespace Mice.Core.Types
                 {
                     for (int z = (int)box.ZMin; z <= (int)box.ZMax; z++)
                     {
-                        if (mask[(int)x, (int)y, (int)z] == false)
+                        if (mask[x, y, z] == false)
                         {
                             return false;
                         }
@@ -677,7 +677,7 @@ namespace Mice.Core.Types
                 {
                     for (int z = (int)box.ZMin; z <= (int)box.ZMax; z++)
                     {
-                        if (mask[(int)x, (int)y, (int)z] == true)
+                        if (mask[x, y, z] == true)
                         {
                             return false;
                         }
