@@ -6,14 +6,14 @@ namespace itk.simple
 {
     public class Transform
     {
-        internal enum K { Affine, Euler, Similarity, Versor }
-        internal readonly K kind;
+        internal enum Kind { Affine, Euler, Similarity, Versor }
+        internal readonly Kind kind;
         internal readonly int d;
         internal double[] A, t, c;
 
-        public Transform(uint dimension, TransformEnum type) : this((int)dimension, K.Affine) { }
+        public Transform(uint dimension, TransformEnum type) : this((int)dimension, Kind.Affine) { }
 
-        internal Transform(int dim, K kind)
+        internal Transform(int dim, Kind kind)
         {
             if (dim < 2 || dim > 3) throw new ArgumentException("Transforms are 2-D or 3-D.");
             d = dim; this.kind = kind;
@@ -27,14 +27,14 @@ namespace itk.simple
         {
             switch (kind)
             {
-                case K.Euler:
+                case Kind.Euler:
                     return new VectorDouble { Math.Asin(Clamp(A[7])), Math.Atan2(-A[6], A[8]), Math.Atan2(-A[1], A[4]), t[0], t[1], t[2] };
-                case K.Similarity:
-                case K.Versor:
+                case Kind.Similarity:
+                case Kind.Versor:
                     double s = Math.Pow(Math.Abs(Det()), 1.0 / 3);
                     var q = Versor(A.Select(a => a / s).ToArray());
                     var p = new VectorDouble { q[0], q[1], q[2], t[0], t[1], t[2] };
-                    if (kind == K.Similarity) p.Add(s);
+                    if (kind == Kind.Similarity) p.Add(s);
                     return p;
                 default:
                     return new VectorDouble(A.Concat(t));
@@ -43,25 +43,25 @@ namespace itk.simple
 
         public void SetParameters(VectorDouble p)
         {
-            int n = kind == K.Affine ? d * d + d : kind == K.Similarity ? 7 : 6;
+            int n = kind == Kind.Affine ? d * d + d : kind == Kind.Similarity ? 7 : 6;
             if (p.Count != n) throw new ArgumentException("The transform takes " + n + " parameters.");
             switch (kind)
             {
-                case K.Euler:
+                case Kind.Euler:
                     double cx = Math.Cos(p[0]), sx = Math.Sin(p[0]), cy = Math.Cos(p[1]), sy = Math.Sin(p[1]), cz = Math.Cos(p[2]), sz = Math.Sin(p[2]);
                     double[] rx = { 1, 0, 0, 0, cx, -sx, 0, sx, cx }, ry = { cy, 0, sy, 0, 1, 0, -sy, 0, cy }, rz = { cz, -sz, 0, sz, cz, 0, 0, 0, 1 };
                     A = Mat.Mul(rz, Mat.Mul(rx, ry, 3), 3);
                     break;
-                case K.Similarity:
-                case K.Versor:
-                    double scale = kind == K.Similarity ? p[6] : 1;
+                case Kind.Similarity:
+                case Kind.Versor:
+                    double scale = kind == Kind.Similarity ? p[6] : 1;
                     A = Rotation(p[0], p[1], p[2]).Select(a => a * scale).ToArray();
                     break;
                 default:
                     A = p.Take(d * d).ToArray();
                     break;
             }
-            t = p.Skip(kind == K.Affine ? d * d : 3).Take(d).ToArray();
+            t = p.Skip(kind == Kind.Affine ? d * d : 3).Take(d).ToArray();
         }
 
         /// <summary>Replaces the transform by its inverse (same centre).</summary>
@@ -136,23 +136,23 @@ namespace itk.simple
 
     public class AffineTransform : Transform
     {
-        public AffineTransform(uint dimension) : base((int)dimension, K.Affine) { }
+        public AffineTransform(uint dimension) : base((int)dimension, Kind.Affine) { }
         public void SetTranslation(VectorDouble v) => t = v.Take(d).ToArray();
     }
 
     public class Euler3DTransform : Transform
     {
-        public Euler3DTransform() : base(3, K.Euler) { }
+        public Euler3DTransform() : base(3, Kind.Euler) { }
     }
 
     public class Similarity3DTransform : Transform
     {
-        public Similarity3DTransform() : base(3, K.Similarity) { }
+        public Similarity3DTransform() : base(3, Kind.Similarity) { }
     }
 
     public class VersorRigid3DTransform : Transform
     {
-        public VersorRigid3DTransform() : base(3, K.Versor) { }
+        public VersorRigid3DTransform() : base(3, Kind.Versor) { }
         public VersorRigid3DTransform(VectorDouble axis, double angle) : this() => SetRotation(axis, angle);
 
         public VersorRigid3DTransform(VectorDouble axis, double angle, VectorDouble translation, VectorDouble center) : this(axis, angle)
