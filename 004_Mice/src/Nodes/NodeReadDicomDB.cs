@@ -14,7 +14,7 @@ using Mice.Utility.IO.Nifti;
 using Mice.Utility.MHD;
 using Mice.Utility.Settings;
 using System.IO;
-using sdy = System.Drawing;
+using Drawing = System.Drawing;
 
 namespace Mice.Nodes
 {
@@ -133,11 +133,11 @@ namespace Mice.Nodes
                 // static. The green (53, 94, 78) matches the colour set in the constructor.
                 if(!ignoreBatch)
                 {
-                    FillColor = sdy.Color.FromArgb(53, 94, 78);
+                    FillColor = Drawing.Color.FromArgb(53, 94, 78);
                 }
                 else
                 {
-                    FillColor = sdy.Color.FromArgb(78, 94, 53);
+                    FillColor = Drawing.Color.FromArgb(78, 94, 53);
                 }
                 Redraw();
             }
@@ -433,7 +433,7 @@ namespace Mice.Nodes
             StructSeriesIDs = "";
             RegSeriesIDs = "";
             NodeType = NodeTypes.Import;
-            FillColor = sdy.Color.FromArgb(53, 94, 78);
+            FillColor = Drawing.Color.FromArgb(53, 94, 78);
             newName = "";
             UpdateIOs();            
             Redraw();

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using tnt = itk.simple;
+using sitk = itk.simple;
 
 namespace Mice.Nodes
 {
@@ -80,11 +80,11 @@ namespace Mice.Nodes
 			}
 			// This 10x10 placeholder only supplies the name for CopyVoxels.
 			var image = Image4DFloat.CreateEmpty(name, 10, 10);
-			var itk = tnt.SimpleITK.ReadImage(filename, tnt.PixelIDValueEnum.sitkFloat32, "NiftiImageIO");
-			tnt.FlipImageFilter flip = new tnt.FlipImageFilter();
+			var itk = sitk.SimpleITK.ReadImage(filename, sitk.PixelIDValueEnum.sitkFloat32, "NiftiImageIO");
+			sitk.FlipImageFilter flip = new sitk.FlipImageFilter();
 			flip.SetFlipAboutOrigin(false);
 			// Flips only the second axis, about the image centre rather than the origin.
-			flip.SetFlipAxes(new tnt.VectorBool(new bool[] { false, true, false }));
+			flip.SetFlipAxes(new sitk.VectorBool(new bool[] { false, true, false }));
 			if (itk.GetDimension() != 4)
 			{
 				// Any failure in the flip or the copy is passed on to the caller.
@@ -101,8 +101,8 @@ namespace Mice.Nodes
 			else
 			{
 				var tempIm = Image4D.CopyVoxels(image, itk);
-				List<tnt.Image> ims = new List<tnt.Image>();
-				List<tnt.Image> flipIm = new List<tnt.Image>();
+				List<sitk.Image> ims = new List<sitk.Image>();
+				List<sitk.Image> flipIm = new List<sitk.Image>();
 				// 4D volumes are flipped one time point at a time, since the flip is applied to
 				// each separate image.
 				for (int i = 0; i < tempIm.SizeT; i++)
