@@ -1376,7 +1376,7 @@ namespace Mice.Nodes
             ProgressStep();
 
             // Calculate the voxelshift of fat in comparison with water
-            const double fat_shift = 149.02117919921875; // fat-water frequency difference in Hz per Tesla (delta_FWS * gamma_p)
+            const double fat_shift = delta_FWS * gamma_p; // fat-water frequency difference in Hz per Tesla
             // The phase difference is 2π times TE (ms, hence the /1000) times fat_shift times B0. Cos and sin
             // in OutOfPhaseAdd are periodic, so only the value modulo 2π changes the image.
             double phase_diff = 2 * Math.PI * TE * fat_shift * GetB0() / 1000;
