@@ -20,7 +20,7 @@ namespace Extreme
         ///  accuracy of the computed eigenvalues and/or eigenvectors in the
         ///  generalized eigenvalue problem A*x = lambda*B*x.
         /// </summary>
-        public static void AB(char job, int n,
+        public static void Dggbal(char job, int n,
                             Array2D<A> a, Array2D<A> b, out int ilo, out int ihi,
                             Array1D<A> lscale, Array1D<A> rscale, Array1D<A> work, out int info)
         {
@@ -432,7 +432,7 @@ namespace Extreme
 
             // End generalized conjugate gradient iteration
 
-            sfmin = ORB<A>.bv('S');
+            sfmin = ORB<A>.Dlamch('S');
             sfmax = Operations<A>.Divide(One, sfmin);
             // lsfmin and lsfmax are the smallest and largest decimal exponents that can be
             // represented, taken from the safe minimum reported by bv('S').
@@ -504,7 +504,7 @@ namespace Extreme
         /// are orthogonal matrices. B is assumed to be upper triangular
         /// on entry; its subdiagonal part is set to zero.
         /// </summary>
-        public static void CB(char compq, char compz, int n, int ilo, int ihi,
+        public static void Dgghrd(char compq, char compz, int n, int ilo, int ihi,
                             Array2D<A> a, Array2D<A> b, Array2D<A> q, Array2D<A> z, out int info)
         {
             info = 0;
@@ -613,12 +613,12 @@ namespace Extreme
             {
                 // Option 'I' sets Q and Z to the identity before rotations are applied; option 'V'
                 // multiplies the rotations onto the matrix passed in.
-                ORB<A>.O(MatrixTriangle.Lower, n, n, Zero, One, q);
+                ORB<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, q);
             }
 
             if (icompz == 3)
             {
-                ORB<A>.O(MatrixTriangle.Lower, n, n, Zero, One, z);
+                ORB<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, z);
             }
 
             // Quick return if possible.
@@ -644,7 +644,7 @@ namespace Extreme
                 for (jrow = ihi - 1; jrow >= jcol + 2; jrow--)
                 {
                     // Step 1: rotate rows Jrow-1, Jrow To kill A(Jrow,Jcol)
-                    ORB<A>.Z(columnA[jrow - 1], columnA[jrow], out c, out s, out columnA.Values[columnA.GetIndex(jrow - 1)]);
+                    ORB<A>.Dlartg(columnA[jrow - 1], columnA[jrow], out c, out s, out columnA.Values[columnA.GetIndex(jrow - 1)]);
                     columnA[jrow] = Zero;
                     ops.Rotate(n - jcol - 1, a.RowFrom(jrow - 1, jcol + 1), a.RowFrom(jrow, jcol + 1), c, s);
                     // B is upper triangular in rows jrow-1 and jrow only from column jrow-1
@@ -658,7 +658,7 @@ namespace Extreme
                     }
 
                     // Step 2: rotate columns Jrow, Jrow-1 To kill B(Jrow,Jrow-1)
-                    ORB<A>.Z(b[jrow, jrow], b[jrow, jrow - 1], out c, out s, out b.Values[b.GetIndex(jrow, jrow)]);
+                    ORB<A>.Dlartg(b[jrow, jrow], b[jrow, jrow - 1], out c, out s, out b.Values[b.GetIndex(jrow, jrow)]);
 
                     b[jrow, jrow - 1] = Zero;
                     // Right rotations use only the first ihi rows of A, because rows below ihi are

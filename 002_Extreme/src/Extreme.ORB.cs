@@ -13,7 +13,7 @@ namespace Extreme
     /// Side picks whether lscale or rscale is used; job must match the job used when balancing.
     /// Errors are reported with the negated argument position in info and nothing is changed.
     /// </summary>
-    public static void O(char job, MatrixOperationSide side, int n,
+    public static void Zggbak(char job, MatrixOperationSide side, int n,
         int ilo, int ihi, Array1D<A> lscale, Array1D<A> rscale, int m, Array2D<Complex<A>> v,
         out int info)
     {
@@ -178,7 +178,7 @@ namespace Extreme
     /// by powers of ten. Outside ilo..ihi, lscale and rscale hold 1-based permutation indices;
     /// inside they hold scale factors. work needs at least 6*n entries.
     /// </summary>
-    public static void O(char job, int n, Array2D<Complex<A>> a,
+    public static void Zggbal(char job, int n, Array2D<Complex<A>> a,
       Array2D<Complex<A>> b, out int ilo, out int ihi, Array1D<A> lscale,
       Array1D<A> rscale, Array1D<A> work, out int info)
     {
@@ -550,7 +550,7 @@ namespace Extreme
       } while (it <= nrp2);
 
       // Round the scaling factors to powers of ten within safe range
-      A sfmin = ORB<A>.bv('S');
+      A sfmin = ORB<A>.Dlamch('S');
       A sfmax = Operations<A>.Divide(one, sfmin);
       // lsfmin and lsfmax bound the exponents so that scale factors stay within the safe
       // floating-point range given by bv('S').
@@ -605,7 +605,7 @@ namespace Extreme
     /// (multiply into the given matrix) or 'I' (start from the identity). B is expected to be upper
     /// triangular already: its strict lower part is overwritten with zero, not reduced.
     /// </summary>
-    public static void O(char compq, char compz, int n, int ilo, int ihi, Array2D<Complex<A>> a,
+    public static void Zgghrd(char compq, char compz, int n, int ilo, int ihi, Array2D<Complex<A>> a,
         Array2D<Complex<A>> b,
         Array2D<Complex<A>> q, Array2D<Complex<A>> z, out int info)
     {
@@ -713,10 +713,10 @@ namespace Extreme
       /*--------------initialization------------------------*/
       if (icompq == 3)
       {
-        ORB<A>.O(MatrixTriangle.Both, n, n, zero, one, q);
+        ORB<A>.Zlaset(MatrixTriangle.Both, n, n, zero, one, q);
       }
       if (icompz == 3)
-        ORB<A>.O(MatrixTriangle.Both, n, n, zero, one, z);
+        ORB<A>.Zlaset(MatrixTriangle.Both, n, n, zero, one, z);
 
       // Quick return if possible
       if (n <= 1)
@@ -741,29 +741,29 @@ namespace Extreme
         for (jrow = ihi - 1; jrow >= jcol + 2; jrow--)
         {
           // Rotate rows jrow-1 and jrow to annihilate A(jrow, jcol)
-          ORB<A>.O(acol[jrow - 1], acol[jrow], out temp, out temp2, out acol.Values[acol.GetIndex(jrow - 1)]);
+          ORB<A>.Zlartg(acol[jrow - 1], acol[jrow], out temp, out temp2, out acol.Values[acol.GetIndex(jrow - 1)]);
           acol[jrow] = zero;
           // Columns before jcol+1 in these two rows are already zero, or were handled just above.
-          ORB<A>.O(n - jcol - 1, a.RowFrom(jrow - 1, jcol + 1), a.RowFrom(jrow, jcol + 1), temp, temp2);
+          ORB<A>.Zrot(n - jcol - 1, a.RowFrom(jrow - 1, jcol + 1), a.RowFrom(jrow, jcol + 1), temp, temp2);
           // B is upper triangular, so its rows only need rotating from column jrow-1 on.
-          ORB<A>.O(n - jrow + 1, b.RowFrom(jrow - 1, jrow - 1), b.RowFrom(jrow, jrow - 1), temp, temp2);
+          ORB<A>.Zrot(n - jrow + 1, b.RowFrom(jrow - 1, jrow - 1), b.RowFrom(jrow, jrow - 1), temp, temp2);
           if (wantq)
           {
             // Accumulate the transformations in Q
-            ORB<A>.O(n, (ArraySlice<Complex<A>>)q.Column(jrow - 1), (ArraySlice<Complex<A>>)q.Column(jrow),
+            ORB<A>.Zrot(n, (ArraySlice<Complex<A>>)q.Column(jrow - 1), (ArraySlice<Complex<A>>)q.Column(jrow),
                 temp, Complex<A>.Conjugate(temp2));
           }
           // Rotate columns jrow and jrow-1 to annihilate B(jrow, jrow-1)
-          ORB<A>.O(b[jrow, jrow], b[jrow, jrow - 1], out temp, out temp2, out b.Values[b.GetIndex(jrow, jrow)]);
+          ORB<A>.Zlartg(b[jrow, jrow], b[jrow, jrow - 1], out temp, out temp2, out b.Values[b.GetIndex(jrow, jrow)]);
           b[jrow, jrow - 1] = zero;
           // Only rows 0..ihi-1 of A can be nonzero in these columns, because rows below ihi were
           // isolated by balancing.
-          ORB<A>.O(ihi, (ArraySlice<Complex<A>>)a.Column(jrow), (ArraySlice<Complex<A>>)a.Column(jrow - 1), temp, temp2);
-          ORB<A>.O(jrow, (ArraySlice<Complex<A>>)b.Column(jrow), (ArraySlice<Complex<A>>)b.Column(jrow - 1), temp, temp2);
+          ORB<A>.Zrot(ihi, (ArraySlice<Complex<A>>)a.Column(jrow), (ArraySlice<Complex<A>>)a.Column(jrow - 1), temp, temp2);
+          ORB<A>.Zrot(jrow, (ArraySlice<Complex<A>>)b.Column(jrow), (ArraySlice<Complex<A>>)b.Column(jrow - 1), temp, temp2);
           if (wantz)
           {
             // Accumulate the transformations in Z
-            ORB<A>.O(n, (ArraySlice<Complex<A>>)z.Column(jrow), (ArraySlice<Complex<A>>)z.Column(jrow - 1), temp, temp2);
+            ORB<A>.Zrot(n, (ArraySlice<Complex<A>>)z.Column(jrow), (ArraySlice<Complex<A>>)z.Column(jrow - 1), temp, temp2);
           }
         }
       }

@@ -15,7 +15,7 @@ namespace Extreme
         /// workspace query), p must hold at least 2*b reals for column norms, and q reports the
         /// index of a bad argument as a negative number.
         /// </summary>
-        public static void O(int a, int b, Array2D<Complex<A>> c, Array1D<int> k, Array1D<Complex<A>> l, Array1D<Complex<A>> m, int n, Array1D<A> p, out int q)
+        public static void Zgeqp3(int a, int b, Array2D<Complex<A>> c, Array1D<int> k, Array1D<Complex<A>> l, Array1D<Complex<A>> m, int n, Array1D<A> p, out int q)
         {
             q = 0;
             var linearAlgebra = CoreImplementations<A>.LinearAlgebra;
@@ -60,7 +60,7 @@ namespace Extreme
                     // The minimum workspace is one entry per column plus one, e.g. b = 10 needs
                     // 11; the optimal size scales that by the block size.
                     iws = b + 1;
-                    nb = AB(1, "ZGEQRF", " ", a, b, -1, -1);
+                    nb = Ilaenv(1, "ZGEQRF", " ", a, b, -1, -1);
                     lwkopt = ((b + 1)*nb);
                 }
 
@@ -109,13 +109,13 @@ namespace Extreme
                 na = Math.Min(a, nfxd + 1);
                 // The fixed columns are QR-factored without pivoting, and the reflectors are then
                 // applied to the remaining columns so only the trailing block is pivoted.
-                AB(a, na, c, l, m, n, out q);
+                Zgeqrf(a, na, c, l, m, n, out q);
                 // The workspace size reported by each call is folded into iws so the final
                 // requirement covers every step.
                 iws = Math.Max(iws, Operations<A>.ToInt32(m[0].Re));
 
                 if (na < b) {
-                    O(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, a, b - na, na, c, l, c.From(0, na), m, n ,out q);
+                    Zunmqr(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, a, b - na, na, c, l, c.From(0, na), m, n ,out q);
                     iws = Math.Max(iws, Operations<A>.ToInt32(m[0].Re));
                 }
             }
@@ -124,11 +124,11 @@ namespace Extreme
                 sm = (a - nfxd) - 1;
                 sn = (b - nfxd) - 1;
                 sminmn = (minmn - nfxd) - 1;
-                nb = AB(1, "ZGEQRF", " ", sm, sn, -1, -1);
+                nb = Ilaenv(1, "ZGEQRF", " ", sm, sn, -1, -1);
                 nbmin = 2;
                 nx = 0;
                 if (nb > 1 && nb < sminmn) {
-                    nx = Math.Max(0, AB(3, "ZGEQRF", " ", sm, sn, -1, -1));
+                    nx = Math.Max(0, Ilaenv(3, "ZGEQRF", " ", sm, sn, -1, -1));
                     if (nx < sminmn) {
                         // When the workspace is smaller than the blocked path needs, the block
                         // size shrinks to what fits, e.g. n = 50 and sn = 9 give nb = 5, and nbmin
@@ -137,7 +137,7 @@ namespace Extreme
                         iws = Math.Max(iws, minws);
                         if (n < minws) {
                             nb = n/(sn + 1);
-                            nbmin = Math.Max(2, AB(2, "ZGEQRF", " ", sm, sn, -1, -1));
+                            nbmin = Math.Max(2, Ilaenv(2, "ZGEQRF", " ", sm, sn, -1, -1));
                         }
                     }
                 }
@@ -157,7 +157,7 @@ namespace Extreme
                     topbmn = minmn - nx;
                     while (j < topbmn) {
                         jb = Math.Min(nb, topbmn - j);
-                        O(a, b - j, j, jb, out fjb, c.From(0, j), k.From(j), l.From(j), p.From(j), p.From(b + j), m.From(0), m.AsArray2DFrom(jb, (b - j)));
+                        Zlaqps(a, b - j, j, jb, out fjb, c.From(0, j), k.From(j), l.From(j), p.From(j), p.From(b + j), m.From(0), m.AsArray2DFrom(jb, (b - j)));
                         // fjb columns were actually factored, which can be fewer than jb, so j
                         // advances by fjb rather than by jb.
                         j = j + fjb;
@@ -167,7 +167,7 @@ namespace Extreme
                     j = nfxd + 1;
                 }
                 if (j < minmn) {
-                    O(a, b - j, j, c.From(0, j), k.From(j), l.From(j), p.From(j), p.From(b + j), m.From(0));
+                    Zlaqp2(a, b - j, j, c.From(0, j), k.From(j), l.From(j), p.From(j), p.From(b + j), m.From(0));
                 }
             }
 
@@ -182,7 +182,7 @@ namespace Extreme
         /// ends up in the bottom-right corner and the reflectors are stored to the left of it; k
         /// receives the scalar factors and l is workspace of at least a entries.
         /// </summary>
-        public static void BB(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, out int m)
+        public static void Zgerq2(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, out int m)
         {
             m = 0;
             var one = Complex<A>.One;
@@ -209,17 +209,17 @@ namespace Extreme
             while (i >= 0) {
                 // The row is conjugated before the reflector is generated and conjugated back
                 // afterwards, because the RQ form needs the conjugate of each row's reflector.
-                O(((b - count) + i) + 1, c.Row((a - count) + i));
+                Zlacgv(((b - count) + i) + 1, c.Row((a - count) + i));
                 alpha = c[(a - count) + i, (b - count) + i];
-                Z(((b - count) + i) + 1, ref alpha, c.Row((a - count) + i), out k.Values[k.GetIndex(i)]);
+                Zlarfg(((b - count) + i) + 1, ref alpha, c.Row((a - count) + i), out k.Values[k.GetIndex(i)]);
                 // The diagonal element is temporarily set to one so the stored row acts as the
                 // full reflector vector; it is restored right after the update.
                 c[(a - count) + i, (b - count) + i] = one;
                 // The reflector is applied from the right to the rows above only; rows already
                 // reduced are left untouched.
-                O(MatrixOperationSide.Right, (a - count) + i, (b - count) + i + 1, c.Row((a - count) + i), k[i], c, l);
+                Zlarf(MatrixOperationSide.Right, (a - count) + i, (b - count) + i + 1, c.Row((a - count) + i), k[i], c, l);
                 c[(a - count) + i, (b - count) + i] = alpha;
-                O(((b - count) + i), c.Row((a - count) + i));
+                Zlacgv(((b - count) + i), c.Row((a - count) + i));
                 i = i - 1;
             }
 
@@ -231,7 +231,7 @@ namespace Extreme
         /// whatever remains at the top-left is finished by the unblocked routine. l is workspace of
         /// length m, and m == -1 is a workspace query.
         /// </summary>
-        public static void BB(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, int m, out int n)
+        public static void Zgerqf(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, int m, out int n)
         {
             n = 0;
             var lquery = false;
@@ -267,7 +267,7 @@ namespace Extreme
                     lwkopt = 1;
                 }
                 else {
-                    nb = AB(1, "ZGERQF", " ", a, b, -1, -1);
+                    nb = Ilaenv(1, "ZGERQF", " ", a, b, -1, -1);
                     lwkopt = (a*nb);
                 }
 
@@ -291,7 +291,7 @@ namespace Extreme
             nx = 1;
             iws = a;
             if (nb > 1 && nb < count) {
-                nx = Math.Max(0, AB(3, "ZGERQF", " ", a, b, -1, -1));
+                nx = Math.Max(0, Ilaenv(3, "ZGERQF", " ", a, b, -1, -1));
                 if (nx < count) {
                     ldwork = a;
                     iws = (ldwork*nb);
@@ -299,7 +299,7 @@ namespace Extreme
                         // With too little workspace, nb becomes the number of a-length columns
                         // that fit in l.
                         nb = m/ldwork;
-                        nbmin = Math.Max(2, AB(2, "ZGERQF", " ", a, b, -1, -1));
+                        nbmin = Math.Max(2, Ilaenv(2, "ZGERQF", " ", a, b, -1, -1));
                     }
                 }
             }
@@ -314,13 +314,13 @@ namespace Extreme
                 // down by nb.
                 while ((-(nb) > 0 ? i <= (count - kk) : i >= (count - kk))) {
                     ib = Math.Min(count - i, nb);
-                    BB(ib, ((b - count) + i) + ib, c.From((a - count) + i, 0), k.From(i), l, out iinfo);
+                    Zgerq2(ib, ((b - count) + i) + ib, c.From((a - count) + i, 0), k.From(i), l, out iinfo);
                     if (((a - count) + i + 1) > 1) {
                         // The triangular factor of the block reflector is formed in the first
                         // ldwork*ib entries of l and then applied to the rows above the block; the
                         // block itself was already transformed.
-                        O('B', 'R', ((b - count) + i) + ib, ib, c.From((a - count) + i, 0), k.From(i), l.AsArray2DFrom(0, ldwork));
-                        O(MatrixOperationSide.Right, TransposeOperation.None, 'B', 'R', (a - count) + i, ((b - count) + i) + ib, ib, c.From((a - count) + i, 0), l.AsArray2DFrom(0, ldwork), c, l.AsArray2DFrom(ib, ldwork));
+                        Zlarft('B', 'R', ((b - count) + i) + ib, ib, c.From((a - count) + i, 0), k.From(i), l.AsArray2DFrom(0, ldwork));
+                        Zlarfb(MatrixOperationSide.Right, TransposeOperation.None, 'B', 'R', (a - count) + i, ((b - count) + i) + ib, ib, c.From((a - count) + i, 0), l.AsArray2DFrom(0, ldwork), c, l.AsArray2DFrom(ib, ldwork));
                     }
                     i = i - nb;
                 }
@@ -334,7 +334,7 @@ namespace Extreme
                 nu = b;
             }
             if (mu > 0 && nu > 0) {
-                BB(mu, nu, c, k, l, out iinfo);
+                Zgerq2(mu, nu, c, k, l, out iinfo);
             }
 
             // iws reports the workspace actually used, which can differ from the earlier optimal
@@ -347,7 +347,7 @@ namespace Extreme
         /// Unblocked QL factorization. Columns are processed from last to first so L sits in the
         /// bottom-right corner with the reflectors stored above it.
         /// </summary>
-        public static void CB(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, out int m)
+        public static void Zgeql2(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, out int m)
         {
             m = 0;
             var one = Complex<A>.One;
@@ -373,11 +373,11 @@ namespace Extreme
             i = count - 1;
             while (i >= 0) {
                 alpha = c[((a - count) + i), ((b - count) + i)];
-                Z(((a - count) + i) + 1, ref alpha, c.Column((b - count) + i), out k.Values[k.GetIndex(i)]);
+                Zlarfg(((a - count) + i) + 1, ref alpha, c.Column((b - count) + i), out k.Values[k.GetIndex(i)]);
                 c[((a - count) + i), ((b - count) + i)] = one;
                 // The conjugate factor applies the adjoint of the reflector from the left to the
                 // columns to its left.
-                O(MatrixOperationSide.Left, ((a - count) + i) + 1, ((b - count) + i), c.Column((b - count) + i), Complex<A>.Conjugate(k[i]), c, l);
+                Zlarf(MatrixOperationSide.Left, ((a - count) + i) + 1, ((b - count) + i), c.Column((b - count) + i), Complex<A>.Conjugate(k[i]), c, l);
                 c[((a - count) + i), ((b - count) + i)] = alpha;
                 i = i - 1;
             }
@@ -389,7 +389,7 @@ namespace Extreme
         /// Blocked QL factorization, the column analogue of the blocked RQ routine. The workspace
         /// needs at least max(1, b) entries and is sized b*nb when optimal.
         /// </summary>
-        public static void CB(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, int m, out int n)
+        public static void Zgeqlf(int a, int b, Array2D<Complex<A>> c, Array1D<Complex<A>> k, Array1D<Complex<A>> l, int m, out int n)
         {
             n = 0;
             var lquery = false;
@@ -425,7 +425,7 @@ namespace Extreme
                     lwkopt = 1;
                 }
                 else {
-                    nb = AB(1, "ZGEQLF", " ", a, b, -1, -1);
+                    nb = Ilaenv(1, "ZGEQLF", " ", a, b, -1, -1);
                     lwkopt = (b*nb);
                 }
 
@@ -448,13 +448,13 @@ namespace Extreme
             nx = 1;
             iws = b;
             if (nb > 1 && nb < count) {
-                nx = Math.Max(0, AB(3, "ZGEQLF", " ", a, b, -1, -1));
+                nx = Math.Max(0, Ilaenv(3, "ZGEQLF", " ", a, b, -1, -1));
                 if (nx < count) {
                     ldwork = b;
                     iws = (ldwork*nb);
                     if (m < iws) {
                         nb = m/ldwork;
-                        nbmin = Math.Max(2, AB(2, "ZGEQLF", " ", a, b, -1, -1));
+                        nbmin = Math.Max(2, Ilaenv(2, "ZGEQLF", " ", a, b, -1, -1));
                     }
                 }
             }
@@ -464,12 +464,12 @@ namespace Extreme
                 i = ((count - kk) + ki);
                 while ((-(nb) > 0 ? i <= (count - kk) : i >= (count - kk))) {
                     ib = Math.Min(count - i, nb);
-                    CB(((a - count) + i) + ib, ib, c.From(0, (b - count) + i), k.From(i), l, out iinfo);
+                    Zgeql2(((a - count) + i) + ib, ib, c.From(0, (b - count) + i), k.From(i), l, out iinfo);
                     if ((((b - count) + i) + 1) > 1) {
                         // The block reflector is built from the current block of columns and its
                         // adjoint is applied from the left to all columns to its left.
-                        O('B', 'C', ((a - count) + i) + ib, ib, c.From(0, (b - count) + i), k.From(i), l.AsArray2DFrom(0, ldwork));
-                        O(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, 'B', 'C', ((a - count) + i) + ib, (b - count) + i, ib, c.From(0, (b - count) + i), l.AsArray2DFrom(0, ldwork), c, l.AsArray2DFrom(ib, ldwork));
+                        Zlarft('B', 'C', ((a - count) + i) + ib, ib, c.From(0, (b - count) + i), k.From(i), l.AsArray2DFrom(0, ldwork));
+                        Zlarfb(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, 'B', 'C', ((a - count) + i) + ib, (b - count) + i, ib, c.From(0, (b - count) + i), l.AsArray2DFrom(0, ldwork), c, l.AsArray2DFrom(ib, ldwork));
                     }
                     i = i - nb;
                 }
@@ -481,7 +481,7 @@ namespace Extreme
                 nu = b;
             }
             if (mu > 0 && nu > 0) {
-                CB(mu, nu, c, k, l, out iinfo);
+                Zgeql2(mu, nu, c, k, l, out iinfo);
             }
 
             l[0] = Operations<Complex<A>>.FromInt32(iws);
@@ -494,7 +494,7 @@ namespace Extreme
         /// matrix norm of the requested kind (one or infinity), p receives the estimate, and q
         /// needs 2*b entries while s needs b.
         /// </summary>
-        public static void O(MatrixNorm a, int b, int c, int k, Array2D<Complex<A>> l, Array1D<int> m, A n, out A p, Array1D<Complex<A>> q, Array1D<A> s, out int u)
+        public static void Zgbcon(MatrixNorm a, int b, int c, int k, Array2D<Complex<A>> l, Array1D<int> m, A n, out A p, Array1D<Complex<A>> q, Array1D<A> s, out int u)
         {
             p = Operations<A>.Zero;
             u = 0;
@@ -553,7 +553,7 @@ namespace Extreme
             if (Operations<A>.EqualTo(n, zero)) {
                 return;
             }
-            smlnum = O("Safe minimum");
+            smlnum = Dlamch("Safe minimum");
             ainvnm = zero;
             normin = MatrixNorm.One;
             if (onenrm) {
@@ -569,7 +569,7 @@ namespace Extreme
                 // Reverse-communication estimator of the one norm of the inverse. Each call asks,
                 // through kase, for q to be multiplied by the inverse or by its adjoint, and kase
                 // == 0 means the estimate is final.
-                O(b, q.From(b), q, ref ainvnm, ref kase, isave);
+                Zlacn2(b, q.From(b), q, ref ainvnm, ref kase, isave);
                 if (kase == 0) {
                     break;
                 }
@@ -590,10 +590,10 @@ namespace Extreme
                             j = j + 1;
                         }
                     }
-                    O(MatrixTriangle.Upper, TransposeOperation.None, MatrixDiagonal.NonUnitDiagonal, normin, b, (c + k), l, q, out scale, s, out u);
+                    Zlatbs(MatrixTriangle.Upper, TransposeOperation.None, MatrixDiagonal.NonUnitDiagonal, normin, b, (c + k), l, q, out scale, s, out u);
                 }
                 else {
-                    O(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, normin, b, (c + k), l, q, out scale, s, out u);
+                    Zlatbs(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, normin, b, (c + k), l, q, out scale, s, out u);
                     // The adjoint solve runs in reverse order: U^H first, then L^H and the
                     // interchanges from the last column back to the first.
                     if (lnoti) {
@@ -621,7 +621,7 @@ namespace Extreme
                     if (Operations<A>.LessThan(scale, Operations<A>.Multiply(linearAlgebra.RealOneNorm(q[ix]), smlnum)) || Operations<A>.EqualTo(scale, zero)) {
                         return;
                     }
-                    O(b, scale, q);
+                    Zdrscl(b, scale, q);
                 }
             }
             if (Operations<A>.NotEqualTo(ainvnm, zero)) {
@@ -636,7 +636,7 @@ namespace Extreme
         /// a 0-based offset. m receives 1-based pivots, and n becomes the 1-based index of the
         /// first zero pivot while the factorization continues.
         /// </summary>
-        public static void AB(int a, int b, int c, int k, Array2D<Complex<A>> l, Array1D<int> m, out int n)
+        public static void Zgbtf2(int a, int b, int c, int k, Array2D<Complex<A>> l, Array1D<int> m, out int n)
         {
             n = 0;
             var linearAlgebra = CoreImplementations<A>.LinearAlgebra;

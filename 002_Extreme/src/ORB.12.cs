@@ -8,7 +8,7 @@ namespace Extreme
         /// negative for a bad argument, or k+1 for the first exactly singular diagonal block. The
         /// factorization still completes when info &gt; 0.
         /// </summary>
-        public static void O(Extreme.Mathematics.MatrixTriangle uplo, int size, Extreme.Collections.Array2D<Extreme.Mathematics.Complex<A>> matrix, Extreme.Collections.Array1D<int> pivots, out int info)
+        public static void Zhetf2(Extreme.Mathematics.MatrixTriangle uplo, int size, Extreme.Collections.Array2D<Extreme.Mathematics.Complex<A>> matrix, Extreme.Collections.Array1D<int> pivots, out int info)
         {
             info = 0;
             Extreme.Mathematics.LinearAlgebra.Implementation.LinearAlgebraOperations<A> blas = Extreme.Mathematics.CoreImplementations<A>.LinearAlgebra;
@@ -97,7 +97,7 @@ namespace Extreme
                         // A zero column, or the test O(absakk), makes this step a singular 1x1
                         // pivot. Only the first such k is recorded, and the loop goes on without
                         // elimination.
-                        if (Extreme.Mathematics.Operations<A>.EqualTo(Extreme.Mathematics.Math<A>.Max(absakk, colmax), zero) || O(absakk))
+                        if (Extreme.Mathematics.Operations<A>.EqualTo(Extreme.Mathematics.Math<A>.Max(absakk, colmax), zero) || Disnan(absakk))
                         {
                             if (info == 0)
                             {
@@ -207,7 +207,7 @@ namespace Extreme
                                     // and d11 and d22 are the diagonals divided by d. Then inv =
                                     // tt/d * [d11 -d12; -conj(d12) d22], with tt = 1/(d11*d22 -
                                     // 1).
-                                    d = bq(matrix[k - 1, k].Re, matrix[k - 1, k].Im);
+                                    d = Dlapy2(matrix[k - 1, k].Re, matrix[k - 1, k].Im);
                                     d22 = Extreme.Mathematics.Operations<A>.Divide(matrix[k - 1, k - 1].Re, d);
                                     d11 = Extreme.Mathematics.Operations<A>.Divide(matrix[k, k].Re, d);
                                     A tt = Extreme.Mathematics.Operations<A>.Divide(one, Extreme.Mathematics.Operations<A>.Subtract(Extreme.Mathematics.Operations<A>.Multiply(d11, d22), one));
@@ -277,7 +277,7 @@ namespace Extreme
                         {
                             colmax = zero;
                         }
-                        if (Extreme.Mathematics.Operations<A>.EqualTo(Extreme.Mathematics.Math<A>.Max(absakk, colmax), zero) || O(absakk))
+                        if (Extreme.Mathematics.Operations<A>.EqualTo(Extreme.Mathematics.Math<A>.Max(absakk, colmax), zero) || Disnan(absakk))
                         {
                             if (info == 0)
                             {
@@ -369,7 +369,7 @@ namespace Extreme
                                 // update.
                                 if ((k + 1) < (size - 1))
                                 {
-                                    d = bq(matrix[k + 1, k].Re, matrix[k + 1, k].Im);
+                                    d = Dlapy2(matrix[k + 1, k].Re, matrix[k + 1, k].Im);
                                     d11 = Extreme.Mathematics.Operations<A>.Divide(matrix[k + 1, k + 1].Re, d);
                                     d22 = Extreme.Mathematics.Operations<A>.Divide(matrix[k, k].Re, d);
                                     A tt = Extreme.Mathematics.Operations<A>.Divide(one, Extreme.Mathematics.Operations<A>.Subtract(Extreme.Mathematics.Operations<A>.Multiply(d11, d22), one));
@@ -414,7 +414,7 @@ namespace Extreme
         /// work[0]. Otherwise the matrix is factored in panels of nb columns, falling back to the
         /// unblocked routine for the final panel or when nb is too small.
         /// </summary>
-        public static void O(Extreme.Mathematics.MatrixTriangle uplo, int size, Extreme.Collections.Array2D<Extreme.Mathematics.Complex<A>> matrix, Extreme.Collections.Array1D<int> pivots, Extreme.Collections.Array1D<Extreme.Mathematics.Complex<A>> work, int lwork, out int info)
+        public static void Zhetrf(Extreme.Mathematics.MatrixTriangle uplo, int size, Extreme.Collections.Array2D<Extreme.Mathematics.Complex<A>> matrix, Extreme.Collections.Array1D<int> pivots, Extreme.Collections.Array1D<Extreme.Mathematics.Complex<A>> work, int lwork, out int info)
         {
             info = 0;
             bool lquery = false; // logical LQUERY 
@@ -451,7 +451,7 @@ namespace Extreme
             if (info == 0)
             {
                 // determine optimal block size and workspace size
-                nb = AB(1, "ZHETRF", Extreme.Mathematics.LinearAlgebra.Implementation.ManagedLapack.Encode(uplo).ToString(), size, (-1), (-1), (-1));
+                nb = Ilaenv(1, "ZHETRF", Extreme.Mathematics.LinearAlgebra.Implementation.ManagedLapack.Encode(uplo).ToString(), size, (-1), (-1), (-1));
                 // For example, size = 1000 with nb = 64 gives lwkopt = 64000 complex elements.
                 lwkopt = size * nb;
                 work[0] = Extreme.Mathematics.Operations<Extreme.Mathematics.Complex<A>>.FromInt32(lwkopt);
@@ -477,7 +477,7 @@ namespace Extreme
                     if (lwork < iws)
                     {
                         nb = System.Math.Max((lwork / ldwork), 1);
-                        nbmin = System.Math.Max(2, AB(2, "ZHETRF", Extreme.Mathematics.LinearAlgebra.Implementation.ManagedLapack.Encode(uplo).ToString(), size, (-1), (-1), (-1)));
+                        nbmin = System.Math.Max(2, Ilaenv(2, "ZHETRF", Extreme.Mathematics.LinearAlgebra.Implementation.ManagedLapack.Encode(uplo).ToString(), size, (-1), (-1), (-1)));
                     }
                 }
                 else
@@ -505,13 +505,13 @@ namespace Extreme
                         {
                             // factorize columns k-kb+1:k of a and use blocked code to                            
                             // update columns 1:k-kb                            
-                            O(uplo, k + 1, nb, out kb, matrix, pivots, work.AsArray2DFrom(0, size), out iinfo);
+                            Zlahef(uplo, k + 1, nb, out kb, matrix, pivots, work.AsArray2DFrom(0, size), out iinfo);
                         }
                         else
                         {
                             // The final leading block of at most nb columns is factored unblocked
                             // in one call. This consumes the rest of the loop, so kb = k+1.
-                            O(uplo, k + 1, matrix, pivots, out iinfo);
+                            Zhetf2(uplo, k + 1, matrix, pivots, out iinfo);
                             kb = k + 1;
                         }
                         if ((info == 0) && (iinfo > 0))
@@ -541,11 +541,11 @@ namespace Extreme
                             // The lower-case sub-calls see a shifted view starting at (k, k).
                             // Their info and pivots are local to that view and must be offset by
                             // k.
-                            O(uplo, size - k, nb, out kb, matrix.From(k, k), pivots.From(k), work.AsArray2DFrom(0, size), out iinfo);
+                            Zlahef(uplo, size - k, nb, out kb, matrix.From(k, k), pivots.From(k), work.AsArray2DFrom(0, size), out iinfo);
                         }
                         else
                         {
-                            O(uplo, size - k, matrix.From(k, k), pivots.From(k), out iinfo);
+                            Zhetf2(uplo, size - k, matrix.From(k, k), pivots.From(k), out iinfo);
                             kb = size - k;
                         }
                         if ((info == 0) && (iinfo > 0))

@@ -8,7 +8,7 @@ namespace Extreme
 {
     internal partial class ORB<A>
     {
-        public static void O(
+        public static void Zhetrs(
         MatrixTriangle uplo,
         int n,
         int nrhs,
@@ -227,14 +227,14 @@ namespace Extreme
                         //              stored in column K of A.
                         if (k + 1 > 1)
                         {
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
 
                             // Row K of B is reduced by the conjugate transpose of column K of A
                             // times the rows above it, which are already final.
                             linearAlgebraOperationsImplementation.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose, k, nrhs, Operations<Complex<A>>.Negate(one), b, a.Column(k), one, b.Row(k));
 
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
                         }
 
                         //              Interchange rows K and IPIV(K).
@@ -254,14 +254,14 @@ namespace Extreme
                         //              stored in columns K and K+1 of A.
                         if (k + 1 > 1)
                         {
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
                             linearAlgebraOperationsImplementation.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose, k, nrhs, Operations<Complex<A>>.Negate(one), b, a.Column(k), one, b.Row(k));
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
 
                             // The second row of the block uses column K+1 of A. It is updated
                             // separately with the same rows above.
-                            O(nrhs, b.Row(k + 1));
+                            Zlacgv(nrhs, b.Row(k + 1));
                             linearAlgebraOperationsImplementation.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose,
                                 k,
@@ -271,7 +271,7 @@ namespace Extreme
                                 a.Column(k + 1),
                                 one,
                                 b.Row(k + 1));
-                            O(nrhs, b.Row(k + 1));
+                            Zlacgv(nrhs, b.Row(k + 1));
                         }
 
                         //              Interchange rows K and -IPIV(K).
@@ -390,7 +390,7 @@ namespace Extreme
                         //              stored in column K of A.
                         if (k + 1 < n)
                         {
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
                             linearAlgebraOperationsImplementation.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose,
                                 n - k - 1,
@@ -400,7 +400,7 @@ namespace Extreme
                                 a.ColumnFrom(k + 1, k),
                                 one,
                                 b.Row(k));
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
                         }
 
                         //              Interchange rows K and IPIV(K).
@@ -420,7 +420,7 @@ namespace Extreme
                         //              stored in columns K-1 and K of A.
                         if (k + 1 < n)
                         {
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
                             linearAlgebraOperationsImplementation.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose,
                                 n - k - 1,
@@ -430,11 +430,11 @@ namespace Extreme
                                 a.ColumnFrom(k + 1, k),
                                 one,
                                 b.Row(k));
-                            O(nrhs, b.Row(k));
+                            Zlacgv(nrhs, b.Row(k));
 
                             // The first row of the block is updated with column K-1 of A, using
                             // the same final rows below K.
-                            O(nrhs, b.Row(k - 1));
+                            Zlacgv(nrhs, b.Row(k - 1));
                             linearAlgebraOperationsImplementation.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose,
                                 n - k - 1,
@@ -444,7 +444,7 @@ namespace Extreme
                                 a.ColumnFrom(k + 1, k - 1),
                                 one,
                                 b.Row(k - 1));
-                            O(nrhs, b.Row(k - 1));
+                            Zlacgv(nrhs, b.Row(k - 1));
                         }
 
                         //              Interchange rows K and -IPIV(K).
@@ -462,7 +462,7 @@ namespace Extreme
 
 
 
-        public static void O(
+        public static void Zhetri(
             MatrixTriangle uplo,
             int n,
             Array2D<Complex<A>> a,
@@ -839,7 +839,7 @@ namespace Extreme
             }
         }
 
-        public static void O(
+        public static void Zhecon(
             MatrixTriangle uplo,
             int n,
             Array2D<Complex<A>> a,
@@ -995,7 +995,7 @@ namespace Extreme
                 // vector to be transformed, so work must hold at least 2*N entries. Kase starts at
                 // 0 so the first call initialises the estimate; each nonzero kase asks for
                 // work[0..n) to be replaced by inv(A) times it.
-                O(n, work.From(n), work, ref ainvnm, ref kase, isave);
+                Zlacn2(n, work.From(n), work, ref ainvnm, ref kase, isave);
 
                 if (kase == 0)
                 {
@@ -1006,7 +1006,7 @@ namespace Extreme
                 // one-column solve answers both kinds of request the estimator can make. The first
                 // n entries of work are viewed as an N x 1 right-hand side and overwritten with
                 // the solution.
-                O(uplo, n, 1, a, ipiv, work.AsArray2DFrom(0, n), out info);
+                Zhetrs(uplo, n, 1, a, ipiv, work.AsArray2DFrom(0, n), out info);
             }
 
             // Compute the estimate of the reciprocal condition number.

@@ -32,7 +32,7 @@ namespace Extreme
         //
         // HEGS2
         //
-        public static void O(int itype, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, out int info)
+        public static void Zhegs2(int itype, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, out int info)
         {
             // Reduces the Hermitian-definite generalized eigenproblem to standard form in place,
             // one column at a time, using the Cholesky factor already held in B. With itype 1 the
@@ -111,8 +111,8 @@ namespace Extreme
                             // In the upper case the rows are stored, so they are conjugated in
                             // place to act as the column vectors the level-2 calls expect. Every
                             // conjugation of B's row is undone later, so B ends up unchanged.
-                            ORB<A>.O(n - k - 1, A.RowFrom(k, k + 1));
-                            ORB<A>.O(n - k - 1, B.RowFrom(k, k + 1));
+                            ORB<A>.Zlacgv(n - k - 1, A.RowFrom(k, k + 1));
+                            ORB<A>.Zlacgv(n - k - 1, B.RowFrom(k, k + 1));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.RowFrom(k, k + 1), A.RowFrom(k, k + 1));
                             // This is a rank-2 update of the trailing triangle with alpha = -1. It
                             // must come between the two half-corrections, because it reads the row
@@ -120,10 +120,10 @@ namespace Extreme
                             linearOps.HermitianRankUpdate(uplo, n - k - 1, Operations<Complex<A>>.Negate(c_none), A.RowFrom(k, k + 1), B.RowFrom(k, k + 1), A.From(k + 1, k + 1));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.RowFrom(k, k + 1), A.RowFrom(k, k + 1));
                             // This restores B's row to its stored values before the solve reads B.
-                            ORB<A>.O(n - k - 1, B.RowFrom(k, k + 1));
+                            ORB<A>.Zlacgv(n - k - 1, B.RowFrom(k, k + 1));
                             linearOps.TriangularSolveInPlace(uplo, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, n - k - 1, B.From(k + 1, k + 1), A.RowFrom(k, k + 1));
                             // This conjugates A's row back so it is stored as a row again.
-                            ORB<A>.O(n - k - 1, A.RowFrom(k, k + 1));
+                            ORB<A>.Zlacgv(n - k - 1, A.RowFrom(k, k + 1));
                         }
                     }
 
@@ -193,18 +193,18 @@ namespace Extreme
                         akk = A[k, k].Re;
                         bkk = B[k, k].Re;
                         // compute a(k,1:k-1) = a(k,1:k-1)*L(1:k-1,1:k-1)
-                        ORB<A>.O(k, A.Row(k));
+                        ORB<A>.Zlacgv(k, A.Row(k));
                         linearOps.TriangularMultiplyInPlace(uplo, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, k, B, A.Row(k));
                         ct = new Complex<A>(Operations<A>.Multiply(half, akk));
                         // B's row k is conjugated only for the updates and restored before the
                         // scaling.
-                        ORB<A>.O(k, B.Row(k));
+                        ORB<A>.Zlacgv(k, B.Row(k));
                         linearOps.MultiplyAndAddInPlace(k, ct, B.Row(k), A.Row(k));
                         linearOps.HermitianRankUpdate(uplo, k, c_none, A.Row(k), B.Row(k), A);
                         linearOps.MultiplyAndAddInPlace(k, ct, B.Row(k), A.Row(k));
-                        ORB<A>.O(k, B.Row(k));
+                        ORB<A>.Zlacgv(k, B.Row(k));
                         linearOps.MultiplyInPlace(k, bkk, A.Row(k));
-                        ORB<A>.O(k, A.Row(k));
+                        ORB<A>.Zlacgv(k, A.Row(k));
                         A[k, k] = new Complex<A>(Operations<A>.Multiply(akk, Math<A>.Pow(bkk, 2)));
                     }
                 }
@@ -214,7 +214,7 @@ namespace Extreme
         //
         // HEGST
         //
-        public static void Z(int itype, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, out int info)
+        public static void Zhegst(int itype, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, out int info)
         {
             // This is the blocked version of the reduction above. It has the same itype and uplo
             // rules and the same info codes, and it works on blocks of size nb taken from the
@@ -264,10 +264,10 @@ namespace Extreme
             // The returned block size decides the path. A block size of 1 or less, or one covering
             // the whole matrix, gains nothing from blocking, so the unblocked routine handles all
             // of it.
-            nb = ORB<A>.AB(1, "ZHEGST", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+            nb = ORB<A>.Ilaenv(1, "ZHEGST", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
             if (nb <= 1 || nb >= n)
             {
-                ORB<A>.O(itype, uplo, n, A, B, out info);
+                ORB<A>.Zhegs2(itype, uplo, n, A, B, out info);
                 return;
             }
             if (itype == 1)
@@ -279,7 +279,7 @@ namespace Extreme
                     {
                         kb = Math.Min(n - k, nb);
                         // update the upper triangle of A(k:k+kb-1,k:k+kb-1)
-                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                         if (k + kb < n)
                         {
                             // update a(k:k+kb-1,k+kb:n)
@@ -306,7 +306,7 @@ namespace Extreme
                     {
                         kb = Math.Min(n - k, nb);
                         // update the lower triangle of A(k:k+kb-1,k:k+kb-1)
-                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                         if (k + kb < n)
                         {
                             // update a(k+kb:n,k:k+kb-1)
@@ -345,7 +345,7 @@ namespace Extreme
                             half, A.From(k, k), B.From(0, k), none, A.From(0, k));
                         linearOps.TriangularMultiplyInPlace(MatrixOperationSide.Right, uplo, TransposeOperation.ConjugateTranspose,
                             MatrixDiagonal.NonUnitDiagonal, k, kb, none, B.From(k, k), A.From(0, k));
-                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                     }
                 }
                 else
@@ -365,7 +365,7 @@ namespace Extreme
                             B.From(k, 0), none, A.From(k, 0));
                         linearOps.TriangularMultiplyInPlace(MatrixOperationSide.Left, uplo, TransposeOperation.ConjugateTranspose,
                             MatrixDiagonal.NonUnitDiagonal, kb, k, none, B.From(k, k), A.From(k, 0));
-                        ORB<A>.O(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                     }
                 }
             }
@@ -374,7 +374,7 @@ namespace Extreme
         //
         // HEGVD
         //
-        public static void O(int itype, char jobz, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, Array1D<A> W, Array1D<Complex<A>> WORK, int lwork, Array1D<A> RWORK, int lrwork, Array1D<int> iWORK, int liwork, out int info)
+        public static void Zhegvd(int itype, char jobz, MatrixTriangle uplo, int n, Array2D<Complex<A>> A, Array2D<Complex<A>> B, Array1D<A> W, Array1D<Complex<A>> WORK, int lwork, Array1D<A> RWORK, int lrwork, Array1D<int> iWORK, int liwork, out int info)
         {
             // Solves the Hermitian-definite generalized eigenproblem. It factors B, reduces the
             // problem to standard form, runs the divide-and-conquer eigensolver, and then
@@ -483,16 +483,16 @@ namespace Extreme
             // Cholesky factorization of B. If it fails at position i, B is not positive definite
             // and the call reports n+i, which keeps this apart from eigensolver failures numbered
             // 1..n.
-            ORB<A>.CB(uplo, n, B, out info);
+            ORB<A>.Zpotrf(uplo, n, B, out info);
             if (info != 0)
             {
                 info = n + info;
                 return;
             }
-            ORB<A>.Z(itype, uplo, n, A, B, out info);
+            ORB<A>.Zhegst(itype, uplo, n, A, B, out info);
             // The info value from the reduction is replaced here, so only the eigensolver's status
             // is returned.
-            ORB<A>.O(jobz, uplo, n, A, W, WORK, lwork, RWORK, lrwork, iWORK, liwork, out info);
+            ORB<A>.Zheevd(jobz, uplo, n, A, W, WORK, lwork, RWORK, lrwork, iWORK, liwork, out info);
             // The optimal sizes are the larger of the minimum and what the eigensolver reported in
             // the first element of each work array.
             lwopt = Operations<A>.ToInt32.Invoke(Math<A>.Max(Operations<A>.FromInt32(lwopt), WORK[0].Re));
@@ -545,7 +545,7 @@ namespace Extreme
         //
         // PBCON
         //
-        public static void O(MatrixTriangle uplo, int n, int kd, Array2D<Complex<A>> AB, A anorm, out A rcond, Array1D<Complex<A>> WORK, Array1D<A> RWORK, out int info)
+        public static void Zpbcon(MatrixTriangle uplo, int n, int kd, Array2D<Complex<A>> AB, A anorm, out A rcond, Array1D<Complex<A>> WORK, Array1D<A> RWORK, out int info)
         {
             // Estimates the reciprocal 1-norm condition number of a Hermitian positive definite
             // band matrix from its band Cholesky factor, given anorm, the 1-norm of the original
@@ -616,7 +616,7 @@ namespace Extreme
             //
             // Estimate the 1-norm of the inverse.
             //
-            safmin = ORB<A>.O("Safe minimum");
+            safmin = ORB<A>.Dlamch("Safe minimum");
             kase = 0;
             normin = MatrixNorm.OneNorm;
             while (true)
@@ -625,7 +625,7 @@ namespace Extreme
                 // WORK. Each pass applies inv(A) = inv(U)*inv(U') or inv(L')*inv(L), and kase == 0
                 // signals that ainvnm holds the estimate. The first n elements of WORK hold the
                 // vector and the rest hold scratch space.
-                ORB<A>.O(n, WORK.From(n), WORK, ref ainvnm, ref kase, isave);
+                ORB<A>.Zlacn2(n, WORK.From(n), WORK, ref ainvnm, ref kase, isave);
                 if (kase == 0)
                 {
                     break;
@@ -633,7 +633,7 @@ namespace Extreme
                 if (upper)
                 {
                     // Multiply by inv(U').
-                    ORB<A>.O(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose,
+                    ORB<A>.Zlatbs(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scalel, RWORK, out info);
                     // Only the second solve receives OneNorm. The value is constant here, so both
                     // solves get the same flag.
@@ -641,7 +641,7 @@ namespace Extreme
                     //
                     // Multiply by inv(U).
                     //
-                    ORB<A>.O(MatrixTriangle.Upper, TransposeOperation.None,
+                    ORB<A>.Zlatbs(MatrixTriangle.Upper, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scaleu, RWORK, out info);
                 }
                 else
@@ -649,13 +649,13 @@ namespace Extreme
                     //
                     // Multiply by inv(L).
                     //
-                    ORB<A>.O(MatrixTriangle.Lower, TransposeOperation.None,
+                    ORB<A>.Zlatbs(MatrixTriangle.Lower, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scalel, RWORK, out info);
                     normin = MatrixNorm.OneNorm;
                     //
                     // Multiply by inv(L').
                     //
-                    ORB<A>.O(MatrixTriangle.Lower, TransposeOperation.ConjugateTranspose,
+                    ORB<A>.Zlatbs(MatrixTriangle.Lower, TransposeOperation.ConjugateTranspose,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scaleu, RWORK, out info);
                 }
                 //
@@ -669,7 +669,7 @@ namespace Extreme
                     {
                         return;
                     }
-                    ORB<A>.O(n, scale, WORK);
+                    ORB<A>.Zdrscl(n, scale, WORK);
                 }
             }
 
@@ -689,7 +689,7 @@ namespace Extreme
         //
         // PBTF2
         //
-        public static void Z(MatrixTriangle uplo, int n, int kd, Array2D<Complex<A>> AB, out int info)
+        public static void Zpbtf2(MatrixTriangle uplo, int n, int kd, Array2D<Complex<A>> AB, out int info)
         {
             // Unblocked band Cholesky factorization in place. For the upper case, AB row kd holds
             // the diagonal; for the lower case, row 0 does. info = j+1 means the leading minor of
@@ -771,10 +771,10 @@ namespace Extreme
                         // The row inside the band is conjugated so that the Hermitian rank-1
                         // update sees it as a column. It is conjugated back afterwards, so the
                         // stored row keeps its row form.
-                        ORB<A>.O(kn, AB.VectorFrom(kd - 1, j + 1, kld));
+                        ORB<A>.Zlacgv(kn, AB.VectorFrom(kd - 1, j + 1, kld));
                         linearOps.HermitianRankUpdate(MatrixTriangle.Upper, kn, Operations<A>.Negate(one), AB.VectorFrom(kd - 1, j + 1, kld),
                             AB.From(kd, j + 1, kld));
-                        ORB<A>.O(kn, AB.VectorFrom(kd - 1, j + 1, kld));
+                        ORB<A>.Zlacgv(kn, AB.VectorFrom(kd - 1, j + 1, kld));
                     }
                 }
             }

@@ -13,7 +13,7 @@ namespace Extreme
         /// and stays 0 when the norm of A is zero, the estimate of the inverse is zero, or a solve
         /// had to scale down too far.
         /// </summary>
-        public static void O(MatrixNorm norm, MatrixTriangle uplo, MatrixDiagonal diag, int n, int kd, Array2D<Complex<A>> ab, out A rcond, Array1D<Complex<A>> work, Array1D<A> rwork, out int info)
+        public static void Ztbcon(MatrixNorm norm, MatrixTriangle uplo, MatrixDiagonal diag, int n, int kd, Array2D<Complex<A>> ab, out A rcond, Array1D<Complex<A>> work, Array1D<A> rwork, out int info)
         {
             rcond = Operations<A>.Zero;
             info = 0;
@@ -98,10 +98,10 @@ namespace Extreme
             //
             // Compute the norm of the triangular matrix A.
             //
-            smlnum = Operations<A>.Multiply(O("Safe minimum"), Operations<A>.FromInt32(Math.Max(n, 1)));
+            smlnum = Operations<A>.Multiply(Dlamch("Safe minimum"), Operations<A>.FromInt32(Math.Max(n, 1)));
             // The band norm is computed before the loop, so a zero matrix skips the estimate and
             // leaves rcond at zero.
-            anorm = Z(norm, uplo, diag, n, kd, ab, rwork);
+            anorm = Zlantb(norm, uplo, diag, n, kd, ab, rwork);
 
             //
             // Continue only if ANORM > 0.
@@ -135,7 +135,7 @@ namespace Extreme
                 {
                     // The first n entries of work hold the vector the estimator hands over and
                     // gets back. The entries from n onward are its private scratch space.
-                    O(n, work.From(n), work, ref ainvnm, ref kase, isave);
+                    Zlacn2(n, work.From(n), work, ref ainvnm, ref kase, isave);
 
                     if (kase == 0)
                     {
@@ -150,14 +150,14 @@ namespace Extreme
                         //
                         // Multiply by inv(A).
                         //
-                        O(uplo, TransposeOperation.NoTranspose, diag, normin, n, kd, ab, work, out scale, rwork, out info);
+                        Zlatbs(uplo, TransposeOperation.NoTranspose, diag, normin, n, kd, ab, work, out scale, rwork, out info);
                     }
                     else
                     {
                         //
                         // Multiply by inv(A').
                         //
-                        O(uplo, TransposeOperation.ConjugateTranspose, diag, normin, n, kd, ab, work, out scale, rwork, out info);
+                        Zlatbs(uplo, TransposeOperation.ConjugateTranspose, diag, normin, n, kd, ab, work, out scale, rwork, out info);
                     }
                     // After the first solve normin is set again, so the column norms in rwork can
                     // be reused instead of recomputed. Both assignments use the same value here.
@@ -179,7 +179,7 @@ namespace Extreme
                             return;
                         }
 
-                        O(n, scale, (ArraySlice<Complex<A>>)work);
+                        Zdrscl(n, scale, (ArraySlice<Complex<A>>)work);
                     }
                 }
 
@@ -207,7 +207,7 @@ namespace Extreme
         /// positive info on return gives the 1-based index of the first exactly zero diagonal
         /// entry, and in that case b is left unchanged.
         /// </summary>
-        public static void O(MatrixTriangle uplo, TransposeOperation trans, MatrixDiagonal diag, int n, int kd, int nrhs, Array2D<Complex<A>> ab, Array2D<Complex<A>> b, out int info)
+        public static void Ztbtrs(MatrixTriangle uplo, TransposeOperation trans, MatrixDiagonal diag, int n, int kd, int nrhs, Array2D<Complex<A>> ab, Array2D<Complex<A>> b, out int info)
         {
             info = 0;
             Complex<A> zero = Complex<A>.Zero;
@@ -324,7 +324,7 @@ namespace Extreme
         /// in column i of a and its factor in tau[i]. Every reflector is applied in turn, so a
         /// singular C is no special case.
         /// </summary>
-        public static void O(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, out int info)
+        public static void Zunm2r(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, out int info)
         {
             info = 0;
             Complex<A> one = Complex<A>.One;
@@ -465,7 +465,7 @@ namespace Extreme
                 // after use. The two steps must stay paired, or R is corrupted.
                 aii = a[i, i];
                 a[i, i] = one;
-                O(side, mi, ni, (ArraySlice<Complex<A>>)a.ColumnFrom(i, i), taui, c.From(ic, jc), work);
+                Zlarf(side, mi, ni, (ArraySlice<Complex<A>>)a.ColumnFrom(i, i), taui, c.From(ic, jc), work);
                 a[i, i] = aii;
 
                 i = i + i3;
@@ -481,7 +481,7 @@ namespace Extreme
         /// V*T*V^H and applies them with matrix products. lwork = -1 asks only for the best
         /// workspace size, returned in work[0].
         /// </summary>
-        public static void O(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, int lwork, out int info)
+        public static void Zunmqr(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, int lwork, out int info)
         {
             info = 0;
             bool left = false;
@@ -562,7 +562,7 @@ namespace Extreme
                 //
                 // Determine the block size.
                 //
-                nb = Math.Min(64, AB(1, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), m, n, k, -1));
+                nb = Math.Min(64, Ilaenv(1, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), m, n, k, -1));
                 // Besides the nw-by-nb panel workspace, 4160 more entries are reserved for the
                 // triangular factor T. That is 65 * 64, a 64-row T with leading dimension 65,
                 // which is why nb is capped at 64. For example, nw = 100 and nb = 32 give 100 * 32
@@ -601,7 +601,7 @@ namespace Extreme
                 // Reduce the block size to fit the workspace.
                 //
                 nb = (lwork - 4160) / ldwork;
-                nbmin = Math.Max(2, AB(2, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), m, n, k, -1));
+                nbmin = Math.Max(2, Ilaenv(2, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), m, n, k, -1));
             }
             // Falls back to reflector-by-reflector code when the block would be too small to pay
             // off, or when one block would cover all k reflectors.
@@ -610,7 +610,7 @@ namespace Extreme
                 //
                 // Use unblocked code
                 //
-                O(side, trans, m, n, k, a, tau, c, work, out iinfo);
+                Zunm2r(side, trans, m, n, k, a, tau, c, work, out iinfo);
 
             }
             else
@@ -653,7 +653,7 @@ namespace Extreme
                     // Form the triangular factor of the block reflector
                     // H = H(i) H(i+1) . . . H(i+ib-1)
                     //
-                    O('F', 'C', nq - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(iwt, 65));
+                    Zlarft('F', 'C', nq - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(iwt, 65));
                     if (left)
                     {
                         //
@@ -673,7 +673,7 @@ namespace Extreme
                     //
                     // Apply H or H'
                     //
-                    O(side, trans, 'F', 'C', mi, ni, ib, a.From(i, i), work.AsArray2DFrom(iwt, 65), c.From(ic, jc), work.AsArray2DFrom(0, ldwork));
+                    Zlarfb(side, trans, 'F', 'C', mi, ni, ib, a.From(i, i), work.AsArray2DFrom(iwt, 65), c.From(ic, jc), work.AsArray2DFrom(0, ldwork));
                     i += i3;
                 }
             }
@@ -687,7 +687,7 @@ namespace Extreme
         /// ihi-1 are nontrivial, so this passes to the QR routine with nh = ihi - ilo reflectors
         /// acting on rows or columns ilo+1 to ihi of C.
         /// </summary>
-        public static void Z(MatrixOperationSide side, TransposeOperation trans, int m, int n, int ilo, int ihi, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, int lwork, out int info)
+        public static void Zunmhr(MatrixOperationSide side, TransposeOperation trans, int m, int n, int ilo, int ihi, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, int lwork, out int info)
         {
             info = 0;
             bool left = false;
@@ -768,11 +768,11 @@ namespace Extreme
                 //
                 if (left)
                 {
-                    nb = AB(1, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), nh, n, nh, -1);
+                    nb = Ilaenv(1, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), nh, n, nh, -1);
                 }
                 else
                 {
-                    nb = AB(1, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), m, nh, nh, -1);
+                    nb = Ilaenv(1, "ZUNMQR", string.Concat(ManagedLapack.Encode(side).ToString(), ManagedLapack.Encode(trans).ToString()), m, nh, nh, -1);
                 }
                 lwkopt = Math.Max(1, nw) * nb;
                 work[0] = Operations<Complex<A>>.FromInt32(lwkopt);
@@ -814,7 +814,7 @@ namespace Extreme
             // The reflectors sit one row below the diagonal, so the submatrix of a starts at (ilo,
             // ilo-1) in 0-based terms and tau at ilo-1. C is offset by ilo rows on the left or by
             // ilo columns on the right.
-            O(side, trans, mi, ni, nh, a.From(ilo, ilo - 1), tau.From(ilo - 1), c.From(i1, i2), work, lwork, out iinfo);
+            Zunmqr(side, trans, mi, ni, nh, a.From(ilo, ilo - 1), tau.From(ilo - 1), c.From(i1, i2), work, lwork, out iinfo);
 
             //
             //     End of ZUNMHR
@@ -826,7 +826,7 @@ namespace Extreme
         /// Builds, in place, the m-by-n matrix Q with orthonormal columns, the first n columns of
         /// H(1)...H(k). It works reflector by reflector, and requires m &gt;= n &gt;= k.
         /// </summary>
-        public static void DB(int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array1D<Complex<A>> work, out int info)
+        public static void Zung2r(int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array1D<Complex<A>> work, out int info)
         {
             info = 0;
             Complex<A> one = Complex<A>.One;
@@ -881,7 +881,7 @@ namespace Extreme
                     // The unit diagonal turns column i from the diagonal down into the reflector
                     // vector before it is applied to the trailing columns.
                     a[i, i] = one;
-                    O(MatrixOperationSide.Left, m - i, n - i - 1, (ArraySlice<Complex<A>>)a.ColumnFrom(i, i), tau[i], a.From(i, i + 1), work);
+                    Zlarf(MatrixOperationSide.Left, m - i, n - i - 1, (ArraySlice<Complex<A>>)a.ColumnFrom(i, i), tau[i], a.From(i, i + 1), work);
                 }
                 if (i + 1 < m)
                 {
@@ -898,7 +898,7 @@ namespace Extreme
         /// Blocked form of building Q. The last block is handled without blocking, and earlier
         /// blocks are handled backwards with block reflectors. lwork = -1 is a workspace query.
         /// </summary>
-        public static void DB(int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array1D<Complex<A>> work, int lwork, out int info)
+        public static void Zungqr(int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array1D<Complex<A>> work, int lwork, out int info)
         {
             info = 0;
             Complex<A> zero = Complex<A>.Zero;
@@ -920,7 +920,7 @@ namespace Extreme
 
             info = 0;
 
-            nb = AB(1, "ZUNGQR", " ", m, n, k, -1);
+            nb = Ilaenv(1, "ZUNGQR", " ", m, n, k, -1);
             lwkopt = Math.Max(1, n) * nb;
             work[0] = Operations<Complex<A>>.FromInt32(lwkopt);
             lquery = lwork == -1;
@@ -973,7 +973,7 @@ namespace Extreme
                 //
                 // Determine when to cross over from blocked to unblocked code.
                 //
-                nx = Math.Max(0, AB(3, "ZUNGQR", " ", m, n, k, -1));
+                nx = Math.Max(0, Ilaenv(3, "ZUNGQR", " ", m, n, k, -1));
                 if (nx < k)
                 {
                     //
@@ -988,7 +988,7 @@ namespace Extreme
                         // determine the minimum value of NB.
                         //
                         nb = lwork / ldwork;
-                        nbmin = Math.Max(2, AB(2, "ZUNGQR", " ", m, n, k, -1));
+                        nbmin = Math.Max(2, Ilaenv(2, "ZUNGQR", " ", m, n, k, -1));
                     }
                 }
             }
@@ -1029,7 +1029,7 @@ namespace Extreme
             {
                 // The trailing part is built first, because each block reflector applies to
                 // columns to its right that are already finished.
-                DB(m - kk, n - kk, k - kk, a.From(kk, kk), tau.From(kk), work, out iinfo);
+                Zung2r(m - kk, n - kk, k - kk, a.From(kk, kk), tau.From(kk), work, out iinfo);
             }
             if (kk > 0)
             {
@@ -1046,18 +1046,18 @@ namespace Extreme
                         //           Form the triangular factor of the block reflector
                         //           H = H(i) H(i+1) . . . H(i+ib-1)
                         //
-                        O('F', 'C', m - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(0, ldwork));
+                        Zlarft('F', 'C', m - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(0, ldwork));
 
                         //
                         // Apply H to A(i:m,i+ib:n) from the left
                         //
-                        O(MatrixOperationSide.Left, TransposeOperation.NoTranspose, 'F', 'C', m - i, n - i - ib, ib, a.From(i, i), work.AsArray2DFrom(0, ldwork), a.From(i, i + ib), work.AsArray2DFrom(ib, ldwork));
+                        Zlarfb(MatrixOperationSide.Left, TransposeOperation.NoTranspose, 'F', 'C', m - i, n - i - ib, ib, a.From(i, i), work.AsArray2DFrom(0, ldwork), a.From(i, i + ib), work.AsArray2DFrom(ib, ldwork));
                     }
 
                     //
                     // Apply H to rows i:m of current block
                     //
-                    DB(m - i, ib, ib, a.From(i, i), tau.From(i), work, out iinfo);
+                    Zung2r(m - i, ib, ib, a.From(i, i), tau.From(i), work, out iinfo);
 
                     //
                     // Set rows 1:i-1 of current block to zero
@@ -1080,7 +1080,7 @@ namespace Extreme
         /// reflector vectors one column right and fills identity rows and columns outside ilo..ihi,
         /// then it builds the inner block as a QR-type Q of order nh.
         /// </summary>
-        public static void EB(int n, int ilo, int ihi, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array1D<Complex<A>> work, int lwork, out int info)
+        public static void Zunghr(int n, int ilo, int ihi, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array1D<Complex<A>> work, int lwork, out int info)
         {
             info = 0;
             Complex<A> zero = Complex<A>.Zero;
@@ -1118,7 +1118,7 @@ namespace Extreme
             }
             if (info == 0)
             {
-                nb = AB(1, "ZUNGQR", " ", nh, nh, nh, -1);
+                nb = Ilaenv(1, "ZUNGQR", " ", nh, nh, nh, -1);
                 lwkopt = Math.Max(1, nh) * nb;
                 work[0] = Operations<Complex<A>>.FromInt32(lwkopt);
             }
@@ -1168,7 +1168,7 @@ namespace Extreme
                 //
                 // Generate Q(ilo+1:ihi,ilo+1:ihi)
                 //
-                DB(nh, nh, nh, a.From(ilo, ilo), tau.From(ilo - 1), work, lwork, out iinfo);
+                Zungqr(nh, nh, nh, a.From(ilo, ilo), tau.From(ilo - 1), work, lwork, out iinfo);
             }
             work[0] = Operations<Complex<A>>.FromInt32(lwkopt);
         }
@@ -1178,7 +1178,7 @@ namespace Extreme
         /// of column i, with its vector above that entry. It therefore reaches only the leading
         /// rows or columns of C, and the reflector order is the reverse of the QR form.
         /// </summary>
-        public static void AB(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, out int info)
+        public static void Zunm2l(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k, Array2D<Complex<A>> a, Array1D<Complex<A>> tau, Array2D<Complex<A>> c, Array1D<Complex<A>> work, out int info)
         {
             info = 0;
             Complex<A> one = Complex<A>.One;
@@ -1308,7 +1308,7 @@ namespace Extreme
                 // it after the reflector is applied.
                 aii = a[nq - k + i, i];
                 a[nq - k + i, i] = one;
-                O(side, mi, ni, (ArraySlice<Complex<A>>)a.Column(i), taui, c, work);
+                Zlarf(side, mi, ni, (ArraySlice<Complex<A>>)a.Column(i), taui, c, work);
                 a[nq - k + i, i] = aii;
                 i = i + i3;
             }

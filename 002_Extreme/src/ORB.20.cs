@@ -34,7 +34,7 @@ namespace Extreme
         * @param info 0 on success; otherwise, the one-based index up to which
         *        the eigenvalues could not be computed.
         */
-        public static void Z(bool wantt, bool wantz, int n, int ilo, int ihi, Array2D<A> h, Array1D<A> wr, Array1D<A> wi, int iloz, int ihiz, Array2D<A> z, Array1D<A> work, int lwork, out int info)
+        public static void Dlaqr0(bool wantt, bool wantz, int n, int ilo, int ihi, Array2D<A> h, Array1D<A> wr, Array1D<A> wi, int iloz, int ihiz, Array2D<A> z, Array1D<A> work, int lwork, out int info)
         {
             info = 0;
             A wilk1 = Operations<A>.FromDouble(0.75);
@@ -100,7 +100,7 @@ namespace Extreme
                 lwkopt = 1;
                 if (lwork != -1)
                 {
-                    ORB<A>.Z(wantt, wantz, n, ilo, ihi, h, wr, wi, iloz, ihiz, z, out info);
+                    ORB<A>.Dlahqr(wantt, wantz, n, ilo, ihi, h, wr, wi, iloz, ihiz, z, out info);
                 }
             }
             else
@@ -126,13 +126,13 @@ namespace Extreme
                 // with different selectors: 13 for the deflation window, 15 for the number of
                 // shifts, 12 for the crossover size, 14 for the nibble threshold and 16 for the
                 // accumulation mode.
-                nwr = ORB<A>.AB(13, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nwr = ORB<A>.Ilaenv(13, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 nwr = System.Math.Max(2, nwr);
                 // The deflation window is clamped to at least 2, to the active block size, and to
                 // a third of n, so that the window and its workspace strips carved from H fit
                 // beside each other. For n = 30 the window is at most 9.
                 nwr = System.Math.Min(ihi - ilo + 1, System.Math.Min((n - 1) / 3, nwr));
-                nsr = ORB<A>.AB(15, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nsr = ORB<A>.Ilaenv(15, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 // The shift count is kept even because shifts are applied in pairs, and is at
                 // least 2. For n = 30, (n + 6) / 9 gives 4 shifts at most.
                 nsr = System.Math.Min(nsr, System.Math.Min((n + 6) / 9, ihi - ilo));
@@ -140,18 +140,18 @@ namespace Extreme
                 // The deflation routine is called as a workspace query with lwork = -1, so it only
                 // writes its own optimal size into work[0]; the larger of that and 3*nsr/2 is the
                 // size reported.
-                ORB<A>.BB(wantt, wantz, n, ilo, ihi, nwr + 1, h, iloz, ihiz, z, out ls, out ld, wr, wi, h, n, h, n, h, work, -1);
+                ORB<A>.Dlaqr3(wantt, wantz, n, ilo, ihi, nwr + 1, h, iloz, ihiz, z, out ls, out ld, wr, wi, h, n, h, n, h, work, -1);
                 lwkopt = System.Math.Max(3 * nsr / 2, Operations<A>.ToInt32(work[0]));
                 if (lwork == -1)
                 {
                     work[0] = Operations<A>.FromInt32(lwkopt);
                     return;
                 }
-                nmin = ORB<A>.AB(12, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nmin = ORB<A>.Ilaenv(12, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 nmin = System.Math.Max(11, nmin);
-                nibble = ORB<A>.AB(14, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nibble = ORB<A>.Ilaenv(14, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 nibble = System.Math.Max(0, nibble);
-                kacc22 = ORB<A>.AB(16, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                kacc22 = ORB<A>.Ilaenv(16, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 kacc22 = System.Math.Max(0, kacc22);
                 kacc22 = System.Math.Min(2, kacc22);
                 // The maximum window and shift counts are also capped by lwork, so a smaller
@@ -247,7 +247,7 @@ namespace Extreme
                     nho = n - nw - kt - 1;
                     kwv = nw + 1;
                     nve = n - nw - kwv;
-                    ORB<A>.BB(wantt, wantz, n, ktop, kbot + 1, nw, h, iloz, ihiz, z, out ls, out ld, wr, wi, h.From(kv, 0), nho, h.From(kv, kt), nve, h.From(kwv, 0), work, lwork);
+                    ORB<A>.Dlaqr3(wantt, wantz, n, ktop, kbot + 1, nw, h, iloz, ihiz, z, out ls, out ld, wr, wi, h.From(kv, 0), nho, h.From(kv, kt), nve, h.From(kwv, 0), work, lwork);
                     // ld eigenvalues deflated at the bottom; ls shifts were left over from the
                     // window's undeflated eigenvalues.
                     kbot -= ld;
@@ -275,7 +275,7 @@ namespace Extreme
                                 ref A wrFirst = ref wr.Values[wr.GetIndex(i - 1)];
                                 ref A wiFirst = ref wi.Values[wi.GetIndex(i - 1)];
                                 ref A wrSecond = ref wr.Values[wr.GetIndex(i)];
-                                ORB<A>.Z(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(i)], out cs, out sn);
+                                ORB<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(i)], out cs, out sn);
                                 i -= 2;
                             }
                             // With an odd count, the last leftover shift is taken from a diagonal
@@ -297,16 +297,16 @@ namespace Extreme
                             {
                                 ks = kbot - ns + 1;
                                 kt = n - ns;
-                                ORB<A>.Z(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
+                                ORB<A>.Dlacpy(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
                                 // Large trailing submatrices use the recursive multishift routine;
                                 // smaller ones use the double-shift routine.
                                 if (ns > nmin)
                                 {
-                                    ORB<A>.O(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, work, lwork, out inf);
+                                    ORB<A>.Dlaqr4(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, work, lwork, out inf);
                                 }
                                 else
                                 {
-                                    ORB<A>.Z(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, out inf);
+                                    ORB<A>.Dlahqr(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, out inf);
                                 }
                                 // inf counts eigenvalues that could not be computed, and the
                                 // shifts starting at ks skip past them.
@@ -322,7 +322,7 @@ namespace Extreme
                                     ref A wrFirst = ref wr.Values[wr.GetIndex(kbot - 1)];
                                     ref A wiFirst = ref wi.Values[wi.GetIndex(kbot - 1)];
                                     ref A wrSecond = ref wr.Values[wr.GetIndex(kbot)];
-                                    ORB<A>.Z(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(kbot)], out cs, out sn);
+                                    ORB<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(kbot)], out cs, out sn);
                                     ks = kbot - 1;
                                 }
                             }
@@ -402,7 +402,7 @@ namespace Extreme
                         nho = n - kdu - kdu - 3;
                         kwv = kdu + 3;
                         nve = n - kdu - kwv;
-                        ORB<A>.O(wantt, wantz, kacc22, n, ktop, kbot + 1, ns, wr.From(ks), wi.From(ks), h, iloz, ihiz, z, work.AsArray2DFrom(0, 3), h.From(ku, 0), nve, h.From(kwv, 0), nho, h.From(ku, kwh));
+                        ORB<A>.Dlaqr5(wantt, wantz, kacc22, n, ktop, kbot + 1, ns, wr.From(ks), wi.From(ks), h, iloz, ihiz, z, work.AsArray2DFrom(0, 3), h.From(ku, 0), nve, h.From(kwv, 0), nho, h.From(ku, kwh));
                     }
                     // Any deflation resets the stagnation counter that drives the window growth
                     // and exceptional shifts.
@@ -451,7 +451,7 @@ namespace Extreme
         * @param matrix the matrix to be scaled.
         * @param info 0 on success; -i if the i-th argument had an illegal value.
         */
-        public static void O(char type, int kl, int ku, A cfrom, A cto, int m, int n, Array2D<A> matrix, out int info)
+        public static void Dlascl(char type, int kl, int ku, A cfrom, A cto, int m, int n, Array2D<A> matrix, out int info)
         {
             info = 0;
             A zero = Operations<A>.Zero;
@@ -529,13 +529,13 @@ namespace Extreme
             else
             {
                 // cfrom must be nonzero and not NaN, because the ratio cto/cfrom is applied.
-                if (Operations<A>.EqualTo(cfrom, zero) || ORB<A>.O(cfrom))
+                if (Operations<A>.EqualTo(cfrom, zero) || ORB<A>.Disnan(cfrom))
                 {
                     info = -4;
                 }
                 else
                 {
-                    if (ORB<A>.O(cto))
+                    if (ORB<A>.Disnan(cto))
                     {
                         info = -5;
                     }
@@ -603,7 +603,7 @@ namespace Extreme
             }
             // smlnum and bignum are the safe minimum and its reciprocal; scaling by either of them
             // never overflows.
-            smlnum = ORB<A>.bv('S');
+            smlnum = ORB<A>.Dlamch('S');
             bignum = Operations<A>.Divide(one, smlnum);
             cfromc = cfrom;
             ctoc = cto;
@@ -662,7 +662,7 @@ namespace Extreme
                     for (; j < n; j++)
                     {
                         Array1D<A> column = matrix.Column(j);
-                        KRB<A>.O(m, mul, column);
+                        KRB<A>.Dscal(m, mul, column);
                     }
                 }
                 else
@@ -676,7 +676,7 @@ namespace Extreme
                             // The lower triangle starts at the diagonal, so each column scales
                             // rows j to m-1. The upper Hessenberg case below scales one row past
                             // the diagonal.
-                            KRB<A>.O(m - j, mul, column.From(j));
+                            KRB<A>.Dscal(m - j, mul, column.From(j));
                         }
                     }
                     else
@@ -687,7 +687,7 @@ namespace Extreme
                             for (; j < n; j++)
                             {
                                 Array1D<A> column = matrix.Column(j);
-                                KRB<A>.O(System.Math.Min(j + 1, m), mul, column);
+                                KRB<A>.Dscal(System.Math.Min(j + 1, m), mul, column);
                             }
                         }
                         else
@@ -698,7 +698,7 @@ namespace Extreme
                                 for (; j < n; j++)
                                 {
                                     Array1D<A> column = matrix.Column(j);
-                                    KRB<A>.O(System.Math.Min(j + 2, m), mul, column);
+                                    KRB<A>.Dscal(System.Math.Min(j + 2, m), mul, column);
                                 }
                             }
                             else
@@ -711,7 +711,7 @@ namespace Extreme
                                     for (; j < n; j++)
                                     {
                                         Array1D<A> column = matrix.Column(j);
-                                        KRB<A>.O(System.Math.Min(k3, k4 - j - 1), mul, column);
+                                        KRB<A>.Dscal(System.Math.Min(k3, k4 - j - 1), mul, column);
                                     }
                                 }
                                 else
@@ -727,7 +727,7 @@ namespace Extreme
                                             // In upper band storage the diagonal is in row ku, and
                                             // early columns begin lower, where their band is cut
                                             // off at the top edge of the matrix.
-                                            KRB<A>.O(k3 - System.Math.Max(k1 - j - 1, 1) + 1, mul, column.From(System.Math.Max(k1 - j - 1, 1) - 1));
+                                            KRB<A>.Dscal(k3 - System.Math.Max(k1 - j - 1, 1) + 1, mul, column.From(System.Math.Max(k1 - j - 1, 1) - 1));
                                         }
                                     }
                                     else
@@ -742,7 +742,7 @@ namespace Extreme
                                             for (; j < n; j++)
                                             {
                                                 Array1D<A> column = matrix.Column(j);
-                                                KRB<A>.O(System.Math.Min(k3, k4 - j - 1) - System.Math.Max(k1 - j - 1, k2) + 1, mul, column.From(System.Math.Max(k1 - j - 1, k2) - 1));
+                                                KRB<A>.Dscal(System.Math.Min(k3, k4 - j - 1) - System.Math.Max(k1 - j - 1, k2) + 1, mul, column.From(System.Math.Max(k1 - j - 1, k2) - 1));
                                             }
                                         }
                                     }
@@ -766,7 +766,7 @@ namespace Extreme
         * @param p
         * @param q the real and imaginary parts of the quotient.
         */
-        public static void AB(A a, A b, A c, A d, out A p, out A q)
+        public static void Dladiv(A a, A b, A c, A d, out A p, out A q)
         {
             p = Operations<A>.Zero;
             q = Operations<A>.Zero;
@@ -790,9 +790,9 @@ namespace Extreme
             A ab = Math<A>.Max(Operations<A>.Abs(a), Operations<A>.Abs(b));
             cd = Math<A>.Max(Operations<A>.Abs(c), Operations<A>.Abs(d));
             s = Operations<A>.One;
-            ov = ORB<A>.O("Overflow threshold");
-            un = ORB<A>.O("Safe minimum");
-            eps = ORB<A>.O("Epsilon");
+            ov = ORB<A>.Dlamch("Overflow threshold");
+            un = ORB<A>.Dlamch("Safe minimum");
+            eps = ORB<A>.Dlamch("Epsilon");
             // be is 2/eps^2, used to lift tiny operands well away from underflow. The scaling
             // factor s carries the inverse adjustment, so the result is corrected at the end.
             be = Operations<A>.Divide(bs, Operations<A>.Multiply(eps, eps));
@@ -827,11 +827,11 @@ namespace Extreme
             // the imaginary part negated.
             if (Operations<A>.LessThanOrEqual(Operations<A>.Abs(d), Operations<A>.Abs(c)))
             {
-                ORB<A>.O(ref aa, bb, cc, dd, out p, out q);
+                ORB<A>.Dladiv1(ref aa, bb, cc, dd, out p, out q);
             }
             else
             {
-                ORB<A>.O(ref bb, aa, dd, cc, out p, out q);
+                ORB<A>.Dladiv1(ref bb, aa, dd, cc, out p, out q);
                 q = Operations<A>.Negate(q);
             }
             p = Operations<A>.Multiply(p, s);
@@ -843,7 +843,7 @@ namespace Extreme
         * p and q of (a + ib) / (c + id) when |d| <= |c| (DLADIV1).
         * On exit, a holds its negated value.
         */
-        public static void O(ref A a, A b, A c, A d, out A p, out A q)
+        public static void Dladiv1(ref A a, A b, A c, A d, out A p, out A q)
         {
             p = Operations<A>.Zero;
             q = Operations<A>.Zero;
@@ -852,18 +852,18 @@ namespace Extreme
             A t = Operations<A>.Zero;
             r = Operations<A>.Divide(d, c);
             t = Operations<A>.Divide(one, Operations<A>.Add(c, Operations<A>.Multiply(d, r)));
-            p = ORB<A>.Z(a, b, c, d, r, t);
+            p = ORB<A>.Dladiv2(a, b, c, d, r, t);
             // a is negated in place so that the imaginary part can be computed by the same helper
             // as (b - a*r) * t.
             a = Operations<A>.Negate(a);
-            q = ORB<A>.Z(b, a, c, d, r, t);
+            q = ORB<A>.Dladiv2(b, a, c, d, r, t);
         }
 
         /**
         * Helper for the complex division: returns (a + b*r) * t, evaluated so as
         * to avoid needless underflow, where r = d/c and t = 1/(c + d*r) (DLADIV2).
         */
-        public static A Z(A a, A b, A c, A d, A r, A t)
+        public static A Dladiv2(A a, A b, A c, A d, A r, A t)
         {
             A result = Operations<A>.Zero;
             A zero = Operations<A>.Zero;

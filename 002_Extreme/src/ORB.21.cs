@@ -143,7 +143,7 @@ namespace Extreme
         // *            > 0:  if INFO = 1, an eigenvalue did not converge                                     
         // *
         // *     =====================================================================
-        public static void O(
+        public static void Dlaed7(
             int ICOMPQ,
             int N, 
             int QSIZ, 
@@ -238,7 +238,7 @@ namespace Extreme
             // This forms the Z vector and the rotation workspace from the stored eigenvector
             // blocks, permutations and rotations of lower levels. It must run before the deflation
             // step, which reads WORK from IZ.
-            ORB<A>.O(N, TLVLS, CURLVL, CURPBM, PRMPTR, PERM, GIVPTR, GIVCOL, GIVNUM, QSTORE, 
+            ORB<A>.Dlaeda(N, TLVLS, CURLVL, CURPBM, PRMPTR, PERM, GIVPTR, GIVCOL, GIVNUM, QSTORE, 
                 QPTR, WORK.From(IZ), WORK.From(IZ + N), out INFO);
             // At the top merge level there are no earlier entries, so the three stores restart at
             // their first 1-based position.
@@ -255,7 +255,7 @@ namespace Extreme
             ref int givptrNext = ref GIVPTR.Values[GIVPTR.GetIndex(CURR + 1)];
             // This is the deflation step. On return K is the size of the remaining
             // secular-equation problem, with 0 <= K <= N.
-            ORB<A>.O(ICOMPQ, out K, N, QSIZ, D, Q, INDXQ, ref RHO, CUTPNT, WORK.From(IZ), WORK.From(IDLMDA),
+            ORB<A>.Dlaed8(ICOMPQ, out K, N, QSIZ, D, Q, INDXQ, ref RHO, CUTPNT, WORK.From(IZ), WORK.From(IDLMDA),
                 WORK.AsArray2DFrom(IQ2, LDQ2), WORK.From(IW), perm, out givptrNext,
                 GIVCOL.From(0, GIVPTR[CURR] - 1), GIVNUM.From(0, GIVPTR[CURR] - 1), IWORK.From(INDXP), IWORK.From(INDX), out INFO);
             // Each merge stores a full permutation of length N, so the next permutation starts N
@@ -270,7 +270,7 @@ namespace Extreme
                 // This solves the K-by-K secular equation. The eigenvectors of the deflated
                 // problem are written into QSTORE at this problem's block, so later levels can
                 // reuse them.
-                ORB<A>.O(K, 1, K, N, D, WORK.AsArray2DFrom(IS, K), RHO, WORK.From(IDLMDA), WORK.From(IW),
+                ORB<A>.Dlaed9(K, 1, K, N, D, WORK.AsArray2DFrom(IS, K), RHO, WORK.From(IDLMDA), WORK.From(IW),
                     QSTORE.AsArray2DFrom(QPTR[CURR] - 1, K), out INFO);
 
                 // When the secular solver reports INFO != 0, QPTR and INDXQ are left unset and
@@ -292,7 +292,7 @@ namespace Extreme
                     N2 = N - K;
                     // This builds INDXQ, merging the K new eigenvalues (ascending) with the N - K
                     // deflated ones (descending, hence the -1 stride) into one ascending order.
-                    ORB<A>.O(K, N2, D, 1, -1, INDXQ);
+                    ORB<A>.Dlamrg(K, N2, D, 1, -1, INDXQ);
                     return;
                 }
             }
@@ -316,7 +316,7 @@ namespace Extreme
         /// <param name="c">The (2,2) element of the matrix.</param>
         /// <param name="rt1">On exit, the eigenvalue of larger absolute value.</param>
         /// <param name="rt2">On exit, the eigenvalue of smaller absolute value.</param>
-        public static void O(A a, A b, A c, out A rt1, out A rt2)
+        public static void Dlae2(A a, A b, A c, out A rt1, out A rt2)
         {
             // The out parameters are given values first because C# requires every out parameter to
             // be assigned before return.
@@ -409,7 +409,7 @@ namespace Extreme
         /// <param name="rt2">On exit, the eigenvalue of smaller absolute value.</param>
         /// <param name="cs1">On exit, the vector (cs1, sn1) is a unit right eigenvector for rt1.</param>
         /// <param name="sn1">On exit, the vector (cs1, sn1) is a unit right eigenvector for rt1.</param>
-        public static void Z(A a, A b, A c, out A rt1, out A rt2, out A cs1, out A sn1)
+        public static void Dlaev2(A a, A b, A c, out A rt1, out A rt2, out A cs1, out A sn1)
         {
             // The out parameters are given values first because C# requires every out parameter to
             // be assigned before return.
@@ -545,7 +545,7 @@ namespace Extreme
         /// backward. Validation errors are reported with a positive argument position, not as a
         /// negated INFO.
         /// </summary>
-        public static void O(MatrixOperationSide APPLY, char PIVOT, char DIRECT, int M, int N, Array1D<A> C, Array1D<A> S, Array2D<A> A)
+        public static void Dlasr(MatrixOperationSide APPLY, char PIVOT, char DIRECT, int M, int N, Array1D<A> C, Array1D<A> S, Array2D<A> A)
         {
             A ONE = Operations<A>.One;
             A ZERO = Operations<A>.Zero;

@@ -14,7 +14,7 @@ namespace Extreme
         /// square roots and scales back. On info 2 the partly reduced d and e are returned for the
         /// caller to finish.
         /// </summary>
-        public static void Z(int n, Array1D<A> d, Array1D<A> e, Array1D<A> work, out int info)
+        public static void Dlasq1(int n, Array1D<A> d, Array1D<A> e, Array1D<A> work, out int info)
         {
             /* * Purpose * ======= * * DLASQ1 computes the singular values of a real N-by-N bidiagonal * matrix with diagonal D and off-diagonal E. The singular values * are computed to high relative accuracy, in the absence of * denormalization, underflow and overflow. * * Arguments * ========= * * N     (input) INTEGER * The number of rows and columns in the matrix. N >= 0. * * D     (input/output) DOUBLE PRECISION array, dimension (N) * On entry, D contains the diagonal elements of the * bidiagonal matrix whose SVD is desired. On normal exit, * D contains the singular values in decreasing order. * * E     (input/output) DOUBLE PRECISION array, dimension (N) * On entry, elements E(1:N-1) contain the off-diagonal elements * of the bidiagonal matrix whose SVD is desired. * On exit, E is overwritten. * * WORK  (workspace) DOUBLE PRECISION array, dimension (4*N) * * INFO  (output) INTEGER * = 0: successful exit * < 0: if INFO = -i, the i-th argument had an illegal value * > 0: the algorithm failed * = 1, a split was marked by a positive value in E * = 2, current block of Z not diagonalized after 100*N * iterations (in inner while loop). On exit D and E * represent a matrix with the same singular values * which the calling subroutine could use to finish the * computation, or even feed back into DLASQ1 * = 3, termination criterion of outer while loop not met * (program created more than N unreduced blocks) */
             info = 0;
@@ -50,7 +50,7 @@ namespace Extreme
                
                 // The 2-by-2 case is closed-form; sigmx is the larger value and goes first, so d
                 // ends up in decreasing order like the general path.
-                ORB<A>.AB(d[0], e[0], d[1], out sigmn, out sigmx);
+                ORB<A>.Dlas2(d[0], e[0], d[1], out sigmn, out sigmx);
                 d[0] = sigmx;
                 d[1] = sigmn;
                 return;
@@ -69,7 +69,7 @@ namespace Extreme
             // sorted decreasingly ('D').
             if (Operations<A>.EqualTo(sigmx, zero))
             {
-                ORB<A>.Z('D', n, d, out iinfo);
+                ORB<A>.Dlasrt('D', n, d, out iinfo);
                 return;
             }
             // sigmx becomes the largest absolute entry of the matrix, which sets the scale factor
@@ -78,8 +78,8 @@ namespace Extreme
             {
                 sigmx = Math<A>.Max(sigmx, d[i]);
             }
-            eps = ORB<A>.O("Precision");
-            safmin = ORB<A>.O("Safe minimum");
+            eps = ORB<A>.Dlamch("Precision");
+            safmin = ORB<A>.Dlamch("Safe minimum");
             // Scaling so the largest entry is about sqrt(eps/safmin) keeps the later squaring away
             // from both overflow and underflow. For example, with eps near 1e-16 and safmin near
             // 1e-308, the target is about 1e146, and its square, about 1e292, still fits in a
@@ -89,7 +89,7 @@ namespace Extreme
             // ... This gives 2n-1 values, which are scaled together as one column.
             foperations.Copy(n, (ArraySlice<A>)d, work.From(0, 2));
             foperations.Copy(n - 1, (ArraySlice<A>)e, work.From(1, 2));
-            ORB<A>.O('G' /* ('G'(=general)) */, 0, 0, sigmx, sminl, 2 * n - 1, 1, work.AsArray2DFrom(0, 2 * n - 1), out iinfo);
+            ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sigmx, sminl, 2 * n - 1, 1, work.AsArray2DFrom(0, 2 * n - 1), out iinfo);
             for (i = 0; i <= 2 * n - 2; i++)
             {
                 // The qd algorithm works on squared entries, so each interleaved value is replaced
@@ -99,7 +99,7 @@ namespace Extreme
             // The final odd slot has no off-diagonal partner and must be zero before the solver
             // runs.
             work[(2 * n - 1)] = zero;
-            ORB<A>.O(n, work, out info);
+            ORB<A>.Dlasq2(n, work, out info);
 
             if (info == 0)
             {
@@ -110,7 +110,7 @@ namespace Extreme
                     // next call undoes the scaling.
                     d[i] = Operations<A>.Sqrt.Invoke(work[i]);
                 }
-                ORB<A>.O('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
+                ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
             }
             else if (info == 2)
             {
@@ -122,8 +122,8 @@ namespace Extreme
                     d[i] = Operations<A>.Sqrt.Invoke(work[2 * (i + 1) - 2]);
                     e[i] = Operations<A>.Sqrt.Invoke(work[2 * (i + 1) - 1]);
                 }
-                ORB<A>.O('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
-                ORB<A>.O('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, e.AsArray2DFrom(0, n), out iinfo);
+                ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
+                ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, e.AsArray2DFrom(0, n), out iinfo);
             }
         }
 
@@ -131,7 +131,7 @@ namespace Extreme
         /// SVD of the upper triangular 2-by-2 [f g; 0 h]. The larger diagonal magnitude is moved to
         /// the front first, so that every quotient formed later is at most 1 in magnitude.
         /// </summary>
-        public static void BB(A f, A g, A h, out A ssmin, out A ssmax, out A snr, out A csr, out A snl, out A csl)
+        public static void Dlasv2(A f, A g, A h, out A ssmin, out A ssmax, out A snr, out A csr, out A snl, out A csl)
         {
             /* * Purpose * ======= * * DLASV2 computes the singular value decomposition of a 2-by-2 * triangular matrix * [ F G ] * [ 0 H ]. * On return, abs(SSMAX) is the larger singular value, abs(SSMIN) is the * smaller singular value, and (CSL,SNL) and (CSR,SNR) are the left and * right singular vectors for abs(SSMAX), giving the decomposition * * [ CSL SNL ] [ F G ] [ CSR -SNR ] = [ SSMAX 0 ] * [-SNL CSL ] [ 0 H ] [ SNR CSR ] [ 0 SSMIN ]. * * Arguments * ========= * * F (input) DOUBLE PRECISION * The (1,1) element of the 2-by-2 matrix. * * G (input) DOUBLE PRECISION * The (1,2) element of the 2-by-2 matrix. * * H (input) DOUBLE PRECISION * The (2,2) element of the 2-by-2 matrix. * * SSMIN (output) DOUBLE PRECISION * abs(SSMIN) is the smaller singular value. * * SSMAX (output) DOUBLE PRECISION * abs(SSMAX) is the larger singular value. * * SNL (output) DOUBLE PRECISION * CSL (output) DOUBLE PRECISION * The vector (CSL, SNL) is a unit left singular vector for the * singular value abs(SSMAX). * * SNR (output) DOUBLE PRECISION * CSR (output) DOUBLE PRECISION * The vector (CSR, SNR) is a unit right singular vector for the * singular value abs(SSMAX). * */
             ssmin = Operations<A>.Zero;
@@ -210,7 +210,7 @@ namespace Extreme
                     // When g dominates so much that fa/ga is below machine epsilon, ssmax is
                     // simply ga, and ssmin follows from ssmax*ssmin = fa*ha. The general formula
                     // is skipped because its terms would lose all accuracy here.
-                    if (Operations<A>.LessThan(Operations<A>.Divide(fa, ga), ORB<A>.O("EPS")))
+                    if (Operations<A>.LessThan(Operations<A>.Divide(fa, ga), ORB<A>.Dlamch("EPS")))
                     {
                         gasmal = false;
                         ssmax = ga;
@@ -329,7 +329,7 @@ namespace Extreme
         /// 1). The rotations are applied to vt, u and c only when their counts are positive, and
         /// singular values return in ascending order.
         /// </summary>
-        public static void O(MatrixTriangle uplo, int sqre, int n, int ncvt, int nru, int ncc, Array1D<A> d, Array1D<A> e, Array2D<A> vt, Array2D<A> u, Array2D<A> c, Array1D<A> work, out int info)
+        public static void Dlasdq(MatrixTriangle uplo, int sqre, int n, int ncvt, int nru, int ncc, Array1D<A> d, Array1D<A> e, Array2D<A> vt, Array2D<A> u, Array2D<A> c, Array1D<A> work, out int info)
         {
             /* * Purpose * ======= * * DLASDQ computes the singular value decomposition (SVD) of a real * (upper or lower) bidiagonal matrix with diagonal D and offdiagonal * E, accumulating the transformations if desired. Letting B denote * the input bidiagonal matrix, the algorithm computes orthogonal * matrices Q and P such that B = Q * S * P' (P' denotes the transpose * of P). The singular values S are overwritten on D. * * The input matrix U is changed to U * Q if desired. * The input matrix VT is changed to P' * VT if desired. * The input matrix C is changed to Q' * C if desired. * * Arguments * ========= * * UPLO (input) * On entry, UPLO specifies whether the input bidiagonal matrix * is upper or lower bidiagonal. * * SQRE (input) INTEGER * = 0: then the input matrix is N-by-N. * = 1: then the input matrix is N-by-(N+1) if UPLU = 'U' and * (N+1)-by-N if UPLU = 'L'. * * N (input) INTEGER * On entry, N specifies the number of rows and columns * in the matrix. N must be at least 0. * * NCVT (input) INTEGER * On entry, NCVT specifies the number of columns of * the matrix VT. NCVT must be at least 0. * * NRU (input) INTEGER * On entry, NRU specifies the number of rows of * the matrix U. NRU must be at least 0. * * NCC (input) INTEGER * On entry, NCC specifies the number of columns of * the matrix C. NCC must be at least 0. * * D (input/output) DOUBLE PRECISION array, dimension (N) * On entry, D contains the diagonal entries of the * bidiagonal matrix whose SVD is desired. On normal exit, * D contains the singular values in ascending order. * * E (input/output) DOUBLE PRECISION array. * dimension is (N-1) if SQRE = 0 and N if SQRE = 1. * On entry, the entries of E contain the offdiagonal entries * of the bidiagonal matrix whose SVD is desired. * * VT (input/output) DOUBLE PRECISION array, dimension (LDVT, NCVT) * On entry, contains a matrix which on exit has been * premultiplied by P', dimension N-by-NCVT if SQRE = 0 * and (N+1)-by-NCVT if SQRE = 1 (not referenced if NCVT=0). * * U (input/output) DOUBLE PRECISION array, dimension (LDU, N) * On entry, contains a matrix which on exit has been * postmultiplied by Q, dimension NRU-by-N if SQRE = 0 * and NRU-by-(N+1) if SQRE = 1 (not referenced if NRU=0). * * C (input/output) DOUBLE PRECISION array, dimension (LDC, NCC) * On entry, contains a matrix which on exit has been * premultiplied by Q', dimension N-by-NCC if SQRE = 0 * and (N+1)-by-NCC if SQRE = 1 (not referenced if NCC=0). * * WORK (workspace) DOUBLE PRECISION array, dimension (4*N) * * INFO (output) INTEGER * On exit, a value of 0 indicates a successful exit. * If INFO < 0, argument number -INFO is illegal. * If INFO > 0, the algorithm did not converge, and INFO * specifies how many superdiagonals did not converge. */
             info = 0;
@@ -422,7 +422,7 @@ namespace Extreme
             {
                 for (i = 0; i <= n - 2; i++)
                 {
-                    ORB<A>.Z(d[i], e[i], out cs, out sn, out r);
+                    ORB<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
                     d[i] = r;
                     e[i] = Operations<A>.Multiply(sn, d[i + 1]);
                     d[i + 1] = Operations<A>.Multiply(cs, d[i + 1]);
@@ -432,7 +432,7 @@ namespace Extreme
                         work[n + i] = sn;
                     }
                 }
-                ORB<A>.Z(d[n - 1], e[n - 1], out cs, out sn, out r);
+                ORB<A>.Dlartg(d[n - 1], e[n - 1], out cs, out sn, out r);
                 d[n - 1] = r;
                 e[n - 1] = zero;
                 if (rotate)
@@ -445,7 +445,7 @@ namespace Extreme
                 if (ncvt > 0)
                 {
                     // These were right rotations, so they act on the n+1 rows of vt.
-                    ORB<A>.O(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncvt, work.From(0), work.From(workOffset), vt);
+                    ORB<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncvt, work.From(0), work.From(workOffset), vt);
                 }
             }
             // A lower matrix is made upper by rotating from the left; these rotations go to the
@@ -455,7 +455,7 @@ namespace Extreme
             {
                 for (i = 0; i <= n - 2; i++)
                 {
-                    ORB<A>.Z(d[i], e[i], out cs, out sn, out r);
+                    ORB<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
                     d[i] = r;
                     e[i] = Operations<A>.Multiply(sn, d[i + 1]);
                     d[i + 1] = Operations<A>.Multiply(cs, d[i + 1]);
@@ -467,7 +467,7 @@ namespace Extreme
                 }
                 if (sqre1 == 1)
                 {
-                    ORB<A>.Z(d[n - 1], e[n - 1], out cs, out sn, out r);
+                    ORB<A>.Dlartg(d[n - 1], e[n - 1], out cs, out sn, out r);
                     d[n - 1] = r;
                     if (rotate)
                     {
@@ -479,28 +479,28 @@ namespace Extreme
                 {
                     if (sqre1 == 0)
                     {
-                        ORB<A>.O(MatrixOperationSide.Right, 'V', 'F', nru, n, work.From(0), work.From(workOffset), u);
+                        ORB<A>.Dlasr(MatrixOperationSide.Right, 'V', 'F', nru, n, work.From(0), work.From(workOffset), u);
                     }
                     else
                     {
-                        ORB<A>.O(MatrixOperationSide.Right, 'V', 'F', nru, workOffset + 1, work.From(0), work.From(workOffset), u);
+                        ORB<A>.Dlasr(MatrixOperationSide.Right, 'V', 'F', nru, workOffset + 1, work.From(0), work.From(workOffset), u);
                     }
                 }
                 if (ncc > 0)
                 {
                     if (sqre1 == 0)
                     {
-                        ORB<A>.O(MatrixOperationSide.Left, 'V', 'F', n, ncc, work.From(0), work.From(workOffset), c);
+                        ORB<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', n, ncc, work.From(0), work.From(workOffset), c);
                     }
                     else
                     {
-                        ORB<A>.O(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncc, work.From(0), work.From(workOffset), c);
+                        ORB<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncc, work.From(0), work.From(workOffset), c);
                     }
                 }
             }
             // The matrix is now square and upper bidiagonal, so the general bidiagonal QR solver
             // finishes the job.
-            ORB<A>.O(MatrixTriangle.Upper, n, ncvt, nru, ncc, d, e, vt, u, c, work, out info);
+            ORB<A>.Dbdsqr(MatrixTriangle.Upper, n, ncvt, nru, ncc, d, e, vt, u, c, work, out info);
             // Selection sort into ascending order. Each swap of d also swaps the matching vt row,
             // u column and c row, so the vectors stay paired with their values. It is O(n^2),
             // which is fine for the small blocks handled here.
@@ -541,7 +541,7 @@ namespace Extreme
         /// inode (one-based), a left size ndiml and a right size ndimr, with lvl levels and nd
         /// nodes in total. The caller must size all three arrays for nd entries.
         /// </summary>
-        public static void O(int n, out int lvl, out int nd, Array1D<int> inode, Array1D<int> ndiml, Array1D<int> ndimr, int msub)
+        public static void Dlasdt(int n, out int lvl, out int nd, Array1D<int> inode, Array1D<int> ndiml, Array1D<int> ndimr, int msub)
         {
             lvl = 0;
             nd = 0;
@@ -594,7 +594,7 @@ namespace Extreme
         /// Divide-and-conquer SVD of an upper bidiagonal n-by-(n+sqre) matrix. Leaves are solved
         /// directly and then merged bottom up. smlsiz must be at least 3.
         /// </summary>
-        public static void Z(int n, int sqre, Array1D<A> d, Array1D<A> e, Array2D<A> u, Array2D<A> vt, int smlsiz, Array1D<int> iwork, Array1D<A> work, out int info)
+        public static void Dlasd0(int n, int sqre, Array1D<A> d, Array1D<A> e, Array2D<A> u, Array2D<A> vt, int smlsiz, Array1D<int> iwork, Array1D<A> work, out int info)
         {
             /* * Purpose * ======= * * DLASD0 computes the singular values of a real upper bidiagonal * N-by-M matrix B with diagonal D and offdiagonal E, where M = N + SQRE. * The algorithm computes orthogonal matrices U and VT such that * B = U * S * VT. The singular values S are overwritten on D. * * Arguments * ========= * * N (input) INTEGER * On entry, N specifies the row dimension of the upper bidiagonal * matrix. * * SQRE (input) INTEGER * Specifies the column dimension of the bidiagonal matrix. * = 0: The bidiagonal matrix has column dimension M = N; * = 1: The bidiagonal matrix has column dimension M = N + 1. * * D (input/output) DOUBLE PRECISION array, dimension (N) * On entry D contains the main diagonal of the bidiagonal * matrix. On exit D, if INFO = 0, contains its singular values. * * E (input) DOUBLE PRECISION array, dimension (M-1) * Contains the subdiagonal entries of the bidiagonal matrix. * On exit, E has been destroyed. * * U (output) DOUBLE PRECISION array, dimension (LDU, N) * On exit, U contains the left singular vectors. * * VT (output) DOUBLE PRECISION array, dimension (LDVT,M) * On exit, VT' contains the right singular vectors. * * INFO (output) INTEGER * On exit, a value of 0 indicates a successful exit. * If INFO < 0, argument number -INFO is illegal. * If INFO > 0, the algorithm did not converge. */
             info = 0;
@@ -661,7 +661,7 @@ namespace Extreme
             // outputs of the direct solver.
             if (n <= smlsiz)
             {
-                ORB<A>.O(MatrixTriangle.Upper, sqre, n, m, n, 0, d, e, vt, u, u, work, out info);
+                ORB<A>.Dlasdq(MatrixTriangle.Upper, sqre, n, m, n, 0, d, e, vt, u, u, work, out info);
                 return;
             }
             // iwork is split into the node table (inode, ndiml, ndimr, each n long), then the
@@ -671,7 +671,7 @@ namespace Extreme
             ndimr = ndiml + n;
             idxq = ndimr + n + 1;
             iwk = idxq + n - 1;
-            ORB<A>.O(n, out nlvl, out nd, iwork.From(inode), iwork.From(ndiml), iwork.From(ndimr), smlsiz);
+            ORB<A>.Dlasdt(n, out nlvl, out nd, iwork.From(inode), iwork.From(ndiml), iwork.From(ndimr), smlsiz);
             // Leaves are nodes ndb1..nd (one-based), the last level of the level-ordered tree.
             int ndb1 = (nd + 1) / 2;
             ncc = 0;
@@ -688,7 +688,7 @@ namespace Extreme
                 // Each left leaf gets the extra column that links it to its parent's middle row,
                 // so sqrei is 1.
                 sqrei = 1;
-                ORB<A>.O(MatrixTriangle.Upper, sqrei, nl, nlp1, nl, ncc, d.From(nlf), e.From(nlf), vt.From(nlf, nlf), u.From(nlf, nlf), u.From(nlf, nlf), work, out info);
+                ORB<A>.Dlasdq(MatrixTriangle.Upper, sqrei, nl, nlp1, nl, ncc, d.From(nlf), e.From(nlf), vt.From(nlf, nlf), u.From(nlf, nlf), u.From(nlf, nlf), work, out info);
                 if (info != 0)
                 {
                     return;
@@ -711,7 +711,7 @@ namespace Extreme
                     sqrei = 1;
                 }
                 nrp1 = nr + sqrei;
-                ORB<A>.O(MatrixTriangle.Upper, sqrei, nr, nrp1, nr, ncc, d.From(nrf), e.From(nrf), vt.From(nrf, nrf), u.From(nrf, nrf), u.From(nrf, nrf), work, out info);
+                ORB<A>.Dlasdq(MatrixTriangle.Upper, sqrei, nr, nrp1, nr, ncc, d.From(nrf), e.From(nrf), vt.From(nrf, nrf), u.From(nrf, nrf), u.From(nrf, nrf), work, out info);
                 if (info != 0)
                 {
                     return;
@@ -759,7 +759,7 @@ namespace Extreme
                     // update them.
                     alpha = d[ic];
                     beta = e[ic];
-                    ORB<A>.BB(nl, nr, sqrei, d.From(nlf), ref alpha, ref beta, u.From(nlf, nlf), vt.From(nlf, nlf), iwork.From(idxqc), iwork.From(iwk), work, out info);
+                    ORB<A>.Dlasd1(nl, nr, sqrei, d.From(nlf), ref alpha, ref beta, u.From(nlf, nlf), vt.From(nlf, nlf), iwork.From(idxqc), iwork.From(iwk), work, out info);
                     if (info != 0)
                     {
                         return;

@@ -18,7 +18,7 @@ namespace Extreme
         /// <param name="length">The length of the vector.</param>
         /// <param name="data">An array of data representing the vector.</param>
         /// <returns>The index of the element with maximum absolute value.</returns>
-        public static Int32 bo(Int32 length, ArraySlice<Complex<A>> data)
+        public static Int32 Izamax(Int32 length, ArraySlice<Complex<A>> data)
         {
             // Returns zero for an empty vector or a non-positive stride, matching the BLAS
             // convention.
@@ -79,7 +79,7 @@ namespace Extreme
         /// <param name="length">The length of the vector.</param>
         /// <param name="data">The data array.</param>
         /// <returns>The result of the operation.</returns>
-        public static A bp(Int32 length, ArraySlice<Complex<A>> data)
+        public static A Dzasum(Int32 length, ArraySlice<Complex<A>> data)
         {
             A result = Operations<A>.Zero;
             int ix;
@@ -136,7 +136,7 @@ namespace Extreme
         /// <param name="pivots">On exit, the pivot indices. Negative values mark 2-by-2 pivot blocks.</param>
         /// <param name="work">Work array.</param>
         /// <param name="info">On exit, zero, or the one-based index of the first exactly zero diagonal block.</param>
-        public static void Z(MatrixTriangle triangle, Int32 order, Int32 blockSize, out Int32 columnsFactored, Array2D<A> a,
+        public static void Dlasyf(MatrixTriangle triangle, Int32 order, Int32 blockSize, out Int32 columnsFactored, Array2D<A> a,
             Array1D<Int32> pivots, Array2D<A> work, out Int32 info)
         {
             columnsFactored = 0;
@@ -667,7 +667,7 @@ namespace Extreme
         /// <param name="work">Working space. It is only accessed when the
         /// infinity norm is required.</param>
         /// <returns>The result of the operation.</returns>
-        public static A Z(MatrixNorm norm, MatrixTriangle triangle,
+        public static A Dlantb(MatrixNorm norm, MatrixTriangle triangle,
             MatrixDiagonal diagonal,
             Int32 order, Int32 bandwidth, Array2D<A> band, Array1D<A> work)
         {
@@ -706,7 +706,7 @@ namespace Extreme
                                 value = Operations<A>.Abs.Invoke(columnJ[i]);
                                 // O(value) makes a not-a-number entry become the result so it is
                                 // not lost by the comparison.
-                                if (Operations<A>.LessThan(result, value) || O(value))
+                                if (Operations<A>.LessThan(result, value) || Disnan(value))
                                 {
                                     result = value;
                                 }
@@ -723,7 +723,7 @@ namespace Extreme
                             for (i = 1; i < Math.Min(order - j, bandwidth + 1); i++)
                             {
                                 value = Operations<A>.Abs.Invoke(columnJ[i]);
-                                if (Operations<A>.LessThan(result, value) || O(value))
+                                if (Operations<A>.LessThan(result, value) || Disnan(value))
                                 {
                                     result = value;
                                 }
@@ -742,7 +742,7 @@ namespace Extreme
                             for (i = Math.Max(bandwidth - j + 1, 1) - 1; i <= bandwidth; i++)
                             {
                                 value = Operations<A>.Abs.Invoke(columnJ[i]);
-                                if (Operations<A>.LessThan(result, value) || O(value))
+                                if (Operations<A>.LessThan(result, value) || Disnan(value))
                                 {
                                     result = value;
                                 }
@@ -757,7 +757,7 @@ namespace Extreme
                             for (i = 0; i < Math.Min(order - j, bandwidth + 1); i++)
                             {
                                 value = Operations<A>.Abs.Invoke(columnJ[i]);
-                                if (Operations<A>.LessThan(result, value) || O(value))
+                                if (Operations<A>.LessThan(result, value) || Disnan(value))
                                 {
                                     result = value;
                                 }
@@ -792,7 +792,7 @@ namespace Extreme
                             }
                         }
 
-                        if (Operations<A>.LessThan(result, value) || O(value))
+                        if (Operations<A>.LessThan(result, value) || Disnan(value))
                         {
                             result = value;
                         }
@@ -820,7 +820,7 @@ namespace Extreme
                             }
                         }
 
-                        if (Operations<A>.LessThan(result, value) || O(value))
+                        if (Operations<A>.LessThan(result, value) || Disnan(value))
                         {
                             result = value;
                         }
@@ -895,7 +895,7 @@ namespace Extreme
                 for (i = 0; i < order; i++)
                 {
                     value = work[i];
-                    if (Operations<A>.LessThan(result, value) || O(value))
+                    if (Operations<A>.LessThan(result, value) || Disnan(value))
                     {
                         result = value;
                     }
@@ -917,7 +917,7 @@ namespace Extreme
                             {
                                 // Z with scale and value accumulates a scaled sum of squares so
                                 // the final scale * sqrt(value) avoids overflow and underflow.
-                                Z(Math.Min(j, bandwidth),
+                                Dlassq(Math.Min(j, bandwidth),
                                     band.ColumnFrom(Math.Max(bandwidth - j + 1, 1) - 1, j),
                                     ref scale, ref value);
                             }
@@ -929,7 +929,7 @@ namespace Extreme
                         value = one;
                         for (j = 0; j < order; j++)
                         {
-                            Z(Math.Min(j + 1, bandwidth + 1),
+                            Dlassq(Math.Min(j + 1, bandwidth + 1),
                                     band.ColumnFrom(Math.Max(bandwidth - j + 1, 1) - 1, j),
                                     ref scale, ref value);
                         }
@@ -945,7 +945,7 @@ namespace Extreme
                         {
                             for (j = 0; j <= order - 2; j++)
                             {
-                                Z(Math.Min(order - j - 1, bandwidth),
+                                Dlassq(Math.Min(order - j - 1, bandwidth),
                                     band.ColumnFrom(1, j),
                                     ref scale, ref value);
                             }
@@ -957,7 +957,7 @@ namespace Extreme
                         value = one;
                         for (j = 0; j < order; j++)
                         {
-                            Z(Math.Min(order - j, bandwidth + 1),
+                            Dlassq(Math.Min(order - j, bandwidth + 1),
                                     band.Column(j),
                                     ref scale, ref value);
                         }
@@ -977,7 +977,7 @@ namespace Extreme
         /// <param name="columns">The number of columns of the matrix.</param>
         /// <param name="matrix">The matrix.</param>
         /// <returns>The index of the last nonzero row, or zero if the matrix is zero.</returns>
-        public static Int32 O(Int32 rows, Int32 columns, Array2D<Complex<A>> matrix)
+        public static Int32 Ilazlr(Int32 rows, Int32 columns, Array2D<Complex<A>> matrix)
         {
             int result = 0;
             Complex<A> zero = Complex<A>.Zero;
@@ -1021,7 +1021,7 @@ namespace Extreme
         /// <param name="columns">The number of columns of the matrix.</param>
         /// <param name="matrix">The matrix.</param>
         /// <returns>The index of the last nonzero column, or zero if the matrix is zero.</returns>
-        public static Int32 Z(Int32 rows, Int32 columns, Array2D<Complex<A>> matrix)
+        public static Int32 Ilazlc(Int32 rows, Int32 columns, Array2D<Complex<A>> matrix)
         {
             int answer = 0;
             Complex<A> zero = Complex<A>.Zero;

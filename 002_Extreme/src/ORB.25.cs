@@ -18,7 +18,7 @@ namespace Extreme
         /// only rows and columns ilo..ihi are iterated. On return info is 0 on success, negative
         /// for a bad argument, or positive when the iteration ran out of steps.
         /// </summary>
-        public static void O(char 	job,
+        public static void Dhgeqz(char 	job,
              char 	compQ,
              char 	compZ,
              int 	n,
@@ -272,24 +272,24 @@ namespace Extreme
             // into it.
             if(compQMode==3)
             {
-                O(MatrixTriangle.Both,n,n,zero,one,q);
+                Dlaset(MatrixTriangle.Both,n,n,zero,one,q);
             }
             if(compZMode==3)
             {
-                O(MatrixTriangle.Both,n,n,zero,one,z);
+                Dlaset(MatrixTriangle.Both,n,n,zero,one,z);
             }
             activeSize=ihi-ilo+1;
             // safmin and safmax bound magnitudes that can be divided or scaled without overflow.
             // ulp is the relative precision, formed as eps times the base.
-            safmin=bv('S');
+            safmin=Dlamch('S');
             safmax=Operations<A>.Divide(one,safmin);
-            ulp=Operations<A>.Multiply(bv('E'),bv('B'));
+            ulp=Operations<A>.Multiply(Dlamch('E'),Dlamch('B'));
             // Norms are taken over the active block only, and work serves as scratch. atol and
             // btol are the negligibility thresholds for h subdiagonals and t diagonals. ascale and
             // bscale map entries to order one. The safmin floor keeps them finite when a block is
             // all zero.
-            anorm=O(MatrixNorm.MaxAbs,activeSize,h.From(ilo-1,ilo-1),work);
-            bnorm=O(MatrixNorm.MaxAbs,activeSize,t.From(ilo-1,ilo-1),work);
+            anorm=Dlanhs(MatrixNorm.MaxAbs,activeSize,h.From(ilo-1,ilo-1),work);
+            bnorm=Dlanhs(MatrixNorm.MaxAbs,activeSize,t.From(ilo-1,ilo-1),work);
             atol=Math<A>.Max(safmin,Operations<A>.Multiply(ulp,anorm));
             btol=Math<A>.Max(safmin,Operations<A>.Multiply(ulp,bnorm));
             ascale=Operations<A>.Divide(one,Math<A>.Max(safmin,anorm));
@@ -444,7 +444,7 @@ namespace Extreme
                                             while(jch < last)
                                             {
                                                 temp=h[jch,jch];
-                                                Z(temp,h[jch+1,jch],out c,out s,out h.Values[h.GetIndex(jch,jch)]);
+                                                Dlartg(temp,h[jch+1,jch],out c,out s,out h.Values[h.GetIndex(jch,jch)]);
                                                 h[jch+1,jch]=zero;
                                                 linearAlgebra.Rotate(lastColumn-jch - 1,h.RowFrom(jch,jch+1),h.RowFrom(jch+1,jch+1),c,s);
                                                 linearAlgebra.Rotate(lastColumn-jch - 1,t.RowFrom(jch,jch+1),t.RowFrom(jch+1,jch+1),c,s);
@@ -485,7 +485,7 @@ namespace Extreme
                                             while(jch < last)
                                             {
                                                 temp=t[jch,jch+1];
-                                                Z(temp,t[jch+1,jch+1],out c,out s,out t.Values[t.GetIndex(jch,jch+1)]);
+                                                Dlartg(temp,t[jch+1,jch+1],out c,out s,out t.Values[t.GetIndex(jch,jch+1)]);
                                                 t[jch+1,jch+1]=zero;
                                                 // The t row rotation is skipped when no columns lie
                                                 // to the right of jch+1 inside the window.
@@ -499,7 +499,7 @@ namespace Extreme
                                                     linearAlgebra.Rotate(n,q.Column(jch),q.Column(jch+1),c,s);
                                                 }
                                                 temp=h[jch+1,jch];
-                                                Z(temp,h[jch+1,jch-1],out c,out s,out h.Values[h.GetIndex(jch+1,jch)]);
+                                                Dlartg(temp,h[jch+1,jch-1],out c,out s,out h.Values[h.GetIndex(jch+1,jch)]);
                                                 h[jch+1,jch-1]=zero;
                                                 linearAlgebra.Rotate(jch-firstColumn+1,h.ColumnFrom(firstColumn,jch),h.ColumnFrom(firstColumn,jch-1),c,s);
                                                 linearAlgebra.Rotate(jch-firstColumn,t.ColumnFrom(firstColumn,jch),t.ColumnFrom(firstColumn,jch-1),c,s);
@@ -536,7 +536,7 @@ namespace Extreme
                             if(reduceLast)
                             {
                                 temp=h[last,last];
-                                Z(temp,h[last,last-1],out c,out s,out h.Values[h.GetIndex(last,last)]);
+                                Dlartg(temp,h[last,last-1],out c,out s,out h.Values[h.GetIndex(last,last)]);
                                 h[last,last-1]=zero;
                                 linearAlgebra.Rotate(last-firstColumn,h.ColumnFrom(firstColumn,last),h.ColumnFrom(firstColumn,last-1),c,s);
                                 linearAlgebra.Rotate(last-firstColumn,t.ColumnFrom(firstColumn,last),t.ColumnFrom(firstColumn,last-1),c,s);
@@ -636,7 +636,7 @@ namespace Extreme
                         // the smaller residual against the bottom diagonal is taken as the single
                         // shift, and a nonzero wi means the pair is complex, which calls for a
                         // double shift.
-                        Z(h.From(last - 1,last - 1),t.From(last - 1,last - 1),Operations<A>.Multiply(safmin,safety),out s1,out s2,out wr,out wr2,out wi);
+                        Dlag2(h.From(last - 1,last - 1),t.From(last - 1,last - 1),Operations<A>.Multiply(safmin,safety),out s1,out s2,out wr,out wr2,out wi);
                         if(Operations<A>.GreaterThan(Operations<A>.Abs(Operations<A>.Subtract(Operations<A>.Multiply(Operations<A>.Divide(wr,s1),t[last,last]),h[last,last])),Operations<A>.Abs(Operations<A>.Subtract(Operations<A>.Multiply(Operations<A>.Divide(wr2,s2),t[last,last]),h[last,last]))))
                         {
                             temp=wr;
@@ -702,7 +702,7 @@ namespace Extreme
                         // brings the shift into the sweep.
                         temp=Operations<A>.Subtract(Operations<A>.Multiply(s1,h[start,start]),Operations<A>.Multiply(wr,t[start,start]));
                         temp2=Operations<A>.Multiply(s1,h[start+1,start]);
-                        Z(temp,temp2,out c,out s,out tempr);
+                        Dlartg(temp,temp2,out c,out s,out tempr);
                         j=start;
                         while(j < last)
                         {
@@ -717,7 +717,7 @@ namespace Extreme
                             if(j > start)
                             {
                                 temp=h[j,j - 1];
-                                Z(temp,h[j+1,j - 1],out c,out s,out h.Values[h.GetIndex(j,j - 1)]);
+                                Dlartg(temp,h[j+1,j - 1],out c,out s,out h.Values[h.GetIndex(j,j - 1)]);
                                 h[j+1,j - 1]=zero;
                             }
                             jc=j;
@@ -746,7 +746,7 @@ namespace Extreme
                             // Only rows up to j+2 of h (capped at last) hold nonzeros in these two
                             // columns, so the h loop stops there.
                             temp=t[j+1,j+1];
-                            Z(temp,t[j+1,j],out c,out s,out t.Values[t.GetIndex(j+1,j+1)]);
+                            Dlartg(temp,t[j+1,j],out c,out s,out t.Values[t.GetIndex(j+1,j+1)]);
                             t[j+1,j]=zero;
                             jr=firstColumn;
                             while(jr < Math.Min(j+3,last+1))
@@ -780,7 +780,7 @@ namespace Extreme
                     }
                     else if(first+2==last+1)
                     {
-                        BB(t[last - 1,last - 1],t[last - 1,last],t[last,last],out b22,out b11,out sr,out cr,out sl,out cl);
+                        Dlasv2(t[last - 1,last - 1],t[last - 1,last],t[last,last],out b22,out b11,out sr,out cr,out sl,out cl);
                         // The sign of b11 is flipped along with the right rotation so that
                         // beta[last-1] ends up nonnegative.
                         if(Operations<A>.LessThan(b11,zero))
@@ -836,7 +836,7 @@ namespace Extreme
                             }
                             b22=Operations<A>.Negate(b22);
                         }
-                        Z(h.From(last-1,last-1),t.From(last-1,last-1),Operations<A>.Multiply(safmin,safety),out s1,out temp,out wr,out temp2,out wi);
+                        Dlag2(h.From(last-1,last-1),t.From(last-1,last-1),Operations<A>.Multiply(safmin,safety),out s1,out temp,out wr,out temp2,out wi);
                         // The 2x2 eigenvalue computation is repeated on the now-diagonal t block.
                         // If the pair turned out real (wi == 0), nothing is stored and the loop
                         // iterates again to split it.
@@ -858,14 +858,14 @@ namespace Extreme
                             // stability. A vanishing pivot falls back to a pure swap.
                             if(Operations<A>.GreaterThan(Operations<A>.Add(Operations<A>.Add(Operations<A>.Abs(c11r),Operations<A>.Abs(c11i)),Operations<A>.Abs(c12)),Operations<A>.Add(Operations<A>.Add(Operations<A>.Abs(c21),Operations<A>.Abs(c22r)),Operations<A>.Abs(c22i))))
                             {
-                                t1=BB(c12,c11r,c11i);
+                                t1=Dlapy3(c12,c11r,c11i);
                                 cz=Operations<A>.Divide(c12,t1);
                                 szr=Operations<A>.Negate(Operations<A>.Divide(c11r,t1));
                                 szi=Operations<A>.Negate(Operations<A>.Divide(c11i,t1));
                             }
                             else
                             {
-                                cz=bq(c22r,c22i);
+                                cz=Dlapy2(c22r,c22i);
                                 if(Operations<A>.LessThanOrEqual(cz,safmin))
                                 {
                                     cz=zero;
@@ -876,7 +876,7 @@ namespace Extreme
                                 {
                                     tempr=Operations<A>.Divide(c22r,cz);
                                     tempi=Operations<A>.Divide(c22i,cz);
-                                    t1=bq(cz,c21);
+                                    t1=Dlapy2(cz,c21);
                                     cz=Operations<A>.Divide(cz,t1);
                                     szr=Operations<A>.Negate(Operations<A>.Divide(Operations<A>.Multiply(c21,tempr),t1));
                                     szi=Operations<A>.Divide(Operations<A>.Multiply(c21,tempi),t1);
@@ -899,7 +899,7 @@ namespace Extreme
                                 a1i=Operations<A>.Multiply(szi,a12);
                                 a2r=Operations<A>.Add(Operations<A>.Multiply(cz,a21),Operations<A>.Multiply(szr,a22));
                                 a2i=Operations<A>.Multiply(szi,a22);
-                                cq=bq(a1r,a1i);
+                                cq=Dlapy2(a1r,a1i);
                                 if(Operations<A>.LessThanOrEqual(cq,safmin))
                                 {
                                     cq=zero;
@@ -914,7 +914,7 @@ namespace Extreme
                                     sqi=Operations<A>.Subtract(Operations<A>.Multiply(tempi,a2r),Operations<A>.Multiply(tempr,a2i));
                                 }
                             }
-                            t1=BB(cq,sqr,sqi);
+                            t1=Dlapy3(cq,sqr,sqi);
                             cq=Operations<A>.Divide(cq,t1);
                             sqr=Operations<A>.Divide(sqr,t1);
                             sqi=Operations<A>.Divide(sqi,t1);
@@ -925,10 +925,10 @@ namespace Extreme
                             // conjugate pair.
                             b1r=Operations<A>.Add(Operations<A>.Multiply(Operations<A>.Multiply(cq,cz),b11),Operations<A>.Multiply(tempr,b22));
                             b1i=Operations<A>.Multiply(tempi,b22);
-                            b1a=bq(b1r,b1i);
+                            b1a=Dlapy2(b1r,b1i);
                             b2r=Operations<A>.Add(Operations<A>.Multiply(Operations<A>.Multiply(cq,cz),b22),Operations<A>.Multiply(tempr,b11));
                             b2i=Operations<A>.Negate(Operations<A>.Multiply(tempi,b11));
-                            b2a=bq(b2r,b2i);
+                            b2a=Dlapy2(b2r,b2i);
                             beta[last - 1]=b1a;
                             beta[last]=b2a;
                             alphaReal[last - 1]=Operations<A>.Multiply(Operations<A>.Multiply(wr,b1a),s1inv);
@@ -976,7 +976,7 @@ namespace Extreme
                         start=first;
                         // A 3-element Householder reflector maps v to a multiple of e1. tau and
                         // the tail of v are produced, and the head is then forced to one.
-                        O(3,ref v.Values[v.GetIndex(0)],v.From(1,1),out tau);
+                        Dlarfg(3,ref v.Values[v.GetIndex(0)],v.From(1,1),out tau);
                         v[0]=one;
                         j=start;
                         while(j <= last - 2)
@@ -994,7 +994,7 @@ namespace Extreme
                                 v[0]=h[j,j - 1];
                                 v[1]=h[j+1,j - 1];
                                 v[2]=h[j+2,j - 1];
-                                O(3,ref h.Values[h.GetIndex(j,j - 1)],v.From(1,1),out tau);
+                                Dlarfg(3,ref h.Values[h.GetIndex(j,j - 1)],v.From(1,1),out tau);
                                 v[0]=one;
                                 h[j+1,j - 1]=zero;
                                 h[j+2,j - 1]=zero;
@@ -1149,7 +1149,7 @@ namespace Extreme
                         // 2-element bulge remains at the bottom.
                         j=last-1;
                         temp=h[j,j - 1];
-                        Z(temp,h[j+1,j - 1],out c,out s,out h.Values[h.GetIndex(j,j - 1)]);
+                        Dlartg(temp,h[j+1,j - 1],out c,out s,out h.Values[h.GetIndex(j,j - 1)]);
                         h[j+1,j - 1]=zero;
                         jc=j;
                         while(jc < lastColumn)
@@ -1174,7 +1174,7 @@ namespace Extreme
                             }
                         }
                         temp=t[j+1,j+1];
-                        Z(temp,t[j+1,j],out c,out s,out t.Values[t.GetIndex(j+1,j+1)]);
+                        Dlartg(temp,t[j+1,j],out c,out s,out t.Values[t.GetIndex(j+1,j+1)]);
                         t[j+1,j]=zero;
                         jr=firstColumn;
                         while(jr <= last)

@@ -53,7 +53,7 @@ namespace Extreme
         /// = 0:  successful exit
         /// &lt; 0:  if INFO = -i, the i-th argument had an illegal value
         /// </param>
-        public static void O(char @job, MatrixOperationSide side, int n, int ilo, int ihi,
+        public static void Dgebak(char @job, MatrixOperationSide side, int n, int ilo, int ihi,
             Array1D<A> scale, int m, Array2D<A> v, out int info) {
             info = 0;
 
@@ -277,7 +277,7 @@ namespace Extreme
         /// returned in the vector SCALE.
         /// This subroutine is based on the EISPACK routine BALANC.
         /// </remarks>
-        public static void O(char @job, int n,
+        public static void Dgebal(char @job, int n,
             Array2D<A> a, out int ilo, out int ihi,
             Array1D<A> scale, out int info) {
             ilo = 0; ihi = 0; info = 0;
@@ -448,7 +448,7 @@ namespace Extreme
                         {
                             // Now balance the submatrix in rows K to L.
 
-                            sfmin1 = Operations<A>.Divide(ORB<A>.bv('S'), ORB<A>.bv('P'));
+                            sfmin1 = Operations<A>.Divide(ORB<A>.Dlamch('S'), ORB<A>.Dlamch('P'));
                             sfmax1 = Operations<A>.Divide(one, sfmin1);
                             sfmin2 = Operations<A>.Multiply(sfmin1, two);
                             sfmax2 = Operations<A>.Divide(one, sfmin2);
@@ -495,7 +495,7 @@ namespace Extreme
                                         }
 
                                         // Exit on NaN to avoid an endless loop
-                                        if (ORB<A>.O(Operations<A>.Add(Operations<A>.Add(Operations<A>.Add(
+                                        if (ORB<A>.Disnan(Operations<A>.Add(Operations<A>.Add(Operations<A>.Add(
                                             Operations<A>.Add(Operations<A>.Add(c, f), ca), r), g), ra)))
                                         {
                                             info = -3;
@@ -647,7 +647,7 @@ namespace Extreme
         /// modified element of the upper Hessenberg matrix H, and vi denotes an
         /// element of the vector defining H(i).
         /// </remarks>
-        public static void O(int n, int ilo, int ihi, Array2D<A> a, Array1D<A> tau, Array1D<A> work, out int info) {
+        public static void Dgehd2(int n, int ilo, int ihi, Array2D<A> a, Array1D<A> tau, Array1D<A> work, out int info) {
             info = 0;
 
             A aii = default(A), one = Operations<A>.One;
@@ -684,7 +684,7 @@ namespace Extreme
             {
                 // Generate elementary reflector H(i) to annihilate A(i+2:ihi,i)
 
-                ORB<A>.O(ihi - i - 1, ref a.Values[a.GetIndex(i + 1, i)], a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
+                ORB<A>.Dlarfg(ihi - i - 1, ref a.Values[a.GetIndex(i + 1, i)], a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
 
                 // Apply H(I) to A(1:ihi, i+1:ihi) from the right
 
@@ -692,11 +692,11 @@ namespace Extreme
                 a[i + 1, i] = one;
                 // The right update covers rows 0..ihi-1 only. Rows below ihi are zero in the
                 // affected columns, because the trailing block is already triangular.
-                ORB<A>.O(MatrixOperationSide.Right, ihi, ihi - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(0, i + 1), work);
+                ORB<A>.Dlarf(MatrixOperationSide.Right, ihi, ihi - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(0, i + 1), work);
 
                 // Apply H(I) to A(i+2:ihi, i+1:n) from the left
 
-                ORB<A>.O(MatrixOperationSide.Left, ihi - i - 1, n - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(i + 1, i + 1), work);
+                ORB<A>.Dlarf(MatrixOperationSide.Left, ihi - i - 1, n - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(i + 1, i + 1), work);
                 a[i + 1, i] = aii;
             }
         }
@@ -778,7 +778,7 @@ namespace Extreme
         /// modified element of the upper Hessenberg matrix H, and vi denotes an
         /// element of the vector defining H(i).
         /// </remarks>
-        public static void O(int n, int ilo, int ihi, Array2D<A> a, Array1D<A> tau, Array1D<A> work, int lwork, out int info) {
+        public static void Dgehrd(int n, int ilo, int ihi, Array2D<A> a, Array1D<A> tau, Array1D<A> work, int lwork, out int info) {
             info = 0;
 
             LinearAlgebraOperations<A> linalg = CoreImplementations<A>.LinearAlgebra;
@@ -819,7 +819,7 @@ namespace Extreme
                 // The block size is capped at 64. The extra 4160 words in the workspace hold a
                 // 65-by-64 triangular factor T after the n*nb panel. For example, n = 100 and nb =
                 // 32 give lwkopt = 3200 + 4160 = 7360.
-                nb = Math.Min(64, ORB<A>.AB(1, "DGEHRD", " ", n, ilo, ihi, -1));
+                nb = Math.Min(64, ORB<A>.Ilaenv(1, "DGEHRD", " ", n, ilo, ihi, -1));
                 lwkopt = n * nb + 4160;
                 // The optimal size is written before the error and query returns, so that a
                 // workspace query with lwork = -1 can read it from work[0].
@@ -854,20 +854,20 @@ namespace Extreme
                 return;
             }
 
-            nb = Math.Min(64, ORB<A>.AB(1, "DGEHRD", " ", n, ilo, ihi, -1));
+            nb = Math.Min(64, ORB<A>.Ilaenv(1, "DGEHRD", " ", n, ilo, ihi, -1));
             nbmin = 2;
             if (nb > 1 && nb < nh)
             {
                 // determine when to cross over from blocked to unblocked code.
 
-                nx = Math.Max(nb, ORB<A>.AB(3, "DGEHRD", " ", n, ilo, ihi, -1));
+                nx = Math.Max(nb, ORB<A>.Ilaenv(3, "DGEHRD", " ", n, ilo, ihi, -1));
                 // Determine if workspace is large enough for blocked
                 // code.
                 if (nx < nh && lwork < n * nb + 4160)
                 {
                     // Not enough workspace to use optimal NB:  reduce NB and
                     // determine the minimum value of NB.
-                    nbmin = Math.Max(2, ORB<A>.AB(2, "DGEHRD", " ", n, ilo, ihi, -1));
+                    nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DGEHRD", " ", n, ilo, ihi, -1));
                     if (lwork >= n * nbmin + 4160)
                     {
                         // With too little workspace, nb shrinks to the largest value whose panel,
@@ -907,7 +907,7 @@ namespace Extreme
 
                     // Get the triangular factor.
 
-                    ORB<A>.O(ihi, i + 1, ib, a.From(0, i), tau.From(i), work.AsArray2DFrom(t_size, 65), work.AsArray2DFrom(0, ldwork));
+                    ORB<A>.Dlahr2(ihi, i + 1, ib, a.From(0, i), tau.From(i), work.AsArray2DFrom(t_size, 65), work.AsArray2DFrom(0, ldwork));
 
                     // Explicitly store the initial element of the Householder vector.
 
@@ -937,7 +937,7 @@ namespace Extreme
 
                     // Apply the transformation as a blocked Householder transformation
 
-                    ORB<A>.Z(MatrixOperationSide.Left, TransposeOperation.Transpose, 'F', 'C',
+                    ORB<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.Transpose, 'F', 'C',
                         ihi - i - 1, n - i - ib, ib,
                         a.From(i + 1, i), work.AsArray2DFrom(t_size, 65), a.From(i + 1, i + ib),
                         work.AsArray2DFrom(0, ldwork));
@@ -948,7 +948,7 @@ namespace Extreme
 
             // The remaining columns, or all of them when blocking was skipped, are reduced by the
             // unblocked routine, starting at 1-based column i+1.
-            ORB<A>.O(n, i + 1, ihi, a, tau, work, out iinfo);
+            ORB<A>.Dgehd2(n, i + 1, ihi, a, tau, work, out iinfo);
 
             // work[0] is overwritten with the optimal size because the blocked code used the
             // workspace as scratch.

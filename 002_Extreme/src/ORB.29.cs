@@ -12,7 +12,7 @@ namespace Extreme
         /// the columns of a and tau, to c from the left or right. Passing lwork = -1 only stores
         /// the optimal workspace size in work[0] and returns.
         /// </summary>
-        public static void CB(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k,
+        public static void Dormqr(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k,
             Array2D<A> a, Array1D<A> tau, Array2D<A> c, Array1D<A> work, int lwork, out int info)
         {
             info = 0;
@@ -88,7 +88,7 @@ namespace Extreme
             }
             if (info == 0)
             {
-                nb = Math.Min(64, ORB<A>.AB(1, "DORMQR",
+                nb = Math.Min(64, ORB<A>.Ilaenv(1, "DORMQR",
                     ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                 // The extra 4160 cells hold the triangular block factor, 65 rows by 64 columns, at
                 // offset nw*nb. This is why nb is capped at 64.
@@ -122,7 +122,7 @@ namespace Extreme
                     // factor area. If the result falls below nbmin, the unblocked path runs
                     // instead.
                     nb = (lwork - 4160) / ldwork;
-                    nbmin = Math.Max(2, ORB<A>.AB(2, "DORMQR",
+                    nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DORMQR",
                         ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                 }
             }
@@ -132,7 +132,7 @@ namespace Extreme
                 //
                 // Use unblocked code
                 //
-                ORB<A>.DB(side, trans, m, n, k, a, tau, c, work, out iinfo);
+                ORB<A>.Dorm2r(side, trans, m, n, k, a, tau, c, work, out iinfo);
             }
             else
             {
@@ -182,7 +182,7 @@ namespace Extreme
                     // Form the triangular factor of the block reflector
                     // H = H(i) H(i+1) . . . H(i+ib-1)
                     //
-                    ORB<A>.O('F', 'C', nq - i, ib, a.From(i, i), tau.From(i),
+                    ORB<A>.Dlarft('F', 'C', nq - i, ib, a.From(i, i), tau.From(i),
                         work.AsArray2DFrom(iwt, 65));
                     if (left)
                     {
@@ -205,7 +205,7 @@ namespace Extreme
                     //
                     // Apply H or H'
                     //
-                    ORB<A>.Z(side, trans, 'F', 'C', mi, ni, ib, a.From(i, i),
+                    ORB<A>.Dlarfb(side, trans, 'F', 'C', mi, ni, ib, a.From(i, i),
                         work.AsArray2DFrom(iwt, 65), c.From(ic, jc), work.AsArray2DFrom(0, ldwork));
                     i += i3;
                 }
@@ -217,7 +217,7 @@ namespace Extreme
         /// reflectors between ilo and ihi are nontrivial, so this hands a shifted QR-style call to
         /// CB.
         /// </summary>
-        public static void EB(MatrixOperationSide side, TransposeOperation trans, int m, int n, int ilo, int ihi,
+        public static void Dormhr(MatrixOperationSide side, TransposeOperation trans, int m, int n, int ilo, int ihi,
             Array2D<A> a, Array1D<A> tau, Array2D<A> c, Array1D<A> work, int lwork, out int info)
         {
             info = 0;
@@ -291,12 +291,12 @@ namespace Extreme
             {
                 if (left)
                 {
-                    nb = ORB<A>.AB(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
+                    nb = ORB<A>.Ilaenv(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
                         nh, n, nh, -1);
                 }
                 else
                 {
-                    nb = ORB<A>.AB(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
+                    nb = ORB<A>.Ilaenv(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
                         m, nh, nh, -1);
                 }
                 lwkopt = Math.Max(1, nw) * nb;
@@ -337,7 +337,7 @@ namespace Extreme
             // The reflectors begin one column left of the diagonal, which is why a starts at (ilo,
             // ilo - 1) and tau at ilo - 1. The block of c that is touched starts at row ilo on the
             // left, or at column ilo on the right.
-            ORB<A>.CB(side, trans, mi, ni, nh, a.From(ilo, ilo - 1), tau.From(ilo - 1),
+            ORB<A>.Dormqr(side, trans, mi, ni, nh, a.From(ilo, ilo - 1), tau.From(ilo - 1),
                 c.From(i1, i2), work, lwork, out iinfo);
             work[0] = Operations<A>.FromInt32(lwkopt);
         }
@@ -345,7 +345,7 @@ namespace Extreme
         /// This is the unblocked routine that overwrites a with the first n columns of Q built from
         /// k reflectors. It requires 0 &lt;= k &lt;= n &lt;= m, and work needs at least n cells.
         /// </summary>
-        public static void DB(int m, int n, int k, Array2D<A> a, Array1D<A> tau, Array1D<A> work, out int info)
+        public static void Dorg2r(int m, int n, int k, Array2D<A> a, Array1D<A> tau, Array1D<A> work, out int info)
         {
             info = 0;
             A one = Operations<A>.One, zero = Operations<A>.Zero;
@@ -409,7 +409,7 @@ namespace Extreme
                     // The unit leading element of the reflector is stored implicitly. The diagonal
                     // is set to one before applying it, and is later overwritten with 1 - tau.
                     a[i, i] = one;
-                    ORB<A>.O(MatrixOperationSide.Left, m - i, n - i - 1, (ArraySlice<A>)a.ColumnFrom(i, i), tau[i], a.From(i, i + 1), work);
+                    ORB<A>.Dlarf(MatrixOperationSide.Left, m - i, n - i - 1, (ArraySlice<A>)a.ColumnFrom(i, i), tau[i], a.From(i, i + 1), work);
                 }
                 if ((i + 1) < m)
                 {
@@ -426,7 +426,7 @@ namespace Extreme
         /// This is the blocked form of the routine above. Trailing columns past kk are built by the
         /// unblocked routine first, and then the leading blocks are built from last to first.
         /// </summary>
-        public static void DB(int m, int n, int k, Array2D<A> a, Array1D<A> tau, Array1D<A> work, int lwork,
+        public static void Dorgqr(int m, int n, int k, Array2D<A> a, Array1D<A> tau, Array1D<A> work, int lwork,
             out int info)
         {
             info = 0;
@@ -448,7 +448,7 @@ namespace Extreme
             int lda = a.LeadingDimension;
 
             info = 0;
-            nb = ORB<A>.AB(1, "DORGQR", " ", m, n, k, -1);
+            nb = ORB<A>.Ilaenv(1, "DORGQR", " ", m, n, k, -1);
             lwkopt = Math.Max(1, n) * nb;
             work[0] = Operations<A>.FromInt32(lwkopt);
             lquery = (lwork == -1);
@@ -498,7 +498,7 @@ namespace Extreme
                 //
                 // Determine when to cross over from blocked to unblocked code.
                 //
-                nx = Math.Max(0, ORB<A>.AB(3, "DORGQR", " ", m, n, k, -1));
+                nx = Math.Max(0, ORB<A>.Ilaenv(3, "DORGQR", " ", m, n, k, -1));
                 if (nx < k)
                 {
                     //
@@ -515,7 +515,7 @@ namespace Extreme
                         // determine the minimum value of NB.
                         //
                         nb = lwork / ldwork;
-                        nbmin = Math.Max(2, ORB<A>.AB(2, "DORGQR", " ", m, n, k, -1));
+                        nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DORGQR", " ", m, n, k, -1));
                     }
                 }
             }
@@ -549,7 +549,7 @@ namespace Extreme
                 //
                 // Use unblocked code for the last or only block.
                 //
-                ORB<A>.DB(m - kk, n - kk, k - kk, a.From(kk, kk), tau.From(kk), work, out iinfo);
+                ORB<A>.Dorg2r(m - kk, n - kk, k - kk, a.From(kk, kk), tau.From(kk), work, out iinfo);
             }
             if (kk > 0)
             {
@@ -567,18 +567,18 @@ namespace Extreme
                         // Form the triangular factor of the block reflector
                         // H = H(i) H(i+1) . . . H(i+ib-1)
                         //
-                        ORB<A>.O('F', 'C', m - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(0, ldwork));
+                        ORB<A>.Dlarft('F', 'C', m - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(0, ldwork));
                         //
                         // Apply H to A(i:m,i+ib:n) from the left
                         //
-                        ORB<A>.Z(MatrixOperationSide.Left, TransposeOperation.None, 'F',
+                        ORB<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.None, 'F',
                             'C', m - i, n - i - ib, ib, a.From(i, i), work.AsArray2DFrom(0, ldwork),
                             a.From(i, i + ib), work.AsArray2DFrom(ib, ldwork));
                     }
                     //
                     // Apply H to rows i:m of current block
                     //
-                    ORB<A>.DB(m - i, ib, ib, a.From(i, i), tau.From(i), work, out iinfo);
+                    ORB<A>.Dorg2r(m - i, ib, ib, a.From(i, i), tau.From(i), work, out iinfo);
                     //
                     // Set rows 1:i-1 of current block to zero
                     //
@@ -598,7 +598,7 @@ namespace Extreme
         /// are shifted one column to the right, and the rows and columns outside ilo to ihi are set
         /// to the identity.
         /// </summary>
-        public static void EB(int n, int ilo, int ihi, Array2D<A> a, Array1D<A> tau, Array1D<A> work, int lwork,
+        public static void Dorghr(int n, int ilo, int ihi, Array2D<A> a, Array1D<A> tau, Array1D<A> work, int lwork,
             out int info)
         {
             info = 0;
@@ -637,7 +637,7 @@ namespace Extreme
             }
             if (info == 0)
             {
-                nb = ORB<A>.AB(1, "DORGQR", " ", nh, nh, nh, -1);
+                nb = ORB<A>.Ilaenv(1, "DORGQR", " ", nh, nh, nh, -1);
                 lwkopt = Math.Max(1, nh) * nb;
                 work[0] = Operations<A>.FromInt32(lwkopt);
             }
@@ -687,7 +687,7 @@ namespace Extreme
                 //
                 // Generate Q(ilo+1:ihi,ilo+1:ihi)
                 //
-                ORB<A>.DB(nh, nh, nh, a.From(ilo, ilo), tau.From(ilo - 1), work, lwork, out iinfo);
+                ORB<A>.Dorgqr(nh, nh, nh, a.From(ilo, ilo), tau.From(ilo - 1), work, lwork, out iinfo);
             }
             work[0] = Operations<A>.FromInt32(lwkopt);
         }
@@ -695,7 +695,7 @@ namespace Extreme
         /// This is the unblocked apply for QL reflectors, where each H(i) ends at row nq - k + i.
         /// The submatrix of c it touches grows with i.
         /// </summary>
-        public static void FB(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k,
+        public static void Dorm2l(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k,
             Array2D<A> a, Array1D<A> tau, Array2D<A> c, Array1D<A> work, out int info)
         {
             info = 0;
@@ -811,7 +811,7 @@ namespace Extreme
                 //
                 aii = a[nq - k + i, i];
                 a[nq - k + i, i] = one;
-                ORB<A>.O(side, mi, ni, (ArraySlice<A>)a.Column(i), tau[i], c, work);
+                ORB<A>.Dlarf(side, mi, ni, (ArraySlice<A>)a.Column(i), tau[i], c, work);
                 a[nq - k + i, i] = aii;
                 i += i3;
             }
@@ -820,7 +820,7 @@ namespace Extreme
         /// This is the QL counterpart of CB and uses the same 4160-cell factor area. It returns
         /// early for m or n equal to zero, and in that case nb stays at zero.
         /// </summary>
-        public static void DB(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k,
+        public static void Dormql(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k,
             Array2D<A> a, Array1D<A> tau, Array2D<A> c, Array1D<A> work, int lwork, out int info)
         {
             info = 0;
@@ -900,7 +900,7 @@ namespace Extreme
                 }
                 else
                 {
-                    nb = Math.Min(64, ORB<A>.AB(1, "DORMQL",
+                    nb = Math.Min(64, ORB<A>.Ilaenv(1, "DORMQL",
                         ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                     lwkopt = nw * nb + 4160;
                 }
@@ -929,7 +929,7 @@ namespace Extreme
                 if (lwork < nw * nb + 4160)
                 {
                     nb = (lwork - 4160) / ldwork;
-                    nbmin = Math.Max(2, ORB<A>.AB(2, "DORMQL",
+                    nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DORMQL",
                         ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                 }
             }
@@ -939,7 +939,7 @@ namespace Extreme
                 //
                 // Use unblocked code
                 //
-                ORB<A>.FB(side, trans, m, n, k, a, tau, c, work, out iinfo);
+                ORB<A>.Dorm2l(side, trans, m, n, k, a, tau, c, work, out iinfo);
             }
             else
             {
@@ -979,7 +979,7 @@ namespace Extreme
                     // Form the triangular factor of the block reflector
                     // H = H(i+ib-1) . . . H(i+1) H(i)
                     //
-                    ORB<A>.O('B', 'C', nq - k + i + ib, ib, a.From(0, i), tau.From(i),
+                    ORB<A>.Dlarft('B', 'C', nq - k + i + ib, ib, a.From(0, i), tau.From(i),
                         work.AsArray2DFrom(iwt, 65));
                     if (left)
                     {
@@ -998,7 +998,7 @@ namespace Extreme
                     //
                     // Apply H or H'
                     //
-                    ORB<A>.Z(side, trans, 'B', 'C', mi, ni, ib, a.From(0, i),
+                    ORB<A>.Dlarfb(side, trans, 'B', 'C', mi, ni, ib, a.From(0, i),
                         work.AsArray2DFrom(iwt, 65), c, work.AsArray2DFrom(0, ldwork));
                     i += i3;
                 }
@@ -1010,7 +1010,7 @@ namespace Extreme
         /// apply with its columns shifted by one, and the lower form maps to a QR apply with its
         /// rows shifted by one.
         /// </summary>
-        public static void Z(MatrixOperationSide side, MatrixTriangle uplo, TransposeOperation trans, int m, int n,
+        public static void Dormtr(MatrixOperationSide side, MatrixTriangle uplo, TransposeOperation trans, int m, int n,
             Array2D<A> a, Array1D<A> tau, Array2D<A> c, Array1D<A> work, int lwork, out int info)
         {
             info = 0;
@@ -1082,13 +1082,13 @@ namespace Extreme
                 {
                     if (left)
                     {
-                        nb = ORB<A>.AB(1, "DORMQL",
+                        nb = ORB<A>.Ilaenv(1, "DORMQL",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m - 1, n, m - 1,
                             -1);
                     }
                     else
                     {
-                        nb = ORB<A>.AB(1, "DORMQL",
+                        nb = ORB<A>.Ilaenv(1, "DORMQL",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n - 1, n - 1,
                             -1);
                     }
@@ -1097,13 +1097,13 @@ namespace Extreme
                 {
                     if (left)
                     {
-                        nb = ORB<A>.AB(1, "DORMQR",
+                        nb = ORB<A>.Ilaenv(1, "DORMQR",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m - 1, n, m - 1,
                             -1);
                     }
                     else
                     {
-                        nb = ORB<A>.AB(1, "DORMQR",
+                        nb = ORB<A>.Ilaenv(1, "DORMQR",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n - 1, n - 1,
                             -1);
                     }
@@ -1140,7 +1140,7 @@ namespace Extreme
             }
             if (upper)
             {
-                ORB<A>.DB(side, trans, mi, ni, nq - 1, a.From(0, 1), tau, c, work, lwork, out iinfo);
+                ORB<A>.Dormql(side, trans, mi, ni, nq - 1, a.From(0, 1), tau, c, work, lwork, out iinfo);
             }
             else
             {
@@ -1155,7 +1155,7 @@ namespace Extreme
                     ni1 = 1;
                 }
                 // In the lower case the first row or column of c is skipped, because Q fixes it.
-                ORB<A>.CB(side, trans, mi, ni, nq - 1, a.From(1, 0), tau, c.From(mi1, ni1), work, lwork, out iinfo);
+                ORB<A>.Dormqr(side, trans, mi, ni, nq - 1, a.From(1, 0), tau, c.From(mi1, ni1), work, lwork, out iinfo);
             }
             work[0] = Operations<A>.FromInt32(lwkopt);
         }
@@ -1163,7 +1163,7 @@ namespace Extreme
         /// This is the unblocked routine that overwrites a with the first m rows of Q built from k
         /// row reflectors. It requires k &lt;= m &lt;= n.
         /// </summary>
-        public static void EB(int m, int n, int k, Array2D<A> a, Array1D<A> tau, Array1D<A> work, out int info)
+        public static void Dorgl2(int m, int n, int k, Array2D<A> a, Array1D<A> tau, Array1D<A> work, out int info)
         {
             info = 0;
             A one = Operations<A>.One, zero = Operations<A>.Zero;
@@ -1231,7 +1231,7 @@ namespace Extreme
                         // The unit leading element is stored implicitly, so the diagonal is set to
                         // one before applying the reflector. It is then replaced with 1 - tau
                         // after scaling the rest of the row by -tau.
-                        ORB<A>.O(MatrixOperationSide.Right, m - i - 1, n - i, a.RowFrom(i, i), tau[i],
+                        ORB<A>.Dlarf(MatrixOperationSide.Right, m - i - 1, n - i, a.RowFrom(i, i), tau[i],
                             a.From(i + 1, i), work);
                     }
                     CoreImplementations<A>.LinearAlgebra.MultiplyInPlace(n - i - 1, Operations<A>.Negate(tau[i]), a.RowFrom(i, i + 1));

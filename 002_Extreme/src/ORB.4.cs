@@ -13,7 +13,7 @@ namespace Extreme {
         /// lwork == -1 only stores the optimal workspace size in work[0]. On return info is 0, or
         /// the 1-based row below which the iteration did not converge.
         /// </summary>
-        public static void O(bool wantT, bool wantZ, int n, int ilo, int ihi, Array2D<Complex<A>> h, Array1D<Complex<A>> w, int iloZ, int ihiZ, Array2D<Complex<A>> z, Array1D<Complex<A>> work, int lwork, out int info) {
+        public static void Zlaqr4(bool wantT, bool wantZ, int n, int ilo, int ihi, Array2D<Complex<A>> h, Array1D<Complex<A>> w, int iloZ, int ihiZ, Array2D<Complex<A>> z, Array1D<Complex<A>> work, int lwork, out int info) {
             var shiftFactor = Operations<A>.FromDouble(0.75);
             var zero = Complex<A>.Zero;
             var one = Complex<A>.One;
@@ -78,7 +78,7 @@ namespace Extreme {
                 if (lwork != -1) {
                     // On a workspace query (lwork == -1) this branch skips the work and only
                     // reports lwkopt = 1 below.
-                    O(wantT, wantZ, n, ilo, ihi, h, w, iloZ, ihiZ, z, out info);
+                    Zlahqr(wantT, wantZ, n, ilo, ihi, h, w, iloZ, ihiZ, z, out info);
                 }
             } else {
                 info = 0;
@@ -94,10 +94,10 @@ namespace Extreme {
                 }
                 // The window size comes from the tuning routine and is then held to at least 2 and
                 // at most a third of n. For example, n = 30 caps it at (30-1)/3 = 9.
-                nwr = AB(13, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                nwr = Ilaenv(13, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 nwr = Math.Max(2, nwr);
                 nwr = Math.Min(ihi - ilo + 1, Math.Min((n - 1) / 3, nwr));
-                nsr = AB(15, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                nsr = Ilaenv(15, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 // The shift count is capped by (n+6)/9 and the active block size, then rounded
                 // down to an even number that is at least 2, because shifts are applied in pairs.
                 // For example, n = 60 gives (60+6)/9 = 7, rounded down to 6.
@@ -105,17 +105,17 @@ namespace Extreme {
                 nsr = Math.Max(2, nsr - (nsr % 2));
                 // This is a workspace query for a deflation window of size nwr+1. The largest
                 // window that can be used later is nwr+1, because nw may grow by one below.
-                O(wantT, wantZ, n, ilo, ihi, nwr + 1, h, iloZ, ihiZ, z, out ls, out ld, w, h, n, h, n, h, work, -1);
+                Zlaqr2(wantT, wantZ, n, ilo, ihi, nwr + 1, h, iloZ, ihiZ, z, out ls, out ld, w, h, n, h, n, h, work, -1);
                 lwkopt = Math.Max(3 * nsr / 2, Operations<A>.ToInt32(work[0].Re));
                 if (lwork == -1) {
                     work[0] = new Complex<A>(Operations<A>.FromInt32(lwkopt), Operations<A>.FromInt32(0));
                     return;
                 }
-                nmin = AB(12, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                nmin = Ilaenv(12, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 nmin = Math.Max(11, nmin);
-                nibble = AB(14, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                nibble = Ilaenv(14, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 nibble = Math.Max(0, nibble);
-                kacc22 = AB(16, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                kacc22 = Ilaenv(16, "ZLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 kacc22 = Math.Max(0, kacc22);
                 kacc22 = Math.Min(2, kacc22);
                 nwmax = Math.Min((n - 1) / 3, lwork / 2);
@@ -183,7 +183,7 @@ namespace Extreme {
                     nve = n - nw - kt - 1;
                     kwv = nw + 1;
                     nho = n - nw - kwv;
-                    O(wantT, wantZ, n, ktop, kbot + 1, nw, h, iloZ, ihiZ, z, out ls, out ld, w, h.From(kv, 0), nve, h.From(kv, kt), nho, h.From(kwv, 0), work, lwork);
+                    Zlaqr2(wantT, wantZ, n, ktop, kbot + 1, nw, h, iloZ, ihiZ, z, out ls, out ld, w, h.From(kv, 0), nve, h.From(kv, kt), nho, h.From(kwv, 0), work, lwork);
                     // ld eigenvalues have deflated off the bottom, and the ls undeflated Ritz
                     // values just above them are candidate shifts.
                     kbot -= ld;
@@ -212,8 +212,8 @@ namespace Extreme {
                             if (kbot - ks < (ns / 2)) {
                                 ks = kbot - ns + 1;
                                 kt = n - ns;
-                                O(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
-                                O(false, false, ns, 1, ns, h.From(kt, 0), w.From(ks), 1, 1, zdum, out inf);
+                                Zlacpy(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
+                                Zlahqr(false, false, ns, 1, ns, h.From(kt, 0), w.From(ks), 1, 1, zdum, out inf);
                                 // inf counts eigenvalues that failed to converge. Only the
                                 // converged ones, at indices ks+inf and higher, are kept.
                                 ks += inf;
@@ -274,7 +274,7 @@ namespace Extreme {
                         nve = n - kdu - kdu - 3;
                         kwv = kdu + 3;
                         nho = n - kdu - kwv;
-                        O(wantT, wantZ, kacc22, n, ktop, kbot + 1, ns, w.From(ks), h, iloZ, ihiZ, z, work.AsArray2DFrom(0, 3), h.From(ku, 0), nho, h.From(kwv, 0), nve, h.From(ku, kwh));
+                        Zlaqr5(wantT, wantZ, kacc22, n, ktop, kbot + 1, ns, w.From(ks), h, iloZ, ihiZ, z, work.AsArray2DFrom(0, 3), h.From(ku, 0), nho, h.From(kwv, 0), nve, h.From(ku, kwh));
                     }
                     // ndfl counts consecutive sweeps without deflation, and it drives both the
                     // exceptional shifts and the window growth.
@@ -299,7 +299,7 @@ namespace Extreme {
         /// (undeflated Ritz values, stored in sh as shifts). v, t and wv are caller-provided
         /// scratch.
         /// </summary>
-        public static void Z(bool wantT, bool wantZ, int n, int kTop, int kBot, int nw, Array2D<Complex<A>> h, int iloZ, int ihiZ, Array2D<Complex<A>> z, out int ns, out int nd, Array1D<Complex<A>> sh, Array2D<Complex<A>> v, int nh, Array2D<Complex<A>> t, int nv, Array2D<Complex<A>> wv, Array1D<Complex<A>> work, int lwork) {
+        public static void Zlaqr3(bool wantT, bool wantZ, int n, int kTop, int kBot, int nw, Array2D<Complex<A>> h, int iloZ, int ihiZ, Array2D<Complex<A>> z, out int ns, out int nd, Array1D<Complex<A>> sh, Array2D<Complex<A>> v, int nh, Array2D<Complex<A>> t, int nv, Array2D<Complex<A>> wv, Array1D<Complex<A>> work, int lwork) {
             ns = 0; nd = 0;
             var linearAlgebra = CoreImplementations<A>.LinearAlgebra;
             var zero = Complex<A>.Zero;
@@ -344,11 +344,11 @@ namespace Extreme {
             if (jw <= 2) {
                 lwkopt = 1;
             } else {
-                O(jw, 1, jw - 1, t, work, work, -1, out info);
+                Zgehrd(jw, 1, jw - 1, t, work, work, -1, out info);
                 lwk1 = Operations<A>.ToInt32(work[0].Re);
-                Z(MatrixOperationSide.Right, TransposeOperation.None, jw, jw, 1, jw - 1, t, work, v, work, -1, out info);
+                Zunmhr(MatrixOperationSide.Right, TransposeOperation.None, jw, jw, 1, jw - 1, t, work, v, work, -1, out info);
                 lwk2 = Operations<A>.ToInt32(work[0].Re);
-                O(true, true, jw, 1, jw, t, sh, 1, jw, v, work, -1, out infqr);
+                Zlaqr4(true, true, jw, 1, jw, t, sh, 1, jw, v, work, -1, out infqr);
                 lwk3 = Operations<A>.ToInt32(work[0].Re);
                 // The Householder vector occupies the first jw entries of work, so the
                 // factorization and reflector workspace lies behind it.
@@ -366,12 +366,12 @@ namespace Extreme {
             if (nw < 1) {
                 return;
             }
-            safMin = O("SAFE MINIMUM");
+            safMin = Dlamch("SAFE MINIMUM");
             safMax = Operations<A>.Divide(realOne, safMin);
             // This adjusts the range limits for machines with large exponent ranges, so that
             // smlNum stays representable.
-            O(ref safMin, ref safMax);
-            ulp = O("PRECISION");
+            Dlabad(ref safMin, ref safMax);
+            ulp = Dlamch("PRECISION");
             smlNum = Operations<A>.Multiply(safMin, Operations<A>.Divide(Operations<A>.FromInt32(n), ulp));
             jw = Math.Min(nw, kBot - kTop + 1);
             kwTop = kBot - jw;
@@ -398,17 +398,17 @@ namespace Extreme {
                 work[0] = one;
                 return;
             }
-            O(MatrixTriangle.Upper, jw, jw, h.From(kwTop, kwTop), t);
+            Zlacpy(MatrixTriangle.Upper, jw, jw, h.From(kwTop, kwTop), t);
             linearAlgebra.Copy(jw - 1, h.VectorFrom(kwTop + 1, kwTop, ldh + 1), t.VectorFrom(1, 0, ldt + 1));
-            O(MatrixTriangle.Both, jw, jw, zero, one, v);
-            nmin = AB(12, "ZLAQR3", "SV", jw, 1, jw, lwork);
+            Zlaset(MatrixTriangle.Both, jw, jw, zero, one, v);
+            nmin = Ilaenv(12, "ZLAQR3", "SV", jw, 1, jw, lwork);
             if (jw > nmin) {
                 // Large windows recurse into the multishift solver; small ones use the
                 // single-shift routine. Either way t becomes Schur form and v holds the
                 // accumulated Schur vectors.
-                O(true, true, jw, 1, jw, t, sh.From(kwTop), 1, jw, v, work, lwork, out infqr);
+                Zlaqr4(true, true, jw, 1, jw, t, sh.From(kwTop), 1, jw, v, work, lwork, out infqr);
             } else {
-                O(true, true, jw, 1, jw, t, sh.From(kwTop), 1, jw, v, out infqr);
+                Zlahqr(true, true, jw, 1, jw, t, sh.From(kwTop), 1, jw, v, out infqr);
             }
             ns = jw;
             ilst = infqr + 1;
@@ -426,7 +426,7 @@ namespace Extreme {
                     ns -= 1;
                 } else {
                     ifst = ns - 1;
-                    O('V', jw, t, v, ifst + 1, ilst, out info);
+                    Ztrexc('V', jw, t, v, ifst + 1, ilst, out info);
                     ilst++;
                 }
             }
@@ -445,7 +445,7 @@ namespace Extreme {
                     }
                     ilst = i + 1;
                     if (ifst + 1 != ilst) {
-                        O('V', jw, t, v, ifst + 1, ilst, out info);
+                        Ztrexc('V', jw, t, v, ifst + 1, ilst, out info);
                     }
                 }
             }
@@ -464,24 +464,24 @@ namespace Extreme {
                         work[i] = Complex<A>.Conjugate(work[i]);
                     }
                     beta = work[0];
-                    Z(ns, ref beta, (Extreme.Collections.ArraySlice<Complex<A>>)work.From(1), out tau);
+                    Zlarfg(ns, ref beta, (Extreme.Collections.ArraySlice<Complex<A>>)work.From(1), out tau);
                     work[0] = one;
-                    O(MatrixTriangle.Lower, jw - 2, jw - 2, zero, zero, t.From(2, 0));
-                    O(MatrixOperationSide.Left, ns, jw, (Extreme.Collections.ArraySlice<Complex<A>>)work, Complex<A>.Conjugate(tau), t, work.From(jw));
-                    O(MatrixOperationSide.Right, ns, ns, (Extreme.Collections.ArraySlice<Complex<A>>)work, tau, t, work.From(jw));
-                    O(MatrixOperationSide.Right, jw, ns, (Extreme.Collections.ArraySlice<Complex<A>>)work, tau, v, work.From(jw));
-                    O(jw, 1, ns, t, work, work.From(jw), lwork - jw, out info);
+                    Zlaset(MatrixTriangle.Lower, jw - 2, jw - 2, zero, zero, t.From(2, 0));
+                    Zlarf(MatrixOperationSide.Left, ns, jw, (Extreme.Collections.ArraySlice<Complex<A>>)work, Complex<A>.Conjugate(tau), t, work.From(jw));
+                    Zlarf(MatrixOperationSide.Right, ns, ns, (Extreme.Collections.ArraySlice<Complex<A>>)work, tau, t, work.From(jw));
+                    Zlarf(MatrixOperationSide.Right, jw, ns, (Extreme.Collections.ArraySlice<Complex<A>>)work, tau, v, work.From(jw));
+                    Zgehrd(jw, 1, ns, t, work, work.From(jw), lwork - jw, out info);
                 }
                 if (kwTop + 1 > 1) {
                     // The new coupling entry is conj(v[0,0])*s. Deflated positions end up with a
                     // zero spike.
                     h[kwTop, kwTop - 1] = Complex<A>.ConjugateMultiply(v[0, 0], s);
                 }
-                O(MatrixTriangle.Upper, jw, jw, t, h.From(kwTop, kwTop));
+                Zlacpy(MatrixTriangle.Upper, jw, jw, t, h.From(kwTop, kwTop));
                 linearAlgebra.Copy(jw - 1, t.VectorFrom(1, 0, ldt + 1), h.VectorFrom(kwTop + 1, kwTop, ldh + 1));
                 if (ns > 1) {
                     if (s != zero) {
-                        Z(MatrixOperationSide.Right, TransposeOperation.None, jw, ns, 1, ns, t, work, v, work.From(jw), lwork - jw, out info);
+                        Zunmhr(MatrixOperationSide.Right, TransposeOperation.None, jw, ns, 1, ns, t, work, v, work.From(jw), lwork - jw, out info);
                     }
                 }
                 // With wantT, the full Schur form is updated, so rows from the first row on need
@@ -496,20 +496,20 @@ namespace Extreme {
                 for (krow = lTop - 1; (nv > 0) ? krow <= kwTop - 1 : krow >= kwTop - 1; krow += nv) {
                     kln = Math.Min(nv, kwTop - krow);
                     linearAlgebra.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.None, kln, jw, jw, one, h.From(krow, kwTop), v, zero, wv);
-                    O(MatrixTriangle.Both, kln, jw, wv, h.From(krow, kwTop));
+                    Zlacpy(MatrixTriangle.Both, kln, jw, wv, h.From(krow, kwTop));
                 }
                 if (wantT) {
                     for (jcol = kBot; (nh > 0) ? jcol <= n - 1 : jcol >= n - 1; jcol += nh) {
                         kln = Math.Min(nh, n - jcol);
                         linearAlgebra.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, TransposeOperation.None, jw, kln, jw, one, v, h.From(kwTop, jcol), zero, t);
-                        O(MatrixTriangle.Both, jw, kln, t, h.From(kwTop, jcol));
+                        Zlacpy(MatrixTriangle.Both, jw, kln, t, h.From(kwTop, jcol));
                     }
                 }
                 if (wantZ) {
                     for (krow = iloZ - 1; (nv > 0) ? krow <= ihiZ - 1 : krow >= ihiZ - 1; krow += nv) {
                         kln = Math.Min(nv, ihiZ - krow);
                         linearAlgebra.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.None, kln, jw, jw, one, z.From(krow, kwTop), v, zero, wv);
-                        O(MatrixTriangle.Both, kln, jw, wv, z.From(krow, kwTop));
+                        Zlacpy(MatrixTriangle.Both, kln, jw, wv, z.From(krow, kwTop));
                     }
                 }
             }

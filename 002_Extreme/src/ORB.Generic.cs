@@ -13,7 +13,7 @@ namespace Extreme
         /// <param name="ix"> int.</param>
         /// <param name="ipvt"> Array1D&lt;int&gt;.</param>
         /// <param name="incpvt"> int.</param>
-        public static void O(int n, Array2D<Complex<A>> dx, int incx,
+        public static void Zlaswp(int n, Array2D<Complex<A>> dx, int incx,
             int ix, Array1D<int> ipvt, int incpvt)
         {
             //  Local variables
@@ -107,7 +107,7 @@ namespace Extreme
         #region public void O(int n, ArraySlice<Complex<A>> zx)
         /// <param name="n"> int.</param>
         /// <param name="zx"> ArraySlice&lt;Complex&lt;A&gt;&gt;.</param>
-        public static void O(int n, ArraySlice<Complex<A>> zx)
+        public static void Zlacgv(int n, ArraySlice<Complex<A>> zx)
         {
             int i = 0;
             int ix = 0;

@@ -26,7 +26,7 @@ namespace Extreme
         /// Set to 0 if successful, -i if i&lt;sup&gt;th&lt;/sup&gt; argument had
         /// illegal value.
         /// </param>
-        public static void O(
+        public static void Zlatrs(
             MatrixTriangle upperOrLower,
             TransposeOperation transposeOperation,
             MatrixDiagonal diagonalType,
@@ -104,10 +104,10 @@ namespace Extreme
             }
 
             // Determine machine dependent parameters to control overflow
-            smallValue = O("Safe minimum");
+            smallValue = Dlamch("Safe minimum");
             bignum = Operations<A>.Divide(one, smallValue);
-            O(ref smallValue, ref bignum);
-            smallValue = Operations<A>.Divide(smallValue, O("Precision"));
+            Dlabad(ref smallValue, ref bignum);
+            smallValue = Operations<A>.Divide(smallValue, Dlamch("Precision"));
             bignum = Operations<A>.Divide(one, smallValue);
 
             scale = one;
@@ -409,7 +409,7 @@ namespace Extreme
                                         xmax = Operations<A>.Multiply(xmax, rec);
                                     }
                                 }
-                                x[j] = O(x[j], tjjs);
+                                x[j] = Zladiv(x[j], tjjs);
                                 xj = absRealPlusAbsImag(x[j]);
                             }
                             else if (Operations<A>.GreaterThan(tjj, rZero))
@@ -432,7 +432,7 @@ namespace Extreme
                                     scale = Operations<A>.Multiply(scale, rec);
                                     xmax = Operations<A>.Multiply(xmax, rec);
                                 }
-                                x[j] = O(x[j], tjjs);
+                                x[j] = Zladiv(x[j], tjjs);
                                 xj = absRealPlusAbsImag(x[j]);
                             }
                             else
@@ -543,7 +543,7 @@ namespace Extreme
                                 // Divide by A(j,j) when computing b(j) to prevent
                                 // overflow when computing the sum.
                                 rec = Math<A>.Min(one, Operations<A>.Multiply(rec, tjj));
-                                uscal = O(uscal, tjjs);
+                                uscal = Zladiv(uscal, tjjs);
                             }
                             if (Operations<A>.LessThan(rec, one))
                             {
@@ -618,7 +618,7 @@ namespace Extreme
                                             xmax = Operations<A>.Multiply(xmax, rec);
                                         }
                                     }
-                                    x[j] = O(x[j], tjjs);
+                                    x[j] = Zladiv(x[j], tjjs);
                                 }
                                 else if (Operations<A>.GreaterThan(tjj, rZero))
                                 {
@@ -630,7 +630,7 @@ namespace Extreme
                                         scale = Operations<A>.Multiply(scale, rec);
                                         xmax = Operations<A>.Multiply(xmax, rec);
                                     }
-                                    x[j] = O(x[j], tjjs);
+                                    x[j] = Zladiv(x[j], tjjs);
                                 }
                                 else
                                 {
@@ -647,7 +647,7 @@ namespace Extreme
                         {
                             // Compute x(j) := x(j) / A(j,j) - sumj if the dot
                             // product has already been divided by 1/A(j,j).
-                            x[j] = Operations<Complex<A>>.Subtract(O(x[j], tjjs), sumj);
+                            x[j] = Operations<Complex<A>>.Subtract(Zladiv(x[j], tjjs), sumj);
                         }
                         // xmax must cover every solved entry, because the next dot product reads
                         // them all.
@@ -687,7 +687,7 @@ namespace Extreme
                                 // Divide by A(j,j) when computing b(j) to prevent
                                 // overflow when computing the sum.
                                 rec = Math<A>.Min(one, Operations<A>.Multiply(rec, tjj));
-                                uscal = O(uscal, tjjs);
+                                uscal = Zladiv(uscal, tjjs);
                             }
                             if (Operations<A>.LessThan(rec, one))
                             {
@@ -761,7 +761,7 @@ namespace Extreme
                                             xmax = Operations<A>.Multiply(xmax, rec);
                                         }
                                     }
-                                    x[j] = O(x[j], tjjs);
+                                    x[j] = Zladiv(x[j], tjjs);
                                 }
                                 else if (Operations<A>.GreaterThan(tjj, rZero))
                                 {
@@ -773,7 +773,7 @@ namespace Extreme
                                         scale = Operations<A>.Multiply(scale, rec);
                                         xmax = Operations<A>.Multiply(xmax, rec);
                                     }
-                                    x[j] = O(x[j], tjjs);
+                                    x[j] = Zladiv(x[j], tjjs);
                                 }
                                 else
                                 {
@@ -791,7 +791,7 @@ namespace Extreme
                             // Compute x(j) := x(j) / A(j,j) - csumj if the dot
                             // product has already been divided by 1/A(j,j).
                             x[j] = Operations<Complex<A>>.Subtract(
-                                O(x[j], tjjs), csumj);
+                                Zladiv(x[j], tjjs), csumj);
                         }
                         xmax = Math<A>.Max(xmax, absRealPlusAbsImag(x[j]));
                     }

@@ -20,7 +20,7 @@ namespace Extreme
 		// overflow, the Level 2 BLAS routine DTRSV is called.  If the matrix A
 		// is singular (A(j,j) = 0 for some j), then s is set to 0 and a
 		// non-trivial solution to A*x = 0 is returned.
-		public static void O(
+		public static void Dlatrs(
 			MatrixTriangle triangle,
 			TransposeOperation transpose,
 			MatrixDiagonal diagonal,
@@ -88,7 +88,7 @@ namespace Extreme
 				return;
 			}
 
-			smlnum = Operations<A>.Divide(O("Safe minimum"), O("Precision"));
+			smlnum = Operations<A>.Divide(Dlamch("Safe minimum"), Dlamch("Precision"));
 			bignum = Operations<A>.Divide(one, smlnum);
 			scale = one;
 
@@ -459,19 +459,19 @@ namespace Extreme
 			}
 		}
 
-		public static bool O(A left, A right)
+		public static bool Dlaisnan(A left, A right)
 		{
 			// This holds only for values not equal to themselves, such as NaN.
 			return Operations<A>.NotEqualTo(left, right);
 		}
 
-		public static bool O(A value)
+		public static bool Disnan(A value)
 		{
-			return O(value, value);
+			return Dlaisnan(value, value);
 		}
 
 		// Returns the number of the last non-zero row of the matrix.
-		public static int O(int rows, int columns, Array2D<A> a)
+		public static int Iladlr(int rows, int columns, Array2D<A> a)
 		{
 			int result = 0;
 			A zero = Operations<A>.Zero;
@@ -499,7 +499,7 @@ namespace Extreme
 		}
 
 		// Returns the number of the last non-zero column of the matrix.
-		public static int Z(int rows, int columns, Array2D<A> a)
+		public static int Iladlc(int rows, int columns, Array2D<A> a)
 		{
 			int result = 0;
 			A zero = Operations<A>.Zero;
@@ -526,7 +526,7 @@ namespace Extreme
 		}
 
 		// Applies an elementary reflector H = I - tau * v * v**T to the matrix c from the left or the right.
-		public static void O(MatrixOperationSide side, int rows, int columns, ArraySlice<A> v, A tau, Array2D<A> c, Array1D<A> work)
+		public static void Dlarf(MatrixOperationSide side, int rows, int columns, ArraySlice<A> v, A tau, Array2D<A> c, Array1D<A> work)
 		{
 			LinearAlgebraOperations<A> la = CoreImplementations<A>.LinearAlgebra;
 			A one = Operations<A>.One;
@@ -558,10 +558,10 @@ namespace Extreme
 					i -= incv;
 				}
 				if (applyLeft) {
-					lastC = Z(lastV, columns, c);
+					lastC = Iladlc(lastV, columns, c);
 				}
 				else {
-					lastC = O(rows, lastV, c);
+					lastC = Iladlr(rows, lastV, c);
 				}
 			}
 			// With tau zero lastV stays 0 and c is left unchanged, as H is then the identity.
@@ -578,7 +578,7 @@ namespace Extreme
 		}
 
 		// Returns sqrt(x^2 + y^2), avoiding unnecessary overflow.
-		public static A bq(A x, A y)
+		public static A Dlapy2(A x, A y)
 		{
 			A result = Operations<A>.Zero;
 			A zero = Operations<A>.Zero;
@@ -602,7 +602,7 @@ namespace Extreme
 		}
 
 		// Generates an elementary reflector H such that H * (alpha, x) = (beta, 0).
-		public static void O(int n, ref A alpha, ArraySlice<A> x, out A tau)
+		public static void Dlarfg(int n, ref A alpha, ArraySlice<A> x, out A tau)
 		{
 			tau = Operations<A>.Zero;
 			LinearAlgebraOperations<A> la = CoreImplementations<A>.LinearAlgebra;
@@ -626,8 +626,8 @@ namespace Extreme
 			}
 			// beta takes the sign opposite alpha so alpha-beta adds magnitudes and avoids
 			// cancellation.
-			beta = Operations<A>.Negate(Fortran.Sign<A>(bq(alpha, xnorm), alpha));
-			safmin = Operations<A>.Divide(bv('S'), bv('E'));
+			beta = Operations<A>.Negate(Fortran.Sign<A>(Dlapy2(alpha, xnorm), alpha));
+			safmin = Operations<A>.Divide(Dlamch('S'), Dlamch('E'));
 			knt = 0;
 			// A tiny beta loses accuracy; x and alpha are scaled up by 1/safmin until beta is
 			// representable, counting the steps in knt.
@@ -643,7 +643,7 @@ namespace Extreme
 					tooSmall = Operations<A>.LessThan(Operations<A>.Abs(beta), safmin);
 				} while (tooSmall);
 				xnorm = la.TwoNorm(n - 1, x);
-				beta = Operations<A>.Negate(Fortran.Sign<A>(bq(alpha, xnorm), alpha));
+				beta = Operations<A>.Negate(Fortran.Sign<A>(Dlapy2(alpha, xnorm), alpha));
 			}
 			// tau lies between 1 and 2, and x is scaled so that v has a leading 1.
 			tau = Operations<A>.Divide(Operations<A>.Subtract(beta, alpha), beta);
@@ -657,7 +657,7 @@ namespace Extreme
 		}
 
 		// Copies all or part of the matrix a to the matrix b.
-		public static void Z(MatrixTriangle triangle, int rows, int columns, Array2D<A> a, Array2D<A> b)
+		public static void Dlacpy(MatrixTriangle triangle, int rows, int columns, Array2D<A> a, Array2D<A> b)
 		{
 			int j = 0;
 			if (triangle == MatrixTriangle.Upper) {

@@ -12,7 +12,7 @@ namespace Extreme
         /// rotations, optionally applying them to U, V and Q. It stops after at most 40 cycles;
         /// info is 1 if convergence was never reached.
         /// </summary>
-        public static void O(char jobU, char jobV, char jobQ, int rowsA, int rowsB, int columns, int kRank, int lRank, Collections.Array2D<Complex<A>> a, Collections.Array2D<Complex<A>> b, A toleranceA, A toleranceB, Collections.Array1D<A> alpha, Collections.Array1D<A> beta, Collections.Array2D<Complex<A>> u, Collections.Array2D<Complex<A>> v, Collections.Array2D<Complex<A>> q, Collections.Array1D<Complex<A>> work, out int cycleCount, out int info)
+        public static void Ztgsja(char jobU, char jobV, char jobQ, int rowsA, int rowsB, int columns, int kRank, int lRank, Collections.Array2D<Complex<A>> a, Collections.Array2D<Complex<A>> b, A toleranceA, A toleranceB, Collections.Array1D<A> alpha, Collections.Array1D<A> beta, Collections.Array2D<Complex<A>> u, Collections.Array2D<Complex<A>> v, Collections.Array2D<Complex<A>> q, Collections.Array1D<Complex<A>> work, out int cycleCount, out int info)
         {
             cycleCount = 0;
             info = 0;
@@ -116,15 +116,15 @@ namespace Extreme
             // start from what this call writes.
             if (initU)
             {
-                ORB<A>.O(MatrixTriangle.UpperAndLower, rowsA, rowsA, complexZero, complexOne, u);
+                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, rowsA, rowsA, complexZero, complexOne, u);
             }
             if (initV)
             {
-                ORB<A>.O(MatrixTriangle.UpperAndLower, rowsB, rowsB, complexZero, complexOne, v);
+                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, rowsB, rowsB, complexZero, complexOne, v);
             }
             if (initQ)
             {
-                ORB<A>.O(MatrixTriangle.UpperAndLower, columns, columns, complexZero, complexOne, q);
+                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, columns, columns, complexZero, complexOne, q);
             }
             upper = false;
             bool converged = false;
@@ -177,14 +177,14 @@ namespace Extreme
                             }
                             b2 = b[j, ((columns - lRank) + i)];
                         }
-                        ORB<A>.O(upper, a1, a2, a3, b1, b2, b3, out cosineU, out sineU, out cosineV, out sineV, out cosineQ, out sineQ);
+                        ORB<A>.Zlags2(upper, a1, a2, a3, b1, b2, b3, out cosineU, out sineU, out cosineV, out sineV, out cosineQ, out sineQ);
                         if ((kRank + j) < rowsA)
                         {
-                            ORB<A>.O(lRank, a.RowFrom((kRank + j), ((columns - lRank))), a.RowFrom((kRank + i), ((columns - lRank))), cosineU, Complex<A>.Conjugate(sineU));
+                            ORB<A>.Zrot(lRank, a.RowFrom((kRank + j), ((columns - lRank))), a.RowFrom((kRank + i), ((columns - lRank))), cosineU, Complex<A>.Conjugate(sineU));
                         }
-                        ORB<A>.O(lRank, b.RowFrom(j, ((columns - lRank))), bRow.From((columns - lRank), ldB), cosineV, Complex<A>.Conjugate(sineV));
-                        ORB<A>.O(Math.Min((kRank + lRank), rowsA), a.Column(((columns - lRank) + j)), a.Column(((columns - lRank) + i)), cosineQ, sineQ);
-                        ORB<A>.O(lRank, b.Column(((columns - lRank) + j)), b.Column(((columns - lRank) + i)), cosineQ, sineQ);
+                        ORB<A>.Zrot(lRank, b.RowFrom(j, ((columns - lRank))), bRow.From((columns - lRank), ldB), cosineV, Complex<A>.Conjugate(sineV));
+                        ORB<A>.Zrot(Math.Min((kRank + lRank), rowsA), a.Column(((columns - lRank) + j)), a.Column(((columns - lRank) + i)), cosineQ, sineQ);
+                        ORB<A>.Zrot(lRank, b.Column(((columns - lRank) + j)), b.Column(((columns - lRank) + i)), cosineQ, sineQ);
                         // The annihilated entry is set exactly to zero rather than left with
                         // rounding residue, so later sweeps and the convergence test see a clean
                         // triangle.
@@ -218,15 +218,15 @@ namespace Extreme
                         // update at line 165.
                         if (wantU && (kRank + j) < rowsA)
                         {
-                            ORB<A>.O(rowsA, u.Column((kRank + j)), u.Column((kRank + i)), cosineU, sineU);
+                            ORB<A>.Zrot(rowsA, u.Column((kRank + j)), u.Column((kRank + i)), cosineU, sineU);
                         }
                         if (wantV)
                         {
-                            ORB<A>.O(rowsB, v.Column(j), vColumn.From(0), cosineV, sineV);
+                            ORB<A>.Zrot(rowsB, v.Column(j), vColumn.From(0), cosineV, sineV);
                         }
                         if (wantQ)
                         {
-                            ORB<A>.O(columns, q.Column(((columns - lRank) + j)), q.Column(((columns - lRank) + i)), cosineQ, sineQ);
+                            ORB<A>.Zrot(columns, q.Column(((columns - lRank) + j)), q.Column(((columns - lRank) + i)), cosineQ, sineQ);
                         }
                     }
                 }
@@ -242,7 +242,7 @@ namespace Extreme
                         // work[lRank], so it needs at least 2*lRank elements.
                         linearAlgebra.Copy((lRank - i), a.RowFrom((kRank + i), ((columns - lRank) + i)), work);
                         linearAlgebra.Copy((lRank - i), b.RowFrom(i, ((columns - lRank) + i)), work.From(lRank));
-                        ORB<A>.O((lRank - i), work, work.From(lRank), out minSingularValue);
+                        ORB<A>.Zlapll((lRank - i), work, work.From(lRank), out minSingularValue);
                         error = Math<A>.Max(error, minSingularValue);
                         i++;
                     }
@@ -290,7 +290,7 @@ namespace Extreme
                         }
                         // The pair computed from |gamma| and one is written straight into beta and
                         // alpha at kRank+i.
-                        ORB<A>.Z(Operations<A>.Abs(gamma), one, out beta.Values[beta.GetIndex((kRank + i))], out alpha.Values[alpha.GetIndex((kRank + i))], out workScalar);
+                        ORB<A>.Dlartg(Operations<A>.Abs(gamma), one, out beta.Values[beta.GetIndex((kRank + i))], out alpha.Values[alpha.GetIndex((kRank + i))], out workScalar);
                         // The row is divided by the larger of alpha and beta. In the else case the
                         // scaled B row replaces the A row, so A holds the resulting row either
                         // way.
@@ -342,7 +342,7 @@ namespace Extreme
         /// to min(order, j+2)-1. For order 3, column 0 uses rows 0 and 1, and column 2 uses all
         /// three rows. An order of zero, or a norm not listed below, gives zero.
         /// </summary>
-        public static A O(MatrixNorm norm, int order, Collections.Array2D<Complex<A>> matrix, Collections.Array1D<A> work)
+        public static A Zlanhs(MatrixNorm norm, int order, Collections.Array2D<Complex<A>> matrix, Collections.Array1D<A> work)
         {
             A one = Operations<A>.One;
             A zero = Operations<A>.Zero;
@@ -367,7 +367,7 @@ namespace Extreme
                         sum = Complex<A>.Abs(column[i]);
                         // The second test passes sum alone, so value can be replaced by sum even
                         // when sum is not larger.
-                        if (Operations<A>.LessThan(value, sum) || ORB<A>.O(sum))
+                        if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -388,7 +388,7 @@ namespace Extreme
                         sum = Operations<A>.Add(sum, Complex<A>.Abs(column[i]));
                         i++;
                     }
-                    if (Operations<A>.LessThan(value, sum) || ORB<A>.O(sum))
+                    if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
                     {
                         value = sum;
                     }
@@ -412,7 +412,7 @@ namespace Extreme
                 for (i = 0; i < order; i++)
                 {
                     sum = work[i];
-                    if (Operations<A>.LessThan(value, sum) || ORB<A>.O(sum))
+                    if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
                     {
                         value = sum;
                     }
@@ -428,7 +428,7 @@ namespace Extreme
                 j = 0;
                 for (; j < order; j++)
                 {
-                    ORB<A>.AB(Math.Min(order, (j + 2)), matrix.Column(j), ref scale, ref sum);
+                    ORB<A>.Zlassq(Math.Min(order, (j + 2)), matrix.Column(j), ref scale, ref sum);
                 }
                 value = Operations<A>.Multiply(scale, Operations<A>.Sqrt.Invoke(sum));
             }

@@ -558,18 +558,18 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 					if (Operations<T>.IsZero(beta))
 						VectorDataOperations<T>.SetValue(ny, Operations<T>.Zero, y);
 					else if (!Operations<T>.IsOne(beta))
-						KRB<T>.O(ny, beta, y);
+						KRB<T>.Dscal(ny, beta, y);
 					return;
 				}
 				switch (structure)
 				{
 					case MatrixStructure.Diagonal:
 						// Scale first.
-						KRB<T>.O(k, beta, y);
+						KRB<T>.Dscal(k, beta, y);
 						// For a diagonal matrix only k entries of y are scaled and updated.
 						// Entries of y beyond k keep their previous values.
 						if (matrixDiagonal == MatrixDiagonal.UnitDiagonal)
-							KRB<T>.Z(k, y, alpha, x);
+							KRB<T>.AddScaled(k, y, alpha, x);
 						else
 						{
 							for (int i = 0; i < k; i++)
@@ -618,7 +618,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 				if (Operations<T>.IsZero(beta))
 					VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 				else if (!Operations<T>.IsOne(beta))
-					KRB<T>.O(m, beta, y);
+					KRB<T>.Dscal(m, beta, y);
 
 				if (Operations<T>.IsZero(alpha))
 					return;		// Only scaling of y was needed.
@@ -645,7 +645,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 				if (Operations<T>.IsZero(beta))
 					VectorDataOperations<T>.SetValue(k, Operations<T>.Zero, y);
 				else if (!Operations<T>.IsOne(beta))
-					KRB<T>.O(k, beta, y);
+					KRB<T>.Dscal(k, beta, y);
 				if (!Operations<T>.IsZero(alpha))
 				{
 					// Add the dot product of each column with x.
@@ -671,7 +671,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.O(m, beta, y);
+				KRB<T>.Dscal(m, beta, y);
 
 			// The beta scaling above is always done first, so a zero alpha still leaves y = beta *
 			// y.
@@ -753,7 +753,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.O(m, beta, y);
+				KRB<T>.Dscal(m, beta, y);
 
 			if (transA == TransposeOperation.None || transA == TransposeOperation.Conjugate)
 			{
@@ -826,7 +826,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.O(m, beta, y);
+				KRB<T>.Dscal(m, beta, y);
 
 			if (matrixDiagonal == MatrixDiagonal.NonUnitDiagonal)
 			{
@@ -871,7 +871,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.O(m, beta, y);
+				KRB<T>.Dscal(m, beta, y);
 
 			if (matrixDiagonal == MatrixDiagonal.NonUnitDiagonal)
 			{
