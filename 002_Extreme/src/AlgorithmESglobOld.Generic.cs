@@ -6,7 +6,7 @@ using LINF = Extreme.Mathematics.LinearAlgebra.Implementation.ManagedLapack;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         ///  Balances a pair of general matrices (A,B).  This
@@ -432,7 +432,7 @@ namespace Extreme
 
             // End generalized conjugate gradient iteration
 
-            sfmin = ORB<A>.Dlamch('S');
+            sfmin = ManagedLapack<A>.Dlamch('S');
             sfmax = Operations<A>.Divide(One, sfmin);
             // lsfmin and lsfmax are the smallest and largest decimal exponents that can be
             // represented, taken from the safe minimum reported by bv('S').
@@ -613,12 +613,12 @@ namespace Extreme
             {
                 // Option 'I' sets Q and Z to the identity before rotations are applied; option 'V'
                 // multiplies the rotations onto the matrix passed in.
-                ORB<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, q);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, q);
             }
 
             if (icompz == 3)
             {
-                ORB<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, z);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, z);
             }
 
             // Quick return if possible.
@@ -644,7 +644,7 @@ namespace Extreme
                 for (jrow = ihi - 1; jrow >= jcol + 2; jrow--)
                 {
                     // Step 1: rotate rows Jrow-1, Jrow To kill A(Jrow,Jcol)
-                    ORB<A>.Dlartg(columnA[jrow - 1], columnA[jrow], out c, out s, out columnA.Values[columnA.GetIndex(jrow - 1)]);
+                    ManagedLapack<A>.Dlartg(columnA[jrow - 1], columnA[jrow], out c, out s, out columnA.Values[columnA.GetIndex(jrow - 1)]);
                     columnA[jrow] = Zero;
                     ops.Rotate(n - jcol - 1, a.RowFrom(jrow - 1, jcol + 1), a.RowFrom(jrow, jcol + 1), c, s);
                     // B is upper triangular in rows jrow-1 and jrow only from column jrow-1
@@ -658,7 +658,7 @@ namespace Extreme
                     }
 
                     // Step 2: rotate columns Jrow, Jrow-1 To kill B(Jrow,Jrow-1)
-                    ORB<A>.Dlartg(b[jrow, jrow], b[jrow, jrow - 1], out c, out s, out b.Values[b.GetIndex(jrow, jrow)]);
+                    ManagedLapack<A>.Dlartg(b[jrow, jrow], b[jrow, jrow - 1], out c, out s, out b.Values[b.GetIndex(jrow, jrow)]);
 
                     b[jrow, jrow - 1] = Zero;
                     // Right rotations use only the first ihi rows of A, because rows below ihi are

@@ -20,7 +20,7 @@ namespace Extreme
             A beta, ArraySlice<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(rowCount, beta, y);
+            BlasVectorKernels<A>.Dscal(rowCount, beta, y);
 
 
             // For columnCount zero the loop is skipped and y ends up only scaled by beta.
@@ -28,7 +28,7 @@ namespace Extreme
             {
                 Array1D<A> matrixColumn = matrix.Column(j);
                 // y = y + alpha * x[j] * A[:, j]
-                KRB<A>.Daxpy(rowCount, y,
+                BlasVectorKernels<A>.Daxpy(rowCount, y,
                     Operations<A>.Multiply(alpha, x[j]), matrixColumn);
             }
         }
@@ -38,14 +38,14 @@ namespace Extreme
             A beta, ArraySlice<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(rowCount, beta, y);
+            BlasVectorKernels<A>.Dscal(rowCount, beta, y);
 
 
             for (int j = 0; j < columnCount; j++)
             {
                 Array1D<A> matrixColumn = matrix.Column(j);
                 // y = y + alpha * x[j] * A[:, j]
-                KRB<A>.Daxpy(rowCount, y,
+                BlasVectorKernels<A>.Daxpy(rowCount, y,
                     Operations<A>.Multiply(alpha, x[j]), matrixColumn);
             }
         }
@@ -55,7 +55,7 @@ namespace Extreme
             A beta, Array1D<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(rowCount, beta, y);
+            BlasVectorKernels<A>.Dscal(rowCount, beta, y);
 
 
             for (int j = 0; j < columnCount; j++)
@@ -63,7 +63,7 @@ namespace Extreme
                 Array1D<A> matrixColumn =
                     matrix.Column(j);
                 // y = y + alpha * x[j] * A[:, j]
-                KRB<A>.Daxpy(rowCount, y,
+                BlasVectorKernels<A>.Daxpy(rowCount, y,
                     Operations<A>.Multiply(alpha, x[j]), matrixColumn);
             }
         }
@@ -73,14 +73,14 @@ namespace Extreme
             A beta, Array1D<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(rowCount, beta, y);
+            BlasVectorKernels<A>.Dscal(rowCount, beta, y);
 
             for (int j = 0; j < columnCount; j++)
             {
                 Array1D<A> matrixColumn =
                     matrix.Column(j);
                 // y = y + alpha * x[j] * A[:, j]
-                KRB<A>.Daxpy(rowCount, y,
+                BlasVectorKernels<A>.Daxpy(rowCount, y,
                     Operations<A>.Multiply(alpha, x[j]), matrixColumn);
             }
         }
@@ -97,7 +97,7 @@ namespace Extreme
             Array2D<A> matrix, ArraySlice<A> x, A alpha, ArraySlice<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(rowCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(rowCount, alpha, y);
 
             // A unit-stride slice is rewrapped as a dense Array1D over the same backing array and
             // offset, so the column updates take the dense overload; writes through yd land in y.
@@ -105,12 +105,12 @@ namespace Extreme
             {
                 Array1D<A> yd = new Array1D<A>(y.Values, y.Offset);
                 for (int j = 0; j < columnCount; j++)
-                    KRB<A>.Daxpy(rowCount, yd, x[j], matrix.Column(j));
+                    BlasVectorKernels<A>.Daxpy(rowCount, yd, x[j], matrix.Column(j));
             }
             else
             {
                 for (int j = 0; j < columnCount; j++)
-                    KRB<A>.Daxpy(rowCount, y, x[j], matrix.Column(j));
+                    BlasVectorKernels<A>.Daxpy(rowCount, y, x[j], matrix.Column(j));
             }
         }
 
@@ -123,23 +123,23 @@ namespace Extreme
             ArraySlice<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(rowCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(rowCount, alpha, y);
             
             for (int j = 0; j < columnCount; j++)
-                KRB<A>.Daxpy(rowCount, y, x[j], matrix.Column(j));
+                BlasVectorKernels<A>.Daxpy(rowCount, y, x[j], matrix.Column(j));
         }
 
         public static void MultiplyAddDense(int rowCount, int columnCount,
             Array2D<A> matrix, ArraySlice<A> x, A alpha, Array1D<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(rowCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(rowCount, alpha, y);
             
             for (int j = 0; j < columnCount; j++)
             {
                 Array1D<A> matrixColumn =
                     matrix.Column(j);
-                KRB<A>.Daxpy(rowCount, y, x[j], matrixColumn);
+                BlasVectorKernels<A>.Daxpy(rowCount, y, x[j], matrixColumn);
             }
         }
 
@@ -147,13 +147,13 @@ namespace Extreme
             Array2D<A> matrix, Array1D<A> x, A alpha, Array1D<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(rowCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(rowCount, alpha, y);
             
             for (int j = 0; j < columnCount; j++)
             {
                 Array1D<A> matrixColumn =
                     matrix.Column(j);
-                KRB<A>.Daxpy(rowCount, y, x[j], matrixColumn);
+                BlasVectorKernels<A>.Daxpy(rowCount, y, x[j], matrixColumn);
             }
         }
 
@@ -170,7 +170,7 @@ namespace Extreme
             A beta, ArraySlice<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(columnCount, beta, y);
+            BlasVectorKernels<A>.Dscal(columnCount, beta, y);
 
             for (int j = 0; j < columnCount; j++)
             {
@@ -181,7 +181,7 @@ namespace Extreme
                 // by alpha and added to the already scaled y[j].
                 y[j] = Operations<A>.Add(y[j],
                     Operations<A>.Multiply(alpha,
-                        KRB<A>.Ddot(rowCount, matrixColumn, x)));
+                        BlasVectorKernels<A>.Ddot(rowCount, matrixColumn, x)));
             }
         }
 
@@ -189,7 +189,7 @@ namespace Extreme
             Array2D<A> matrix, Array1D<A> x, A beta, ArraySlice<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(columnCount, beta, y);
+            BlasVectorKernels<A>.Dscal(columnCount, beta, y);
             
             for (int j = 0; j < columnCount; j++)
             {
@@ -198,7 +198,7 @@ namespace Extreme
                 ArraySlice<A> matrixColumn = (ArraySlice<A>)matrix.Column(j);
                 y[j] = Operations<A>.Add(y[j],
                     Operations<A>.Multiply(alpha,
-                        KRB<A>.Ddot(rowCount, matrixColumn, (ArraySlice<A>)x)));
+                        BlasVectorKernels<A>.Ddot(rowCount, matrixColumn, (ArraySlice<A>)x)));
             }
         }
 
@@ -207,14 +207,14 @@ namespace Extreme
             A beta, Array1D<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(columnCount, beta, y);
+            BlasVectorKernels<A>.Dscal(columnCount, beta, y);
 
             for (int j = 0; j < columnCount; j++)
             {
                 ArraySlice<A> matrixColumn = (ArraySlice<A>)matrix.Column(j);
                 y[j] = Operations<A>.Add(y[j],
                     Operations<A>.Multiply(alpha,
-                        KRB<A>.Ddot(rowCount, matrixColumn, x)));
+                        BlasVectorKernels<A>.Ddot(rowCount, matrixColumn, x)));
             }
         }
 
@@ -223,14 +223,14 @@ namespace Extreme
             A beta, Array1D<A> y)
         {
             // y = beta * y
-            KRB<A>.Dscal(columnCount, beta, y);
+            BlasVectorKernels<A>.Dscal(columnCount, beta, y);
 
             for (int j = 0; j < columnCount; j++)
             {
                 ArraySlice<A> matrixColumn = (ArraySlice<A>)matrix.Column(j);
                 y[j] = Operations<A>.Add(y[j],
                     Operations<A>.Multiply(alpha,
-                        KRB<A>.Ddot(rowCount, matrixColumn, (ArraySlice<A>)x)));
+                        BlasVectorKernels<A>.Ddot(rowCount, matrixColumn, (ArraySlice<A>)x)));
             }
         }
 
@@ -243,14 +243,14 @@ namespace Extreme
             ArraySlice<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(columnCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(columnCount, alpha, y);
             for (int j = 0; j < columnCount; j++)
             {
                 // Each y[j] is read after the scaling step, so the scaling must stay before this
                 // loop or the old y would be added unscaled.
                 y[j] =
                     Operations<A>.Add(y[j],
-                        KRB<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j), x));
+                        BlasVectorKernels<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j), x));
             }
         }
 
@@ -259,14 +259,14 @@ namespace Extreme
             ArraySlice<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(columnCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(columnCount, alpha, y);
             for (int j = 0; j < columnCount; j++)
             {
                 // Both the column and x are cast to ArraySlice, so both must be slice instances at
                 // run time.
                 y[j] =
                     Operations<A>.Add(y[j],
-                        KRB<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j),
+                        BlasVectorKernels<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j),
                         (ArraySlice<A>)x));
             }
         }
@@ -275,12 +275,12 @@ namespace Extreme
             Array2D<A> matrix, ArraySlice<A> x, A alpha, Array1D<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(columnCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(columnCount, alpha, y);
             for (int j = 0; j < columnCount; j++)
             {
                 y[j] =
                     Operations<A>.Add(y[j],
-                        KRB<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j), x));
+                        BlasVectorKernels<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j), x));
             }
         }
 
@@ -288,12 +288,12 @@ namespace Extreme
             Array2D<A> matrix, Array1D<A> x, A alpha, Array1D<A> y)
         {
             // y = alpha * y
-            KRB<A>.Dscal(columnCount, alpha, y);
+            BlasVectorKernels<A>.Dscal(columnCount, alpha, y);
             for (int j = 0; j < columnCount; j++)
             {
                 y[j] =
                     Operations<A>.Add(y[j],
-                        KRB<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j),
+                        BlasVectorKernels<A>.Ddot(rowCount, (ArraySlice<A>)matrix.Column(j),
                         (ArraySlice<A>)x));
             }
         }

@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-  internal partial class ORB<A>
+  internal partial class ManagedLapack<A>
   {
     /// <summary>
     /// Undoes the balancing of a matrix pair on the m columns of v (rows are the n components).
@@ -550,7 +550,7 @@ namespace Extreme
       } while (it <= nrp2);
 
       // Round the scaling factors to powers of ten within safe range
-      A sfmin = ORB<A>.Dlamch('S');
+      A sfmin = ManagedLapack<A>.Dlamch('S');
       A sfmax = Operations<A>.Divide(one, sfmin);
       // lsfmin and lsfmax bound the exponents so that scale factors stay within the safe
       // floating-point range given by bv('S').
@@ -713,10 +713,10 @@ namespace Extreme
       /*--------------initialization------------------------*/
       if (icompq == 3)
       {
-        ORB<A>.Zlaset(MatrixTriangle.Both, n, n, zero, one, q);
+        ManagedLapack<A>.Zlaset(MatrixTriangle.Both, n, n, zero, one, q);
       }
       if (icompz == 3)
-        ORB<A>.Zlaset(MatrixTriangle.Both, n, n, zero, one, z);
+        ManagedLapack<A>.Zlaset(MatrixTriangle.Both, n, n, zero, one, z);
 
       // Quick return if possible
       if (n <= 1)
@@ -741,29 +741,29 @@ namespace Extreme
         for (jrow = ihi - 1; jrow >= jcol + 2; jrow--)
         {
           // Rotate rows jrow-1 and jrow to annihilate A(jrow, jcol)
-          ORB<A>.Zlartg(acol[jrow - 1], acol[jrow], out temp, out temp2, out acol.Values[acol.GetIndex(jrow - 1)]);
+          ManagedLapack<A>.Zlartg(acol[jrow - 1], acol[jrow], out temp, out temp2, out acol.Values[acol.GetIndex(jrow - 1)]);
           acol[jrow] = zero;
           // Columns before jcol+1 in these two rows are already zero, or were handled just above.
-          ORB<A>.Zrot(n - jcol - 1, a.RowFrom(jrow - 1, jcol + 1), a.RowFrom(jrow, jcol + 1), temp, temp2);
+          ManagedLapack<A>.Zrot(n - jcol - 1, a.RowFrom(jrow - 1, jcol + 1), a.RowFrom(jrow, jcol + 1), temp, temp2);
           // B is upper triangular, so its rows only need rotating from column jrow-1 on.
-          ORB<A>.Zrot(n - jrow + 1, b.RowFrom(jrow - 1, jrow - 1), b.RowFrom(jrow, jrow - 1), temp, temp2);
+          ManagedLapack<A>.Zrot(n - jrow + 1, b.RowFrom(jrow - 1, jrow - 1), b.RowFrom(jrow, jrow - 1), temp, temp2);
           if (wantq)
           {
             // Accumulate the transformations in Q
-            ORB<A>.Zrot(n, (ArraySlice<Complex<A>>)q.Column(jrow - 1), (ArraySlice<Complex<A>>)q.Column(jrow),
+            ManagedLapack<A>.Zrot(n, (ArraySlice<Complex<A>>)q.Column(jrow - 1), (ArraySlice<Complex<A>>)q.Column(jrow),
                 temp, Complex<A>.Conjugate(temp2));
           }
           // Rotate columns jrow and jrow-1 to annihilate B(jrow, jrow-1)
-          ORB<A>.Zlartg(b[jrow, jrow], b[jrow, jrow - 1], out temp, out temp2, out b.Values[b.GetIndex(jrow, jrow)]);
+          ManagedLapack<A>.Zlartg(b[jrow, jrow], b[jrow, jrow - 1], out temp, out temp2, out b.Values[b.GetIndex(jrow, jrow)]);
           b[jrow, jrow - 1] = zero;
           // Only rows 0..ihi-1 of A can be nonzero in these columns, because rows below ihi were
           // isolated by balancing.
-          ORB<A>.Zrot(ihi, (ArraySlice<Complex<A>>)a.Column(jrow), (ArraySlice<Complex<A>>)a.Column(jrow - 1), temp, temp2);
-          ORB<A>.Zrot(jrow, (ArraySlice<Complex<A>>)b.Column(jrow), (ArraySlice<Complex<A>>)b.Column(jrow - 1), temp, temp2);
+          ManagedLapack<A>.Zrot(ihi, (ArraySlice<Complex<A>>)a.Column(jrow), (ArraySlice<Complex<A>>)a.Column(jrow - 1), temp, temp2);
+          ManagedLapack<A>.Zrot(jrow, (ArraySlice<Complex<A>>)b.Column(jrow), (ArraySlice<Complex<A>>)b.Column(jrow - 1), temp, temp2);
           if (wantz)
           {
             // Accumulate the transformations in Z
-            ORB<A>.Zrot(n, (ArraySlice<Complex<A>>)z.Column(jrow), (ArraySlice<Complex<A>>)z.Column(jrow - 1), temp, temp2);
+            ManagedLapack<A>.Zrot(n, (ArraySlice<Complex<A>>)z.Column(jrow), (ArraySlice<Complex<A>>)z.Column(jrow - 1), temp, temp2);
           }
         }
       }

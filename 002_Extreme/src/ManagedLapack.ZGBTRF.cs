@@ -6,7 +6,7 @@ using System;
 
 namespace Extreme
 {
-    partial class ORB<A>
+    partial class ManagedLapack<A>
     {
         /// <summary>
         /// Computes an LU factorization of a complex m-by-n band matrix.
@@ -75,7 +75,7 @@ namespace Extreme
 
             // Determine the block size for this environment
 
-            nb = ORB<A>.Ilaenv(1, "ZGBTRF", " ", m, n, kl, ku);
+            nb = ManagedLapack<A>.Ilaenv(1, "ZGBTRF", " ", m, n, kl, ku);
 
             // The block size must not exceed the limit set by the size of the local arrays WORK13 and
             // WORK31
@@ -88,7 +88,7 @@ namespace Extreme
             {
                 // The unblocked code should be used
 
-                ORB<A>.Zgbtf2(m, n, kl, ku, ab, ipiv, out info);
+                ManagedLapack<A>.Zgbtf2(m, n, kl, ku, ab, ipiv, out info);
                 return;
             }
 
@@ -250,7 +250,7 @@ namespace Extreme
                     // Apply row interchanges to the part of the matrix to the right of the current
                     // block
 
-                    ORB<A>.Zlaswp(j2, ab.From(kv - jb + 1, j + jb, ldab - 1), 1, jb, ipiv.From(j), 1);
+                    ManagedLapack<A>.Zlaswp(j2, ab.From(kv - jb + 1, j + jb, ldab - 1), 1, jb, ipiv.From(j), 1);
 
                     // Adjust pivot indices.
                     i = j;
@@ -537,10 +537,10 @@ namespace Extreme
                     for (; j >= 0; j--)
                     {
                         lm = Math.Min(kl, n - j - 1);
-                        ORB<A>.Zlacgv(nrhs, b.Row(j));
+                        ManagedLapack<A>.Zlacgv(nrhs, b.Row(j));
                         ops.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, lm, nrhs, Operations<Complex<A>>.Negate(one),
                             b.From(j + 1, 0), ab.ColumnFrom(kd, j), one, b.Row(j));
-                        ORB<A>.Zlacgv(nrhs, b.Row(j));
+                        ManagedLapack<A>.Zlacgv(nrhs, b.Row(j));
                         l = ipiv[j] - 1;
                         if (l != j)
                         {
@@ -654,7 +654,7 @@ namespace Extreme
             if (info == 0)
             {
                 // Calculate workspace
-                ORB<A>.Zgeqp3(p, n, b, iwork, tau, work, -1, rwork, out info);
+                ManagedLapack<A>.Zgeqp3(p, n, b, iwork, tau, work, -1, rwork, out info);
                 // A workspace query with lwork = -1 returns the optimal size as the real part of
                 // work[0].
                 lwkopt = Operations<A>.ToInt32.Invoke(work[0].Re);
@@ -669,7 +669,7 @@ namespace Extreme
                     lwkopt = Math.Max(lwkopt, n);
                 }
 
-                ORB<A>.Zgeqp3(m, n, a, iwork, tau, work, -1, rwork, out info);
+                ManagedLapack<A>.Zgeqp3(m, n, a, iwork, tau, work, -1, rwork, out info);
 
                 lwkopt = Math.Max(lwkopt, Operations<A>.ToInt32.Invoke(work[0].Re));
                 lwkopt = Math.Max(1, lwkopt);
@@ -698,9 +698,9 @@ namespace Extreme
             i = n;
 
 
-            ORB<A>.Zgeqp3(p, n, b, iwork, tau, work, lwork, rwork, out info);
+            ManagedLapack<A>.Zgeqp3(p, n, b, iwork, tau, work, lwork, rwork, out info);
             // A's columns get the same permutation as B, so that A*P and B*P stay paired.
-            ORB<A>.Zlapmt(forwrd, m, n, a, iwork);
+            ManagedLapack<A>.Zlapmt(forwrd, m, n, a, iwork);
 
             l = 0;
             i = 0;
@@ -717,14 +717,14 @@ namespace Extreme
             if (wantv)
             {
                 // Copy the details of V, and form V
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, p, p, czero, czero, v);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, p, p, czero, czero, v);
                 if (p > 1)
                 {
                     // The reflector vectors stored below B's diagonal are copied before the
                     // clean-up loop overwrites them with zeros.
-                    ORB<A>.Zlacpy(MatrixTriangle.Lower, p - 1, n, b.From(1, 0), v.From(1, 0));
+                    ManagedLapack<A>.Zlacpy(MatrixTriangle.Lower, p - 1, n, b.From(1, 0), v.From(1, 0));
                 }
-                ORB<A>.Zung2r(p, p, Math.Min(p, n), v, tau, work, out info);
+                ManagedLapack<A>.Zung2r(p, p, Math.Min(p, n), v, tau, work, out info);
             }
 
             // Clean up B below the diagonal
@@ -738,14 +738,14 @@ namespace Extreme
             }
             if (p > l)
             {
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, p - l, n, czero, czero, b.From(l, 0));
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, p - l, n, czero, czero, b.From(l, 0));
             }
 
             if (wantq)
             {
                 // Set Q = I and update Q := Q*P
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, n, n, czero, cone, q);
-                ORB<A>.Zlapmt(forwrd, n, n, q, iwork);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, n, n, czero, cone, q);
+                ManagedLapack<A>.Zlapmt(forwrd, n, n, q, iwork);
             }
 
             // The RQ step runs only when B has fewer independent rows than columns. When n == l,
@@ -753,18 +753,18 @@ namespace Extreme
             if (p >= l && n != l)
             {
                 // RQ factorization of (S11 S12): (S11 S12) = (0 S12)*Z
-                ORB<A>.Zgerq2(l, n, b, tau, work, out info);
+                ManagedLapack<A>.Zgerq2(l, n, b, tau, work, out info);
 
                 // Update A := A*Z^H
-                ORB<A>.Zunmr2(MatrixOperationSide.Right, TransposeOperation.ConjugateTranspose, m, n, l, b, tau, a, work, out info);
+                ManagedLapack<A>.Zunmr2(MatrixOperationSide.Right, TransposeOperation.ConjugateTranspose, m, n, l, b, tau, a, work, out info);
                 if (wantq)
                 {
                     // Update Q := Q*Z^H
-                    ORB<A>.Zunmr2(MatrixOperationSide.Right, TransposeOperation.ConjugateTranspose, n, n, l, b, tau, q, work, out info);
+                    ManagedLapack<A>.Zunmr2(MatrixOperationSide.Right, TransposeOperation.ConjugateTranspose, n, n, l, b, tau, q, work, out info);
                 }
 
                 // Clean up B
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, l, n - l, czero, czero, b);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, l, n - l, czero, czero, b);
                 j = n - l;
                 for (; j < n; j++)
                 {
@@ -781,7 +781,7 @@ namespace Extreme
             i = (n - l);
             // Only the first n-l columns of A are factored, because the last l columns are already
             // paired with B's triangular block.
-            ORB<A>.Zgeqp3(m, n - l, a, iwork, tau, work, lwork, rwork, out info);
+            ManagedLapack<A>.Zgeqp3(m, n - l, a, iwork, tau, work, lwork, rwork, out info);
             k = 0;
             i = 0;
             // k is computed the same way as l, using tola, with 0 <= k <= min(m, n-l).
@@ -795,22 +795,22 @@ namespace Extreme
             }
 
             // Update A12 := U^H * A12, where A12 = A(1:M, N-L+1:N)
-            ORB<A>.Zunm2r(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, m, l, Math.Min(m, n - l), a, tau, a.From(0, n - l), work, out info);
+            ManagedLapack<A>.Zunm2r(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, m, l, Math.Min(m, n - l), a, tau, a.From(0, n - l), work, out info);
             if (wantu)
             {
                 // Copy the details of U, and form U
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, m, m, czero, czero, u);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, m, m, czero, czero, u);
                 if (m > 1)
                 {
                     // The reflectors are copied before A is cleaned below the diagonal.
-                    ORB<A>.Zlacpy(MatrixTriangle.Lower, m - 1, n - l, a.From(1, 0), u.From(1, 0));
+                    ManagedLapack<A>.Zlacpy(MatrixTriangle.Lower, m - 1, n - l, a.From(1, 0), u.From(1, 0));
                 }
-                ORB<A>.Zung2r(m, m, Math.Min(m, n - l), u, tau, work, out info);
+                ManagedLapack<A>.Zung2r(m, m, Math.Min(m, n - l), u, tau, work, out info);
             }
             if (wantq)
             {
                 // Update Q := Q*P
-                ORB<A>.Zlapmt(forwrd, n, n - l, q, iwork);
+                ManagedLapack<A>.Zlapmt(forwrd, n, n - l, q, iwork);
             }
 
             // Clean up A below the diagonal
@@ -825,22 +825,22 @@ namespace Extreme
             {
                 // Rows k onward of the first n-l columns are below A's numerical rank, so they are
                 // cleared.
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, m - k, n - l, czero, czero, a.From(k, 0));
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, m - k, n - l, czero, czero, a.From(k, 0));
             }
 
             if ((n - l) > k)
             {
                 // RQ factorization of (T11 T12) = (0 T12)*Z1
-                ORB<A>.Zgerq2(k, n - l, a, tau, work, out info);
+                ManagedLapack<A>.Zgerq2(k, n - l, a, tau, work, out info);
 
                 if (wantq)
                 {
                     // Update Q(1:N, 1:N-L) := Q(1:N, 1:N-L)*Z1^H
-                    ORB<A>.Zunmr2(MatrixOperationSide.Right, TransposeOperation.ConjugateTranspose, n, n - l, k, a, tau, q, work, out info);
+                    ManagedLapack<A>.Zunmr2(MatrixOperationSide.Right, TransposeOperation.ConjugateTranspose, n, n - l, k, a, tau, q, work, out info);
                 }
 
                 // Clean up A
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, k, n - l - k, czero, czero, a);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, k, n - l - k, czero, czero, a);
                 j = n - l - k;
                 for (; j < (n - l); j++)
                 {
@@ -853,11 +853,11 @@ namespace Extreme
             {
                 // QR factorization of A(K+1:M, N-L+1:N)
 
-                ORB<A>.Zgeqr2(m - k, l, a.From(k, n - l), tau, work, out info);
+                ManagedLapack<A>.Zgeqr2(m - k, l, a.From(k, n - l), tau, work, out info);
                 if (wantu)
                 {
                     // Update U(:, K+1:M) := U(:, K+1:M)*U1
-                    ORB<A>.Zunm2r(MatrixOperationSide.Right, TransposeOperation.None, m,
+                    ManagedLapack<A>.Zunm2r(MatrixOperationSide.Right, TransposeOperation.None, m,
                         m - k, Math.Min(m - k, l), a.From(k, n - l), tau, u.From(0, k), work, out info);
                 }
 
@@ -1023,7 +1023,7 @@ namespace Extreme
             if (info == 0)
             {
                 // Compute workspace
-                ORB<A>.Zggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l, u, v, q,
+                ManagedLapack<A>.Zggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l, u, v, q,
                         iwork, rwork, work, work, -1, out info);
                 // n is added because the first n entries of work are set aside, and preprocessing
                 // receives work.From(n) with lwork - n.
@@ -1046,14 +1046,14 @@ namespace Extreme
 
             // Compute the one-norm of matrices A and B
 
-            anorm = ORB<A>.Zlange(MatrixNorm.OneNorm, m, n, a, rwork);
-            bnorm = ORB<A>.Zlange(MatrixNorm.OneNorm, p, n, b, rwork);
+            anorm = ManagedLapack<A>.Zlange(MatrixNorm.OneNorm, m, n, a, rwork);
+            bnorm = ManagedLapack<A>.Zlange(MatrixNorm.OneNorm, p, n, b, rwork);
 
             // Get machine precision and set up threshold for determining the effective numerical rank of
             //  the matrices A and B
 
-            ulp = ORB<A>.Dlamch("Precision");
-            unfl = ORB<A>.Dlamch("Safe Minimum");
+            ulp = ManagedLapack<A>.Dlamch("Precision");
+            unfl = ManagedLapack<A>.Dlamch("Safe Minimum");
             // tola = max(m,n) * max(anorm, unfl) * ulp. unfl keeps the threshold above zero when A
             // is all zeros, so a zero diagonal never counts toward the rank. For example, m = 3, n
             // = 5 and anorm = 2 give 10*ulp.
@@ -1064,12 +1064,12 @@ namespace Extreme
 
             // Preprocessing
 
-            ORB<A>.Zggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l,
+            ManagedLapack<A>.Zggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l,
                     u, v, q, iwork, rwork, work, work.From(n), lwork - n, out info);
 
             // Compute the GSVD of two upper "triangular" matrices
 
-            ORB<A>.Ztgsja(jobu, jobv, jobq, m, p, n, k,
+            ManagedLapack<A>.Ztgsja(jobu, jobv, jobq, m, p, n, k,
                     l, a, b, tola, tolb, alpha, beta, u, v, q, work, out ncycle, out info);
 
             // Sort the singular values and store the pivot indices in IWORK

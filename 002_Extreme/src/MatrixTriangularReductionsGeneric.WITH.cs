@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Inverts a triangular matrix in place, upper or lower, with a unit or non-unit diagonal.
@@ -77,12 +77,12 @@ namespace Extreme
                 };
                 o_INFO = 0;
             };
-            NB = ORB<A>.Ilaenv( 1, "ZTRTRI", ( ManagedLapack.Encode( UPLO ).ToString() + ManagedLapack.Encode( DIAG ).ToString() ), N, -1, -1, -1 );
+            NB = ManagedLapack<A>.Ilaenv( 1, "ZTRTRI", ( ManagedLapack.Encode( UPLO ).ToString() + ManagedLapack.Encode( DIAG ).ToString() ), N, -1, -1, -1 );
             // Falls back to the unblocked inverse when the tuned block size gives no blocking
             // benefit, that is when it is one or less, or when it covers the whole matrix.
             if ( ( NB <= 1 ) || ( NB >= N ) )
             {
-                ORB<A>.Ztrti2( UPLO, DIAG, N, MatrixA, out o_INFO );
+                ManagedLapack<A>.Ztrti2( UPLO, DIAG, N, MatrixA, out o_INFO );
             }
             else
             {
@@ -98,7 +98,7 @@ namespace Extreme
                         // block itself inverted in place.
                         p_rOper.TriangularMultiplyInPlace( MatrixOperationSide.Left, MatrixTriangle.Upper, TransposeOperation.NoTranspose, DIAG, J, JB, c_One, MatrixA, MatrixA.From( 0, J ) );
                         p_rOper.TriangularSolveInPlace( MatrixOperationSide.Right, MatrixTriangle.Upper, TransposeOperation.NoTranspose, DIAG, J, JB, Extreme.Mathematics.Operations<Extreme.Mathematics.Complex<A>>.Negate( c_One ), MatrixA.From( J, J ), MatrixA.From( 0, J ) );
-                        ORB<A>.Ztrti2( MatrixTriangle.Upper, DIAG, JB, MatrixA.From( J, J ), out o_INFO );
+                        ManagedLapack<A>.Ztrti2( MatrixTriangle.Upper, DIAG, JB, MatrixA.From( J, J ), out o_INFO );
                     };
                 }
                 else
@@ -119,7 +119,7 @@ namespace Extreme
                             p_rOper.TriangularMultiplyInPlace( MatrixOperationSide.Left, MatrixTriangle.Lower, TransposeOperation.NoTranspose, DIAG, ( ( N - J ) - JB ), JB, c_One, MatrixA.From( ( J + JB ), ( J + JB ) ), MatrixA.From( ( J + JB ), J ) );
                             p_rOper.TriangularSolveInPlace( MatrixOperationSide.Right, MatrixTriangle.Lower, TransposeOperation.NoTranspose, DIAG, ( ( N - J ) - JB ), JB, Extreme.Mathematics.Operations<Extreme.Mathematics.Complex<A>>.Negate( c_One ), MatrixA.From( J, J ), MatrixA.From( ( J + JB ), J ) );
                         };
-                        ORB<A>.Ztrti2( MatrixTriangle.Lower, DIAG, JB, MatrixA.From( J, J ), out o_INFO );
+                        ManagedLapack<A>.Ztrti2( MatrixTriangle.Lower, DIAG, JB, MatrixA.From( J, J ), out o_INFO );
                     };
                 };
             };
@@ -220,19 +220,19 @@ namespace Extreme
                 // Builds a plane rotation that swaps T11 and T22 while keeping T upper triangular.
                 // It is applied to the rows right of the 2x2 block, then to the columns above it,
                 // and finally the diagonal values are exchanged directly.
-                ORB<A>.Zlartg( T[ K, ( K + 1 ) ], Extreme.Mathematics.Operations<Extreme.Mathematics.Complex<A>>.Subtract( T22, T11 ), out CS, out SN, out TEMP );
+                ManagedLapack<A>.Zlartg( T[ K, ( K + 1 ) ], Extreme.Mathematics.Operations<Extreme.Mathematics.Complex<A>>.Subtract( T22, T11 ), out CS, out SN, out TEMP );
                 // With fewer than two columns to the right of the 2x2 block there is nothing to
                 // rotate in those rows.
                 if ( ( K + 3 ) <= N )
                 {
-                    ORB<A>.Zrot( ( N - K - 2 ), T.RowFrom( K, ( K + 2 ) ), T.RowFrom( ( K + 1 ), ( K + 2 ) ), CS, SN );
+                    ManagedLapack<A>.Zrot( ( N - K - 2 ), T.RowFrom( K, ( K + 2 ) ), T.RowFrom( ( K + 1 ), ( K + 2 ) ), CS, SN );
                 };
-                ORB<A>.Zrot( K, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )T.Column( K ), ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )T.Column( ( K + 1 ) ), CS, Extreme.Mathematics.Complex<A>.Conjugate( SN ) );
+                ManagedLapack<A>.Zrot( K, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )T.Column( K ), ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )T.Column( ( K + 1 ) ), CS, Extreme.Mathematics.Complex<A>.Conjugate( SN ) );
                 T[ K, K ] = T22;
                 T[ ( K + 1 ), ( K + 1 ) ] = T11;
                 if ( f_WANTQ )
                 {
-                    ORB<A>.Zrot( N, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )Q.Column( K ), ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )Q.Column( ( K + 1 ) ), CS, Extreme.Mathematics.Complex<A>.Conjugate( SN ) );
+                    ManagedLapack<A>.Zrot( N, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )Q.Column( K ), ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )Q.Column( ( K + 1 ) ), CS, Extreme.Mathematics.Complex<A>.Conjugate( SN ) );
                 };
             };
         }
@@ -305,7 +305,7 @@ namespace Extreme
                 o_M = N;
             };
             o_INFO = 0;
-            NB = ORB<A>.Ilaenv( 1, "ZTREVC", ( ManagedLapack.Encode( SIDE ).ToString() + HOWMNY.ToString() ), N, -1, -1, -1 );
+            NB = ManagedLapack<A>.Ilaenv( 1, "ZTREVC", ( ManagedLapack.Encode( SIDE ).ToString() + HOWMNY.ToString() ), N, -1, -1, -1 );
             MAXWRK = ( N + ( ( 2 * N ) * NB ) );
             // The sizes are written into WORK[0] and RWORK[0] before validation, so a workspace
             // query with LWORK or LRWORK equal to -1 gets them even though it computes nothing.
@@ -394,7 +394,7 @@ namespace Extreme
             {
                 NB = ( ( LWORK - N ) / ( 2 * N ) );
                 NB = System.Math.Min( NB, 128 );
-                ORB<A>.Zlaset( MatrixTriangle.UpperAndLower, N, ( ( 2 * NB ) + 1 ), c_Zero, c_Zero, WORK.AsArray2DFrom( 0, N ) );
+                ManagedLapack<A>.Zlaset( MatrixTriangle.UpperAndLower, N, ( ( 2 * NB ) + 1 ), c_Zero, c_Zero, WORK.AsArray2DFrom( 0, N ) );
             }
             else
             {
@@ -402,10 +402,10 @@ namespace Extreme
             };
             // BIGNUM and SMLNUM limit the scaling used by the triangular solves. SMLNUM grows with
             // N/ULP, so perturbed diagonals stay well away from underflow.
-            UNFL = ORB<A>.Dlamch( "Safe minimum" );
+            UNFL = ManagedLapack<A>.Dlamch( "Safe minimum" );
             BIGNUM = Extreme.Mathematics.Operations<A>.Divide( r_One, UNFL );
-            ORB<A>.Dlabad( ref UNFL, ref BIGNUM );
-            ULP = ORB<A>.Dlamch( "Precision" );
+            ManagedLapack<A>.Dlabad( ref UNFL, ref BIGNUM );
+            ULP = ManagedLapack<A>.Dlamch( "Precision" );
             SMLNUM = Extreme.Mathematics.Operations<A>.Multiply( UNFL, Extreme.Mathematics.Operations<A>.Divide( Extreme.Mathematics.Operations<A>.FromInt32( N ), ULP ) );
             // The first N entries of WORK keep the original diagonal, because each eigenvector
             // solve overwrites the diagonal of T. It is restored at the end of every iteration.
@@ -464,7 +464,7 @@ namespace Extreme
                     };
                     if ( ( KI + 1 ) > 1 )
                     {
-                        ORB<A>.Zlatrs( MatrixTriangle.Upper, TransposeOperation.NoTranspose, MatrixDiagonal.NonUnit, MatrixNorm.OneNorm, KI, T, WORK.From( ( IV * N ) ), out SCALE, RWORK, out o_INFO );
+                        ManagedLapack<A>.Zlatrs( MatrixTriangle.Upper, TransposeOperation.NoTranspose, MatrixDiagonal.NonUnit, MatrixNorm.OneNorm, KI, T, WORK.From( ( IV * N ) ), out SCALE, RWORK, out o_INFO );
                         // After the scaled solve, the leading 1 is replaced by SCALE so that the
                         // vector stays consistent with the scaled solution.
                         WORK[ ( KI + ( IV * N ) ) ] = new Extreme.Mathematics.Complex<A>( SCALE );
@@ -514,7 +514,7 @@ namespace Extreme
                                     REMAX = Extreme.Mathematics.Operations<A>.Divide( r_One, f_CABS1( WORK[ ( II + ( ( NB + K + 1 ) * N ) ) ] ) );
                                     p_rOper.MultiplyInPlace( N, REMAX, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )( WORK.From( ( ( NB + K + 1 ) * N ) ) ) );
                                 };
-                                ORB<A>.Zlacpy( MatrixTriangle.UpperAndLower, N, ( ( NB - IV ) + 1 ), WORK.AsArray2DFrom( ( ( NB + IV ) * N ), N ), VR.From( 0, KI ) );
+                                ManagedLapack<A>.Zlacpy( MatrixTriangle.UpperAndLower, N, ( ( NB - IV ) + 1 ), WORK.AsArray2DFrom( ( ( NB + IV ) * N ), N ), VR.From( 0, KI ) );
                                 IV = NB;
                             }
                             else
@@ -572,7 +572,7 @@ namespace Extreme
                     };
                     if ( ( KI + 1 ) < N )
                     {
-                        ORB<A>.Zlatrs( MatrixTriangle.Upper, TransposeOperation.ConjTranspose, MatrixDiagonal.NonUnit, MatrixNorm.OneNorm, ( ( N - KI ) - 1 ), T.From( ( KI + 1 ), ( KI + 1 ) ), WORK.From( ( ( KI + ( IV * N ) ) + 1 ) ), out SCALE, RWORK, out o_INFO );
+                        ManagedLapack<A>.Zlatrs( MatrixTriangle.Upper, TransposeOperation.ConjTranspose, MatrixDiagonal.NonUnit, MatrixNorm.OneNorm, ( ( N - KI ) - 1 ), T.From( ( KI + 1 ), ( KI + 1 ) ), WORK.From( ( ( KI + ( IV * N ) ) + 1 ) ), out SCALE, RWORK, out o_INFO );
                         WORK[ ( KI + ( IV * N ) ) ] = new Extreme.Mathematics.Complex<A>( SCALE );
                     };
                     if ( !( f_OVER ) )
@@ -619,7 +619,7 @@ namespace Extreme
                                     REMAX = Extreme.Mathematics.Operations<A>.Divide( r_One, f_CABS1( WORK[ ( II + ( ( NB + K + 1 ) * N ) ) ] ) );
                                     p_rOper.MultiplyInPlace( N, REMAX, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )( WORK.From( ( ( NB + K + 1 ) * N ) ) ) );
                                 };
-                                ORB<A>.Zlacpy( MatrixTriangle.UpperAndLower, N, IV, WORK.AsArray2DFrom( ( ( NB + 1 ) * N ), N ), VL.From( 0, ( ( KI - IV ) + 1 ) ) );
+                                ManagedLapack<A>.Zlacpy( MatrixTriangle.UpperAndLower, N, IV, WORK.AsArray2DFrom( ( ( NB + 1 ) * N ), N ), VL.From( 0, ( ( KI - IV ) + 1 ) ) );
                                 IV = 1;
                             }
                             else
@@ -713,8 +713,8 @@ namespace Extreme
                 return;
             };
             o_RCOND = r_Zero;
-            SMLNUM = Extreme.Mathematics.Operations<A>.Multiply( ORB<A>.Dlamch( "Safe minimum" ), Extreme.Mathematics.Operations<A>.FromInt32( System.Math.Max( 1, N ) ) );
-            ANORM = ORB<A>.Zlantr( NORM, UPLO, DIAG, N, N, MatrixA, RWORK );
+            SMLNUM = Extreme.Mathematics.Operations<A>.Multiply( ManagedLapack<A>.Dlamch( "Safe minimum" ), Extreme.Mathematics.Operations<A>.FromInt32( System.Math.Max( 1, N ) ) );
+            ANORM = ManagedLapack<A>.Zlantr( NORM, UPLO, DIAG, N, N, MatrixA, RWORK );
             // A zero norm leaves o_RCOND at zero, so the matrix is reported as singular without
             // estimating the inverse.
             if ( Extreme.Mathematics.Operations<A>.GreaterThan( ANORM, r_Zero ) )
@@ -735,18 +735,18 @@ namespace Extreme
                 KASE = 0;
                 do
                 {
-                    ORB<A>.Zlacn2( N, WORK.From( N ), WORK, ref AINVNM, ref KASE, ISAVE );
+                    ManagedLapack<A>.Zlacn2( N, WORK.From( N ), WORK, ref AINVNM, ref KASE, ISAVE );
                     if ( KASE == 0 )
                     {
                         break;
                     };
                     if ( KASE == KASE1 )
                     {
-                        ORB<A>.Zlatrs( UPLO, TransposeOperation.NoTranspose, DIAG, NORMIN, N, MatrixA, WORK, out SCALE, RWORK, out o_INFO );
+                        ManagedLapack<A>.Zlatrs( UPLO, TransposeOperation.NoTranspose, DIAG, NORMIN, N, MatrixA, WORK, out SCALE, RWORK, out o_INFO );
                     }
                     else
                     {
-                        ORB<A>.Zlatrs( UPLO, TransposeOperation.ConjTranspose, DIAG, NORMIN, N, MatrixA, WORK, out SCALE, RWORK, out o_INFO );
+                        ManagedLapack<A>.Zlatrs( UPLO, TransposeOperation.ConjTranspose, DIAG, NORMIN, N, MatrixA, WORK, out SCALE, RWORK, out o_INFO );
                     };
                     NORMIN = MatrixNorm.OneNorm;
                     // When the solve had to scale to avoid overflow, the estimate is rescaled by
@@ -760,7 +760,7 @@ namespace Extreme
                         {
                             return;
                         };
-                        ORB<A>.Zdrscl( N, SCALE, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )WORK );
+                        ManagedLapack<A>.Zdrscl( N, SCALE, ( Extreme.Collections.ArraySlice<Extreme.Mathematics.Complex<A>> )WORK );
                     };
                 } while ( true );
                 // Example: with ANORM = 4 and an estimated inverse norm of 50, o_RCOND = (1/4)/50

@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Complex QR factorization with column pivoting. Columns whose entry in k is nonzero on

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         public static void Zggev(
             char jobvsl, char jobvsr, int m, Array2D<Complex<A>> H, Array2D<Complex<A>> T, Array1D<Complex<A>> ALPHA, Array1D<Complex<A>> BETA,
@@ -125,11 +125,11 @@ namespace Extreme
                 // scratch.
                 minwrk = Math.Max(1, 2 * m);
                 maxwrk = Math.Max(1,
-                    m + m * ORB<A>.Ilaenv(1, "ZGEQRF", " ", m, 1, m, 0));
-                maxwrk = Math.Max(maxwrk, m + m * ORB<A>.Ilaenv(1, "ZUNMQR", " ", m, 1, m, 0));
+                    m + m * ManagedLapack<A>.Ilaenv(1, "ZGEQRF", " ", m, 1, m, 0));
+                maxwrk = Math.Max(maxwrk, m + m * ManagedLapack<A>.Ilaenv(1, "ZUNMQR", " ", m, 1, m, 0));
                 if (ilvsl)
                 {
-                    maxwrk = Math.Max(maxwrk, m + m * ORB<A>.Ilaenv(1, "ZUNGQR", " ", m, 1, m, -1));
+                    maxwrk = Math.Max(maxwrk, m + m * ManagedLapack<A>.Ilaenv(1, "ZUNGQR", " ", m, 1, m, -1));
                 }
                 // The optimal size is written to WORK[0] before the LWORK check so a query with
                 // LWORK=-1 returns it.
@@ -160,18 +160,18 @@ namespace Extreme
             }
 
             //     Get machine constants
-            EPS = Operations<A>.Multiply(ORB<A>.Dlamch('E'), ORB<A>.Dlamch('B'));
-            SMLNUM = ORB<A>.Dlamch('S');
+            EPS = Operations<A>.Multiply(ManagedLapack<A>.Dlamch('E'), ManagedLapack<A>.Dlamch('B'));
+            SMLNUM = ManagedLapack<A>.Dlamch('S');
             BIGNUM = Operations<A>.Divide(ONE, SMLNUM);
             // This adjusts SMLNUM and BIGNUM by reference before they are reused; SMLNUM is then
             // set to sqrt(safe minimum)/eps, so norms below it or above its reciprocal trigger
             // scaling.
-            ORB<A>.Dlabad(ref SMLNUM, ref BIGNUM);
+            ManagedLapack<A>.Dlabad(ref SMLNUM, ref BIGNUM);
             SMLNUM = Operations<A>.Divide(Operations<A>.Sqrt.Invoke(SMLNUM), EPS);
             BIGNUM = Operations<A>.Divide(ONE, SMLNUM);
 
             //     Scale H if max element outside range [SMLNUM,BIGNUM]
-            ANRM = ORB<A>.Zlange((MatrixNorm)3, m, m, H, RWORK);
+            ANRM = ManagedLapack<A>.Zlange((MatrixNorm)3, m, m, H, RWORK);
             ilascl = false;
             if (Operations<A>.GreaterThan(ANRM, ZERO) && Operations<A>.LessThan(ANRM, SMLNUM))
             {
@@ -186,11 +186,11 @@ namespace Extreme
 
             if (ilascl)
             {
-                ORB<A>.Zlascl('G', 0, 0, ANRM, ANRMTO, m, m, H, out iinfo);
+                ManagedLapack<A>.Zlascl('G', 0, 0, ANRM, ANRMTO, m, m, H, out iinfo);
             }
 
             //     Scale T if max element outside range [SMLNUM,BIGNUM]
-            BNRM = ORB<A>.Zlange((MatrixNorm)3, m, m, T, RWORK);
+            BNRM = ManagedLapack<A>.Zlange((MatrixNorm)3, m, m, T, RWORK);
             ilbscl = false;
             if (Operations<A>.GreaterThan(BNRM, ZERO) && Operations<A>.LessThan(BNRM, SMLNUM))
             {
@@ -205,7 +205,7 @@ namespace Extreme
 
             if (ilbscl)
             {
-                ORB<A>.Zlascl('G', 0, 0, BNRM, BNRMTO, m, m, T, out iinfo);
+                ManagedLapack<A>.Zlascl('G', 0, 0, BNRM, BNRMTO, m, m, T, out iinfo);
             }
 
             //     Permute the matrix to make it more nearly triangular
@@ -216,7 +216,7 @@ namespace Extreme
             // Balancing records its left and right permutation and scaling data in RWORK[0..m) and
             // RWORK[m..2m); the QZ and eigenvector steps use RWORK from 2m, so these first 2m
             // entries must survive until the back-transformation of VSL and VSR.
-            ORB<A>.Zggbal('P', m, H, T, out ilo, out ihi, RWORK.From(ileft), RWORK.From(iright), RWORK.From(irwrk), out iinfo);
+            ManagedLapack<A>.Zggbal('P', m, H, T, out ilo, out ihi, RWORK.From(ileft), RWORK.From(iright), RWORK.From(irwrk), out iinfo);
             irows = ihi - ilo + 1;
             if (ilv)
             {
@@ -236,42 +236,42 @@ namespace Extreme
             // The QR factorization only covers the block rows ilo..ihi; rows outside it are
             // already triangular after permutation. WORK[0..irows) holds the Householder scalars
             // and the rest is scratch.
-            ORB<A>.Zgeqrf(irows, icols, T.From(ilo - 1, ilo - 1), WORK.From(itau), WORK.From(iwrk), LWORK - iwrk, out iinfo);
+            ManagedLapack<A>.Zgeqrf(irows, icols, T.From(ilo - 1, ilo - 1), WORK.From(itau), WORK.From(iwrk), LWORK - iwrk, out iinfo);
 
             //     Apply the unitary transformation to H
-            ORB<A>.Zunmqr(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, irows, icols, irows, T.From(ilo - 1, ilo - 1), WORK.From(itau), H.From(ilo - 1, ilo - 1), WORK.From(iwrk), LWORK - iwrk, out iinfo);
+            ManagedLapack<A>.Zunmqr(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, irows, icols, irows, T.From(ilo - 1, ilo - 1), WORK.From(itau), H.From(ilo - 1, ilo - 1), WORK.From(iwrk), LWORK - iwrk, out iinfo);
 
             //     Initialize VSL
             if (ilvsl)
             {
-                ORB<A>.Zlaset(MatrixTriangle.Full, m, m, CZERO, CONE, VSL);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.Full, m, m, CZERO, CONE, VSL);
                 if (irows > 1)
                 {
                     // The strict lower part of T's block still holds the Householder vectors from
                     // the QR step; copying it into VSL before it is overwritten lets the following
                     // call build the unitary Q in VSL.
-                    ORB<A>.Zlacpy(MatrixTriangle.Lower, irows - 1, irows - 1, T.From(ilo, ilo - 1), VSL.From(ilo, ilo - 1));
+                    ManagedLapack<A>.Zlacpy(MatrixTriangle.Lower, irows - 1, irows - 1, T.From(ilo, ilo - 1), VSL.From(ilo, ilo - 1));
                 }
 
-                ORB<A>.Zungqr(irows, irows, irows, VSL.From(ilo - 1, ilo - 1), WORK.From(itau), WORK.From(iwrk), LWORK - iwrk, out iinfo);
+                ManagedLapack<A>.Zungqr(irows, irows, irows, VSL.From(ilo - 1, ilo - 1), WORK.From(itau), WORK.From(iwrk), LWORK - iwrk, out iinfo);
             }
 
             //     Initialize VSR
             if (ilvsr)
             {
-                ORB<A>.Zlaset(MatrixTriangle.Full, m, m, CZERO, CONE, VSR);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.Full, m, m, CZERO, CONE, VSR);
             }
 
             //     Reduce to generalized Hessenberg form
             if (ilv)
             {
-                ORB<A>.Zgghrd(jobvsl, jobvsr, m, ilo, ihi, H, T, VSL, VSR, out iinfo);
+                ManagedLapack<A>.Zgghrd(jobvsl, jobvsr, m, ilo, ihi, H, T, VSL, VSR, out iinfo);
             }
             else
             {
                 // Without vectors only the balanced block rows and columns ilo..ihi need reducing,
                 // so the call works on that submatrix with indices rebased to 1.
-                ORB<A>.Zgghrd('N', 'N', irows, 1, irows, H.From(ilo - 1, ilo - 1), T.From(ilo - 1, ilo - 1), VSL, VSR, out iinfo);
+                ManagedLapack<A>.Zgghrd('N', 'N', irows, 1, irows, H.From(ilo - 1, ilo - 1), T.From(ilo - 1, ilo - 1), VSL, VSR, out iinfo);
             }
 
             //     Perform QZ algorithm (compute eigenvalues, and optionally,
@@ -288,7 +288,7 @@ namespace Extreme
                 chtemp = 'E';
             }
 
-            ORB<A>.Zhgeqz(chtemp, jobvsl, jobvsr, m, ilo, ihi, H, T, ALPHA, BETA, VSL, VSR, WORK.From(iwrk), LWORK - iwrk, RWORK.From(irwrk), out iinfo);
+            ManagedLapack<A>.Zhgeqz(chtemp, jobvsl, jobvsr, m, ilo, ihi, H, T, ALPHA, BETA, VSL, VSR, WORK.From(iwrk), LWORK - iwrk, RWORK.From(irwrk), out iinfo);
             if (iinfo != 0)
             {
                 // Codes 1..m and m+1..2m from QZ both report a failed eigenvalue index and are
@@ -330,7 +330,7 @@ namespace Extreme
                     chtemp = 'R';
                 }
 
-                ORB<A>.Ztgevc(ManagedLapack.DecodeMatrixOperationSide(chtemp), 'B', LDUMMA, m, H, T, VSL, VSR, m, out nvec, WORK.From(iwrk),
+                ManagedLapack<A>.Ztgevc(ManagedLapack.DecodeMatrixOperationSide(chtemp), 'B', LDUMMA, m, H, T, VSL, VSR, m, out nvec, WORK.From(iwrk),
                     RWORK.From(irwrk), out iinfo);
                 if (iinfo != 0)
                 {
@@ -341,7 +341,7 @@ namespace Extreme
                     //     Undo balancing on VSL and VSR and normalization
                     if (ilvsl)
                     {
-                        ORB<A>.Zggbak('P', MatrixOperationSide.Left, m, ilo, ihi, RWORK.From(ileft), RWORK.From(iright), m, VSL, out iinfo);
+                        ManagedLapack<A>.Zggbak('P', MatrixOperationSide.Left, m, ilo, ihi, RWORK.From(ileft), RWORK.From(iright), m, VSL, out iinfo);
                         // Each column is scaled so its largest |re|²+|im|² becomes 1; the measure
                         // is the squared modulus, so with entries 3+4i and 1 the column is divided
                         // by 25, not by 5. Columns whose peak is below SMLNUM are left as is to
@@ -357,14 +357,14 @@ namespace Extreme
                             if (!Operations<A>.LessThan(TEMP, SMLNUM))
                             {
                                 TEMP = Operations<A>.Divide(ONE, TEMP);
-                                KRB<A>.Zscal(m, new Complex<A>(TEMP), VSLcol_j);
+                                BlasVectorKernels<A>.Zscal(m, new Complex<A>(TEMP), VSLcol_j);
                             }
                         }
                     }
 
                     if (ilvsr)
                     {
-                        ORB<A>.Zggbak('P', MatrixOperationSide.Right, m, ilo, ihi, RWORK.From(ileft), RWORK.From(iright), m, VSR, out iinfo);
+                        ManagedLapack<A>.Zggbak('P', MatrixOperationSide.Right, m, ilo, ihi, RWORK.From(ileft), RWORK.From(iright), m, VSR, out iinfo);
                         for (j = 0; j <= m - 1; j++)
                         {
                             Array1D<Complex<A>> VSRcol_j = VSR.Column(j);
@@ -376,7 +376,7 @@ namespace Extreme
                             if (!Operations<A>.LessThan(TEMP, SMLNUM))
                             {
                                 TEMP = Operations<A>.Divide(ONE, TEMP);
-                                KRB<A>.Zscal(m, new Complex<A>(TEMP), VSRcol_j);
+                                BlasVectorKernels<A>.Zscal(m, new Complex<A>(TEMP), VSRcol_j);
                             }
                         }
                     }
@@ -389,12 +389,12 @@ namespace Extreme
                 // ALPHA and BETA are rescaled by the inverse factors, undoing the scaling of H and
                 // T so eigenvalues come back in the caller's units; the ratio ALPHA/BETA alone
                 // would be unchanged only if both were scaled alike.
-                ORB<A>.Zlascl('G', 0, 0, ANRMTO, ANRM, m, 1, ALPHA.AsArray2DFrom(0, m), out iinfo);
+                ManagedLapack<A>.Zlascl('G', 0, 0, ANRMTO, ANRM, m, 1, ALPHA.AsArray2DFrom(0, m), out iinfo);
             }
 
             if (ilbscl)
             {
-                ORB<A>.Zlascl('G', 0, 0, BNRMTO, BNRM, m, 1, BETA.AsArray2DFrom(0, m), out iinfo);
+                ManagedLapack<A>.Zlascl('G', 0, 0, BNRMTO, BNRM, m, 1, BETA.AsArray2DFrom(0, m), out iinfo);
             }
 
             WORK[0] = Operations<Complex<A>>.FromInt32(maxwrk);
@@ -455,7 +455,7 @@ namespace Extreme
                     ALPHA = a[i, i + 1];
                     // The reflector annihilates rows 0..i-1 of column i+1; on return ALPHA holds
                     // the new superdiagonal, which is real, so only its real part is stored in e.
-                    ORB<A>.Zlarfg(i + 1, ref ALPHA, (ArraySlice<Complex<A>>)a.Column(i + 1), out TAUI);
+                    ManagedLapack<A>.Zlarfg(i + 1, ref ALPHA, (ArraySlice<Complex<A>>)a.Column(i + 1), out TAUI);
 
                     e[i] = ALPHA.Re;
                     if (TAUI != ZERO)
@@ -499,7 +499,7 @@ namespace Extreme
                     ALPHA = a[i + 1, i];
                     // The vector starts two rows below the diagonal, clamped to n-1 so that for
                     // the last column the call still gets a valid start with length 1.
-                    ORB<A>.Zlarfg(n - i - 1, ref ALPHA, (ArraySlice<Complex<A>>)a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out TAUI);
+                    ManagedLapack<A>.Zlarfg(n - i - 1, ref ALPHA, (ArraySlice<Complex<A>>)a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out TAUI);
 
                     e[i] = ALPHA.Re;
                     if (TAUI != ZERO)
@@ -576,7 +576,7 @@ namespace Extreme
             if (INFO == 0)
             {
                 //    Determine the block size.
-                nb = ORB<A>.Ilaenv(1, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+                nb = ManagedLapack<A>.Ilaenv(1, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
                 lwkopt = n * nb;
                 work[0] = Operations<Complex<A>>.FromInt32(lwkopt);
             }
@@ -606,7 +606,7 @@ namespace Extreme
                 //     Determine when to cross over from blocked to unblocked code
                 //     (last block is always handled by unblocked code).
 
-                nx = Math.Max(nb, ORB<A>.Ilaenv(3, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
+                nx = Math.Max(nb, ManagedLapack<A>.Ilaenv(3, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
                 if (nx < n)
                 {
                     //Determine if workspace is large enough for blocked code.
@@ -621,7 +621,7 @@ namespace Extreme
                         //minimum value of NB, and reduce NB or force use of
                         //unblocked code by setting NX = N.
                         nb = Math.Max(lwork / ldwork, 1);
-                        nbmin = ORB<A>.Ilaenv(2, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+                        nbmin = ManagedLapack<A>.Ilaenv(2, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
                         if (nb < nbmin)
                         {
                             nx = n;
@@ -650,7 +650,7 @@ namespace Extreme
                     //     Reduce columns i:i+nb-1 to tridiagonal form and form the
                     //     matrix W which is needed to update the unreduced part of
                     //     the matrix
-                    ORB<A>.Zlatrd(uplo, i + nb, nb, a, e, tau, work.AsArray2DFrom(0, ldwork));
+                    ManagedLapack<A>.Zlatrd(uplo, i + nb, nb, a, e, tau, work.AsArray2DFrom(0, ldwork));
 
                     //     Update the unreduced submatrix A(1:i-1,1:i-1), using an
                     //     update of the form:  A := A - V*W**H - W*V**H
@@ -672,7 +672,7 @@ namespace Extreme
                 }
 
                 //     Use unblocked code to reduce the last or only block
-                ORB<A>.Zhetd2(uplo, kk, a, d, e, tau, out iinfo);
+                ManagedLapack<A>.Zhetd2(uplo, kk, a, d, e, tau, out iinfo);
             }
             else
             {
@@ -683,7 +683,7 @@ namespace Extreme
                     //     Reduce columns i:i+nb-1 to tridiagonal form and form the
                     //     matrix W which is needed to update the unreduced part of
                     //     the matrix
-                    ORB<A>.Zlatrd(uplo, n - i, nb, a.From(i, i), e.From(i), tau.From(i), work.AsArray2DFrom(0, ldwork));
+                    ManagedLapack<A>.Zlatrd(uplo, n - i, nb, a.From(i, i), e.From(i), tau.From(i), work.AsArray2DFrom(0, ldwork));
 
                     //     Update the unreduced submatrix A(i+nb:n,i+nb:n), using
                     //     an update of the form:  A := A - V*W**H - W*V**H
@@ -702,7 +702,7 @@ namespace Extreme
                 }
 
                 //Use unblocked code to reduce the last or only block.
-                ORB<A>.Zhetd2(uplo, n - i, a.From(i, i), d.From(i), e.From(i), tau.From(i), out iinfo);
+                ManagedLapack<A>.Zhetd2(uplo, n - i, a.From(i, i), d.From(i), e.From(i), tau.From(i), out iinfo);
             }
 
             work[0] = Operations<Complex<A>>.FromInt32(lwkopt);
@@ -785,7 +785,7 @@ namespace Extreme
 
                     // The optimum also allows n entries for tau plus the blocked reduction's block
                     // size; it never falls below the minimum.
-                    lopt = Math.Max(lwmin, n + ORB<A>.Ilaenv(1, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
+                    lopt = Math.Max(lwmin, n + ManagedLapack<A>.Ilaenv(1, "ZHETRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
                     lropt = lrwmin;
                     liopt = liwmin;
                 }
@@ -836,8 +836,8 @@ namespace Extreme
             }
             //     Get machine constants.
 
-            SAFMIN = ORB<A>.Dlamch("Safe minimum");
-            EPS = ORB<A>.Dlamch("Precision");
+            SAFMIN = ManagedLapack<A>.Dlamch("Safe minimum");
+            EPS = ManagedLapack<A>.Dlamch("Precision");
 
             SMLNUM = Operations<A>.Divide(SAFMIN, EPS);
             BIGNUM = Operations<A>.Divide(ONE, SMLNUM);
@@ -845,7 +845,7 @@ namespace Extreme
             RMAX = Operations<A>.Sqrt.Invoke(BIGNUM);
 
             //     Scale matrix to allowable range, if necessary.
-            ANRM = ORB<A>.Zlanhe((MatrixNorm)3, uplo, n, a, RWORK);
+            ANRM = ManagedLapack<A>.Zlanhe((MatrixNorm)3, uplo, n, a, RWORK);
             iscale = 0;
             // The matrix is scaled into [sqrt(safmin/eps), its reciprocal] so squaring in the
             // tridiagonal solvers cannot overflow or underflow; a zero norm leaves it unscaled.
@@ -862,7 +862,7 @@ namespace Extreme
 
             if ((iscale == 1))
             {
-                ORB<A>.Zlascl(ManagedLapack.Encode(uplo), 0, 0, ONE, SIGMA, n, n, a, out INFO);
+                ManagedLapack<A>.Zlascl(ManagedLapack.Encode(uplo), 0, 0, ONE, SIGMA, n, n, a, out INFO);
             }
 
             //     Call ZHETRD to reduce Hermitian matrix to tridiagonal form.
@@ -879,7 +879,7 @@ namespace Extreme
             llwrk2 = LWORK - indwk2;
             llrwork = LRWORK - indrwk;
 
-            ORB<A>.Zhetrd(uplo, n, a, W, RWORK.From(inde), WORK.From(indtau), WORK.From(indwrk), llwork, out iinfo);
+            ManagedLapack<A>.Zhetrd(uplo, n, a, W, RWORK.From(inde), WORK.From(indtau), WORK.From(indwrk), llwork, out iinfo);
 
             //     For eigenvalues only, call DSTERF.  For eigenvectors, first call
             //     ZSTEDC to generate the eigenvector matrix, WORK(INDWRK), of the
@@ -888,15 +888,15 @@ namespace Extreme
 
             if (!wantz)
             {
-                ORB<A>.Dsterf(n, W, RWORK.From(inde), out INFO);
+                ManagedLapack<A>.Dsterf(n, W, RWORK.From(inde), out INFO);
             }
             else
             {
-                ORB<A>.Zstedc('I', n, W, RWORK.From(inde), WORK.AsArray2DFrom(indwrk, n), WORK.From(indwk2), llwrk2, RWORK.From(indrwk), llrwork, IWORK, LIWORK, out INFO);
+                ManagedLapack<A>.Zstedc('I', n, W, RWORK.From(inde), WORK.AsArray2DFrom(indwrk, n), WORK.From(indwk2), llwrk2, RWORK.From(indrwk), llrwork, IWORK, LIWORK, out INFO);
                 // The tridiagonal eigenvectors are multiplied by the Householder reflectors stored
                 // in a and tau to give eigenvectors of the original matrix, then copied into a.
-                ORB<A>.Zunmtr(MatrixOperationSide.Left, uplo, TransposeOperation.None, n, n, a, WORK.From(indtau), WORK.AsArray2DFrom(indwrk, n), WORK.From(indwk2), llwrk2, out iinfo);
-                ORB<A>.Zlacpy(MatrixTriangle.Full, n, n, WORK.AsArray2DFrom(indwrk, n), a);
+                ManagedLapack<A>.Zunmtr(MatrixOperationSide.Left, uplo, TransposeOperation.None, n, n, a, WORK.From(indtau), WORK.AsArray2DFrom(indwrk, n), WORK.From(indwk2), llwrk2, out iinfo);
+                ManagedLapack<A>.Zlacpy(MatrixTriangle.Full, n, n, WORK.AsArray2DFrom(indwrk, n), a);
             }
 
             //     If matrix was scaled, then rescale eigenvalues appropriately.

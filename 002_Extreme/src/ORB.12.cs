@@ -1,6 +1,6 @@
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Unblocked Bunch-Kaufman factorization of a Hermitian matrix, stored in one triangle, as

@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         public static void Zhetrs(
         MatrixTriangle uplo,

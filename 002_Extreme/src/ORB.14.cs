@@ -20,14 +20,14 @@ namespace Extreme
     /// <para>
     /// The &lt;see cref="LinearAlgebraProvider"/&gt; class provides
     /// the best-performing native implementations available, but they
-    /// may not be available on your system. The <see cref="ORB{A}"/> class
+    /// may not be available on your system. The <see cref="ManagedLapack{A}"/> class
     /// provides an alternative (although usually slower) managed
     /// implementation of the routines that are used in the wrappers of
     /// the &lt;see cref="Matrix{T}"/&gt; and &lt;see cref="Vector{T}"/&gt;
     /// classes.
     /// </para>
     /// </remarks>
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         //
         // HEGS2
@@ -111,8 +111,8 @@ namespace Extreme
                             // In the upper case the rows are stored, so they are conjugated in
                             // place to act as the column vectors the level-2 calls expect. Every
                             // conjugation of B's row is undone later, so B ends up unchanged.
-                            ORB<A>.Zlacgv(n - k - 1, A.RowFrom(k, k + 1));
-                            ORB<A>.Zlacgv(n - k - 1, B.RowFrom(k, k + 1));
+                            ManagedLapack<A>.Zlacgv(n - k - 1, A.RowFrom(k, k + 1));
+                            ManagedLapack<A>.Zlacgv(n - k - 1, B.RowFrom(k, k + 1));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.RowFrom(k, k + 1), A.RowFrom(k, k + 1));
                             // This is a rank-2 update of the trailing triangle with alpha = -1. It
                             // must come between the two half-corrections, because it reads the row
@@ -120,10 +120,10 @@ namespace Extreme
                             linearOps.HermitianRankUpdate(uplo, n - k - 1, Operations<Complex<A>>.Negate(c_none), A.RowFrom(k, k + 1), B.RowFrom(k, k + 1), A.From(k + 1, k + 1));
                             linearOps.MultiplyAndAddInPlace(n - k - 1, ct, B.RowFrom(k, k + 1), A.RowFrom(k, k + 1));
                             // This restores B's row to its stored values before the solve reads B.
-                            ORB<A>.Zlacgv(n - k - 1, B.RowFrom(k, k + 1));
+                            ManagedLapack<A>.Zlacgv(n - k - 1, B.RowFrom(k, k + 1));
                             linearOps.TriangularSolveInPlace(uplo, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, n - k - 1, B.From(k + 1, k + 1), A.RowFrom(k, k + 1));
                             // This conjugates A's row back so it is stored as a row again.
-                            ORB<A>.Zlacgv(n - k - 1, A.RowFrom(k, k + 1));
+                            ManagedLapack<A>.Zlacgv(n - k - 1, A.RowFrom(k, k + 1));
                         }
                     }
 
@@ -193,18 +193,18 @@ namespace Extreme
                         akk = A[k, k].Re;
                         bkk = B[k, k].Re;
                         // compute a(k,1:k-1) = a(k,1:k-1)*L(1:k-1,1:k-1)
-                        ORB<A>.Zlacgv(k, A.Row(k));
+                        ManagedLapack<A>.Zlacgv(k, A.Row(k));
                         linearOps.TriangularMultiplyInPlace(uplo, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, k, B, A.Row(k));
                         ct = new Complex<A>(Operations<A>.Multiply(half, akk));
                         // B's row k is conjugated only for the updates and restored before the
                         // scaling.
-                        ORB<A>.Zlacgv(k, B.Row(k));
+                        ManagedLapack<A>.Zlacgv(k, B.Row(k));
                         linearOps.MultiplyAndAddInPlace(k, ct, B.Row(k), A.Row(k));
                         linearOps.HermitianRankUpdate(uplo, k, c_none, A.Row(k), B.Row(k), A);
                         linearOps.MultiplyAndAddInPlace(k, ct, B.Row(k), A.Row(k));
-                        ORB<A>.Zlacgv(k, B.Row(k));
+                        ManagedLapack<A>.Zlacgv(k, B.Row(k));
                         linearOps.MultiplyInPlace(k, bkk, A.Row(k));
-                        ORB<A>.Zlacgv(k, A.Row(k));
+                        ManagedLapack<A>.Zlacgv(k, A.Row(k));
                         A[k, k] = new Complex<A>(Operations<A>.Multiply(akk, Math<A>.Pow(bkk, 2)));
                     }
                 }
@@ -264,10 +264,10 @@ namespace Extreme
             // The returned block size decides the path. A block size of 1 or less, or one covering
             // the whole matrix, gains nothing from blocking, so the unblocked routine handles all
             // of it.
-            nb = ORB<A>.Ilaenv(1, "ZHEGST", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+            nb = ManagedLapack<A>.Ilaenv(1, "ZHEGST", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
             if (nb <= 1 || nb >= n)
             {
-                ORB<A>.Zhegs2(itype, uplo, n, A, B, out info);
+                ManagedLapack<A>.Zhegs2(itype, uplo, n, A, B, out info);
                 return;
             }
             if (itype == 1)
@@ -279,7 +279,7 @@ namespace Extreme
                     {
                         kb = Math.Min(n - k, nb);
                         // update the upper triangle of A(k:k+kb-1,k:k+kb-1)
-                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ManagedLapack<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                         if (k + kb < n)
                         {
                             // update a(k:k+kb-1,k+kb:n)
@@ -306,7 +306,7 @@ namespace Extreme
                     {
                         kb = Math.Min(n - k, nb);
                         // update the lower triangle of A(k:k+kb-1,k:k+kb-1)
-                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ManagedLapack<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                         if (k + kb < n)
                         {
                             // update a(k+kb:n,k:k+kb-1)
@@ -345,7 +345,7 @@ namespace Extreme
                             half, A.From(k, k), B.From(0, k), none, A.From(0, k));
                         linearOps.TriangularMultiplyInPlace(MatrixOperationSide.Right, uplo, TransposeOperation.ConjugateTranspose,
                             MatrixDiagonal.NonUnitDiagonal, k, kb, none, B.From(k, k), A.From(0, k));
-                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ManagedLapack<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                     }
                 }
                 else
@@ -365,7 +365,7 @@ namespace Extreme
                             B.From(k, 0), none, A.From(k, 0));
                         linearOps.TriangularMultiplyInPlace(MatrixOperationSide.Left, uplo, TransposeOperation.ConjugateTranspose,
                             MatrixDiagonal.NonUnitDiagonal, kb, k, none, B.From(k, k), A.From(k, 0));
-                        ORB<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
+                        ManagedLapack<A>.Zhegs2(itype, uplo, kb, A.From(k, k), B.From(k, k), out info);
                     }
                 }
             }
@@ -483,16 +483,16 @@ namespace Extreme
             // Cholesky factorization of B. If it fails at position i, B is not positive definite
             // and the call reports n+i, which keeps this apart from eigensolver failures numbered
             // 1..n.
-            ORB<A>.Zpotrf(uplo, n, B, out info);
+            ManagedLapack<A>.Zpotrf(uplo, n, B, out info);
             if (info != 0)
             {
                 info = n + info;
                 return;
             }
-            ORB<A>.Zhegst(itype, uplo, n, A, B, out info);
+            ManagedLapack<A>.Zhegst(itype, uplo, n, A, B, out info);
             // The info value from the reduction is replaced here, so only the eigensolver's status
             // is returned.
-            ORB<A>.Zheevd(jobz, uplo, n, A, W, WORK, lwork, RWORK, lrwork, iWORK, liwork, out info);
+            ManagedLapack<A>.Zheevd(jobz, uplo, n, A, W, WORK, lwork, RWORK, lrwork, iWORK, liwork, out info);
             // The optimal sizes are the larger of the minimum and what the eigensolver reported in
             // the first element of each work array.
             lwopt = Operations<A>.ToInt32.Invoke(Math<A>.Max(Operations<A>.FromInt32(lwopt), WORK[0].Re));
@@ -616,7 +616,7 @@ namespace Extreme
             //
             // Estimate the 1-norm of the inverse.
             //
-            safmin = ORB<A>.Dlamch("Safe minimum");
+            safmin = ManagedLapack<A>.Dlamch("Safe minimum");
             kase = 0;
             normin = MatrixNorm.OneNorm;
             while (true)
@@ -625,7 +625,7 @@ namespace Extreme
                 // WORK. Each pass applies inv(A) = inv(U)*inv(U') or inv(L')*inv(L), and kase == 0
                 // signals that ainvnm holds the estimate. The first n elements of WORK hold the
                 // vector and the rest hold scratch space.
-                ORB<A>.Zlacn2(n, WORK.From(n), WORK, ref ainvnm, ref kase, isave);
+                ManagedLapack<A>.Zlacn2(n, WORK.From(n), WORK, ref ainvnm, ref kase, isave);
                 if (kase == 0)
                 {
                     break;
@@ -633,7 +633,7 @@ namespace Extreme
                 if (upper)
                 {
                     // Multiply by inv(U').
-                    ORB<A>.Zlatbs(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose,
+                    ManagedLapack<A>.Zlatbs(MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scalel, RWORK, out info);
                     // Only the second solve receives OneNorm. The value is constant here, so both
                     // solves get the same flag.
@@ -641,7 +641,7 @@ namespace Extreme
                     //
                     // Multiply by inv(U).
                     //
-                    ORB<A>.Zlatbs(MatrixTriangle.Upper, TransposeOperation.None,
+                    ManagedLapack<A>.Zlatbs(MatrixTriangle.Upper, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scaleu, RWORK, out info);
                 }
                 else
@@ -649,13 +649,13 @@ namespace Extreme
                     //
                     // Multiply by inv(L).
                     //
-                    ORB<A>.Zlatbs(MatrixTriangle.Lower, TransposeOperation.None,
+                    ManagedLapack<A>.Zlatbs(MatrixTriangle.Lower, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scalel, RWORK, out info);
                     normin = MatrixNorm.OneNorm;
                     //
                     // Multiply by inv(L').
                     //
-                    ORB<A>.Zlatbs(MatrixTriangle.Lower, TransposeOperation.ConjugateTranspose,
+                    ManagedLapack<A>.Zlatbs(MatrixTriangle.Lower, TransposeOperation.ConjugateTranspose,
                         MatrixDiagonal.NonUnitDiagonal, normin, n, kd, AB, WORK, out scaleu, RWORK, out info);
                 }
                 //
@@ -669,7 +669,7 @@ namespace Extreme
                     {
                         return;
                     }
-                    ORB<A>.Zdrscl(n, scale, WORK);
+                    ManagedLapack<A>.Zdrscl(n, scale, WORK);
                 }
             }
 
@@ -771,10 +771,10 @@ namespace Extreme
                         // The row inside the band is conjugated so that the Hermitian rank-1
                         // update sees it as a column. It is conjugated back afterwards, so the
                         // stored row keeps its row form.
-                        ORB<A>.Zlacgv(kn, AB.VectorFrom(kd - 1, j + 1, kld));
+                        ManagedLapack<A>.Zlacgv(kn, AB.VectorFrom(kd - 1, j + 1, kld));
                         linearOps.HermitianRankUpdate(MatrixTriangle.Upper, kn, Operations<A>.Negate(one), AB.VectorFrom(kd - 1, j + 1, kld),
                             AB.From(kd, j + 1, kld));
-                        ORB<A>.Zlacgv(kn, AB.VectorFrom(kd - 1, j + 1, kld));
+                        ManagedLapack<A>.Zlacgv(kn, AB.VectorFrom(kd - 1, j + 1, kld));
                     }
                 }
             }

@@ -5,7 +5,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Estimates the reciprocal condition number of a banded triangular matrix in the chosen

@@ -3,7 +3,7 @@ using Extreme.Mathematics;
 using Extreme.Mathematics.LinearAlgebra.Implementation;
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         public static void Dlahqr(bool wantT, bool wantZ, int size, int low, int high, Extreme.Collections.Array2D<A> h, Extreme.Collections.Array1D<A> realParts, Extreme.Collections.Array1D<A> imaginaryParts, int zLow, int zHigh, Extreme.Collections.Array2D<A> z, out int info)
         {
@@ -84,10 +84,10 @@ namespace Extreme
             }
             activeSize = high - low + 1;
             zRows = zHigh - zLow + 1;
-            safeMin = ORB<A>.Dlamch("SAFE MINIMUM");
+            safeMin = ManagedLapack<A>.Dlamch("SAFE MINIMUM");
             safeMax = Operations<A>.Divide(one, safeMin);
-            ORB<A>.Dlabad(ref safeMin, ref safeMax);
-            ulp = ORB<A>.Dlamch("PRECISION");
+            ManagedLapack<A>.Dlabad(ref safeMin, ref safeMax);
+            ulp = ManagedLapack<A>.Dlamch("PRECISION");
             // smallNum is safeMin scaled by activeSize / ulp. It is the floor below which a
             // subdiagonal entry is treated as zero whatever its neighbours are.
             smallNum = Operations<A>.Multiply(safeMin, Operations<A>.Divide(Operations<A>.FromInt32(activeSize), ulp));
@@ -295,7 +295,7 @@ namespace Extreme
                             // k-1. The update then pushes that bulge one row down.
                             linearAlgebra.Copy(reflectorSize, (ArraySlice<A>)h.ColumnFrom(k, k - 1), (ArraySlice<A>)reflector);
                         }
-                        ORB<A>.Dlarfg(reflectorSize, ref reflector.Values[reflector.GetIndex(0)], reflector.From(1, 1), out t1);
+                        ManagedLapack<A>.Dlarfg(reflectorSize, ref reflector.Values[reflector.GetIndex(0)], reflector.From(1, 1), out t1);
                         if (k > m)
                         {
                             // The bulge below the subdiagonal is cleared explicitly. The reflector
@@ -401,7 +401,7 @@ namespace Extreme
                     ref A realPart1Ref = ref realParts.Values[realParts.GetIndex(i - 1)];
                     ref A imaginaryPart1Ref = ref imaginaryParts.Values[imaginaryParts.GetIndex(i - 1)];
                     ref A realPart2Ref = ref realParts.Values[realParts.GetIndex(i)];
-                    ORB<A>.Dlanv2(ref h11Ref, ref h12Ref, ref h21Ref, ref h22Ref, out realPart1Ref, out imaginaryPart1Ref, out realPart2Ref, out imaginaryParts.Values[imaginaryParts.GetIndex(i)], out cosine, out sine);
+                    ManagedLapack<A>.Dlanv2(ref h11Ref, ref h12Ref, ref h21Ref, ref h22Ref, out realPart1Ref, out imaginaryPart1Ref, out realPart2Ref, out imaginaryParts.Values[imaginaryParts.GetIndex(i)], out cosine, out sine);
                     // The rotation from the 2x2 step must also be applied to the rest of rows i-1,
                     // i and columns i-1, i, so the full Schur form stays consistent.
                     if (wantT)

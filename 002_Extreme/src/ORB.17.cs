@@ -6,7 +6,7 @@ using System;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         public static void Dlartg(A a, A b, out A c, out A k, out A l)
         {
@@ -25,13 +25,13 @@ namespace Extreme
             var safeMin2 = Operations<A>.Zero;
             var safeMax2 = Operations<A>.Zero;
             var scale = Operations<A>.Zero;
-            safeMin = ORB<A>.Dlamch('S');
-            eps = ORB<A>.Dlamch('E');
+            safeMin = ManagedLapack<A>.Dlamch('S');
+            eps = ManagedLapack<A>.Dlamch('E');
             // safeMin2 is a power of the base, so scaling by it or by its reciprocal changes only
             // the exponent and adds no rounding error. The exponent is half of log(safeMin/eps) in
             // that base. With base 2 and safeMin/eps equal to 2^-100, safeMin2 would be 2^-50.
-            safeMin2 = Math<A>.Pow(ORB<A>.Dlamch('B'), Operations<A>.ToInt32((Operations<A>.Divide(Operations<A>.Divide(
-                Operations<A>.Log(Operations<A>.Divide(safeMin, eps)), Operations<A>.Log(ORB<A>.Dlamch('B'))), two))));
+            safeMin2 = Math<A>.Pow(ManagedLapack<A>.Dlamch('B'), Operations<A>.ToInt32((Operations<A>.Divide(Operations<A>.Divide(
+                Operations<A>.Log(Operations<A>.Divide(safeMin, eps)), Operations<A>.Log(ManagedLapack<A>.Dlamch('B'))), two))));
             safeMax2 = Operations<A>.Divide(one, safeMin2);
             // A zero second part needs no rotation: the identity (c=1, k=0) already gives l=a,
             // even when a is zero too.
@@ -186,8 +186,8 @@ namespace Extreme
             // An empty size returns at once, with q, u and v all zero and s untouched.
             if (k == 0 || l == 0)
                 return;
-            eps = ORB<A>.Dlamch('P');
-            smallNumber = Operations<A>.Divide(ORB<A>.Dlamch('S'), eps);
+            eps = ManagedLapack<A>.Dlamch('P');
+            smallNumber = Operations<A>.Divide(ManagedLapack<A>.Dlamch('S'), eps);
             sign = Operations<A>.FromInt32(c);
             // kind = 2k + l - 3 gives 0 for (1,1), 1 for (1,2), 2 for (2,1) and 3 for (2,2). Any
             // other value takes the scalar path.
@@ -409,7 +409,7 @@ namespace Extreme
                     ArraySlice<A> rowJ = system.Row(j);
                     columnI[j] = Operations<A>.Divide(columnI[j], columnI[i]);
                     rhs[j] = Operations<A>.Subtract(rhs[j], Operations<A>.Multiply(columnI[j], rhs[i]));
-                    KRB<A>.AddScaled(3 - i, rowJ.From(i + 1), Operations<A>.Negate(columnI[j]), rowI.From(i + 1));
+                    BlasVectorKernels<A>.AddScaled(3 - i, rowJ.From(i + 1), Operations<A>.Negate(columnI[j]), rowI.From(i + 1));
                 }
             }
             if (Operations<A>.LessThan(Operations<A>.Abs(system[3, 3]), minimum))

@@ -3,7 +3,7 @@ using Extreme.Collections;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         public static void Dlaqr5(bool wantT, bool wantZ, int accumulateMode, int order, int top, int bottom, int shiftCount, Array1D<A> realShifts, Array1D<A> imaginaryShifts, Array2D<A> h, int zLow, int zHigh, Array2D<A> zMatrix, Array2D<A> reflectors, Array2D<A> accumulator, int verticalBlockSize, Array2D<A> verticalWork, int horizontalBlockSize, Array2D<A> horizontalWork)
         {
@@ -90,10 +90,10 @@ namespace Extreme
             // realShifts[4] is never used.
             evenShifts = shiftCount - shiftCount % 2;
 
-            safeMinimum = ORB<A>.Dlamch("SAFE MINIMUM");
+            safeMinimum = ManagedLapack<A>.Dlamch("SAFE MINIMUM");
             safeMaximum = Mathematics.Operations<A>.Divide(one, safeMinimum);
-            ORB<A>.Dlabad(ref safeMinimum, ref safeMaximum);
-            ulp = ORB<A>.Dlamch("PRECISION");
+            ManagedLapack<A>.Dlabad(ref safeMinimum, ref safeMaximum);
+            ulp = ManagedLapack<A>.Dlamch("PRECISION");
             // Threshold under which a subdiagonal entry counts as negligible whatever its
             // neighbours are. It grows with the order, so larger matrices deflate a little sooner.
             smallNumber = Mathematics.Operations<A>.Multiply(safeMinimum, Mathematics.Operations<A>.Divide(Mathematics.Operations<A>.FromInt32(order), ulp));
@@ -128,7 +128,7 @@ namespace Extreme
 
                 if (accumulate)
                 {
-                    ORB<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, kdu, kdu, zero, one, accumulator);
+                    ManagedLapack<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, kdu, kdu, zero, one, accumulator);
                 }
 
                 // Outer loop over positions along diagonal
@@ -167,10 +167,10 @@ namespace Extreme
 
                         if (k + 1 == top - 1)
                         {
-                            ORB<A>.Dlaqr1(3, h.From(top - 1, top - 1), realShifts[2 * (bulge + 1) - 2], imaginaryShifts[2 * (bulge + 1) - 2],
+                            ManagedLapack<A>.Dlaqr1(3, h.From(top - 1, top - 1), realShifts[2 * (bulge + 1) - 2], imaginaryShifts[2 * (bulge + 1) - 2],
                               realShifts[2 * (bulge + 1) - 1], imaginaryShifts[2 * (bulge + 1) - 1], reflectors.Column(bulge));
                             alpha = reflectors[0, bulge];
-                            ORB<A>.Dlarfg(3, ref alpha, reflectors.ColumnFrom(1, bulge),
+                            ManagedLapack<A>.Dlarfg(3, ref alpha, reflectors.ColumnFrom(1, bulge),
                               out reflectors.Values[reflectors.GetIndex(0, bulge)]);
 
                             // Continuing along diagonal (Case for all but the first in the
@@ -182,7 +182,7 @@ namespace Extreme
                             beta = h[k + 1, k];
                             reflectors[1, bulge] = h[k + 2, k];
                             reflectors[2, bulge] = h[k + 3, k];
-                            ORB<A>.Dlarfg(3, ref beta, reflectors.ColumnFrom(1, bulge),
+                            ManagedLapack<A>.Dlarfg(3, ref beta, reflectors.ColumnFrom(1, bulge),
                               out reflectors.Values[reflectors.GetIndex(0, bulge)]);
 
                             // Apply rotation to theta-hat 2x2 matrix
@@ -195,10 +195,10 @@ namespace Extreme
                             }
                             else
                             {
-                                ORB<A>.Dlaqr1(3, h.From(k + 1, k + 1), realShifts[2 * (bulge + 1) - 2], imaginaryShifts[2 * (bulge + 1) - 2],
+                                ManagedLapack<A>.Dlaqr1(3, h.From(k + 1, k + 1), realShifts[2 * (bulge + 1) - 2], imaginaryShifts[2 * (bulge + 1) - 2],
                                   realShifts[2 * (bulge + 1) - 1], imaginaryShifts[2 * (bulge + 1) - 1], vt);
                                 alpha = vt[0];
-                                ORB<A>.Dlarfg(3, ref alpha, vt.From(1, 1), out vt.Values[vt.GetIndex(0)]);
+                                ManagedLapack<A>.Dlarfg(3, ref alpha, vt.From(1, 1), out vt.Values[vt.GetIndex(0)]);
 
                                 // Compute temp1*(s2+temp2*s3)
 
@@ -244,17 +244,17 @@ namespace Extreme
                     {
                         if (k + 1 == top - 1)
                         {
-                            ORB<A>.Dlaqr1(2, h.From(k + 1, k + 1), realShifts[2 * (m22 + 1) - 2], imaginaryShifts[2 * (m22 + 1) - 2],
+                            ManagedLapack<A>.Dlaqr1(2, h.From(k + 1, k + 1), realShifts[2 * (m22 + 1) - 2], imaginaryShifts[2 * (m22 + 1) - 2],
                               realShifts[2 * (m22 + 1) - 1], imaginaryShifts[2 * (m22 + 1) - 1], reflectors.Column(m22));
                             beta = reflectors[0, m22];
-                            ORB<A>.Dlarfg(2, ref beta, reflectors.ColumnFrom(1, m22),
+                            ManagedLapack<A>.Dlarfg(2, ref beta, reflectors.ColumnFrom(1, m22),
                               out reflectors.Values[reflectors.GetIndex(0, m22)]);
                         }
                         else
                         {
                             beta = h[k + 1, k];
                             reflectors[1, m22] = h[k + 2, k];
-                            ORB<A>.Dlarfg(2, ref beta, reflectors.ColumnFrom(1, m22),
+                            ManagedLapack<A>.Dlarfg(2, ref beta, reflectors.ColumnFrom(1, m22),
                               out reflectors.Values[reflectors.GetIndex(0, m22)]);
                             h[k + 1, k] = beta;
                             h[k + 2, k] = zero;
@@ -537,7 +537,7 @@ namespace Extreme
                             linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.ConjugateTranspose, Mathematics.TransposeOperation.None,
                               nu, jLength, nu, one, accumulator.From(k1, k1), h.From(incol + k1, jColumn),
                               zero, horizontalWork);
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, nu, jLength, horizontalWork, h.From(incol + k1, jColumn));
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, nu, jLength, horizontalWork, h.From(incol + k1, jColumn));
                             jColumn = jColumn + horizontalBlockSize;
                         }
                         jRow = jTop - 1;
@@ -549,7 +549,7 @@ namespace Extreme
                             linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.None, Mathematics.TransposeOperation.None,
                               jLength, nu, nu, one, h.From(jRow, incol + k1), accumulator.From(k1, k1),
                               zero, verticalWork);
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, nu, verticalWork, h.From(jRow, incol + k1));
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, nu, verticalWork, h.From(jRow, incol + k1));
                             jRow = jRow + verticalBlockSize;
                         }
                         if (wantZ)
@@ -561,7 +561,7 @@ namespace Extreme
                                 linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.None, Mathematics.TransposeOperation.None,
                                   jLength, nu, nu, one, zMatrix.From(jRow, incol + k1), accumulator.From(k1, k1),
                                   zero, verticalWork);
-                                ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, nu, verticalWork, zMatrix.From(jRow, incol + k1));
+                                ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, nu, verticalWork, zMatrix.From(jRow, incol + k1));
                                 jRow = jRow + verticalBlockSize;
                             }
                         }
@@ -581,40 +581,40 @@ namespace Extreme
                         while (horizontalBlockSize > 0 ? jColumn <= jBottom - 1 : jColumn >= jBottom - 1)
                         {
                             jLength = Math.Min(horizontalBlockSize, jBottom - jColumn);
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, knz, jLength, h.From(incol + j2, jColumn), horizontalWork.From(kzs, 0));
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, knz, jLength, h.From(incol + j2, jColumn), horizontalWork.From(kzs, 0));
                             // The first kzs rows of the work block are set to zero before the
                             // triangular product adds into them.
-                            ORB<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, kzs, jLength, zero, zero, horizontalWork);
+                            ManagedLapack<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, kzs, jLength, zero, zero, horizontalWork);
                             linearAlgebra.TriangularMultiplyInPlace(Mathematics.MatrixOperationSide.Left, Mathematics.MatrixTriangle.Upper, Mathematics.TransposeOperation.ConjugateTranspose, Mathematics.MatrixDiagonal.NonUnitDiagonal,
                               knz, jLength, one, accumulator.From(j2, kzs), horizontalWork.From(kzs, 0));
                             linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.ConjugateTranspose, Mathematics.TransposeOperation.None,
                               i2, jLength, j2, one, accumulator, h.From(incol, jColumn), one, horizontalWork);
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, j2, jLength, h.From(incol, jColumn), horizontalWork.From(i2, 0));
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, j2, jLength, h.From(incol, jColumn), horizontalWork.From(i2, 0));
                             linearAlgebra.TriangularMultiplyInPlace(Mathematics.MatrixOperationSide.Left, Mathematics.MatrixTriangle.Lower, Mathematics.TransposeOperation.ConjugateTranspose, Mathematics.MatrixDiagonal.NonUnitDiagonal,
                               j2, jLength, one, accumulator.From(0, i2), horizontalWork.From(i2, 0));
                             linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.ConjugateTranspose, Mathematics.TransposeOperation.None,
                               i4 - i2, jLength, j4 - j2, one, accumulator.From(j2, i2),
                               h.From(incol + j2, jColumn), one, horizontalWork.From(i2, 0));
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, kdu, jLength, horizontalWork, h.From(incol, jColumn));
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, kdu, jLength, horizontalWork, h.From(incol, jColumn));
                             jColumn = jColumn + horizontalBlockSize;
                         }
                         jRow = jTop - 1;
                         while (verticalBlockSize > 0 ? jRow <= Math.Max(incol, top) - 2 : jRow >= Math.Max(incol, top) - 2)
                         {
                             jLength = Math.Min(verticalBlockSize, Math.Max(incol, top) - jRow - 1);
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, knz, h.From(jRow, incol + j2), verticalWork.From(0, kzs));
-                            ORB<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, jLength, kzs, zero, zero, verticalWork);
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, knz, h.From(jRow, incol + j2), verticalWork.From(0, kzs));
+                            ManagedLapack<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, jLength, kzs, zero, zero, verticalWork);
                             linearAlgebra.TriangularMultiplyInPlace(Mathematics.MatrixOperationSide.Right, Mathematics.MatrixTriangle.Upper, Mathematics.TransposeOperation.None, Mathematics.MatrixDiagonal.NonUnitDiagonal,
                               jLength, knz, one, accumulator.From(j2, kzs), verticalWork.From(0, kzs));
                             linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.None, Mathematics.TransposeOperation.None,
                               jLength, i2, j2, one, h.From(jRow, incol), accumulator, one, verticalWork);
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, j2, h.From(jRow, incol), verticalWork.From(0, i2));
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, j2, h.From(jRow, incol), verticalWork.From(0, i2));
                             linearAlgebra.TriangularMultiplyInPlace(Mathematics.MatrixOperationSide.Right, Mathematics.MatrixTriangle.Lower, Mathematics.TransposeOperation.None, Mathematics.MatrixDiagonal.NonUnitDiagonal,
                               jLength, i4 - i2, one, accumulator.From(0, i2), verticalWork.From(0, i2));
                             linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.None, Mathematics.TransposeOperation.None,
                               jLength, i4 - i2, j4 - j2, one, h.From(jRow, incol + j2),
                               accumulator.From(j2, i2), one, verticalWork.From(0, i2));
-                            ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, kdu, verticalWork, h.From(jRow, incol));
+                            ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, kdu, verticalWork, h.From(jRow, incol));
                             jRow = jRow + verticalBlockSize;
                         }
                         if (wantZ)
@@ -623,18 +623,18 @@ namespace Extreme
                             while (verticalBlockSize > 0 ? jRow <= zHigh - 1 : jRow >= zHigh - 1)
                             {
                                 jLength = Math.Min(verticalBlockSize, zHigh - jRow);
-                                ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, knz, zMatrix.From(jRow, incol + j2), verticalWork.From(0, kzs));
-                                ORB<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, jLength, kzs, zero, zero, verticalWork);
+                                ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, knz, zMatrix.From(jRow, incol + j2), verticalWork.From(0, kzs));
+                                ManagedLapack<A>.Dlaset(Mathematics.MatrixTriangle.UpperAndLower, jLength, kzs, zero, zero, verticalWork);
                                 linearAlgebra.TriangularMultiplyInPlace(Mathematics.MatrixOperationSide.Right, Mathematics.MatrixTriangle.Upper, Mathematics.TransposeOperation.None, Mathematics.MatrixDiagonal.NonUnitDiagonal,
                                   jLength, knz, one, accumulator.From(j2, kzs), verticalWork.From(0, kzs));
                                 linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.None, Mathematics.TransposeOperation.None, jLength, i2, j2, one, zMatrix.From(jRow, incol),
                                   accumulator, one, verticalWork);
-                                ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, j2, zMatrix.From(jRow, incol), verticalWork.From(0, i2));
+                                ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, j2, zMatrix.From(jRow, incol), verticalWork.From(0, i2));
                                 linearAlgebra.TriangularMultiplyInPlace(Mathematics.MatrixOperationSide.Right, Mathematics.MatrixTriangle.Lower, Mathematics.TransposeOperation.None, Mathematics.MatrixDiagonal.NonUnitDiagonal,
                                   jLength, i4 - i2, one, accumulator.From(0, i2), verticalWork.From(0, i2));
                                 linearAlgebra.MultiplyAndAddInPlace(Mathematics.TransposeOperation.None, Mathematics.TransposeOperation.None,
                                   jLength, i4 - i2, j4 - j2, one, zMatrix.From(jRow, incol + j2), accumulator.From(j2, i2), one, verticalWork.From(0, i2));
-                                ORB<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, kdu, verticalWork, zMatrix.From(jRow, incol));
+                                ManagedLapack<A>.Dlacpy(Mathematics.MatrixTriangle.UpperAndLower, jLength, kdu, verticalWork, zMatrix.From(jRow, incol));
                                 jRow = jRow + verticalBlockSize;
                             }
                         }

@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Multishift QR iteration with aggressive early deflation (DLAQR4).
@@ -58,7 +58,7 @@ namespace Extreme
                 lwkopt = 1;
                 if (lwork != -1)
                 {
-                    ORB<A>.Dlahqr(wantt, wantz, n, ilo, ihi, h, wr, wi, iloz, ihiz, z, out info);
+                    ManagedLapack<A>.Dlahqr(wantt, wantz, n, ilo, ihi, h, wr, wi, iloz, ihiz, z, out info);
                 }
             }
             else
@@ -83,7 +83,7 @@ namespace Extreme
                 }
 
                 // ==== NWR = recommended deflation window size ====
-                int nwr = ORB<A>.Ilaenv(13, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                int nwr = ManagedLapack<A>.Ilaenv(13, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 // Keep the window at least 2 wide and never more than (n-1)/3, so the window, its
                 // work arrays and the shift area all fit inside H. With n = 30 the cap is 9.
                 nwr = System.Math.Max(2, nwr);
@@ -92,7 +92,7 @@ namespace Extreme
                 nwr = System.Math.Min(ihi - ilo + 1, System.Math.Min((n - 1) / 3, nwr));
 
                 // ==== NSR = recommended number of simultaneous shifts ====
-                int nsr = ORB<A>.Ilaenv(15, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                int nsr = ManagedLapack<A>.Ilaenv(15, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 nsr = System.Math.Min(nsr, System.Math.Min((n + 6) / 9, ihi - ilo));
                 // Shifts are used in pairs, so an odd count is rounded down and at least 2 are
                 // kept. With nsr = 7 this gives 6; with nsr = 1 it gives 2.
@@ -102,7 +102,7 @@ namespace Extreme
                 int ls, ld;
                 // Workspace query only (lwork = -1). H is passed as a dummy for the V, T and WV
                 // arrays because nothing is written apart from work[0].
-                ORB<A>.Dlaqr2(wantt, wantz, n, ilo, ihi, nwr + 1, h, iloz, ihiz, z, out ls, out ld, wr, wi, h, n, h, n, h, work, -1);
+                ManagedLapack<A>.Dlaqr2(wantt, wantz, n, ilo, ihi, nwr + 1, h, iloz, ihiz, z, out ls, out ld, wr, wi, h, n, h, n, h, work, -1);
 
                 // ==== Optimal workspace ====
                 lwkopt = System.Math.Max(3 * nsr / 2, Operations<A>.ToInt32.Invoke(work[0]));
@@ -116,13 +116,13 @@ namespace Extreme
                 }
 
                 // ==== Crossover point and deflation thresholds ====
-                int nmin = ORB<A>.Ilaenv(12, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                int nmin = ManagedLapack<A>.Ilaenv(12, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 // The crossover below which the small-matrix path is used is held at 11 or more,
                 // the same bound that chose the double-shift routine above.
                 nmin = System.Math.Max(11, nmin);
-                int nibble = ORB<A>.Ilaenv(14, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                int nibble = ManagedLapack<A>.Ilaenv(14, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 nibble = System.Math.Max(0, nibble);
-                int kacc22 = ORB<A>.Ilaenv(16, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
+                int kacc22 = ManagedLapack<A>.Ilaenv(16, "DLAQR4", jbcmpz, n, ilo, ihi, lwork);
                 kacc22 = System.Math.Max(0, kacc22);
                 // kacc22 is clamped to 0..2, the only modes the sweep accepts.
                 kacc22 = System.Math.Min(2, kacc22);
@@ -234,7 +234,7 @@ namespace Extreme
                     int nve = n - nw - kwv;
 
                     // ==== Aggressive early deflation ====
-                    ORB<A>.Dlaqr2(wantt, wantz, n, ktop, kbot + 1, nw, h, iloz, ihiz, z, out ls, out ld, wr, wi, h.From(kv, 0), nho, h.From(kv, kt), nve, h.From(kwv, 0), work, lwork);
+                    ManagedLapack<A>.Dlaqr2(wantt, wantz, n, ktop, kbot + 1, nw, h, iloz, ihiz, z, out ls, out ld, wr, wi, h.From(kv, 0), nho, h.From(kv, kt), nve, h.From(kwv, 0), work, lwork);
 
                     // ==== Adjust KBOT accounting for new deflations ====
                     kbot -= ld;
@@ -268,7 +268,7 @@ namespace Extreme
                                 bb = ss;
                                 cc = Operations<A>.Multiply(wilk2, ss);
                                 dd = aa;
-                                ORB<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wr.Values[wr.GetIndex(i - 1)], out wi.Values[wi.GetIndex(i - 1)],
+                                ManagedLapack<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wr.Values[wr.GetIndex(i - 1)], out wi.Values[wi.GetIndex(i - 1)],
                                     out wr.Values[wr.GetIndex(i)], out wi.Values[wi.GetIndex(i)], out cs, out sn);
                             }
                             // The block is one row shorter than ns. Both entries get the real
@@ -291,9 +291,9 @@ namespace Extreme
                                 // held in the free bottom rows of H.
                                 ks = kbot - ns + 1;
                                 kt = n - ns;
-                                ORB<A>.Dlacpy(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
+                                ManagedLapack<A>.Dlacpy(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
                                 int inf;
-                                ORB<A>.Dlahqr(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, out inf);
+                                ManagedLapack<A>.Dlahqr(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, out inf);
                                 // If QR fails, the first inf entries are not valid. Skip them.
                                 ks += inf;
 
@@ -304,7 +304,7 @@ namespace Extreme
                                     cc = h[kbot, kbot - 1];
                                     bb = h[kbot - 1, kbot];
                                     dd = h[kbot, kbot];
-                                    ORB<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wr.Values[wr.GetIndex(kbot - 1)], out wi.Values[wi.GetIndex(kbot - 1)],
+                                    ManagedLapack<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wr.Values[wr.GetIndex(kbot - 1)], out wi.Values[wi.GetIndex(kbot - 1)],
                                         out wr.Values[wr.GetIndex(kbot)], out wi.Values[wi.GetIndex(kbot)], out cs, out sn);
                                     ks = kbot - 1;
                                 }
@@ -402,7 +402,7 @@ namespace Extreme
                         nho = n - kdu - kdu - 3;
                         kwv = kdu + 3;
                         nve = n - kdu - kwv;
-                        ORB<A>.Dlaqr5(wantt, wantz, kacc22, n, ktop, kbot + 1, ns, wr.From(ks), wi.From(ks), h, iloz, ihiz, z,
+                        ManagedLapack<A>.Dlaqr5(wantt, wantz, kacc22, n, ktop, kbot + 1, ns, wr.From(ks), wi.From(ks), h, iloz, ihiz, z,
                             work.AsArray2DFrom(0, 3), h.From(ku, 0), nve, h.From(kwv, 0), nho, h.From(ku, kwh));
                     }
 
@@ -510,15 +510,15 @@ namespace Extreme
             else
             {
                 // ==== Workspace query call to DGEHRD ====
-                ORB<A>.Dgehrd(jwLast + 1, 1, jwLast, t, work, work, -1, out info);
+                ManagedLapack<A>.Dgehrd(jwLast + 1, 1, jwLast, t, work, work, -1, out info);
                 int lwk1 = Operations<A>.ToInt32.Invoke(work[0]);
 
                 // ==== Workspace query call to DORMHR ====
-                ORB<A>.Dormhr(MatrixOperationSide.Right, TransposeOperation.None, jwLast + 1, jwLast + 1, 1, jwLast, t, work, v, work, -1, out info);
+                ManagedLapack<A>.Dormhr(MatrixOperationSide.Right, TransposeOperation.None, jwLast + 1, jwLast + 1, 1, jwLast, t, work, v, work, -1, out info);
                 int lwk2 = Operations<A>.ToInt32.Invoke(work[0]);
 
                 // ==== Workspace query call to DLAQR4 ====
-                ORB<A>.Dlaqr4(true, true, jwLast + 1, 1, jwLast + 1, t, sr, si, 1, jwLast + 1, v, work, -1, out infqr);
+                ManagedLapack<A>.Dlaqr4(true, true, jwLast + 1, 1, jwLast + 1, t, sr, si, 1, jwLast + 1, v, work, -1, out infqr);
                 int lwk3 = Operations<A>.ToInt32.Invoke(work[0]);
 
                 // ==== Optimal workspace ====
@@ -550,12 +550,12 @@ namespace Extreme
 
             // ==== Machine constants ====
 
-            safmin = ORB<A>.Dlamch("SAFE MINIMUM");
+            safmin = ManagedLapack<A>.Dlamch("SAFE MINIMUM");
             safmax = Operations<A>.Divide(one, safmin);
             // Adjusts the range so that safmin*safmax stays representable on machines where
             // 1/safmin overflows.
-            ORB<A>.Dlabad(ref safmin, ref safmax);
-            ulp = ORB<A>.Dlamch("PRECISION");
+            ManagedLapack<A>.Dlabad(ref safmin, ref safmax);
+            ulp = ManagedLapack<A>.Dlamch("PRECISION");
             // smlnum scales with n/ulp, so a tiny spike counts as negligible against sizes near
             // underflow.
             smlnum = Operations<A>.Multiply(safmin, Operations<A>.Divide(Operations<A>.FromInt32(n), ulp));
@@ -598,20 +598,20 @@ namespace Extreme
             }
 
             // ==== Convert to spike-triangular form ====
-            ORB<A>.Dlacpy(MatrixTriangle.Upper, jwLast + 1, jwLast + 1, h.From(kwtop, kwtop), t);
+            ManagedLapack<A>.Dlacpy(MatrixTriangle.Upper, jwLast + 1, jwLast + 1, h.From(kwtop, kwtop), t);
             linearAlgebra.Copy(jwLast, h.VectorFrom(kwtop + 1, kwtop, ldh + 1), t.VectorFrom(1, 0, ldt + 1));
-            ORB<A>.Dlaset(MatrixTriangle.Both, jwLast + 1, jwLast + 1, zero, one, v);
+            ManagedLapack<A>.Dlaset(MatrixTriangle.Both, jwLast + 1, jwLast + 1, zero, one, v);
 
-            nmin = ORB<A>.Ilaenv(12, "DLAQR3", "SV", jwLast + 1, 1, jwLast + 1, lwork);
+            nmin = ManagedLapack<A>.Ilaenv(12, "DLAQR3", "SV", jwLast + 1, 1, jwLast + 1, lwork);
             if (jwLast + 1 > nmin)
             {
                 // A large window uses this recursive multishift routine; a small one uses the
                 // double-shift routine.
-                ORB<A>.Dlaqr4(true, true, jwLast + 1, 1, jwLast + 1, t, sr.From(kwtop), si.From(kwtop), 1, jwLast + 1, v, work, lwork, out infqr);
+                ManagedLapack<A>.Dlaqr4(true, true, jwLast + 1, 1, jwLast + 1, t, sr.From(kwtop), si.From(kwtop), 1, jwLast + 1, v, work, lwork, out infqr);
             }
             else
             {
-                ORB<A>.Dlahqr(true, true, jwLast + 1, 1, jwLast + 1, t, sr.From(kwtop), si.From(kwtop), 1, jwLast + 1, v, out infqr);
+                ManagedLapack<A>.Dlahqr(true, true, jwLast + 1, 1, jwLast + 1, t, sr.From(kwtop), si.From(kwtop), 1, jwLast + 1, v, out infqr);
             }
 
             // ==== Clear the margin below the diagonal ====
@@ -664,7 +664,7 @@ namespace Extreme
                         ifst = ns;
                         // Move the block up to position ilst so that the next candidate reaches
                         // the bottom. The order of T and V is kept in step.
-                        ORB<A>.Dtrexc('V', jwLast + 1, t, v, ref ifst, ref ilst, work, out info);
+                        ManagedLapack<A>.Dtrexc('V', jwLast + 1, t, v, ref ifst, ref ilst, work, out info);
                         ilst++;
                     }
                 }
@@ -687,7 +687,7 @@ namespace Extreme
                     {
                         // ==== Undeflatable pair: move it up out of the way ====
                         ifst = ns;
-                        ORB<A>.Dtrexc('V', jwLast + 1, t, v, ref ifst, ref ilst, work, out info);
+                        ManagedLapack<A>.Dtrexc('V', jwLast + 1, t, v, ref ifst, ref ilst, work, out info);
                         ilst += 2;
                     }
                 }
@@ -762,7 +762,7 @@ namespace Extreme
                             sorted = false;
                             ifst = i + 1;
                             ilst = k + 1;
-                            ORB<A>.Dtrexc('V', jwLast + 1, t, v, ref ifst, ref ilst, work, out info);
+                            ManagedLapack<A>.Dtrexc('V', jwLast + 1, t, v, ref ifst, ref ilst, work, out info);
                             if (info == 0)
                             {
                                 // After a successful swap, the moved block ends just before ilst.
@@ -814,7 +814,7 @@ namespace Extreme
                     cc = t[i, i - 1];
                     bb = t[i - 1, i];
                     dd = t[i, i];
-                    ORB<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out sr.Values[sr.GetIndex(kwtop + i - 1)], out si.Values[si.GetIndex(kwtop + i - 1)],
+                    ManagedLapack<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out sr.Values[sr.GetIndex(kwtop + i - 1)], out si.Values[si.GetIndex(kwtop + i - 1)],
                         out sr.Values[sr.GetIndex(kwtop + i)], out si.Values[si.GetIndex(kwtop + i)], out cs, out sn);
                     i -= 2;
                 }
@@ -831,20 +831,20 @@ namespace Extreme
                     beta = work[0];
                     // A Householder reflector maps the spike to a multiple of e1, so that T and V
                     // become Hessenberg form again.
-                    ORB<A>.Dlarfg(ns, ref beta, (ArraySlice<A>)work.From(1), out tau);
+                    ManagedLapack<A>.Dlarfg(ns, ref beta, (ArraySlice<A>)work.From(1), out tau);
                     work[0] = one;
 
                     // Clears the lower part of T before the reflector is applied and T is reduced
                     // again.
-                    ORB<A>.Dlaset(MatrixTriangle.Lower, jwLast - 1, jwLast - 1, zero, zero, t.From(2, 0));
+                    ManagedLapack<A>.Dlaset(MatrixTriangle.Lower, jwLast - 1, jwLast - 1, zero, zero, t.From(2, 0));
 
-                    ORB<A>.Dlarf(MatrixOperationSide.Left, ns, jwLast + 1, (ArraySlice<A>)work, tau, t, work.From(jwLast + 1));
-                    ORB<A>.Dlarf(MatrixOperationSide.Right, ns, ns, (ArraySlice<A>)work, tau, t, work.From(jwLast + 1));
-                    ORB<A>.Dlarf(MatrixOperationSide.Right, jwLast + 1, ns, (ArraySlice<A>)work, tau, v, work.From(jwLast + 1));
+                    ManagedLapack<A>.Dlarf(MatrixOperationSide.Left, ns, jwLast + 1, (ArraySlice<A>)work, tau, t, work.From(jwLast + 1));
+                    ManagedLapack<A>.Dlarf(MatrixOperationSide.Right, ns, ns, (ArraySlice<A>)work, tau, t, work.From(jwLast + 1));
+                    ManagedLapack<A>.Dlarf(MatrixOperationSide.Right, jwLast + 1, ns, (ArraySlice<A>)work, tau, v, work.From(jwLast + 1));
 
                     // The reflector is applied to T and V, and then only the leading ns columns
                     // are reduced to Hessenberg form. The deflated part stays triangular.
-                    ORB<A>.Dgehrd(jwLast + 1, 1, ns, t, work, work.From(jwLast + 1), lwork - jwLast - 1, out info);
+                    ManagedLapack<A>.Dgehrd(jwLast + 1, 1, ns, t, work, work.From(jwLast + 1), lwork - jwLast - 1, out info);
                 }
 
                 // ==== Copy updated reduced window into place ====
@@ -853,7 +853,7 @@ namespace Extreme
                     // The new entry above the window is s times v[0,0] from the reflected spike.
                     h[kwtop, kwtop - 1] = Operations<A>.Multiply(s, v[0, 0]);
                 }
-                ORB<A>.Dlacpy(MatrixTriangle.Upper, jwLast + 1, jwLast + 1, t, h.From(kwtop, kwtop));
+                ManagedLapack<A>.Dlacpy(MatrixTriangle.Upper, jwLast + 1, jwLast + 1, t, h.From(kwtop, kwtop));
                 linearAlgebra.Copy(jwLast, t.VectorFrom(1, 0, ldt + 1), h.VectorFrom(kwtop + 1, kwtop, ldh + 1));
 
                 // ==== Accumulate orthogonal matrix in order to update H and Z ====
@@ -863,7 +863,7 @@ namespace Extreme
                     {
                         // The Hessenberg reduction is folded into V, so V now holds the full
                         // window transform.
-                        ORB<A>.Dormhr(MatrixOperationSide.Right, TransposeOperation.None, jwLast + 1, ns, 1, ns, t, work, v, work.From(jwLast + 1), lwork - jwLast - 1, out info);
+                        ManagedLapack<A>.Dormhr(MatrixOperationSide.Right, TransposeOperation.None, jwLast + 1, ns, 1, ns, t, work, v, work.From(jwLast + 1), lwork - jwLast - 1, out info);
                     }
                 }
 
@@ -885,7 +885,7 @@ namespace Extreme
                 {
                     kln = System.Math.Min(nv, kwtop - krow);
                     linearAlgebra.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.None, kln, jwLast + 1, jwLast + 1, one, h.From(krow, kwtop), v, zero, wv);
-                    ORB<A>.Dlacpy(MatrixTriangle.Both, kln, jwLast + 1, wv, h.From(krow, kwtop));
+                    ManagedLapack<A>.Dlacpy(MatrixTriangle.Both, kln, jwLast + 1, wv, h.From(krow, kwtop));
                     krow += nv;
                 }
 
@@ -899,7 +899,7 @@ namespace Extreme
                     {
                         kln = System.Math.Min(nh, n - kcol);
                         linearAlgebra.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, TransposeOperation.None, jwLast + 1, kln, jwLast + 1, one, v, h.From(kwtop, kcol), zero, t);
-                        ORB<A>.Dlacpy(MatrixTriangle.Both, jwLast + 1, kln, t, h.From(kwtop, kcol));
+                        ManagedLapack<A>.Dlacpy(MatrixTriangle.Both, jwLast + 1, kln, t, h.From(kwtop, kcol));
                         kcol += nh;
                     }
                 }
@@ -913,7 +913,7 @@ namespace Extreme
                     {
                         kln = System.Math.Min(nv, ihiz - krow);
                         linearAlgebra.MultiplyAndAddInPlace(TransposeOperation.None, TransposeOperation.None, kln, jwLast + 1, jwLast + 1, one, z.From(krow, kwtop), v, zero, wv);
-                        ORB<A>.Dlacpy(MatrixTriangle.Both, kln, jwLast + 1, wv, z.From(krow, kwtop));
+                        ManagedLapack<A>.Dlacpy(MatrixTriangle.Both, kln, jwLast + 1, wv, z.From(krow, kwtop));
                         krow += nv;
                     }
                 }

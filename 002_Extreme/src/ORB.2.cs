@@ -5,7 +5,7 @@ using Extreme.Collections;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         // Applies a block of r reflectors stored in U, with triangular factor V,
         // to the l by m matrix B from the left or the right.
@@ -67,7 +67,7 @@ namespace Extreme
                             // B, which puts Work in the same orientation as B' for the triangular
                             // products that follow.
                             algebra.Copy(m, B.Row(k), Work.Column(k));
-                            ORB<A>.Zlacgv(m, Work.Column(k));
+                            ManagedLapack<A>.Zlacgv(m, Work.Column(k));
                         }
 
                         // Work = Work * tril(U1)
@@ -148,7 +148,7 @@ namespace Extreme
                             // l - r + k must stay within 0..l-1, so r <= l is required here as
                             // well.
                             algebra.Copy(m, B.Row(l - r + k), Work.Column(k));
-                            ORB<A>.Zlacgv(m, Work.Column(k));
+                            ManagedLapack<A>.Zlacgv(m, Work.Column(k));
                         }
 
                         // Work = Work * triu(U2)
@@ -234,7 +234,7 @@ namespace Extreme
                             // This copy and transpose step is shared by every left-side case, so
                             // all four left branches work on Work in B' orientation.
                             algebra.Copy(m, B.Row(k), Work.Column(k));
-                            ORB<A>.Zlacgv(m, Work.Column(k));
+                            ManagedLapack<A>.Zlacgv(m, Work.Column(k));
                         }
 
                         // Work = Work * triu(U1)'
@@ -313,7 +313,7 @@ namespace Extreme
                             // - r), a column offset, because the reflectors lie along the rows of
                             // U.
                             algebra.Copy(m, B.Row(l - r + k), Work.Column(k));
-                            ORB<A>.Zlacgv(m, Work.Column(k));
+                            ManagedLapack<A>.Zlacgv(m, Work.Column(k));
                         }
 
                         // Work = Work * tril(U2)'

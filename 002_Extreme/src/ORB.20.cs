@@ -5,7 +5,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
 
         /**
@@ -100,7 +100,7 @@ namespace Extreme
                 lwkopt = 1;
                 if (lwork != -1)
                 {
-                    ORB<A>.Dlahqr(wantt, wantz, n, ilo, ihi, h, wr, wi, iloz, ihiz, z, out info);
+                    ManagedLapack<A>.Dlahqr(wantt, wantz, n, ilo, ihi, h, wr, wi, iloz, ihiz, z, out info);
                 }
             }
             else
@@ -126,13 +126,13 @@ namespace Extreme
                 // with different selectors: 13 for the deflation window, 15 for the number of
                 // shifts, 12 for the crossover size, 14 for the nibble threshold and 16 for the
                 // accumulation mode.
-                nwr = ORB<A>.Ilaenv(13, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nwr = ManagedLapack<A>.Ilaenv(13, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 nwr = System.Math.Max(2, nwr);
                 // The deflation window is clamped to at least 2, to the active block size, and to
                 // a third of n, so that the window and its workspace strips carved from H fit
                 // beside each other. For n = 30 the window is at most 9.
                 nwr = System.Math.Min(ihi - ilo + 1, System.Math.Min((n - 1) / 3, nwr));
-                nsr = ORB<A>.Ilaenv(15, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nsr = ManagedLapack<A>.Ilaenv(15, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 // The shift count is kept even because shifts are applied in pairs, and is at
                 // least 2. For n = 30, (n + 6) / 9 gives 4 shifts at most.
                 nsr = System.Math.Min(nsr, System.Math.Min((n + 6) / 9, ihi - ilo));
@@ -140,18 +140,18 @@ namespace Extreme
                 // The deflation routine is called as a workspace query with lwork = -1, so it only
                 // writes its own optimal size into work[0]; the larger of that and 3*nsr/2 is the
                 // size reported.
-                ORB<A>.Dlaqr3(wantt, wantz, n, ilo, ihi, nwr + 1, h, iloz, ihiz, z, out ls, out ld, wr, wi, h, n, h, n, h, work, -1);
+                ManagedLapack<A>.Dlaqr3(wantt, wantz, n, ilo, ihi, nwr + 1, h, iloz, ihiz, z, out ls, out ld, wr, wi, h, n, h, n, h, work, -1);
                 lwkopt = System.Math.Max(3 * nsr / 2, Operations<A>.ToInt32(work[0]));
                 if (lwork == -1)
                 {
                     work[0] = Operations<A>.FromInt32(lwkopt);
                     return;
                 }
-                nmin = ORB<A>.Ilaenv(12, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nmin = ManagedLapack<A>.Ilaenv(12, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 nmin = System.Math.Max(11, nmin);
-                nibble = ORB<A>.Ilaenv(14, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                nibble = ManagedLapack<A>.Ilaenv(14, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 nibble = System.Math.Max(0, nibble);
-                kacc22 = ORB<A>.Ilaenv(16, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
+                kacc22 = ManagedLapack<A>.Ilaenv(16, "DLAQR0", jbcmpz, n, ilo, ihi, lwork);
                 kacc22 = System.Math.Max(0, kacc22);
                 kacc22 = System.Math.Min(2, kacc22);
                 // The maximum window and shift counts are also capped by lwork, so a smaller
@@ -247,7 +247,7 @@ namespace Extreme
                     nho = n - nw - kt - 1;
                     kwv = nw + 1;
                     nve = n - nw - kwv;
-                    ORB<A>.Dlaqr3(wantt, wantz, n, ktop, kbot + 1, nw, h, iloz, ihiz, z, out ls, out ld, wr, wi, h.From(kv, 0), nho, h.From(kv, kt), nve, h.From(kwv, 0), work, lwork);
+                    ManagedLapack<A>.Dlaqr3(wantt, wantz, n, ktop, kbot + 1, nw, h, iloz, ihiz, z, out ls, out ld, wr, wi, h.From(kv, 0), nho, h.From(kv, kt), nve, h.From(kwv, 0), work, lwork);
                     // ld eigenvalues deflated at the bottom; ls shifts were left over from the
                     // window's undeflated eigenvalues.
                     kbot -= ld;
@@ -275,7 +275,7 @@ namespace Extreme
                                 ref A wrFirst = ref wr.Values[wr.GetIndex(i - 1)];
                                 ref A wiFirst = ref wi.Values[wi.GetIndex(i - 1)];
                                 ref A wrSecond = ref wr.Values[wr.GetIndex(i)];
-                                ORB<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(i)], out cs, out sn);
+                                ManagedLapack<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(i)], out cs, out sn);
                                 i -= 2;
                             }
                             // With an odd count, the last leftover shift is taken from a diagonal
@@ -297,16 +297,16 @@ namespace Extreme
                             {
                                 ks = kbot - ns + 1;
                                 kt = n - ns;
-                                ORB<A>.Dlacpy(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
+                                ManagedLapack<A>.Dlacpy(MatrixTriangle.Both, ns, ns, h.From(ks, ks), h.From(kt, 0));
                                 // Large trailing submatrices use the recursive multishift routine;
                                 // smaller ones use the double-shift routine.
                                 if (ns > nmin)
                                 {
-                                    ORB<A>.Dlaqr4(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, work, lwork, out inf);
+                                    ManagedLapack<A>.Dlaqr4(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, work, lwork, out inf);
                                 }
                                 else
                                 {
-                                    ORB<A>.Dlahqr(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, out inf);
+                                    ManagedLapack<A>.Dlahqr(false, false, ns, 1, ns, h.From(kt, 0), wr.From(ks), wi.From(ks), 1, 1, zdum, out inf);
                                 }
                                 // inf counts eigenvalues that could not be computed, and the
                                 // shifts starting at ks skip past them.
@@ -322,7 +322,7 @@ namespace Extreme
                                     ref A wrFirst = ref wr.Values[wr.GetIndex(kbot - 1)];
                                     ref A wiFirst = ref wi.Values[wi.GetIndex(kbot - 1)];
                                     ref A wrSecond = ref wr.Values[wr.GetIndex(kbot)];
-                                    ORB<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(kbot)], out cs, out sn);
+                                    ManagedLapack<A>.Dlanv2(ref aa, ref bb, ref cc, ref dd, out wrFirst, out wiFirst, out wrSecond, out wi.Values[wi.GetIndex(kbot)], out cs, out sn);
                                     ks = kbot - 1;
                                 }
                             }
@@ -402,7 +402,7 @@ namespace Extreme
                         nho = n - kdu - kdu - 3;
                         kwv = kdu + 3;
                         nve = n - kdu - kwv;
-                        ORB<A>.Dlaqr5(wantt, wantz, kacc22, n, ktop, kbot + 1, ns, wr.From(ks), wi.From(ks), h, iloz, ihiz, z, work.AsArray2DFrom(0, 3), h.From(ku, 0), nve, h.From(kwv, 0), nho, h.From(ku, kwh));
+                        ManagedLapack<A>.Dlaqr5(wantt, wantz, kacc22, n, ktop, kbot + 1, ns, wr.From(ks), wi.From(ks), h, iloz, ihiz, z, work.AsArray2DFrom(0, 3), h.From(ku, 0), nve, h.From(kwv, 0), nho, h.From(ku, kwh));
                     }
                     // Any deflation resets the stagnation counter that drives the window growth
                     // and exceptional shifts.
@@ -529,13 +529,13 @@ namespace Extreme
             else
             {
                 // cfrom must be nonzero and not NaN, because the ratio cto/cfrom is applied.
-                if (Operations<A>.EqualTo(cfrom, zero) || ORB<A>.Disnan(cfrom))
+                if (Operations<A>.EqualTo(cfrom, zero) || ManagedLapack<A>.Disnan(cfrom))
                 {
                     info = -4;
                 }
                 else
                 {
-                    if (ORB<A>.Disnan(cto))
+                    if (ManagedLapack<A>.Disnan(cto))
                     {
                         info = -5;
                     }
@@ -603,7 +603,7 @@ namespace Extreme
             }
             // smlnum and bignum are the safe minimum and its reciprocal; scaling by either of them
             // never overflows.
-            smlnum = ORB<A>.Dlamch('S');
+            smlnum = ManagedLapack<A>.Dlamch('S');
             bignum = Operations<A>.Divide(one, smlnum);
             cfromc = cfrom;
             ctoc = cto;
@@ -662,7 +662,7 @@ namespace Extreme
                     for (; j < n; j++)
                     {
                         Array1D<A> column = matrix.Column(j);
-                        KRB<A>.Dscal(m, mul, column);
+                        BlasVectorKernels<A>.Dscal(m, mul, column);
                     }
                 }
                 else
@@ -676,7 +676,7 @@ namespace Extreme
                             // The lower triangle starts at the diagonal, so each column scales
                             // rows j to m-1. The upper Hessenberg case below scales one row past
                             // the diagonal.
-                            KRB<A>.Dscal(m - j, mul, column.From(j));
+                            BlasVectorKernels<A>.Dscal(m - j, mul, column.From(j));
                         }
                     }
                     else
@@ -687,7 +687,7 @@ namespace Extreme
                             for (; j < n; j++)
                             {
                                 Array1D<A> column = matrix.Column(j);
-                                KRB<A>.Dscal(System.Math.Min(j + 1, m), mul, column);
+                                BlasVectorKernels<A>.Dscal(System.Math.Min(j + 1, m), mul, column);
                             }
                         }
                         else
@@ -698,7 +698,7 @@ namespace Extreme
                                 for (; j < n; j++)
                                 {
                                     Array1D<A> column = matrix.Column(j);
-                                    KRB<A>.Dscal(System.Math.Min(j + 2, m), mul, column);
+                                    BlasVectorKernels<A>.Dscal(System.Math.Min(j + 2, m), mul, column);
                                 }
                             }
                             else
@@ -711,7 +711,7 @@ namespace Extreme
                                     for (; j < n; j++)
                                     {
                                         Array1D<A> column = matrix.Column(j);
-                                        KRB<A>.Dscal(System.Math.Min(k3, k4 - j - 1), mul, column);
+                                        BlasVectorKernels<A>.Dscal(System.Math.Min(k3, k4 - j - 1), mul, column);
                                     }
                                 }
                                 else
@@ -727,7 +727,7 @@ namespace Extreme
                                             // In upper band storage the diagonal is in row ku, and
                                             // early columns begin lower, where their band is cut
                                             // off at the top edge of the matrix.
-                                            KRB<A>.Dscal(k3 - System.Math.Max(k1 - j - 1, 1) + 1, mul, column.From(System.Math.Max(k1 - j - 1, 1) - 1));
+                                            BlasVectorKernels<A>.Dscal(k3 - System.Math.Max(k1 - j - 1, 1) + 1, mul, column.From(System.Math.Max(k1 - j - 1, 1) - 1));
                                         }
                                     }
                                     else
@@ -742,7 +742,7 @@ namespace Extreme
                                             for (; j < n; j++)
                                             {
                                                 Array1D<A> column = matrix.Column(j);
-                                                KRB<A>.Dscal(System.Math.Min(k3, k4 - j - 1) - System.Math.Max(k1 - j - 1, k2) + 1, mul, column.From(System.Math.Max(k1 - j - 1, k2) - 1));
+                                                BlasVectorKernels<A>.Dscal(System.Math.Min(k3, k4 - j - 1) - System.Math.Max(k1 - j - 1, k2) + 1, mul, column.From(System.Math.Max(k1 - j - 1, k2) - 1));
                                             }
                                         }
                                     }
@@ -790,9 +790,9 @@ namespace Extreme
             A ab = Math<A>.Max(Operations<A>.Abs(a), Operations<A>.Abs(b));
             cd = Math<A>.Max(Operations<A>.Abs(c), Operations<A>.Abs(d));
             s = Operations<A>.One;
-            ov = ORB<A>.Dlamch("Overflow threshold");
-            un = ORB<A>.Dlamch("Safe minimum");
-            eps = ORB<A>.Dlamch("Epsilon");
+            ov = ManagedLapack<A>.Dlamch("Overflow threshold");
+            un = ManagedLapack<A>.Dlamch("Safe minimum");
+            eps = ManagedLapack<A>.Dlamch("Epsilon");
             // be is 2/eps^2, used to lift tiny operands well away from underflow. The scaling
             // factor s carries the inverse adjustment, so the result is corrected at the end.
             be = Operations<A>.Divide(bs, Operations<A>.Multiply(eps, eps));
@@ -827,11 +827,11 @@ namespace Extreme
             // the imaginary part negated.
             if (Operations<A>.LessThanOrEqual(Operations<A>.Abs(d), Operations<A>.Abs(c)))
             {
-                ORB<A>.Dladiv1(ref aa, bb, cc, dd, out p, out q);
+                ManagedLapack<A>.Dladiv1(ref aa, bb, cc, dd, out p, out q);
             }
             else
             {
-                ORB<A>.Dladiv1(ref bb, aa, dd, cc, out p, out q);
+                ManagedLapack<A>.Dladiv1(ref bb, aa, dd, cc, out p, out q);
                 q = Operations<A>.Negate(q);
             }
             p = Operations<A>.Multiply(p, s);
@@ -852,11 +852,11 @@ namespace Extreme
             A t = Operations<A>.Zero;
             r = Operations<A>.Divide(d, c);
             t = Operations<A>.Divide(one, Operations<A>.Add(c, Operations<A>.Multiply(d, r)));
-            p = ORB<A>.Dladiv2(a, b, c, d, r, t);
+            p = ManagedLapack<A>.Dladiv2(a, b, c, d, r, t);
             // a is negated in place so that the imaginary part can be computed by the same helper
             // as (b - a*r) * t.
             a = Operations<A>.Negate(a);
-            q = ORB<A>.Dladiv2(b, a, c, d, r, t);
+            q = ManagedLapack<A>.Dladiv2(b, a, c, d, r, t);
         }
 
         /**

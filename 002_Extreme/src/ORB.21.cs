@@ -9,7 +9,7 @@ namespace Extreme
     /// Implements selected methods of the <see cref="ManagedLapack"/> class, generic for all supported real number types except integer.
     /// </summary>
     /// <typeparam name="A">The type of the array elements.</typeparam>
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
 {
 
         // *  -- LAPACK routine (version 3.0) --
@@ -238,7 +238,7 @@ namespace Extreme
             // This forms the Z vector and the rotation workspace from the stored eigenvector
             // blocks, permutations and rotations of lower levels. It must run before the deflation
             // step, which reads WORK from IZ.
-            ORB<A>.Dlaeda(N, TLVLS, CURLVL, CURPBM, PRMPTR, PERM, GIVPTR, GIVCOL, GIVNUM, QSTORE, 
+            ManagedLapack<A>.Dlaeda(N, TLVLS, CURLVL, CURPBM, PRMPTR, PERM, GIVPTR, GIVCOL, GIVNUM, QSTORE, 
                 QPTR, WORK.From(IZ), WORK.From(IZ + N), out INFO);
             // At the top merge level there are no earlier entries, so the three stores restart at
             // their first 1-based position.
@@ -255,7 +255,7 @@ namespace Extreme
             ref int givptrNext = ref GIVPTR.Values[GIVPTR.GetIndex(CURR + 1)];
             // This is the deflation step. On return K is the size of the remaining
             // secular-equation problem, with 0 <= K <= N.
-            ORB<A>.Dlaed8(ICOMPQ, out K, N, QSIZ, D, Q, INDXQ, ref RHO, CUTPNT, WORK.From(IZ), WORK.From(IDLMDA),
+            ManagedLapack<A>.Dlaed8(ICOMPQ, out K, N, QSIZ, D, Q, INDXQ, ref RHO, CUTPNT, WORK.From(IZ), WORK.From(IDLMDA),
                 WORK.AsArray2DFrom(IQ2, LDQ2), WORK.From(IW), perm, out givptrNext,
                 GIVCOL.From(0, GIVPTR[CURR] - 1), GIVNUM.From(0, GIVPTR[CURR] - 1), IWORK.From(INDXP), IWORK.From(INDX), out INFO);
             // Each merge stores a full permutation of length N, so the next permutation starts N
@@ -270,7 +270,7 @@ namespace Extreme
                 // This solves the K-by-K secular equation. The eigenvectors of the deflated
                 // problem are written into QSTORE at this problem's block, so later levels can
                 // reuse them.
-                ORB<A>.Dlaed9(K, 1, K, N, D, WORK.AsArray2DFrom(IS, K), RHO, WORK.From(IDLMDA), WORK.From(IW),
+                ManagedLapack<A>.Dlaed9(K, 1, K, N, D, WORK.AsArray2DFrom(IS, K), RHO, WORK.From(IDLMDA), WORK.From(IW),
                     QSTORE.AsArray2DFrom(QPTR[CURR] - 1, K), out INFO);
 
                 // When the secular solver reports INFO != 0, QPTR and INDXQ are left unset and
@@ -292,7 +292,7 @@ namespace Extreme
                     N2 = N - K;
                     // This builds INDXQ, merging the K new eigenvalues (ascending) with the N - K
                     // deflated ones (descending, hence the -1 stride) into one ascending order.
-                    ORB<A>.Dlamrg(K, N2, D, 1, -1, INDXQ);
+                    ManagedLapack<A>.Dlamrg(K, N2, D, 1, -1, INDXQ);
                     return;
                 }
             }

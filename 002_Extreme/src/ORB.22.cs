@@ -1,6 +1,6 @@
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         // From: Fortran code of DLASD3
         // Purpose: DLASD3 finds all the square roots of the roots of the secular equation, as defined by
@@ -105,14 +105,14 @@ namespace Extreme
             i = 0;
             for (; (i < deflatedSize); i += 1)
             {
-                dsigma[i] = Mathematics.Operations<A>.Subtract(ORB<A>.Dlamc3(dsigma[i], dsigma[i]), dsigma[i]);
+                dsigma[i] = Mathematics.Operations<A>.Subtract(ManagedLapack<A>.Dlamc3(dsigma[i], dsigma[i]), dsigma[i]);
             }
 
             // Column 0 of q keeps the original z before z is rescaled and later overwritten; the
             // sign of each recomputed z[i] is taken from this copy.
             ops.Copy(deflatedSize, z, q.VectorFrom(0, 0, 1));
             rho = ops.TwoNorm(deflatedSize, z);
-            ORB<A>.Dlascl('G', 0, 0, rho, one, deflatedSize, 1, z.AsArray2DFrom(0, deflatedSize), out info);
+            ManagedLapack<A>.Dlascl('G', 0, 0, rho, one, deflatedSize, 1, z.AsArray2DFrom(0, deflatedSize), out info);
             rho = Mathematics.Operations<A>.Multiply(rho, rho);
             // One root is found per column j. The callee gets the one-based index j + 1, and the u
             // and vt columns it fills are used below as difference data.
@@ -129,7 +129,7 @@ namespace Extreme
                 // solved value lands in the j-th element of the view.
                 int valueIndex = singularValues.GetIndex(j);
                 A sigma = singularValues.Values[valueIndex];
-                ORB<A>.Dlasd4(count, index, poles, updating, delta, rhoValue, out sigma, vt.Column(j), out info);
+                ManagedLapack<A>.Dlasd4(count, index, poles, updating, delta, rhoValue, out sigma, vt.Column(j), out info);
                 singularValues.Values[valueIndex] = sigma;
                 // A nonzero info from the root solver stops the merge at once and leaves u and vt
                 // partly filled.
@@ -370,26 +370,26 @@ namespace Extreme
                 }
             }
 
-            ORB<A>.Dlascl('G', 0, 0, orgnrm, one, nSize, 1, d.AsArray2DFrom(0, nSize), out info);
+            ManagedLapack<A>.Dlascl('G', 0, 0, orgnrm, one, nSize, 1, d.AsArray2DFrom(0, nSize), out info);
             alpha = Mathematics.Operations<A>.Divide(alpha, orgnrm);
             beta = Mathematics.Operations<A>.Divide(beta, orgnrm);
-            ORB<A>.Dlasd2(leftSize, rightSize, sqre, out deflatedSize, d, work.From(iz), alpha, beta, u, vt, work.From(isigma), work.AsArray2DFrom(iu2, ldu2), work.AsArray2DFrom(ivt2, ldvt2), iwork.From(idxp), iwork.From(idx), iwork.From(idxc), idxq, iwork.From(coltyp), out info);
+            ManagedLapack<A>.Dlasd2(leftSize, rightSize, sqre, out deflatedSize, d, work.From(iz), alpha, beta, u, vt, work.From(isigma), work.AsArray2DFrom(iu2, ldu2), work.AsArray2DFrom(ivt2, ldvt2), iwork.From(idxp), iwork.From(idx), iwork.From(idxc), idxq, iwork.From(coltyp), out info);
             // q's leading dimension equals the size left after deflation, which is known only
             // after the previous call.
             ldq = deflatedSize;
-            ORB<A>.Dlasd3(leftSize, rightSize, sqre, deflatedSize, d, work.AsArray2DFrom(iq, ldq), work.From(isigma), u, work.AsArray2DFrom(iu2, ldu2), vt, work.AsArray2DFrom(ivt2, ldvt2), iwork.From(idxc), iwork.From(coltyp), work.From(iz), out info);
+            ManagedLapack<A>.Dlasd3(leftSize, rightSize, sqre, deflatedSize, d, work.AsArray2DFrom(iq, ldq), work.From(isigma), u, work.AsArray2DFrom(iu2, ldu2), vt, work.AsArray2DFrom(ivt2, ldvt2), iwork.From(idxc), iwork.From(coltyp), work.From(iz), out info);
             if ((info != 0))
             {
                 return;
             }
 
             // The same factor is applied after the merge to undo the earlier scaling of d.
-            ORB<A>.Dlascl('G', 0, 0, one, orgnrm, nSize, 1, d.AsArray2DFrom(0, nSize), out info);
+            ManagedLapack<A>.Dlascl('G', 0, 0, one, orgnrm, nSize, 1, d.AsArray2DFrom(0, nSize), out info);
             // The first deflatedSize values and the remaining nSize - deflatedSize values are
             // handed on together with idxq.
             int n1 = deflatedSize;
             n2 = (nSize - deflatedSize);
-            ORB<A>.Dlamrg(n1, n2, d, 1, -1, idxq);
+            ManagedLapack<A>.Dlamrg(n1, n2, d, 1, -1, idxq);
         }
         // Purpose: DLAS2 computes the singular values of the 2-by-2 matrix [ F G ; 0 H ],
         // returning the smaller one in SSMIN and the larger one in SSMAX.

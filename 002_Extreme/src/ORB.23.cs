@@ -6,7 +6,7 @@ namespace Extreme
     using Extreme.Mathematics;
     using Extreme.Mathematics.LinearAlgebra.Implementation;
 
-    partial class ORB<A>
+    partial class ManagedLapack<A>
     {
         /// <summary>
         /// Singular values of an n-by-n bidiagonal matrix to high relative accuracy. Scales into a
@@ -50,7 +50,7 @@ namespace Extreme
                
                 // The 2-by-2 case is closed-form; sigmx is the larger value and goes first, so d
                 // ends up in decreasing order like the general path.
-                ORB<A>.Dlas2(d[0], e[0], d[1], out sigmn, out sigmx);
+                ManagedLapack<A>.Dlas2(d[0], e[0], d[1], out sigmn, out sigmx);
                 d[0] = sigmx;
                 d[1] = sigmn;
                 return;
@@ -69,7 +69,7 @@ namespace Extreme
             // sorted decreasingly ('D').
             if (Operations<A>.EqualTo(sigmx, zero))
             {
-                ORB<A>.Dlasrt('D', n, d, out iinfo);
+                ManagedLapack<A>.Dlasrt('D', n, d, out iinfo);
                 return;
             }
             // sigmx becomes the largest absolute entry of the matrix, which sets the scale factor
@@ -78,8 +78,8 @@ namespace Extreme
             {
                 sigmx = Math<A>.Max(sigmx, d[i]);
             }
-            eps = ORB<A>.Dlamch("Precision");
-            safmin = ORB<A>.Dlamch("Safe minimum");
+            eps = ManagedLapack<A>.Dlamch("Precision");
+            safmin = ManagedLapack<A>.Dlamch("Safe minimum");
             // Scaling so the largest entry is about sqrt(eps/safmin) keeps the later squaring away
             // from both overflow and underflow. For example, with eps near 1e-16 and safmin near
             // 1e-308, the target is about 1e146, and its square, about 1e292, still fits in a
@@ -89,7 +89,7 @@ namespace Extreme
             // ... This gives 2n-1 values, which are scaled together as one column.
             foperations.Copy(n, (ArraySlice<A>)d, work.From(0, 2));
             foperations.Copy(n - 1, (ArraySlice<A>)e, work.From(1, 2));
-            ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sigmx, sminl, 2 * n - 1, 1, work.AsArray2DFrom(0, 2 * n - 1), out iinfo);
+            ManagedLapack<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sigmx, sminl, 2 * n - 1, 1, work.AsArray2DFrom(0, 2 * n - 1), out iinfo);
             for (i = 0; i <= 2 * n - 2; i++)
             {
                 // The qd algorithm works on squared entries, so each interleaved value is replaced
@@ -99,7 +99,7 @@ namespace Extreme
             // The final odd slot has no off-diagonal partner and must be zero before the solver
             // runs.
             work[(2 * n - 1)] = zero;
-            ORB<A>.Dlasq2(n, work, out info);
+            ManagedLapack<A>.Dlasq2(n, work, out info);
 
             if (info == 0)
             {
@@ -110,7 +110,7 @@ namespace Extreme
                     // next call undoes the scaling.
                     d[i] = Operations<A>.Sqrt.Invoke(work[i]);
                 }
-                ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
+                ManagedLapack<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
             }
             else if (info == 2)
             {
@@ -122,8 +122,8 @@ namespace Extreme
                     d[i] = Operations<A>.Sqrt.Invoke(work[2 * (i + 1) - 2]);
                     e[i] = Operations<A>.Sqrt.Invoke(work[2 * (i + 1) - 1]);
                 }
-                ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
-                ORB<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, e.AsArray2DFrom(0, n), out iinfo);
+                ManagedLapack<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, d.AsArray2DFrom(0, n), out iinfo);
+                ManagedLapack<A>.Dlascl('G' /* ('G'(=general)) */, 0, 0, sminl, sigmx, n, 1, e.AsArray2DFrom(0, n), out iinfo);
             }
         }
 
@@ -210,7 +210,7 @@ namespace Extreme
                     // When g dominates so much that fa/ga is below machine epsilon, ssmax is
                     // simply ga, and ssmin follows from ssmax*ssmin = fa*ha. The general formula
                     // is skipped because its terms would lose all accuracy here.
-                    if (Operations<A>.LessThan(Operations<A>.Divide(fa, ga), ORB<A>.Dlamch("EPS")))
+                    if (Operations<A>.LessThan(Operations<A>.Divide(fa, ga), ManagedLapack<A>.Dlamch("EPS")))
                     {
                         gasmal = false;
                         ssmax = ga;
@@ -422,7 +422,7 @@ namespace Extreme
             {
                 for (i = 0; i <= n - 2; i++)
                 {
-                    ORB<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
+                    ManagedLapack<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
                     d[i] = r;
                     e[i] = Operations<A>.Multiply(sn, d[i + 1]);
                     d[i + 1] = Operations<A>.Multiply(cs, d[i + 1]);
@@ -432,7 +432,7 @@ namespace Extreme
                         work[n + i] = sn;
                     }
                 }
-                ORB<A>.Dlartg(d[n - 1], e[n - 1], out cs, out sn, out r);
+                ManagedLapack<A>.Dlartg(d[n - 1], e[n - 1], out cs, out sn, out r);
                 d[n - 1] = r;
                 e[n - 1] = zero;
                 if (rotate)
@@ -445,7 +445,7 @@ namespace Extreme
                 if (ncvt > 0)
                 {
                     // These were right rotations, so they act on the n+1 rows of vt.
-                    ORB<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncvt, work.From(0), work.From(workOffset), vt);
+                    ManagedLapack<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncvt, work.From(0), work.From(workOffset), vt);
                 }
             }
             // A lower matrix is made upper by rotating from the left; these rotations go to the
@@ -455,7 +455,7 @@ namespace Extreme
             {
                 for (i = 0; i <= n - 2; i++)
                 {
-                    ORB<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
+                    ManagedLapack<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
                     d[i] = r;
                     e[i] = Operations<A>.Multiply(sn, d[i + 1]);
                     d[i + 1] = Operations<A>.Multiply(cs, d[i + 1]);
@@ -467,7 +467,7 @@ namespace Extreme
                 }
                 if (sqre1 == 1)
                 {
-                    ORB<A>.Dlartg(d[n - 1], e[n - 1], out cs, out sn, out r);
+                    ManagedLapack<A>.Dlartg(d[n - 1], e[n - 1], out cs, out sn, out r);
                     d[n - 1] = r;
                     if (rotate)
                     {
@@ -479,28 +479,28 @@ namespace Extreme
                 {
                     if (sqre1 == 0)
                     {
-                        ORB<A>.Dlasr(MatrixOperationSide.Right, 'V', 'F', nru, n, work.From(0), work.From(workOffset), u);
+                        ManagedLapack<A>.Dlasr(MatrixOperationSide.Right, 'V', 'F', nru, n, work.From(0), work.From(workOffset), u);
                     }
                     else
                     {
-                        ORB<A>.Dlasr(MatrixOperationSide.Right, 'V', 'F', nru, workOffset + 1, work.From(0), work.From(workOffset), u);
+                        ManagedLapack<A>.Dlasr(MatrixOperationSide.Right, 'V', 'F', nru, workOffset + 1, work.From(0), work.From(workOffset), u);
                     }
                 }
                 if (ncc > 0)
                 {
                     if (sqre1 == 0)
                     {
-                        ORB<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', n, ncc, work.From(0), work.From(workOffset), c);
+                        ManagedLapack<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', n, ncc, work.From(0), work.From(workOffset), c);
                     }
                     else
                     {
-                        ORB<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncc, work.From(0), work.From(workOffset), c);
+                        ManagedLapack<A>.Dlasr(MatrixOperationSide.Left, 'V', 'F', workOffset + 1, ncc, work.From(0), work.From(workOffset), c);
                     }
                 }
             }
             // The matrix is now square and upper bidiagonal, so the general bidiagonal QR solver
             // finishes the job.
-            ORB<A>.Dbdsqr(MatrixTriangle.Upper, n, ncvt, nru, ncc, d, e, vt, u, c, work, out info);
+            ManagedLapack<A>.Dbdsqr(MatrixTriangle.Upper, n, ncvt, nru, ncc, d, e, vt, u, c, work, out info);
             // Selection sort into ascending order. Each swap of d also swaps the matching vt row,
             // u column and c row, so the vectors stay paired with their values. It is O(n^2),
             // which is fine for the small blocks handled here.
@@ -661,7 +661,7 @@ namespace Extreme
             // outputs of the direct solver.
             if (n <= smlsiz)
             {
-                ORB<A>.Dlasdq(MatrixTriangle.Upper, sqre, n, m, n, 0, d, e, vt, u, u, work, out info);
+                ManagedLapack<A>.Dlasdq(MatrixTriangle.Upper, sqre, n, m, n, 0, d, e, vt, u, u, work, out info);
                 return;
             }
             // iwork is split into the node table (inode, ndiml, ndimr, each n long), then the
@@ -671,7 +671,7 @@ namespace Extreme
             ndimr = ndiml + n;
             idxq = ndimr + n + 1;
             iwk = idxq + n - 1;
-            ORB<A>.Dlasdt(n, out nlvl, out nd, iwork.From(inode), iwork.From(ndiml), iwork.From(ndimr), smlsiz);
+            ManagedLapack<A>.Dlasdt(n, out nlvl, out nd, iwork.From(inode), iwork.From(ndiml), iwork.From(ndimr), smlsiz);
             // Leaves are nodes ndb1..nd (one-based), the last level of the level-ordered tree.
             int ndb1 = (nd + 1) / 2;
             ncc = 0;
@@ -688,7 +688,7 @@ namespace Extreme
                 // Each left leaf gets the extra column that links it to its parent's middle row,
                 // so sqrei is 1.
                 sqrei = 1;
-                ORB<A>.Dlasdq(MatrixTriangle.Upper, sqrei, nl, nlp1, nl, ncc, d.From(nlf), e.From(nlf), vt.From(nlf, nlf), u.From(nlf, nlf), u.From(nlf, nlf), work, out info);
+                ManagedLapack<A>.Dlasdq(MatrixTriangle.Upper, sqrei, nl, nlp1, nl, ncc, d.From(nlf), e.From(nlf), vt.From(nlf, nlf), u.From(nlf, nlf), u.From(nlf, nlf), work, out info);
                 if (info != 0)
                 {
                     return;
@@ -711,7 +711,7 @@ namespace Extreme
                     sqrei = 1;
                 }
                 nrp1 = nr + sqrei;
-                ORB<A>.Dlasdq(MatrixTriangle.Upper, sqrei, nr, nrp1, nr, ncc, d.From(nrf), e.From(nrf), vt.From(nrf, nrf), u.From(nrf, nrf), u.From(nrf, nrf), work, out info);
+                ManagedLapack<A>.Dlasdq(MatrixTriangle.Upper, sqrei, nr, nrp1, nr, ncc, d.From(nrf), e.From(nrf), vt.From(nrf, nrf), u.From(nrf, nrf), u.From(nrf, nrf), work, out info);
                 if (info != 0)
                 {
                     return;
@@ -759,7 +759,7 @@ namespace Extreme
                     // update them.
                     alpha = d[ic];
                     beta = e[ic];
-                    ORB<A>.Dlasd1(nl, nr, sqrei, d.From(nlf), ref alpha, ref beta, u.From(nlf, nlf), vt.From(nlf, nlf), iwork.From(idxqc), iwork.From(iwk), work, out info);
+                    ManagedLapack<A>.Dlasd1(nl, nr, sqrei, d.From(nlf), ref alpha, ref beta, u.From(nlf, nlf), vt.From(nlf, nlf), iwork.From(idxqc), iwork.From(iwk), work, out info);
                     if (info != 0)
                     {
                         return;

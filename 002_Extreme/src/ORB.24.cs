@@ -9,7 +9,7 @@ namespace Extreme
     /// Provides LAPACK functionality.
     /// </summary>
     /// <typeparam name="A">The numerical type.</typeparam>
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         #region xBLAS operations
         /// <summary>

@@ -8,7 +8,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Generalized eigenvalues of a Hessenberg-triangular pair (h, t) by the

@@ -6,7 +6,7 @@ namespace Extreme
     using Extreme.Mathematics.LinearAlgebra.Implementation;
     using System;
 
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Singular values, and optionally vectors, of an n-by-n bidiagonal matrix with diagonal d
@@ -140,7 +140,7 @@ namespace Extreme
             }
             // smlsiz is the largest subproblem size solved directly, without further splitting. It
             // also sets the column stride of the compact storage in q.
-            smlsiz = ORB<A>.Ilaenv(9, "DBDSDC", " ", 0, 0, 0, 0);
+            smlsiz = ManagedLapack<A>.Ilaenv(9, "DBDSDC", " ", 0, 0, 0, 0);
             if (n == 1)
             {
                 if (icompq == 1)
@@ -183,7 +183,7 @@ namespace Extreme
                 i = 0;
                 for (; i <= n - 2; i++)
                 {
-                    ORB<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
+                    ManagedLapack<A>.Dlartg(d[i], e[i], out cs, out sn, out r);
                     d[i] = r;
                     e[i] = Extreme.Mathematics.Operations<A>.Multiply(sn, d[i + 1]);
                     d[i + 1] = Extreme.Mathematics.Operations<A>.Multiply(cs, d[i + 1]);
@@ -206,7 +206,7 @@ namespace Extreme
             {
                 // Values only: the QR-style bidiagonal solver is called with no vector columns,
                 // which is cheaper than divide and conquer.
-                ORB<A>.Dlasdq(Extreme.Mathematics.MatrixTriangle.Upper, 0, n, 0, 0, 0, d, e, vt, u, u, work.From(0), out info);
+                ManagedLapack<A>.Dlasdq(Extreme.Mathematics.MatrixTriangle.Upper, 0, n, 0, 0, 0, d, e, vt, u, u, work.From(0), out info);
             }
             else
             {
@@ -216,9 +216,9 @@ namespace Extreme
                 {
                     if (icompq == 2)
                     {
-                        ORB<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, u);
-                        ORB<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, vt);
-                        ORB<A>.Dlasdq(Extreme.Mathematics.MatrixTriangle.Upper, 0, n, n, n, 0, d, e, vt, u, u, work.From(wstart), out info);
+                        ManagedLapack<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, u);
+                        ManagedLapack<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, vt);
+                        ManagedLapack<A>.Dlasdq(Extreme.Mathematics.MatrixTriangle.Upper, 0, n, n, n, 0, d, e, vt, u, u, work.From(wstart), out info);
                     }
                     else
                     {
@@ -226,9 +226,9 @@ namespace Extreme
                         {
                             iu = 1;
                             ivt = iu + n;
-                            ORB<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, q.AsArray2DFrom(iu + (qstart - 1) * n - 1, n));
-                            ORB<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, q.AsArray2DFrom(ivt + (qstart - 1) * n - 1, n));
-                            ORB<A>.Dlasdq(Extreme.Mathematics.MatrixTriangle.Upper, 0, n, n, n, 0, d, e, q.AsArray2DFrom(ivt + (qstart - 1) * n - 1, n), q.AsArray2DFrom(iu + (qstart - 1) * n - 1, n), q.AsArray2DFrom(iu + (qstart - 1) * n - 1, n), work.From(wstart), out info);
+                            ManagedLapack<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, q.AsArray2DFrom(iu + (qstart - 1) * n - 1, n));
+                            ManagedLapack<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, q.AsArray2DFrom(ivt + (qstart - 1) * n - 1, n));
+                            ManagedLapack<A>.Dlasdq(Extreme.Mathematics.MatrixTriangle.Upper, 0, n, n, n, 0, d, e, q.AsArray2DFrom(ivt + (qstart - 1) * n - 1, n), q.AsArray2DFrom(iu + (qstart - 1) * n - 1, n), q.AsArray2DFrom(iu + (qstart - 1) * n - 1, n), work.From(wstart), out info);
                         }
                     }
                 }
@@ -236,20 +236,20 @@ namespace Extreme
                 {
                     if (icompq == 2)
                     {
-                        ORB<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, u);
-                        ORB<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, vt);
+                        ManagedLapack<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, u);
+                        ManagedLapack<A>.Dlaset(Extreme.Mathematics.MatrixTriangle.UpperAndLower, n, n, zero, one, vt);
                     }
                     // The matrix is scaled so its largest entry is 1 before splitting. It is
                     // scaled back by orgnrm after the loop. An all-zero matrix returns at once,
                     // with d already all zeros.
-                    orgnrm = ORB<A>.Dlanst(Extreme.Mathematics.MatrixNorm.Max, n, d, e);
+                    orgnrm = ManagedLapack<A>.Dlanst(Extreme.Mathematics.MatrixNorm.Max, n, d, e);
                     if (Extreme.Mathematics.Operations<A>.EqualTo(orgnrm, zero))
                     {
                         return;
                     }
-                    ORB<A>.Dlascl('G', 0, 0, orgnrm, one, n, 1, d.AsArray2DFrom(0, n), out ierr);
-                    ORB<A>.Dlascl('G', 0, 0, orgnrm, one, nm1, 1, e.AsArray2DFrom(0, nm1), out ierr);
-                    eps = Extreme.Mathematics.Operations<A>.Multiply(Extreme.Mathematics.Operations<A>.FromDouble(0.9), ORB<A>.Dlamch("Epsilon"));
+                    ManagedLapack<A>.Dlascl('G', 0, 0, orgnrm, one, n, 1, d.AsArray2DFrom(0, n), out ierr);
+                    ManagedLapack<A>.Dlascl('G', 0, 0, orgnrm, one, nm1, 1, e.AsArray2DFrom(0, nm1), out ierr);
+                    eps = Extreme.Mathematics.Operations<A>.Multiply(Extreme.Mathematics.Operations<A>.FromDouble(0.9), ManagedLapack<A>.Dlamch("Epsilon"));
                     // mlvl is the number of levels in the divide tree,
                     // floor(log2(n/(smlsiz+1)))+1. For example, n=100 and smlsiz=25 give
                     // floor(log2(3.85))+1 = 2. It sizes the per-level blocks in q and iq.
@@ -328,11 +328,11 @@ namespace Extreme
                             }
                             if (icompq == 2)
                             {
-                                ORB<A>.Dlasd0(nsize, sqre, d.From(start), e.From(start), u.From(start, start), vt.From(start, start), smlsiz, iwork, work.From(wstart), out info);
+                                ManagedLapack<A>.Dlasd0(nsize, sqre, d.From(start), e.From(start), u.From(start, start), vt.From(start, start), smlsiz, iwork, work.From(wstart), out info);
                             }
                             else
                             {
-                                ORB<A>.Dlasda(icompq, smlsiz, nsize, sqre, d.From(start), e.From(start), q.AsArray2DFrom(start + (iu + qstart - 2) * n, n), q.AsArray2DFrom(start + (ivt + qstart - 2) * n, n), iq.From(start + kIndex * n), q.AsArray2DFrom(start + (difl + qstart - 2) * n, n), q.AsArray2DFrom(start + (difr + qstart - 2) * n, n), q.AsArray2DFrom(start + (zIndex + qstart - 2) * n, n), q.AsArray2DFrom(start + (poles + qstart - 2) * n, n), iq.From(start + givptr * n), iq.AsArray2DFrom(start + givcol * n, n), n, iq.AsArray2DFrom(start + perm * n, n), q.AsArray2DFrom(start + (givnum + qstart - 2) * n, n), q.From(start + (ic + qstart - 2) * n), q.From(start + (isIndex + qstart - 2) * n), work.From(wstart), iwork, out info);
+                                ManagedLapack<A>.Dlasda(icompq, smlsiz, nsize, sqre, d.From(start), e.From(start), q.AsArray2DFrom(start + (iu + qstart - 2) * n, n), q.AsArray2DFrom(start + (ivt + qstart - 2) * n, n), iq.From(start + kIndex * n), q.AsArray2DFrom(start + (difl + qstart - 2) * n, n), q.AsArray2DFrom(start + (difr + qstart - 2) * n, n), q.AsArray2DFrom(start + (zIndex + qstart - 2) * n, n), q.AsArray2DFrom(start + (poles + qstart - 2) * n, n), iq.From(start + givptr * n), iq.AsArray2DFrom(start + givcol * n, n), n, iq.AsArray2DFrom(start + perm * n, n), q.AsArray2DFrom(start + (givnum + qstart - 2) * n, n), q.From(start + (ic + qstart - 2) * n), q.From(start + (isIndex + qstart - 2) * n), work.From(wstart), iwork, out info);
                             }
                             if (info != 0)
                             {
@@ -343,7 +343,7 @@ namespace Extreme
                             start = i + 1;
                         }
                     }
-                    ORB<A>.Dlascl('G', 0, 0, one, orgnrm, n, 1, d.AsArray2DFrom(0, n), out ierr);
+                    ManagedLapack<A>.Dlascl('G', 0, 0, one, orgnrm, n, 1, d.AsArray2DFrom(0, n), out ierr);
                 }
             }
             // Selection sort into decreasing order. For 'I', the columns of U and rows of VT are
@@ -405,7 +405,7 @@ namespace Extreme
             {
                 // For a lower input, the saved rotations are applied to U from the left. This
                 // undoes the conversion to upper form at the start.
-                ORB<A>.Dlasr(Extreme.Mathematics.MatrixOperationSide.Left, 'V', 'B', n, n, work.From(0), work.From(n - 1), u);
+                ManagedLapack<A>.Dlasr(Extreme.Mathematics.MatrixOperationSide.Left, 'V', 'B', n, n, work.From(0), work.From(n - 1), u);
             }
         }
 
@@ -479,7 +479,7 @@ namespace Extreme
                 return;
             }
 
-            smlnum = ORB<A>.Dlamch("Safe minimum");
+            smlnum = ManagedLapack<A>.Dlamch("Safe minimum");
             ainvnm = zero;
             normin = Extreme.Mathematics.MatrixNorm.One;
             if (onenrm)
@@ -496,7 +496,7 @@ namespace Extreme
             // is final.
             while (true)
             {
-                ORB<A>.Dlacn2(n, work.From(n), work, iwork, ref ainvnm, ref kase, isave);
+                ManagedLapack<A>.Dlacn2(n, work.From(n), work, iwork, ref ainvnm, ref kase, isave);
                 if (kase == 0)
                 {
                     break;
@@ -507,13 +507,13 @@ namespace Extreme
                 // swapped.
                 if (kase == kase1)
                 {
-                    ORB<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.Unit, normin, n, a, work, out sl, work.From(2 * n), out info);
-                    ORB<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.NonUnit, normin, n, a, work, out su, work.From(3 * n), out info);
+                    ManagedLapack<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.Unit, normin, n, a, work, out sl, work.From(2 * n), out info);
+                    ManagedLapack<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.NonUnit, normin, n, a, work, out su, work.From(3 * n), out info);
                 }
                 else
                 {
-                    ORB<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.TransposeOperation.Transpose, Extreme.Mathematics.MatrixDiagonal.NonUnit, normin, n, a, work, out su, work.From(3 * n), out info);
-                    ORB<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.Transpose, Extreme.Mathematics.MatrixDiagonal.Unit, normin, n, a, work, out sl, work.From(2 * n), out info);
+                    ManagedLapack<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.TransposeOperation.Transpose, Extreme.Mathematics.MatrixDiagonal.NonUnit, normin, n, a, work, out su, work.From(3 * n), out info);
+                    ManagedLapack<A>.Dlatrs(Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.Transpose, Extreme.Mathematics.MatrixDiagonal.Unit, normin, n, a, work, out sl, work.From(2 * n), out info);
                 }
                 scale = Extreme.Mathematics.Operations<A>.Multiply(sl, su);
                 // The triangular solves may scale x down to avoid overflow. sl*su is the combined
@@ -529,7 +529,7 @@ namespace Extreme
                     {
                         return;
                     }
-                    ORB<A>.Drscl(n, scale, work);
+                    ManagedLapack<A>.Drscl(n, scale, work);
                 }
             }
             if (Extreme.Mathematics.Operations<A>.NotEqualTo(ainvnm, zero))
@@ -603,7 +603,7 @@ namespace Extreme
                     // A single column: the entry of largest magnitude is chosen as pivot and the
                     // column below it is scaled. When the pivot is below the safe minimum, its
                     // reciprocal could overflow, so the code takes a different branch.
-                    sfmin = ORB<A>.Dlamch('S');
+                    sfmin = ManagedLapack<A>.Dlamch('S');
                     i = lapack.AbsoluteMaxIndex(m, a.Column(0));
                     ipiv[0] = i + 1;
                     if (Extreme.Mathematics.Operations<A>.NotEqualTo(a[i, 0], zero))
@@ -636,7 +636,7 @@ namespace Extreme
                 // n1 is half of min(m,n). For example, m=10 and n=6 give n1=3 and n2=3.
                 n1 = System.Math.Min(m, n) / 2;
                 n2 = n - n1;
-                ORB<A>.Dgetrf2(m, n1, a, ipiv, out iinfo);
+                ManagedLapack<A>.Dgetrf2(m, n1, a, ipiv, out iinfo);
                 // The first zero pivot is kept. A later recursive call does not replace an earlier
                 // index.
                 if (info == 0 && iinfo > 0)
@@ -646,10 +646,10 @@ namespace Extreme
                 // Row swaps from the left half are applied to the right columns. Then the U12
                 // block is solved and the trailing block gets a Schur update before it is
                 // factored.
-                ORB<A>.Dlaswp(n2, a.From(0, n1), 1, n1, ipiv, 1);
+                ManagedLapack<A>.Dlaswp(n2, a.From(0, n1), 1, n1, ipiv, 1);
                 lapack.TriangularSolveInPlace(Extreme.Mathematics.MatrixOperationSide.Left, Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.Unit, n1, n2, one, a, a.From(0, n1));
                 lapack.MultiplyAndAddInPlace(Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.TransposeOperation.None, m - n1, n2, n1, Extreme.Mathematics.Operations<A>.Negate(one), a.From(n1, 0), a.From(0, n1), one, a.From(n1, n1));
-                ORB<A>.Dgetrf2(m - n1, n2, a.From(n1, n1), ipiv.From(n1), out iinfo);
+                ManagedLapack<A>.Dgetrf2(m - n1, n2, a.From(n1, n1), ipiv.From(n1), out iinfo);
                 if (info == 0 && iinfo > 0)
                 {
                     // The lower half's pivot and info indices are relative to row n1, so n1 is
@@ -662,7 +662,7 @@ namespace Extreme
                 }
                 // Swaps found in the lower half are applied back to the already factored left
                 // columns.
-                ORB<A>.Dlaswp(n1, a.From(0, 0), n1 + 1, System.Math.Min(m, n), ipiv, 1);
+                ManagedLapack<A>.Dlaswp(n1, a.From(0, 0), n1 + 1, System.Math.Min(m, n), ipiv, 1);
             }
         }
 
@@ -712,10 +712,10 @@ namespace Extreme
                 return;
             }
 
-            nb = ORB<A>.Ilaenv(1, "DGETRF", " ", m, n, -1, -1);
+            nb = ManagedLapack<A>.Ilaenv(1, "DGETRF", " ", m, n, -1, -1);
             if (nb <= 1 || nb >= System.Math.Min(m, n))
             {
-                ORB<A>.Dgetrf2(m, n, a, ipiv, out info);
+                ManagedLapack<A>.Dgetrf2(m, n, a, ipiv, out info);
             }
             else
             {
@@ -723,7 +723,7 @@ namespace Extreme
                 while (nb > 0 ? j <= System.Math.Min(m, n) - 1 : j >= System.Math.Min(m, n) - 1)
                 {
                     jb = System.Math.Min(System.Math.Min(m, n) - j, nb);
-                    ORB<A>.Dgetrf2(m - j, jb, a.From(j, j), ipiv.From(j), out iinfo);
+                    ManagedLapack<A>.Dgetrf2(m - j, jb, a.From(j, j), ipiv.From(j), out iinfo);
                     if (info == 0 && iinfo > 0)
                     {
                         // Panel pivots and info are relative to row j and are shifted to global
@@ -736,10 +736,10 @@ namespace Extreme
                     }
                     // The panel's swaps are applied to the columns on its left. Line 649 applies
                     // them to the columns on its right before U12 is computed.
-                    ORB<A>.Dlaswp(j, a, j + 1, j + jb, ipiv, 1);
+                    ManagedLapack<A>.Dlaswp(j, a, j + 1, j + jb, ipiv, 1);
                     if (j + jb < n)
                     {
-                        ORB<A>.Dlaswp(n - j - jb, a.From(0, j + jb), j + 1, j + jb, ipiv, 1);
+                        ManagedLapack<A>.Dlaswp(n - j - jb, a.From(0, j + jb), j + 1, j + jb, ipiv, 1);
                         lapack.TriangularSolveInPlace(Extreme.Mathematics.MatrixOperationSide.Left, Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.Unit, jb, n - j - jb, one, a.From(j, j), a.From(j, j + jb));
                         if (j + jb < m)
                         {
@@ -811,7 +811,7 @@ namespace Extreme
 
             if (notran)
             {
-                ORB<A>.Dlaswp(nrhs, b, 1, n, ipiv, 1);
+                ManagedLapack<A>.Dlaswp(nrhs, b, 1, n, ipiv, 1);
                 lapack.TriangularSolveInPlace(Extreme.Mathematics.MatrixOperationSide.Left, Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.Unit, n, nrhs, one, a, b);
                 lapack.TriangularSolveInPlace(Extreme.Mathematics.MatrixOperationSide.Left, Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.TransposeOperation.None, Extreme.Mathematics.MatrixDiagonal.NonUnit, n, nrhs, one, a, b);
             }
@@ -819,7 +819,7 @@ namespace Extreme
             {
                 lapack.TriangularSolveInPlace(Extreme.Mathematics.MatrixOperationSide.Left, Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.TransposeOperation.Transpose, Extreme.Mathematics.MatrixDiagonal.NonUnit, n, nrhs, one, a, b);
                 lapack.TriangularSolveInPlace(Extreme.Mathematics.MatrixOperationSide.Left, Extreme.Mathematics.MatrixTriangle.Lower, Extreme.Mathematics.TransposeOperation.Transpose, Extreme.Mathematics.MatrixDiagonal.Unit, n, nrhs, one, a, b);
-                ORB<A>.Dlaswp(nrhs, b, 1, n, ipiv, -1);
+                ManagedLapack<A>.Dlaswp(nrhs, b, 1, n, ipiv, -1);
             }
         }
 
@@ -848,7 +848,7 @@ namespace Extreme
             int nbmin = 0;
             int lda = a.LeadingDimension;
             info = 0;
-            nb = ORB<A>.Ilaenv(1, "DGETRI", " ", n, -1, -1, -1);
+            nb = ManagedLapack<A>.Ilaenv(1, "DGETRI", " ", n, -1, -1, -1);
             lwkopt = n * nb;
             // The best size is written before validation, so a size query gets it even on return.
             work[0] = Extreme.Mathematics.Operations<A>.FromInt32(lwkopt);
@@ -887,7 +887,7 @@ namespace Extreme
                 return;
             }
 
-            ORB<A>.Dtrtri(Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.MatrixDiagonal.NonUnit, n, a, out info);
+            ManagedLapack<A>.Dtrtri(Extreme.Mathematics.MatrixTriangle.Upper, Extreme.Mathematics.MatrixDiagonal.NonUnit, n, a, out info);
             if (info > 0)
             {
                 return;
@@ -903,7 +903,7 @@ namespace Extreme
                 if (lwork < iws)
                 {
                     nb = lwork / ldwork;
-                    nbmin = System.Math.Max(2, ORB<A>.Ilaenv(2, "DGETRI", " ", n, -1, -1, -1));
+                    nbmin = System.Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DGETRI", " ", n, -1, -1, -1));
                 }
             }
             else

@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         #region SGEBAK
         /// <summary>
@@ -448,7 +448,7 @@ namespace Extreme
                         {
                             // Now balance the submatrix in rows K to L.
 
-                            sfmin1 = Operations<A>.Divide(ORB<A>.Dlamch('S'), ORB<A>.Dlamch('P'));
+                            sfmin1 = Operations<A>.Divide(ManagedLapack<A>.Dlamch('S'), ManagedLapack<A>.Dlamch('P'));
                             sfmax1 = Operations<A>.Divide(one, sfmin1);
                             sfmin2 = Operations<A>.Multiply(sfmin1, two);
                             sfmax2 = Operations<A>.Divide(one, sfmin2);
@@ -495,7 +495,7 @@ namespace Extreme
                                         }
 
                                         // Exit on NaN to avoid an endless loop
-                                        if (ORB<A>.Disnan(Operations<A>.Add(Operations<A>.Add(Operations<A>.Add(
+                                        if (ManagedLapack<A>.Disnan(Operations<A>.Add(Operations<A>.Add(Operations<A>.Add(
                                             Operations<A>.Add(Operations<A>.Add(c, f), ca), r), g), ra)))
                                         {
                                             info = -3;
@@ -684,7 +684,7 @@ namespace Extreme
             {
                 // Generate elementary reflector H(i) to annihilate A(i+2:ihi,i)
 
-                ORB<A>.Dlarfg(ihi - i - 1, ref a.Values[a.GetIndex(i + 1, i)], a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
+                ManagedLapack<A>.Dlarfg(ihi - i - 1, ref a.Values[a.GetIndex(i + 1, i)], a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
 
                 // Apply H(I) to A(1:ihi, i+1:ihi) from the right
 
@@ -692,11 +692,11 @@ namespace Extreme
                 a[i + 1, i] = one;
                 // The right update covers rows 0..ihi-1 only. Rows below ihi are zero in the
                 // affected columns, because the trailing block is already triangular.
-                ORB<A>.Dlarf(MatrixOperationSide.Right, ihi, ihi - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(0, i + 1), work);
+                ManagedLapack<A>.Dlarf(MatrixOperationSide.Right, ihi, ihi - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(0, i + 1), work);
 
                 // Apply H(I) to A(i+2:ihi, i+1:n) from the left
 
-                ORB<A>.Dlarf(MatrixOperationSide.Left, ihi - i - 1, n - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(i + 1, i + 1), work);
+                ManagedLapack<A>.Dlarf(MatrixOperationSide.Left, ihi - i - 1, n - i - 1, a.ColumnFrom(i + 1, i), tau[i], a.From(i + 1, i + 1), work);
                 a[i + 1, i] = aii;
             }
         }
@@ -819,7 +819,7 @@ namespace Extreme
                 // The block size is capped at 64. The extra 4160 words in the workspace hold a
                 // 65-by-64 triangular factor T after the n*nb panel. For example, n = 100 and nb =
                 // 32 give lwkopt = 3200 + 4160 = 7360.
-                nb = Math.Min(64, ORB<A>.Ilaenv(1, "DGEHRD", " ", n, ilo, ihi, -1));
+                nb = Math.Min(64, ManagedLapack<A>.Ilaenv(1, "DGEHRD", " ", n, ilo, ihi, -1));
                 lwkopt = n * nb + 4160;
                 // The optimal size is written before the error and query returns, so that a
                 // workspace query with lwork = -1 can read it from work[0].
@@ -854,20 +854,20 @@ namespace Extreme
                 return;
             }
 
-            nb = Math.Min(64, ORB<A>.Ilaenv(1, "DGEHRD", " ", n, ilo, ihi, -1));
+            nb = Math.Min(64, ManagedLapack<A>.Ilaenv(1, "DGEHRD", " ", n, ilo, ihi, -1));
             nbmin = 2;
             if (nb > 1 && nb < nh)
             {
                 // determine when to cross over from blocked to unblocked code.
 
-                nx = Math.Max(nb, ORB<A>.Ilaenv(3, "DGEHRD", " ", n, ilo, ihi, -1));
+                nx = Math.Max(nb, ManagedLapack<A>.Ilaenv(3, "DGEHRD", " ", n, ilo, ihi, -1));
                 // Determine if workspace is large enough for blocked
                 // code.
                 if (nx < nh && lwork < n * nb + 4160)
                 {
                     // Not enough workspace to use optimal NB:  reduce NB and
                     // determine the minimum value of NB.
-                    nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DGEHRD", " ", n, ilo, ihi, -1));
+                    nbmin = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DGEHRD", " ", n, ilo, ihi, -1));
                     if (lwork >= n * nbmin + 4160)
                     {
                         // With too little workspace, nb shrinks to the largest value whose panel,
@@ -907,7 +907,7 @@ namespace Extreme
 
                     // Get the triangular factor.
 
-                    ORB<A>.Dlahr2(ihi, i + 1, ib, a.From(0, i), tau.From(i), work.AsArray2DFrom(t_size, 65), work.AsArray2DFrom(0, ldwork));
+                    ManagedLapack<A>.Dlahr2(ihi, i + 1, ib, a.From(0, i), tau.From(i), work.AsArray2DFrom(t_size, 65), work.AsArray2DFrom(0, ldwork));
 
                     // Explicitly store the initial element of the Householder vector.
 
@@ -937,7 +937,7 @@ namespace Extreme
 
                     // Apply the transformation as a blocked Householder transformation
 
-                    ORB<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.Transpose, 'F', 'C',
+                    ManagedLapack<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.Transpose, 'F', 'C',
                         ihi - i - 1, n - i - ib, ib,
                         a.From(i + 1, i), work.AsArray2DFrom(t_size, 65), a.From(i + 1, i + ib),
                         work.AsArray2DFrom(0, ldwork));
@@ -948,7 +948,7 @@ namespace Extreme
 
             // The remaining columns, or all of them when blocking was skipped, are reduced by the
             // unblocked routine, starting at 1-based column i+1.
-            ORB<A>.Dgehd2(n, i + 1, ihi, a, tau, work, out iinfo);
+            ManagedLapack<A>.Dgehd2(n, i + 1, ihi, a, tau, work, out iinfo);
 
             // work[0] is overwritten with the optimal size because the blocked code used the
             // workspace as scratch.

@@ -7,7 +7,7 @@ using Extreme.Mathematics.LinearAlgebra;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         #region QR
         /// <summary>
@@ -60,7 +60,7 @@ namespace Extreme
                     // Minimum unblocked workspace: two norm vectors of length numCols plus one
                     // extra column. Example: numCols = 10 gives 31.
                     workSize = (3 * numCols) + 1;
-                    blockSize = ORB<A>.Ilaenv(1, "DGEQRF", " ", numRows, numCols, -1, -1);
+                    blockSize = ManagedLapack<A>.Ilaenv(1, "DGEQRF", " ", numRows, numCols, -1, -1);
                     // Optimal size adds room for a (numCols + 1) by blockSize panel. Example:
                     // numCols = 10, blockSize = 32 gives 20 + 11*32 = 372.
                     optimalWork = (2 * numCols) + ((numCols + 1) * blockSize);
@@ -112,12 +112,12 @@ namespace Extreme
             fixedColumns--;
             if ((fixedColumns + 1) > 0) {
                 fixedCount = Math.Min(numRows, fixedColumns + 1);
-                ORB<A>.Dgeqrf(numRows, fixedCount, matrix, tau, work, maxWorkSpace, out info);
+                ManagedLapack<A>.Dgeqrf(numRows, fixedCount, matrix, tau, work, maxWorkSpace, out info);
                 workSize = Math.Max(workSize, Operations<A>.ToInt32.Invoke(work[0]));
                 if (fixedCount < numCols) {
                     // Applies Q transposed from the fixed-column factorization to the trailing
                     // free columns before they are pivoted.
-                    ORB<A>.Dormqr(MatrixOperationSide.Left, TransposeOperation.Transpose, numRows, numCols - fixedCount, fixedCount, matrix, tau, matrix.From(0, fixedCount), work, maxWorkSpace, out info);
+                    ManagedLapack<A>.Dormqr(MatrixOperationSide.Left, TransposeOperation.Transpose, numRows, numCols - fixedCount, fixedCount, matrix, tau, matrix.From(0, fixedCount), work, maxWorkSpace, out info);
                     workSize = Math.Max(workSize, Operations<A>.ToInt32.Invoke(work[0]));
                 }
             }
@@ -125,13 +125,13 @@ namespace Extreme
                 subRows = numRows - fixedColumns - 1;
                 subColumns = numCols - fixedColumns - 1;
                 subMinDim = minDim - fixedColumns - 1;
-                blockSize = ORB<A>.Ilaenv(1, "DGEQRF", " ", subRows, subColumns, -1, -1);
+                blockSize = ManagedLapack<A>.Ilaenv(1, "DGEQRF", " ", subRows, subColumns, -1, -1);
                 minBlockSize = 2;
                 crossover = 0;
                 // Blocking is used only when the block size lies strictly between 1 and the free
                 // part's smaller dimension, and the crossover point leaves some columns to block.
                 if (blockSize > 1 && blockSize < subMinDim) {
-                    crossover = Math.Max(0, ORB<A>.Ilaenv(3, "DGEQRF", " ", subRows, subColumns, -1, -1));
+                    crossover = Math.Max(0, ManagedLapack<A>.Ilaenv(3, "DGEQRF", " ", subRows, subColumns, -1, -1));
                     if (crossover < subMinDim) {
                         minWork = (2 * subColumns) + ((subColumns + 1) * blockSize);
                         workSize = Math.Max(workSize, minWork);
@@ -139,7 +139,7 @@ namespace Extreme
                             // Not enough workspace: the block size shrinks to what fits, and
                             // blocking is dropped below if it falls under minBlockSize.
                             blockSize = (maxWorkSpace - (2 * subColumns)) / (subColumns + 1);
-                            minBlockSize = Math.Max(2, ORB<A>.Ilaenv(2, "DGEQRF", " ", subRows, subColumns, -1, -1));
+                            minBlockSize = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DGEQRF", " ", subRows, subColumns, -1, -1));
                         }
                     }
                 }
@@ -160,7 +160,7 @@ namespace Extreme
                     top = minDim - crossover;
                     while (j < top) {
                         currentBlock = Math.Min(blockSize, top - j);
-                        ORB<A>.Dlaqps(numRows, numCols - j, j, currentBlock, out blockStep,
+                        ManagedLapack<A>.Dlaqps(numRows, numCols - j, j, currentBlock, out blockStep,
                             matrix.From(0, j), pivots.From(j), tau.From(j),
                             work.From(j), work.From(numCols + j), work.From(2 * numCols),
                             work.AsArray2DFrom(2 * numCols + currentBlock, numCols - j));
@@ -176,7 +176,7 @@ namespace Extreme
                 // Finishes any columns the blocked loop left, or all free columns when blocking
                 // was skipped.
                 if (j < minDim) {
-                    ORB<A>.Dlaqp2(numRows, numCols - j, j, matrix.From(0, j),
+                    ManagedLapack<A>.Dlaqp2(numRows, numCols - j, j, matrix.From(0, j),
                         pivots.From(j), tau.From(j), work.From(j),
                         work.From(numCols + j), work.From(2 * numCols));
                 }
@@ -222,14 +222,14 @@ namespace Extreme
                 int length = columns - k + i + 1;
 
                 ref A alpha = ref matrix.Values[matrix.GetIndex(rows - k + i, columns - k + i)];
-                ORB<A>.Dlarfg(length, ref alpha, matrix.Row(rows - k + i), out tau.Values[tau.GetIndex(i)]);
+                ManagedLapack<A>.Dlarfg(length, ref alpha, matrix.Row(rows - k + i), out tau.Values[tau.GetIndex(i)]);
                 // The diagonal is saved and replaced by one so that the row can serve as the full
                 // reflector vector; it is restored after the update.
                 diagonal = matrix[rows - k + i, columns - k + i];
                 matrix[rows - k + i, columns - k + i] = one;
                 // Applies the reflector from the right to the rows above only; rows below were
                 // already reduced.
-                ORB<A>.Dlarf(MatrixOperationSide.Right, rows - k + i,
+                ManagedLapack<A>.Dlarf(MatrixOperationSide.Right, rows - k + i,
                     columns - k + i + 1, matrix.Row(rows - k + i),
                     tau[i], matrix, work);
                 matrix[rows - k + i, columns - k + i] = diagonal;
@@ -276,7 +276,7 @@ namespace Extreme
                     optimalWork = 1;
                 }
                 else {
-                    blockSize = ORB<A>.Ilaenv(1, "DGERQF", " ", rows, columns, -1, -1);
+                    blockSize = ManagedLapack<A>.Ilaenv(1, "DGERQF", " ", rows, columns, -1, -1);
                     optimalWork = rows * blockSize;
                 }
                 work[0] = Operations<A>.FromInt32(optimalWork);
@@ -305,14 +305,14 @@ namespace Extreme
             workSize = rows;
             if (blockSize > 1 && blockSize < minDim) {
 
-                crossover = Math.Max(0, ORB<A>.Ilaenv(3, "DGERQF", " ", rows, columns, -1, -1));
+                crossover = Math.Max(0, ManagedLapack<A>.Ilaenv(3, "DGERQF", " ", rows, columns, -1, -1));
                 if (crossover < minDim) {
 
                     workLeadingDimension = rows;
                     workSize = workLeadingDimension * blockSize;
                     if (workLength < workSize) {
                         blockSize = workLength / workLeadingDimension;
-                        minBlockSize = Math.Max(2, ORB<A>.Ilaenv(2, "DGERQF", " ", rows, columns, -1, -1));
+                        minBlockSize = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DGERQF", " ", rows, columns, -1, -1));
                     }
                 }
             }
@@ -331,17 +331,17 @@ namespace Extreme
                 // steps i down by blockSize.
                 while (-blockSize > 0 ? i <= minDim - blockedCount : i >= minDim - blockedCount) {
                     currentBlock = Math.Min(minDim - i, blockSize);
-                    ORB<A>.Dgerq2(currentBlock, columns - minDim + i + currentBlock,
+                    ManagedLapack<A>.Dgerq2(currentBlock, columns - minDim + i + currentBlock,
                         matrix.From(rows - minDim + i, 0), tau.From(i), work, out stepInfo);
 
                     // The triangular block factor is formed and applied only when rows remain
                     // above the current block.
                     if (rows - minDim + i + 1 > 1) {
-                        ORB<A>.Dlarft('B', 'R', columns - minDim + i + currentBlock, currentBlock,
+                        ManagedLapack<A>.Dlarft('B', 'R', columns - minDim + i + currentBlock, currentBlock,
                             matrix.From(rows - minDim + i, 0), tau.From(i),
                             work.AsArray2DFrom(0, workLeadingDimension));
 
-                        ORB<A>.Dlarfb(MatrixOperationSide.Right, TransposeOperation.None, 'B', 'R',
+                        ManagedLapack<A>.Dlarfb(MatrixOperationSide.Right, TransposeOperation.None, 'B', 'R',
                             rows - minDim + i, columns - minDim + i + currentBlock, currentBlock,
                             matrix.From(rows - minDim + i, 0), work.AsArray2DFrom(0, workLeadingDimension),
                             matrix, work.AsArray2DFrom(currentBlock, workLeadingDimension));
@@ -362,7 +362,7 @@ namespace Extreme
             if (remainingRows > 0 && remainingColumns > 0) {
                 // Factors the remaining leading part, or the whole matrix when blocking was
                 // skipped.
-                ORB<A>.Dgerq2(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
+                ManagedLapack<A>.Dgerq2(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
             }
 
             work[0] = Operations<A>.FromInt32(workSize);
@@ -403,13 +403,13 @@ namespace Extreme
                 int length = rows - k + i + 1;
 
                 ref A alpha = ref matrix.Values[matrix.GetIndex(rows - k + i, columns - k + i)];
-                ORB<A>.Dlarfg(length, ref alpha, (ArraySlice<A>)matrix.Column(columns - k + i), out tau.Values[tau.GetIndex(i)]);
+                ManagedLapack<A>.Dlarfg(length, ref alpha, (ArraySlice<A>)matrix.Column(columns - k + i), out tau.Values[tau.GetIndex(i)]);
 
                 // Diagonal is temporarily set to one so the column holds the whole reflector;
                 // restored after applying it to the columns on its left.
                 diagonal = matrix[rows - k + i, columns - k + i];
                 matrix[rows - k + i, columns - k + i] = one;
-                ORB<A>.Dlarf(MatrixOperationSide.Left, rows - k + i + 1,
+                ManagedLapack<A>.Dlarf(MatrixOperationSide.Left, rows - k + i + 1,
                     columns - k + i, (ArraySlice<A>)matrix.Column(columns - k + i),
                     tau[i], matrix, work);
 
@@ -458,7 +458,7 @@ namespace Extreme
                     optimalWork = 1;
                 }
                 else {
-                    blockSize = ORB<A>.Ilaenv(1, "DGEQLF", " ", rows, columns, -1, -1);
+                    blockSize = ManagedLapack<A>.Ilaenv(1, "DGEQLF", " ", rows, columns, -1, -1);
                     optimalWork = columns * blockSize;
                 }
 
@@ -486,13 +486,13 @@ namespace Extreme
             crossover = 1;
             workSize = columns;
             if (blockSize > 1 && blockSize < minDim) {
-                crossover = Math.Max(0, ORB<A>.Ilaenv(3, "DGEQLF", " ", rows, columns, -1, -1));
+                crossover = Math.Max(0, ManagedLapack<A>.Ilaenv(3, "DGEQLF", " ", rows, columns, -1, -1));
                 if (crossover < minDim) {
                     workLeadingDimension = columns;
                     workSize = workLeadingDimension * blockSize;
                     if (workLength < workSize) {
                         blockSize = workLength / workLeadingDimension;
-                        minBlockSize = Math.Max(2, ORB<A>.Ilaenv(2, "DGEQLF", " ", rows, columns, -1, -1));
+                        minBlockSize = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DGEQLF", " ", rows, columns, -1, -1));
                     }
                 }
             }
@@ -504,17 +504,17 @@ namespace Extreme
                 i = minDim - blockedCount + lastBlockStart;
                 while (-blockSize > 0 ? i <= minDim - blockedCount : i >= minDim - blockedCount) {
                     currentBlock = Math.Min(minDim - i, blockSize);
-                    ORB<A>.Dgeql2(rows - minDim + i + currentBlock, currentBlock,
+                    ManagedLapack<A>.Dgeql2(rows - minDim + i + currentBlock, currentBlock,
                         matrix.From(0, columns - minDim + i), tau.From(i),
                         work, out stepInfo);
                     // The block factor is built and applied only when columns remain to the left
                     // of the current block.
                     if (columns - minDim + i + 1 > 1) {
 
-                        ORB<A>.Dlarft('B', 'C', rows - minDim + i + currentBlock, currentBlock,
+                        ManagedLapack<A>.Dlarft('B', 'C', rows - minDim + i + currentBlock, currentBlock,
                             matrix.From(0, columns - minDim + i), tau.From(i),
                             work.AsArray2DFrom(0, workLeadingDimension));
-                        ORB<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.Transpose, 'B', 'C',
+                        ManagedLapack<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.Transpose, 'B', 'C',
                             rows - minDim + i + currentBlock, columns - minDim + i,
                             currentBlock, matrix.From(0, columns - minDim + i), work.AsArray2DFrom(0, workLeadingDimension),
                             matrix, work.AsArray2DFrom(currentBlock, workLeadingDimension));
@@ -531,7 +531,7 @@ namespace Extreme
             }
 
             if (remainingRows > 0 && remainingColumns > 0) {
-                ORB<A>.Dgeql2(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
+                ManagedLapack<A>.Dgeql2(remainingRows, remainingColumns, matrix, tau, work, out stepInfo);
             }
 
             work[0] = Operations<A>.FromInt32(workSize);
@@ -603,7 +603,7 @@ namespace Extreme
                 return;
             }
 
-            safeMinimum = ORB<A>.Dlamch("Safe minimum");
+            safeMinimum = ManagedLapack<A>.Dlamch("Safe minimum");
             inverseNorm = zero;
             scaleNorm = MatrixNorm.OneNorm;
             if (isOneNorm) {
@@ -623,7 +623,7 @@ namespace Extreme
             while (true) {
                 // Reverse-communication loop: the estimator returns a vector in work and a kase
                 // telling which product to form, and stops when kase is 0.
-                ORB<A>.Dlacn2(order, work.From(order), work, iwork, ref inverseNorm, ref kase, isave);
+                ManagedLapack<A>.Dlacn2(order, work.From(order), work, iwork, ref inverseNorm, ref kase, isave);
                 if (kase == 0) {
                     break;
                 }
@@ -647,12 +647,12 @@ namespace Extreme
                         }
                     }
                     // U has lower + upper superdiagonals because pivoting widened its band.
-                    ORB<A>.Dlatbs(MatrixTriangle.Upper, TransposeOperation.None,
+                    ManagedLapack<A>.Dlatbs(MatrixTriangle.Upper, TransposeOperation.None,
                         MatrixDiagonal.NonUnitDiagonal, scaleNorm, order, lower + upper, matrix,
                         work, out scale, work.From(2 * order), out info);
                 }
                 else {
-                    ORB<A>.Dlatbs(MatrixTriangle.Upper, TransposeOperation.Transpose,
+                    ManagedLapack<A>.Dlatbs(MatrixTriangle.Upper, TransposeOperation.Transpose,
                         MatrixDiagonal.NonUnitDiagonal, scaleNorm, order, lower + upper, matrix,
                         work, out scale, work.From(2 * order), out info);
                     if (hasLower) {
@@ -686,7 +686,7 @@ namespace Extreme
                         Operations<A>.EqualTo(scale, zero)) {
                         return;
                     }
-                    ORB<A>.Drscl(order, scale, (ArraySlice<A>)work);
+                    ManagedLapack<A>.Drscl(order, scale, (ArraySlice<A>)work);
                 }
             }
             if (Operations<A>.NotEqualTo(inverseNorm, zero)) {

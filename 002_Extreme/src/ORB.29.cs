@@ -5,7 +5,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    partial class ORB<A>
+    partial class ManagedLapack<A>
     {
         /// <summary>
         /// Applies Q or its transpose, where Q is the product of k elementary reflectors stored in
@@ -88,7 +88,7 @@ namespace Extreme
             }
             if (info == 0)
             {
-                nb = Math.Min(64, ORB<A>.Ilaenv(1, "DORMQR",
+                nb = Math.Min(64, ManagedLapack<A>.Ilaenv(1, "DORMQR",
                     ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                 // The extra 4160 cells hold the triangular block factor, 65 rows by 64 columns, at
                 // offset nw*nb. This is why nb is capped at 64.
@@ -122,7 +122,7 @@ namespace Extreme
                     // factor area. If the result falls below nbmin, the unblocked path runs
                     // instead.
                     nb = (lwork - 4160) / ldwork;
-                    nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DORMQR",
+                    nbmin = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DORMQR",
                         ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                 }
             }
@@ -132,7 +132,7 @@ namespace Extreme
                 //
                 // Use unblocked code
                 //
-                ORB<A>.Dorm2r(side, trans, m, n, k, a, tau, c, work, out iinfo);
+                ManagedLapack<A>.Dorm2r(side, trans, m, n, k, a, tau, c, work, out iinfo);
             }
             else
             {
@@ -182,7 +182,7 @@ namespace Extreme
                     // Form the triangular factor of the block reflector
                     // H = H(i) H(i+1) . . . H(i+ib-1)
                     //
-                    ORB<A>.Dlarft('F', 'C', nq - i, ib, a.From(i, i), tau.From(i),
+                    ManagedLapack<A>.Dlarft('F', 'C', nq - i, ib, a.From(i, i), tau.From(i),
                         work.AsArray2DFrom(iwt, 65));
                     if (left)
                     {
@@ -205,7 +205,7 @@ namespace Extreme
                     //
                     // Apply H or H'
                     //
-                    ORB<A>.Dlarfb(side, trans, 'F', 'C', mi, ni, ib, a.From(i, i),
+                    ManagedLapack<A>.Dlarfb(side, trans, 'F', 'C', mi, ni, ib, a.From(i, i),
                         work.AsArray2DFrom(iwt, 65), c.From(ic, jc), work.AsArray2DFrom(0, ldwork));
                     i += i3;
                 }
@@ -291,12 +291,12 @@ namespace Extreme
             {
                 if (left)
                 {
-                    nb = ORB<A>.Ilaenv(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
+                    nb = ManagedLapack<A>.Ilaenv(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
                         nh, n, nh, -1);
                 }
                 else
                 {
-                    nb = ORB<A>.Ilaenv(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
+                    nb = ManagedLapack<A>.Ilaenv(1, "DORMQR", ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(),
                         m, nh, nh, -1);
                 }
                 lwkopt = Math.Max(1, nw) * nb;
@@ -337,7 +337,7 @@ namespace Extreme
             // The reflectors begin one column left of the diagonal, which is why a starts at (ilo,
             // ilo - 1) and tau at ilo - 1. The block of c that is touched starts at row ilo on the
             // left, or at column ilo on the right.
-            ORB<A>.Dormqr(side, trans, mi, ni, nh, a.From(ilo, ilo - 1), tau.From(ilo - 1),
+            ManagedLapack<A>.Dormqr(side, trans, mi, ni, nh, a.From(ilo, ilo - 1), tau.From(ilo - 1),
                 c.From(i1, i2), work, lwork, out iinfo);
             work[0] = Operations<A>.FromInt32(lwkopt);
         }
@@ -409,7 +409,7 @@ namespace Extreme
                     // The unit leading element of the reflector is stored implicitly. The diagonal
                     // is set to one before applying it, and is later overwritten with 1 - tau.
                     a[i, i] = one;
-                    ORB<A>.Dlarf(MatrixOperationSide.Left, m - i, n - i - 1, (ArraySlice<A>)a.ColumnFrom(i, i), tau[i], a.From(i, i + 1), work);
+                    ManagedLapack<A>.Dlarf(MatrixOperationSide.Left, m - i, n - i - 1, (ArraySlice<A>)a.ColumnFrom(i, i), tau[i], a.From(i, i + 1), work);
                 }
                 if ((i + 1) < m)
                 {
@@ -448,7 +448,7 @@ namespace Extreme
             int lda = a.LeadingDimension;
 
             info = 0;
-            nb = ORB<A>.Ilaenv(1, "DORGQR", " ", m, n, k, -1);
+            nb = ManagedLapack<A>.Ilaenv(1, "DORGQR", " ", m, n, k, -1);
             lwkopt = Math.Max(1, n) * nb;
             work[0] = Operations<A>.FromInt32(lwkopt);
             lquery = (lwork == -1);
@@ -498,7 +498,7 @@ namespace Extreme
                 //
                 // Determine when to cross over from blocked to unblocked code.
                 //
-                nx = Math.Max(0, ORB<A>.Ilaenv(3, "DORGQR", " ", m, n, k, -1));
+                nx = Math.Max(0, ManagedLapack<A>.Ilaenv(3, "DORGQR", " ", m, n, k, -1));
                 if (nx < k)
                 {
                     //
@@ -515,7 +515,7 @@ namespace Extreme
                         // determine the minimum value of NB.
                         //
                         nb = lwork / ldwork;
-                        nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DORGQR", " ", m, n, k, -1));
+                        nbmin = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DORGQR", " ", m, n, k, -1));
                     }
                 }
             }
@@ -549,7 +549,7 @@ namespace Extreme
                 //
                 // Use unblocked code for the last or only block.
                 //
-                ORB<A>.Dorg2r(m - kk, n - kk, k - kk, a.From(kk, kk), tau.From(kk), work, out iinfo);
+                ManagedLapack<A>.Dorg2r(m - kk, n - kk, k - kk, a.From(kk, kk), tau.From(kk), work, out iinfo);
             }
             if (kk > 0)
             {
@@ -567,18 +567,18 @@ namespace Extreme
                         // Form the triangular factor of the block reflector
                         // H = H(i) H(i+1) . . . H(i+ib-1)
                         //
-                        ORB<A>.Dlarft('F', 'C', m - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(0, ldwork));
+                        ManagedLapack<A>.Dlarft('F', 'C', m - i, ib, a.From(i, i), tau.From(i), work.AsArray2DFrom(0, ldwork));
                         //
                         // Apply H to A(i:m,i+ib:n) from the left
                         //
-                        ORB<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.None, 'F',
+                        ManagedLapack<A>.Dlarfb(MatrixOperationSide.Left, TransposeOperation.None, 'F',
                             'C', m - i, n - i - ib, ib, a.From(i, i), work.AsArray2DFrom(0, ldwork),
                             a.From(i, i + ib), work.AsArray2DFrom(ib, ldwork));
                     }
                     //
                     // Apply H to rows i:m of current block
                     //
-                    ORB<A>.Dorg2r(m - i, ib, ib, a.From(i, i), tau.From(i), work, out iinfo);
+                    ManagedLapack<A>.Dorg2r(m - i, ib, ib, a.From(i, i), tau.From(i), work, out iinfo);
                     //
                     // Set rows 1:i-1 of current block to zero
                     //
@@ -637,7 +637,7 @@ namespace Extreme
             }
             if (info == 0)
             {
-                nb = ORB<A>.Ilaenv(1, "DORGQR", " ", nh, nh, nh, -1);
+                nb = ManagedLapack<A>.Ilaenv(1, "DORGQR", " ", nh, nh, nh, -1);
                 lwkopt = Math.Max(1, nh) * nb;
                 work[0] = Operations<A>.FromInt32(lwkopt);
             }
@@ -687,7 +687,7 @@ namespace Extreme
                 //
                 // Generate Q(ilo+1:ihi,ilo+1:ihi)
                 //
-                ORB<A>.Dorgqr(nh, nh, nh, a.From(ilo, ilo), tau.From(ilo - 1), work, lwork, out iinfo);
+                ManagedLapack<A>.Dorgqr(nh, nh, nh, a.From(ilo, ilo), tau.From(ilo - 1), work, lwork, out iinfo);
             }
             work[0] = Operations<A>.FromInt32(lwkopt);
         }
@@ -811,7 +811,7 @@ namespace Extreme
                 //
                 aii = a[nq - k + i, i];
                 a[nq - k + i, i] = one;
-                ORB<A>.Dlarf(side, mi, ni, (ArraySlice<A>)a.Column(i), tau[i], c, work);
+                ManagedLapack<A>.Dlarf(side, mi, ni, (ArraySlice<A>)a.Column(i), tau[i], c, work);
                 a[nq - k + i, i] = aii;
                 i += i3;
             }
@@ -900,7 +900,7 @@ namespace Extreme
                 }
                 else
                 {
-                    nb = Math.Min(64, ORB<A>.Ilaenv(1, "DORMQL",
+                    nb = Math.Min(64, ManagedLapack<A>.Ilaenv(1, "DORMQL",
                         ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                     lwkopt = nw * nb + 4160;
                 }
@@ -929,7 +929,7 @@ namespace Extreme
                 if (lwork < nw * nb + 4160)
                 {
                     nb = (lwork - 4160) / ldwork;
-                    nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DORMQL",
+                    nbmin = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DORMQL",
                         ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n, k, -1));
                 }
             }
@@ -939,7 +939,7 @@ namespace Extreme
                 //
                 // Use unblocked code
                 //
-                ORB<A>.Dorm2l(side, trans, m, n, k, a, tau, c, work, out iinfo);
+                ManagedLapack<A>.Dorm2l(side, trans, m, n, k, a, tau, c, work, out iinfo);
             }
             else
             {
@@ -979,7 +979,7 @@ namespace Extreme
                     // Form the triangular factor of the block reflector
                     // H = H(i+ib-1) . . . H(i+1) H(i)
                     //
-                    ORB<A>.Dlarft('B', 'C', nq - k + i + ib, ib, a.From(0, i), tau.From(i),
+                    ManagedLapack<A>.Dlarft('B', 'C', nq - k + i + ib, ib, a.From(0, i), tau.From(i),
                         work.AsArray2DFrom(iwt, 65));
                     if (left)
                     {
@@ -998,7 +998,7 @@ namespace Extreme
                     //
                     // Apply H or H'
                     //
-                    ORB<A>.Dlarfb(side, trans, 'B', 'C', mi, ni, ib, a.From(0, i),
+                    ManagedLapack<A>.Dlarfb(side, trans, 'B', 'C', mi, ni, ib, a.From(0, i),
                         work.AsArray2DFrom(iwt, 65), c, work.AsArray2DFrom(0, ldwork));
                     i += i3;
                 }
@@ -1082,13 +1082,13 @@ namespace Extreme
                 {
                     if (left)
                     {
-                        nb = ORB<A>.Ilaenv(1, "DORMQL",
+                        nb = ManagedLapack<A>.Ilaenv(1, "DORMQL",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m - 1, n, m - 1,
                             -1);
                     }
                     else
                     {
-                        nb = ORB<A>.Ilaenv(1, "DORMQL",
+                        nb = ManagedLapack<A>.Ilaenv(1, "DORMQL",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n - 1, n - 1,
                             -1);
                     }
@@ -1097,13 +1097,13 @@ namespace Extreme
                 {
                     if (left)
                     {
-                        nb = ORB<A>.Ilaenv(1, "DORMQR",
+                        nb = ManagedLapack<A>.Ilaenv(1, "DORMQR",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m - 1, n, m - 1,
                             -1);
                     }
                     else
                     {
-                        nb = ORB<A>.Ilaenv(1, "DORMQR",
+                        nb = ManagedLapack<A>.Ilaenv(1, "DORMQR",
                             ManagedLapack.Encode(side).ToString() + ManagedLapack.Encode(trans).ToString(), m, n - 1, n - 1,
                             -1);
                     }
@@ -1140,7 +1140,7 @@ namespace Extreme
             }
             if (upper)
             {
-                ORB<A>.Dormql(side, trans, mi, ni, nq - 1, a.From(0, 1), tau, c, work, lwork, out iinfo);
+                ManagedLapack<A>.Dormql(side, trans, mi, ni, nq - 1, a.From(0, 1), tau, c, work, lwork, out iinfo);
             }
             else
             {
@@ -1155,7 +1155,7 @@ namespace Extreme
                     ni1 = 1;
                 }
                 // In the lower case the first row or column of c is skipped, because Q fixes it.
-                ORB<A>.Dormqr(side, trans, mi, ni, nq - 1, a.From(1, 0), tau, c.From(mi1, ni1), work, lwork, out iinfo);
+                ManagedLapack<A>.Dormqr(side, trans, mi, ni, nq - 1, a.From(1, 0), tau, c.From(mi1, ni1), work, lwork, out iinfo);
             }
             work[0] = Operations<A>.FromInt32(lwkopt);
         }
@@ -1231,7 +1231,7 @@ namespace Extreme
                         // The unit leading element is stored implicitly, so the diagonal is set to
                         // one before applying the reflector. It is then replaced with 1 - tau
                         // after scaling the rest of the row by -tau.
-                        ORB<A>.Dlarf(MatrixOperationSide.Right, m - i - 1, n - i, a.RowFrom(i, i), tau[i],
+                        ManagedLapack<A>.Dlarf(MatrixOperationSide.Right, m - i - 1, n - i, a.RowFrom(i, i), tau[i],
                             a.From(i + 1, i), work);
                     }
                     CoreImplementations<A>.LinearAlgebra.MultiplyInPlace(n - i - 1, Operations<A>.Negate(tau[i]), a.RowFrom(i, i + 1));

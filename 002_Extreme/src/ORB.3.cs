@@ -5,7 +5,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         // Generates a plane rotation so that
         //  [  cs  sn ] [ f ]   [ r ]
@@ -42,18 +42,18 @@ namespace Extreme
             Complex<A> fs = Complex<A>.Zero;
             Complex<A> gs = Complex<A>.Zero;
 
-            safmin = ORB<A>.Dlamch('S');
-            eps = ORB<A>.Dlamch('E');
+            safmin = ManagedLapack<A>.Dlamch('S');
+            eps = ManagedLapack<A>.Dlamch('E');
             // safmn2 is the machine base raised to half the exponent of safmin/eps, so squares of
             // values scaled into [safmn2, safmx2] neither overflow nor underflow.
             safmn2 = Math<A>.Pow
             (
-                ORB<A>.Dlamch('B'),
+                ManagedLapack<A>.Dlamch('B'),
                 Operations<A>.ToInt32(
                     Operations<A>.Divide(
                         Operations<A>.Divide(
                             Operations<A>.Log(Operations<A>.Divide(safmin, eps)),
-                            Operations<A>.Log(ORB<A>.Dlamch('B'))),
+                            Operations<A>.Log(ManagedLapack<A>.Dlamch('B'))),
                         two))
             );
             // safmx2 is the reciprocal of safmn2; together they bound the range the scaling loops
@@ -81,7 +81,7 @@ namespace Extreme
                 // When g is zero or tests true in ORB<A>.O, no rotation is needed: the identity is
                 // returned with r = f before any scaling by safmx2, which could otherwise loop on
                 // a zero scale.
-                if (g == czero || ORB<A>.Disnan(Complex<A>.Abs(g)))
+                if (g == czero || ManagedLapack<A>.Disnan(Complex<A>.Abs(g)))
                 {
                     cs = one;
                     sn = czero;
@@ -109,28 +109,28 @@ namespace Extreme
                 if (f == czero)
                 {
                     cs = zero;
-                    r = new Complex<A>(ORB<A>.Dlapy2(g.Re, g.Im));
-                    d = ORB<A>.Dlapy2(gs.Re, gs.Im);
+                    r = new Complex<A>(ManagedLapack<A>.Dlapy2(g.Re, g.Im));
+                    d = ManagedLapack<A>.Dlapy2(gs.Re, gs.Im);
                     sn = new Complex<A>(Operations<A>.Divide(gs.Re, d), Operations<A>.Negate(Operations<A>.Divide(gs.Im, d)));
                     return;
                 }
                 // cs = |fs| / |gs|; since both were scaled by the same factor, this equals |f| /
                 // |g| without recomputing from the unscaled values.
-                f2s = ORB<A>.Dlapy2(fs.Re, fs.Im);
+                f2s = ManagedLapack<A>.Dlapy2(fs.Re, fs.Im);
                 g2s = Operations<A>.Sqrt(g2);
                 cs = Operations<A>.Divide(f2s, g2s);
                 // ff is the unit-modulus phase f / |f|; f is scaled up by safmx2 first when |f| <=
                 // 1 so that dividing by its modulus keeps accuracy.
                 if (Operations<A>.GreaterThan(Complex<A>.Abs(f), one))
                 {
-                    d = ORB<A>.Dlapy2(f.Re, f.Im);
+                    d = ManagedLapack<A>.Dlapy2(f.Re, f.Im);
                     ff = new Complex<A>(Operations<A>.Divide(f.Re, d), Operations<A>.Divide(f.Im, d));
                 }
                 else
                 {
                     dr = Operations<A>.Multiply(safmx2, f.Re);
                     di = Operations<A>.Multiply(safmx2, f.Im);
-                    d = ORB<A>.Dlapy2(dr, di);
+                    d = ManagedLapack<A>.Dlapy2(dr, di);
                     ff = new Complex<A>(Operations<A>.Divide(dr, d), Operations<A>.Divide(di, d));
                 }
                 sn = Operations<Complex<A>>.Multiply(ff, new Complex<A>(Operations<A>.Divide(gs.Re, g2s), Operations<A>.Negate(Operations<A>.Divide(gs.Im, g2s))));
@@ -509,10 +509,10 @@ namespace Extreme
             else
             {
                 // Workspace query
-                ORB<A>.Zgehrd(
+                ManagedLapack<A>.Zgehrd(
                     jw, 1, jw - 1, t, work, work, -1, out info);
                 lwk1 = Operations<A>.ToInt32(work[0].Re);
-                ORB<A>.Zunmhr(
+                ManagedLapack<A>.Zunmhr(
                     MatrixOperationSide.Right, TransposeOperation.None, jw, jw, 1, jw - 1, t, work,
                     v, work, -1, out info);
                 lwk2 = Operations<A>.ToInt32(work[0].Re);
@@ -539,10 +539,10 @@ namespace Extreme
                     return;
                 }
 
-                safMin = ORB<A>.Dlamch("SAFE MINIMUM");
+                safMin = ManagedLapack<A>.Dlamch("SAFE MINIMUM");
                 safMax = Operations<A>.Divide(rOne, safMin);
-                ORB<A>.Dlabad(ref safMin, ref safMax);
-                ulp = ORB<A>.Dlamch("PRECISION");
+                ManagedLapack<A>.Dlabad(ref safMin, ref safMax);
+                ulp = ManagedLapack<A>.Dlamch("PRECISION");
                 // smlNum = safMin * n / ulp is the threshold below which a spike entry counts as
                 // negligible regardless of scale.
                 smlNum = Operations<A>.Multiply(safMin, Operations<A>.Divide(Operations<A>.FromInt32(n), ulp));
@@ -581,13 +581,13 @@ namespace Extreme
                     return;
                 }
                 // Copy the deflation window into T and compute its Schur form
-                ORB<A>.Zlacpy(MatrixTriangle.Upper, jw, jw, h.From(kwTop, kwTop), t);
+                ManagedLapack<A>.Zlacpy(MatrixTriangle.Upper, jw, jw, h.From(kwTop, kwTop), t);
                 // Only the first subdiagonal is copied along with the upper triangle, since H is
                 // upper Hessenberg; V starts as the identity.
                 la.Copy(jw - 1, h.VectorFrom(kwTop + 1, kwTop, ldh + 1), t.VectorFrom(1, 0, ldt + 1));
 
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, jw, jw, zero, one, v);
-                ORB<A>.Zlahqr(true, true, jw, 1, jw, t, sh.From(kwTop), 1, jw, v, out infqr);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, jw, jw, zero, one, v);
+                ManagedLapack<A>.Zlahqr(true, true, jw, 1, jw, t, sh.From(kwTop), 1, jw, v, out infqr);
                 ns = jw;
                 // Deflation detection loop
                 ilst = infqr + 1;
@@ -612,7 +612,7 @@ namespace Extreme
                         ifst = ns - 1;
                         // Undeflatable eigenvalues are moved up to ilst, so the next candidate
                         // comes to position ns-1.
-                        ORB<A>.Ztrexc(
+                        ManagedLapack<A>.Ztrexc(
                             'V', jw, t, v, ifst + 1, ilst, out info);
                         ilst++;
                     }
@@ -643,7 +643,7 @@ namespace Extreme
                         ilst = i + 1;
                         if (ifst + 1 != ilst)
                         {
-                            ORB<A>.Ztrexc(
+                            ManagedLapack<A>.Ztrexc(
                                 'V', jw, t, v, ifst + 1, ilst, out info);
                         }
                         i += 1;
@@ -671,19 +671,19 @@ namespace Extreme
                             i += 1;
                         }
                         beta = work[0];
-                        ORB<A>.Zlarfg(ns, ref beta, work.From(1), out tau);
+                        ManagedLapack<A>.Zlarfg(ns, ref beta, work.From(1), out tau);
                         work[0] = one;
                         // The part below the first subdiagonal of T is zeroed first, so the
                         // reflector update starts from Hessenberg form.
-                        ORB<A>.Zlaset(
+                        ManagedLapack<A>.Zlaset(
                             MatrixTriangle.Lower, jw - 2, jw - 2, zero, zero, t.From(2, 0));
-                        ORB<A>.Zlarf(
+                        ManagedLapack<A>.Zlarf(
                             MatrixOperationSide.Left, ns, jw, work, Complex<A>.Conjugate(tau), t, work.From(jw));
-                        ORB<A>.Zlarf(
+                        ManagedLapack<A>.Zlarf(
                             MatrixOperationSide.Right, ns, ns, work, tau, t, work.From(jw));
-                        ORB<A>.Zlarf(
+                        ManagedLapack<A>.Zlarf(
                             MatrixOperationSide.Right, jw, ns, work, tau, v, work.From(jw));
-                        ORB<A>.Zgehrd(
+                        ManagedLapack<A>.Zgehrd(
                             jw, 1, ns, t, work, work.From(jw), lWork - jw, out info);
                     }
                     // Copy the updated window back into H
@@ -693,7 +693,7 @@ namespace Extreme
                         // component after the window transform.
                         h[kwTop, kwTop - 1] = Complex<A>.ConjugateMultiply(v[0, 0], s);
                     }
-                    ORB<A>.Zlacpy(
+                    ManagedLapack<A>.Zlacpy(
                         MatrixTriangle.Upper, jw, jw, t, h.From(kwTop, kwTop));
                     la.Copy(jw - 1, t.VectorFrom(1, 0, ldt + 1), h.VectorFrom(kwTop + 1, kwTop, ldh + 1));
                     // Accumulate the orthogonal matrix in V
@@ -701,7 +701,7 @@ namespace Extreme
                     {
                         if (s != zero)
                         {
-                            ORB<A>.Zunmhr(
+                            ManagedLapack<A>.Zunmhr(
                                 MatrixOperationSide.Right, TransposeOperation.None, jw, ns, 1, ns, t, work, v,
                                 work.From(jw), lWork - jw, out info);
                         }
@@ -727,7 +727,7 @@ namespace Extreme
                         la.MultiplyAndAddInPlace(
                             TransposeOperation.None, TransposeOperation.None, kln, jw, jw, one, h.From(krow, kwTop), v,
                             zero, wv);
-                        ORB<A>.Zlacpy(
+                        ManagedLapack<A>.Zlacpy(
                             MatrixTriangle.UpperAndLower, kln, jw, wv, h.From(krow, kwTop));
                         krow += nv;
                     }
@@ -741,7 +741,7 @@ namespace Extreme
                             la.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose, TransposeOperation.None, jw, kln, jw, one, v, h.From(kwTop, kcol),
                                 zero, t);
-                            ORB<A>.Zlacpy(
+                            ManagedLapack<A>.Zlacpy(
                                 MatrixTriangle.UpperAndLower, jw, kln, t, h.From(kwTop, kcol));
                             kcol += nh;
                         }
@@ -756,7 +756,7 @@ namespace Extreme
                             la.MultiplyAndAddInPlace(
                                 TransposeOperation.None, TransposeOperation.None, kln, jw, jw, one, z.From(krow, kwTop), v,
                                 zero, wv);
-                            ORB<A>.Zlacpy(
+                            ManagedLapack<A>.Zlacpy(
                                 MatrixTriangle.UpperAndLower, kln, jw, wv, z.From(krow, kwTop));
                             krow += nv;
                         }

@@ -6,7 +6,7 @@ namespace Extreme
     using Extreme.Mathematics.LinearAlgebra;
     using Extreme.Mathematics.LinearAlgebra.Implementation;
 
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Unblocked reduction of a symmetric matrix to tridiagonal form Q**T * A * Q. On return d
@@ -73,7 +73,7 @@ namespace Extreme
                 {
                     //Generate elementary reflector H(i) = I - tau * v * v**T
                     // to annihilate A(1:i-1, i+1)
-                    ORB<A>.Dlarfg(i + 1, ref a.Values[a.GetIndex(i, i + 1)], a.Column(i + 1), out taui);
+                    ManagedLapack<A>.Dlarfg(i + 1, ref a.Values[a.GetIndex(i, i + 1)], a.Column(i + 1), out taui);
                     // The generator leaves the resulting off-diagonal value beta in a[i, i+1], so
                     // it becomes the superdiagonal entry e[i].
                     e[i] = a[i, i + 1];
@@ -133,7 +133,7 @@ namespace Extreme
                     // The reflector acts on the length n-i-1 vector a[i+1:n, i]. Its tail starts
                     // at row i+2, clamped to n-1 so the view stays in range when i = n-2 and the
                     // tail is empty.
-                    ORB<A>.Dlarfg(length, ref a.Values[index], a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out taui);
+                    ManagedLapack<A>.Dlarfg(length, ref a.Values[index], a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out taui);
                     e[i] = a[i + 1, i];
                     if (Operations<A>.NotEqualTo(taui, zero))
                     {
@@ -232,7 +232,7 @@ namespace Extreme
             if (info == 0) {
                 // Block size from the tuning query. The optimal workspace is n*nb, reported even
                 // when validation passes only for a query.
-                nb = ORB<A>.Ilaenv(1, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+                nb = ManagedLapack<A>.Ilaenv(1, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
                 lwkopt = n * nb;
 
                 work[0] = Operations<A>.FromInt32(lwkopt);
@@ -262,7 +262,7 @@ namespace Extreme
                 // determine when to cross over from blocked to unblocked
                 //code (last block is always handled by unblocked code)
 
-                nx = Math.Max(nb, ORB<A>.Ilaenv(3, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
+                nx = Math.Max(nb, ManagedLapack<A>.Ilaenv(3, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
                 if (nx < n)
                 {
 
@@ -277,7 +277,7 @@ namespace Extreme
                         // not enough workspace to use optimal nb; determine largest workspace that will fit
                         // and determine corresponding block size.
                         nb = Math.Max(lwork / ldwork, 1);
-                        nbmin = ORB<A>.Ilaenv(2, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+                        nbmin = ManagedLapack<A>.Ilaenv(2, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
                         if (nb < nbmin)
                         {
                             nx = n;
@@ -303,7 +303,7 @@ namespace Extreme
 
                     //Reduce columns i: i+nb-1 to symmetric tridiagonal form and form matrix 
                     // W which is needed to update the unreduced part of the matrix.
-                    ORB<A>.Dlatrd(uplo, i + nb, nb, a, e, tau, work.AsArray2DFrom(0, ldwork));
+                    ManagedLapack<A>.Dlatrd(uplo, i + nb, nb, a, e, tau, work.AsArray2DFrom(0, ldwork));
 
                     // update the unreduced submatrix A(1:i-1, 1:i-1), using an
                     // update of form A := A - V * W**T - W * V**T.
@@ -330,7 +330,7 @@ namespace Extreme
                     }
                 } 
                 
-                ORB<A>.Dsytd2(uplo, kk, a, d, e, tau, out iinfo);
+                ManagedLapack<A>.Dsytd2(uplo, kk, a, d, e, tau, out iinfo);
             } else
             {
                 // reduce to lower triangle
@@ -340,7 +340,7 @@ namespace Extreme
                     // Reduce columns i:i+nb-1 to tridiagonal form and form the
                     // matrix W which is needed to update the unreduced part of
                     // the matrix.
-                    ORB<A>.Dlatrd(uplo, n - i, nb, a.From(i, i), e.From(i), tau.From(i), work.AsArray2DFrom(0, ldwork));
+                    ManagedLapack<A>.Dlatrd(uplo, n - i, nb, a.From(i, i), e.From(i), tau.From(i), work.AsArray2DFrom(0, ldwork));
 
                     // Update the unreduced submatrix A(i+nb:n, i+nb:n),
                     // using an update of form A := A - V * W**T - W * V**T.
@@ -365,7 +365,7 @@ namespace Extreme
 
                 // Finish the trailing block of order n-i. When blocking was skipped, i is 0 and
                 // this covers the whole matrix.
-                ORB<A>.Dsytd2(uplo, n - i, a.From(i, i), d.From(i), e.From(i), tau.From(i), out iinfo);
+                ManagedLapack<A>.Dsytd2(uplo, n - i, a.From(i, i), d.From(i), e.From(i), tau.From(i), out iinfo);
             }
 
             // set work[0] to the optimal workspace size
@@ -451,7 +451,7 @@ namespace Extreme
                     }
                     // The optimal size adds the tridiagonal reduction's own block workspace after
                     // the 2n entries reserved for e and tau.
-                    lopt = Math.Max(lwmin, 2 * n + ORB<A>.Ilaenv(1, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
+                    lopt = Math.Max(lwmin, 2 * n + ManagedLapack<A>.Ilaenv(1, "DSYTRD", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
                     liopt = liwmin;
                 }
                 work[0] = Operations<A>.FromInt32(lopt);
@@ -486,8 +486,8 @@ namespace Extreme
 
             // Get machine constants
 
-            var safmin = ORB<A>.Dlamch("Safe minimum");
-            eps = ORB<A>.Dlamch("Precision");
+            var safmin = ManagedLapack<A>.Dlamch("Safe minimum");
+            eps = ManagedLapack<A>.Dlamch("Precision");
             // rmin and rmax bound the max-norm so the later computations neither underflow nor
             // overflow. A matrix outside that range is scaled into it.
             smlnum = Operations<A>.Divide(safmin, eps);
@@ -497,7 +497,7 @@ namespace Extreme
 
             // Scale matrix to allowable range if necessary
 
-            anrm = ORB<A>.Dlansy(MatrixNorm.Max, uplo, n, a, work);
+            anrm = ManagedLapack<A>.Dlansy(MatrixNorm.Max, uplo, n, a, work);
             iscale = 0;
             // A zero matrix is never scaled, since it needs no scaling and sigma would divide by
             // zero.
@@ -512,7 +512,7 @@ namespace Extreme
             }
             if (iscale == 1)
             {
-                ORB<A>.Dlascl(
+                ManagedLapack<A>.Dlascl(
                     ManagedLapack.Encode(uplo),
                     0,
                     0,
@@ -536,23 +536,23 @@ namespace Extreme
             llwork = lwork - indwrk;
             indwk2 = indwrk + n * n;
             llwrk2 = lwork - indwk2;
-            ORB<A>.Dsytrd(uplo, n, a, w, work.From(inde), work.From(indtau), work.From(indwrk), llwork, out iinfo);
+            ManagedLapack<A>.Dsytrd(uplo, n, a, w, work.From(inde), work.From(indtau), work.From(indwrk), llwork, out iinfo);
 
             // For eigenvalues only, compute them from the tridiagonal form
 
             if (!wantz)
             {
-                ORB<A>.Dsterf(n, w, work.From(inde), out info);
+                ManagedLapack<A>.Dsterf(n, w, work.From(inde), out info);
             } else
             {
 
                 // 'I' computes the eigenvectors of the tridiagonal matrix itself into the n-by-n
                 // work block.
-                ORB<A>.Dstedc('I', n, w, work.From(inde), work.AsArray2DFrom(indwrk, n), work.From(indwk2), llwrk2, iwork, liwork, out info);
+                ManagedLapack<A>.Dstedc('I', n, w, work.From(inde), work.AsArray2DFrom(indwrk, n), work.From(indwk2), llwrk2, iwork, liwork, out info);
 
                 // Backtransform eigenvectors to the original matrix
 
-                ORB<A>.Dormtr(
+                ManagedLapack<A>.Dormtr(
                     MatrixOperationSide.Left,
                     uplo,
                     TransposeOperation.None,
@@ -567,7 +567,7 @@ namespace Extreme
                     );
                 // Multiplying by Q left the eigenvectors in the work block, so they are copied
                 // back over a.
-                ORB<A>.Dlacpy(
+                ManagedLapack<A>.Dlacpy(
                     MatrixTriangle.Full,
                     n,
                     n,
@@ -684,7 +684,7 @@ namespace Extreme
                         }
                         // A zero column, or a diagonal entry for which O(absakk) is true, is
                         // flagged. The step continues with a 1-by-1 pivot and no elimination.
-                        if (Operations<A>.EqualTo(Math<A>.Max(absakk, colmax), ZERO) || ORB<A>.Disnan(absakk))
+                        if (Operations<A>.EqualTo(Math<A>.Max(absakk, colmax), ZERO) || ManagedLapack<A>.Disnan(absakk))
                         {
                             // Column K is zero or undefined: set INFO and continue
                             if (info == 0)
@@ -844,7 +844,7 @@ namespace Extreme
                         {
                             colmax = ZERO;
                         }
-                        if (Operations<A>.EqualTo(Math<A>.Max(absakk, colmax), ZERO) || ORB<A>.Disnan(absakk))
+                        if (Operations<A>.EqualTo(Math<A>.Max(absakk, colmax), ZERO) || ManagedLapack<A>.Disnan(absakk))
                         {
                             // Column k is zero or undefined
 
@@ -1030,7 +1030,7 @@ namespace Extreme
             }
             if (info == 0)
             {
-                nb = ORB<A>.Ilaenv(1, "DSYTRF", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
+                nb = ManagedLapack<A>.Ilaenv(1, "DSYTRF", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1);
                 lwkopt = n * nb;
 
                 work[0] = Operations<A>.FromInt32(lwkopt);
@@ -1059,7 +1059,7 @@ namespace Extreme
                     // Fit nb to the available workspace. If it falls below nbmin, nb = n below
                     // forces the whole factorization onto the unblocked path.
                     nb = Math.Max(lwork / ldwork, 1);
-                    nbmin = Math.Max(2, ORB<A>.Ilaenv(2, "DSYTRF", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
+                    nbmin = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "DSYTRF", ManagedLapack.Encode(uplo).ToString(), n, -1, -1, -1));
                 }
             } else 
             {
@@ -1081,10 +1081,10 @@ namespace Extreme
                         // Factorize columns K-KB+1:K of A and use blocked code to
                         // update columns 1: K-KB
 
-                        ORB<A>.Dlasyf(uplo, k + 1, nb, out kb, a, ipiv, work.AsArray2DFrom(0, ldwork), out iinfo);
+                        ManagedLapack<A>.Dlasyf(uplo, k + 1, nb, out kb, a, ipiv, work.AsArray2DFrom(0, ldwork), out iinfo);
                     } else
                     {
-                        ORB<A>.Dsytf2(uplo, k + 1, a, ipiv, out iinfo);
+                        ManagedLapack<A>.Dsytf2(uplo, k + 1, a, ipiv, out iinfo);
                         kb = k + 1;
                     }
                     if (info == 0 && iinfo > 0)
@@ -1103,10 +1103,10 @@ namespace Extreme
                     {
                         // Submatrix calls index ipiv and info locally, so both are shifted to
                         // global positions below.
-                        ORB<A>.Dlasyf(uplo, n - k, nb, out kb, a.From(k, k), ipiv.From(k), work.AsArray2DFrom(0, ldwork), out iinfo);
+                        ManagedLapack<A>.Dlasyf(uplo, n - k, nb, out kb, a.From(k, k), ipiv.From(k), work.AsArray2DFrom(0, ldwork), out iinfo);
                     } else
                     {
-                        ORB<A>.Dsytf2(uplo, n - k, a.From(k, k), ipiv.From(k), out iinfo);
+                        ManagedLapack<A>.Dsytf2(uplo, n - k, a.From(k, k), ipiv.From(k), out iinfo);
                         kb = n - k;
                     }
                     if (info == 0 && iinfo > 0)

@@ -5,7 +5,7 @@ using System;
 using static Extreme.Mathematics.LinearAlgebra.Implementation.Fortran;
 
 namespace Extreme {
-    internal partial class ORB<A> {
+    internal partial class ManagedLapack<A> {
         /// <summary>
         /// Multishift QR driver for the rows and columns ilo..ihi (1-based) of a complex upper
         /// Hessenberg matrix h. Small matrices (n &lt;= 11) go to the single-shift overload; larger

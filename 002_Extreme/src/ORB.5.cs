@@ -12,7 +12,7 @@ namespace Extreme
     /// Encapsulates the methods of managed LAPACK for generic eigenvalue problems for dense matrices.
     /// </summary>
     /// <typeparam name="A">The type of the matrix elements.</typeparam>
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Returns the value of the one norm, or the Frobenius norm, or the infinity norm, or the element with
@@ -60,7 +60,7 @@ namespace Extreme
                             // The second test is true for the value that the one-argument O treats
                             // as special, so it is passed on to the result and not lost in the
                             // comparison.
-                            if (Operations<A>.LessThan(value, absa) || ORB<A>.Disnan(absa))
+                            if (Operations<A>.LessThan(value, absa) || ManagedLapack<A>.Disnan(absa))
                             {
                                 value = absa;
                             }
@@ -68,7 +68,7 @@ namespace Extreme
 
                         absa = Operations<A>.Abs.Invoke(a[j, j].Re);
 
-                        if (Operations<A>.LessThan(value, absa) || ORB<A>.Disnan(absa))
+                        if (Operations<A>.LessThan(value, absa) || ManagedLapack<A>.Disnan(absa))
                         {
                             value = absa;
                         }
@@ -82,7 +82,7 @@ namespace Extreme
 
                         absa = Operations<A>.Abs.Invoke(a[j, j].Re);
 
-                        if (Operations<A>.LessThan(value, absa) || ORB<A>.Disnan(absa))
+                        if (Operations<A>.LessThan(value, absa) || ManagedLapack<A>.Disnan(absa))
                         {
                             value = absa;
                         }
@@ -91,7 +91,7 @@ namespace Extreme
                         {
                             absa = Complex<A>.Abs(column[i]);
 
-                            if (Operations<A>.LessThan(value, absa) || ORB<A>.Disnan(absa))
+                            if (Operations<A>.LessThan(value, absa) || ManagedLapack<A>.Disnan(absa))
                             {
                                 value = absa;
                             }
@@ -130,7 +130,7 @@ namespace Extreme
                     for (i = 0; i < n; i++)
                     {
                         sum = work[i];
-                        if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                        if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -154,7 +154,7 @@ namespace Extreme
                             work[i] = Operations<A>.Add(work[i], absa);
                         }
 
-                        if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                        if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -175,14 +175,14 @@ namespace Extreme
                         // diagonal is added.
                         for (j = 1; j < n; j++)
                         {
-                            ORB<A>.Zlassq(j, a.Column(j), ref scale, ref ssq);
+                            ManagedLapack<A>.Zlassq(j, a.Column(j), ref scale, ref ssq);
                         }
                     }
                     else
                     {
                         for (j = 0; j < n - 1; j++)
                         {
-                            ORB<A>.Zlassq(n - j - 1, a.ColumnFrom(j + 1, j), ref scale, ref ssq);
+                            ManagedLapack<A>.Zlassq(n - j - 1, a.ColumnFrom(j + 1, j), ref scale, ref ssq);
                         }
                     }
 
@@ -267,14 +267,14 @@ namespace Extreme
                         // The conjugate of the w row is taken in place so the product uses
                         // conj(W), then taken again to restore w; the same pair of calls wraps the
                         // row of a below.
-                        ORB<A>.Zlacgv(n - i - 1, w.RowFrom(i, iw + 1));
+                        ManagedLapack<A>.Zlacgv(n - i - 1, w.RowFrom(i, iw + 1));
                         // Applies the updates of the columns already reduced to column i: A(:,i)
                         // -= A * conj(W(i,:))' and then A(:,i) -= W * conj(A(i,:))'.
                         blas.MultiplyAndAddInPlace(TransposeOperation.None, i + 1, n - i - 1, Operations<Complex<A>>.Negate(one), a.From(0, i + 1), w.RowFrom(i, iw + 1), one, a.Column(i));
-                        ORB<A>.Zlacgv(n - i - 1, w.RowFrom(i, iw + 1));
-                        ORB<A>.Zlacgv(n - i - 1, a.RowFrom(i, i + 1));
+                        ManagedLapack<A>.Zlacgv(n - i - 1, w.RowFrom(i, iw + 1));
+                        ManagedLapack<A>.Zlacgv(n - i - 1, a.RowFrom(i, i + 1));
                         blas.MultiplyAndAddInPlace(TransposeOperation.None, i + 1, n - i - 1, Operations<Complex<A>>.Negate(one), w.From(0, iw + 1), a.RowFrom(i, i + 1), one, a.Column(i));
-                        ORB<A>.Zlacgv(n - i - 1, a.RowFrom(i, i + 1));
+                        ManagedLapack<A>.Zlacgv(n - i - 1, a.RowFrom(i, i + 1));
                         a[i, i] = new Complex<A>(a[i, i].Re);
                     }
 
@@ -283,7 +283,7 @@ namespace Extreme
                         aval = a[i - 1, i];
                         // Builds the reflector H(i-1) that zeroes A(0:i-2, i); aval receives beta,
                         // which is real, so e keeps only its real part.
-                        ORB<A>.Zlarfg(i, ref aval, a.Column(i), out tau.Values[tau.GetIndex(i - 1)]);
+                        ManagedLapack<A>.Zlarfg(i, ref aval, a.Column(i), out tau.Values[tau.GetIndex(i - 1)]);
 
                         e[i - 1] = aval.Re;
 
@@ -323,13 +323,13 @@ namespace Extreme
                 for (i = 0; i <= nb - 1; i++)
                 {
                     a[i, i] = new Complex<A>(a[i, i].Re);
-                    ORB<A>.Zlacgv(i, w.Row(i));
+                    ManagedLapack<A>.Zlacgv(i, w.Row(i));
                     blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i, i, Operations<Complex<A>>.Negate(one), a.From(i, 0), w.Row(i), one, a.ColumnFrom(i, i));
-                    ORB<A>.Zlacgv(i, w.Row(i));
+                    ManagedLapack<A>.Zlacgv(i, w.Row(i));
 
-                    ORB<A>.Zlacgv(i, a.Row(i));
+                    ManagedLapack<A>.Zlacgv(i, a.Row(i));
                     blas.MultiplyAndAddInPlace(TransposeOperation.None, n - i, i, Operations<Complex<A>>.Negate(one), w.From(i, 0), a.Row(i), one, a.ColumnFrom(i, i));
-                    ORB<A>.Zlacgv(i, a.Row(i));
+                    ManagedLapack<A>.Zlacgv(i, a.Row(i));
 
                     a[i, i] = new Complex<A>(a[i, i].Re);
 
@@ -339,7 +339,7 @@ namespace Extreme
                         // The slice starts at row min(i + 3, n) - 1, which is i + 2 unless that
                         // passes the end, so the call never gets a start row beyond the last row
                         // when n - i - 1 is 1.
-                        ORB<A>.Zlarfg(n - i - 1, ref aval, a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
+                        ManagedLapack<A>.Zlarfg(n - i - 1, ref aval, a.ColumnFrom(Math.Min(i + 3, n) - 1, i), out tau.Values[tau.GetIndex(i)]);
                         e[i] = aval.Re;
 
                         // As in the upper case, v(1) is stored as one in place of beta until the
@@ -548,7 +548,7 @@ namespace Extreme
             }
 
             // Merges the two sorted halves of dlamda into one ascending order, kept in indx.
-            ORB<A>.Dlamrg(n1, n2, dlamda, 1, 1, indx);
+            ManagedLapack<A>.Dlamrg(n1, n2, dlamda, 1, 1, indx);
 
             for (i = 0; i < n; i++)
             {
@@ -561,7 +561,7 @@ namespace Extreme
             imax = blas.AbsoluteMaxIndex(n, z);
             jmax = blas.AbsoluteMaxIndex(n, d);
 
-            eps = ORB<A>.Dlamch("Epsilon");
+            eps = ManagedLapack<A>.Dlamch("Epsilon");
             
             // The tolerance is 8 * eps * max|d|; any z component with rho * |z| below it is taken
             // as zero.
@@ -581,7 +581,7 @@ namespace Extreme
                     blas.Copy(qsiz, q.Column(perm[j] - 1), q2.Column(j));
                 }
                 // Every eigenvalue deflates here: k = 0 and q is only reordered to match d.
-                ORB<A>.Zlacpy(MatrixTriangle.Both, qsiz, n, q2.From(0, 0), q.From(0, 0));
+                ManagedLapack<A>.Zlacpy(MatrixTriangle.Both, qsiz, n, q2.From(0, 0), q.From(0, 0));
                 return;
             }
             //
@@ -637,7 +637,7 @@ namespace Extreme
                         //     Find sqrt(a**2+b**2) without overflow or
                         //     destructive underflow.
                         //
-                        tau = ORB<A>.Dlapy2(c, s);
+                        tau = ManagedLapack<A>.Dlapy2(c, s);
                         // For two neighbouring eigenvalues, the Givens rotation that zeroes
                         // z[jlam] changes the off-diagonal term to t*c*s; when that is within tol
                         // the pair deflates.
@@ -724,7 +724,7 @@ namespace Extreme
                 // The last n - k eigenpairs are final and are written back; the first k are left
                 // in dlamda and q2 for the secular equation solver.
                 blas.Copy(n - k, dlamda.From(k), d.From(k));
-                ORB<A>.Zlacpy(MatrixTriangle.Both, qsiz, n - k, q2.From(0, k), q.From(0, k));
+                ManagedLapack<A>.Zlacpy(MatrixTriangle.Both, qsiz, n - k, q2.From(0, k), q.From(0, k));
             }
         }
     }

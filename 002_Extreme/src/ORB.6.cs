@@ -1,6 +1,6 @@
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Merges two adjacent solved subproblems of size cutPoint and n - cutPoint through a
@@ -86,7 +86,7 @@ namespace Extreme
             // Form the Z-vector which consists of the last row of Q_1 and the
             // first row of Q_2
 
-            Extreme.ORB<A>.Dlaeda(n, totalLevels, currentLevel, currentProblem, permutationPointers, permutations, givensPointers, givensColumns, givensNumbers, qStore, qPointers, realWork.From(zIndex), realWork.From(zIndex + n), out info);
+            Extreme.ManagedLapack<A>.Dlaeda(n, totalLevels, currentLevel, currentProblem, permutationPointers, permutations, givensPointers, givensColumns, givensNumbers, qStore, qPointers, realWork.From(zIndex), realWork.From(zIndex + n), out info);
             // At the top level the pointer arrays are reset to 1 before this problem's data is
             // written.
             if (currentLevel == totalLevels)
@@ -115,7 +115,7 @@ namespace Extreme
             // rotations the deflation step records; the next line turns that count into a pointer
             // by adding this problem's start.
             ref int givensPointer = ref givensPointers.Values[givensPointers.GetIndex(problemPointer + 1)];
-            Extreme.ORB<A>.Zlaed8(out nonDeflated, deflateSize, deflateQSize, deflateQ, deflateDiagonal, ref rho, deflateCut, zVector, lambda, q2, wVector, indexP, index, indexQVector, permutation, out givensPointer, givensColumns.From(0, givensPointers[problemPointer] - 1), givensNumbers.From(0, givensPointers[problemPointer] - 1), out info);
+            Extreme.ManagedLapack<A>.Zlaed8(out nonDeflated, deflateSize, deflateQSize, deflateQ, deflateDiagonal, ref rho, deflateCut, zVector, lambda, q2, wVector, indexP, index, indexQVector, permutation, out givensPointer, givensColumns.From(0, givensPointers[problemPointer] - 1), givensNumbers.From(0, givensPointers[problemPointer] - 1), out info);
             // Each merge stores exactly n permutation entries, so the next problem's permutation
             // block starts n entries later.
             permutationPointers[problemPointer + 1] = permutationPointers[problemPointer] + n;
@@ -125,8 +125,8 @@ namespace Extreme
             givensPointers[problemPointer + 1] += givensPointers[problemPointer];
             if (nonDeflated != 0)
             {
-                Extreme.ORB<A>.Dlaed9(nonDeflated, 1, nonDeflated, n, diagonal, realWork.AsArray2DFrom(qIndex, nonDeflated), rho, realWork.From(lambdaIndex), realWork.From(wIndex), qStore.AsArray2DFrom(qPointers[problemPointer] - 1, nonDeflated), out info);
-                Extreme.ORB<A>.Zlacrm(qSize, nonDeflated, work.AsArray2DFrom(0, qSize), qStore.AsArray2DFrom(qPointers[problemPointer] - 1, nonDeflated), eigenvectors, realWork.From(qIndex));
+                Extreme.ManagedLapack<A>.Dlaed9(nonDeflated, 1, nonDeflated, n, diagonal, realWork.AsArray2DFrom(qIndex, nonDeflated), rho, realWork.From(lambdaIndex), realWork.From(wIndex), qStore.AsArray2DFrom(qPointers[problemPointer] - 1, nonDeflated), out info);
+                Extreme.ManagedLapack<A>.Zlacrm(qSize, nonDeflated, work.AsArray2DFrom(0, qSize), qStore.AsArray2DFrom(qPointers[problemPointer] - 1, nonDeflated), eigenvectors, realWork.From(qIndex));
                 // The merged eigenvector block is nonDeflated by nonDeflated. For example, 5
                 // nondeflated values advance the pointer by 25 stored entries.
                 qPointers[problemPointer + 1] = qPointers[problemPointer] + (int)Extreme.Mathematics.Elementary.Pow((double)nonDeflated, (double)2);
@@ -142,7 +142,7 @@ namespace Extreme
                 // Builds indexQ as a merge permutation over two sorted runs: the first nonDeflated
                 // entries of diagonal ascending, and the remaining deflated entries taken in
                 // descending order (stride -1).
-                Extreme.ORB<A>.Dlamrg(count, deflated, diagonal, 1, -1, indexQ);
+                Extreme.ManagedLapack<A>.Dlamrg(count, deflated, diagonal, 1, -1, indexQ);
             }
             else
             {
@@ -232,7 +232,7 @@ namespace Extreme
                 return;
             }
 
-            maxSize = Extreme.ORB<A>.Ilaenv(9, "ZLAED0", " ", 0, 0, 0, 0);
+            maxSize = Extreme.ManagedLapack<A>.Ilaenv(9, "ZLAED0", " ", 0, 0, 0, 0);
             intWork[0] = n;
             lastSubproblem = 0;
             levelCount = 0;
@@ -336,10 +336,10 @@ namespace Extreme
                 // at positions tracked by the qPointers entries.
                 storeOffset = qStoreIndex + intWork[qPointerIndex + current] - 1;
 
-                Extreme.ORB<A>.Dsteqr('I', matrixSize, diagonal.From(submatrix), offDiagonal.From(submatrix), realWork.AsArray2DFrom(storeOffset, matrixSize), realWork, out info);
+                Extreme.ManagedLapack<A>.Dsteqr('I', matrixSize, diagonal.From(submatrix), offDiagonal.From(submatrix), realWork.AsArray2DFrom(storeOffset, matrixSize), realWork, out info);
                 // Multiplies this piece's rows of qStore by the real eigenvectors of the piece and
                 // writes the result into the matching columns of eigenvectors.
-                Extreme.ORB<A>.Zlacrm(qSize, matrixSize, eigenvectors.From(0, submatrix), realWork.AsArray2DFrom(storeOffset, matrixSize), qStore.From(0, submatrix), realWork.From(workIndex));
+                Extreme.ManagedLapack<A>.Zlacrm(qSize, matrixSize, eigenvectors.From(0, submatrix), realWork.AsArray2DFrom(storeOffset, matrixSize), qStore.From(0, submatrix), realWork.From(workIndex));
                 intWork[qPointerIndex + current + 1] = intWork[qPointerIndex + current] + (int)Extreme.Mathematics.Elementary.Pow((double)matrixSize, 2);
                 current++;
                 if (info > 0)
@@ -391,7 +391,7 @@ namespace Extreme
                     // The matrix roles swap each merge. The solved vectors in qStore are read as
                     // input and the product is written into eigenvectors, which the final loop
                     // copies back.
-                    Extreme.ORB<A>.Zlaed7(matrixSize, halfSize, qSize, levelCount, currentLevel, currentProblem, diagonal.From(submatrix), qStore.From(0, submatrix), offDiagonal[submatrix + halfSize - 1], intWork.From(indexQIndex + submatrix), realWork.From(qStoreIndex), intWork.From(qPointerIndex), intWork.From(permutationPointerIndex), intWork.From(permutationIndex), intWork.From(givensPointerIndex), intWork.AsArray2DFrom(givensColumnIndex, 2), realWork.AsArray2DFrom(givensNumberIndex, 2), eigenvectors.Column(submatrix), realWork.From(workIndex), intWork
+                    Extreme.ManagedLapack<A>.Zlaed7(matrixSize, halfSize, qSize, levelCount, currentLevel, currentProblem, diagonal.From(submatrix), qStore.From(0, submatrix), offDiagonal[submatrix + halfSize - 1], intWork.From(indexQIndex + submatrix), realWork.From(qStoreIndex), intWork.From(qPointerIndex), intWork.From(permutationPointerIndex), intWork.From(permutationIndex), intWork.From(givensPointerIndex), intWork.AsArray2DFrom(givensColumnIndex, 2), realWork.AsArray2DFrom(givensNumberIndex, 2), eigenvectors.Column(submatrix), realWork.From(workIndex), intWork
                         .From(lastSubproblem + 1), out info);
 
                     if (info > 0)

@@ -8,7 +8,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    partial class ORB<A>
+    partial class ManagedLapack<A>
     {
         /// <summary>
         /// Partially reduces the first c rows and columns of the a-by-b complex matrix K to
@@ -46,13 +46,13 @@ namespace Extreme
                         // The row of S is conjugated before the update and conjugated back right
                         // after, because the product needs its conjugate while S itself must stay
                         // unchanged for later steps.
-                        ORB<A>.Zlacgv(i, S.Row(i));
+                        ManagedLapack<A>.Zlacgv(i, S.Row(i));
                         it.MultiplyAndAddInPlace(
                             TransposeOperation.None, a - i, i,
                             Zero - One, K.From(i, 0), S.Row(i),
                             One, K.ColumnFrom(i, i));
 
-                        ORB<A>.Zlacgv(i, S.Row(i));
+                        ManagedLapack<A>.Zlacgv(i, S.Row(i));
                         it.MultiplyAndAddInPlace(
                             TransposeOperation.None, a - i, i,
                             Zero - One, Q.From(i, 0), K.Column(i),
@@ -63,7 +63,7 @@ namespace Extreme
                         alpha = K[i, i];
                         // The Min clamp keeps the start row inside K when i is the last row, where
                         // a - i is 1 and the vector is empty.
-                        ORB<A>.Zlarfg(a - i, ref alpha,
+                        ManagedLapack<A>.Zlarfg(a - i, ref alpha,
                             K.ColumnFrom(System.Math.Min(i + 2, a) - 1, i),
                             out N.Values[N.GetIndex(i)]);
                         L[i] = alpha.Re;
@@ -112,30 +112,30 @@ namespace Extreme
 
                             // The row is conjugated so the row reflector is built from the
                             // conjugate entries; line 143 restores it after Q has been formed.
-                            ORB<A>.Zlacgv(
+                            ManagedLapack<A>.Zlacgv(
                                 b - i - 1, K.RowFrom(i, i + 1));
                             // The row is conjugated for the product and then changed back, since
                             // the update of the row uses the conjugate.
-                            ORB<A>.Zlacgv(i + 1, K.Row(i));
+                            ManagedLapack<A>.Zlacgv(i + 1, K.Row(i));
                             it.MultiplyAndAddInPlace(
                                 TransposeOperation.None, b - i - 1, i + 1,
                                 Zero - One, S.From(i + 1, 0), K.Row(i),
                                 One, K.RowFrom(i, i + 1)
                                 );
-                            ORB<A>.Zlacgv(i + 1, K.Row(i));
-                            ORB<A>.Zlacgv(i, Q.Row(i));
+                            ManagedLapack<A>.Zlacgv(i + 1, K.Row(i));
+                            ManagedLapack<A>.Zlacgv(i, Q.Row(i));
                             it.MultiplyAndAddInPlace(
                                 TransposeOperation.ConjugateTranspose, i, b - i - 1,
                                 Zero - One, K.From(0, i + 1), Q.Row(i),
                                 One, K.RowFrom(i, i + 1)
                                 );
-                            ORB<A>.Zlacgv(i, Q.Row(i));
+                            ManagedLapack<A>.Zlacgv(i, Q.Row(i));
 
                             // Generates the row reflector from the entry just right of the
                             // diagonal; the Min clamp keeps the start column inside K when only
                             // one column is left.
                             alpha = K[i, i + 1];
-                            ORB<A>.Zlarfg(b - i - 1, ref alpha,
+                            ManagedLapack<A>.Zlarfg(b - i - 1, ref alpha,
                                 K.RowFrom(i, System.Math.Min(i + 3, b) - 1),
                                 out P.Values[P.GetIndex(i)]);
                             M[i] = alpha.Re;
@@ -174,7 +174,7 @@ namespace Extreme
                             it.MultiplyInPlace(
                                 a - i - 1, P[i], Q.ColumnFrom(i + 1, i));
 
-                            ORB<A>.Zlacgv(b - i - 1, K.RowFrom(i, i + 1));
+                            ManagedLapack<A>.Zlacgv(b - i - 1, K.RowFrom(i, i + 1));
                         }
                     }
                 }
@@ -187,22 +187,22 @@ namespace Extreme
                         // In the lower case the row reflector is built first, so the row is
                         // conjugated for the whole step and conjugated back at line 200 or line
                         // 250.
-                        ORB<A>.Zlacgv(b - i, K.RowFrom(i, i));
-                        ORB<A>.Zlacgv(i, K.Row(i));
+                        ManagedLapack<A>.Zlacgv(b - i, K.RowFrom(i, i));
+                        ManagedLapack<A>.Zlacgv(i, K.Row(i));
                         it.MultiplyAndAddInPlace(
                             TransposeOperation.None, b - i, i, Zero - One,
                             S.From(i, 0), K.Row(i), One, K.RowFrom(i, i)
                             );
-                        ORB<A>.Zlacgv(i, K.Row(i));
-                        ORB<A>.Zlacgv(i, Q.Row(i));
+                        ManagedLapack<A>.Zlacgv(i, K.Row(i));
+                        ManagedLapack<A>.Zlacgv(i, Q.Row(i));
                         it.MultiplyAndAddInPlace(
                             TransposeOperation.ConjugateTranspose, i, b - i, Zero - One,
                             K.From(0, i), Q.Row(i), One, K.RowFrom(i, i)
                             );
-                        ORB<A>.Zlacgv(i, Q.Row(i));
+                        ManagedLapack<A>.Zlacgv(i, Q.Row(i));
 
                         alpha = K[i, i];
-                        ORB<A>.Zlarfg(b - i, ref alpha,
+                        ManagedLapack<A>.Zlarfg(b - i, ref alpha,
                             K.RowFrom(i, System.Math.Min(i + 2, b) - 1),
                             out P.Values[P.GetIndex(i)]);
                         L[i] = alpha.Re;
@@ -236,14 +236,14 @@ namespace Extreme
                             it.MultiplyInPlace(
                                 a - i - 1, P[i], Q.ColumnFrom(i + 1, i));
 
-                            ORB<A>.Zlacgv(b - i, K.RowFrom(i, i));
+                            ManagedLapack<A>.Zlacgv(b - i, K.RowFrom(i, i));
 
-                            ORB<A>.Zlacgv(i, S.Row(i));
+                            ManagedLapack<A>.Zlacgv(i, S.Row(i));
                             it.MultiplyAndAddInPlace(
                                 TransposeOperation.None, a - i - 1, i, Zero - One,
                                 K.From(i + 1, 0), S.Row(i), One,
                                 K.ColumnFrom(i + 1, i));
-                            ORB<A>.Zlacgv(i, S.Row(i));
+                            ManagedLapack<A>.Zlacgv(i, S.Row(i));
                             it.MultiplyAndAddInPlace(
                                 TransposeOperation.None, a - i - 1, i + 1,
                                 Zero - One, Q.From(i + 1, 0), K.Column(i),
@@ -252,7 +252,7 @@ namespace Extreme
                             // diagonal, so the off-diagonal of the lower bidiagonal form goes into
                             // M.
                             alpha = K[i + 1, i];
-                            ORB<A>.Zlarfg(a - i - 1, ref alpha,
+                            ManagedLapack<A>.Zlarfg(a - i - 1, ref alpha,
                                 K.ColumnFrom(System.Math.Min(i + 3, a) - 1, i),
                                 out N.Values[N.GetIndex(i)]);
                             M[i] = alpha.Re;
@@ -289,7 +289,7 @@ namespace Extreme
                         }
                         else
                         {
-                            ORB<A>.Zlacgv(b - i, K.RowFrom(i, i));
+                            ManagedLapack<A>.Zlacgv(b - i, K.RowFrom(i, i));
                         }
                     }
                 }
@@ -465,7 +465,7 @@ namespace Extreme
                                 // The second test lets a value that O(sum) flags become the
                                 // result, so it is not lost in the comparison.
                                 if (Operations<A>.LessThan(value, sum) ||
-                                    ORB<A>.Disnan(sum))
+                                    ManagedLapack<A>.Disnan(sum))
                                 {
                                     value = sum;
                                 }
@@ -481,7 +481,7 @@ namespace Extreme
                             {
                                 sum = Complex<A>.Abs(aco[i]);
                                 if (Operations<A>.LessThan(value, sum) ||
-                                    ORB<A>.Disnan(sum))
+                                    ManagedLapack<A>.Disnan(sum))
                                 {
                                     value = sum;
                                 }
@@ -501,7 +501,7 @@ namespace Extreme
                             {
                                 sum = Complex<A>.Abs(aco[i]);
                                 if (Operations<A>.LessThan(value, sum) ||
-                                    ORB<A>.Disnan(sum))
+                                    ManagedLapack<A>.Disnan(sum))
                                 {
                                     value = sum;
                                 }
@@ -517,7 +517,7 @@ namespace Extreme
                             {
                                 sum = Complex<A>.Abs(aco[i]);
                                 if (Operations<A>.LessThan(value, sum) ||
-                                    ORB<A>.Disnan(sum))
+                                    ManagedLapack<A>.Disnan(sum))
                                 {
                                     value = sum;
                                 }
@@ -556,7 +556,7 @@ namespace Extreme
                             }
                         }
                         if (Operations<A>.LessThan(value, sum) ||
-                            ORB<A>.Disnan(sum))
+                            ManagedLapack<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -587,7 +587,7 @@ namespace Extreme
                             }
                         }
                         if (Operations<A>.LessThan(value, sum) ||
-                            ORB<A>.Disnan(sum))
+                            ManagedLapack<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -667,7 +667,7 @@ namespace Extreme
                 {
                     sum = WORK[i];
                     if (Operations<A>.LessThan(value, sum) ||
-                        ORB<A>.Disnan(sum))
+                        ManagedLapack<A>.Disnan(sum))
                     {
                         value = sum;
                     }
@@ -691,7 +691,7 @@ namespace Extreme
                             // AB adds the squares of the column to the pair (scale, sum), where
                             // the running total is scale squared times sum; this helps avoid
                             // overflow.
-                            ORB<A>.Zlassq(System.Math.Min(m, j),
+                            ManagedLapack<A>.Zlassq(System.Math.Min(m, j),
                                 A.Column(j), ref scale, ref sum);
                         }
                     }
@@ -701,7 +701,7 @@ namespace Extreme
                         sum = C1;
                         for (j = 0; j < n; j++)
                         {
-                            ORB<A>.Zlassq(System.Math.Min(m, j + 1),
+                            ManagedLapack<A>.Zlassq(System.Math.Min(m, j + 1),
                                 A.Column(j), ref scale, ref sum);
                         }
                     }
@@ -716,7 +716,7 @@ namespace Extreme
                         {
                             // Skips the diagonal by starting one row below it, and the Min clamp
                             // keeps that start inside A on the last row, where the count is zero.
-                            ORB<A>.Zlassq(m - j - 1,
+                            ManagedLapack<A>.Zlassq(m - j - 1,
                                 A.ColumnFrom(System.Math.Min(m, j + 2) - 1, j),
                                 ref scale, ref sum);
                         }
@@ -727,7 +727,7 @@ namespace Extreme
                         sum = C1;
                         for (j = 0; j < n; j++)
                         {
-                            ORB<A>.Zlassq(m - j,
+                            ManagedLapack<A>.Zlassq(m - j,
                                 A.ColumnFrom(j, j), ref scale, ref sum);
                         }
                     }

@@ -5,7 +5,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         public static A ComplexSymmetricNorm(MatrixNorm norm, MatrixTriangle triangle, int n, Array2D<Complex<A>> matrix, Array1D<A> work)
         {
@@ -29,7 +29,7 @@ namespace Extreme
                         for (i = 0; i <= j; i++)
                         {
                             sum = Complex<A>.Abs(column[i]);
-                            if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                            if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                             {
                                 value = sum;
                             }
@@ -44,7 +44,7 @@ namespace Extreme
                         for (i = j; i < n; i++)
                         {
                             sum = Complex<A>.Abs(column[i]);
-                            if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                            if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                             {
                                 value = sum;
                             }
@@ -77,7 +77,7 @@ namespace Extreme
                     for (i = 0; i < n; i++)
                     {
                         sum = work[i];
-                        if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                        if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -100,7 +100,7 @@ namespace Extreme
                             sum = Operations<A>.Add(sum, absValue);
                             work[i] = Operations<A>.Add(work[i], absValue);
                         }
-                        if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                        if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -115,21 +115,21 @@ namespace Extreme
                 {
                     for (j = 1; j < n; j++)
                     {
-                        ORB<A>.Zlassq(j, matrix.Column(j), ref scale, ref sum);
+                        ManagedLapack<A>.Zlassq(j, matrix.Column(j), ref scale, ref sum);
                     }
                 }
                 else
                 {
                     for (j = 0; j <= n - 2; j++)
                     {
-                        ORB<A>.Zlassq(n - j - 1, matrix.ColumnFrom(j + 1, j), ref scale, ref sum);
+                        ManagedLapack<A>.Zlassq(n - j - 1, matrix.ColumnFrom(j + 1, j), ref scale, ref sum);
                     }
                 }
                 // Each off-diagonal entry stands for two entries of the symmetric matrix, so its
                 // contribution is doubled before the diagonal is added.
                 sum = Operations<A>.Multiply(Operations<A>.FromInt32(2), sum);
                 // A stride of leadingDimension+1 steps along the diagonal.
-                ORB<A>.Zlassq(n, matrix.VectorFrom(0, 0, leadingDimension + 1), ref scale, ref sum);
+                ManagedLapack<A>.Zlassq(n, matrix.VectorFrom(0, 0, leadingDimension + 1), ref scale, ref sum);
                 value = Operations<A>.Multiply(scale, Operations<A>.Sqrt.Invoke(sum));
             }
             return value;
@@ -145,7 +145,7 @@ namespace Extreme
             Complex<A> diagonal = Complex<A>.Zero;
             // Factoring stops at whichever runs out first, the rows below offset or the columns.
             count = Math.Min(rowCount - offset, columnCount);
-            tolerance = Operations<A>.Sqrt.Invoke(ORB<A>.Dlamch("Epsilon"));
+            tolerance = Operations<A>.Sqrt.Invoke(ManagedLapack<A>.Dlamch("Epsilon"));
             for (i = 0; i < count; i++)
             {
                 row = offset + i;
@@ -165,13 +165,13 @@ namespace Extreme
                 {
                     int length = rowCount - row;
                     ref Complex<A> alpha = ref matrix.Values[matrix.GetIndex(row, i)];
-                    ORB<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(row + 1, i), out tau.Values[tau.GetIndex(i)]);
+                    ManagedLapack<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(row + 1, i), out tau.Values[tau.GetIndex(i)]);
                 }
                 else
                 {
                     int length = 1;
                     ref Complex<A> alpha = ref matrix.Values[matrix.GetIndex(rowCount - 1, i)];
-                    ORB<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(rowCount - 1, i), out tau.Values[tau.GetIndex(i)]);
+                    ManagedLapack<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(rowCount - 1, i), out tau.Values[tau.GetIndex(i)]);
                 }
                 if (i + 1 < columnCount)
                 {
@@ -180,7 +180,7 @@ namespace Extreme
                     // columns to the right.
                     diagonal = matrix[row, i];
                     matrix[row, i] = complexOne;
-                    ORB<A>.Zlarf(MatrixOperationSide.Left, rowCount - row, columnCount - i - 1, matrix.ColumnFrom(row, i), Complex<A>.Conjugate(tau[i]), matrix.From(row, i + 1), work.From(0));
+                    ManagedLapack<A>.Zlarf(MatrixOperationSide.Left, rowCount - row, columnCount - i - 1, matrix.ColumnFrom(row, i), Complex<A>.Conjugate(tau[i]), matrix.From(row, i + 1), work.From(0));
                     matrix[row, i] = diagonal;
                 }
                 for (j = i + 1; j < columnCount; j++)
@@ -233,7 +233,7 @@ namespace Extreme
             lastRow = Math.Min(rowCount, columnCount + offset);
             lastUpdated = -1;
             k = -1;
-            tolerance = Operations<A>.Sqrt.Invoke(ORB<A>.Dlamch("Epsilon"));
+            tolerance = Operations<A>.Sqrt.Invoke(ManagedLapack<A>.Dlamch("Epsilon"));
             for (;;)
             {
                 if (!(k + 1 < blockSize))
@@ -281,13 +281,13 @@ namespace Extreme
                 {
                     int length = rowCount - row;
                     ref Complex<A> alpha = ref matrix.Values[matrix.GetIndex(row, k)];
-                    ORB<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(row + 1, k), out tau.Values[tau.GetIndex(k)]);
+                    ManagedLapack<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(row + 1, k), out tau.Values[tau.GetIndex(k)]);
                 }
                 else
                 {
                     int length = 1;
                     ref Complex<A> alpha = ref matrix.Values[matrix.GetIndex(row, k)];
-                    ORB<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(row, k), out tau.Values[tau.GetIndex(k)]);
+                    ManagedLapack<A>.Zlarfg(length, ref alpha, matrix.ColumnFrom(row, k), out tau.Values[tau.GetIndex(k)]);
                 }
                 diagonal = matrix[row, k];
                 // The diagonal is set to one so the column reads as the reflector vector with its
@@ -422,11 +422,11 @@ namespace Extreme
                         // the rest of row i. This is what row i times its own conjugate transpose
                         // gives.
                         matrix[i, i] = new Complex<A>(Operations<A>.Add(Operations<A>.Multiply(diagonal, diagonal), operations.ConjugateDotProduct(n - i - 1, matrix.RowFrom(i, i + 1), matrix.RowFrom(i, i + 1)).Re));
-                        ORB<A>.Zlacgv(n - i - 1, matrix.RowFrom(i, i + 1));
+                        ManagedLapack<A>.Zlacgv(n - i - 1, matrix.RowFrom(i, i + 1));
                         // The column above the diagonal becomes the old column times the diagonal,
                         // plus the rows to the right times row i.
                         operations.MultiplyAndAddInPlace(TransposeOperation.None, i, n - i - 1, complexOne, matrix.From(0, i + 1), matrix.RowFrom(i, i + 1), new Complex<A>(diagonal), matrix.Column(i));
-                        ORB<A>.Zlacgv(n - i - 1, matrix.RowFrom(i, i + 1));
+                        ManagedLapack<A>.Zlacgv(n - i - 1, matrix.RowFrom(i, i + 1));
                     }
                     else
                     {
@@ -446,9 +446,9 @@ namespace Extreme
                         // This is the lower-triangle counterpart: the diagonal plus the squared
                         // norm of column i below it.
                         matrix[i, i] = new Complex<A>(Operations<A>.Add(Operations<A>.Multiply(diagonal, diagonal), operations.ConjugateDotProduct(n - i - 1, matrix.ColumnFrom(i + 1, i), matrix.ColumnFrom(i + 1, i)).Re));
-                        ORB<A>.Zlacgv(i, matrix.Row(i));
+                        ManagedLapack<A>.Zlacgv(i, matrix.Row(i));
                         operations.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, n - i - 1, i, complexOne, matrix.From(i + 1, 0), matrix.ColumnFrom(i + 1, i), new Complex<A>(diagonal), matrix.Row(i));
-                        ORB<A>.Zlacgv(i, matrix.Row(i));
+                        ManagedLapack<A>.Zlacgv(i, matrix.Row(i));
                     }
                     else
                     {
@@ -489,12 +489,12 @@ namespace Extreme
             {
                 return;
             }
-            blockSize = ORB<A>.Ilaenv(1, "ZLAUUM", ManagedLapack.Encode(triangle).ToString(), n, -1, -1, -1);
+            blockSize = ManagedLapack<A>.Ilaenv(1, "ZLAUUM", ManagedLapack.Encode(triangle).ToString(), n, -1, -1, -1);
             // A block size of one or less, or one covering the whole matrix, gives no gain, so the
             // unblocked routine handles the entire matrix.
             if (blockSize <= 1 || blockSize >= n)
             {
-                ORB<A>.ComplexTriangularProductUnblocked(triangle, n, matrix, out info);
+                ManagedLapack<A>.ComplexTriangularProductUnblocked(triangle, n, matrix, out info);
                 return;
             }
             if (upper)
@@ -507,7 +507,7 @@ namespace Extreme
                     // The columns above the diagonal block are multiplied by the block's conjugate
                     // transpose before the next call overwrites the block with its own product.
                     operations.TriangularMultiplyInPlace(MatrixOperationSide.Right, MatrixTriangle.Upper, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, i, size, complexOne, matrix.From(i, i), matrix.From(0, i));
-                    ORB<A>.ComplexTriangularProductUnblocked(MatrixTriangle.Upper, size, matrix.From(i, i), out info);
+                    ManagedLapack<A>.ComplexTriangularProductUnblocked(MatrixTriangle.Upper, size, matrix.From(i, i), out info);
                     if (i + size < n)
                     {
                         // Contributions from the columns to the right of the block are added after
@@ -526,7 +526,7 @@ namespace Extreme
                     // This is the lower-triangle counterpart: the rows left of the block are
                     // multiplied before the block is overwritten.
                     operations.TriangularMultiplyInPlace(MatrixOperationSide.Left, MatrixTriangle.Lower, TransposeOperation.ConjugateTranspose, MatrixDiagonal.NonUnitDiagonal, size, i, complexOne, matrix.From(i, i), matrix.From(i, 0));
-                    ORB<A>.ComplexTriangularProductUnblocked(MatrixTriangle.Lower, size, matrix.From(i, i), out info);
+                    ManagedLapack<A>.ComplexTriangularProductUnblocked(MatrixTriangle.Lower, size, matrix.From(i, i), out info);
                     if (i + size < n)
                     {
                         operations.MultiplyAndAddInPlace(TransposeOperation.ConjugateTranspose, TransposeOperation.None, size, i, n - i - size, complexOne, matrix.From(i + size, i), matrix.From(i + size, 0), complexOne, matrix.From(i, 0));

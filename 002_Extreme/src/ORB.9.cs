@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         #region Complex routines
 
@@ -85,7 +85,7 @@ namespace Extreme
                 }
                 // Only the real modulus fb is passed on, so the phase d1 must be multiplied back
                 // into every sine below.
-                ORB<A>.Dlasv2(aUpper, fb, d, out s1, out s2, out snr, out csr, out snl, out csl);
+                ManagedLapack<A>.Dlasv2(aUpper, fb, d, out s1, out s2, out snr, out csr, out snl, out csl);
                 // Choose
                 if (Operations<A>.GreaterThanOrEqual(
                         Operations<A>.Abs.Invoke(csl), Operations<A>.Abs.Invoke(snl))
@@ -119,14 +119,14 @@ namespace Extreme
                     if (Operations<A>.EqualTo(
                             Operations<A>.Add(Operations<A>.Abs.Invoke(ua11r), absComplex(ua12)), zero))
                     {
-                        ORB<A>.Zlartg(
+                        ManagedLapack<A>.Zlartg(
                             Operations<Complex<A>>.Negate(new Complex<A>(vb11r)),
                             Complex<A>.Conjugate(vb12), out csq, out snq, out r);
                     }
                     else if (Operations<A>.EqualTo(
                         Operations<A>.Add(Operations<A>.Abs.Invoke(vb11r), absComplex(vb12)), zero))
                     {
-                        ORB<A>.Zlartg(
+                        ManagedLapack<A>.Zlartg(
                             Operations<Complex<A>>.Negate(new Complex<A>(ua11r)),
                             Complex<A>.Conjugate(ua12), out csq, out snq, out r);
                     }
@@ -134,13 +134,13 @@ namespace Extreme
                         Operations<A>.Divide(aua12, Operations<A>.Add(Operations<A>.Abs.Invoke(ua11r), absComplex(ua12))),
                         Operations<A>.Divide(avb12, Operations<A>.Add(Operations<A>.Abs.Invoke(vb11r), absComplex(vb12)))))
                     {
-                        ORB<A>.Zlartg(
+                        ManagedLapack<A>.Zlartg(
                             Operations<Complex<A>>.Negate(new Complex<A>(ua11r)),
                             Complex<A>.Conjugate(ua12), out csq, out snq, out r);
                     }
                     else
                     {
-                        ORB<A>.Zlartg(
+                        ManagedLapack<A>.Zlartg(
                             Operations<Complex<A>>.Negate(new Complex<A>(vb11r)),
                             Complex<A>.Conjugate(vb12), out csq, out snq, out r);
                     }
@@ -180,20 +180,20 @@ namespace Extreme
                     Operations<A>.Multiply(Operations<A>.Abs.Invoke(csr), Operations<A>.Abs.Invoke(b3)));
                 if (Operations<A>.EqualTo(Operations<A>.Add(absComplex(ua21), absComplex(ua22)), zero))
                 {
-                    ORB<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(vb21)), Complex<A>.Conjugate(vb22), out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(vb21)), Complex<A>.Conjugate(vb22), out csq, out snq, out r);
                 }
                 else if (Operations<A>.EqualTo(Operations<A>.Add(absComplex(vb21), Complex<A>.Abs(vb22)), zero))
                 {
-                    ORB<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(ua21)), Complex<A>.Conjugate(ua22), out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(ua21)), Complex<A>.Conjugate(ua22), out csq, out snq, out r);
                 }
                 else if (Operations<A>.LessThanOrEqual(Operations<A>.Divide(aua22, Operations<A>.Add(absComplex(ua21), absComplex(ua22))),
                     Operations<A>.Divide(avb22, Operations<A>.Add(absComplex(vb21), absComplex(vb22)))))
                 {
-                    ORB<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(ua21)), Complex<A>.Conjugate(ua22), out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(ua21)), Complex<A>.Conjugate(ua22), out csq, out snq, out r);
                 }
                 else
                 {
-                    ORB<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(vb21)), Complex<A>.Conjugate(vb22), out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(Operations<Complex<A>>.Negate(Complex<A>.Conjugate(vb21)), Complex<A>.Conjugate(vb22), out csq, out snq, out r);
                 }
 
                 // Cosine and sine trade places here, since the second row was used to build Q.
@@ -218,7 +218,7 @@ namespace Extreme
                 d1 = Operations<Complex<A>>.Divide(c, fc);
             }
 
-            ORB<A>.Dlasv2(aLower, fc, d, out s1, out s2, out snr, out csr, out snl, out csl);
+            ManagedLapack<A>.Dlasv2(aLower, fc, d, out s1, out s2, out snr, out csr, out snl, out csl);
             // Choose
             if (Operations<A>.GreaterThanOrEqual(
                     Operations<A>.Abs.Invoke(csr), Operations<A>.Abs.Invoke(snr))
@@ -248,21 +248,21 @@ namespace Extreme
                 {
                     // Here the real diagonal entry comes first and the complex entry is passed
                     // without conjugation, unlike the upper case.
-                    ORB<A>.Zlartg(new Complex<A>(vb22r), vb21, out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(new Complex<A>(vb22r), vb21, out csq, out snq, out r);
                 }
                 else if (Operations<A>.EqualTo(
                     Operations<A>.Add(absComplex(vb21), Operations<A>.Abs.Invoke(vb22r)), zero))
                 {
-                    ORB<A>.Zlartg(new Complex<A>(ua22r), ua21, out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(new Complex<A>(ua22r), ua21, out csq, out snq, out r);
                 }
                 else if (Operations<A>.LessThanOrEqual(Operations<A>.Divide(aua21, Operations<A>.Add(absComplex(ua21), Operations<A>.Abs.Invoke(ua22r))),
                     Operations<A>.Divide(avb21, Operations<A>.Add(absComplex(vb21), Operations<A>.Abs.Invoke(vb22r)))))
                 {
-                    ORB<A>.Zlartg(new Complex<A>(ua22r), ua21, out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(new Complex<A>(ua22r), ua21, out csq, out snq, out r);
                 }
                 else
                 {
-                    ORB<A>.Zlartg(new Complex<A>(vb22r), vb21, out csq, out snq, out r);
+                    ManagedLapack<A>.Zlartg(new Complex<A>(vb22r), vb21, out csq, out snq, out r);
                 }
 
                 csu = csr;
@@ -290,22 +290,22 @@ namespace Extreme
             if (Operations<A>.EqualTo(
                     Operations<A>.Add(absComplex(ua11), absComplex(ua12)), zero))
             {
-                ORB<A>.Zlartg(vb12, vb11, out csq, out snq, out r);
+                ManagedLapack<A>.Zlartg(vb12, vb11, out csq, out snq, out r);
             }
             else if (Operations<A>.EqualTo(
                 Operations<A>.Add(absComplex(vb11), absComplex(vb12)), zero))
             {
-                ORB<A>.Zlartg(ua12, ua11, out csq, out snq, out r);
+                ManagedLapack<A>.Zlartg(ua12, ua11, out csq, out snq, out r);
             }
             else if (Operations<A>.LessThanOrEqual(
                 Operations<A>.Divide(aua11, Operations<A>.Add(absComplex(ua11), absComplex(ua12))),
                 Operations<A>.Divide(avb11, Operations<A>.Add(absComplex(vb11), absComplex(vb12)))))
             {
-                ORB<A>.Zlartg(ua12, ua11, out csq, out snq, out r);
+                ManagedLapack<A>.Zlartg(ua12, ua11, out csq, out snq, out r);
             }
             else
             {
-                ORB<A>.Zlartg(vb12, vb11, out csq, out snq, out r);
+                ManagedLapack<A>.Zlartg(vb12, vb11, out csq, out snq, out r);
             }
 
             // The sines take the conjugate of d1 and the cosine and sine roles are swapped, to
@@ -352,7 +352,7 @@ namespace Extreme
             }
 
             // Rotate x
-            ORB<A>.Zlarfg(n, ref xarray.Values[x.GetIndex(0)], xarray.From(xstride, xstride),
+            ManagedLapack<A>.Zlarfg(n, ref xarray.Values[x.GetIndex(0)], xarray.From(xstride, xstride),
                 out tau);
             // Once x has been transformed, its first slot holds the leading entry of R. That value
             // is saved before the slot is overwritten.
@@ -367,7 +367,7 @@ namespace Extreme
             o.MultiplyAndAddInPlace(n, temp, x, y);
 
             // Rotate y
-            ORB<A>.Zlarfg(n - 1, ref yarray.Values[y.GetIndex(ystride)], yarray.From(2 * ystride, ystride),
+            ManagedLapack<A>.Zlarfg(n - 1, ref yarray.Values[y.GetIndex(ystride)], yarray.From(2 * ystride, ystride),
                 out tau);
             // a12 is the off-diagonal entry of R and a22 is its second diagonal entry. Both are
             // read from y after the update.
@@ -375,7 +375,7 @@ namespace Extreme
             a22 = yarray[ystride];
 
             // Compute the singular values of R
-            ORB<A>.Dlas2(Complex<A>.Abs(a11), Complex<A>.Abs(a12), Complex<A>.Abs(a22), out ssmin, out ssmax);
+            ManagedLapack<A>.Dlas2(Complex<A>.Abs(a11), Complex<A>.Abs(a12), Complex<A>.Abs(a22), out ssmin, out ssmax);
         }
         #endregion
     }

@@ -4,7 +4,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         #region public void O(int n, Array2D<Complex<A>> dx, int incx, int ix, Array1D<int> ipvt, int incpvt)
         /// <param name="n"> int.</param>

@@ -6,7 +6,7 @@ namespace Extreme
     using Mathematics.LinearAlgebra;
     using Mathematics.LinearAlgebra.Implementation;
 
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Solves a triangular system of equations with the scale factor set to prevent overflow.

@@ -18,7 +18,7 @@ namespace Extreme
     // w        Work matrix.
     // info     On exit, zero, or the (one-based) index of the first zero pivot.
     //
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         public static void Zlahef(MatrixTriangle storage, int n, int nb, out int kb, Array2D<Complex<A>> a, Array1D<int> ipiv, Array2D<Complex<A>> w, out int info)
         {
@@ -131,7 +131,7 @@ namespace Extreme
                             // Row imax of the upper triangle lies to the right of the diagonal, so
                             // it is copied as a row and conjugated to form the Hermitian column.
                             blas.Copy(k - imax, a.RowFrom(imax, imax + 1), w.ColumnFrom(imax + 1, kw - 1));
-                            ORB<A>.Zlacgv(k - imax, w.ColumnFrom(imax + 1, kw - 1));
+                            ManagedLapack<A>.Zlacgv(k - imax, w.ColumnFrom(imax + 1, kw - 1));
                             if (k + 1 < n)
                             {
                                 blas.MultiplyAndAddInPlace(TransposeOperation.None, k + 1, n - k - 1, Operations<Complex<A>>.Negate(cone), a.From(0, k + 1), w.RowFrom(imax, kw + 1), cone, w.Column(kw - 1));
@@ -178,7 +178,7 @@ namespace Extreme
                             // rows, and the finished W rows are swapped to match.
                             a[kp, kp] = new Complex<A>(a[kk, kk].Re);
                             blas.Copy(kk - kp - 1, a.ColumnFrom(kp + 1, kk), a.RowFrom(kp, kp + 1));
-                            ORB<A>.Zlacgv(kk - kp - 1, a.RowFrom(kp, kp + 1));
+                            ManagedLapack<A>.Zlacgv(kk - kp - 1, a.RowFrom(kp, kp + 1));
                             if (kp + 1 > 1)
                             {
                                 blas.Copy(kp, a.Column(kk), a.Column(kp));
@@ -202,7 +202,7 @@ namespace Extreme
                                 blas.MultiplyInPlace(k, r1, a.Column(k));
                                 // W keeps the conjugated column so that the later trailing update
                                 // uses the rows of W directly.
-                                ORB<A>.Zlacgv(k, w.Column(kw));
+                                ManagedLapack<A>.Zlacgv(k, w.Column(kw));
                             }
                         }
                         else
@@ -227,8 +227,8 @@ namespace Extreme
                             a[k - 1, k - 1] = w[k - 1, kw - 1];
                             a[k - 1, k] = w[k - 1, kw];
                             a[k, k] = w[k, kw];
-                            ORB<A>.Zlacgv(k, w.Column(kw));
-                            ORB<A>.Zlacgv(k - 1, w.Column(kw - 1));
+                            ManagedLapack<A>.Zlacgv(k, w.Column(kw));
+                            ManagedLapack<A>.Zlacgv(k - 1, w.Column(kw - 1));
                         }
                     }
 
@@ -356,7 +356,7 @@ namespace Extreme
                     {
                         // Copy column imax to column k+1 of W and update it
                         blas.Copy(imax - k, a.RowFrom(imax, k), w.ColumnFrom(k, k + 1));
-                        ORB<A>.Zlacgv(imax - k, w.ColumnFrom(k, k + 1));
+                        ManagedLapack<A>.Zlacgv(imax - k, w.ColumnFrom(k, k + 1));
                         w[imax, k + 1] = new Complex<A>(a[imax, imax].Re);
                         if (imax + 1 < n)
                         {
@@ -399,7 +399,7 @@ namespace Extreme
                     {
                         a[kp, kp] = new Complex<A>(a[kk, kk].Re);
                         blas.Copy(kp - kk - 1, a.ColumnFrom(kk + 1, kk), a.RowFrom(kp, kk + 1));
-                        ORB<A>.Zlacgv(kp - kk - 1, a.RowFrom(kp, kk + 1));
+                        ManagedLapack<A>.Zlacgv(kp - kk - 1, a.RowFrom(kp, kk + 1));
                         if (kp + 1 < n)
                         {
                             blas.Copy(n - kp - 1, a.ColumnFrom(kp + 1, kk), a.ColumnFrom(kp + 1, kp));
@@ -421,7 +421,7 @@ namespace Extreme
                         {
                             r1 = Operations<A>.Divide(one, a[k, k].Re);
                             blas.MultiplyInPlace(n - k - 1, r1, a.ColumnFrom(k + 1, k));
-                            ORB<A>.Zlacgv(n - k - 1, w.ColumnFrom(k + 1, k));
+                            ManagedLapack<A>.Zlacgv(n - k - 1, w.ColumnFrom(k + 1, k));
                         }
                     }
                     else
@@ -445,8 +445,8 @@ namespace Extreme
                         a[k + 1, k + 1] = w[k + 1, k + 1];
                         // The W columns are conjugated after A is written, so the trailing update
                         // uses the conjugated multipliers.
-                        ORB<A>.Zlacgv(n - k - 1, w.ColumnFrom(k + 1, k));
-                        ORB<A>.Zlacgv(n - k - 2, w.ColumnFrom(k + 2, k + 1));
+                        ManagedLapack<A>.Zlacgv(n - k - 1, w.ColumnFrom(k + 1, k));
+                        ManagedLapack<A>.Zlacgv(n - k - 2, w.ColumnFrom(k + 2, k + 1));
                     }
                 }
 

@@ -4,7 +4,7 @@ using Extreme.Mathematics;
 using Extreme.Mathematics.LinearAlgebra.Implementation;
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Unblocked reduction to bidiagonal form. The negative info values are the positions of
@@ -49,7 +49,7 @@ namespace Extreme
                     // The slice starts at min(i+2, rows)-1, so on the last row it starts at i
                     // itself instead of past the end. For example, rows = 5 and i = 4 gives 4, not
                     // 5.
-                    ORB<A>.Zlarfg(rows - i, ref alpha, (ArraySlice<Complex<A>>)matrix.ColumnFrom(Math.Min(i + 2, rows) - 1, i), out tauQ.Values[tauQ.GetIndex((i))]
+                    ManagedLapack<A>.Zlarfg(rows - i, ref alpha, (ArraySlice<Complex<A>>)matrix.ColumnFrom(Math.Min(i + 2, rows) - 1, i), out tauQ.Values[tauQ.GetIndex((i))]
                     );
                     diagonal[i] = alpha.Re;
                     // The diagonal entry is set to one only while column i is passed to the next
@@ -58,7 +58,7 @@ namespace Extreme
                     matrix[i, i] = one;
                     if (i + 1 < columns)
                     {
-                        ORB<A>.Zlarf(MatrixOperationSide.Left, rows - i, columns - i - 1, (ArraySlice<Complex<A>>)matrix.ColumnFrom(i, i), Complex<A>.Conjugate(tauQ[i]), matrix.From(i, i + 1), work
+                        ManagedLapack<A>.Zlarf(MatrixOperationSide.Left, rows - i, columns - i - 1, (ArraySlice<Complex<A>>)matrix.ColumnFrom(i, i), Complex<A>.Conjugate(tauQ[i]), matrix.From(i, i + 1), work
                         );
                     }
                     matrix[i, i] = new Complex<A>(diagonal[i]);
@@ -66,17 +66,17 @@ namespace Extreme
                     {
                         // This call and the one at line 67 act on the same row range and bracket
                         // the work on row i. Keep them paired.
-                        ORB<A>.Zlacgv(columns - i - 1, matrix.RowFrom(i, i + 1));
+                        ManagedLapack<A>.Zlacgv(columns - i - 1, matrix.RowFrom(i, i + 1));
                         alpha = matrix[i, i + 1];
-                        ORB<A>.Zlarfg(columns - i - 1, ref alpha, matrix.RowFrom(i, Math.Min(i + 3, columns) - 1), out tauP.Values[tauP.GetIndex((i))]
+                        ManagedLapack<A>.Zlarfg(columns - i - 1, ref alpha, matrix.RowFrom(i, Math.Min(i + 3, columns) - 1), out tauP.Values[tauP.GetIndex((i))]
                         );
                         offDiagonal[i] = alpha.Re;
                         // As at line 50, the one is only held in place during the call on line 65.
                         // It is then replaced by offDiagonal[i].
                         matrix[i, i + 1] = one;
-                        ORB<A>.Zlarf(MatrixOperationSide.Right, rows - i - 1, columns - i - 1, matrix.RowFrom(i, i + 1), tauP[i], matrix.From(i + 1, i + 1), work
+                        ManagedLapack<A>.Zlarf(MatrixOperationSide.Right, rows - i - 1, columns - i - 1, matrix.RowFrom(i, i + 1), tauP[i], matrix.From(i + 1, i + 1), work
                         );
-                        ORB<A>.Zlacgv(columns - i - 1, matrix.RowFrom(i, i + 1));
+                        ManagedLapack<A>.Zlacgv(columns - i - 1, matrix.RowFrom(i, i + 1));
                         matrix[i, i + 1] = new Complex<A>(offDiagonal[i]);
                     }
                     else
@@ -95,27 +95,27 @@ namespace Extreme
                 {
                     // As in the rows >= columns branch, this call and the one at line 93 bracket
                     // the work on row i.
-                    ORB<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
+                    ManagedLapack<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
                     alpha = matrix[i, i];
-                    ORB<A>.Zlarfg(columns - i, ref alpha, matrix.RowFrom(i, Math.Min(i + 2, columns) - 1), out tauP.Values[tauP.GetIndex((i))]
+                    ManagedLapack<A>.Zlarfg(columns - i, ref alpha, matrix.RowFrom(i, Math.Min(i + 2, columns) - 1), out tauP.Values[tauP.GetIndex((i))]
                     );
                     diagonal[i] = alpha.Re;
                     matrix[i, i] = one;
                     if (i + 1 < rows)
                     {
-                        ORB<A>.Zlarf(MatrixOperationSide.Right, rows - i - 1, columns - i, matrix.RowFrom(i, i), tauP[i], matrix.From(i + 1, i), work
+                        ManagedLapack<A>.Zlarf(MatrixOperationSide.Right, rows - i - 1, columns - i, matrix.RowFrom(i, i), tauP[i], matrix.From(i + 1, i), work
                         );
                     }
-                    ORB<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
+                    ManagedLapack<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
                     matrix[i, i] = new Complex<A>(diagonal[i]);
                     if (i + 1 < rows)
                     {
                         alpha = matrix[i + 1, i];
-                        ORB<A>.Zlarfg(rows - i - 1, ref alpha, (ArraySlice<Complex<A>>)matrix.ColumnFrom(Math.Min(i + 3, rows) - 1, i), out tauQ.Values[tauQ.GetIndex((i))]
+                        ManagedLapack<A>.Zlarfg(rows - i - 1, ref alpha, (ArraySlice<Complex<A>>)matrix.ColumnFrom(Math.Min(i + 3, rows) - 1, i), out tauQ.Values[tauQ.GetIndex((i))]
                         );
                         offDiagonal[i] = alpha.Re;
                         matrix[i + 1, i] = one;
-                        ORB<A>.Zlarf(MatrixOperationSide.Left, rows - i - 1, columns - i - 1, 
+                        ManagedLapack<A>.Zlarf(MatrixOperationSide.Left, rows - i - 1, columns - i - 1, 
                             (ArraySlice<Complex<A>>)matrix.ColumnFrom(i + 1, i), Complex<A>.Conjugate(tauQ[i]), matrix.From(i + 1, i + 1), work
                         );
                         matrix[i + 1, i] = new Complex<A>(offDiagonal[i]);
@@ -157,7 +157,7 @@ namespace Extreme
             int leadingDimension = matrix.LeadingDimension;
             info = 0;
             // The block size is never below 1, so the loop step at line 231 always advances.
-            blockSize = Math.Max(1, ORB<A>.Ilaenv(1, "ZGEBRD", " ", rows, columns, -1, -1));
+            blockSize = Math.Max(1, ManagedLapack<A>.Ilaenv(1, "ZGEBRD", " ", rows, columns, -1, -1));
             optimalWork = (rows + columns) * blockSize;
             work[(0)] = new Complex<A>(Operations<A>.FromInt32(optimalWork));
             queryOnly = workLength == -1;
@@ -199,13 +199,13 @@ namespace Extreme
             ldwrky = columns;
             if (blockSize > 1 && blockSize < minDimension)
             {
-                crossover = Math.Max(blockSize, ORB<A>.Ilaenv(3, "ZGEBRD", " ", rows, columns, -1, -1));
+                crossover = Math.Max(blockSize, ManagedLapack<A>.Ilaenv(3, "ZGEBRD", " ", rows, columns, -1, -1));
                 if (crossover < minDimension)
                 {
                     workSize = Operations<A>.FromInt32((rows + columns) * blockSize);
                     if (Operations<A>.LessThan(Operations<A>.FromInt32(workLength), workSize))
                     {
-                        minBlockSize = ORB<A>.Ilaenv(2, "ZGEBRD", " ", rows, columns, -1, -1);
+                        minBlockSize = ManagedLapack<A>.Ilaenv(2, "ZGEBRD", " ", rows, columns, -1, -1);
                         if (workLength >= (rows + columns) * minBlockSize)
                         {
                             // The block size is shrunk to what the given workspace holds. For
@@ -236,7 +236,7 @@ namespace Extreme
                 // The workspace holds two panels. The first rows * blockSize entries have leading
                 // dimension rows. The rest start at offset rows * blockSize with leading dimension
                 // columns. That is why optimalWork is (rows + columns) * blockSize.
-                ORB<A>.Zlabrd(rows - i, columns - i, blockSize, matrix.From(i, i), diagonal.From(i), offDiagonal.From(i), tauQ.From(i), tauP.From(i), work.AsArray2DFrom((0), ldwrkx), work.AsArray2DFrom((ldwrkx * blockSize), ldwrky)
+                ManagedLapack<A>.Zlabrd(rows - i, columns - i, blockSize, matrix.From(i, i), diagonal.From(i), offDiagonal.From(i), tauQ.From(i), tauP.From(i), work.AsArray2DFrom((0), ldwrkx), work.AsArray2DFrom((ldwrkx * blockSize), ldwrky)
                 );
                 // This subtracts the product of the panel columns and the conjugate transpose of
                 // the second workspace panel from the trailing block. It must run before the
@@ -278,7 +278,7 @@ namespace Extreme
             }
             // The unblocked routine finishes the remaining submatrix starting at (i, i). Its info
             // is not checked because the arguments were already validated.
-            ORB<A>.Zgebd2(rows - i, columns - i, matrix.From(i, i), diagonal.From(i), offDiagonal.From(i), tauQ.From(i), tauP.From(i), work, out unblockedInfo)
+            ManagedLapack<A>.Zgebd2(rows - i, columns - i, matrix.From(i, i), diagonal.From(i), offDiagonal.From(i), tauQ.From(i), tauP.From(i), work, out unblockedInfo)
             ;
             // On return work[0] holds the workspace size that was used, which is the minimum or
             // the blocked size.
@@ -320,22 +320,22 @@ namespace Extreme
             i = 0;
             while(i < count)
             {
-                ORB<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
+                ManagedLapack<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
                 // The diagonal value is kept locally because the entry is temporarily set to one
                 // on line 275. It is restored on line 279 whether or not that update ran.
                 diagonalElement = matrix[i, i];
-                ORB<A>.Zlarfg(columns - i, ref diagonalElement, matrix.RowFrom(i, Math.Min(i + 2, columns) - 1), out tau.Values[tau.GetIndex((i))]
+                ManagedLapack<A>.Zlarfg(columns - i, ref diagonalElement, matrix.RowFrom(i, Math.Min(i + 2, columns) - 1), out tau.Values[tau.GetIndex((i))]
                 );
                 // The last row has no rows below it to update, so the temporary one and the update
                 // are skipped.
                 if (i + 1 < rows)
                 {
                     matrix[i, i] = one;
-                    ORB<A>.Zlarf(MatrixOperationSide.Right, rows - i - 1, columns - i, matrix.RowFrom(i, i), tau[i], matrix.From(i + 1, i), work
+                    ManagedLapack<A>.Zlarf(MatrixOperationSide.Right, rows - i - 1, columns - i, matrix.RowFrom(i, i), tau[i], matrix.From(i + 1, i), work
                     );
                 }
                 matrix[i, i] = diagonalElement;
-                ORB<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
+                ManagedLapack<A>.Zlacgv(columns - i, matrix.RowFrom(i, i));
                 i = i + 1;
             }
         }
@@ -361,7 +361,7 @@ namespace Extreme
             
             int leadingDimension = matrix.LeadingDimension;
             info = 0;
-            blockSize = ORB<A>.Ilaenv(1, "ZGELQF", " ", rows, columns, -1, -1);
+            blockSize = ManagedLapack<A>.Ilaenv(1, "ZGELQF", " ", rows, columns, -1, -1);
             optimalWork = rows * blockSize;
             work[(0)] = Operations<Complex<A>>.FromInt32(optimalWork);
             queryOnly = workLength == -1;
@@ -403,7 +403,7 @@ namespace Extreme
             workSize = rows;
             if (blockSize > 1 && blockSize < count)
             {
-                crossover = Math.Max(0, ORB<A>.Ilaenv(3, "ZGELQF", " ", rows, columns, -1, -1));
+                crossover = Math.Max(0, ManagedLapack<A>.Ilaenv(3, "ZGELQF", " ", rows, columns, -1, -1));
                 if (crossover < count)
                 {
                     ldwork = rows;
@@ -413,7 +413,7 @@ namespace Extreme
                         // The block size is shrunk to the rows that fit. For example, workLength
                         // 1000 with rows = 200 gives 5.
                         blockSize = workLength / ldwork;
-                        minBlockSize = Math.Max(2, ORB<A>.Ilaenv(2, "ZGELQF", " ", rows, columns, -1, -1));
+                        minBlockSize = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "ZGELQF", " ", rows, columns, -1, -1));
                     }
                 }
             }
@@ -427,7 +427,7 @@ namespace Extreme
                     // The last block may be narrower. For example, count = 100, i = 96 and
                     // blockSize = 32 give 4 rows.
                     blockRows = Math.Min(count - i, blockSize);
-                    ORB<A>.Zgelq2(blockRows, columns - i, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
+                    ManagedLapack<A>.Zgelq2(blockRows, columns - i, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
                     // Only rows below the block need updating. For the bottom block the two calls
                     // below are skipped.
                     if (i + blockRows < rows)
@@ -435,8 +435,8 @@ namespace Extreme
                         // The first blockRows-by-blockRows part of work is built here and then
                         // read by the next call. The rest of work, from offset blockRows, is
                         // scratch for that call.
-                        ORB<A>.Zlarft('F', 'R', columns - i, blockRows, matrix.From(i, i), tau.From(i), work.AsArray2DFrom((0), ldwork));
-                        ORB<A>.Zlarfb(MatrixOperationSide.Right, TransposeOperation.None, 'F', 
+                        ManagedLapack<A>.Zlarft('F', 'R', columns - i, blockRows, matrix.From(i, i), tau.From(i), work.AsArray2DFrom((0), ldwork));
+                        ManagedLapack<A>.Zlarfb(MatrixOperationSide.Right, TransposeOperation.None, 'F', 
                             'R', rows - i - blockRows, columns - i, blockRows, matrix.From(i, i), work.AsArray2DFrom((0), ldwork), matrix.From(i + blockRows, i), work.AsArray2DFrom(blockRows, ldwork)
                         );
                     }
@@ -449,7 +449,7 @@ namespace Extreme
             }
             if (i < count)
             {
-                ORB<A>.Zgelq2(rows - i, columns - i, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
+                ManagedLapack<A>.Zgelq2(rows - i, columns - i, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
             }
             // This reports the workspace size that was used, either rows or rows * blockSize.
             work[(0)] = Operations<Complex<A>>.FromInt32(workSize);
@@ -493,7 +493,7 @@ namespace Extreme
                 // A ref to the element in the matrix storage, so the call updates the diagonal
                 // entry in place.
                 ref var diagonal = ref matrix.Values[matrix.GetIndex(i, i)];
-                ORB<A>.Zlarfg(length, ref diagonal, (ArraySlice<Complex<A>>)matrix.ColumnFrom(Math.Min(i + 2, rows) - 1, i), out tau.Values[tau.GetIndex((i))]
+                ManagedLapack<A>.Zlarfg(length, ref diagonal, (ArraySlice<Complex<A>>)matrix.ColumnFrom(Math.Min(i + 2, rows) - 1, i), out tau.Values[tau.GetIndex((i))]
                 );
                 if (i + 1 < columns)
                 {
@@ -501,7 +501,7 @@ namespace Extreme
                     // call, and it is restored right after.
                     diagonalElement = matrix[i, i];
                     matrix[i, i] = one;
-                    ORB<A>.Zlarf(MatrixOperationSide.Left, rows - i, columns - i - 1, (ArraySlice<Complex<A>>)matrix.ColumnFrom(i, i), Complex<A>.Conjugate(tau[i]), matrix.From(i, i + 1), work
+                    ManagedLapack<A>.Zlarf(MatrixOperationSide.Left, rows - i, columns - i - 1, (ArraySlice<Complex<A>>)matrix.ColumnFrom(i, i), Complex<A>.Conjugate(tau[i]), matrix.From(i, i + 1), work
                     );
                     matrix[i, i] = diagonalElement;
                 }
@@ -529,7 +529,7 @@ namespace Extreme
             
             int leadingDimension = matrix.LeadingDimension;
             info = 0;
-            blockSize = ORB<A>.Ilaenv(1, "ZGEQRF", " ", rows, columns, -1, -1);
+            blockSize = ManagedLapack<A>.Ilaenv(1, "ZGEQRF", " ", rows, columns, -1, -1);
             optimalWork = columns * blockSize;
             work[(0)] = Operations<Complex<A>>.FromInt32(optimalWork);
             queryOnly = workLength == -1;
@@ -569,7 +569,7 @@ namespace Extreme
             workSize = columns;
             if (blockSize > 1 && blockSize < count)
             {
-                crossover = Math.Max(0, ORB<A>.Ilaenv(3, "ZGEQRF", " ", rows, columns, -1, -1));
+                crossover = Math.Max(0, ManagedLapack<A>.Ilaenv(3, "ZGEQRF", " ", rows, columns, -1, -1));
                 if (crossover < count)
                 {
                     ldwork = columns;
@@ -579,7 +579,7 @@ namespace Extreme
                         // The block size is shrunk to fit. For example, workLength 640 with
                         // columns = 80 gives 8.
                         blockSize = workLength / ldwork;
-                        minBlockSize = Math.Max(2, ORB<A>.Ilaenv(2, "ZGEQRF", " ", rows, columns, -1, -1));
+                        minBlockSize = Math.Max(2, ManagedLapack<A>.Ilaenv(2, "ZGEQRF", " ", rows, columns, -1, -1));
                     }
                 }
             }
@@ -590,14 +590,14 @@ namespace Extreme
                 {
                     // The last block is clipped to the columns that remain before count.
                     blockColumns = Math.Min(count - i, blockSize);
-                    ORB<A>.Zgeqr2(rows - i, blockColumns, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
+                    ManagedLapack<A>.Zgeqr2(rows - i, blockColumns, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
                     if (i + blockColumns < columns)
                     {
                         // This builds the first blockColumns-by-blockColumns part of work, which
                         // the next call reads. The workspace from offset blockColumns is that
                         // call's scratch area.
-                        ORB<A>.Zlarft('F', 'C', rows - i, blockColumns, matrix.From(i, i), tau.From(i), work.AsArray2DFrom((0), ldwork));
-                        ORB<A>.Zlarfb(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, 'F', 
+                        ManagedLapack<A>.Zlarft('F', 'C', rows - i, blockColumns, matrix.From(i, i), tau.From(i), work.AsArray2DFrom((0), ldwork));
+                        ManagedLapack<A>.Zlarfb(MatrixOperationSide.Left, TransposeOperation.ConjugateTranspose, 'F', 
                             'C', rows - i, columns - i - blockColumns, blockColumns, matrix.From(i, i), work.AsArray2DFrom((0), ldwork), matrix.From(i, i + blockColumns), work.AsArray2DFrom(blockColumns, ldwork)
                         );
                     }
@@ -610,7 +610,7 @@ namespace Extreme
             }
             if (i < count)
             {
-                ORB<A>.Zgeqr2(rows - i, columns - i, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
+                ManagedLapack<A>.Zgeqr2(rows - i, columns - i, matrix.From(i, i), tau.From(i), work, out unblockedInfo);
             }
             // work[0] reports the size that was used, either columns or columns * blockSize.
             work[(0)] = Operations<Complex<A>>.FromInt32(workSize);

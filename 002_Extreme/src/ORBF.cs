@@ -4,7 +4,7 @@ namespace Extreme
 	using Mathematics;
 	using Mathematics.LinearAlgebra.Implementation;
 
-	internal partial class ORB<A>
+	internal partial class ManagedLapack<A>
 	{
 		// DLATRS = Solution of a Triangular System of Equations
 		//

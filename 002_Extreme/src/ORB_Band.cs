@@ -5,7 +5,7 @@ namespace Extreme
     using Extreme.Mathematics.LinearAlgebra;
     using Extreme.Mathematics.LinearAlgebra.Implementation;
     using Extreme.Collections;
-    partial class ORB<A>
+    partial class ManagedLapack<A>
     {
         /// <summary>
         /// Blocked LU factorization with partial pivoting of an m-by-n band matrix with kl
@@ -80,11 +80,11 @@ namespace Extreme
             }
             // Block size from the tuning query. The unblocked path is taken when blocking cannot
             // help, because a block wider than kl would have no room in the subdiagonal work area.
-            nb = ORB<A>.Ilaenv(1, "DGBTRF", " ", m, n, kl, ku);
+            nb = ManagedLapack<A>.Ilaenv(1, "DGBTRF", " ", m, n, kl, ku);
             nb = Math.Min(nb, 64);
             if (nb <= 1 || nb > kl)
             {
-                ORB<A>.Dgbtf2(m, n, kl, ku, ab, ipiv, out info);
+                ManagedLapack<A>.Dgbtf2(m, n, kl, ku, ab, ipiv, out info);
             }
             else
             {
@@ -198,7 +198,7 @@ namespace Extreme
                         // Apply the block's interchanges to the columns j2 on the right of the
                         // block. The pivots are still relative to the block here, and are made
                         // global right after.
-                        ORB<A>.Dlaswp(j2, ab.From(kv - jb + 1, j + jb, ldab - 1), 1, jb, ipiv.From(j), 1);
+                        ManagedLapack<A>.Dlaswp(j2, ab.From(kv - jb + 1, j + jb, ldab - 1), 1, jb, ipiv.From(j), 1);
                         i = j;
                         for (; i < j + jb; i++)
                         {
@@ -512,7 +512,7 @@ namespace Extreme
             {
                 // Workspace query: the pivoted QR of B and of A, plus room for forming V, Q and U.
                 // The largest requirement wins.
-                ORB<A>.Dgeqp3(p, n, b, iwork, tau, work, -1, out info);
+                ManagedLapack<A>.Dgeqp3(p, n, b, iwork, tau, work, -1, out info);
                 lwkopt = Operations<A>.ToInt32.Invoke(work[0]);
                 if (wantv)
                 {
@@ -524,7 +524,7 @@ namespace Extreme
                 {
                     lwkopt = System.Math.Max(lwkopt, n);
                 }
-                ORB<A>.Dgeqp3(m, n, a, iwork, tau, work, -1, out info);
+                ManagedLapack<A>.Dgeqp3(m, n, a, iwork, tau, work, -1, out info);
                 lwkopt = System.Math.Max(lwkopt, Operations<A>.ToInt32.Invoke(work[0]));
                 lwkopt = System.Math.Max(1, lwkopt);
                 work[0] = Operations<A>.FromInt32(lwkopt);
@@ -539,9 +539,9 @@ namespace Extreme
             // A zero in iwork marks every column as free to pivot in the QR of B that follows.
             VectorOperations.SetValue<int>(n, 0, iwork);
             i = n;
-            ORB<A>.Dgeqp3(p, n, b, iwork, tau, work, lwork, out info);
+            ManagedLapack<A>.Dgeqp3(p, n, b, iwork, tau, work, lwork, out info);
             // Apply B's column permutation to A, so both keep the same column order as Q.
-            ORB<A>.Dlapmt(forwrd, m, n, a, iwork);
+            ManagedLapack<A>.Dlapmt(forwrd, m, n, a, iwork);
             l = 0;
             i = 0;
             for (; i < System.Math.Min(p, n); i++)
@@ -553,14 +553,14 @@ namespace Extreme
             }
             if (wantv)
             {
-                ORB<A>.Dlaset(MatrixTriangle.UpperAndLower, p, p, zero, zero, v);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.UpperAndLower, p, p, zero, zero, v);
                 if (p > 1)
                 {
                     // Build V from the Householder vectors left below B's diagonal. This must
                     // happen before that part of B is zeroed.
-                    ORB<A>.Dlacpy(MatrixTriangle.Lower, p - 1, n, b.From(1, 0), v.From(1, 0));
+                    ManagedLapack<A>.Dlacpy(MatrixTriangle.Lower, p - 1, n, b.From(1, 0), v.From(1, 0));
                 }
-                ORB<A>.Dorg2r(p, p, System.Math.Min(p, n), v, tau, work, out info);
+                ManagedLapack<A>.Dorg2r(p, p, System.Math.Min(p, n), v, tau, work, out info);
             }
             j = 0;
             for (; j <= l - 2; j++)
@@ -571,25 +571,25 @@ namespace Extreme
             }
             if (p > l)
             {
-                ORB<A>.Dlaset(MatrixTriangle.UpperAndLower, p - l, n, zero, zero, b.From(l, 0));
+                ManagedLapack<A>.Dlaset(MatrixTriangle.UpperAndLower, p - l, n, zero, zero, b.From(l, 0));
             }
             if (wantq)
             {
-                ORB<A>.Dlaset(MatrixTriangle.UpperAndLower, n, n, zero, one, q);
-                ORB<A>.Dlapmt(forwrd, n, n, q, iwork);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.UpperAndLower, n, n, zero, one, q);
+                ManagedLapack<A>.Dlapmt(forwrd, n, n, q, iwork);
             }
             // When B's rank is below n, an RQ factorization compresses the l rows of B into the
             // last l columns. The same transform is applied to A and Q so the pair stays
             // consistent.
             if (p >= l && n != l)
             {
-                ORB<A>.Dgerq2(l, n, b, tau, work, out info);
-                ORB<A>.Dormr2(MatrixOperationSide.Right, TransposeOperation.Transpose, m, n, l, b, tau, a, work, out info);
+                ManagedLapack<A>.Dgerq2(l, n, b, tau, work, out info);
+                ManagedLapack<A>.Dormr2(MatrixOperationSide.Right, TransposeOperation.Transpose, m, n, l, b, tau, a, work, out info);
                 if (wantq)
                 {
-                    ORB<A>.Dormr2(MatrixOperationSide.Right, TransposeOperation.Transpose, n, n, l, b, tau, q, work, out info);
+                    ManagedLapack<A>.Dormr2(MatrixOperationSide.Right, TransposeOperation.Transpose, n, n, l, b, tau, q, work, out info);
                 }
-                ORB<A>.Dlaset(MatrixTriangle.UpperAndLower, l, n - l, zero, zero, b);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.UpperAndLower, l, n - l, zero, zero, b);
                 j = n - l;
                 for (; j < n; j++)
                 {
@@ -602,7 +602,7 @@ namespace Extreme
             i = n - l;
             // Pivoted QR of the first n-l columns of A gives the rank k of A outside B's row
             // space.
-            ORB<A>.Dgeqp3(m, n - l, a, iwork, tau, work, lwork, out info);
+            ManagedLapack<A>.Dgeqp3(m, n - l, a, iwork, tau, work, lwork, out info);
             k = 0;
             i = 0;
             for (; i < System.Math.Min(m, n - l); i++)
@@ -614,20 +614,20 @@ namespace Extreme
             }
             // Apply Q^T to A's last l columns too, so the trailing part stays consistent with the
             // rows just transformed.
-            ORB<A>.Dorm2r(MatrixOperationSide.Left, TransposeOperation.Transpose, m, l, System.Math.Min(m, n - l), a, tau, a.From(0, n - l), work, out info);
+            ManagedLapack<A>.Dorm2r(MatrixOperationSide.Left, TransposeOperation.Transpose, m, l, System.Math.Min(m, n - l), a, tau, a.From(0, n - l), work, out info);
             if (wantu)
             {
-                ORB<A>.Dlaset(MatrixTriangle.UpperAndLower, m, m, zero, zero, u);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.UpperAndLower, m, m, zero, zero, u);
                 if (m > 1)
                 {
-                    ORB<A>.Dlacpy(MatrixTriangle.Lower, m - 1, n - l, a.From(1, 0), u.From(1, 0));
+                    ManagedLapack<A>.Dlacpy(MatrixTriangle.Lower, m - 1, n - l, a.From(1, 0), u.From(1, 0));
                 }
-                ORB<A>.Dorg2r(m, m, System.Math.Min(m, n - l), u, tau, work, out info);
+                ManagedLapack<A>.Dorg2r(m, m, System.Math.Min(m, n - l), u, tau, work, out info);
             }
             if (wantq)
             {
                 // Apply A's column permutation, which covers only the first n-l columns, to Q.
-                ORB<A>.Dlapmt(forwrd, n, n - l, q, iwork);
+                ManagedLapack<A>.Dlapmt(forwrd, n, n - l, q, iwork);
             }
             j = 0;
             for (; j <= k - 2; j++)
@@ -638,18 +638,18 @@ namespace Extreme
             }
             if (m > k)
             {
-                ORB<A>.Dlaset(MatrixTriangle.UpperAndLower, m - k, n - l, zero, zero, a.From(k, 0));
+                ManagedLapack<A>.Dlaset(MatrixTriangle.UpperAndLower, m - k, n - l, zero, zero, a.From(k, 0));
             }
             // As with B, compress A's leading k rows into columns n-l-k..n-l-1 with an RQ
             // factorization.
             if (n - l > k)
             {
-                ORB<A>.Dgerq2(k, n - l, a, tau, work, out info);
+                ManagedLapack<A>.Dgerq2(k, n - l, a, tau, work, out info);
                 if (wantq)
                 {
-                    ORB<A>.Dormr2(MatrixOperationSide.Right, TransposeOperation.Transpose, n, n - l, k, a, tau, q, work, out info);
+                    ManagedLapack<A>.Dormr2(MatrixOperationSide.Right, TransposeOperation.Transpose, n, n - l, k, a, tau, q, work, out info);
                 }
-                ORB<A>.Dlaset(MatrixTriangle.UpperAndLower, k, n - l - k, zero, zero, a);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.UpperAndLower, k, n - l - k, zero, zero, a);
                 j = n - l - k;
                 for (; j < n - l; j++)
                 {
@@ -662,10 +662,10 @@ namespace Extreme
             // upper trapezoidal and folds the transform into U.
             if (m > k)
             {
-                ORB<A>.Dgeqr2(m - k, l, a.From(k, n - l), tau, work, out info);
+                ManagedLapack<A>.Dgeqr2(m - k, l, a.From(k, n - l), tau, work, out info);
                 if (wantu)
                 {
-                    ORB<A>.Dorm2r(MatrixOperationSide.Right, TransposeOperation.None, m, m - k, System.Math.Min(m - k, l), a.From(k, n - l), tau, u.From(0, k), work, out info);
+                    ManagedLapack<A>.Dorm2r(MatrixOperationSide.Right, TransposeOperation.None, m, m - k, System.Math.Min(m - k, l), a.From(k, n - l), tau, u.From(0, k), work, out info);
                 }
                 j = n - l;
                 for (; j < n; j++)
@@ -772,7 +772,7 @@ namespace Extreme
             }
             if (info == 0)
             {
-                ORB<A>.Dggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l, u, v, q, iwork, work, work, -1, out info);
+                ManagedLapack<A>.Dggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l, u, v, q, iwork, work, work, -1, out info);
                 // Reserve n entries at the front of work. They are the scratch for the norms and
                 // the sort copy, so the preprocessing gets the rest.
                 lwkopt = n + Operations<A>.ToInt32.Invoke(work[0]);
@@ -787,16 +787,16 @@ namespace Extreme
             }
             if (lquery)
                 return;
-            anorm = ORB<A>.Dlange(MatrixNorm.OneNorm, m, n, a, work);
-            bnorm = ORB<A>.Dlange(MatrixNorm.OneNorm, p, n, b, work);
-            ulp = ORB<A>.Dlamch("Precision");
-            unfl = ORB<A>.Dlamch("Safe Minimum");
+            anorm = ManagedLapack<A>.Dlange(MatrixNorm.OneNorm, m, n, a, work);
+            bnorm = ManagedLapack<A>.Dlange(MatrixNorm.OneNorm, p, n, b, work);
+            ulp = ManagedLapack<A>.Dlamch("Precision");
+            unfl = ManagedLapack<A>.Dlamch("Safe Minimum");
             // The rank tolerances scale with size, norm and machine precision. The norm is kept at
             // least the safe minimum, so a zero matrix still gives a positive threshold.
             tola = Operations<A>.Multiply(Operations<A>.Multiply(Operations<A>.FromInt32(System.Math.Max(m, n)), Math<A>.Max(anorm, unfl)), ulp);
             tolb = Operations<A>.Multiply(Operations<A>.Multiply(Operations<A>.FromInt32(System.Math.Max(p, n)), Math<A>.Max(bnorm, unfl)), ulp);
-            ORB<A>.Dggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l, u, v, q, iwork, work, work.From(n), lwork - n, out info);
-            ORB<A>.Dtgsja(jobu, jobv, jobq, m, p, n, k, l, a, b, tola, tolb, alpha, beta, u, v, q, work, out ncycle, out info);
+            ManagedLapack<A>.Dggsvp3(jobu, jobv, jobq, m, p, n, a, b, tola, tolb, out k, out l, u, v, q, iwork, work, work.From(n), lwork - n, out info);
+            ManagedLapack<A>.Dtgsja(jobu, jobv, jobq, m, p, n, k, l, a, b, tola, tolb, alpha, beta, u, v, q, work, out ncycle, out info);
             // Sort the middle alpha values in decreasing order on a copy, and record each exchange
             // in iwork as a one-based index. Later, swapping rows or columns of U and Q by iwork
             // puts them in sorted order.

@@ -5,7 +5,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>
         /// Refines the trailing lRank columns of A (rows kRank on) and B (rows 0 on) by Jacobi
@@ -116,15 +116,15 @@ namespace Extreme
             // start from what this call writes.
             if (initU)
             {
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, rowsA, rowsA, complexZero, complexOne, u);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, rowsA, rowsA, complexZero, complexOne, u);
             }
             if (initV)
             {
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, rowsB, rowsB, complexZero, complexOne, v);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, rowsB, rowsB, complexZero, complexOne, v);
             }
             if (initQ)
             {
-                ORB<A>.Zlaset(MatrixTriangle.UpperAndLower, columns, columns, complexZero, complexOne, q);
+                ManagedLapack<A>.Zlaset(MatrixTriangle.UpperAndLower, columns, columns, complexZero, complexOne, q);
             }
             upper = false;
             bool converged = false;
@@ -177,14 +177,14 @@ namespace Extreme
                             }
                             b2 = b[j, ((columns - lRank) + i)];
                         }
-                        ORB<A>.Zlags2(upper, a1, a2, a3, b1, b2, b3, out cosineU, out sineU, out cosineV, out sineV, out cosineQ, out sineQ);
+                        ManagedLapack<A>.Zlags2(upper, a1, a2, a3, b1, b2, b3, out cosineU, out sineU, out cosineV, out sineV, out cosineQ, out sineQ);
                         if ((kRank + j) < rowsA)
                         {
-                            ORB<A>.Zrot(lRank, a.RowFrom((kRank + j), ((columns - lRank))), a.RowFrom((kRank + i), ((columns - lRank))), cosineU, Complex<A>.Conjugate(sineU));
+                            ManagedLapack<A>.Zrot(lRank, a.RowFrom((kRank + j), ((columns - lRank))), a.RowFrom((kRank + i), ((columns - lRank))), cosineU, Complex<A>.Conjugate(sineU));
                         }
-                        ORB<A>.Zrot(lRank, b.RowFrom(j, ((columns - lRank))), bRow.From((columns - lRank), ldB), cosineV, Complex<A>.Conjugate(sineV));
-                        ORB<A>.Zrot(Math.Min((kRank + lRank), rowsA), a.Column(((columns - lRank) + j)), a.Column(((columns - lRank) + i)), cosineQ, sineQ);
-                        ORB<A>.Zrot(lRank, b.Column(((columns - lRank) + j)), b.Column(((columns - lRank) + i)), cosineQ, sineQ);
+                        ManagedLapack<A>.Zrot(lRank, b.RowFrom(j, ((columns - lRank))), bRow.From((columns - lRank), ldB), cosineV, Complex<A>.Conjugate(sineV));
+                        ManagedLapack<A>.Zrot(Math.Min((kRank + lRank), rowsA), a.Column(((columns - lRank) + j)), a.Column(((columns - lRank) + i)), cosineQ, sineQ);
+                        ManagedLapack<A>.Zrot(lRank, b.Column(((columns - lRank) + j)), b.Column(((columns - lRank) + i)), cosineQ, sineQ);
                         // The annihilated entry is set exactly to zero rather than left with
                         // rounding residue, so later sweeps and the convergence test see a clean
                         // triangle.
@@ -218,15 +218,15 @@ namespace Extreme
                         // update at line 165.
                         if (wantU && (kRank + j) < rowsA)
                         {
-                            ORB<A>.Zrot(rowsA, u.Column((kRank + j)), u.Column((kRank + i)), cosineU, sineU);
+                            ManagedLapack<A>.Zrot(rowsA, u.Column((kRank + j)), u.Column((kRank + i)), cosineU, sineU);
                         }
                         if (wantV)
                         {
-                            ORB<A>.Zrot(rowsB, v.Column(j), vColumn.From(0), cosineV, sineV);
+                            ManagedLapack<A>.Zrot(rowsB, v.Column(j), vColumn.From(0), cosineV, sineV);
                         }
                         if (wantQ)
                         {
-                            ORB<A>.Zrot(columns, q.Column(((columns - lRank) + j)), q.Column(((columns - lRank) + i)), cosineQ, sineQ);
+                            ManagedLapack<A>.Zrot(columns, q.Column(((columns - lRank) + j)), q.Column(((columns - lRank) + i)), cosineQ, sineQ);
                         }
                     }
                 }
@@ -242,7 +242,7 @@ namespace Extreme
                         // work[lRank], so it needs at least 2*lRank elements.
                         linearAlgebra.Copy((lRank - i), a.RowFrom((kRank + i), ((columns - lRank) + i)), work);
                         linearAlgebra.Copy((lRank - i), b.RowFrom(i, ((columns - lRank) + i)), work.From(lRank));
-                        ORB<A>.Zlapll((lRank - i), work, work.From(lRank), out minSingularValue);
+                        ManagedLapack<A>.Zlapll((lRank - i), work, work.From(lRank), out minSingularValue);
                         error = Math<A>.Max(error, minSingularValue);
                         i++;
                     }
@@ -290,7 +290,7 @@ namespace Extreme
                         }
                         // The pair computed from |gamma| and one is written straight into beta and
                         // alpha at kRank+i.
-                        ORB<A>.Dlartg(Operations<A>.Abs(gamma), one, out beta.Values[beta.GetIndex((kRank + i))], out alpha.Values[alpha.GetIndex((kRank + i))], out workScalar);
+                        ManagedLapack<A>.Dlartg(Operations<A>.Abs(gamma), one, out beta.Values[beta.GetIndex((kRank + i))], out alpha.Values[alpha.GetIndex((kRank + i))], out workScalar);
                         // The row is divided by the larger of alpha and beta. In the else case the
                         // scaled B row replaces the A row, so A holds the resulting row either
                         // way.
@@ -367,7 +367,7 @@ namespace Extreme
                         sum = Complex<A>.Abs(column[i]);
                         // The second test passes sum alone, so value can be replaced by sum even
                         // when sum is not larger.
-                        if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                        if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                         {
                             value = sum;
                         }
@@ -388,7 +388,7 @@ namespace Extreme
                         sum = Operations<A>.Add(sum, Complex<A>.Abs(column[i]));
                         i++;
                     }
-                    if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                    if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                     {
                         value = sum;
                     }
@@ -412,7 +412,7 @@ namespace Extreme
                 for (i = 0; i < order; i++)
                 {
                     sum = work[i];
-                    if (Operations<A>.LessThan(value, sum) || ORB<A>.Disnan(sum))
+                    if (Operations<A>.LessThan(value, sum) || ManagedLapack<A>.Disnan(sum))
                     {
                         value = sum;
                     }
@@ -428,7 +428,7 @@ namespace Extreme
                 j = 0;
                 for (; j < order; j++)
                 {
-                    ORB<A>.Zlassq(Math.Min(order, (j + 2)), matrix.Column(j), ref scale, ref sum);
+                    ManagedLapack<A>.Zlassq(Math.Min(order, (j + 2)), matrix.Column(j), ref scale, ref sum);
                 }
                 value = Operations<A>.Multiply(scale, Operations<A>.Sqrt.Invoke(sum));
             }

@@ -6,23 +6,23 @@ namespace Extreme
 {
     internal partial class LinearAlgebra<T>
     {
-        static T Dlamch(string cmach) => ORB<T>.Dlamch(cmach);
-        static void Dlartg(T f, T g, out T cs, out T sn, out T r) => ORB<T>.Dlartg(f, g, out cs, out sn, out r);
-        static void Dlas2(T f, T g, T h, out T ssmin, out T ssmax) => ORB<T>.Dlas2(f, g, h, out ssmin, out ssmax);
-        static void Dlasq1(int n, Array1D<T> d, Array1D<T> e, Array1D<T> work, out int info) => ORB<T>.Dlasq1(n, d, e, work, out info);
-        static void Dlasr(MatrixOperationSide side, char pivot, char direct, int m, int n, Array1D<T> c, Array1D<T> s, Array2D<T> a) => ORB<T>.Dlasr(side, pivot, direct, m, n, c, s, a);
+        static T Dlamch(string cmach) => ManagedLapack<T>.Dlamch(cmach);
+        static void Dlartg(T f, T g, out T cs, out T sn, out T r) => ManagedLapack<T>.Dlartg(f, g, out cs, out sn, out r);
+        static void Dlas2(T f, T g, T h, out T ssmin, out T ssmax) => ManagedLapack<T>.Dlas2(f, g, h, out ssmin, out ssmax);
+        static void Dlasq1(int n, Array1D<T> d, Array1D<T> e, Array1D<T> work, out int info) => ManagedLapack<T>.Dlasq1(n, d, e, work, out info);
+        static void Dlasr(MatrixOperationSide side, char pivot, char direct, int m, int n, Array1D<T> c, Array1D<T> s, Array2D<T> a) => ManagedLapack<T>.Dlasr(side, pivot, direct, m, n, c, s, a);
         static void Dlasv2(T f, T g, T h, out T ssmin, out T ssmax, out T snr, out T csr, out T snl, out T csl) =>
-            ORB<T>.Dlasv2(f, g, h, out ssmin, out ssmax, out snr, out csr, out snl, out csl);
+            ManagedLapack<T>.Dlasv2(f, g, h, out ssmin, out ssmax, out snr, out csr, out snl, out csl);
     }
 
     internal partial class Orthogonalization<T>
     {
-        static bool IsNaN(T value) => ORB<T>.Disnan(value);
-        static T MachineParameter(string cmach) => ORB<T>.Dlamch(cmach);
-        static int EnvironmentParameter(int ispec, string name, string opts, int n1, int n2, int n3, int n4) => ORB<T>.Ilaenv(ispec, name, opts, n1, n2, n3, n4);
-        static void ReflectorGeneration(int n, ref T alpha, ArraySlice<T> x, out T tau) => ORB<T>.Dlarfg(n, ref alpha, x, out tau);
-        static void ReflectorApply(MatrixOperationSide side, int m, int n, ArraySlice<T> v, T tau, Array2D<T> c, Array1D<T> work) => ORB<T>.Dlarf(side, m, n, v, tau, c, work);
-        static void SumOfSquares(int n, Array1D<T> x, ref T scale, ref T sumsq) => ORB<T>.Dlassq(n, x, ref scale, ref sumsq);
+        static bool IsNaN(T value) => ManagedLapack<T>.Disnan(value);
+        static T MachineParameter(string cmach) => ManagedLapack<T>.Dlamch(cmach);
+        static int EnvironmentParameter(int ispec, string name, string opts, int n1, int n2, int n3, int n4) => ManagedLapack<T>.Ilaenv(ispec, name, opts, n1, n2, n3, n4);
+        static void ReflectorGeneration(int n, ref T alpha, ArraySlice<T> x, out T tau) => ManagedLapack<T>.Dlarfg(n, ref alpha, x, out tau);
+        static void ReflectorApply(MatrixOperationSide side, int m, int n, ArraySlice<T> v, T tau, Array2D<T> c, Array1D<T> work) => ManagedLapack<T>.Dlarf(side, m, n, v, tau, c, work);
+        static void SumOfSquares(int n, Array1D<T> x, ref T scale, ref T sumsq) => ManagedLapack<T>.Dlassq(n, x, ref scale, ref sumsq);
     }
 }
 

@@ -7,7 +7,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 namespace Extreme
 {
     /// <summary>Scale (O with a scalar first), axpy (O/Z with the target first) and dot products (O/Z plain, AB/BB conjugating the first operand).</summary>
-    internal static class KRB<T>
+    internal static class BlasVectorKernels<T>
     {
         public static void Dscal(int n, T alpha, ArraySlice<T> x) => VectorOperationsImplementationFromClass<T>.Scale(n, alpha, x);
         public static void Zscal(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => VectorOperationsImplementationFromClass<T>.Scale(n, alpha, x);
@@ -24,14 +24,14 @@ namespace Extreme
 
     internal static class ComplexVectorOperations<T>
     {
-        public static void Scale(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zscal(n, alpha, x);
-        public static void AddScaled(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zaxpy(n, y, alpha, x);
-        public static Complex<T> DotProduct(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => KRB<T>.Zdotu(n, x, y);
-        public static Complex<T> ConjugateDotProduct(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => KRB<T>.Zdotc(n, x, y);
+        public static void Scale(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zscal(n, alpha, x);
+        public static void AddScaled(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zaxpy(n, y, alpha, x);
+        public static Complex<T> DotProduct(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => BlasVectorKernels<T>.Zdotu(n, x, y);
+        public static Complex<T> ConjugateDotProduct(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => BlasVectorKernels<T>.Zdotc(n, x, y);
     }
 
     /// <summary>Searches the sorted indexes[start .. start+count) for value; index is its position in the whole array.</summary>
-    internal static class FF
+    internal static class SortedIndexSearch
     {
         public static bool TryFindIndex(int[] indexes, int start, int count, int value, out int index)
         {
@@ -87,58 +87,58 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
     internal static class Blas1<T>
     {
-        public static void Axpy(int n, ArraySlice<T> y, T alpha, ArraySlice<T> x) => KRB<T>.Daxpy(n, y, alpha, x);
-        public static void axpy(int n, ArraySlice<T> y, T alpha, ArraySlice<T> x) => KRB<T>.Daxpy(n, y, alpha, x);
-        public static T Dot(int n, ArraySlice<T> x, ArraySlice<T> y) => KRB<T>.Ddot(n, x, y);
-        public static void zscal(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zscal(n, alpha, x);
-        public static void zaxpy(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zaxpy(n, y, alpha, x);
-        public static Complex<T> zdotu(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => KRB<T>.Zdotu(n, x, y);
-        public static Complex<T> zdotc(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => KRB<T>.Zdotc(n, x, y);
+        public static void Axpy(int n, ArraySlice<T> y, T alpha, ArraySlice<T> x) => BlasVectorKernels<T>.Daxpy(n, y, alpha, x);
+        public static void axpy(int n, ArraySlice<T> y, T alpha, ArraySlice<T> x) => BlasVectorKernels<T>.Daxpy(n, y, alpha, x);
+        public static T Dot(int n, ArraySlice<T> x, ArraySlice<T> y) => BlasVectorKernels<T>.Ddot(n, x, y);
+        public static void zscal(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zscal(n, alpha, x);
+        public static void zaxpy(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zaxpy(n, y, alpha, x);
+        public static Complex<T> zdotu(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => BlasVectorKernels<T>.Zdotu(n, x, y);
+        public static Complex<T> zdotc(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => BlasVectorKernels<T>.Zdotc(n, x, y);
     }
 
     internal static class BlasLevel1<T>
     {
-        public static void Scale(int n, T alpha, ArraySlice<T> x) => KRB<T>.Dscal(n, alpha, x);
-        public static void Axpy(int n, ArraySlice<T> y, T alpha, ArraySlice<T> x) => KRB<T>.Daxpy(n, y, alpha, x);
-        public static T Dot(int n, ArraySlice<T> x, ArraySlice<T> y) => KRB<T>.Ddot(n, x, y);
+        public static void Scale(int n, T alpha, ArraySlice<T> x) => BlasVectorKernels<T>.Dscal(n, alpha, x);
+        public static void Axpy(int n, ArraySlice<T> y, T alpha, ArraySlice<T> x) => BlasVectorKernels<T>.Daxpy(n, y, alpha, x);
+        public static T Dot(int n, ArraySlice<T> x, ArraySlice<T> y) => BlasVectorKernels<T>.Ddot(n, x, y);
     }
 
     /// <summary>Used with T real and with T complex, so it runs on Operations&lt;T&gt; directly.</summary>
     internal static class BlasKernels<T>
     {
         public static void Axpy(int n, ArraySlice<T> y, T alpha, ArraySlice<T> x) => CoreImplementations<T>.RawLinearAlgebra.MultiplyAndAddInPlace(n, alpha, x, y);
-        public static void Axpy(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zaxpy(n, y, alpha, x);
+        public static void Axpy(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zaxpy(n, y, alpha, x);
     }
 
     internal static class ComplexBlas<T>
     {
-        public static void Scale(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zscal(n, alpha, x);
-        public static void MultiplyAndAdd(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zaxpy(n, y, alpha, x);
+        public static void Scale(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zscal(n, alpha, x);
+        public static void MultiplyAndAdd(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zaxpy(n, y, alpha, x);
     }
 
     internal static class ComplexVectorKernels<T>
     {
-        public static void Scale(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zscal(n, alpha, x);
-        public static void AddScaled(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => KRB<T>.Zaxpy(n, y, alpha, x);
-        public static Complex<T> ConjugateDot(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => KRB<T>.Zdotc(n, x, y);
+        public static void Scale(int n, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zscal(n, alpha, x);
+        public static void AddScaled(int n, ArraySlice<Complex<T>> y, Complex<T> alpha, ArraySlice<Complex<T>> x) => BlasVectorKernels<T>.Zaxpy(n, y, alpha, x);
+        public static Complex<T> ConjugateDot(int n, ArraySlice<Complex<T>> x, ArraySlice<Complex<T>> y) => BlasVectorKernels<T>.Zdotc(n, x, y);
     }
 
     /// <summary>Real LAPACK auxiliaries by name: DLACPY, DLANGE, DLANTR, DLANSY.</summary>
     internal static class LapackAuxiliary<T>
     {
-        public static void CopyMatrix(MatrixTriangle uplo, int m, int n, Array2D<T> a, Array2D<T> b) => ORB<T>.Dlacpy(uplo, m, n, a, b);
-        public static T Norm(MatrixNorm norm, int m, int n, Array2D<T> a, Array1D<T> work) => ORB<T>.Dlange(norm, m, n, a, work);
-        public static T Norm(MatrixNorm norm, MatrixTriangle uplo, MatrixDiagonal diag, int m, int n, Array2D<T> a, Array1D<T> work) => ORB<T>.Dlantb(norm, uplo, diag, m, n, a, work);
-        public static T Norm(MatrixNorm norm, MatrixTriangle uplo, int n, Array2D<T> a, Array1D<T> work) => ORB<T>.Dlansy(norm, uplo, n, a, work);
+        public static void CopyMatrix(MatrixTriangle uplo, int m, int n, Array2D<T> a, Array2D<T> b) => ManagedLapack<T>.Dlacpy(uplo, m, n, a, b);
+        public static T Norm(MatrixNorm norm, int m, int n, Array2D<T> a, Array1D<T> work) => ManagedLapack<T>.Dlange(norm, m, n, a, work);
+        public static T Norm(MatrixNorm norm, MatrixTriangle uplo, MatrixDiagonal diag, int m, int n, Array2D<T> a, Array1D<T> work) => ManagedLapack<T>.Dlantb(norm, uplo, diag, m, n, a, work);
+        public static T Norm(MatrixNorm norm, MatrixTriangle uplo, int n, Array2D<T> a, Array1D<T> work) => ManagedLapack<T>.Dlansy(norm, uplo, n, a, work);
     }
 
     /// <summary>Complex LAPACK auxiliaries by name: ZLACPY, ZLANGE, ZLANTR, ZLANSY, ZLANHE.</summary>
-    internal static class AstronomicalLapack<T>
+    internal static class ComplexLapackAuxiliary<T>
     {
-        public static void Zlacpy(MatrixTriangle uplo, int m, int n, Array2D<Complex<T>> a, Array2D<Complex<T>> b) => ORB<T>.Zlacpy(uplo, m, n, a, b);
-        public static T Zlange(MatrixNorm norm, int m, int n, Array2D<Complex<T>> a, Array1D<T> work) => ORB<T>.Zlange(norm, m, n, a, work);
-        public static T Zlantr(MatrixNorm norm, MatrixTriangle uplo, MatrixDiagonal diag, int m, int n, Array2D<Complex<T>> a, Array1D<T> work) => ORB<T>.Zlantr(norm, uplo, diag, m, n, a, work);
-        public static T Zlansy(MatrixNorm norm, MatrixTriangle uplo, int n, Array2D<Complex<T>> a, Array1D<T> work) => ORB<T>.ComplexSymmetricNorm(norm, uplo, n, a, work);
-        public static T Zlanhe(MatrixNorm norm, MatrixTriangle uplo, int n, Array2D<Complex<T>> a, Array1D<T> work) => ORB<T>.Zlanhe(norm, uplo, n, a, work);
+        public static void Zlacpy(MatrixTriangle uplo, int m, int n, Array2D<Complex<T>> a, Array2D<Complex<T>> b) => ManagedLapack<T>.Zlacpy(uplo, m, n, a, b);
+        public static T Zlange(MatrixNorm norm, int m, int n, Array2D<Complex<T>> a, Array1D<T> work) => ManagedLapack<T>.Zlange(norm, m, n, a, work);
+        public static T Zlantr(MatrixNorm norm, MatrixTriangle uplo, MatrixDiagonal diag, int m, int n, Array2D<Complex<T>> a, Array1D<T> work) => ManagedLapack<T>.Zlantr(norm, uplo, diag, m, n, a, work);
+        public static T Zlansy(MatrixNorm norm, MatrixTriangle uplo, int n, Array2D<Complex<T>> a, Array1D<T> work) => ManagedLapack<T>.ComplexSymmetricNorm(norm, uplo, n, a, work);
+        public static T Zlanhe(MatrixNorm norm, MatrixTriangle uplo, int n, Array2D<Complex<T>> a, Array1D<T> work) => ManagedLapack<T>.Zlanhe(norm, uplo, n, a, work);
     }
 }

@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         /// <summary>DLAMCH: machine parameters of A, chosen by the first letter (S, E, P, B, N, R, M, U, L, O).</summary>
         public static A Dlamch(char cmach)

@@ -5,7 +5,7 @@ using Extreme.Mathematics;
 
 namespace Extreme
 {
-    internal partial class ORB<A>
+    internal partial class ManagedLapack<A>
     {
         static Exception NotPorted(string routine) => new NotSupportedException("LAPACK " + routine + " is not part of this build.");
 

@@ -196,7 +196,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 									// Adds value times column k of A, above the diagonal, to the
 									// first k entries of the b column. Skipping zero entries of b
 									// only saves work.
-									KRB<T>.Daxpy(k, bColumn, value, aColumn);
+									BlasVectorKernels<T>.Daxpy(k, bColumn, value, aColumn);
 									i5 = k;
 
 									if (nounit)
@@ -235,7 +235,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 									// Only the part below the diagonal is touched. For k = m-1 the
 									// length is zero and nothing is added.
-									KRB<T>.Daxpy(m - k - 1, bColumn.From(k + 1), value, aColumn.From(k + 1));
+									BlasVectorKernels<T>.Daxpy(m - k - 1, bColumn.From(k + 1), value, aColumn.From(k + 1));
 									i5 = m;
 								}
 							}
@@ -267,7 +267,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								// The dot product covers the first i entries of the A column and
 								// of the b column, so the diagonal term is the one added above.
 								value = Operations<T>.Add(value,
-									KRB<T>.Ddot(i, temp2, bColumn));
+									BlasVectorKernels<T>.Ddot(i, temp2, bColumn));
 								i5 = i;
 
 								bColumn[i] = Operations<T>.Multiply(alpha, value);
@@ -292,7 +292,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 								ArraySlice<T> temp2 = aColumn.From(i + 1);
 								value = Operations<T>.Add(value,
-									KRB<T>.Ddot(m - i - 1, temp2, bColumn.From(i + 1)));
+									BlasVectorKernels<T>.Ddot(m - i - 1, temp2, bColumn.From(i + 1)));
 								i5 = m;
 
 								bColumn[i] = Operations<T>.Multiply(alpha, value);
@@ -323,7 +323,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 							// Scales the whole column by alpha, times the diagonal unless it is
 							// unit, before the off-diagonal contributions are added.
-							KRB<T>.Dscal(m, value, bColumn);
+							BlasVectorKernels<T>.Dscal(m, value, bColumn);
 							i5 = m;
 
 							for (int k = 0; k < j; k++)
@@ -334,7 +334,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								{
 									value = Operations<T>.Multiply(alpha, aColumn[k]);
 
-									KRB<T>.Daxpy(m, bColumn, value, bK);
+									BlasVectorKernels<T>.Daxpy(m, bColumn, value, bK);
 									i5 = m;
 								}
 							}
@@ -355,7 +355,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								value = Operations<T>.Multiply(value, a[j, j]);
 							}
 
-							KRB<T>.Dscal(m, value, bColumn);
+							BlasVectorKernels<T>.Dscal(m, value, bColumn);
 							i5 = m;
 
 							for (int k = j + 1; k < n; k++)
@@ -366,7 +366,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								{
 									value = Operations<T>.Multiply(alpha, aColumn[k]);
 
-									KRB<T>.Daxpy(m, bColumn, value, bK);
+									BlasVectorKernels<T>.Daxpy(m, bColumn, value, bK);
 									i5 = m;
 								}
 							}
@@ -394,7 +394,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								{
 									value = Operations<T>.Multiply(alpha, aColumn[j]);
 
-									KRB<T>.Daxpy(m, bJ, value, bColumn);
+									BlasVectorKernels<T>.Daxpy(m, bJ, value, bColumn);
 									i5 = m;
 								}
 							}
@@ -410,7 +410,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 							// a saving, because the result is the same.
 							if (!Operations<T>.EqualTo(value, Operations<T>.One))
 							{
-								KRB<T>.Dscal(m, value, bColumn);
+								BlasVectorKernels<T>.Dscal(m, value, bColumn);
 								i5 = m;
 							}
 						}
@@ -430,7 +430,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								{
 									value = Operations<T>.Multiply(alpha, aColumn[j]);
 
-									KRB<T>.Daxpy(m, bJ, value, bColumn);
+									BlasVectorKernels<T>.Daxpy(m, bJ, value, bColumn);
 									i5 = m;
 								}
 							}
@@ -444,7 +444,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 							if (!Operations<T>.EqualTo(value, Operations<T>.One))
 							{
-								KRB<T>.Dscal(m, value, bColumn);
+								BlasVectorKernels<T>.Dscal(m, value, bColumn);
 								i5 = m;
 							}
 						}
@@ -599,7 +599,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								// Adds temp times the part of column j above the diagonal to
 								// x[0..j-1]. Those entries are already final for the earlier
 								// columns, and x[j] is still the input value.
-								KRB<T>.Daxpy(j, x, temp, aColumn);
+								BlasVectorKernels<T>.Daxpy(j, x, temp, aColumn);
 
 								i4 = j;
 
@@ -787,7 +787,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 						// Lower A': element j uses x[j+1..n-1], which are still unmodified because
 						// j increases.
-						temp = Operations<T>.Add(temp, KRB<T>.Ddot(n - j - 1, aColumn.From(j + 1), x.From(j + 1)));
+						temp = Operations<T>.Add(temp, BlasVectorKernels<T>.Ddot(n - j - 1, aColumn.From(j + 1), x.From(j + 1)));
 						i4 = n;
 
 						xArray[j] = temp;
@@ -949,7 +949,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 							{
 								// alpha is applied to the right-hand side once, before the solve,
 								// since inv(A)*(alpha*b) equals alpha*inv(A)*b.
-								KRB<T>.Dscal(m, alpha, bColumn);
+								BlasVectorKernels<T>.Dscal(m, alpha, bColumn);
 								i5 = m;
 							}
 
@@ -968,7 +968,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 									// Subtracts x[k] times column k of A above the diagonal from
 									// the rows still unsolved.
-									KRB<T>.Daxpy(k, bColumn, Operations<T>.Negate(bColumn[k]), aColumn);
+									BlasVectorKernels<T>.Daxpy(k, bColumn, Operations<T>.Negate(bColumn[k]), aColumn);
 									i5 = k;
 								}
 							}
@@ -983,7 +983,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 						if (!Operations<T>.EqualTo(alpha, Operations<T>.One))
 						{
-							KRB<T>.Dscal(m, alpha, bColumn);
+							BlasVectorKernels<T>.Dscal(m, alpha, bColumn);
 							i5 = m;
 						}
 
@@ -1000,7 +1000,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 									bColumn[k] = Operations<T>.Divide(bColumn[k], a[k, k]);
 								}
 
-								KRB<T>.Daxpy(m - k - 1, bColumn.From(k + 1),
+								BlasVectorKernels<T>.Daxpy(m - k - 1, bColumn.From(k + 1),
 									Operations<T>.Negate(bColumn[k]), aColumn.From(k + 1));
 								i5 = m;
 							}
@@ -1029,7 +1029,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 							temp = Operations<T>.Multiply(alpha, bColumn[i]);
 
 							temp = Operations<T>.Subtract(temp,
-								KRB<T>.Ddot(i, aColumn, bColumn));
+								BlasVectorKernels<T>.Ddot(i, aColumn, bColumn));
 							i4 = i;
 
 							if (nounit)
@@ -1054,7 +1054,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 						temp = Operations<T>.Multiply(alpha, bColumn[i]);
 
 						temp = Operations<T>.Subtract(temp,
-							KRB<T>.Ddot(m - i - 1, aColumn.From(i + 1), bColumn.From(i + 1)));
+							BlasVectorKernels<T>.Ddot(m - i - 1, aColumn.From(i + 1), bColumn.From(i + 1)));
 						i4 = m;
 
 						if (nounit)
@@ -1084,7 +1084,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 							if (!Operations<T>.EqualTo(alpha, Operations<T>.One))
 							{
-								KRB<T>.Dscal(m, alpha, bColumn);
+								BlasVectorKernels<T>.Dscal(m, alpha, bColumn);
 								i5 = m;
 							}
 
@@ -1094,7 +1094,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 								if (!Operations<T>.EqualTo(aColumn[k], Operations<T>.Zero))
 								{
-									KRB<T>.Daxpy(m, bColumn, Operations<T>.Negate(aColumn[k]), bK);
+									BlasVectorKernels<T>.Daxpy(m, bColumn, Operations<T>.Negate(aColumn[k]), bK);
 									i5 = m;
 								}
 							}
@@ -1105,7 +1105,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								// instead of dividing m times. With non-exact types this can round
 								// differently from dividing each element.
 								temp = Operations<T>.Divide(Operations<T>.One, a[j, j]);
-								KRB<T>.Dscal(m, temp, bColumn);
+								BlasVectorKernels<T>.Dscal(m, temp, bColumn);
 								i5 = m;
 							}
 						}
@@ -1120,7 +1120,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 						if (!Operations<T>.EqualTo(alpha, Operations<T>.One))
 						{
-							KRB<T>.Dscal(m, alpha, bColumn);
+							BlasVectorKernels<T>.Dscal(m, alpha, bColumn);
 							i5 = m;
 						}
 
@@ -1130,7 +1130,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
 							if (!Operations<T>.EqualTo(aColumn[k], Operations<T>.Zero))
 							{
-								KRB<T>.Daxpy(m, bColumn, Operations<T>.Negate(aColumn[k]), bK);
+								BlasVectorKernels<T>.Daxpy(m, bColumn, Operations<T>.Negate(aColumn[k]), bK);
 								i5 = m;
 							}
 						}
@@ -1138,7 +1138,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 						if (nounit)
 						{
 							temp = Operations<T>.Divide(Operations<T>.One, a[j, j]);
-							KRB<T>.Dscal(m, temp, bColumn);
+							BlasVectorKernels<T>.Dscal(m, temp, bColumn);
 							i5 = m;
 						}
 					}
@@ -1161,7 +1161,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 						if (nounit)
 						{
 							temp = Operations<T>.Divide(Operations<T>.One, a[k, k]);
-							KRB<T>.Dscal(m, temp, bColumn);
+							BlasVectorKernels<T>.Dscal(m, temp, bColumn);
 							i5 = m;
 						}
 
@@ -1172,7 +1172,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 							if (!Operations<T>.EqualTo(aColumn[j], Operations<T>.Zero))
 							{
 								temp = aColumn[j];
-								KRB<T>.Daxpy(m, bJ, Operations<T>.Negate(temp), bColumn);
+								BlasVectorKernels<T>.Daxpy(m, bJ, Operations<T>.Negate(temp), bColumn);
 								i5 = m;
 							}
 						}
@@ -1182,7 +1182,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 						// their turn.
 						if (!Operations<T>.EqualTo(alpha, Operations<T>.One))
 						{
-							KRB<T>.Dscal(m, alpha, bColumn);
+							BlasVectorKernels<T>.Dscal(m, alpha, bColumn);
 							i5 = m;
 						}
 					}
@@ -1198,7 +1198,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 					if (nounit)
 					{
 						temp = Operations<T>.Divide(Operations<T>.One, a[k, k]);
-						KRB<T>.Dscal(m, temp, bColumn);
+						BlasVectorKernels<T>.Dscal(m, temp, bColumn);
 						i5 = m;
 					}
 
@@ -1209,14 +1209,14 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 						if (!Operations<T>.EqualTo(aColumn[j], Operations<T>.Zero))
 						{
 							temp = aColumn[j];
-							KRB<T>.Daxpy(m, bJ, Operations<T>.Negate(temp), bColumn);
+							BlasVectorKernels<T>.Daxpy(m, bJ, Operations<T>.Negate(temp), bColumn);
 							i5 = m;
 						}
 					}
 
 					if (!Operations<T>.EqualTo(alpha, Operations<T>.One))
 					{
-						KRB<T>.Dscal(m, alpha, bColumn);
+						BlasVectorKernels<T>.Dscal(m, alpha, bColumn);
 						i5 = m;
 					}
 				}

@@ -153,7 +153,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                 // nothing.
                                 if (!(bColJ[k].Equals(Complex<T>.Zero))) {
                                     temp = Operations<Complex<T>>.Multiply(alpha, bColJ[k]);
-                                    KRB<T>.Zaxpy(k, bColJ, temp, aColK);
+                                    BlasVectorKernels<T>.Zaxpy(k, bColJ, temp, aColK);
                                     i = k;
                                     if (nounit) {
                                         temp = Operations<Complex<T>>.Multiply(temp, a[k, k]);
@@ -181,7 +181,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                     if (nounit) {
                                         bColJ[k] = Operations<Complex<T>>.Multiply(bColJ[k], a[k, k]);
                                     }
-                                    KRB<T>.Zaxpy(m - k - 1, bColJ.From(k + 1), temp, aColK.From(k + 1));
+                                    BlasVectorKernels<T>.Zaxpy(m - k - 1, bColJ.From(k + 1), temp, aColK.From(k + 1));
                                     i = m;
                                 }
                             }
@@ -204,13 +204,13 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                     if (nounit) {
                                         temp = Operations<Complex<T>>.Multiply(temp, a[k, k]);
                                     }
-                                    temp = Operations<Complex<T>>.Add(temp, KRB<T>.Zdotu(k, aColK, bColJ));
+                                    temp = Operations<Complex<T>>.Add(temp, BlasVectorKernels<T>.Zdotu(k, aColK, bColJ));
                                     l = k;
                                 } else {
                                     if (nounit) {
                                         temp = Operations<Complex<T>>.ConjugateMultiply(a[k, k], temp);
                                     }
-                                    temp = Operations<Complex<T>>.Add(temp, KRB<T>.Zdotc(k, aColK, bColJ));
+                                    temp = Operations<Complex<T>>.Add(temp, BlasVectorKernels<T>.Zdotc(k, aColK, bColJ));
                                     l = k;
                                 }
                                 // alpha is applied once to the whole sum rather than to each term.
@@ -231,13 +231,13 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                     if (nounit) {
                                         temp = Operations<Complex<T>>.Multiply(temp, a[k, k]);
                                     }
-                                    temp = Operations<Complex<T>>.Add(temp, KRB<T>.Zdotu(m - k - 1, aColK.From(k + 1), bColJ.From(k + 1)));
+                                    temp = Operations<Complex<T>>.Add(temp, BlasVectorKernels<T>.Zdotu(m - k - 1, aColK.From(k + 1), bColJ.From(k + 1)));
                                     l = m;
                                 } else {
                                     if (nounit) {
                                         temp = Operations<Complex<T>>.ConjugateMultiply(a[k, k], temp);
                                     }
-                                    temp = Operations<Complex<T>>.Add(temp, KRB<T>.Zdotc(m - k - 1, aColK.From(k + 1), bColJ.From(k + 1)));
+                                    temp = Operations<Complex<T>>.Add(temp, BlasVectorKernels<T>.Zdotc(m - k - 1, aColK.From(k + 1), bColJ.From(k + 1)));
                                     l = m;
                                 }
                                 bColJ[k] = Operations<Complex<T>>.Multiply(alpha, temp);
@@ -265,7 +265,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                             // The own column is scaled by alpha (times the diagonal when it is
                             // non-unit) before the other columns are added, so the added terms
                             // stay unscaled by the diagonal.
-                            KRB<T>.Zscal(m, temp, bColJ);
+                            BlasVectorKernels<T>.Zscal(m, temp, bColJ);
 
                             i = m;
                             for (k = 0; k < j; k++) {
@@ -273,7 +273,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
                                 if (!(aColJ[k].Equals(Complex<T>.Zero))) {
                                     temp = Operations<Complex<T>>.Multiply(alpha, aColJ[k]);
-                                    KRB<T>.Zaxpy(m, bColJ, temp, bColK);
+                                    BlasVectorKernels<T>.Zaxpy(m, bColJ, temp, bColK);
                                     i = m;
                                 }
                             }
@@ -289,7 +289,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                             if (nounit) {
                                 temp = Operations<Complex<T>>.Multiply(temp, a[j, j]);
                             }
-                            KRB<T>.Zscal(m, temp, bColJ);
+                            BlasVectorKernels<T>.Zscal(m, temp, bColJ);
 
                             i = m;
                             for (k = j + 1; k < n; k++) {
@@ -297,7 +297,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
                                 if (!(aColJ[k].Equals(Complex<T>.Zero))) {
                                     temp = Operations<Complex<T>>.Multiply(alpha, aColJ[k]);
-                                    KRB<T>.Zaxpy(m, bColJ, temp, bColK);
+                                    BlasVectorKernels<T>.Zaxpy(m, bColJ, temp, bColK);
                                     i = m;
                                 }
                             }
@@ -322,7 +322,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                     } else {
                                         temp = Operations<Complex<T>>.ConjugateMultiply.Invoke(aColJ[j], alpha);
                                     }
-                                    KRB<T>.Zaxpy(m, bColK, temp, bColJ);
+                                    BlasVectorKernels<T>.Zaxpy(m, bColK, temp, bColJ);
                                     i = m;
                                 }
                             }
@@ -339,7 +339,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                             // A scale factor of exactly one is skipped because the pass would
                             // leave the column unchanged.
                             if (!(temp.Equals(Complex<T>.One))) {
-                                KRB<T>.Zscal(m, temp, bColJ);
+                                BlasVectorKernels<T>.Zscal(m, temp, bColJ);
                                 i = m;
                             }
                         }
@@ -359,7 +359,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                     } else {
                                         temp = Operations<Complex<T>>.ConjugateMultiply.Invoke(aColJ[j], alpha);
                                     }
-                                    KRB<T>.Zaxpy(m, bColK, temp, bColJ);
+                                    BlasVectorKernels<T>.Zaxpy(m, bColK, temp, bColJ);
                                     i = m;
                                 }
                             }
@@ -372,7 +372,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                 }
                             }
                             if (!temp.Equals(Complex<T>.One)) {
-                                KRB<T>.Zscal(m, temp, bColJ);
+                                BlasVectorKernels<T>.Zscal(m, temp, bColJ);
                                 i = m;
                             }
                         }
@@ -494,7 +494,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 
                             if (!xArray[j].Equals(Complex<T>.Zero)) {
                                 temp = xArray[j];
-                                KRB<T>.Zaxpy(j, x, temp, aColJ);
+                                BlasVectorKernels<T>.Zaxpy(j, x, temp, aColJ);
                                 i = j;
                                 if (nounit) {
                                     xArray[j] = Operations<Complex<T>>.Multiply(xArray[j], a[j, j]);
@@ -633,13 +633,13 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                                 if (nounit) {
                                     temp = Operations<Complex<T>>.Multiply(temp, a[j, j]);
                                 }
-                                temp = Operations<Complex<T>>.Add(temp, KRB<T>.Dot(n - j - 1, aColJ.From(j + 1), x.From(j + 1)));
+                                temp = Operations<Complex<T>>.Add(temp, BlasVectorKernels<T>.Dot(n - j - 1, aColJ.From(j + 1), x.From(j + 1)));
                                 i = n;
                             } else {
                                 if (nounit) {
                                     temp = Operations<Complex<T>>.ConjugateMultiply.Invoke(a[j, j], temp);
                                 }
-                                temp = Operations<Complex<T>>.Add(temp, KRB<T>.ConjugateDot(n - j - 1, aColJ.From(j + 1), x.From(j + 1)));
+                                temp = Operations<Complex<T>>.Add(temp, BlasVectorKernels<T>.ConjugateDot(n - j - 1, aColJ.From(j + 1), x.From(j + 1)));
                                 i = n;
                             }
                             xArray[j] = temp;

@@ -229,7 +229,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (incx == 1 && incy == 1)
 			{
 				// code for both increments equal to 1
-				Extreme.KRB<T>.AddScaled(
+				Extreme.BlasVectorKernels<T>.AddScaled(
 					n, zy, za, zx);
 				i = n;
 				return;
@@ -325,7 +325,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			}
 			if (incx == 1 && incy == 1)
 			{
-				ztemp = Operations<Complex<T>>.Add(ztemp, Extreme.KRB<T>.ConjugateDot(
+				ztemp = Operations<Complex<T>>.Add(ztemp, Extreme.BlasVectorKernels<T>.ConjugateDot(
 					n, zx, zy));
 				i = n;
 			}
@@ -379,7 +379,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (incx == 1 && incy == 1)
 			{
 				// code for both increments equal to 1
-				ztemp = Operations<Complex<T>>.Add(ztemp, Extreme.KRB<T>.Dot(
+				ztemp = Operations<Complex<T>>.Add(ztemp, Extreme.BlasVectorKernels<T>.Dot(
 					n, zx, zy));
 				i = n;
 			}
@@ -488,7 +488,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (incx == 1)
 			{
 				// code for increment equal to 1
-				Extreme.KRB<T>.Zscal(n, new Complex<T>(da), zx);
+				Extreme.BlasVectorKernels<T>.Zscal(n, new Complex<T>(da), zx);
 				i = n;
 				return;
 			}
@@ -752,7 +752,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 					}
 					else
 					{
-						Extreme.KRB<T>.Zscal(leny, beta, y);
+						Extreme.BlasVectorKernels<T>.Zscal(leny, beta, y);
 						i = leny;
 					}
 				}

@@ -175,7 +175,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 						// The diagonal entry is looked up among the row indexes of column i.
 						// Columns with no stored diagonal entry leave row i of C at its
 						// beta-scaled value.
-						if (FF.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out index))
+						if (SortedIndexSearch.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out index))
 							lao.MultiplyAndAddInPlace(n, Operations<T>.Multiply(alpha, a[index]), b.Row(i), c.Row(i));
 					}
 					return;
@@ -558,18 +558,18 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 					if (Operations<T>.IsZero(beta))
 						VectorDataOperations<T>.SetValue(ny, Operations<T>.Zero, y);
 					else if (!Operations<T>.IsOne(beta))
-						KRB<T>.Dscal(ny, beta, y);
+						BlasVectorKernels<T>.Dscal(ny, beta, y);
 					return;
 				}
 				switch (structure)
 				{
 					case MatrixStructure.Diagonal:
 						// Scale first.
-						KRB<T>.Dscal(k, beta, y);
+						BlasVectorKernels<T>.Dscal(k, beta, y);
 						// For a diagonal matrix only k entries of y are scaled and updated.
 						// Entries of y beyond k keep their previous values.
 						if (matrixDiagonal == MatrixDiagonal.UnitDiagonal)
-							KRB<T>.AddScaled(k, y, alpha, x);
+							BlasVectorKernels<T>.AddScaled(k, y, alpha, x);
 						else
 						{
 							for (int i = 0; i < k; i++)
@@ -577,7 +577,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								int j;
 								// Columns without a stored diagonal entry leave y[i] at its
 								// beta-scaled value.
-								if (FF.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out j))
+								if (SortedIndexSearch.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out j))
 									y[i] = Operations<T>.Add(y[i], Operations<T>.Multiply(Operations<T>.Multiply(alpha, a[j]), x[i]));
 							}
 						}
@@ -618,7 +618,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 				if (Operations<T>.IsZero(beta))
 					VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 				else if (!Operations<T>.IsOne(beta))
-					KRB<T>.Dscal(m, beta, y);
+					BlasVectorKernels<T>.Dscal(m, beta, y);
 
 				if (Operations<T>.IsZero(alpha))
 					return;		// Only scaling of y was needed.
@@ -645,7 +645,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 				if (Operations<T>.IsZero(beta))
 					VectorDataOperations<T>.SetValue(k, Operations<T>.Zero, y);
 				else if (!Operations<T>.IsOne(beta))
-					KRB<T>.Dscal(k, beta, y);
+					BlasVectorKernels<T>.Dscal(k, beta, y);
 				if (!Operations<T>.IsZero(alpha))
 				{
 					// Add the dot product of each column with x.
@@ -671,7 +671,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.Dscal(m, beta, y);
+				BlasVectorKernels<T>.Dscal(m, beta, y);
 
 			// The beta scaling above is always done first, so a zero alpha still leaves y = beta *
 			// y.
@@ -753,7 +753,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.Dscal(m, beta, y);
+				BlasVectorKernels<T>.Dscal(m, beta, y);
 
 			if (transA == TransposeOperation.None || transA == TransposeOperation.Conjugate)
 			{
@@ -826,7 +826,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.Dscal(m, beta, y);
+				BlasVectorKernels<T>.Dscal(m, beta, y);
 
 			if (matrixDiagonal == MatrixDiagonal.NonUnitDiagonal)
 			{
@@ -871,7 +871,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 			if (Operations<T>.IsZero(beta))
 				VectorDataOperations<T>.SetValue(m, Operations<T>.Zero, y);
 			else if (!Operations<T>.IsOne(beta))
-				KRB<T>.Dscal(m, beta, y);
+				BlasVectorKernels<T>.Dscal(m, beta, y);
 
 			if (matrixDiagonal == MatrixDiagonal.NonUnitDiagonal)
 			{
@@ -1290,7 +1290,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 						int index;
 						// Columns without a stored diagonal entry keep row i of C at its
 						// beta-scaled value.
-						if (FF.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out index))
+						if (SortedIndexSearch.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out index))
 							lao.MultiplyAndAddInPlace(n, alpha * a[index], b.Row(i), c.Row(i));
 					}
 					return;
@@ -1757,7 +1757,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
 								// so every one of the first k entries reflects beta.
 								y[i] = beta * y[i];
 								int j;
-								if (FF.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out j))
+								if (SortedIndexSearch.TryFindIndex(aRows, aPointerB[i], aPointerE[i] - aPointerB[i], i, out j))
 									y[i] += alpha * a[j] * x[i];
 							}
 						}

@@ -776,7 +776,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
         /// </summary>
         public override void Copy(MatrixTriangle storedTriangle, int m, int n, Array2D<Complex<T>> a, Array2D<Complex<T>> b)
         {
-            AstronomicalLapack<T>.Zlacpy(storedTriangle, m, n, a, b);
+            ComplexLapackAuxiliary<T>.Zlacpy(storedTriangle, m, n, a, b);
         }
 
         public override T FullMatrixNorm(MatrixNorm norm, int m, int n, Array2D<Complex<T>> a)
@@ -790,7 +790,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
                 // At least one element is allocated so the workspace is valid even when m is zero.
                 work = new Array1D<T>(System.Math.Max(m, 1));
             }
-            return AstronomicalLapack<T>.Zlange(norm, m, n, a, work);
+            return ComplexLapackAuxiliary<T>.Zlange(norm, m, n, a, work);
         }
 
         public override T TriangularMatrixNorm(MatrixNorm norm, MatrixTriangle storedTriangle, MatrixDiagonal diag, int m, int n, Array2D<Complex<T>> a)
@@ -801,7 +801,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
             {
                 work = new Array1D<T>(System.Math.Max(m, 1));
             }
-            return AstronomicalLapack<T>.Zlantr(norm, storedTriangle, diag, m, n, a, work);
+            return ComplexLapackAuxiliary<T>.Zlantr(norm, storedTriangle, diag, m, n, a, work);
         }
 
         public override T SymmetricMatrixNorm(MatrixNorm norm, MatrixTriangle storedTriangle, int n, Array2D<Complex<T>> a)
@@ -812,7 +812,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
             {
                 work = new Array1D<T>(System.Math.Max(n, 1));
             }
-            return AstronomicalLapack<T>.Zlansy(norm, storedTriangle, n, a, work);
+            return ComplexLapackAuxiliary<T>.Zlansy(norm, storedTriangle, n, a, work);
         }
 
         public override T HermitianMatrixNorm(MatrixNorm norm, MatrixTriangle storedTriangle, int n, Array2D<Complex<T>> a)
@@ -825,7 +825,7 @@ namespace Extreme.Mathematics.LinearAlgebra.Implementation
             {
                 work = new Array1D<T>(System.Math.Max(n, 1));
             }
-            return AstronomicalLapack<T>.Zlanhe(norm, storedTriangle, n, a, work);
+            return ComplexLapackAuxiliary<T>.Zlanhe(norm, storedTriangle, n, a, work);
         }
 
         public override string Name
