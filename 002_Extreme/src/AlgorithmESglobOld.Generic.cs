@@ -435,7 +435,7 @@ namespace Extreme
             sfmin = ManagedLapack<A>.Dlamch('S');
             sfmax = Operations<A>.Divide(One, sfmin);
             // lsfmin and lsfmax are the smallest and largest decimal exponents that can be
-            // represented, taken from the safe minimum reported by bv('S').
+            // represented, taken from the safe minimum reported by Dlamch('S').
             lsfmin = Operations<A>.ToInt32(Operations<A>.Add(Operations<A>.Divide(Math<A>.Log10(sfmin), basl), One));
             lsfmax = Operations<A>.ToInt32(Operations<A>.Divide(Math<A>.Log10(sfmax), basl));
 

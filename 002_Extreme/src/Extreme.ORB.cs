@@ -553,7 +553,7 @@ namespace Extreme
       A sfmin = ManagedLapack<A>.Dlamch('S');
       A sfmax = Operations<A>.Divide(one, sfmin);
       // lsfmin and lsfmax bound the exponents so that scale factors stay within the safe
-      // floating-point range given by bv('S').
+      // floating-point range given by Dlamch('S').
       int lsfmin = Operations<A>.ToInt32.Invoke(Operations<A>.Add(Operations<A>.Divide(Math<A>.Log10(sfmin), basl), one));
       int lsfmax = Operations<A>.ToInt32.Invoke(Operations<A>.Divide(Math<A>.Log10(sfmax), basl));
 

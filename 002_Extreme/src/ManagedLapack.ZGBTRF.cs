@@ -54,7 +54,7 @@ namespace Extreme
             }
             else if (ldab < kl + kv + 2)
             {
-                // kl + kv + 2 equals 2*kl + ku + 1, the same minimum leading dimension that Z
+                // kl + kv + 2 equals 2*kl + ku + 1, the same minimum leading dimension that Zgbtrs
                 // checks. The extra kl rows hold the U entries that row swaps push above the
                 // original band.
                 info = -6;
@@ -452,7 +452,7 @@ namespace Extreme
             }
 
             // The L multipliers for column j start at row kd, one row below the diagonal row kv +
-            // 1 used by BB.
+            // 1 used by Zgbtrf.
             kd = ku + kl + 1;
             // With kl == 0, L is the identity and every pivot is its own row, so the L step is
             // skipped.

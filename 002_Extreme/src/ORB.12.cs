@@ -94,7 +94,7 @@ namespace Extreme
                         {
                             colmax = zero;
                         }
-                        // A zero column, or the test O(absakk), makes this step a singular 1x1
+                        // A zero column, or the test Disnan(absakk), makes this step a singular 1x1
                         // pivot. Only the first such k is recorded, and the loop goes on without
                         // elimination.
                         if (Extreme.Mathematics.Operations<A>.EqualTo(Extreme.Mathematics.Math<A>.Max(absakk, colmax), zero) || Disnan(absakk))
@@ -203,7 +203,7 @@ namespace Extreme
                                 if ((k + 1) > 2)
                                 {
                                     // The 2x2 block [a b; conj(b) c] is inverted in a scaled form
-                                    // to avoid overflow. d = |b| (bq is taken as that magnitude),
+                                    // to avoid overflow. d = |b| (Dlapy2 is taken as that magnitude),
                                     // and d11 and d22 are the diagonals divided by d. Then inv =
                                     // tt/d * [d11 -d12; -conj(d12) d22], with tt = 1/(d11*d22 -
                                     // 1).

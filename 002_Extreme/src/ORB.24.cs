@@ -704,7 +704,7 @@ namespace Extreme
                             for (i = Math.Max(bandwidth - j + 1, 1) - 1; i < bandwidth; i++)
                             {
                                 value = Operations<A>.Abs.Invoke(columnJ[i]);
-                                // O(value) makes a not-a-number entry become the result so it is
+                                // Disnan(value) makes a not-a-number entry become the result so it is
                                 // not lost by the comparison.
                                 if (Operations<A>.LessThan(result, value) || Disnan(value))
                                 {
@@ -915,7 +915,7 @@ namespace Extreme
                         {
                             for (j = 1; j < order; j++)
                             {
-                                // Z with scale and value accumulates a scaled sum of squares so
+                                // Dlassq with scale and value accumulates a scaled sum of squares so
                                 // the final scale * sqrt(value) avoids overflow and underflow.
                                 Dlassq(Math.Min(j, bandwidth),
                                     band.ColumnFrom(Math.Max(bandwidth - j + 1, 1) - 1, j),

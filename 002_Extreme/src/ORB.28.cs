@@ -11,7 +11,7 @@ namespace Extreme
     {
         #region QR
         /// <summary>
-        /// ORB.DGEQP3
+        /// ManagedLapack.DGEQP3
         /// </summary>
         public static void Dgeqp3(int numRows, int numCols, Array2D<A> matrix, Array1D<int> pivots,
             Array1D<A> tau, Array1D<A> work, int maxWorkSpace, out int info) {
@@ -189,7 +189,7 @@ namespace Extreme
 
         #region RQ
         /// <summary>
-        /// ORB.DGERQ2
+        /// ManagedLapack.DGERQ2
         /// </summary>
         public static void Dgerq2(int rows, int columns, Array2D<A> matrix,
             Array1D<A> tau, Array1D<A> work, out int info) {
@@ -238,7 +238,7 @@ namespace Extreme
         }
 
         /// <summary>
-        /// ORB.DGERQF
+        /// ManagedLapack.DGERQF
         /// </summary>
         public static void Dgerqf(int rows, int columns, Array2D<A> matrix, Array1D<A> tau,
             Array1D<A> work, int workLength, out int info) {
@@ -371,7 +371,7 @@ namespace Extreme
 
         #region QL
         /// <summary>
-        /// ORB.DGEQL2
+        /// ManagedLapack.DGEQL2
         /// </summary>
         public static void Dgeql2(int rows, int columns, Array2D<A> matrix, Array1D<A> tau,
             Array1D<A> work, out int info) {
@@ -419,7 +419,7 @@ namespace Extreme
         }
 
         /// <summary>
-        /// ORB.DGEQLF
+        /// ManagedLapack.DGEQLF
         /// </summary>
         public static void Dgeqlf(int rows, int columns, Array2D<A> matrix, Array1D<A> tau,
             Array1D<A> work, int workLength, out int info) {
@@ -540,7 +540,7 @@ namespace Extreme
 
         #region Band
         /// <summary>
-        /// ORB.DGBCON
+        /// ManagedLapack.DGBCON
         /// </summary>
         public static void Dgbcon(MatrixNorm norm, int order, int lower, int upper, Array2D<A> matrix, Array1D<int> pivots,
             A anorm, out A rcond, Array1D<A> work, Array1D<int> iwork, out int info) {

@@ -215,7 +215,7 @@ namespace Extreme
         /// <summary>
         /// Applies the orthogonal matrix from a Hessenberg reduction to c. Only the nh = ihi - ilo
         /// reflectors between ilo and ihi are nontrivial, so this hands a shifted QR-style call to
-        /// CB.
+        /// Dormqr.
         /// </summary>
         public static void Dormhr(MatrixOperationSide side, TransposeOperation trans, int m, int n, int ilo, int ihi,
             Array2D<A> a, Array1D<A> tau, Array2D<A> c, Array1D<A> work, int lwork, out int info)
@@ -817,7 +817,7 @@ namespace Extreme
             }
         }
         /// <summary>
-        /// This is the QL counterpart of CB and uses the same 4160-cell factor area. It returns
+        /// This is the QL counterpart of Dormqr and uses the same 4160-cell factor area. It returns
         /// early for m or n equal to zero, and in that case nb stays at zero.
         /// </summary>
         public static void Dormql(MatrixOperationSide side, TransposeOperation trans, int m, int n, int k,

@@ -78,7 +78,7 @@ namespace Extreme
             }
             else if (Operations<A>.LessThanOrEqual(scale, safmn2))
             {
-                // When g is zero or tests true in ORB<A>.O, no rotation is needed: the identity is
+                // When g is zero or tests true in ManagedLapack<A>.Disnan, no rotation is needed: the identity is
                 // returned with r = f before any scaling by safmx2, which could otherwise loop on
                 // a zero scale.
                 if (g == czero || ManagedLapack<A>.Disnan(Complex<A>.Abs(g)))

@@ -174,7 +174,7 @@ namespace Extreme
         /// <summary>
         /// Blocked tridiagonal reduction. Panels of nb columns are reduced, and the trailing or
         /// leading part is updated with a rank-2k operation. The remaining block is always finished
-        /// by the unblocked routine Z. lwork = -1 is a workspace query: it only writes the optimal
+        /// by the unblocked routine Dsytd2. lwork = -1 is a workspace query: it only writes the optimal
         /// size into work[0].
         /// </summary>
         public static void Dsytrd(
@@ -682,7 +682,7 @@ namespace Extreme
                         } else {
                             colmax = ZERO;
                         }
-                        // A zero column, or a diagonal entry for which O(absakk) is true, is
+                        // A zero column, or a diagonal entry for which Disnan(absakk) is true, is
                         // flagged. The step continues with a 1-by-1 pivot and no elimination.
                         if (Operations<A>.EqualTo(Math<A>.Max(absakk, colmax), ZERO) || ManagedLapack<A>.Disnan(absakk))
                         {
@@ -988,8 +988,8 @@ namespace Extreme
         }
 
         /// <summary>
-        /// Blocked Bunch-Kaufman factorization. Panels come from Z with nb columns, and the rest is
-        /// done by the unblocked O. It returns info &gt; 0 for the first zero pivot column, counted
+        /// Blocked Bunch-Kaufman factorization. Panels come from Dlasyf with nb columns, and the rest is
+        /// done by the unblocked Dsytf2. It returns info &gt; 0 for the first zero pivot column, counted
         /// across the whole matrix.
         /// </summary>
         public static void Dsytrf(

@@ -57,7 +57,7 @@ namespace Extreme
                         {
                             absa = Complex<A>.Abs(column[i]);
 
-                            // The second test is true for the value that the one-argument O treats
+                            // The second test is true for the value that the one-argument Disnan treats
                             // as special, so it is passed on to the result and not lost in the
                             // comparison.
                             if (Operations<A>.LessThan(value, absa) || ManagedLapack<A>.Disnan(absa))

@@ -161,7 +161,7 @@ namespace Extreme
 
         /// <summary>
         /// Divide and conquer driver. It splits the tridiagonal matrix (diagonal, offDiagonal) into
-        /// pieces no larger than the size from AB, solves each piece, then merges pairs level by
+        /// pieces no larger than the size from Ilaenv, solves each piece, then merges pairs level by
         /// level. On exit diagonal holds the sorted eigenvalues and eigenvectors holds qStore's
         /// columns after they pass through the merges, reordered to match. A positive info encodes
         /// the failing block as (submatrix + 1)(n + 1) + submatrix + matrixSize.

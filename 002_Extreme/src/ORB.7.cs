@@ -57,7 +57,7 @@ namespace Extreme
                             TransposeOperation.None, a - i, i,
                             Zero - One, Q.From(i, 0), K.Column(i),
                             One, K.ColumnFrom(i, i));
-                        // Z replaces alpha with the resulting diagonal entry and overwrites the
+                        // Zlarfg replaces alpha with the resulting diagonal entry and overwrites the
                         // rest of the column with the reflector vector; only the real part is
                         // stored in L.
                         alpha = K[i, i];
@@ -462,7 +462,7 @@ namespace Extreme
                             for (i = 0; i < System.Math.Min(m, j); i++)
                             {
                                 sum = Complex<A>.Abs(aco[i]);
-                                // The second test lets a value that O(sum) flags become the
+                                // The second test lets a value that Disnan(sum) flags become the
                                 // result, so it is not lost in the comparison.
                                 if (Operations<A>.LessThan(value, sum) ||
                                     ManagedLapack<A>.Disnan(sum))
@@ -688,7 +688,7 @@ namespace Extreme
                         // at 1.
                         for (j = 1; j < n; j++)
                         {
-                            // AB adds the squares of the column to the pair (scale, sum), where
+                            // Zlassq adds the squares of the column to the pair (scale, sum), where
                             // the running total is scale squared times sum; this helps avoid
                             // overflow.
                             ManagedLapack<A>.Zlassq(System.Math.Min(m, j),

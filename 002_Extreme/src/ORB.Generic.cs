@@ -6,7 +6,7 @@ namespace Extreme
 {
     internal partial class ManagedLapack<A>
     {
-        #region public void O(int n, Array2D<Complex<A>> dx, int incx, int ix, Array1D<int> ipvt, int incpvt)
+        #region public void Zlaswp(int n, Array2D<Complex<A>> dx, int incx, int ix, Array1D<int> ipvt, int incpvt)
         /// <param name="n"> int.</param>
         /// <param name="dx"> Array2D&lt;Complex&lt;A&gt;&gt;.</param>
         /// <param name="incx"> int.</param>
@@ -104,7 +104,7 @@ namespace Extreme
         }
         #endregion
 
-        #region public void O(int n, ArraySlice<Complex<A>> zx)
+        #region public void Zlacgv(int n, ArraySlice<Complex<A>> zx)
         /// <param name="n"> int.</param>
         /// <param name="zx"> ArraySlice&lt;Complex&lt;A&gt;&gt;.</param>
         public static void Zlacgv(int n, ArraySlice<Complex<A>> zx)

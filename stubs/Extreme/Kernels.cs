@@ -1,4 +1,4 @@
-// Stand-in for the numerics library's vector kernels that 002 calls (KRB, VectorOperations, the Blas helpers), run on 002's VectorOperationsImplementationFromClass; axpy-style helpers take the target first: (n, y, alpha, x) is y += alpha*x.
+// Stand-in for the numerics library's vector kernels that 002 calls (BlasVectorKernels, VectorOperations, the Blas helpers), run on 002's VectorOperationsImplementationFromClass; axpy-style helpers take the target first: (n, y, alpha, x) is y += alpha*x.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics;
@@ -6,7 +6,7 @@ using Extreme.Mathematics.LinearAlgebra.Implementation;
 
 namespace Extreme
 {
-    /// <summary>Scale (O with a scalar first), axpy (O/Z with the target first) and dot products (O/Z plain, AB/BB conjugating the first operand).</summary>
+    /// <summary>Scale (Dscal, Zscal), axpy with the target first (Daxpy, Zaxpy, AddScaled) and dot products (Ddot, Zdotu, Dot plain; Zdotc, ConjugateDot conjugating the first operand).</summary>
     internal static class BlasVectorKernels<T>
     {
         public static void Dscal(int n, T alpha, ArraySlice<T> x) => VectorOperationsImplementationFromClass<T>.Scale(n, alpha, x);

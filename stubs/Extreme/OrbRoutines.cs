@@ -1,4 +1,4 @@
-// Stand-in for the LAPACK routines 002's ORB<A> calls on its LU and pivoted QR paths (DLAMCH, ILAENV, DLASWP, DORM2R), and forwards to routines 002 has under other names.
+// Stand-in for the LAPACK routines 002's ManagedLapack<A> calls on its LU and pivoted QR paths (DLAMCH, ILAENV, DLASWP, DORM2R), and forwards to routines 002 has under other names.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics;
@@ -96,11 +96,11 @@ namespace Extreme
         public static void Zlaqps(int m, int n, int offset, int nb, out int kb, Array2D<Complex<A>> a, Array1D<int> jpvt, Array1D<Complex<A>> tau, Array1D<A> vn1, Array1D<A> vn2, Array1D<Complex<A>> auxv, Array2D<Complex<A>> f) =>
             ComplexPivotedQRBlockStep(m, n, offset, nb, out kb, a, jpvt, tau, vn1, vn2, auxv, f);
 
-        /// <summary>ZLANTR, as the O overload of the same signature.</summary>
+        /// <summary>ZLANTB, as Zlantr, which takes the same arguments.</summary>
         public static A Zlantb(MatrixNorm norm, MatrixTriangle uplo, MatrixDiagonal diag, int m, int n, Array2D<Complex<A>> a, Array1D<A> work) =>
             Zlantr(norm, uplo, diag, m, n, a, work);
 
-        /// <summary>DLAQR2: the aggressive early deflation of DLAQR3 (BB) serves for it.</summary>
+        /// <summary>DLAQR2: the aggressive early deflation of DLAQR3 (Dlaqr3) serves for it.</summary>
         public static void Dlaqr2(bool wantt, bool wantz, int n, int ktop, int kbot, int nw, Array2D<A> h, int iloz, int ihiz, Array2D<A> z,
             out int ns, out int nd, Array1D<A> sr, Array1D<A> si, Array2D<A> v, int nh, Array2D<A> t, int nv, Array2D<A> wv, Array1D<A> work, int lwork) =>
             Dlaqr3(wantt, wantz, n, ktop, kbot, nw, h, iloz, ihiz, z, out ns, out nd, sr, si, v, nh, t, nv, wv, work, lwork);
