@@ -1,7 +1,7 @@
 // Stand-in for two namespaces of the numerics library that the code imports without using a type from them.
 namespace Extreme.Mathematics.LinearAlgebra.BlockAlgorithms
 {
-    /// <summary>Anchors the namespace that GenericLinearAlgebraOperations.7.cs imports.</summary>
+    /// <summary>Anchors the namespace that GenericLinearAlgebraOperations.ComplexTriangularMultiply.cs imports.</summary>
     internal static class NamespaceAnchor { }
 }
 
