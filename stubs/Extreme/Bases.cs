@@ -1,5 +1,5 @@
-// Stand-in for the numerics library's abstract operation sets that 002's Generic*Operations<T> classes fill in.
-// The abstract members are those 002 overrides; the dense real BLAS members 002 calls but never overrides are written here.
+// Stand-in for the numerics library's abstract operation sets that Extreme's Generic*Operations<T> classes fill in.
+// The abstract members are those Extreme overrides; the dense real BLAS members Extreme calls but never overrides are written here.
 using System;
 using Extreme.Collections;
 using Extreme.Providers;

@@ -1,4 +1,4 @@
-// Stand-in for the helpers that 002's LinearAlgebra<T>, Orthogonalization<T> and sparse operations call by short names: forwards to 002's ManagedLapack<T> routines, and the sparse gather/scatter kernels.
+// Stand-in for the helpers that Extreme's LinearAlgebra<T>, Orthogonalization<T> and sparse operations call by short names: forwards to Extreme's ManagedLapack<T> routines, and the sparse gather/scatter kernels.
 using Extreme.Collections;
 using Extreme.Mathematics;
 

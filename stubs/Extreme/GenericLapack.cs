@@ -1,4 +1,4 @@
-// Stand-in for the numerics library's LAPACK-named façade that GenericDecompositionOperations<T> calls: each driver forwards to 002's ManagedLapack<T> routine; DTRTRS is written here.
+// Stand-in for the numerics library's LAPACK-named façade that GenericDecompositionOperations<T> calls: each driver forwards to Extreme's ManagedLapack<T> routine; DTRTRS is written here.
 using Extreme.Collections;
 
 namespace Extreme.Mathematics.LinearAlgebra.Implementation

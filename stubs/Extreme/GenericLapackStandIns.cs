@@ -1,4 +1,4 @@
-// Stand-in for the LAPACK drivers GenericDecompositionOperations<T> calls that never shipped with 002 and that no job reaches: each throws NotSupportedException.
+// Stand-in for the LAPACK drivers GenericDecompositionOperations<T> calls that never shipped with Extreme and that no job reaches: each throws NotSupportedException.
 using System;
 using Extreme.Collections;
 

@@ -1,4 +1,4 @@
-// Stand-in for the numerics library's vector kernels that 002 calls (BlasVectorKernels, VectorOperations, the Blas helpers), run on 002's VectorOperationsImplementationFromClass; axpy-style helpers take the target first: (n, y, alpha, x) is y += alpha*x.
+// Stand-in for the numerics library's vector kernels that Extreme calls (BlasVectorKernels, VectorOperations, the Blas helpers), run on Extreme's VectorOperationsImplementationFromClass; axpy-style helpers take the target first: (n, y, alpha, x) is y += alpha*x.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics;

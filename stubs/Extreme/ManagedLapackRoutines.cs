@@ -1,4 +1,4 @@
-// Stand-in for the LAPACK routines 002's ManagedLapack<A> calls on its LU and pivoted QR paths (DLAMCH, ILAENV, DLASWP, DORM2R), and forwards to routines 002 has under other names.
+// Stand-in for the LAPACK routines Extreme's ManagedLapack<A> calls on its LU and pivoted QR paths (DLAMCH, ILAENV, DLASWP, DORM2R), and forwards to routines Extreme has under other names.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics;

@@ -1,4 +1,4 @@
-// Stand-in for the LAPACK routines 002's ManagedLapack<A> calls that never shipped with it and that no job reaches: each throws NotSupportedException.
+// Stand-in for the LAPACK routines Extreme's ManagedLapack<A> calls that never shipped with it and that no job reaches: each throws NotSupportedException.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Mice.Tests
 {
-	/// <summary>Solves through 002's own LAPACK port: DGETRF/DGETRS for LU, DGEQP3/DORMQR for pivoted QR.</summary>
+	/// <summary>Solves through Extreme's own LAPACK port: DGETRF/DGETRS for LU, DGEQP3/DORMQR for pivoted QR.</summary>
 	public class ExtremeTests
 	{
 		static readonly DecompositionOperations<double> Lapack = new GenericCoreProvider<double>().DecompositionOperations;

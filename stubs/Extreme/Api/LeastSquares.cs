@@ -1,4 +1,4 @@
-// Stand-in for the numerics library's least squares solver: 002's pivoted QR (DGEQP3), DORMQR and triangular solve do the work, 002's LU the singularity test.
+// Stand-in for the numerics library's least squares solver: Extreme's pivoted QR (DGEQP3), DORMQR and triangular solve do the work, Extreme's LU the singularity test.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics.LinearAlgebra.Implementation;
@@ -33,7 +33,7 @@ namespace Extreme.Mathematics.LinearAlgebra
         public Vector<T> Solution => solution ?? Solve();
     }
 
-    /// <summary>A*P = Q*R by 002's QR with column pivoting; the rank counts the |R(k,k)| above max(m,n)*eps*|R(0,0)|.</summary>
+    /// <summary>A*P = Q*R by Extreme's QR with column pivoting; the rank counts the |R(k,k)| above max(m,n)*eps*|R(0,0)|.</summary>
     internal sealed class DenseSolver<T>
     {
         static readonly DecompositionOperations<T> decomposition = new GenericCoreProvider<T>().DecompositionOperations;
@@ -97,7 +97,7 @@ namespace Extreme.Mathematics.LinearAlgebra
             return new DenseVector<T>(x);
         }
 
-        /// <summary>True when 002's LU of the square matrix meets an exactly zero pivot.</summary>
+        /// <summary>True when Extreme's LU of the square matrix meets an exactly zero pivot.</summary>
         public static bool LUHasZeroPivot(Matrix<T> a)
         {
             int n = a.RowCount;

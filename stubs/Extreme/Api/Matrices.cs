@@ -1,4 +1,4 @@
-// Stand-in for the numerics library's public dense matrices: column-major storage that 002's routines work on in place.
+// Stand-in for the numerics library's public dense matrices: column-major storage that Extreme's routines work on in place.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics.LinearAlgebra;
@@ -48,7 +48,7 @@ namespace Extreme.Mathematics
                 storage[i] = value;
         }
 
-        /// <summary>A*x through 002's matrix-vector product.</summary>
+        /// <summary>A*x through Extreme's matrix-vector product.</summary>
         public static Vector<T> operator *(Matrix<T> a, Vector<T> x)
         {
             if (x.Length != a.ColumnCount)
@@ -64,7 +64,7 @@ namespace Extreme.Mathematics
     {
         internal DenseMatrix(int rows, int columns) : base(rows, columns) { }
 
-        /// <summary>A square matrix is singular when 002's LU meets a zero pivot; another shape when 002's pivoted QR finds its rank below min(rows, columns).</summary>
+        /// <summary>A square matrix is singular when Extreme's LU meets a zero pivot; another shape when Extreme's pivoted QR finds its rank below min(rows, columns).</summary>
         public bool IsSingular()
         {
             if (RowCount == ColumnCount)
@@ -72,7 +72,7 @@ namespace Extreme.Mathematics
             return new DenseSolver<T>(this).Rank < Math.Min(RowCount, ColumnCount);
         }
 
-        /// <summary>The least squares solution of A x = b through 002's pivoted QR; throws MatrixSingularException when A has not full column rank.</summary>
+        /// <summary>The least squares solution of A x = b through Extreme's pivoted QR; throws MatrixSingularException when A has not full column rank.</summary>
         public Vector<T> LeastSquaresSolve(Vector<T> b)
         {
             var qr = new DenseSolver<T>(this);

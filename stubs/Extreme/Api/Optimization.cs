@@ -1,4 +1,4 @@
-// Stand-in for the numerics library's optimizers: Levenberg-Marquardt with bounds (steps solved by 002's LU) and Nelder-Mead.
+// Stand-in for the numerics library's optimizers: Levenberg-Marquardt with bounds (steps solved by Extreme's LU) and Nelder-Mead.
 using System;
 using Extreme.Collections;
 using Extreme.Mathematics.LinearAlgebra.Implementation;

@@ -1,4 +1,4 @@
-// Stand-in for the numerics library's public vectors: strided views over a T[] (arithmetic through Operations<T>, norms and axpy through 002's BLAS).
+// Stand-in for the numerics library's public vectors: strided views over a T[] (arithmetic through Operations<T>, norms and axpy through Extreme's BLAS).
 using System;
 using Extreme.Collections;
 
