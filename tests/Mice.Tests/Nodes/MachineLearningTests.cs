@@ -9,7 +9,7 @@ using Mice.Types;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// An ONNX model applied slice by slice (ONNX Runtime), and training data written to SQLite.
 	// TensorFlow graphs are not supported here.

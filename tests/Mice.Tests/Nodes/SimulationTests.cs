@@ -5,7 +5,7 @@ using Mice.Types;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// MR contrast simulated from parameter maps (and fitted back by the relaxometry maps), CT to susceptibility,
 	// the field a susceptible sphere induces, B0 distortion, and the BrainWeb phantom and MRI emulator on the

@@ -6,7 +6,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Xunit;
 
-namespace Mice.Tests.Nodes1
+namespace Mice.Tests.Nodes
 {
 	// Numbers, logic/text/metadata, tables and curves.
 	public class ValueNodeTests

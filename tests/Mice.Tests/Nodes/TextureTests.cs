@@ -5,7 +5,7 @@ using Mice.Types;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// Co-occurrence matrices, Haralick features, moving-window maps and local binary patterns.
 	public class TextureTests

@@ -6,7 +6,7 @@ using Mice.Nodes.Filters;
 using Mice.Types;
 using Xunit;
 
-namespace Mice.Tests.Nodes1
+namespace Mice.Tests.Nodes
 {
 	// Image arithmetic, complex/vector/FFT, creation and geometry.
 	public class ImageNodeTests

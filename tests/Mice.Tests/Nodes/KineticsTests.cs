@@ -7,7 +7,7 @@ using Mice.Utility.Application;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// DCE kinetics, from signal to concentration, a population AIF fitted to the bolus arrival, and Kety maps.
 	public class KineticsTests

@@ -7,7 +7,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Xunit;
 
-namespace Mice.Tests.Nodes1
+namespace Mice.Tests.Nodes
 {
 	// Rules the nodes rest on: registry and menu, ports, invalidation, voxel layout and the ITK hand-over.
 	public class RuleTests

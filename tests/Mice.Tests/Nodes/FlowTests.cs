@@ -7,7 +7,7 @@ using Mice.Visualization;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// Repeaters and groups, choosing an image by a bit, display nodes, colour maps and the regression assert.
 	public class FlowTests

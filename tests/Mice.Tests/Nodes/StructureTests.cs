@@ -11,7 +11,7 @@ using Mice.Utility.StringUtils;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// Structures made from masks and images, rendered back, written as RTSTRUCT and STL, and re-sliced.
 	public class StructureTests

@@ -4,7 +4,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Xunit;
 
-namespace Mice.Tests.Nodes1
+namespace Mice.Tests.Nodes
 {
 	// Masks, segmentation, measurement.
 	public class MaskNodeTests

@@ -10,7 +10,7 @@ using Mice.Types;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// Dose volume histograms, gamma index, EUD and PET SUV.
 	public class DoseTests

@@ -5,7 +5,7 @@ using Mice.Nodes;
 using Mice.Types;
 using Xunit;
 
-namespace Mice.Tests.Nodes1
+namespace Mice.Tests.Nodes
 {
 	// Filters and deconvolution, noise, grayscale morphology.
 	public class FilterNodeTests

@@ -16,7 +16,7 @@ using Xunit;
 using static Mice.Tests.Rig;
 using Vector3 = Mice.LinearAlgebra.Vector3;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// What an exporter writes, the matching reader brings back; files of other programs are read.
 	public class ReadWriteTests : IDisposable

@@ -4,7 +4,7 @@ using Mice.Types;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// Relaxometry and diffusion maps fitted per voxel from images whose metadata carries the sequence times.
 	public class RelaxometryTests

@@ -10,7 +10,7 @@ using Mice.Utility.ITK;
 using Xunit;
 using static Mice.Tests.Rig;
 
-namespace Mice.Tests.Nodes2
+namespace Mice.Tests.Nodes
 {
 	// The in-process registration nodes (a DICOM REG matrix, a displacement field, transformix parameter chains),
 	// and the nodes that start elastix and transformix (Debian's, where the built program looks for them).
