@@ -203,15 +203,8 @@ namespace Mice.Nodes
                             param.Size = data.Length;
                             param.Value = data;
                         }
-                        try
-                        {
-                            // A failed slice insert stops the export and is passed on to the caller.
-                            cmd.ExecuteNonQuery();
-                        }
-                        catch
-                        {
-                            throw;
-                        }
+                        // A failed slice insert stops the export and is passed on to the caller.
+                        cmd.ExecuteNonQuery();
                     }
                 }
             }

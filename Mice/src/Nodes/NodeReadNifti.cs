@@ -88,15 +88,8 @@ namespace Mice.Nodes
 			if (itk.GetDimension() != 4)
 			{
 				// Any failure in the flip or the copy is passed on to the caller.
-				try
-				{
-					itk = flip.Execute(itk);
-					image = Image4D.CopyVoxels(image, itk);
-				}
-				catch
-				{
-					throw;
-				}
+				itk = flip.Execute(itk);
+				image = Image4D.CopyVoxels(image, itk);
 			}
 			else
 			{

@@ -325,11 +325,9 @@ namespace Mice.Types
         /// <returns></returns>
         public override byte[] GetByteArray(int precision)
         {
-            var realtemp = CloneReal().GetByteArray(precision);
-            var imaginarytemp = CloneImaginary().GetByteArray(precision);
             // Each half is rounded voxel data as Image4DFloat.GetByteArray(precision) produces it.
-            var real = realtemp;
-            var imaginary = imaginarytemp;
+            var real = CloneReal().GetByteArray(precision);
+            var imaginary = CloneImaginary().GetByteArray(precision);
             var bytes = new byte[real.Length + imaginary.Length];
             // BlockCopy counts bytes, and both arrays are byte arrays, so the imaginary half
             // starts right after the real half.

@@ -89,7 +89,6 @@ namespace Mice.Utility.DataManagement
                 this.dbConnection.Close();
             }
 
-            this.dbConnection.Close();
             return dataTable;
         }
         
@@ -162,7 +161,6 @@ namespace Mice.Utility.DataManagement
                 this.dbConnection.Close();
             }
 
-            this.dbConnection.Close();
             return dataTable;
         }
         

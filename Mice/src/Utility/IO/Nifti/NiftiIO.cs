@@ -23,9 +23,7 @@ namespace Mice.Utility.IO.Nifti
             // A failed flip on a single frame is passed on to the caller, and nothing is written.
             if (image.SizeT == 1)
             {
-                try {
-                    img = flipItkImageFilter.Execute(img);
-                } catch { throw; }
+                img = flipItkImageFilter.Execute(img);
             }
             else
             {
@@ -78,12 +76,8 @@ namespace Mice.Utility.IO.Nifti
             if (image2.GetDimension() != 4)
             {
 
-                try
-                {
-                    image2 = flipItkImageFilter.Execute(image2);
-                    image = Image4D.CopyVoxels(image, image2);
-                }
-                catch { throw; }
+                image2 = flipItkImageFilter.Execute(image2);
+                image = Image4D.CopyVoxels(image, image2);
             }
             else
             {
