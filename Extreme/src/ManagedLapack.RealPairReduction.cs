@@ -124,31 +124,43 @@ namespace Extreme
                         // Row search
 
                         lm1 = l - 1;
-                        // Look in row l-1 for a zero off-diagonal part within columns 0..l-2; such
-                        // a row isolates an eigenvalue and is moved to the bottom of the active
-                        // block.
-                        i = l - 1;
+                        // Look from row l-1 upward for a row with at most one nonzero in columns
+                        // 0..l-1 of A and B together; such a row isolates an eigenvalue and is
+                        // moved to the bottom of the active block.
+                        for (i = l - 1; i >= 0; i--)
+                        {
+                            ArraySlice<A> rowA = a.Row(i);
+                            ArraySlice<A> rowB = b.Row(i);
+                            bool found = false;
+                            for (j = 0; j < lm1; j++)
+                            {
+                                if (Operations<A>.NotEqualTo(rowA[j], Zero) || Operations<A>.NotEqualTo(rowB[j], Zero))
+                                {
+                                    found = true;
+                                    break;
+                                }
+                            }
+                            if (!found)
+                            {
+                                // When no nonzero is found, j is reset to the last active column so
+                                // the swap below moves that column to position m.
+                                j = l - 1;
+                                break;
+                            }
+                            int j2 = j + 1;
+                            while (j2 < l && Operations<A>.EqualTo(rowA[j2], Zero) && Operations<A>.EqualTo(rowB[j2], Zero))
+                            {
+                                j2++;
+                            }
+                            if (j2 == l)
+                            {
+                                break;
+                            }
+                        }
                         if (i < 0)
                         {
                             searchRows = false;
                             continue;
-                        }
-                        ArraySlice<A> rowA = a.Row(i);
-                        ArraySlice<A> rowB = b.Row(i);
-                        bool found = false;
-                        for (j = 0; j < lm1; j++)
-                        {
-                            if (Operations<A>.NotEqualTo(rowA[j], Zero) || Operations<A>.NotEqualTo(rowB[j], Zero))
-                            {
-                                found = true;
-                                break;
-                            }
-                        }
-                        if (!found)
-                        {
-                            // When no nonzero is found, j is reset to the last active column so
-                            // the swap below moves that column to position m.
-                            j = l - 1;
                         }
                         m = l - 1;
                     }
@@ -156,27 +168,41 @@ namespace Extreme
                     {
                         // Column search
 
-                        j = k;
+                        // Look for a column with at most one nonzero in rows k..l-1 of A and B
+                        // together; such a column is moved to the front of the active block.
+                        for (j = k; j < l; j++)
+                        {
+                            Array1D<A> columnA = a.Column(j);
+                            Array1D<A> columnB = b.Column(j);
+                            bool found = false;
+                            for (i = k; i < lm1; i++)
+                            {
+                                if (Operations<A>.NotEqualTo(columnA[i], Zero) || Operations<A>.NotEqualTo(columnB[i], Zero))
+                                {
+                                    found = true;
+                                    break;
+                                }
+                            }
+                            if (!found)
+                            {
+                                i = l - 1;
+                                break;
+                            }
+                            int i2 = i + 1;
+                            while (i2 < l && Operations<A>.EqualTo(columnA[i2], Zero) && Operations<A>.EqualTo(columnB[i2], Zero))
+                            {
+                                i2++;
+                            }
+                            if (i2 == l)
+                            {
+                                break;
+                            }
+                        }
                         // Column search ends once every remaining column has been tried without
                         // isolating one; that fixes ilo = k + 1.
                         if (j >= l)
                         {
                             break;
-                        }
-                        Array1D<A> columnA = a.Column(j);
-                        Array1D<A> columnB = b.Column(j);
-                        bool found = false;
-                        for (i = k; i < lm1; i++)
-                        {
-                            if (Operations<A>.NotEqualTo(columnA[i], Zero) || Operations<A>.NotEqualTo(columnB[i], Zero))
-                            {
-                                found = true;
-                                break;
-                            }
-                        }
-                        if (!found)
-                        {
-                            i = l - 1;
                         }
                         m = k;
                     }
