@@ -639,12 +639,12 @@ namespace Extreme
             {
                 // Option 'I' sets Q and Z to the identity before rotations are applied; option 'V'
                 // multiplies the rotations onto the matrix passed in.
-                ManagedLapack<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, q);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.Both, n, n, Zero, One, q);
             }
 
             if (icompz == 3)
             {
-                ManagedLapack<A>.Dlaset(MatrixTriangle.Lower, n, n, Zero, One, z);
+                ManagedLapack<A>.Dlaset(MatrixTriangle.Both, n, n, Zero, One, z);
             }
 
             // Quick return if possible.
