@@ -67,8 +67,8 @@ namespace Mice.Controls {
                             // Ends up reflecting only the last DataCollection output: true when
                             // that one holds a value.
                             isNull = !io.IsNullValue();
+                            io.AfterValueChange += UpdateCallback;
                         }
-                        io.AfterValueChange += UpdateCallback;
                     }
                 }
                 if (Collection.Count > 0) {

@@ -110,6 +110,12 @@ namespace Mice.Tests.Run
 				table.Invalidate();
 				Eval(table);
 				Assert.NotSame(shown, Field<DevExpress.XtraGrid.GridControl>(data, "dataGridControl").DataSource);
+
+				// Once another node is shown, none of the first node's outputs, its image included, is listened to.
+				NodeOtsuMulti otsu = new NodeOtsuMulti();
+				data.SetNode(otsu);
+				data.SetNode(table);
+				Assert.All(otsu.Outputs.Values, io => Assert.Null(Field<Delegate>(io, "AfterValueChange")));
 			}
 		}
 
