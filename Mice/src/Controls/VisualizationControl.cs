@@ -2107,8 +2107,8 @@ namespace Mice.Controls
                 VisualizationItem sourceItem = source.Item;
                 Cursor.Current = Cursors.WaitCursor;
 
-                var lowerBound = this.windowEdit.WindowLow;
-                var upperBound = this.windowEdit.WindowHigh;
+                var lowerBound = source.WindowLow;
+                var upperBound = source.WindowHigh;
 
                 // The new blank ROI becomes the selected item through UpdateItems, so the source
                 // is captured first in local variables.

@@ -276,8 +276,17 @@ namespace Mice.Tests.Run
 				Call(windowEdit, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, at.X - (int)(0.25f / top.ScaleX), at.Y, 0));
 				Call(windowEdit, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
 				Assert.InRange(visualizer.SelectedItem.WindowHigh, 240, 260);
+				RenderItem levels = visualizer.SelectedItem;
 				Call(visualizer, "convertToRoiButton_ItemClick", null, null);
 				Assert.Equal(96, count(export()));
+
+				// Locked, the window typed in the boxes is the one taken: 250 to 350 takes only the 300s.
+				Select(visualizer, levels);
+				Field<CheckButton>(visualizer, "lockButton").Checked = true;
+				Field<TextEdit>(visualizer, "maxWindowEdit").EditValue = "350";
+				Field<TextEdit>(visualizer, "minWindowEdit").EditValue = "250";
+				Call(visualizer, "convertToRoiButton_ItemClick", null, null);
+				Assert.Equal(64, count(export()));
 			}
 		}
 
