@@ -1818,9 +1818,9 @@ namespace Mice.Controls
                     n.VSettings.OpacityFunction = (OpacityFunction)this.SelectedItem.Channels[0].OpacityFunction.Clone();
                     n.VSettings.Interpolation = this.SelectedItem.SliceInterpolation;
 
-                    // The track bar value is 0-based while settings frames are 1-based elsewhere,
-                    // so this stores a frame one lower than ProcessNodeEvent expects.
-                    n.VSettings.Frame = (int)this.frameTrackBar.EditValue;
+                    // The item's frame is 0-based while settings frames are 1-based, as
+                    // ProcessNodeEvent expects.
+                    n.VSettings.Frame = this.SelectedItem.CurrentFrame + 1;
                     n.Port = this.Windows.IndexOf(this.SelectedWindow) + 1;
                     // Column 0 is the layer column, which already holds the 1-based layer number.
                     n.Layer = (int)this.viewportItemsTreeList.FocusedNode.GetValue(0);

@@ -198,6 +198,13 @@ namespace Mice.Tests.Run
 				second.SetViewMode(Mice.Visualization.MiceRenderer.ViewportViewMode.XYZ);
 				Assert.Empty(Modals.While(() => visualizer.AddImage(Image(8, 8, 4, 1, (x, y, z, t) => 100 * z, "Volume"), 2, 1)));
 				Assert.Equal(1, second.MiceRenderer.NumberOfItems);
+
+				// An image dragged into a process gives a Visualize node set to the frame on view, counted from 1 as the node counts.
+				visualizer.AddImage(Image(8, 8, 4, 3, (x, y, z, t) => t, "Frames"), 2, 2);
+				Select(visualizer, second.MiceRenderer.RenderItems.Single(i => i.Item != null && i.Item.Image4DName == "Frames"));
+				Field<TrackBarControl>(visualizer, "frameTrackBar").Value = 1;
+				Call(visualizer, "viewportItemsTreeList_BeforeDragNode", null, new BeforeDragNodeEventArgs(null));
+				Assert.Equal(2, Assert.IsType<NodeImageVisualize>(Field<List<MiceProcessControl>>(visualizer, "MicePanels")[0].DragNodes.Single()).Frame);
 			}
 		}
 
