@@ -181,8 +181,8 @@ namespace Mice.Controls
 			newPanel.Dock = DockingStyle.Float;
 
 			dockManager.DockController.DockAsTabbedDocument(newPanel);
-			// Only tracked in AdditionalEditors, not in Panels.
 			this.AdditionalEditors.Add(editor);
+			this.Panels.Add(newPanel);
 			newPanel.ClosingPanel += NewPanel_ClosingPanel;
 
 			// Adding a document counts as a change to the plugin.
@@ -279,6 +279,7 @@ namespace Mice.Controls
 			}
 
 			Panels.Clear();
+			AdditionalEditors.Clear();
 		}
 
 		public Dictionary<string, string> GetDocuments()
