@@ -243,10 +243,12 @@ namespace Mice.Controls
 						AddNewDocument(script.Key, script.Value, ScintillaNET.Lexer.Python);
 					}
 				}
-				// The main editor is reused, and only its text is replaced.
+				// The main editor is reused, with its text, title and lexer replaced.
 				this.MainEditor.Text = scripts["main.py"];
-				// Sets the backing field directly, so the Language setter's renaming and lexer
-				// change do not run.
+				this.MainEditor.Title = "main.py";
+				this.MainEditor.Lexer = ScintillaNET.Lexer.Python;
+				// Sets the backing field directly, so the Language setter's renaming of the extra
+				// scripts does not run.
 				language = PluginDefinition.PluginType.Python;
 			}
 			else if (scripts.ContainsKey("main.m"))
@@ -261,6 +263,8 @@ namespace Mice.Controls
 					}
 				}
 				this.MainEditor.Text = scripts["main.m"];
+				this.MainEditor.Title = "main.m";
+				this.MainEditor.Lexer = ScintillaNET.Lexer.Matlab;
 				language = PluginDefinition.PluginType.Matlab;
 			}
 			else
