@@ -143,7 +143,11 @@ namespace Mice.Controls
             if (!importing)
             {
                 importing = true;
-                Enabled = false;
+                // Everything but the button is locked, so the button stays clickable as STOP.
+                foreach (Control control in Controls)
+                {
+                    control.Enabled = control == importButton;
+                }
                 DataManager dm = dbm.GetManager();
                 // The list is enumerated again at click time with full paths, so it can differ
                 // from the preview list.
@@ -171,7 +175,10 @@ namespace Mice.Controls
                 SetStatus("Idle...");
                 importing = false;
 
-                Enabled = true;
+                foreach (Control control in Controls)
+                {
+                    control.Enabled = true;
+                }
             }
             else
             {

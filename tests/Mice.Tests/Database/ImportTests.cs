@@ -206,6 +206,19 @@ namespace Mice.Tests.Database
 					Assert.Equal(321f, image[1, 2, 3, 0]);
 					Assert.Equal("Pat7", image.Metadata.GetString("PatientID"));
 				}
+
+				// STOP, clicked while the first file is imported, ends the import after that file.
+				form = new ImportNiftiForm(db, Path.Combine(dir, "in"));
+				form.Show();
+				import = form.Controls.OfType<ImportNiftiControl>().Single();
+				SimpleButton button = Field<SimpleButton>(import, "importButton");
+				LabelControl status = Field<LabelControl>(import, "statusLabel");
+				EventHandler stop = null;
+				stop = (s, e) => { status.TextChanged -= stop; button.PerformClick(); };
+				status.TextChanged += stop;
+				Call(import, "importButton_Click", null, EventArgs.Empty);
+				Assert.Equal(5, Names(db).Length);
+				form.Close();
 			}
 		}
 	}

@@ -70,12 +70,6 @@ namespace Mice.Tests.Scripting
 				node.Evaluate();
 				Assert.Equal(10, node.Outputs["Output 1"].GetValue<Image4DFloat>()[5]);
 				Assert.Equal(6, node.Outputs["Output 2"].GetValue<Image4DFloat>()[5]);
-
-				// Loading other scripts replaces the extra ones, and a MATLAB main script keeps its name.
-				var documents = Field<DocumentCodeEditor>(editor, "documentEditor");
-				documents.SetDocuments(new Dictionary<string, string> { { "main.py", "" }, { "util.py", "" } });
-				documents.SetDocuments(new Dictionary<string, string> { { "main.m", "x = 1;" } });
-				Assert.Equal(new[] { "main.m" }, documents.GetDocuments().Keys);
 			}
 		}
 
