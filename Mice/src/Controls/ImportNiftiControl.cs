@@ -153,31 +153,37 @@ namespace Mice.Controls
                 // from the preview list.
                 List<string> files = Directory.EnumerateFiles(path, "*.*", SearchOption.AllDirectories).Where(file => file.ToLower().EndsWith(".nii") || file.ToLower().EndsWith(".nii.gz")).ToList();
                 dm.OpenConnection();
-                importButton.Text = "STOP";
-                importButton.Enabled = true;
-                int count = 1;
-                foreach (string filename in files)
+                try
                 {
-                    SetStatus("Importing file " + count.ToString() + " of " + files.Count.ToString());
-                    // Pumps messages so the status text repaints and a STOP click is handled. That
-                    // click re-enters this handler and takes the else branch.
-                    Application.DoEvents();
-                    Import(filename, dm);
-                    count++;
-                    // Stopping takes effect only after the current file has been imported.
-                    if (!importing)
+                    importButton.Text = "STOP";
+                    importButton.Enabled = true;
+                    int count = 1;
+                    foreach (string filename in files)
                     {
-                        break;
+                        SetStatus("Importing file " + count.ToString() + " of " + files.Count.ToString());
+                        // Pumps messages so the status text repaints and a STOP click is handled. That
+                        // click re-enters this handler and takes the else branch.
+                        Application.DoEvents();
+                        Import(filename, dm);
+                        count++;
+                        // Stopping takes effect only after the current file has been imported.
+                        if (!importing)
+                        {
+                            break;
+                        }
                     }
                 }
-                dm.CloseConnection();
-                importButton.Text = "IMPORT";
-                SetStatus("Idle...");
-                importing = false;
-
-                foreach (Control control in Controls)
+                finally
                 {
-                    control.Enabled = true;
+                    dm.CloseConnection();
+                    importButton.Text = "IMPORT";
+                    SetStatus("Idle...");
+                    importing = false;
+
+                    foreach (Control control in Controls)
+                    {
+                        control.Enabled = true;
+                    }
                 }
             }
             else

@@ -218,6 +218,15 @@ namespace Mice.Tests.Database
 				status.TextChanged += stop;
 				Call(import, "importButton_Click", null, EventArgs.Empty);
 				Assert.Equal(5, Names(db).Length);
+				// A file that fails to import ends the import with its error, and IMPORT works again afterwards.
+				File.WriteAllText(Path.Combine(dir, "in", "Pat7", "T1", "scan.json"), "{");
+				File.WriteAllText(Path.Combine(dir, "in", "Pat7", "T2", "scan.json"), "{");
+				Assert.ThrowsAny<Exception>(() => Call(import, "importButton_Click", null, EventArgs.Empty));
+				File.Delete(Path.Combine(dir, "in", "Pat7", "T1", "scan.json"));
+				File.Delete(Path.Combine(dir, "in", "Pat7", "T2", "scan.json"));
+				Assert.True(Field<ComboBoxEdit>(import, "filePreviewComboBox").Enabled);
+				Call(import, "importButton_Click", null, EventArgs.Empty);
+				Assert.Equal(7, Names(db).Length);
 				form.Close();
 			}
 		}
