@@ -91,7 +91,9 @@ namespace Mice.Forms {
 
     private void BuildDictionaries() {
       try {
-      foreach (var file in Directory.GetFiles(new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + "\\External\\Structure Naming Conventions\\", "*.txt")) {
+      string folder = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + "\\External\\Structure Naming Conventions\\";
+      // Without the folder there are no lists, and the form offers only the free-text name.
+      foreach (var file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.txt") : new string[0]) {
         FileInfo info = new FileInfo(file);
 
         //create new Table with 2 columns
@@ -100,10 +102,9 @@ namespace Mice.Forms {
         dt.Columns.Add("Description");
 
         foreach (var line in File.ReadLines(file)) {
-          // Each line of a naming-convention file is split on ';' regardless of the chosen
-          // delimiter. Fields beyond the Name and Description columns make Rows.Add throw, which
-          // is caught below.
-          string[] parts = line.Split(';');
+          // Each line of a naming-convention file is split on its first ';' regardless of the
+          // chosen delimiter; any further ';' stays in the Description.
+          string[] parts = line.Split(new[] { ';' }, 2);
           dt.Rows.Add(parts);
         }
 

@@ -158,6 +158,32 @@ namespace Mice.Tests.Nodes
 			renamer.DA = NodeStructRenamer.NameMapperAction.Stop;
 			Assert.Contains("'Seed' did not match", Assert.Throws<Exception>(() => renamer.Evaluate()).Message);
 
+			// The rules editor without naming conventions offers the free-text name; a convention line with more fields keeps them in its description.
+			using (Kit.Quiet())
+			using (var rulesEditor = new Forms.StructNameMapperEditorForm(null, renamer))
+			{
+				rulesEditor.Show();
+				Assert.True(Kit.Field<DevExpress.XtraEditors.TextEdit>(rulesEditor, "freeTextDialog").Visible);
+				Kit.Call(rulesEditor, "SaveAndExitButton_Click", null, EventArgs.Empty);
+			}
+			string conventions = Path.Combine(Path.GetDirectoryName(typeof(NodeStructRenamer).Assembly.Location), "External", "Structure Naming Conventions");
+			Directory.CreateDirectory(conventions);
+			File.WriteAllText(Path.Combine(conventions, "Organs.txt"), "Heart;Cardiac;muscle\n");
+			try
+			{
+				using (Kit.Quiet())
+				using (var rulesEditor = new Forms.StructNameMapperEditorForm(null, renamer))
+				{
+					Assert.Equal("Organs", Kit.Field<DevExpress.XtraEditors.ComboBoxEdit>(rulesEditor, "dictComboBox").SelectedItem);
+					Assert.Equal("Cardiac;muscle", Kit.Field<Dictionary<string, DataTable>>(rulesEditor, "Dictionaries")["Organs"].Rows[0]["Description"]);
+					Kit.Call(rulesEditor, "SaveAndExitButton_Click", null, EventArgs.Empty);
+				}
+			}
+			finally
+			{
+				Directory.Delete(conventions, true);
+			}
+
 			// Point data and back keep every vertex.
 			NodeStructToData toData = new NodeStructToData();
 			Link(merge, "Out", toData, "Structure");
