@@ -326,11 +326,11 @@ namespace Mice.Controls
 
 				if (UI.Dialog.AskForString("New File", name, out var inputName))
 				{
-					bool fileExist = false;
+					// The main script's name counts as taken too, since GetDocuments needs
+					// every title to be unique.
+					bool fileExist = MainEditor.Title == inputName;
 					foreach (var item in AdditionalEditors)
 					{
-						// Only extra scripts are compared, and only their titles are trimmed, so a
-						// name matching the main script is not caught here.
 						if (item.Title.Trim() == inputName)
 						{
 							fileExist = true;
@@ -375,6 +375,7 @@ namespace Mice.Controls
                         bool fileExist = false;
 
                         var fileInfo = new System.IO.FileInfo(fileDialog.FileNames[i]);
+                        fileExist = MainEditor.Title == fileInfo.Name.Trim();
 
                         foreach (var item in AdditionalEditors)
                         {

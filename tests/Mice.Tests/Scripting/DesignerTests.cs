@@ -70,6 +70,18 @@ namespace Mice.Tests.Scripting
 				node.Evaluate();
 				Assert.Equal(10, node.Outputs["Output 1"].GetValue<Image4DFloat>()[5]);
 				Assert.Equal(6, node.Outputs["Output 2"].GetValue<Image4DFloat>()[5]);
+
+				// Loading other scripts replaces the extra ones, and a MATLAB main script keeps its name.
+				var documents = Field<DocumentCodeEditor>(editor, "documentEditor");
+				documents.SetDocuments(new Dictionary<string, string> { { "main.py", "" }, { "util.py", "" } });
+				documents.SetDocuments(new Dictionary<string, string> { { "main.m", "x = 1;" } });
+				Assert.Equal(new[] { "main.m" }, documents.GetDocuments().Keys);
+				// A new script named like the main script is refused.
+				var addScript = Field<DevExpress.XtraBars.Docking2010.Views.Tabbed.TabbedView>(documents, "tabbedView").DocumentGroupProperties.CustomHeaderButtons[0];
+				using (Quiet())
+					Modals.While(() => Call(documents, "tabbedView_CustomHeaderButtonClick", null, new DevExpress.XtraBars.Docking2010.Views.CustomHeaderButtonEventArgs(addScript)),
+						(Action<Form>)(f => { Find<Control>(f, "textEdit").Text = "main.m"; f.DialogResult = DialogResult.OK; }));
+				Assert.Equal(new[] { "main.m" }, documents.GetDocuments().Keys);
 			}
 		}
 
