@@ -237,7 +237,8 @@ namespace Mice.Nodes
 
         /// <summary>
         /// Resamples one input onto the output grid with linear interpolation. The filter runs on
-        /// its own thread so that this thread can poll for an abort and cancel it.
+        /// its own thread so that this thread can poll for an abort and cancel it; an error or
+        /// abort inside the filter is thrown again here.
         /// </summary>
         private Image4DFloat Process(itk.simple.Image image, itk.simple.Image refImage, Image4DFloat refImage4D)
         {
@@ -247,13 +248,17 @@ namespace Mice.Nodes
             itk.simple.Image result = new itk.simple.Image();
 
             bool aborted = false;
+            string exceptionMessage = null;
             System.Threading.Thread t = new System.Threading.Thread(() =>
             {
                 try
                 {
                     result = Filter.Execute(image);
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    exceptionMessage = e.Message;
+                }
             });
             t.Start();
 
@@ -267,6 +272,11 @@ namespace Mice.Nodes
 
                     Filter.Abort();
                 }
+            }
+
+            if (exceptionMessage != null)
+            {
+                throw new Exception(exceptionMessage);
             }
             return Image4D.CopyVoxels(refImage4D, result);
         }

@@ -180,6 +180,11 @@ namespace Mice.Tests.Nodes
 			Rig.Feed(stack, "Slice 2", second);
 			Rig.Feed(stack, "Slice Thickness", 3.0);
 			Assert.Equal(new[] { 3, 2, 4 }, Rig.Run<Image4DFloat>("Stack", stack).Size);
+			// Pasted into one grid instead: a series cannot be resampled onto it, and the resampler's reason is what stops the run.
+			var paste = new NodeImagePaste();
+			Rig.Feed(paste, "Paste", padded);
+			Rig.Feed(paste, "Paste", padded);
+			Assert.Equal("Resampling takes 2-D or 3-D images.", Assert.ThrowsAny<Exception>(() => paste.Evaluate()).Message);
 			Assert.Equal(2, padded.SizeT);
 			Assert.Equal(TimeSpan.FromSeconds(5), padded.TimeOffset[1]);
 			Assert.Equal(-1, padded[0, 1, 1, 1]);
