@@ -148,18 +148,18 @@ namespace Mice.Nodes
             double minVoxZ = double.MaxValue;
             Matrix3 orientation = images[0].Orientation;
 
-            // All eight corner voxel centres are added because an oblique orientation can put any
-            // corner at the extreme of a world axis.
+            // All eight corner voxel centres are added, taken into the first image's axes, because
+            // an oblique orientation can put any corner at the extreme of an axis.
             foreach(var image in images)
             {
-                bounds.ProcessPoint(image.GetCenterOfVoxel(0, 0, 0));
-                bounds.ProcessPoint(image.GetCenterOfVoxel(0, 0, image.SizeZ - 1));
-                bounds.ProcessPoint(image.GetCenterOfVoxel(0, image.SizeY - 1, 0));
-                bounds.ProcessPoint(image.GetCenterOfVoxel(image.SizeX - 1, 0, 0));
-                bounds.ProcessPoint(image.GetCenterOfVoxel(image.SizeX - 1, image.SizeY - 1, 0));
-                bounds.ProcessPoint(image.GetCenterOfVoxel(image.SizeX - 1, 0, image.SizeZ - 1));
-                bounds.ProcessPoint(image.GetCenterOfVoxel(0, image.SizeY - 1, image.SizeZ - 1));
-                bounds.ProcessPoint(image.GetCenterOfVoxel(image.SizeX - 1, image.SizeY - 1, image.SizeZ - 1));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(0, 0, 0)));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(0, 0, image.SizeZ - 1)));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(0, image.SizeY - 1, 0)));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(image.SizeX - 1, 0, 0)));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(image.SizeX - 1, image.SizeY - 1, 0)));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(image.SizeX - 1, 0, image.SizeZ - 1)));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(0, image.SizeY - 1, image.SizeZ - 1)));
+                bounds.ProcessPoint(images[0].WorldPointToLocal(image.GetCenterOfVoxel(image.SizeX - 1, image.SizeY - 1, image.SizeZ - 1)));
 
                 if(image.VoxelSizeX <  minVoxX)
                 {
@@ -176,16 +176,18 @@ namespace Mice.Nodes
             }
 
             // The plus one counts both end voxels. Example: a 100 mm extent with 2 mm voxels gives
-            // 51 voxels. Casting to ushort truncates the fraction and wraps above 65535.
+            // 51 voxels. Rounding to three decimals first drops the rounding noise of taking the
+            // corners into the first image's axes, so 50.9999999 still gives 51. Casting to ushort
+            // then truncates the fraction and wraps above 65535.
             double sizeX = ((bounds.XMax - bounds.XMin) / minVoxX) + 1;
             double sizeY = ((bounds.YMax - bounds.YMin) / minVoxY) + 1;
             double sizeZ = ((bounds.ZMax - bounds.ZMin) / minVoxZ) + 1;
-            ushort x = (ushort)(sizeX);
-            ushort y = (ushort)sizeY;
-            ushort z = (ushort)sizeZ;
+            ushort x = (ushort)Math.Round(sizeX, 3);
+            ushort y = (ushort)Math.Round(sizeY, 3);
+            ushort z = (ushort)Math.Round(sizeZ, 3);
 
 
-            Image4DFloat output = Image4DFloat.CreateEmpty(images[0].Name, x, y, z, 1, minVoxX, minVoxY, minVoxZ, new Vector3(bounds.XMin, bounds.YMin, bounds.ZMin), orientation, images[0].Metadata, images[0].TimeOffset);
+            Image4DFloat output = Image4DFloat.CreateEmpty(images[0].Name, x, y, z, 1, minVoxX, minVoxY, minVoxZ, orientation.Transpose() * (new Vector3(bounds.XMin, bounds.YMin, bounds.ZMin) - images[0].Position) + images[0].Position, orientation, images[0].Metadata, images[0].TimeOffset);
 
             // Counts how many inputs added a value to each voxel; it is the divisor for averaging.
             float[] paste = new float[output.Count];

@@ -185,6 +185,21 @@ namespace Mice.Tests.Nodes
 			Rig.Feed(paste, "Paste", padded);
 			Rig.Feed(paste, "Paste", padded);
 			Assert.Equal("Resampling takes 2-D or 3-D images.", Assert.ThrowsAny<Exception>(() => paste.Evaluate()).Message);
+			// A turned first input lays the pasted grid along its own axes, so both inputs land on it whole.
+			var turned = Image4D.CosinesToMatrix(new double[] { 0, 1, 0, -1, 0, 0 });
+			var near = Image4DFloat.CreateEmpty("near", 3, 2, 1, 1, 1, 1, 1, new Vector3(0, 0, 0), turned);
+			var far = Image4DFloat.CreateEmpty("far", 3, 2, 1, 1, 1, 1, 1, new Vector3(0, 3, 0), turned);
+			for (int i = 0; i < near.Count; i++)
+			{
+				near[i] = 1;
+				far[i] = 2;
+			}
+			var join = new NodeImagePaste();
+			Rig.Feed(join, "Paste", near);
+			Rig.Feed(join, "Paste", far);
+			var joined = Rig.Run<Image4DFloat>("Out", join);
+			Assert.Equal(new[] { 6, 2, 1 }, joined.Size);
+			Assert.Equal(new float[] { 1, 1, 1, 2, 2, 2, 1, 1, 1, 2, 2, 2 }, joined.GetArray());
 			Assert.Equal(2, padded.SizeT);
 			Assert.Equal(TimeSpan.FromSeconds(5), padded.TimeOffset[1]);
 			Assert.Equal(-1, padded[0, 1, 1, 1]);
