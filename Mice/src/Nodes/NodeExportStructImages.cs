@@ -105,11 +105,11 @@ namespace Mice.Nodes
                 pen.CustomEndCap = new CustomLineCap(null, capPath);
             }
 
+            // p numbers the polygons of the structure across all its contour sequences from 1 and
+            // becomes the "Ap" suffix of the file name.
+            int p = 0;
             foreach (RTStructContourSeq contour in rtStruct.ContourSeqs.Values)
             {
-                // p numbers the polygons within one contour sequence from 1 and becomes the "Ap"
-                // suffix of the file name.
-                int p = 0;
                 foreach (RTStructPolygon polygon in contour.Polygons)
                 {
                     
@@ -158,9 +158,7 @@ namespace Mice.Nodes
                         }
                         g.DrawString("W:" + bbox.Width.ToString() + " H:" + bbox.Height.ToString() + " D:" + bbox.Depth.ToString() + " Z: " + polygon.Vertecies[0][2].ToString() + " C:" + polygon.Vertecies.Count.ToString() + " A:" + polygon.Area.ToString(), font, violet, 10, h - 20);
 
-                        // The name uses ROI name plus ROI number plus polygon index, so two
-                        // contour sequences of one structure that both have a polygon p write to
-                        // the same file.
+                        // The name uses ROI name plus ROI number plus polygon index.
                         bmp.Save(Path.Combine(OutPath, rtStruct.ROIName + rtStruct.ROINumber.ToString() + "Ap" + p.ToString() + ".png"));
                     }
                     bmp.Dispose();

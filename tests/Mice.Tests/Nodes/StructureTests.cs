@@ -233,6 +233,18 @@ namespace Mice.Tests.Nodes
 			images.Evaluate();
 			Assert.Equal(new[] { "Box1Ap1.png", "Box1Ap2.png", "Box1Ap3.png", "Box1Ap4.png", "Seed2Ap1.png" }, Directory.GetFiles(drawings).Select(Path.GetFileName).OrderBy(f => f));
 			Directory.Delete(drawings, true);
+			// A structure held as several contour sequences (as point data gives, one per slice) still gets a drawing per polygon.
+			RTStruct layers = new RTStruct("Layers", 3, ROIInterpretedType.ORGAN);
+			layers.AddContour(new RTStructPolygon(new double[] { 0, 0, 12, 2, 0, 12, 2, 2, 12, 0, 2, 12 }), 1);
+			layers.AddContour(new RTStructPolygon(new double[] { 0, 0, 14, 2, 0, 14, 2, 2, 14, 0, 2, 14 }), 2);
+			RTStructCollection layerSet = new RTStructCollection();
+			layerSet.RTStructs.Add(layers);
+			string layerDrawings = Kit.TempFolder();
+			NodeExportStructImages perPolygon = new NodeExportStructImages() { OutPath = layerDrawings };
+			Feed(perPolygon, "Structures", layerSet);
+			perPolygon.Evaluate();
+			Assert.Equal(new[] { "Layers3Ap1.png", "Layers3Ap2.png" }, Directory.GetFiles(layerDrawings).Select(Path.GetFileName).OrderBy(f => f));
+			Directory.Delete(layerDrawings, true);
 
 			// A DVH can render the structures itself (volume error column added).
 			Image4DFloat dose = grid.Clone();
