@@ -253,8 +253,8 @@ namespace Mice.Nodes
             // results.
             if (!Aborting)
             {
-                // Permuting can change the image dimensions, but the geometry is still taken from
-                // the input image through CopyVoxels.
+                // Permuting can change the image dimensions; CopyVoxels takes them and the geometry
+                // from the permuted image, and only name, metadata and time offsets from the input.
                 resultImage = Image4D.CopyVoxels(inputImage, resultImageITK);
             }
             return resultImage;
