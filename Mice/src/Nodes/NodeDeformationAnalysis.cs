@@ -153,7 +153,9 @@ namespace Mice.Nodes
                 }
 
                 // With a reference image, transformix transforms the listed points. Without one,
-                // it writes a full deformationField.mhd, which is read below.
+                // it writes a full deformationField.mhd, which is read below. Jobs left by an
+                // aborted or failed run are dropped first.
+                jobs = new List<TransformixPointJob>();
                 if (hasRef)
                     jobs.Add(new TransformixPointJob(System.IO.Path.Combine(workDirectory, "tansformixparameters.txt"), System.IO.Path.Combine(workDirectory, "points.txt"), workDirectory, transformixExe));
                 else
@@ -161,7 +163,11 @@ namespace Mice.Nodes
 
                 try
                 {
-                    Process();
+                    if (!Process())
+                    {
+                        DeleteWorkDir();
+                        return;
+                    }
                 }
                 catch (Exception e)
                 {
@@ -373,6 +379,7 @@ namespace Mice.Nodes
                         cleanUp = true;
                         foreach (TransformixPointJob job in jobs)
                         {
+                            job.Update();
                             if (job.started && !job.finished)
                             {
                                 cleanUp = false;

@@ -255,6 +255,8 @@ namespace Mice.Nodes
             lit.Insert(0, "point");
             File.WriteAllLines(PointFile, lit.ToArray());
             tParam.TransformParameters[0].WriteTo(Path.Combine(workDirectory, "tansformixparameters.txt"));
+            // Jobs left by an aborted or failed run are dropped, so only this run's job is started.
+            jobs = new List<TransformixPointJob>();
             jobs.Add(new TransformixPointJob(Path.Combine(workDirectory, "tansformixparameters.txt"), Path.Combine(workDirectory, "points.txt"), workDirectory, transformixExe));
 
             if (Aborting) { DeleteWorkDir(); return; }
@@ -477,6 +479,7 @@ namespace Mice.Nodes
                         live = true;
                         foreach (TransformixPointJob pj in jobs)
                         {
+                            pj.Update();
                             if (pj.started && !pj.finished)
                             {
                                 live = false;

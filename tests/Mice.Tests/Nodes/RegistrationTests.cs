@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Dicom;
 using Mice.LinearAlgebra;
 using Mice.Nodes;
@@ -100,6 +102,15 @@ namespace Mice.Tests.Nodes
 			}
 		}
 
+		// Evaluates the node afresh and stops it once transformix has started; true if it then returned within a minute.
+		static bool StoppedWhileTransformixRuns(Node node)
+		{
+			string log = Path.Combine(Kit.Field<string>(node, "workDirectory"), "transformix.log");
+			node.Invalidate();
+			Task.Run(() => { SpinWait.SpinUntil(() => File.Exists(log), TimeSpan.FromMinutes(1)); node.Abort(); });
+			return Task.Run(() => node.Evaluate()).Wait(TimeSpan.FromMinutes(1));
+		}
+
 		// A Gaussian blob centred on voxel (16 + offset, 16, 8 + dz).
 		static Image4DFloat Blob(int offset, int dz = 0)
 		{
@@ -132,6 +143,9 @@ namespace Mice.Tests.Nodes
 			Assert.Equal(3, shift[0], 1);
 			Assert.Equal(0, shift[1], 1);
 			Assert.Equal(0, shift[2], 1);
+			// Stopped while transformix runs, it returns without a result.
+			Assert.True(StoppedWhileTransformixRuns(analysis));
+			Assert.False(analysis.Outputs["Deformation"].IsReady);
 		}
 
 		[Fact]
@@ -172,6 +186,9 @@ namespace Mice.Tests.Nodes
 			Link(elastix, "Transformix", apply, "Transform");
 			Feed(apply, "Structure", structs);
 			Assert.Equal(new[] { 14.0, 18, 18, 14 }, Run<RTStructCollection>("Structure", elastix, apply).RTStructs[0].GetAllPoints().Select(p => Math.Round(p[0], 1)));
+			// Stopped while transformix runs, it returns without a result.
+			Assert.True(StoppedWhileTransformixRuns(apply));
+			Assert.False(apply.Outputs["Structure"].IsReady);
 		}
 
 		[Fact]
