@@ -4,10 +4,13 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Mice.LinearAlgebra;
 using Mice.Nodes;
 using Mice.Types;
 using Mice.Utility.StringUtils;
+using Mice.Utility.VTK;
 using Xunit;
 using static Mice.Tests.Rig;
 
@@ -102,6 +105,16 @@ namespace Mice.Tests.Nodes
 				RTStruct isoStruct = Out<RTStructCollection>(iso, "Structure").RTStructs.Single();
 				Assert.Subset(new HashSet<double>(SliceZ(isoStruct)), new HashSet<double> { 10, 12, 14, 16, 18, 20 });
 				Assert.All(isoStruct.ContourSeqs.Values.SelectMany(c => c.Polygons), p => Assert.Equal(79.5, p.Area, 1));
+				// Outlines asked for on several threads at the same moment (as nodes run side by side) are all made, in turn.
+				using (Barrier together = new Barrier(8))
+					Assert.True(Task.WaitAll(Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() =>
+					{
+						for (int k = 0; k < 50; k++)
+						{
+							together.SignalAndWait();
+							Assert.NotNull(VTKProcessor.StructToContours(read));
+						}
+					}, TaskCreationOptions.LongRunning)).ToArray(), TimeSpan.FromMinutes(1)));
 
 				// Both structures rendered at once: one frame each.
 				NodeStructMerge merge = new NodeStructMerge();

@@ -472,7 +472,7 @@ namespace Mice.Utility.VTK
         /// </summary>
         public static void Dequeue()
         {
-            ProcessQueue.Dequeue();
+            lock (ProcessQueue) ProcessQueue.Dequeue();
         }
 
         /// <summary>
@@ -484,8 +484,12 @@ namespace Mice.Utility.VTK
         {
             Guid guid = Guid.NewGuid();
 
-            ProcessQueue.Enqueue(guid);
-            while (ProcessQueue.Peek() != guid) Thread.Sleep(10);
+            lock (ProcessQueue) ProcessQueue.Enqueue(guid);
+            while (true)
+            {
+                lock (ProcessQueue) if (ProcessQueue.Peek() == guid) return;
+                Thread.Sleep(10);
+            }
         }
         #endregion
     }
