@@ -109,6 +109,13 @@ namespace Mice.Tests.Nodes
 			readNifti.File = Path.Combine(Sub("nii"), "Image Vol3.nii.gz");
 			readNifti.Evaluate();
 			Assert.Equal(1, Out<Image4DFloat>(readNifti, "Image").SizeT);
+			// A whole number past the 32-bit range is written to the JSON side file and read back.
+			NodeExportNIfTI counted = new NodeExportNIfTI() { OutPath = Sub("nii"), Metadata = true };
+			Feed(counted, "In", volume.Clone3D("Big").Also(i => i.Metadata.AddAll("Voxels", 3e9)));
+			counted.Evaluate();
+			readNifti.File = Path.Combine(Sub("nii"), "Image Big.nii");
+			readNifti.Evaluate();
+			Assert.Equal(3e9, Out<Image4DFloat>(readNifti, "Image").Metadata.GetValue<double>("Voxels", 0));
 
 			// PNG, windowed to the full range of the image, read back through GDI+.
 			NodeExportBitmap png = new NodeExportBitmap() { OutPath = Sub("png"), Format = NodeExportBitmap.ExportImageFormat.Png };

@@ -52,11 +52,11 @@ namespace Mice.Utility.IO.MetaData
             if (value?.GetType() == typeof(double))
             {
                 double tmp = (double)value;
-                // Whole doubles are written as integers, so 3.0 is saved as 3; a value beyond the
-                // int range makes int.Parse throw.
-                if (tmp % 1 == 0)
+                // Whole doubles within the long range are written as integers, so 3.0 is saved as
+                // 3; larger ones stay doubles.
+                if (tmp % 1 == 0 && Math.Abs(tmp) < long.MaxValue)
                 {
-                    return int.Parse(tmp.ToString("0.##########"));
+                    return long.Parse(tmp.ToString("0.##########"));
                 }
             }
             return value;
