@@ -262,9 +262,9 @@ namespace Mice.Types
 
             // Write column names
             for (int j = 0; j < Data.Columns.Count; j++) { content += this.Data.Columns[j].ColumnName + separator; }
-            // TrimEnd removes every trailing separator character, so trailing empty cells
-            // disappear as well. Values containing the separator are not quoted.
-            content = content.TrimEnd(separator.ToCharArray());
+            // Only the one separator after the last cell is removed, so trailing empty cells are
+            // kept. Values containing the separator are not quoted.
+            content = content.Substring(0, Math.Max(0, content.Length - separator.Length));
             contentLines.Add(content);
 
             // Add each row
@@ -276,7 +276,7 @@ namespace Mice.Types
                 {
                     content += Data.Rows[i].ItemArray[j].ToString() + separator;
                 }
-                content = content.TrimEnd(separator.ToCharArray());
+                content = content.Substring(0, Math.Max(0, content.Length - separator.Length));
                 contentLines.Add(content);
             }
 

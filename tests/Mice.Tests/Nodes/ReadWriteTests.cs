@@ -347,6 +347,7 @@ namespace Mice.Tests.Nodes
 				DataCollection table = new DataCollection() { Name = "Volumes" };
 				table.NewDataTable("Volumes", new List<string> { "Region", "cc" });
 				table.AddRow(new[] { "Liver", "1.25" });
+				table.AddRow(new[] { "Spleen", "none" });
 				NodeExportDBData data = new NodeExportDBData();
 				Feed(data, "Data", table);
 				Link(read, "Image", data, "Images");
@@ -355,6 +356,8 @@ namespace Mice.Tests.Nodes
 				NodeReadDicomDB readData = new NodeReadDicomDB() { Connection = "k2", SeriesID = int.Parse(dataSeries["SeriesID"].ToString()), MiceType = "DataCollection" };
 				readData.Evaluate();
 				Assert.Equal("1.25", Out<DataCollection>(readData, "Data").Data.Rows[0]["cc"].ToString());
+				// A last cell ending in letters of the stored separator comes back whole, with the cell before it.
+				Assert.Equal(new object[] { "Spleen", "none" }, Out<DataCollection>(readData, "Data").Data.Rows[1].ItemArray);
 
 				MiceProcess process = new MiceProcess() { Name = "Measure" };
 				NodeExportTagDB tag = new NodeExportTagDB() { TagName = "Liver cc", Parent = process };
