@@ -1911,45 +1911,51 @@ namespace Mice.Controls
                 Cursor.Current = Cursors.WaitCursor;
                 Forms.ProgressForm f = new Forms.ProgressForm("Exporting image..");
                 manager.OpenConnection();
-
-                Image4DBool mask = this.GetImage4DBool();
-
-                // replace the UIDs
-                mask.Metadata.AddOrUpdateValue("SeriesInstanceUID", DicomHelper.GetUID());
-                mask.Metadata.AddOrUpdateValue("SOPInstanceUID", DicomHelper.GetUID());
-
-                DataManager.ProcessResult r = manager.ImportImage4D(mask, out int seriesID);
-
-                // error handling
-                if (r == DataManager.ProcessResult.FAILED)
+                try
                 {
-                    // Failed and duplicate imports throw before CloseConnection, f.Stop and the
-                    // cursor reset. The connection and progress form then stay open.
-                    throw new Exception(manager.ErrorMessage);
-                }
+                    Image4DBool mask = this.GetImage4DBool();
 
-                if (r == DataManager.ProcessResult.DUPLICATE)
-                {
-                    throw new Exception("Series already exist in the database, a new SOPInstanceUID is needed.");
-                }
+                    // replace the UIDs
+                    mask.Metadata.AddOrUpdateValue("SeriesInstanceUID", DicomHelper.GetUID());
+                    mask.Metadata.AddOrUpdateValue("SOPInstanceUID", DicomHelper.GetUID());
 
-                if (createLink)
-                {
-                    if (manager.CanLinkSeries)
+                    DataManager.ProcessResult r = manager.ImportImage4D(mask, out int seriesID);
+
+                    // error handling
+                    if (r == DataManager.ProcessResult.FAILED)
                     {
-                        // A failed link is reported but does not undo the import that has already
-                        // succeeded.
-                        try
+                        // Failed and duplicate imports throw to the catch below, which tells the
+                        // user; the connection, progress form and cursor are then closed as usual.
+                        throw new Exception(manager.ErrorMessage);
+                    }
+
+                    if (r == DataManager.ProcessResult.DUPLICATE)
+                    {
+                        throw new Exception("Series already exist in the database, a new SOPInstanceUID is needed.");
+                    }
+
+                    if (createLink)
+                    {
+                        if (manager.CanLinkSeries)
                         {
-                            // try to link data if options was specified, and it is supported in this database
-                            string id = ((int)this.SelectedItem.Item.Image4DInfo.Clone().GetValue<double>("MICEDatabaseInfo.SeriesID")).ToString();
-                            manager.AddLink(id, seriesID.ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Dialog.Message("Link Error", ex.Message);
+                            // A failed link is reported but does not undo the import that has already
+                            // succeeded.
+                            try
+                            {
+                                // try to link data if options was specified, and it is supported in this database
+                                string id = ((int)this.SelectedItem.Item.Image4DInfo.Clone().GetValue<double>("MICEDatabaseInfo.SeriesID")).ToString();
+                                manager.AddLink(id, seriesID.ToString());
+                            }
+                            catch (Exception ex)
+                            {
+                                Dialog.Message("Link Error", ex.Message);
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    Dialog.Message("Export Error", ex.Message);
                 }
 
                 manager.CloseConnection();
@@ -2013,6 +2019,7 @@ namespace Mice.Controls
                     {
                         if (manager.ImportDicomFile(Dicom.DicomFile.Open(file), this.SelectedItem.Item.Image4DName) == DataManager.ProcessResult.FAILED)
                         {
+                            manager.CloseConnection();
                             throw new Exception(manager.ErrorMessage);
                         }
                     }

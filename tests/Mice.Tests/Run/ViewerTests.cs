@@ -348,6 +348,12 @@ namespace Mice.Tests.Run
 				DataRow series = ExportToDatabase(visualizer, "qExportDBCTButton_ItemClick", out _);
 				Assert.Equal(filled.Item.Image4DName, series["SeriesName"]);
 				Assert.Equal("Image4DBool", series["MiceType"]);
+
+				// A ROI the database refuses (its image names no patient) is told and the progress window closed.
+				visualizer.AddImage(Image(8, 8, 5, 1, (x, y, z, t) => x, "Anonymous"), 1, 1);
+				visualizer.AddRoi();
+				Assert.Contains("Export Error", Modals.While(() => Call(visualizer, "qExportDBCTButton_ItemClick", null, null), "OK").Single());
+				Assert.Empty(Application.OpenForms.OfType<Mice.Forms.ProgressForm>());
 			}
 		}
 
