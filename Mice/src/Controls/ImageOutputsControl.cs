@@ -642,7 +642,7 @@ namespace Mice.Controls
 
         private void DrawOutputImage()
         {
-            if (EnableDrawImage && imageOutputsComboBox.SelectedItem != null && cache != null)
+            if (EnableDrawImage && imageOutputsComboBox.SelectedItem != null && cache != null && cache.Length > 0)
             {
                 NodeIO value = (NodeIO)imageOutputsComboBox.SelectedItem;
                 if (!value.IsNullValue())

@@ -80,6 +80,10 @@ namespace Mice.Tests.Run
 				// A node without images leaves the panel empty.
 				outputs.SetNode(new NodeGenerateDouble());
 				Assert.Null(Field<ComboBoxEdit>(outputs, "imageOutputsComboBox").SelectedItem);
+
+				// An image with no time points is listed with the time bar disabled.
+				outputs.SetNode(Source(Image(4, 4, 2, 0, (x, y, z, t) => 0, "NoFrames")));
+				Assert.False(Field<DevExpress.XtraEditors.HScrollBar>(outputs, "outputHScrollBar").Enabled);
 			}
 		}
 
