@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Mice.Nodes;
@@ -96,10 +97,21 @@ namespace Mice.Tests.Scripting
 				Assert.Equal(new[] { 192, 192, 2 }, new[] { ct.SizeX, ct.SizeY, ct.SizeZ });
 				Assert.Equal(1024, ct[96, 96, 0], 3);
 				Assert.Equal(0, ct[96, 96, 1], 3);
+
+				// While the daemon runs a long job, the scripts of nodes running side by side are all queued.
+				while (instance.Daemon.Busy) Thread.Sleep(10);
+				instance.Daemon.Busy = true;
+				var queued = new System.Collections.Concurrent.ConcurrentBag<PythonJob>();
+				await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() =>
+				{
+					for (int k = 0; k < 1000; k++) queued.Add(PythonManager.CallNetwork(instance.ID, new List<string> { "pass" }));
+				}, TaskCreationOptions.LongRunning)));
+				Assert.True(new HashSet<PythonJob>(instance.Jobs).SetEquals(queued) && instance.Jobs.Count == queued.Count);
 			}
 			finally
 			{
 				PythonManager.Networks.Remove(instance.ID);
+				instance.Jobs.Clear();
 				instance.Dispose();
 				Environment.SetEnvironmentVariable("PYTHONPATH", oldPath);
 				Directory.Delete(folder, true);

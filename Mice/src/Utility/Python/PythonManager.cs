@@ -207,7 +207,7 @@ namespace Mice.Utility.Python
             item.Method = method;
             item.Arguments = arguments;
             // An unknown networkId throws KeyNotFoundException, and nothing is queued.
-            Networks[networkId].Jobs.Enqueue(item);
+            lock (Networks[networkId].Jobs) Networks[networkId].Jobs.Enqueue(item);
 
             return item;
         }
@@ -225,7 +225,7 @@ namespace Mice.Utility.Python
             // The lines are joined into a single string and passed to the python execute_string
             // method.
             item.Arguments = new object[] { string.Join(Environment.NewLine, script.ToArray()) };
-            Networks[networkId].Jobs.Enqueue(item);
+            lock (Networks[networkId].Jobs) Networks[networkId].Jobs.Enqueue(item);
 
             return item;
         }
@@ -394,7 +394,8 @@ namespace Mice.Utility.Python
             {
                 LoadNetwork();
 
-                var job = Jobs.Dequeue();
+                PythonJob job;
+                lock (Jobs) job = Jobs.Dequeue();
                 if (Loaded)
                 {
                     LastUsed = DateTime.Now;
