@@ -48,9 +48,18 @@ namespace Mice.Tests.Scripting
 				// A fresh namespace for each call of the volatile object.
 				var result = (object[])daemon.CallVolatile("execute_string", new object[] { "print(model)" });
 				Assert.Equal(false, result[3]);
+
+				// Calls for the daemon pool made on several threads at once are all queued.
+				var queued = new System.Collections.Concurrent.ConcurrentBag<PythonJob>();
+				Parallel.For(0, 8, _ =>
+				{
+					for (int k = 0; k < 1000; k++) queued.Add(PythonManager.Call("execute_string", new object[] { "pass" }));
+				});
+				Assert.True(new HashSet<PythonJob>(PythonManager.Jobs).SetEquals(queued) && PythonManager.Jobs.Count == queued.Count);
 			}
 			finally
 			{
+				PythonManager.Jobs.Clear();
 				daemon.Stop();
 			}
 		}

@@ -134,7 +134,8 @@ namespace Mice.Utility.Python
             // it.
             while (Jobs.Count > 0)
             {
-                var job = Jobs.Dequeue();
+                PythonJob job;
+                lock (Jobs) job = Jobs.Dequeue();
                 bool ran = false;
 
                 while (!ran)
@@ -241,7 +242,7 @@ namespace Mice.Utility.Python
             var item = new PythonJob();
             item.Method = method;
             item.Arguments = arguments;
-            Jobs.Enqueue(item);
+            lock (Jobs) Jobs.Enqueue(item);
 
             return item;
         }
