@@ -163,7 +163,7 @@ namespace Mice.Utility.Python
         }
 
         /// <summary>
-        /// Starts the python job finder daemon server pool, launching a daemon for each processor - 1.
+        /// Starts the python job finder daemon server pool, launching a daemon for each processor - 1, and at least one.
         /// </summary>
         /// <param name="startPort">The first port to use.</param>
         public static void StartJobDaemons(int startPort)
@@ -174,9 +174,9 @@ namespace Mice.Utility.Python
             startPort = startPort < 1024 ? 1024 : startPort;
 
             int port = startPort;
-            // One daemon per processor minus one. On a single-processor machine this loop creates
-            // no daemons.
-            for (int i = 0; i < Environment.ProcessorCount - 1; i++)
+            // One daemon per processor minus one, but at least one, so a single-processor machine
+            // still has a daemon for the queued jobs.
+            for (int i = 0; i < Math.Max(1, Environment.ProcessorCount - 1); i++)
             {
                 var item = new PythonDaemon(port, ServerTimeout);
                 Daemons.Add(item);
