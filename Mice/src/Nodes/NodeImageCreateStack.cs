@@ -247,9 +247,9 @@ namespace Mice.Nodes
             {
                 for (int k = 0; k < image.SizeZ; k++)
                 {
-                    // Copies use each input's own SizeT, while the result uses the first image's
-                    // SizeT.
-                    for (int t = 0; t < image.SizeT; t++)
+                    // Copies use the time points the input and the result (the first image's
+                    // SizeT) both have.
+                    for (int t = 0; t < image.SizeT && t < result.SizeT; t++)
                     {
                         for (int y = 0; y < image.SizeY; y++)
                         {
@@ -297,7 +297,7 @@ namespace Mice.Nodes
             {
                 for (int k = 0; k < image.SizeZ; k++)
                 {
-                    for (int t = 0; t < image.SizeT; t++)
+                    for (int t = 0; t < image.SizeT && t < result.SizeT; t++)
                     {
                         for (int y = 0; y < image.SizeY; y++)
                         {

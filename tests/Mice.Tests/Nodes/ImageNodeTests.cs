@@ -180,6 +180,12 @@ namespace Mice.Tests.Nodes
 			Rig.Feed(stack, "Slice 2", second);
 			Rig.Feed(stack, "Slice Thickness", 3.0);
 			Assert.Equal(new[] { 3, 2, 4 }, Rig.Run<Image4DFloat>("Stack", stack).Size);
+			// A later input with more time points than the first is stacked on the first's time points.
+			var onFirstFrames = new NodeImageCreateStack { NumImages = 2 };
+			Rig.Feed(onFirstFrames, "Slice 1", first);
+			Rig.Feed(onFirstFrames, "Slice 2", series.Outputs["Time Series"].GetValue<Image4DFloat>());
+			Image4DFloat longer = Rig.Run<Image4DFloat>("Stack", onFirstFrames);
+			Assert.Equal(new float[] { 1, 7 }, new[] { longer.SizeT, longer[1, 0, 3, 0] });
 			// Pasted into one grid instead: a series cannot be resampled onto it, and the resampler's reason is what stops the run.
 			var paste = new NodeImagePaste();
 			Rig.Feed(paste, "Paste", padded);
