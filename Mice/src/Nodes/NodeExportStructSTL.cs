@@ -85,10 +85,10 @@ namespace Mice.Nodes
             int n = 0;
             double currentZ = 0;
             double lastZ = 0;
+            int i = 0;
             
             foreach(RTStructContourSeq seq in rtStruct.ContourSeqs.Values)
             {
-                int i = 0;
                 foreach (RTStructPolygon polygon in seq.Polygons)
                 {
                     lastZ = currentZ;
@@ -96,8 +96,8 @@ namespace Mice.Nodes
                     cellArray2.InsertNextCell(polygon.Vertecies.Count);
                     for (int j = 0; j < polygon.Vertecies.Count; j++)
                     {
-                        // z is the running polygon index i, which resets for each contour
-                        // sequence, so polygons from separate sequences can share a z layer.
+                        // z is the running polygon index i, counted across all contour
+                        // sequences of the structure.
                         points.InsertNextPoint(polygon.Vertecies[j][0], polygon.Vertecies[j][1], i);
                         points2.InsertNextPoint(polygon.Vertecies[j][0], polygon.Vertecies[j][1], polygon.Vertecies[j][2]);
                         cellArray1.InsertCellPoint(n);

@@ -42,6 +42,18 @@ namespace Mice.Tests.Nodes
 			return Out<RTStructCollection>(node, "Out");
 		}
 
+		// The z of every vertex of the STL the node writes for one structure, in a folder of its own.
+		static double[] StlZ(RTStruct structure, string dir)
+		{
+			RTStructCollection set = new RTStructCollection();
+			set.RTStructs.Add(structure);
+			NodeExportStructSTL stl = new NodeExportStructSTL() { OutPath = Path.Combine(dir, structure.ROIName) };
+			Feed(stl, "Structures", set);
+			stl.Evaluate();
+			return File.ReadAllLines(Directory.GetFiles(stl.OutPath).Single()).Where(l => l.Trim().StartsWith("vertex"))
+				.Select(l => double.Parse(l.Trim().Split(' ').Last(), CultureInfo.InvariantCulture)).ToArray();
+		}
+
 		static double[] SliceZ(RTStruct s) => s.ContourSeqs.Values.SelectMany(c => c.Polygons).Select(p => Math.Round(p.Vertecies[0][2], 3)).OrderBy(z => z).ToArray();
 
 		[Fact]
@@ -97,6 +109,13 @@ namespace Mice.Tests.Nodes
 					.Select(l => double.Parse(l.Trim().Split(' ').Last(), CultureInfo.InvariantCulture)).ToArray();
 				Assert.InRange(z.Min(), 11, 12);
 				Assert.InRange(z.Max(), 18, 19);
+				// So does one held as a contour sequence per slice, as point data gives.
+				RTStruct layers = new RTStruct("Layers", 3, ROIInterpretedType.ORGAN);
+				for (int s = 0; s < 3; s++)
+					layers.AddContour(new RTStructPolygon(new double[] { 0, 0, 12 + 2 * s, 4, 0, 12 + 2 * s, 4, 4, 12 + 2 * s, 0, 4, 12 + 2 * s }), s + 1);
+				z = StlZ(layers, dir);
+				Assert.InRange(z.Min(), 11, 12);
+				Assert.InRange(z.Max(), 16, 17);
 
 				// An iso surface of the CT (100 inside 8 x 10 voxels on every slice) becomes a structure on all six slices (corners cut by half a voxel).
 				NodeImageIsoToStruct iso = new NodeImageIsoToStruct() { ISO = 50, SName = "Iso" };
