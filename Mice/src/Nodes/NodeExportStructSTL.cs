@@ -70,7 +70,7 @@ namespace Mice.Nodes
 		}
 
 		/// <summary>
-		/// Builds two point sets from the contours. One uses the polygon index as z, on the unit
+		/// Builds two point sets from the contours. One uses the slice index as z, on the unit
 		/// grid the surface filter needs, and one uses the real z. The mesh is then shifted back to
 		/// the real z centre.
 		/// </summary>
@@ -85,18 +85,24 @@ namespace Mice.Nodes
             int n = 0;
             double currentZ = 0;
             double lastZ = 0;
-            int i = 0;
+            int i = -1;
             
             foreach(RTStructContourSeq seq in rtStruct.ContourSeqs.Values)
             {
                 foreach (RTStructPolygon polygon in seq.Polygons)
                 {
-                    lastZ = currentZ;
+                    // A polygon on a new slice starts the next layer; polygons on one slice share
+                    // its layer. The first slice has no previous one, so its lastZ is its own z.
+                    if (i < 0 || polygon.Vertecies[0][2] != currentZ)
+                    {
+                        lastZ = i < 0 ? polygon.Vertecies[0][2] : currentZ;
+                        i++;
+                    }
                     cellArray1.InsertNextCell(polygon.Vertecies.Count);
                     cellArray2.InsertNextCell(polygon.Vertecies.Count);
                     for (int j = 0; j < polygon.Vertecies.Count; j++)
                     {
-                        // z is the running polygon index i, counted across all contour
+                        // z is the running slice index i, counted across all contour
                         // sequences of the structure.
                         points.InsertNextPoint(polygon.Vertecies[j][0], polygon.Vertecies[j][1], i);
                         points2.InsertNextPoint(polygon.Vertecies[j][0], polygon.Vertecies[j][1], polygon.Vertecies[j][2]);
@@ -105,11 +111,9 @@ namespace Mice.Nodes
                         n++;
                     }
 
-                    // currentZ holds the last polygon's z, and lastZ the previous one. Their
+                    // currentZ holds the last slice's z, and lastZ the previous slice's. Their
                     // difference sets the slice spacing.
                     currentZ = polygon.Vertecies[0][2];
-
-                    i++;
                 }
             }
 
@@ -126,8 +130,8 @@ namespace Mice.Nodes
 
             vtkVoxelContoursToSurfaceFilter filter = vtkVoxelContoursToSurfaceFilter.New();
             filter.SetInputData(cont);
-            // The slice spacing comes only from the last two polygons, which assumes that every
-            // slice is equally spaced. With a single polygon the step is its z minus 0.
+            // The slice spacing comes only from the last two slices, which assumes that every
+            // slice is equally spaced. With a single slice the step is 0 and the mesh is flat.
             var step = currentZ - lastZ;
             filter.SetSpacing(1.0, 1.0, step);
             filter.Update();

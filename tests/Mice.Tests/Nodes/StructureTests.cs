@@ -116,6 +116,16 @@ namespace Mice.Tests.Nodes
 				z = StlZ(layers, dir);
 				Assert.InRange(z.Min(), 11, 12);
 				Assert.InRange(z.Max(), 16, 17);
+				// Two outlines on the last slice share its layer and leave the spacing as it is; a lone outline stays at its own z.
+				RTStruct pair = new RTStruct("Pair", 4, ROIInterpretedType.ORGAN);
+				foreach (double[] xz in new[] { new double[] { 0, 4, 12 }, new double[] { 0, 4, 14 }, new double[] { 0, 1, 16 }, new double[] { 3, 4, 16 } })
+					pair.AddContour(new RTStructPolygon(new double[] { xz[0], 0, xz[2], xz[1], 0, xz[2], xz[1], 4, xz[2], xz[0], 4, xz[2] }), 1);
+				z = StlZ(pair, dir);
+				Assert.InRange(z.Min(), 11, 12);
+				Assert.InRange(z.Max(), 16, 17);
+				RTStruct lone = new RTStruct("Lone", 5, ROIInterpretedType.ORGAN);
+				lone.AddContour(new RTStructPolygon(new double[] { 0, 0, 30, 4, 0, 30, 4, 4, 30, 0, 4, 30 }), 1);
+				Assert.All(StlZ(lone, dir), v => Assert.Equal(30, v, 3));
 
 				// An iso surface of the CT (100 inside 8 x 10 voxels on every slice) becomes a structure on all six slices (corners cut by half a voxel).
 				NodeImageIsoToStruct iso = new NodeImageIsoToStruct() { ISO = 50, SName = "Iso" };
