@@ -128,7 +128,7 @@ namespace Mice.Utility.VTK
                 rTStruct = StructReslice(rTStruct, image.Position, image.VoxelSize, image.DirectionZ, image.Size, 0, true);
                 outputStructure.RTStructs.Add(rTStruct);
                 Dequeue();
-                return outputStructure;
+                return rTStruct != null ? outputStructure : null;
             }
             catch { }
             Dequeue();
