@@ -366,6 +366,13 @@ namespace Mice.Tests.Nodes
 				tag.Evaluate();
 				Assert.Contains(db.GetSeriesTags(read.SeriesID).Rows.Cast<DataRow>(), r => r.ItemArray.Any(v => v.ToString() == "Liver cc") && r.ItemArray.Any(v => v.ToString() == "1.25"));
 				Assert.Contains("already exist", Assert.Throws<Exception>(() => tag.Evaluate()).Message);
+				// A tag or link the database refuses to store is an error, not a success.
+				db.OpenConnection();
+				((DataManagerMice)db).NonQuery("DROP TABLE TagValues");
+				((DataManagerMice)db).NonQuery("DROP TABLE SeriesLinks");
+				tag.TagName = "Spleen cc";
+				Assert.Contains("Could not store tag value", Assert.Throws<Exception>(() => tag.Evaluate()).Message);
+				Assert.Contains("Could not link", Assert.Throws<Exception>(() => db.AddLink("1", "2")).Message);
 			}
 			finally
 			{

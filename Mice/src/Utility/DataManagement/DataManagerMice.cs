@@ -1136,7 +1136,7 @@ namespace Mice.Utility.DataManagement
 
         public override void AddLink(string seriesId, string linkedSeriesId)
         {
-            NonQuery("INSERT INTO SeriesLinks (SeriesID, LinkedSeriesID) VALUES (@p0, @p1)", seriesId, linkedSeriesId);
+            if (!NonQuery("INSERT INTO SeriesLinks (SeriesID, LinkedSeriesID) VALUES (@p0, @p1)", seriesId, linkedSeriesId)) throw new Exception("Could not link series " + linkedSeriesId + " to series " + seriesId);
             InvalidateCache();
             Changed();
 
@@ -1726,22 +1726,22 @@ namespace Mice.Utility.DataManagement
 
         private void InsertSeriesTagValue(string valueColumn, string tagId, int seriesId, string softwareId, string softwareVersion, string value)
         {
-            NonQuery("INSERT INTO TagValues (TagID, SeriesID, TagSoftwareID, TagSoftwareVersion, " + valueColumn + ") VALUES (@p0, @p1, @p2, @p3, @p4)", tagId, seriesId.ToString(), softwareId, softwareVersion, value);
+            if (!NonQuery("INSERT INTO TagValues (TagID, SeriesID, TagSoftwareID, TagSoftwareVersion, " + valueColumn + ") VALUES (@p0, @p1, @p2, @p3, @p4)", tagId, seriesId.ToString(), softwareId, softwareVersion, value)) throw new Exception("Could not store tag value for series " + seriesId);
         }
 
         private void InsertSeriesTag(string tagId, int seriesId, string softwareId, string softwareVersion)
         {
-            NonQuery("INSERT INTO TagValues (TagID, SeriesID, TagSoftwareID, TagSoftwareVersion) VALUES (@p0, @p1, @p2, @p3)", tagId, seriesId.ToString(), softwareId, softwareVersion);
+            if (!NonQuery("INSERT INTO TagValues (TagID, SeriesID, TagSoftwareID, TagSoftwareVersion) VALUES (@p0, @p1, @p2, @p3)", tagId, seriesId.ToString(), softwareId, softwareVersion)) throw new Exception("Could not store tag value for series " + seriesId);
         }
 
         private void UpdateSeriesTag(string tagId, int seriesId, string softwareId, string softwareVersion)
         {
-            NonQuery("UPDATE TagValues SET TagSoftwareID = @p0, TagSoftwareVersion = @p1, Timestamp = current_timestamp WHERE TagID = @p2 AND SeriesID = @p3", softwareId, softwareVersion, tagId, seriesId.ToString());
+            if (!NonQuery("UPDATE TagValues SET TagSoftwareID = @p0, TagSoftwareVersion = @p1, Timestamp = current_timestamp WHERE TagID = @p2 AND SeriesID = @p3", softwareId, softwareVersion, tagId, seriesId.ToString())) throw new Exception("Could not store tag value for series " + seriesId);
         }
 
         private void UpdateSeriesTagValue(string valueColumn, string tagId, int seriesId, string softwareId, string softwareVersion, string value)
         {
-            NonQuery("UPDATE TagValues SET TagSoftwareID = @p0, TagSoftwareVersion = @p1, " + valueColumn + " = @p2, Timestamp = current_timestamp WHERE TagID = @p3 AND SeriesID = @p4", softwareId, softwareVersion, value, tagId, seriesId.ToString());
+            if (!NonQuery("UPDATE TagValues SET TagSoftwareID = @p0, TagSoftwareVersion = @p1, " + valueColumn + " = @p2, Timestamp = current_timestamp WHERE TagID = @p3 AND SeriesID = @p4", softwareId, softwareVersion, value, tagId, seriesId.ToString())) throw new Exception("Could not store tag value for series " + seriesId);
         }
 
         private void ValidateTag(string title, object value, string softwareUID, string softwareName, string softwareDesc, out string tagId, out string tagType, out string softwareId)
@@ -1823,13 +1823,13 @@ namespace Mice.Utility.DataManagement
             switch (tagType)
             {
                 case "Numeric":
-                    NonQuery("INSERT INTO TagValues (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, NumericValue) VALUES (@p0, @p1, @p2, @p3, @p4)", tagID, patientId.ToString(), softwareId, softwareVersion, ((double)value).ToString());
+                    if (!NonQuery("INSERT INTO TagValues (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, NumericValue) VALUES (@p0, @p1, @p2, @p3, @p4)", tagID, patientId.ToString(), softwareId, softwareVersion, ((double)value).ToString())) throw new Exception("Could not store tag value for patient " + patientId);
                     break;
                 case "Text":
-                    NonQuery("INSERT INTO TagValues (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, TextValue) VALUES (@p0, @p1, @p2, @p3, @p4)", tagID, patientId.ToString(), softwareId, softwareVersion, ((string)value == null ? null : (string)value));
+                    if (!NonQuery("INSERT INTO TagValues (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, TextValue) VALUES (@p0, @p1, @p2, @p3, @p4)", tagID, patientId.ToString(), softwareId, softwareVersion, ((string)value == null ? null : (string)value))) throw new Exception("Could not store tag value for patient " + patientId);
                     break;
                 case "Boolean":
-                    NonQuery("INSERT INTO TagValues (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, BoolValue) VALUES (@p0, @p1, @p2, @p3, @p4)", tagID, patientId.ToString(), softwareId, softwareVersion, (((bool)value) ? "1" : "0"));
+                    if (!NonQuery("INSERT INTO TagValues (TagID, PatientID, TagSoftwareID, TagSoftwareVersion, BoolValue) VALUES (@p0, @p1, @p2, @p3, @p4)", tagID, patientId.ToString(), softwareId, softwareVersion, (((bool)value) ? "1" : "0"))) throw new Exception("Could not store tag value for patient " + patientId);
                     break;
                 default:
                     return false;
