@@ -145,14 +145,14 @@ namespace Mice.Types
         }
 
         /// <summary>
-        /// Parses with the current culture.
+        /// Parses with the invariant culture, as elastix writes the values.
         /// </summary>
         private VectorDouble GetVector(List<string> values)
         {
             VectorDouble res = new VectorDouble(values.Count);
             foreach (string v in values)
             {
-                res.Add(Double.Parse(v));
+                res.Add(Double.Parse(v, CultureInfo.InvariantCulture));
             }
             return res;
         }
