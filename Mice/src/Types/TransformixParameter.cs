@@ -138,9 +138,9 @@ namespace Mice.Types
                     throw new Exception("Unsupported transform.");
                 }
                 par["TransformParameters"].Clear();
-                // Written with the current culture, unlike SetImageSpace.
+                // Written with the invariant culture, like SetImageSpace.
                 for (var ii = 0; ii < inverseParameters.Count; ii++)
-                    par["TransformParameters"].Add(inverseParameters[ii].ToString());
+                    par["TransformParameters"].Add(inverseParameters[ii].ToString(CultureInfo.InvariantCulture));
             }
         }
 

@@ -186,6 +186,19 @@ namespace Mice.Tests.Nodes
 			Link(elastix, "Transformix", apply, "Transform");
 			Feed(apply, "Structure", structs);
 			Assert.Equal(new[] { 14.0, 18, 18, 14 }, Run<RTStructCollection>("Structure", elastix, apply).RTStructs[0].GetAllPoints().Select(p => Math.Round(p[0], 1)));
+			// Inverted on a thread with a comma decimal culture, the translation is still read and written with dots.
+			TransformixParameter inverse = Out<TransformixParameter>(elastix, "Transformix").Clone();
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				inverse.Invert();
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(-3, double.Parse(inverse.TransformParameters[0]["TransformParameters"][0], System.Globalization.CultureInfo.InvariantCulture), 0);
 			// Stopped while transformix runs, it returns without a result.
 			Assert.True(StoppedWhileTransformixRuns(apply));
 			Assert.False(apply.Outputs["Structure"].IsReady);
