@@ -116,6 +116,12 @@ namespace Mice.Tests.Nodes
 			readNifti.File = Path.Combine(Sub("nii"), "Image Big.nii");
 			readNifti.Evaluate();
 			Assert.Equal(3e9, Out<Image4DFloat>(readNifti, "Image").Metadata.GetValue<double>("Voxels", 0));
+			// A group whose name has a space keeps that name.
+			Feed(counted, "In", volume.Clone3D("Group").Also(i => i.Metadata[0].Add("Scanner info").Add("Field", 3.0)));
+			counted.Evaluate();
+			readNifti.File = Path.Combine(Sub("nii"), "Image Group.nii");
+			readNifti.Evaluate();
+			Assert.Equal(3.0, Out<Image4DFloat>(readNifti, "Image").Metadata.GetValue<double>("Scanner info.Field", 0));
 
 			// PNG, windowed to the full range of the image, read back through GDI+.
 			NodeExportBitmap png = new NodeExportBitmap() { OutPath = Sub("png"), Format = NodeExportBitmap.ExportImageFormat.Png };

@@ -147,7 +147,7 @@ namespace Mice.Utility.IO.MetaData
             else if (token.Type == JTokenType.Object)
             {
                 // the object is named, so use its name
-                var newNode = new MetaNode(token.Path.Split('.').Last());
+                var newNode = new MetaNode(token.Parent is JProperty named ? named.Name : token.Path.Split('.').Last());
                 foreach (var child in token.Children())
                 {
                     AddJsonProperty(child, newNode);
