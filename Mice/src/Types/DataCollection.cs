@@ -233,9 +233,9 @@ namespace Mice.Types
                     {
                         double doubleVal;
                         doubleVal = Math.Round(double.Parse(val, System.Globalization.CultureInfo.InvariantCulture), precision);
-                        // Formats with the current culture, while parsing used the invariant
-                        // culture. The checksum can therefore depend on machine locale.
-                        csvVal = doubleVal.ToString();
+                        // Formats with the invariant culture, as parsing did, so the checksum
+                        // does not depend on machine locale.
+                        csvVal = doubleVal.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch
                     {

@@ -142,6 +142,18 @@ namespace Mice.Tests.Nodes
 			NodeReadCSV readCsv = new NodeReadCSV() { File = Path.Combine(Sub("csv"), "Stats.csv"), FLCN = true };
 			readCsv.Evaluate();
 			Assert.Equal(new[] { "1.5", "-2" }, Cells(Out<DataCollection>(readCsv, "Data").Data, "Mean"));
+			// The table's checksum is the same under a comma decimal culture.
+			string checksum = table.GetChecksum();
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				Assert.Equal(checksum, table.GetChecksum());
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
 			// Voxels as CSV rows: two images side by side in one file, only inside the mask.
 			NodeExportImageCSV voxels = new NodeExportImageCSV() { OutPath = Sub("vcsv"), SF = true };
 			Image4DFloat second = Image(4, 3, 1, 1, (x, y, z, t) => -x);
